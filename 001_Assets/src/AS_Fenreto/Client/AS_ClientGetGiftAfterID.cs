@@ -1,0 +1,80 @@
+using System;
+using System.Collections.Generic;
+using Boomlagoon.JSON;
+
+public class AS_ClientGetGiftAfterID : AS_Client
+{
+    public bool result = false;
+    public string promptMsg = "";
+    public AS_ClientGetGiftAfterID()
+    {
+    }
+
+    public void Execute(int lastGiftUID)
+    {
+        url = AS_GlobalData.Instance.serverPath + "/as_get_gift_after_id.php";
+        isWaiting = true;
+        result = false;
+
+        BuildData();
+        AddField("giftUID", lastGiftUID);
+        
+        SendRequest_2();
+    }
+    
+    #region State Machine    
+    public bool CheckReply()
+    {
+        return InternalCheckReply(false);
+    }
+    #endregion
+
+    #region reply
+    protected override bool ParseReply(JSONObject jsonObject) //Real parsing of response
+    {
+        foreach (KeyValuePair<string, JSONValue> pair in jsonObject)
+        {
+            if (String.Compare(pair.Key,"result", true) == 0)
+            {
+                result = ((int)pair.Value.Number == 0) ? false : true;
+            }
+            else if (String.Compare(pair.Key,"serverParseError", true) == 0)
+            {
+                serverParseError = ((int)pair.Value.Number == 0) ? false : true;
+            }
+            else if (String.Compare(pair.Key,"versionFail", true) == 0)
+            {
+                versionFail = ((int)pair.Value.Number == 0) ? false : true;
+            }  
+            else if (String.Compare(pair.Key,"promptMsg", true) == 0)
+            {
+                promptMsg = pair.Value.Str;
+            }
+            else if (String.Compare(pair.Key,"UID", true) == 0)
+            {
+            }
+            else if (String.Compare(pair.Key,"gift", true) == 0)
+            {
+                if (pair.Value.Type == JSONValueType.Array)
+                {
+                    foreach (JSONValue item in pair.Value.Array)
+                    {
+                        if (item.Type == JSONValueType.Object)
+                        {
+                            AS_Gift newGift = new AS_Gift();
+                            AS_GlobalData.Instance.ParseGiftJSONObject(item.Obj, newGift);
+                            
+                            AS_Gift existing = AS_GlobalData.Instance.giftList.Find(delegate(AS_Gift data) { return data.giftUID == newGift.giftUID; });
+                            if (existing == null)
+                                AS_GlobalData.Instance.giftList.Add(newGift);
+                        }
+                    }
+                    
+                    AS_GlobalData.Instance.giftCount = AS_GlobalData.Instance.giftList.Count;
+                }
+            }
+        }
+        return result;
+    }
+    #endregion
+}

@@ -1,0 +1,298 @@
+using UnityEngine;
+using Boomlagoon.JSON;
+
+public enum AS_Side {
+	PLAYER_SIDE = 0,	
+	ENEMY_SIDE,
+	TOTAL_SIDE
+};
+
+public enum AS_Element {
+	ELE_NONE = 0,
+	ELE_FIRE,
+	ELE_WATER,
+	ELE_WOOD,
+	ELE_LIGHT,
+	ELE_DARK,
+	MAX_ELE = ELE_DARK
+}
+
+public enum AS_Race {
+	MAX_RACE = 25
+}
+
+public enum AS_UnitType
+{
+	NONE,
+	BALANCE,	// オールマイティ
+	ASSASSIN,	// 暗殺
+	TANK,		// タンク
+	RANGER,		// レンジャー
+	MAGE,		// 魔法
+	HEALER,		// ヒーラー
+	MAX_TYPE = HEALER
+};
+
+public enum AS_SkillType
+{
+	ATTACK = 1,
+	HEAL,
+	SUPPORT,
+	LEADER,
+	TERRAIN,
+	PLAYER,
+};
+
+public enum AS_ActionType
+{
+	ATTACK = 1,
+	HEAL = 3,
+	SUPPORT = 4,
+};
+
+public enum AS_SkillTargetType
+{
+	SELF = 1,
+	TEAM,
+	ALLY,
+	ENEMY,
+	ALL_ENEMY,
+	TEAM_EXCLUDE_SELF,
+	ENVIRONMENT = 8,
+};
+
+public enum AS_VoiceType {
+	APPEAR,
+	ATTACK,
+	SKILL,
+	WIN,
+};
+
+public enum AS_ActionArea {
+	SINGLE = 1,
+	ALL,
+	CROSS,
+	COLUMN_1,
+	COLUMN_2,
+	COLUMN_3,
+	ROW,
+	X,
+	TOP_BOTTOM_ROW, 	// 上３，下３
+	LEFT_SLASH,		// ／３
+	RIGHT_SLASH,		// ＼３
+	CORNERS,		// ４隅
+	FOUR,			// ４
+	DOUBLE_FRONT,		// 前２
+	DOUBLE_BACK,		// 後２
+	H,			// ４，５，６，７，９
+	ROTATED_H,		// ２，３，５，７，８	
+	ROW_1,			// １，２，３
+	ROW_2,			// ４，５，６
+	ROW_3,			// ７，８，９
+	ALL_EXCLUDE_SELF,    // AllExcludeSelf
+};
+
+public enum AS_ActionPos {
+	NORMAL_MOVE = 1,
+	NOT_MOVE,
+	FLASH_MOVE,
+};
+
+public enum AS_AbilityApplyType {
+	ALWAYS = 1,
+	ATTACK,
+	DEFENCE,
+};
+
+[System.FlagsAttribute]
+public enum AS_ElementBit
+{
+	FIRE = 1 << (int)AS_Element.ELE_FIRE,
+	WATER = 1 << (int)AS_Element.ELE_WATER,
+	WOOD = 1 << (int)AS_Element.ELE_WOOD,
+	LIGHT = 1 << (int)AS_Element.ELE_LIGHT,
+	DARK = 1 << (int)AS_Element.ELE_DARK,
+}
+
+public enum AS_ModifierApplyTime {
+	ALWAYS = 1,
+	ONCE = 3,
+	TURN = 4,
+	SECTION = 6,
+}
+
+public enum AS_SkillApplyType {
+	FOREVER = 1,
+	ONCE,
+	TURN
+}
+
+public enum AS_ModifierProcessOrder
+{
+	PRE_PROCESS = 1,
+	NORMAL,
+	POST_PROCESS
+}
+
+public enum AS_SupportInstanceType
+{
+	NONE,
+	AS_SKILL_INSTANCE,
+	AS_PRE_SKILL_INSTANCE,
+	AS_POST_SKILL_INSTANCE,
+	AS_ITEM_INSTANCE,
+	AS_TERRAIN_STATE_INSTANCE,
+	AS_PLAYER_SKILL_INSTANCE
+}
+
+[System.Serializable]
+public struct AS_ItemDrop
+{
+	public int itemID;
+	public int count;
+	public float rate;
+	public float accumulatedRate;
+}
+
+public enum AS_DropType
+{
+	INVALID,
+	MONEY,
+	SOUL,
+	S_STONE,
+	R_STONE,
+	BS_STONE,
+	BR_STONE,
+	EXP,
+	ITEM,
+	TREASURE,
+	EGG_1,	  //【飛竜のタマゴ】　レア度
+	EGG_2,    //【精霊のタマゴ】　レア度
+	EGG_3,	  //【魔人のタマゴ】　レア度
+	EGG_4,	  //【狂戦士のタマゴ】レア度
+	EGG_5,	  //【聖剣のタマゴ】　レア度
+	POINT,
+	EX_TICKET,
+};
+
+public struct AS_EggDrop
+{
+	public int 	eggID;
+	public int	eggLevel;
+	public int	eggSync;
+	public int 	UID;
+};
+
+public enum AS_LoginGiftType {
+	INVALID,
+	MONEY,
+	FRIEND_POINT,
+	MAGIC_STONE,
+	CHARACTER,
+	ITEM,
+	GACHA_TICKET,
+	STAMINA_TICKET,
+	CONTINUE_TICKET,
+	GACHA_TICKET_EX,
+	ENERGY_TICKET,
+	QUEST_TICKET,
+}
+
+public enum AS_WelcomeBackGiftType {
+	INVALID,
+	MONEY,
+	FRIEND_POINT,
+	MAGIC_STONE,
+	CHARACTER,
+	ITEM,
+	GACHA_TICKET,
+	STAMINA_TICKET,
+	CONTINUE_TICKET,
+	GACHA_TICKET_EX,
+	ENERGY_TICKET,
+	QUEST_TICKET,
+}
+
+public enum AS_NextScene {
+	INIT = 0,
+	NEW_GAME,   // AS_TitleScene.cs
+	ENTER_GAME,   // 名前入力等　(TitleSceneのチュートリアルを連携）
+	BATTLE,     // バトルシーン
+	BACK_HOME,  // AS_HomeScene.cs等
+	RAID_BOSS,  // RAIDBOSSシーン
+}
+
+public enum AS_ServerType
+{
+	TestServer = 0,		//_beta(開発用)
+	AdHoc		,		//_adhoc(_betaの一般公開版)
+	ProductionServer,	//_live(本番用)
+}
+
+public enum AS_Localization {
+	TraditionalChinese = 0,
+	Japanese,
+	SimplifiedChinese,
+	English
+}
+
+public enum AS_Sex
+{
+	NEUTRAL = 0,
+	MALE,
+	FEMALE,
+}
+
+// バナー定義
+[System.Serializable]
+public struct AS_BannerDefine {
+	public enum BANNER_TYPE {
+		NONE = 0,
+		NOTICE,					// お知らせ
+		GACHA,					// ガチャ
+		URL,					// ページ遷移
+		QUEST,					// クエストへの誘導
+		TOFRIEND,				// フレンド絞り込み
+		QUEST_ZONE,				// キャンペーンクエストへの誘導
+		EVENT,					// イベントへの誘導
+		SHOP,					// ショップへの誘導
+		BUYQUEST,				// ショップクエストへの誘導
+		RAIDBOSS,				// フリーレイドへの誘導
+		POINTEVENT,				// ポイントイベントへの誘導
+	}
+
+	public BANNER_TYPE 			Type;
+	public string 				title;
+	public string 				name;
+	public int 					value;
+	public string				valueStr;
+	public string 				startTime;
+	public string 				endTime;
+	public bool					displayTime;
+	public int					week;
+	public AS_WeeklyRepeatInfo	weeklyRepeat;
+	public int					platform;
+	public bool 				imageValid;
+}
+
+public enum AS_PaymentMethod
+{
+	UNKNOWN = 0,
+	GOOGLE_PLAY,
+	APP_STORE,
+};
+
+public enum AS_ExpDisplayStyle
+{
+	PORTION = 0,
+	REMAIN,
+	MIN = 0x00,
+	MAX = 0x01
+};
+
+public enum AS_LogLevel
+{
+	DEBUG = 0,
+	WARNING,
+	ERROR
+}

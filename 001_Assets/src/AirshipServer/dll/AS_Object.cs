@@ -1,0 +1,271 @@
+using Boomlagoon.JSON;
+
+public enum AS_CharacterState {
+	CHAR_WAIT,
+	// 通常時
+	CHAR_ACTION,
+	// スキル発動中
+	CHAR_FINISH,    
+	// 行動後
+	CHAR_DEAD,      
+	// 死亡状態
+	CHAR_ENTER = 6
+	// 出撃状態
+};
+
+public enum AS_HitTextType {
+	FUSION = 0,
+	CRITICAL,
+	OVERKILL,
+	CHARGE,
+	RESIST,
+};
+
+public enum AS_HitType
+{
+	DIRECT_HIT = 1,
+	SHOT_HIT,
+	SELF_EFFECT,
+	TEAM_EFFECT
+};
+
+public enum AS_EffectType
+{
+	SMOOTH_MOVE = 0,
+	PARTICLES
+};
+
+public struct ActionDamageInfo
+{
+	public float totalDamage;
+	public bool  isCritical;
+	public bool  isKiller;
+	public bool isDestroyBarrier;
+};
+
+// ガチャ商品定義用
+public struct AS_GoodsDefine
+{
+	public string 	id;
+	public string	dependID;
+	public int		group;
+	public bool		dependCreateTime;
+	public bool		dependEventTime;
+	public int		dependElapsedTime;
+	public string 	Name;
+	public int 		type;
+	public int 		count;
+	public int 		freeCount;
+	public float 	price;
+	public bool 	special;
+	public string 	BonusDes;
+	public bool 	OneTime;
+	public int 		maxBuy;
+	public bool 	resetCounterWeekly;
+	public bool		resetCounterDoubleWeekly;
+	public bool		displayCheck;
+	public AS_BannerDefine	banner;
+	public System.DateTime	eventStartTime;
+	public System.DateTime	eventEndTime;
+	public string			nutakuImageUrl;
+}
+
+// クエスト用敵キャラ定義
+[System.Serializable]
+public struct AS_QuestEnemyDefine
+{
+	public int		 ID;
+	public int		 level;
+	public float     rate;
+	public int       count;
+	public int       pos;
+	public int		 motherCharID;		// 分裂した場合の元の敵ID
+	public float     accumulatedRate;
+};
+
+[System.Serializable]
+public struct AS_QuestTerrainStateDefine
+{
+	public int 		ID;
+	public int		startTurn;
+	public bool		isRepeat;
+	public int		coolDown;
+};
+
+public struct AS_ShopBuyCount
+{
+	public int		count;
+};
+
+// ****************************************************************
+public enum MS_ExploreSkillType
+{
+	NONE = 0,
+	MEMBER = 1,
+	LEADER,
+	WAREHOUSE,
+}
+
+public enum MS_ExploreItemPoolType
+{
+	SPECIALTY = 1,
+	OTHER,
+	PEACH,
+	TREASURE,
+	RARE,
+}
+// ****************************************************************
+public enum MS_SmeltingItemType
+{
+    NONE = 0,
+    SYSTEM = 1,
+    POWERUP = 2,
+    SHARD = 3,
+    BATTLE = 4,
+    SKIN = 5,
+    SKIN_SHARD = 6,
+    EQUIP = 7,
+}
+public enum MS_WeaponStatType
+{
+    NONE = 0,
+    HP = 1,
+    ATK = 2,
+    DEF = 3,
+    HEl = 4,
+}
+public enum MS_Grade
+{
+    UNDEFINED = 0,
+    R = 1,
+    SR = 2,
+    SSR = 3,
+}
+public enum DramaActType
+{
+    NONE = 0,
+    MENU,
+    TITLE,
+    NAME,
+    CONTENT,
+    CONTENT_SRW,
+    AREA_BUTTON,
+    AREA_BUTTON_L,
+    AREA_BUTTON_R,
+    AREA_BUTTON_CLICK,
+    MINI_DRAMA,
+    MINI_DRAMA_POS,
+    MINI_DRAMA_ICON,
+    MINI_DRAMA_NAME,
+    MINI_DRAMA_CONTENT,
+    BG,
+    BG_EFFECT,
+    BGM,
+    BGM_PLAY,
+    SE,
+    VOICE,
+    SHAKE_CAM,
+    POPUP_FRAME,
+    POPUP_FRAME2,
+    CHAPTER,
+    FADE_IN,
+    FADE_OUT,
+    CONTINUE,
+    WAIT,
+    CLEAR,
+    CLEAR_WITHOUT,
+    NPC_CLEAR,
+    NPC_TALK,
+    NPC1,
+    NPC2,
+    NPC3,
+    NPC4,
+    NPC5,
+    NPC1_FADEIN,
+    NPC2_FADEIN,
+    NPC3_FADEIN,
+    NPC4_FADEIN,
+    NPC5_FADEIN,
+    NPC1_ANI,
+    NPC2_ANI,
+    NPC3_ANI,
+    NPC4_ANI,
+    NPC5_ANI,
+    NPC1_ANI_LOOP,
+    NPC2_ANI_LOOP,
+    NPC3_ANI_LOOP,
+    NPC4_ANI_LOOP,
+    NPC5_ANI_LOOP,
+    NPC1_FLIP,
+    NPC2_FLIP,
+    NPC3_FLIP,
+    NPC4_FLIP,
+    NPC5_FLIP,
+    NPC1_OFFSET,
+    NPC2_OFFSET,
+    NPC3_OFFSET,
+    NPC4_OFFSET,
+    NPC5_OFFSET,
+    NPC1_SCALE,
+    NPC2_SCALE,
+    NPC3_SCALE,
+    NPC4_SCALE,
+    NPC5_SCALE,
+    NPC1_MOVEX,
+    NPC2_MOVEX,
+    NPC3_MOVEX,
+    NPC4_MOVEX,
+    NPC5_MOVEX,
+    NPC1_MOVEY,
+    NPC2_MOVEY,
+    NPC3_MOVEY,
+    NPC4_MOVEY,
+    NPC5_MOVEY,
+    NPC1_SHAKE,
+    NPC2_SHAKE,
+    NPC3_SHAKE,
+    NPC4_SHAKE,
+    NPC5_SHAKE,
+    NPC1_EMOTION,
+    NPC2_EMOTION,
+    NPC3_EMOTION,
+    NPC4_EMOTION,
+    NPC5_EMOTION,
+    NPC1_JUMP,
+    NPC2_JUMP,
+    NPC3_JUMP,
+    NPC4_JUMP,
+    NPC5_JUMP,
+    NPC1_SCALE_TO,
+    NPC2_SCALE_TO,
+    NPC3_SCALE_TO,
+    NPC4_SCALE_TO,
+    NPC5_SCALE_TO,
+    SYSTEM_DRAMA,
+    SYSTEM_DRAMA_POS,
+    SYSTEM_DRAMA_CONTENT,
+    CHOOSE,
+}
+// ****************************************************************
+public struct AS_FormulaDefine
+{
+	public int id;
+	public int output;
+	public ITEM_INPUT[] input;
+
+	public struct ITEM_INPUT
+	{
+		public int item;
+		public int count;
+	}
+}
+// ****************************************************************
+[System.Serializable]
+public struct AS_PlayerRankDefine
+{
+	public int 		rank;
+	public int		cost;		//コスト
+	public int		stamina;	//スタミナ
+	public int 		friend;		//フレンド数
+	public int		exp;		//英雄度（次のレベルに必要な累積経験値）
+};

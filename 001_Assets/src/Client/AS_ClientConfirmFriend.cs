@@ -1,0 +1,75 @@
+using System.Collections.Generic;
+using Boomlagoon.JSON;
+using Holoville.HOTween;
+using UnityEngine;
+using UWPSupport;
+
+public class AS_ClientConfirmFriend : AS_Client
+{
+	public bool 				result = false;
+	public string				promptMsg = "";	
+	public int					UID = 0;
+	public AS_FriendData		newFriend = null;
+	
+	public AS_ClientConfirmFriend() : base()
+	{
+		
+	}
+	
+	// ===
+	
+	public void Execute(int fromUID, int accept)
+	{		
+		url = AS_GlobalData.Instance.serverPath + "/as_confirm_friend.php";
+		
+		isWaiting = true;
+		result = false;
+		UID = 0;
+		
+		BuildData();
+		AddField("fromUID", fromUID.ToString());
+		AddField("accept", accept.ToString());
+		
+		SendRequest_2();
+	}
+	
+	public bool CheckReply()
+	{
+		return InternalCheckReply(false);
+	}
+	
+	protected override bool ParseReply(JSONObject jsonObject)
+	{		
+		foreach (KeyValuePair<string, JSONValue> itr in jsonObject)
+		{
+			if (string.Compare("result", itr.Key, true) == 0)
+			{
+				result = (((int)itr.Value.Number) != 0);
+			}
+			else if (string.Compare("serverParseError",itr.Key, true) == 0)
+			{
+				serverParseError = (((int)itr.Value.Number) != 0);
+			}
+			else if (string.Compare("versionFail",itr.Key, true) == 0)
+			{
+				versionFail = (((int)itr.Value.Number) != 0);
+			}
+			else if (string.Compare("promptMsg",itr.Key, true) == 0)
+			{
+				promptMsg = itr.Value.Str;
+			}			
+			else if (string.Compare("UID",itr.Key, true) == 0)
+			{
+				UID = (int)itr.Value.Number;
+			}
+			else if (string.Compare("newFriend",itr.Key, true) == 0)
+			{
+				AS_FriendData newFriend = new AS_FriendData();
+				AS_GlobalData.Instance.ParseFriendDataJSONObject(itr.Value.Obj, newFriend);
+				AS_GlobalData.Instance.friendData.Add(newFriend);
+			}
+		}
+		
+		return result;
+	}
+}

@@ -1,0 +1,97 @@
+using UnityEngine;
+using System.Collections.Generic;
+using System;
+using Boomlagoon.JSON;
+
+public class AS_ClientExchangeGift : AS_Client
+{
+	/// <summary>
+	/// The result.
+	/// </summary>
+	public bool result = false;
+	
+	public string promptMsg = "";
+	
+	public int UID = 0;
+	
+	
+	public void Execute( int giftID )
+	{
+		url = AS_GlobalData.Instance.serverPath + "/as_exchange_gift.php";
+		isWaiting = true;
+		
+		result = false;
+		UID = 0;
+		
+		BuildData();
+		
+		AddField("giftID", giftID);
+			
+		SendRequest_2();	
+	}
+	
+	/// <summary>
+	/// Check the reply.
+	/// </summary>
+	/// <returns>
+	/// <c>true</c>, if reply was checked, <c>false</c> otherwise.
+	/// </returns>
+	public bool CheckReply()
+	{
+		return InternalCheckReply();	
+	}
+	
+	/// <summary>
+	/// Parses the reply.
+	/// </summary>
+	/// <param name='jsonObject'>
+	/// Json object.
+	/// </param>
+	protected override bool ParseReply(JSONObject jsonObject)
+	{
+
+		foreach(KeyValuePair<string, JSONValue> pair in jsonObject)
+		{
+			if(String.Compare(pair.Key, "result", true) == 0)
+			{
+				result = ((int)pair.Value.Number == 0) ? false : true;
+			}
+			else if(String.Compare(pair.Key, "serverParseError", true) == 0)
+			{
+				serverParseError = ((int)pair.Value.Number == 0) ? false : true;
+			}
+			else if(String.Compare(pair.Key, "versionFail", true) == 0)
+			{
+				versionFail = ((int)pair.Value.Number == 0) ? false : true;
+			}
+			else if(String.Compare(pair.Key, "promptMsg", true) == 0)
+			{
+				promptMsg = pair.Value.Str;
+			}
+			else if(String.Compare(pair.Key, "UID", true) == 0)
+			{
+				UID = (int)pair.Value.Number;
+			}
+			else if(String.Compare(pair.Key, "newMoney", true) == 0)
+			{
+				AS_GlobalData.Instance.playerData.playerMoney = (int)pair.Value.Number;
+			}
+			else if(String.Compare(pair.Key, "newExchangePoint", true) == 0)
+			{
+				AS_GlobalData.Instance.systemItem.exchangePoint = (int)pair.Value.Number;									
+			}
+			else if(String.Compare(pair.Key, "magicStone", true) == 0)
+			{
+				AS_GlobalData.Instance.playerData.magicStone = (int)pair.Value.Number;
+			}
+			else if(String.Compare(pair.Key, "freeMagicStone", true) == 0)
+			{
+				AS_GlobalData.Instance.playerData.freeMagicStone = (int)pair.Value.Number;
+			}
+		}
+		
+		AS_GlobalData.Instance.isDirty = true;
+		
+		return result;
+	}
+}

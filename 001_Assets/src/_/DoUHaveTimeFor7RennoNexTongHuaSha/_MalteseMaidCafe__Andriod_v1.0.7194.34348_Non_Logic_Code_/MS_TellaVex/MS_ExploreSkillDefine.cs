@@ -1,0 +1,44 @@
+using System;
+using System.Collections.Generic;
+using Boomlagoon.JSON;
+
+public enum MS_ExploreSkillType {
+    MEMBER,
+    LEADER,
+    WAREHOUSE
+}
+
+public class MS_ExploreSkillDefine {
+    public int ID = 0;
+    public MS_ExploreSkillType type;
+
+    public int moneyRate = 0;
+
+    public void ParseJSONObject(JSONObject jsonObject) {
+        foreach (KeyValuePair<string, JSONValue> kv in jsonObject) {
+
+            if (string.Compare(kv.Key, "type", true) == 0) {
+                if (string.Compare(kv.Value.Str, "member", true) == 0) {
+                    type = MS_ExploreSkillType.MEMBER;
+                } else if (string.Compare(kv.Value.Str, "leader", true) == 0) {
+                    type = MS_ExploreSkillType.LEADER;
+                }
+                if (string.Compare(kv.Value.Str, "warehouse", true) == 0) {
+                    type = MS_ExploreSkillType.WAREHOUSE;
+                }
+            } else if (string.Compare(kv.Key, "modifier", true) == 0) {
+                if (kv.Value.Type == JSONValueType.Object) {
+                    if (kv.Value.Obj.GetValue("moneyGainUp") != null) {
+                        moneyRate = (int)kv.Value.Obj.GetNumber("moneyGainUp");
+                    }
+                }
+            }
+        }
+    }
+}
+
+public class MS_ExploreSkillDefineComparer : IComparer<MS_ExploreSkillDefine> {
+    public int Compare(MS_ExploreSkillDefine x, MS_ExploreSkillDefine y) {
+        return x.ID.CompareTo(y.ID);
+    }
+}

@@ -1,0 +1,7 @@
+[System.Serializable]
+public class AS_TerrainStateLauncherSnapshot
+{
+	public int ID;
+
+	public int coolDownCounter;
+}

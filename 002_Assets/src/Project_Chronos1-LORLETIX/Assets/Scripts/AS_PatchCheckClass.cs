@@ -1,0 +1,8 @@
+using UnityEngine;
+
+/// <summary>
+/// AS patch check class.
+/// </summary>
+
+public class AS_PatchCheckClass {
+}
