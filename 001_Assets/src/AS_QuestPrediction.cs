@@ -4,7 +4,6 @@ using System.IO;
 using System.Collections;
 using System.Collections.Generic;
 using Boomlagoon.JSON;
-using AntsSword.Mobile;
 
 [Serializable()]
 public class AS_QuestPrediction : MonoBehaviour

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using Boomlagoon.JSON;
 using Holoville.HOTween;
-using UWPSupport;
 using UnityEngine;
 
 public class AS_ClientCharEvo : AS_Client

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Boomlagoon.JSON;
 using Holoville.HOTween;
 using UnityEngine;
-using UWPSupport;
 
 public class AS_ClientConfirmFriend : AS_Client
 {

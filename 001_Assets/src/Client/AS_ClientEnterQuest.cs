@@ -2,8 +2,6 @@ using System;
 using Boomlagoon.JSON;
 using Holoville.HOTween;
 using UnityEngine;
-using UWPSupport;
-using UWPSupport.IO;
 
 public class AS_ClientEnterQuest : AS_Client
 {

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Boomlagoon.JSON;
 using Holoville.HOTween;
 using UnityEngine;
-using UWPSupport;
 
 public class AS_ClientGetAllFriend : AS_Client
 {

@@ -1,5 +1,4 @@
 using UnityEngine;
-using DORVITRACommon;
 
 public class AS_ClearPanel : MonoBehaviour
 {

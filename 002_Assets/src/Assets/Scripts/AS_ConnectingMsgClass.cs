@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using System;
-using DORVITRACommon;
 
 public class AS_ConnectingMsgClass : MonoBehaviour
 {

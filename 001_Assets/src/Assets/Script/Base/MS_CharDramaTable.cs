@@ -2,7 +2,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using UnityEngine;
-using AssemblyCSharp;
 using Boomlagoon.JSON;
 
 public class MS_CharDramaCondition {

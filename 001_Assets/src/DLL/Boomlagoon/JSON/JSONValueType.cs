@@ -2,6 +2,9 @@ namespace Boomlagoon.JSON
 {
 	public enum JSONValueType
 	{
+		ARRAY = Array,
+		OBJECT = Object,
+		NUMBER = Number,
 		String = 0,
 		Number,
 		Object,

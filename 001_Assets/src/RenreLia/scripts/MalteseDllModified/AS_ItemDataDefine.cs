@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using Boomlagoon.JSON;
-using AssetBundles;
 
 public class AS_ItemDataDefine : MonoBehaviour {
 

@@ -1,7 +1,6 @@
 using UnityEngine;
 using System.Collections.Generic;
 using Boomlagoon.JSON;
-using AssetBundles;
 
 public class AS_ItemDefine : AS_SupportDefine {
 	public string name;

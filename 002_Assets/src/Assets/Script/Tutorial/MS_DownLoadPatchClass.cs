@@ -4,7 +4,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml.Serialization;
-using neo;
 
 public class MS_DownLoadPatchClass : MonoBehaviour {
 	Dictionary<string, List<string>> DownLoadList = new Dictionary<string, List<string>>();

@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using UnityEngine;
 using System.Collections;
 using System;
-using DORVITRACommon;
 
 public class AS_CharacterListUpgradeClass : AS_CharacterListBaseClass
 {

@@ -2,7 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System;
 using Facebook.Unity;
-using DORVITRACommon;
 
 public class AS_CommunicationClass : MonoBehaviour
 {

@@ -2,8 +2,6 @@ using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using ASV;
-using it.unimi.di.law.bube;
 using DG.Tweening;
 
 public partial class AS_BattleMainClass : AS_BattleMainBaseClass

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using DG.Tweening;
 using Holoville.HOTween;
-using Malte2D;
 using SmoothMoves;
 using UnityEngine;
 

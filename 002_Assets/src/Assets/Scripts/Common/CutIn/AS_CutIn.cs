@@ -1,7 +1,6 @@
 using System.Collections;
 using UnityEngine;
 using Boomlagoon.JSON;
-using AssemblyCSharp;
 
 //---------------------------------------------------AS_CutIn---------------------------------------------------
 public class AS_CutIn : MonoBehaviour 

@@ -1,6 +1,5 @@
 using UnityEngine;
 using System.Collections.Generic;
-using Mst;
 using DG.Tweening;
 
 public partial class AS_BattleMainClass : AS_BattleMainBaseClass 

@@ -1,8 +1,6 @@
 using UnityEngine;
 using System;
 using Boomlagoon.JSON;
-using NorriRel;
-using NorriRel.Resource;
 
 [System.Serializable]
 public abstract class AS_Modifier

@@ -1,0 +1,14 @@
+// The scene registry: each scene's root objects and the components on them, as the scene files hold them.
+// Everything else a scene holds is a blank placeholder (see stubs/UnityEngine/Engine.cs).
+using UnityEngine;
+
+public static class Scenes
+{
+	/// <summary>The first scene (build index 0); its name never appears in the scripts.</summary>
+	public const string First = "AS_LogoScene";
+
+	public static void Register(Settings settings)
+	{
+		Engine.RegisterScene(First, () => Engine.Root("Logo", typeof(AS_LogoClass)));
+	}
+}

@@ -1,0 +1,83 @@
+// Stand-in for UTNotifications (namespace UTNotifications), a device notification service: a plain stand-in with the
+// members the scripts call. Nothing reaches a device: local notifications are recorded in Manager.Instance.Scheduled
+// (with their trigger time and repeat interval), the badge and the enabled switch are held. A push registration id
+// never arrives by itself; only a test's own call of DeliverRegistrationIdForTest raises OnSendRegistrationId.
+using System;
+using System.Collections.Generic;
+using UnityEngine;
+
+namespace UTNotifications
+{
+	/// <summary>A notification the device delivered (none ever is, here).</summary>
+	public class ReceivedNotification
+	{
+		public string title = "";
+		public string text = "";
+	}
+
+	/// <summary>A local notification as scheduled: what it says and when it fires (repeating every IntervalSeconds if > 0).</summary>
+	public class ScheduledNotification
+	{
+		public DateTime TriggerTime;
+		public int IntervalSeconds;
+		public string Title, Text, Profile;
+		public int Id;
+		public IDictionary<string, string> UserData;
+	}
+
+	public static class TimeUtils
+	{
+		public static int WeeksToSeconds(int weeks) { return weeks * 7 * 24 * 60 * 60; }
+	}
+
+	public class Manager
+	{
+		public delegate void OnSendRegistrationIdHandler(string providerName, string registrationId);
+		public delegate void OnNotificationClickedHandler(ReceivedNotification notification);
+		public delegate void OnNotificationsReceivedHandler(IList<ReceivedNotification> receivedNotifications);
+
+		static Manager instance;
+		static Manager() { Engine.ResetHooks.Add(() => instance = null); }
+		public static Manager Instance { get { return instance ?? (instance = new Manager()); } }
+
+		public event OnSendRegistrationIdHandler OnSendRegistrationId;
+		public event OnNotificationClickedHandler OnNotificationClicked;
+		public event OnNotificationsReceivedHandler OnNotificationsReceived;
+
+		/// <summary>The local notifications scheduled and not cancelled, in the order they were scheduled.</summary>
+		public readonly List<ScheduledNotification> Scheduled = new List<ScheduledNotification>();
+		public bool Initialized { get; private set; }
+		public bool NotificationsEnabled { get; private set; } = true;
+		public int Badge { get; private set; }
+
+		public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
+		{
+			Initialized = true;
+			return true;
+		}
+
+		public void ScheduleNotification(DateTime triggerDateTime, string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null)
+		{
+			ScheduleNotificationRepeating(triggerDateTime, 0, title, text, id, userData, notificationProfile);
+		}
+
+		public void ScheduleNotificationRepeating(DateTime firstTriggerDateTime, int intervalSeconds, string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null)
+		{
+			Scheduled.RemoveAll(n => n.Id == id);
+			Scheduled.Add(new ScheduledNotification { TriggerTime = firstTriggerDateTime, IntervalSeconds = intervalSeconds, Title = title, Text = text, Id = id, UserData = userData, Profile = notificationProfile });
+		}
+
+		public void CancelAllNotifications() { Scheduled.Clear(); }
+		public void HideNotification(int id) { }
+		public void HideAllNotifications() { }
+		public void SetBadge(int badgeNumber) { Badge = badgeNumber; }
+		public void SetNotificationsEnabled(bool enabled) { NotificationsEnabled = enabled; }
+
+		/// <summary>TEST ONLY: the push service hands out a registration id (raises OnSendRegistrationId).
+		/// Nothing in the game or the start calls this; only a test may.</summary>
+		public void DeliverRegistrationIdForTest(string providerName, string registrationId)
+		{
+			if (OnSendRegistrationId != null) OnSendRegistrationId(providerName, registrationId);
+		}
+	}
+}
