@@ -98,14 +98,6 @@ public struct AS_ShopBuyCount
 };
 
 // ****************************************************************
-public enum MS_ExploreSkillType
-{
-	NONE = 0,
-	MEMBER = 1,
-	LEADER,
-	WAREHOUSE,
-}
-
 public enum MS_ExploreItemPoolType
 {
 	SPECIALTY = 1,
@@ -115,17 +107,6 @@ public enum MS_ExploreItemPoolType
 	RARE,
 }
 // ****************************************************************
-public enum MS_SmeltingItemType
-{
-    NONE = 0,
-    SYSTEM = 1,
-    POWERUP = 2,
-    SHARD = 3,
-    BATTLE = 4,
-    SKIN = 5,
-    SKIN_SHARD = 6,
-    EQUIP = 7,
-}
 public enum MS_WeaponStatType
 {
     NONE = 0,
