@@ -4,6 +4,9 @@ using Boomlagoon.JSON;
 public enum AS_Side {
 	PLAYER_SIDE = 0,	
 	ENEMY_SIDE,
+	Neutral = ENEMY_SIDE + 2,	// no side (effects); the names below are the other spellings the scripts use
+	PLAYER = PLAYER_SIDE, SIDE_PLAYER = PLAYER_SIDE, Player = PLAYER_SIDE, LEFT_PLAYER = PLAYER_SIDE, ALLY = PLAYER_SIDE, SIDE_LEFT = PLAYER_SIDE, LEFT = PLAYER_SIDE,
+	ENEMY = ENEMY_SIDE, SIDE_ENEMY = ENEMY_SIDE, RIGHT_PLAYER = ENEMY_SIDE, Enemy = ENEMY_SIDE,
 	TOTAL_SIDE
 };
 
