@@ -46,6 +46,7 @@ public class AS_NoticeMainClass : MonoBehaviour
 	private string valueStr;
 	
 	public static AS_NoticeMainClass instance;
+	public enum NoticeType { TYPE_INVITE }	// the notice (by ID) that tells of the invite code
 	
 	bool OldUIManageState;
 	

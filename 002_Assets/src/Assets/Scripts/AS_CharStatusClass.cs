@@ -3,6 +3,7 @@ using System.Collections;
 using System.Collections.Generic;
 using Facebook.Unity;
 using DG.Tweening;
+using TextureLoaderClass = AS_AssetsBundleLoaderClass;
 
 public class AS_CharStatusClass : MonoBehaviour {
 	public bool debugMode = false;

@@ -1,6 +1,7 @@
 using UnityEngine;
 using System.Collections;
 using System.Collections.Generic;
+using TextureLoaderClass = AS_AssetsBundleLoaderClass;
 
 /// <summary>
 /// MS char equip class.

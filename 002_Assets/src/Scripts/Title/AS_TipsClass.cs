@@ -1,5 +1,6 @@
 using UnityEngine;
 using System.Collections;
+using TextureLoaderClass = AS_AssetsBundleLoaderClass;
 
 public class AS_TipsClass : MonoBehaviour
 {

@@ -2,6 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
+using TextureLoaderClass = AS_AssetsBundleLoaderClass;
 
 public class AS_GachaEffectClass : MonoBehaviour {
 	public static AS_GachaEffectClass instance;
