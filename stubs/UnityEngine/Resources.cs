@@ -1,5 +1,6 @@
 // Stand-in for Unity's Resources and TextAsset. Text data is read from the shipped Resources/ folder; a prefab or
-// art path that has no file is a blank placeholder (missing text data is null, as in Unity).
+// art path that has no file is a blank placeholder (missing text data is null, as in Unity); a prefab registered
+// by the start holds the components its asset would hold.
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -30,7 +31,11 @@ namespace UnityEngine
 		static readonly string[] TextExtensions = { ".json", ".txt", ".bytes", ".xml", ".csv", ".html" };
 		static readonly Dictionary<string, Object> cache = new Dictionary<string, Object>();
 
+		static readonly Dictionary<string, Type[]> prefabs = new Dictionary<string, Type[]>();
 		internal static void ClearCache() { cache.Clear(); }
+
+		/// <summary>What a prefab's root holds (the start registers them, as the asset files would hold them).</summary>
+		public static void RegisterPrefab(string path, params Type[] components) { prefabs[path] = components; cache.Remove("prefab:" + path); }
 
 		static string TextFile(string path)
 		{
@@ -45,6 +50,8 @@ namespace UnityEngine
 			if (cache.TryGetValue("prefab:" + path, out o) && o != null) return (GameObject)o;
 			var go = new GameObject(Path.GetFileName(path)) { placeholder = true, isAsset = true };
 			cache["prefab:" + path] = go;
+			Type[] types;
+			if (prefabs.TryGetValue(path, out types)) foreach (Type t in types) go.AddComponent(t);
 			return go;
 		}
 
