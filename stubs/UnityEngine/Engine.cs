@@ -41,6 +41,12 @@ namespace UnityEngine
 		/// <summary>A fresh engine: no objects, time 0, the given persistent data folder.</summary>
 		public static void Reset(string persistentData)
 		{
+			// what the last engine held is gone: "== null" from now on (static singletons of the scripts see it so)
+			foreach (GameObject go in objects)
+			{
+				go.destroyed = go.transform.destroyed = true;
+				foreach (Component c in go.components) c.destroyed = true;
+			}
 			objects = new List<GameObject>();
 			behaviours = new List<MonoBehaviour>();
 			pendingDestroy = new List<KeyValuePair<float, Object>>();

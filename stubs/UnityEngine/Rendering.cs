@@ -418,10 +418,23 @@ namespace UnityEngine
 		public AssetBundle assetBundle { get { return bundle; } }
 	}
 
-	/// <summary>A downloaded bundle file stands in as its main asset: a TextAsset of its text; art in it is a blank placeholder.</summary>
+	/// <summary>A downloaded bundle file stands in as its main asset: a TextAsset of its text; art in it is a blank placeholder.
+	/// A file that starts with a Unity 5 bundle header ("UnityFS", NUL-separated fields such as "5.x.x") holds its text after the header's last NUL.</summary>
 	public class AssetBundle : Object
 	{
-		internal byte[] data = new byte[0];
+		byte[] raw = new byte[0];
+		internal byte[] data
+		{
+			get
+			{
+				if (raw.Length < 7 || System.Text.Encoding.ASCII.GetString(raw, 0, 7) != "UnityFS") return raw;
+				int start = Array.LastIndexOf(raw, (byte)0) + 1;
+				byte[] text = new byte[raw.Length - start];
+				Array.Copy(raw, start, text, 0, text.Length);
+				return text;
+			}
+			set { raw = value; }
+		}
 		public static AssetBundle LoadFromMemory(byte[] bytes) { return new AssetBundle { data = bytes ?? new byte[0] }; }
 		public static AssetBundle CreateFromMemoryImmediate(byte[] bytes) { return LoadFromMemory(bytes); }
 		public static AssetBundle LoadFromFile(string path) { return System.IO.File.Exists(path) ? new AssetBundle { data = System.IO.File.ReadAllBytes(path), name = System.IO.Path.GetFileNameWithoutExtension(path) } : null; }

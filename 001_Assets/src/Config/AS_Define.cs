@@ -4,6 +4,15 @@ using System.Text;
 
 public class AS_Define
 {
+	// the languages of the texts, as PlayerPrefs "Localization" holds them (the values of AS_Localization)
+	public enum LanguageType
+	{
+		TC = 0,
+		JP,
+		SC,
+		EN
+	}
+
 	public const string CLIENT_NAME = "AS Project";
 	public const int GAME_MODE_NORMAL = 0;
 	public const int GAME_MODE_TIME_ATTACK = 1;

@@ -4,7 +4,9 @@ using Boomlagoon.JSON;
 public enum AS_Side {
 	PLAYER_SIDE = 0,	
 	ENEMY_SIDE,
-	TOTAL_SIDE
+	TOTAL_SIDE,
+	Player = PLAYER_SIDE,
+	Enemy = ENEMY_SIDE
 };
 
 public enum AS_Element {
