@@ -24,7 +24,7 @@ public class TablesTests
 		return t;
 	}
 
-	static T Component<T>() where T : Component { return new GameObject(typeof(T).Name).AddComponent<T>(); }
+	static T New<T>() where T : Component { return new GameObject(typeof(T).Name).AddComponent<T>(); }
 
 	[Fact]
 	public void Characters_AreLookedUpByIdAndResolveTheirArtAliases()
@@ -79,7 +79,7 @@ public class TablesTests
 			Assert.True(levels.GetLevelTable(3).stat[2].HP > levels.GetLevelTable(3).stat[1].HP);
 			Assert.Equal(0, levels.GetLevelTable(9999).stat[1].HP);
 
-			AS_CharacterExpTable exp = Component<AS_CharacterExpTable>();
+			AS_CharacterExpTable exp = New<AS_CharacterExpTable>();
 			game.Do("wait 1");
 			int type = AS_CharacterTable.Instance.GetCharDefine(3).expTableID;
 			Assert.Equal(0, exp.GetExp(type, 1));
@@ -97,7 +97,7 @@ public class TablesTests
 	{
 		using (var game = English())
 		{
-			AS_EvolveTable evolve = Loaded(game, () => Component<AS_EvolveTable>(), t => t.loaded);
+			AS_EvolveTable evolve = Loaded(game, () => New<AS_EvolveTable>(), t => t.loaded);
 
 			Assert.Equal(4, evolve.Find(3, 1).id);
 			Assert.Null(evolve.Find(3, 2));
