@@ -50,7 +50,7 @@ public static class ST
 		sysMap = new Dictionary<int, string>();
 		sysFile = file;
 
-		TextAsset ta = (TextAsset)Resources.Load("GameData/" + file);
+		TextAsset ta = Resources.Load("GameData/" + file) as TextAsset;
 		if (ta == null)
 		{
 			AS_Log.Error("ERROR: no system strings: " + file);
