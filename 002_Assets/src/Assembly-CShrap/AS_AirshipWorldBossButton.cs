@@ -159,7 +159,7 @@ public class AS_AirshipWorldBossButtonClass : MonoBehaviour {
 			
 			if ( def.ticketID > 0 && def.ticketCount > 0 ) {
 				
-				AS_ExGachaTicketData ticketData = AS_GlobalData.Instance.GetExGachaTicketData(def.ticketID);
+				AS_ItemData ticketData = AS_GlobalData.Instance.GetExGachaTicketData(def.ticketID);
 				if (ticketData.count < def.ticketCount) {
 					
 					AS_MessageClass.ShowSys(912);
