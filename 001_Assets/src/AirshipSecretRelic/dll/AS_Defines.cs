@@ -236,6 +236,13 @@ public enum AS_Localization {
 	TraditionalChinese = 0,
 	Japanese,
 	SimplifiedChinese,
+	// the other spellings the scripts use, one value each; languages no build ships have values of their own
+	TW = TraditionalChinese, CHT = TraditionalChinese, Taiwan = TraditionalChinese, __Tw = TraditionalChinese, CHINESE_TRADITIONAL = TraditionalChinese,
+	JP = Japanese, JA = Japanese, JPN = Japanese, JPA = Japanese, JAPAN = Japanese, JAPANESE = Japanese, jp = Japanese, jpn = Japanese, eJapan = Japanese, kJP_Katakana = Japanese,
+	EN = English, US = English, en = English, __En = English, SEA = English,
+	Korean = 10, KR = Korean, KOREA = Korean, KOR = Korean, kr = Korean, Thai = 11, TH = Thai, TH_TH = Thai, French = 12, France = French, FRENCH = French,
+	SPANISH = 13, vi = 14, HK = 15, Other = 16, UNITY_LOCAL = 17,
+	CN = SimplifiedChinese, CHS = SimplifiedChinese, chn = SimplifiedChinese, ch = SimplifiedChinese, eChina = SimplifiedChinese, LIFE_IN_CHINA = SimplifiedChinese,
 	English
 }
 
