@@ -112,3 +112,23 @@ namespace UnityEngine
 		public static int processorCount { get { return 4; } }
 	}
 }
+
+namespace UnityEngine
+{
+	/// <summary>Game Center / Google Play sign-in (a sign-in service): never signed in; Authenticate answers false.</summary>
+	public interface ILocalUser
+	{
+		bool authenticated { get; }
+		void Authenticate(System.Action<bool> callback);
+	}
+	public static class Social
+	{
+		class LocalUser : ILocalUser
+		{
+			public bool authenticated { get { return false; } }
+			public void Authenticate(System.Action<bool> callback) { callback(false); }
+		}
+		public static ILocalUser localUser { get; } = new LocalUser();
+		public static void ShowAchievementsUI() { }
+	}
+}

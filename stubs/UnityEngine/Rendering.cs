@@ -88,9 +88,11 @@ namespace UnityEngine
 		public void Compress(bool highQuality) { }
 	}
 
+	public enum RenderTextureFormat { ARGB32 = 0, Depth = 1, Default = 7 }
 	public class RenderTexture : Texture
 	{
 		public RenderTexture(int width, int height, int depth) { this.width = width; this.height = height; }
+		public RenderTexture(int width, int height, int depth, RenderTextureFormat format) : this(width, height, depth) { }
 		public static RenderTexture active { get; set; }
 		public bool Create() { return true; }
 		public void Release() { }
@@ -117,6 +119,12 @@ namespace UnityEngine
 		public Vector3 min { get { return center - extents; } }
 		public Vector3 max { get { return center + extents; } }
 		public bool Contains(Vector3 p) { return p.x >= min.x && p.x <= max.x && p.y >= min.y && p.y <= max.y && p.z >= min.z && p.z <= max.z; }
+		public void Encapsulate(Bounds b)
+		{
+			Vector3 lo = Vector3.Min(min, b.min), hi = Vector3.Max(max, b.max);
+			center = (lo + hi) * 0.5f;
+			extents = (hi - lo) * 0.5f;
+		}
 	}
 
 	public class Mesh : Object
@@ -147,7 +155,7 @@ namespace UnityEngine
 		public bool receiveShadows { get; set; }
 	}
 	public class MeshRenderer : Renderer { }
-	public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } }
+	public class SkinnedMeshRenderer : Renderer { public Mesh sharedMesh { get; set; } public Transform[] bones { get; set; } = new Transform[0]; }
 	public class SpriteRenderer : Renderer { public Sprite sprite { get; set; } public Color color { get; set; } = Color.white; }
 	public class LineRenderer : Renderer { public void SetPosition(int i, Vector3 p) { } public void SetVertexCount(int n) { } public void SetWidth(float a, float b) { } }
 	public class MeshFilter : Component { public Mesh mesh { get; set; } = new Mesh(); public Mesh sharedMesh { get { return mesh; } set { mesh = value; } } }
@@ -220,6 +228,15 @@ namespace UnityEngine
 		public Vector3 point { get; set; }
 		public float distance { get; set; }
 	}
+	public struct LayerMask
+	{
+		static readonly string[] builtin = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI" };
+		public int value;
+		public static int NameToLayer(string name) { return Array.IndexOf(builtin, name); }
+		public static string LayerToName(int layer) { return layer >= 0 && layer < builtin.Length ? builtin[layer] : ""; }
+		public static implicit operator int(LayerMask m) { return m.value; }
+		public static implicit operator LayerMask(int v) { return new LayerMask { value = v }; }
+	}
 	public class Collider : Component { public bool enabled { get; set; } = true; public bool isTrigger { get; set; } public Bounds bounds { get { return new Bounds(transform.position, Vector3.one); } } }
 	public class BoxCollider : Collider { public Vector3 size { get; set; } = Vector3.one; public Vector3 center { get; set; } }
 	public class SphereCollider : Collider { public float radius { get; set; } = 0.5f; public Vector3 center { get; set; } }
@@ -236,8 +253,11 @@ namespace UnityEngine
 		public static RaycastHit[] RaycastAll(Ray ray, float distance, int mask) { return new RaycastHit[0]; }
 	}
 
+	public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
 	public class AudioClip : Object
 	{
+		public AudioDataLoadState loadState { get { return AudioDataLoadState.Loaded; } }
+		public bool LoadAudioData() { return true; }
 		public float length { get; set; } = 1f;
 		public int samples { get { return (int)(length * frequency); } }
 		public int frequency { get { return 44100; } }
