@@ -1,5 +1,6 @@
 // Test helper: a fresh engine and temporary folders per test, the scenes registered through Game/'s registry,
-// and the console's commands; what the console prints is kept in Output.
+// the console's commands, and (when asked) the game server stand-in in-process on a free port, with its replies and
+// files folders; what the console prints is kept in Output.
 using System;
 using System.IO;
 using UnityEngine;
@@ -12,10 +13,22 @@ public sealed class TestGame : IDisposable
 	public readonly string Data = Path.Combine(Path.GetTempPath(), "game-test-" + Guid.NewGuid().ToString("N"));
 	readonly StringWriter output = new StringWriter();
 	public readonly Settings Settings;
+	public readonly GameServer Server;
+	public readonly string Replies, Files;
 
-	public TestGame()
+	public TestGame(bool server = false)
 	{
-		Settings = Settings.Parse(new[] { "--data", Data });
+		string[] args = { "--data", Data };
+		if (server)
+		{
+			Replies = Path.Combine(Data + "-server", "replies");
+			Files = Path.Combine(Data + "-server", "files");
+			Directory.CreateDirectory(Replies);
+			Directory.CreateDirectory(Files);
+			Server = new GameServer(0, Replies, Files) { Log = TextWriter.Null }.Start();
+			args = new[] { "--data", Data, "--server", Server.Url, "--event-data", Server.Url, "--patch", Server.Url };
+		}
+		Settings = Settings.Parse(args);
 		Engine.Out = output;
 		Engine.Log = TextWriter.Null;
 		Engine.Reset(Data);
@@ -23,6 +36,9 @@ public sealed class TestGame : IDisposable
 	}
 
 	public string Output { get { return output.ToString(); } }
+
+	/// <summary>What the server stand-in adds to its reply to /name.php.</summary>
+	public void Reply(string name, string json) { File.WriteAllText(Path.Combine(Replies, name + ".json"), json); }
 
 	/// <summary>Loads a scene as the start does, then runs the console commands.</summary>
 	public TestGame Start(string scene = Scenes.First, params string[] commands)
@@ -52,6 +68,8 @@ public sealed class TestGame : IDisposable
 	{
 		Engine.Out = Console.Out;
 		Engine.Log = Console.Error;
-		try { Directory.Delete(Data, true); } catch (IOException) { }
+		if (Server != null) Server.Stop();
+		foreach (string dir in new[] { Data, Data + "-server" })
+			try { if (Directory.Exists(dir)) Directory.Delete(dir, true); } catch (IOException) { }
 	}
 }
