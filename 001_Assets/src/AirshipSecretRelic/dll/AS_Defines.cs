@@ -230,6 +230,8 @@ public enum AS_ServerType
 	TestServer = 0,		//_beta(開発用)
 	AdHoc		,		//_adhoc(_betaの一般公開版)
 	ProductionServer,	//_live(本番用)
+	DEV = TestServer,	// the other spelling of the test server
+	LOCAL = ProductionServer + 1,	// a local build
 }
 
 public enum AS_Localization {
