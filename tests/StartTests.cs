@@ -24,4 +24,22 @@ public class StartTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	[Fact]
+	public void TheFirstSceneHoldsThePersistentDataWithTheServerAddressesInEnglish()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer(1234, "Aki").Start().Do("wait 3");
+			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+			AS_GlobalData data = AS_GlobalData.Instance;
+			Assert.True(data.started);
+			Assert.Equal(game.Server.Url.TrimEnd('/') + "/as_enter_game.php", data.serverPath + "/as_enter_game.php");
+			Assert.Equal(1234, data.playerData.UID);
+			Assert.Equal(3, PlayerPrefs.GetInt("Localization"));
+			Assert.Equal(AS_Localization.English, AS_ProjectSetting.Instance.localization);
+			Assert.NotNull(AS_EvolveTable.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }

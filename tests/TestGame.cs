@@ -47,6 +47,20 @@ public sealed class TestGame : IDisposable
 		return Do(commands);
 	}
 
+	/// <summary>Saves a player in the --data folder as the game does (AS_GlobalData.Save: the base data with his UID and
+	/// name, and his data), through a throwaway AS_GlobalData that is gone before the start. Call before Start: the
+	/// "Data" object the first scene builds loads him, so a start from the title goes on to loading and home, and
+	/// Start("AS_HomeScene") starts from home with him, e.g. game.SavedPlayer().Start("AS_HomeScene", "wait 2").</summary>
+	public TestGame SavedPlayer(int uid = 1001, string name = "Tester")
+	{
+		AS_GlobalData saver = AS_GlobalData.Instance;
+		saver.playerData.UID = uid;
+		saver.playerData.playerName = name;
+		saver.Save();
+		UnityEngine.Object.DestroyImmediate(saver.gameObject);
+		return this;
+	}
+
 	public TestGame Do(params string[] commands)
 	{
 		foreach (string c in commands) EngineConsole.Execute(c);

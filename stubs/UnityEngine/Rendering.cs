@@ -60,6 +60,7 @@ namespace UnityEngine
 		public Texture2D() { }
 		public Texture2D(int width, int height) { this.width = width; this.height = height; }
 		public Texture2D(int width, int height, TextureFormat format, bool mipmap) : this(width, height) { this.format = format; }
+		public Texture2D(int width, int height, TextureFormat format, bool mipmap, bool linear) : this(width, height, format, mipmap) { }
 		public TextureFormat format { get; private set; } = TextureFormat.RGBA32;
 		public static Texture2D whiteTexture { get { return new Texture2D(4, 4); } }
 		/// <summary>Keeps the image bytes; a PNG's size is read from its header.</summary>

@@ -4,6 +4,7 @@ using Facebook.Unity;
 public enum AS_StatisticsType
 {
 	FACEBOOK = 0,
+	BOTH,	// every statistics service the build has
 }
 
 public class AS_Statistics

@@ -223,6 +223,11 @@ public enum AS_NextScene {
 	BATTLE,     // バトルシーン
 	BACK_HOME,  // AS_HomeScene.cs等
 	RAID_BOSS,  // RAIDBOSSシーン
+	// the other spellings the scripts use, one value each; states with no counterpart have values of their own
+	START = NEW_GAME, DownPatchTutorialScene = NEW_GAME,
+	MAIN_SCENE = ENTER_GAME, DownPatchScene = ENTER_GAME, HomeAfterSecretStage = ENTER_GAME, REENTER_GAME = ENTER_GAME, HOME = ENTER_GAME, NS_HOME = ENTER_GAME,
+	GAME = BATTLE, PraparationScene = BATTLE, BATTLE_SCENE = BATTLE, Battle = BATTLE, RaidBoss = RAID_BOSS,
+	Title = RAID_BOSS + 1, Event, COMPOSITION2, COMPOSITION3, EXTRA_BOSS_BATTLE, NORMAL_BATTLE_MENU, GAMBLING_EVENT_RESULT,
 }
 
 public enum AS_ServerType
@@ -230,6 +235,7 @@ public enum AS_ServerType
 	TestServer = 0,		//_beta(開発用)
 	AdHoc		,		//_adhoc(_betaの一般公開版)
 	ProductionServer,	//_live(本番用)
+	DEV = TestServer, LOCAL,	// the other spellings the scripts use; LOCAL: a server on the developer's machine
 }
 
 public enum AS_Localization {
@@ -297,7 +303,8 @@ public enum AS_ExpDisplayStyle
 	PORTION = 0,
 	REMAIN,
 	MIN = 0x00,
-	MAX = 0x01
+	MAX = 0x01,
+	Fraction = PORTION, Exp = PORTION,	// the other spellings the scripts use ("gained / next")
 };
 
 public enum AS_LogLevel

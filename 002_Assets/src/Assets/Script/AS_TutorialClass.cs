@@ -564,7 +564,7 @@ public class AS_TutorialClass : MonoBehaviour
 	
     #region Home
 
-	public static void Home(int step)
+	public static void Home(int step = 0)
 	{
 		if (instance != null)
 		{

@@ -11,6 +11,8 @@ public class AS_ClientEnterGame : AS_Client
 	public int UID = 0;
 	public int serverCharDataTS = 0;
 	public bool isBackendInheritance = false;
+	public string androidURL = string.Empty;	// where to download the new version (versionFail)
+	public string iosURL = string.Empty;
 	
 	public AS_ClientEnterGame()
 	{
@@ -49,6 +51,8 @@ public class AS_ClientEnterGame : AS_Client
 			else if(string.Compare(e.Key, "serverParseError", true) == 0) serverParseError = (int)e.Value.Number != 0;
 			else if(string.Compare(e.Key, "promptMsg", true) == 0) promptMsg = e.Value.Str;
 			else if(string.Compare(e.Key, "versionFail", true) == 0) versionFail = (int)e.Value.Number != 0;
+			else if(string.Compare(e.Key, "androidURL", true) == 0) androidURL = e.Value.Str;
+			else if(string.Compare(e.Key, "iosURL", true) == 0) iosURL = e.Value.Str;
 			else if(string.Compare(e.Key, "showNotice", true) == 0) showNotice = (int)e.Value.Number != 0;
 			else if(string.Compare(e.Key, "notice", true) == 0)
 			{
