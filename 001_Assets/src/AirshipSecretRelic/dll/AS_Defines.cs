@@ -17,7 +17,8 @@ public enum AS_Element {
 	ELE_WOOD,
 	ELE_LIGHT,
 	ELE_DARK,
-	MAX_ELE = ELE_DARK
+	MAX_ELE = ELE_DARK,
+	None = ELE_NONE	// the other spelling (MS_WeaponInfoClass)
 }
 
 public enum AS_Race {
@@ -33,7 +34,8 @@ public enum AS_UnitType
 	RANGER,		// レンジャー
 	MAGE,		// 魔法
 	HEALER,		// ヒーラー
-	MAX_TYPE = HEALER
+	MAX_TYPE = HEALER,
+	None = NONE	// the other spelling (MS_WeaponInfoClass)
 };
 
 public enum AS_SkillType
@@ -199,6 +201,19 @@ public enum AS_LoginGiftType {
 	GACHA_TICKET_EX,
 	ENERGY_TICKET,
 	QUEST_TICKET,
+	// the other spellings of the event and achievement screens (AS_AchievementsClass, AS_PointEventMainClass, AS_PointEventRewardClass, AS_PointEventResultClass, AS_RaidBossRewardClass, AS_VIPLoginBonusClass)
+	None = INVALID, NONE = INVALID, Error = INVALID, GAIN_NONE = INVALID,
+	Money = MONEY, Coin = MONEY, COIN = MONEY, GOLD = MONEY, GAIN_GOLD = MONEY,
+	FriendPoint = FRIEND_POINT, FRIENDPOINT = FRIEND_POINT, TOKEN = FRIEND_POINT, GAIN_FRIENDPOINT = FRIEND_POINT,
+	Magicstone = MAGIC_STONE, MagicStone = MAGIC_STONE, MAGICSTONE = MAGIC_STONE, STONE = MAGIC_STONE, GAIN_STONE = MAGIC_STONE,
+	Char = CHARACTER, CHAR = CHARACTER, CARD = CHARACTER, LIST_CHAR = CHARACTER,
+	Item = ITEM, GAIN_ITEM = ITEM,
+	GachaTicket = GACHA_TICKET, Ticket = GACHA_TICKET, TICKET = GACHA_TICKET, GAIN_TICKET = GACHA_TICKET,
+	StaminaFruit = STAMINA_TICKET, STAMINA_FRUIT = STAMINA_TICKET, GAIN_TILISOUP = STAMINA_TICKET,
+	ContinueItem = CONTINUE_TICKET, ContinueLife = CONTINUE_TICKET, CONTINUE = CONTINUE_TICKET, GAIN_REPEATSOUP = CONTINUE_TICKET,
+	ExTicket = GACHA_TICKET_EX, TicketEx = GACHA_TICKET_EX, TICKET_EX = GACHA_TICKET_EX, GAIN_TICKET_EXTRA = GACHA_TICKET_EX,
+	ENERGY = ENERGY_TICKET, APEVENT_ITEM = ENERGY_TICKET,
+	QuestTicket = QUEST_TICKET, Quest = QUEST_TICKET, QUEST = QUEST_TICKET, EXPEVENT_ITEM = QUEST_TICKET, GAIN_TICKET_S = QUEST_TICKET,
 }
 
 public enum AS_WelcomeBackGiftType {

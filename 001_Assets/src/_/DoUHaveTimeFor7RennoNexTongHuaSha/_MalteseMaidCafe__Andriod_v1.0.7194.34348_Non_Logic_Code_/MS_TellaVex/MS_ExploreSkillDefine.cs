@@ -3,9 +3,11 @@ using System.Collections.Generic;
 using Boomlagoon.JSON;
 
 public enum MS_ExploreSkillType {
+    NONE,		// zone types count from 1 (member 1, leader 2, warehouse 3: MS_Explore2DetailClass, as_explore2_set_zone_char)
     MEMBER,
     LEADER,
-    WAREHOUSE
+    WAREHOUSE,
+    LeaderMemberEx = LEADER	// a leader skill that raises the members' money (MS_Explore2DetailClass)
 }
 
 public class MS_ExploreSkillDefine {

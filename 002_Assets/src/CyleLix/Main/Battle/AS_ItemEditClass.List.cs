@@ -1,0 +1,8 @@
+// The item rows of AS_ItemEditClass: the held items that can be carried into battle.
+public partial class AS_ItemEditClass
+{
+    private void BuildList()
+    {
+        ItemButton = AS_ItemRows.Build(scrollAreaClass, ItemButton, itemSpriteCollection, gameObject, true);
+    }
+}
