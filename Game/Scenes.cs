@@ -10,5 +10,8 @@ public static class Scenes
 	public static void Register(Settings settings)
 	{
 		Engine.RegisterScene(First, () => Engine.Root("Logo", typeof(AS_LogoClass)));
+
+		// new player: the tutorial download (patch list and the tutorial's files), then the new game
+		Engine.RegisterScene("AS_DownPatchTutorialScene", () => Engine.Root("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass)));
 	}
 }

@@ -226,6 +226,21 @@ public enum DramaActType
     SYSTEM_DRAMA_POS,
     SYSTEM_DRAMA_CONTENT,
     CHOOSE,
+    WaitClick,	// a pause until the tap (no value); the names below are the other spellings the drama scripts use
+    Panel = MENU, PopupTitle = TITLE, TalkName = NAME, Content = CONTENT, SRW_Content = CONTENT_SRW, Voice = VOICE, Sound = SE, SetChoose = CHOOSE,
+    AreaButton = AREA_BUTTON, PortraitLeftButton = AREA_BUTTON_L, PortraitRightButton = AREA_BUTTON_R, AreaButtonClick = AREA_BUTTON_CLICK,
+    Mini = MINI_DRAMA, MiniPos = MINI_DRAMA_POS, MiniIcon = MINI_DRAMA_ICON, MiniTalkName = MINI_DRAMA_NAME, MiniContent = MINI_DRAMA_CONTENT,
+    System = SYSTEM_DRAMA, SystemPos = SYSTEM_DRAMA_POS, SystemContent = SYSTEM_DRAMA_CONTENT, Bg = BG, BgEffect = BG_EFFECT, BGMOld = BGM_PLAY,
+    ClearAll = NPC_CLEAR, Npc = NPC_TALK, ShakeCam = SHAKE_CAM, Frame = POPUP_FRAME, Frame2 = POPUP_FRAME2, Continue = CONTINUE, Wait = WAIT,
+    DeleteTexture = CLEAR, DeleteOtherTexture = CLEAR_WITHOUT, NPC_1_NAME = NPC1, NPC_5_NAME = NPC5, NPC_1_FLIP = NPC1_FLIP, NPC_1_ANI = NPC1_ANI,
+    NPC_1_ANI_LOOP = NPC1_ANI_LOOP, NPC_1_OFFSET = NPC1_OFFSET, NPC_1_SCALE = NPC1_SCALE, NPC_1_MOVE_X = NPC1_MOVEX, NPC_1_MOVE_Y = NPC1_MOVEY,
+    NPC_1_EMOTION = NPC1_EMOTION, NPC_1_SHAKE = NPC1_SHAKE, NPC_1_JUMP = NPC1_JUMP, NPC_1_SCALE_TO = NPC1_SCALE_TO,
+    Npc_1 = NPC1, Npc_2, Npc_3, Npc_4, Npc_5, NpcAni_1 = NPC1_ANI, NpcAni_2, NpcAni_3, NpcAni_4, NpcAni_5,
+    NpcLoop_1 = NPC1_ANI_LOOP, NpcLoop_2, NpcLoop_3, NpcLoop_4, NpcLoop_5, NpcFlip_1 = NPC1_FLIP, NpcFlip_2, NpcFlip_3, NpcFlip_4, NpcFlip_5,
+    NpcOffset_1 = NPC1_OFFSET, NpcOffset_2, NpcOffset_3, NpcOffset_4, NpcOffset_5, NpcScale_1 = NPC1_SCALE, NpcScale_2, NpcScale_3, NpcScale_4, NpcScale_5,
+    NpcMoveX_1 = NPC1_MOVEX, NpcMoveX_2, NpcMoveX_3, NpcMoveX_4, NpcMoveX_5, NpcMoveY_1 = NPC1_MOVEY, NpcMoveY_2, NpcMoveY_3, NpcMoveY_4, NpcMoveY_5,
+    NpcShake_1 = NPC1_SHAKE, NpcShake_2, NpcShake_3, NpcShake_4, NpcShake_5, NpcJump_1 = NPC1_JUMP, NpcJump_2, NpcJump_3, NpcJump_4, NpcJump_5,
+    NpcScaleTo_1 = NPC1_SCALE_TO, NpcScaleTo_2, NpcScaleTo_3, NpcScaleTo_4, NpcScaleTo_5,
 }
 // ****************************************************************
 public struct AS_FormulaDefine
