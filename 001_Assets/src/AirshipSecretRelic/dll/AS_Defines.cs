@@ -51,6 +51,7 @@ public enum AS_ActionType
 	ATTACK = 1,
 	HEAL = 3,
 	SUPPORT = 4,
+	eAction1 = ATTACK,
 };
 
 public enum AS_SkillTargetType
@@ -62,6 +63,7 @@ public enum AS_SkillTargetType
 	ALL_ENEMY,
 	TEAM_EXCLUDE_SELF,
 	ENVIRONMENT = 8,
+	ENEMY_AREA = TEAM, TERRAIN = ENVIRONMENT, PLAYER_LEADER = 9,	// the battle's spellings (an item on the whole team, a terrain skill, the leader)
 };
 
 public enum AS_VoiceType {
@@ -69,6 +71,7 @@ public enum AS_VoiceType {
 	ATTACK,
 	SKILL,
 	WIN,
+	BATTLE_START = APPEAR, BATTLE_WIN = WIN,
 };
 
 public enum AS_ActionArea {
@@ -93,6 +96,7 @@ public enum AS_ActionArea {
 	ROW_2,			// ４，５，６
 	ROW_3,			// ７，８，９
 	ALL_EXCLUDE_SELF,    // AllExcludeSelf
+	eSelfPos, eCenter, eSwapSameCol,	// AS_DetailCharInfo's spellings
 };
 
 public enum AS_ActionPos {
@@ -127,7 +131,8 @@ public enum AS_ModifierApplyTime {
 public enum AS_SkillApplyType {
 	FOREVER = 1,
 	ONCE,
-	TURN
+	TURN,
+	AREA = ONCE,	// an item used at once on its targets, not kept as an instance
 }
 
 public enum AS_ModifierProcessOrder
@@ -145,7 +150,8 @@ public enum AS_SupportInstanceType
 	AS_POST_SKILL_INSTANCE,
 	AS_ITEM_INSTANCE,
 	AS_TERRAIN_STATE_INSTANCE,
-	AS_PLAYER_SKILL_INSTANCE
+	AS_PLAYER_SKILL_INSTANCE,
+	ITEM = AS_ITEM_INSTANCE, TERRAIN = AS_PRE_SKILL_INSTANCE, ASSIST = AS_POST_SKILL_INSTANCE,	// the snapshot's spellings
 }
 
 [System.Serializable]
@@ -176,6 +182,10 @@ public enum AS_DropType
 	EGG_5,	  //【聖剣のタマゴ】　レア度
 	POINT,
 	EX_TICKET,
+	// the battle drops' spellings (AS_BattleDrop); the clay dolls are the eggs, ORANGE..RED
+	COIN = MONEY, AS_DROP_MONEY = MONEY, AS_DROP_SOUL = SOUL, AS_DROP_SP_SOUL = S_STONE, AS_DROP_HP_HEART = R_STONE, AS_DROP_SKILL_STONE_TOWN = BS_STONE, AS_DROP_HP_HEART_TOWN = BR_STONE,
+	AS_DROP_EXP = EXP, AS_SP_DROP_ITEM = ITEM, AS_DROP_CLAY_DOLL_ORANGE = EGG_1, AS_DROP_CLAY_DOLL_GREEN = EGG_2, AS_DROP_CLAY_DOLL_YELLOW = EGG_3, AS_DROP_CLAY_DOLL_BLUE = EGG_4, AS_DROP_CLAY_DOLL_RED = EGG_5,
+	AS_DROP_POINT = POINT, AS_DROP_EX_TICKET = EX_TICKET,
 };
 
 public struct AS_EggDrop
@@ -223,6 +233,7 @@ public enum AS_NextScene {
 	BATTLE,     // バトルシーン
 	BACK_HOME,  // AS_HomeScene.cs等
 	RAID_BOSS,  // RAIDBOSSシーン
+	EXTRA_BOSS_BATTLE = BACK_HOME, NORMAL_BATTLE_MENU = BACK_HOME, GAME = BATTLE, REENTER_GAME = 100,	// the battle's spellings: back home from a battle, start a quest, play the quest again
 }
 
 public enum AS_ServerType
@@ -230,6 +241,7 @@ public enum AS_ServerType
 	TestServer = 0,		//_beta(開発用)
 	AdHoc		,		//_adhoc(_betaの一般公開版)
 	ProductionServer,	//_live(本番用)
+	LOCAL,				// a server on this machine (AS_AssetsBundleManageClass)
 }
 
 public enum AS_Localization {

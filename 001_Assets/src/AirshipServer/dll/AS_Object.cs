@@ -9,8 +9,9 @@ public enum AS_CharacterState {
 	// 行動後
 	CHAR_DEAD,      
 	// 死亡状態
-	CHAR_ENTER = 6
+	CHAR_ENTER = 6,
 	// 出撃状態
+	DEAD = CHAR_DEAD, DIE = CHAR_DEAD, NORMAL_ATTACK = CHAR_ACTION, DISAPPEAR = 4, ESCAPE = 5,	// the other spellings the scripts use
 };
 
 public enum AS_HitTextType {
@@ -19,6 +20,7 @@ public enum AS_HitTextType {
 	OVERKILL,
 	CHARGE,
 	RESIST,
+	Fusion = FUSION, Critical = CRITICAL, Overkill = OVERKILL, ActCharge = CHARGE, Resist = RESIST,	// AS_HitText's spellings
 };
 
 public enum AS_HitType
@@ -26,13 +28,15 @@ public enum AS_HitType
 	DIRECT_HIT = 1,
 	SHOT_HIT,
 	SELF_EFFECT,
-	TEAM_EFFECT
+	TEAM_EFFECT,
+	FOO = SELF_EFFECT,	// a hit on the actor itself (one target, no drop)
 };
 
 public enum AS_EffectType
 {
 	SMOOTH_MOVE = 0,
-	PARTICLES
+	PARTICLES,
+	EFFECT = SMOOTH_MOVE,
 };
 
 public struct ActionDamageInfo

@@ -787,7 +787,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		
         AS_GlobalData.Instance.PointEventGet = 0;
 		AS_GlobalData.Instance.PointEventOverKill = 0;
-		lastBossDamage = 0f;
+		lastBossDamage = 0;
 		AS_GlobalData.Instance.bossDamage = 0;
 
 		AS_GlobalData.Instance.checkNumber2.Clear();
