@@ -53,6 +53,7 @@ public enum AS_ActionType
 	ATTACK = 1,
 	HEAL = 3,
 	SUPPORT = 4,
+	eAction1 = ATTACK,
 };
 
 public enum AS_SkillTargetType
@@ -64,6 +65,7 @@ public enum AS_SkillTargetType
 	ALL_ENEMY,
 	TEAM_EXCLUDE_SELF,
 	ENVIRONMENT = 8,
+	ENEMY_AREA = TEAM, TERRAIN = ENVIRONMENT, PLAYER_LEADER = 9,	// the battle's spellings (an item on the whole team, a terrain skill, the leader)
 };
 
 public enum AS_VoiceType {
@@ -71,6 +73,7 @@ public enum AS_VoiceType {
 	ATTACK,
 	SKILL,
 	WIN,
+	BATTLE_START = APPEAR, BATTLE_WIN = WIN,
 };
 
 public enum AS_ActionArea {
@@ -95,6 +98,7 @@ public enum AS_ActionArea {
 	ROW_2,			// ４，５，６
 	ROW_3,			// ７，８，９
 	ALL_EXCLUDE_SELF,    // AllExcludeSelf
+	eSelfPos, eCenter, eSwapSameCol,	// AS_DetailCharInfo's spellings
 };
 
 public enum AS_ActionPos {
@@ -129,7 +133,8 @@ public enum AS_ModifierApplyTime {
 public enum AS_SkillApplyType {
 	FOREVER = 1,
 	ONCE,
-	TURN
+	TURN,
+	AREA = ONCE,	// an item used at once on its targets, not kept as an instance
 }
 
 public enum AS_ModifierProcessOrder
@@ -147,7 +152,8 @@ public enum AS_SupportInstanceType
 	AS_POST_SKILL_INSTANCE,
 	AS_ITEM_INSTANCE,
 	AS_TERRAIN_STATE_INSTANCE,
-	AS_PLAYER_SKILL_INSTANCE
+	AS_PLAYER_SKILL_INSTANCE,
+	ITEM = AS_ITEM_INSTANCE, TERRAIN = AS_PRE_SKILL_INSTANCE, ASSIST = AS_POST_SKILL_INSTANCE,	// the snapshot's spellings
 }
 
 [System.Serializable]
@@ -178,6 +184,10 @@ public enum AS_DropType
 	EGG_5,	  //【聖剣のタマゴ】　レア度
 	POINT,
 	EX_TICKET,
+	// the battle drops' spellings (AS_BattleDrop); the clay dolls are the eggs, ORANGE..RED
+	COIN = MONEY, AS_DROP_MONEY = MONEY, AS_DROP_SOUL = SOUL, AS_DROP_SP_SOUL = S_STONE, AS_DROP_HP_HEART = R_STONE, AS_DROP_SKILL_STONE_TOWN = BS_STONE, AS_DROP_HP_HEART_TOWN = BR_STONE,
+	AS_DROP_EXP = EXP, AS_SP_DROP_ITEM = ITEM, AS_DROP_CLAY_DOLL_ORANGE = EGG_1, AS_DROP_CLAY_DOLL_GREEN = EGG_2, AS_DROP_CLAY_DOLL_YELLOW = EGG_3, AS_DROP_CLAY_DOLL_BLUE = EGG_4, AS_DROP_CLAY_DOLL_RED = EGG_5,
+	AS_DROP_POINT = POINT, AS_DROP_EX_TICKET = EX_TICKET,
 };
 
 public struct AS_EggDrop
@@ -240,9 +250,9 @@ public enum AS_NextScene {
 	RAID_BOSS,  // RAIDBOSSシーン
 	// the other spellings the scripts use, one value each; states with no counterpart have values of their own
 	START = NEW_GAME, DownPatchTutorialScene = NEW_GAME,
-	MAIN_SCENE = ENTER_GAME, DownPatchScene = ENTER_GAME, HomeAfterSecretStage = ENTER_GAME, REENTER_GAME = ENTER_GAME, HOME = ENTER_GAME, NS_HOME = ENTER_GAME,
+	MAIN_SCENE = ENTER_GAME, DownPatchScene = ENTER_GAME, HomeAfterSecretStage = ENTER_GAME, REENTER_GAME = ENTER_GAME, HOME = ENTER_GAME, NS_HOME = ENTER_GAME, EXTRA_BOSS_BATTLE = ENTER_GAME, NORMAL_BATTLE_MENU = ENTER_GAME,
 	GAME = BATTLE, PraparationScene = BATTLE, BATTLE_SCENE = BATTLE, Battle = BATTLE, RaidBoss = RAID_BOSS,
-	Title = RAID_BOSS + 1, Event, COMPOSITION2, COMPOSITION3, EXTRA_BOSS_BATTLE, NORMAL_BATTLE_MENU, GAMBLING_EVENT_RESULT,
+	Title = RAID_BOSS + 1, Event, COMPOSITION2, COMPOSITION3, GAMBLING_EVENT_RESULT,
 }
 
 public enum AS_ServerType
