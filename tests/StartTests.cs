@@ -42,4 +42,58 @@ public class StartTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	const string Pending = "until AS_TitleClass, AS_LoadingClass, AS_HomeMainClass build (they need AS_MainButtonBarClass and the screens it opens, AS_BattleMainClass)";
+
+	[Fact(Skip = Pending)]
+	public void S2_TapToStartTakesASavedPlayerToLoadingAndANewOneToTheTutorialDownload()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 3");
+			Assert.Contains("scene: AS_LoadingScene", game.Output);
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_check_server");
+		}
+		using (var game = new TestGame(server: true))
+		{
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 3");
+			Assert.Contains(game.Server.Received, r => r.Name == "as_check_server");
+			Assert.Contains("scene: AS_DownPatchTutorialScene", game.Output);
+			Assert.DoesNotContain("scene: AS_LoadingScene", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void S9_LoadingEntersTheGameAndHomeShowsThePlayerFromTheReplies()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "screen");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			var names = game.Server.Received.ConvertAll(r => r.Name);
+			Assert.True(names.IndexOf("as_get_timely_info") < names.IndexOf("as_enter_game"));
+			Assert.Contains("as_get_all_char", names);
+			Assert.Contains("as_get_all_friend", names);
+			Assert.Equal(3, AS_GlobalData.Instance.charData.Count);
+			Assert.Contains("Aki", game.Output);
+			Assert.Contains("25,000", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void EnterGameRefusedShowsTheServersMessageAndReturnsToTheTitle()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_game", "{\"result\": 0, \"promptMsg\": \"Server under maintenance\"}");
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5", "screen");
+			Assert.Contains("Server under maintenance", game.Output);
+			Assert.Equal("AS_LoadingScene", Engine.CurrentScene);
+			game.Do("tap AS_MessageDialogClass CancelButtonClick", "wait 1");
+			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+		}
+	}
 }

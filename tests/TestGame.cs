@@ -47,6 +47,14 @@ public sealed class TestGame : IDisposable
 		return Do(commands);
 	}
 
+	/// <summary>The server's replies to the start's requests for a saved player (tests/replies: enter game with the
+	/// player Aki, his three characters, party and items; the characters; the date).</summary>
+	public void StartReplies()
+	{
+		foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "replies")))
+			File.Copy(f, Path.Combine(Replies, Path.GetFileName(f)), true);
+	}
+
 	/// <summary>Saves a player in the --data folder as the game does (AS_GlobalData.Save: the base data with his UID and
 	/// name, and his data), through a throwaway AS_GlobalData that is gone before the start. Call before Start: the
 	/// "Data" object the first scene builds loads him, so a start from the title goes on to loading and home, and
