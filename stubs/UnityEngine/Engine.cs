@@ -110,12 +110,12 @@ namespace UnityEngine
 				return;
 			}
 			Out.WriteLine("scene: " + name);
-			int first = objects.Count;
+			var before = new HashSet<GameObject>(objects);	// by object: a search in the build drops destroyed ones from the list
 			buildDepth++;
 			try { build(); }
 			catch (Exception e) { ReportException(e); }
 			finally { buildDepth--; }
-			Activate(objects.Skip(first).ToList());
+			Activate(objects.Where(g => !before.Contains(g)).ToList());
 			foreach (GameObject go in LiveObjects().ToList())
 				foreach (Component c in go.components.ToList())
 					if (c is MonoBehaviour && ((MonoBehaviour)c).isActiveAndEnabled) CallMessage(c, "OnLevelWasLoaded", CurrentSceneIndex, false);
