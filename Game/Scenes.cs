@@ -13,5 +13,6 @@ public static class Scenes
 
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => Engine.Root("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass)));
+		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// the "connecting" layer of a request
 	}
 }

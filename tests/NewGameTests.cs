@@ -1,12 +1,12 @@
-// Jobs S7 (tutorial download), S8 (new game: name, starter, opening drama) and C12 (a drama played to its end), through
-// the scenes of Game/, with the server stand-in serving tests/Data/NewGame (its patch list, files and replies).
+// Job S7 (tutorial download) through the scenes of Game/, with the server stand-in serving tests/Data/NewGame (its patch
+// list, files and replies); S8 and C12 are in NewGameDramaTests.cs.
 using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
-public class NewGameTests
+public partial class NewGameTests
 {
 	// a new player: no save; the English strings; what the title leaves for the next scenes
 	static TestGame NewPlayer()

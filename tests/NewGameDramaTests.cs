@@ -1,0 +1,69 @@
+// Jobs S8 (new game: name, starter, opening drama), its refusal of an empty name, and C12 (a drama played to its end).
+// Held out of the tests' build (tests/Tests.csproj) until MS_DramaClass is in the game's build (it waits on
+// AS_BackButtonClass and MS_SlotIconClass), with the scene AS_NewGameScene and the prefab UIPrefabs/DramaLayer
+// registered in Game/Scenes.cs.
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public partial class NewGameTests
+{
+	static readonly string[] NameAndStarter = {
+		"tap AS_NewGameMainClass NameKeyboardClick", "type Aria", "tap AS_NewGameMainClass NameOKButtonClick",
+		"tap AS_NewGameMainClass Char0ButtonClick", "tap AS_NewGameMainClass OKButtonClick" };
+
+	[Fact]
+	public void S8_NameAndStarterArePostedTheSaveHoldsTheReplysUIDAndTheOpeningDramaLeadsToTheBattle()
+	{
+		using (var game = NewPlayer())
+		{
+			game.Start("AS_DownPatchTutorialScene", "wait 5").Do(NameAndStarter);
+
+			GameServer.Request post = game.Server.Received.Single(r => r.Name == "as_new_player");
+			Assert.Equal("Aria", post.Fields["playerName"]);
+			Assert.Equal("1", post.Fields["firstSelected"]);	// the first starter
+			Assert.Contains("\"UID\":10001", File.ReadAllText(game.Data + "/AS_BaseData.json").Replace(" ", ""));
+			Assert.Equal(new[] { 3, 14 }, AS_GlobalData.Instance.charData.Select(c => c.ID));
+			Assert.NotNull(MS_DramaClass.instance);	// the opening drama plays
+
+			game.Do("wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick");
+			Assert.Equal("AS_LoadingScene", Engine.CurrentScene);
+			Assert.Equal(AS_NextScene.BATTLE, AS_GlobalData.Instance.nextScene);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void AnEmptyNameIsRefusedOnTheNameScreenAndNothingIsSent()
+	{
+		using (var game = NewPlayer())
+		{
+			game.Start("AS_NewGameScene", "tap AS_NewGameMainClass NameKeyboardClick", "type ", "tap AS_NewGameMainClass NameOKButtonClick", "screen");
+
+			Assert.Contains("Enter your name", game.Output);
+			Assert.False(TestGame.Find<AS_NewGameMainClass>().NewGameMainLayer.transform.Find("CharChoose").gameObject.activeSelf);
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_new_player");
+		}
+	}
+
+	[Fact]
+	public void C12_ADramaShowsItsLinesInOrderToTheEndThenCallsBack()
+	{
+		using (var game = NewPlayer())
+		{
+			bool ended = false;
+			game.Start("AS_DownPatchTutorialScene", "wait 5");
+			TestGame.Find<AS_Drama>("DramaMain").StartDrama(5001, () => ended = true);
+			game.Do("wait 5", "screen", "tap MS_DramaClass OnBGButtonClick", "wait 5", "screen", "tap MS_DramaClass OnBGButtonClick", "wait 5", "screen");
+
+			Assert.True(File.Exists(game.Data + "/Drama/AS_Drama5001.unity3d"));	// downloaded as the patch list says
+			int first = game.Output.IndexOf("The skies are at war."), second = game.Output.IndexOf("Then I will fight."), third = game.Output.IndexOf("Your first battle begins now.");
+			Assert.True(first >= 0 && first < second && second < third);
+			Assert.False(ended);
+			game.Do("tap MS_DramaClass OnBGButtonClick");
+			Assert.True(ended);
+			Assert.Null(MS_DramaClass.instance);
+		}
+	}
+}
