@@ -24,7 +24,7 @@ public partial class NewGameTests
 			Assert.Equal("Aria", post.Fields["playerName"]);
 			Assert.Equal("1", post.Fields["firstSelected"]);	// the first starter
 			Assert.Contains("\"UID\":10001", File.ReadAllText(game.Data + "/AS_BaseData.json").Replace(" ", ""));
-			Assert.Equal(new[] { 3, 14 }, AS_GlobalData.Instance.charData.Select(c => c.ID));
+			Assert.Equal(new[] { 3, 12 }, AS_GlobalData.Instance.charData.Select(c => c.ID));
 			Assert.NotNull(MS_DramaClass.instance);	// the opening drama plays
 
 			game.Do("wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick");
