@@ -1,5 +1,5 @@
-// Job S7 (tutorial download) through the scenes of Game/, with the server stand-in serving tests/Data/NewGame (its patch
-// list, files and replies); S8 and C12 are in NewGameDramaTests.cs.
+// Job S7 (tutorial download) through the scenes of Game/, with the server stand-in serving tests/replies and tests/files (the
+// patch list and the files it lists); S8 and C12 are in NewGameDramaTests.cs.
 using System;
 using System.IO;
 using System.Linq;
@@ -12,12 +12,15 @@ public partial class NewGameTests
 	static TestGame NewPlayer()
 	{
 		var game = new TestGame(server: true);
-		string data = Path.Combine(AppContext.BaseDirectory, "Data", "NewGame");
-		foreach (string f in Directory.GetFiles(data, "*", SearchOption.AllDirectories))
+		foreach (string folder in new[] { "replies", "files" })
 		{
-			string to = Path.Combine(game.Data + "-server", Path.GetRelativePath(data, f));
-			Directory.CreateDirectory(Path.GetDirectoryName(to));
-			File.Copy(f, to);
+			string from = Path.Combine(AppContext.BaseDirectory, folder);
+			foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(game.Data + "-server", folder, Path.GetRelativePath(from, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to);
+			}
 		}
 		GameObject persistent = new GameObject("Data");	// the title's persistent "Data" object
 		UnityEngine.Object.DontDestroyOnLoad(persistent);
