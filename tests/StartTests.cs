@@ -43,7 +43,7 @@ public class StartTests
 		}
 	}
 
-	const string Pending = "until AS_TitleClass, AS_LoadingClass, AS_HomeMainClass build (they need AS_MainButtonBarClass and the screens it opens, AS_BattleMainClass)";
+	const string Pending = "until AS_TitleClass (needs AS_BattleMainClass, AS_NoticeMainClass), AS_LoadingClass (AS_NoticeMainClass) and AS_HomeMainClass (AS_MainButtonBarClass and the screens it opens) build";
 
 	[Fact(Skip = Pending)]
 	public void S2_TapToStartTakesASavedPlayerToLoadingAndANewOneToTheTutorialDownload()
@@ -88,9 +88,9 @@ public class StartTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_enter_game", "{\"result\": 0, \"promptMsg\": \"Server under maintenance\"}");
+			game.Reply("as_enter_game", "{\"result\": 0, \"promptMsg\": \"Maintenance now\"}");
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5", "screen");
-			Assert.Contains("Server under maintenance", game.Output);
+			Assert.Contains("Maintenance now", game.Output);
 			Assert.Equal("AS_LoadingScene", Engine.CurrentScene);
 			game.Do("tap AS_MessageDialogClass CancelButtonClick", "wait 1");
 			Assert.Equal("AS_TitleScene", Engine.CurrentScene);

@@ -47,16 +47,25 @@ public sealed class TestGame : IDisposable
 		return Do(commands);
 	}
 
-	/// <summary>The server's replies to the start's requests for a saved player (tests/replies: enter game with the
-	/// player Aki, his three characters, party and items; the characters; the date).</summary>
+	/// <summary>The server's replies and files for the start (tests/replies: enter game with the player Aki, his three
+	/// characters, party and items, the characters, the date, a new player; tests/files: the patch list and its files).</summary>
 	public void StartReplies()
 	{
-		foreach (string f in Directory.GetFiles(Path.Combine(AppContext.BaseDirectory, "replies")))
-			File.Copy(f, Path.Combine(Replies, Path.GetFileName(f)), true);
+		foreach (string folder in new[] { "replies", "files" })
+		{
+			string from = Path.Combine(AppContext.BaseDirectory, folder);
+			foreach (string f in Directory.GetFiles(from, "*", SearchOption.AllDirectories))
+			{
+				string to = Path.Combine(folder == "replies" ? Replies : Files, Path.GetRelativePath(from, f));
+				Directory.CreateDirectory(Path.GetDirectoryName(to));
+				File.Copy(f, to, true);
+			}
+		}
 	}
 
 	/// <summary>Saves a player in the --data folder as the game does (AS_GlobalData.Save: the base data with his UID and
-	/// name, and his data), through a throwaway AS_GlobalData that is gone before the start. Call before Start: the
+	/// name, and his data), through a throwaway AS_GlobalData that is gone before the start, with the files of his
+	/// tutorial download. Call before Start: the
 	/// "Data" object the first scene builds loads him, so a start from the title goes on to loading and home, and
 	/// Start("AS_HomeScene") starts from home with him, e.g. game.SavedPlayer().Start("AS_HomeScene", "wait 2").</summary>
 	public TestGame SavedPlayer(int uid = 1001, string name = "Tester")
@@ -66,6 +75,14 @@ public sealed class TestGame : IDisposable
 		saver.playerData.playerName = name;
 		saver.Save();
 		UnityEngine.Object.DestroyImmediate(saver.gameObject);
+		// and the patch files his tutorial download left (tests/files/<folder>/<file>.unity3d)
+		string files = Path.Combine(AppContext.BaseDirectory, "files");
+		foreach (string dir in Directory.GetDirectories(files))
+			foreach (string f in Directory.GetFiles(dir))
+			{
+				Directory.CreateDirectory(Path.Combine(Data, Path.GetFileName(dir)));
+				File.Copy(f, Path.Combine(Data, Path.GetFileName(dir), Path.GetFileName(f)), true);
+			}
 		return this;
 	}
 
