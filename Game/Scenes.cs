@@ -19,6 +19,8 @@ public static class Scenes
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		// home: the top bar figures, the menu bar, the scrolling text
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); });
+		// new player: the tutorial download (patch list and the tutorial's files), then the new game
+		Engine.RegisterScene("AS_DownPatchTutorialScene", () => Engine.Root("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass)));
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 	}
