@@ -22,6 +22,21 @@ public static class Scenes
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => Engine.Root("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass)));
 
+		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects (a class whose file does not build yet is left off)
+		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
+		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEffectEvolveLayer", Types("AS_CharEffectEvolveClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharSellDialog", Types("AS_CharSellDialogClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharTerrainSkillLayer", Types("AS_CharTerrainSkillClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEffectTnSkillLayer", Types("AS_CharEffectTnSkillClass"));
+		Resources.RegisterPrefab("UIPrefabs/PartyEditLayer", Types("AS_PartyEditClass"));
+		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
+		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 	}
 

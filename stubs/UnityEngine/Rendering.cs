@@ -386,6 +386,7 @@ namespace UnityEngine
 		public void Play(string name, int layer) { Play(name); }
 		public void Play(string name, int layer, float normalizedTime) { Play(name); }
 		public void Play(int hash) { state = hash; stateAt = Time.time; }
+		public void Play(int hash, int layer, float normalizedTime) { Play(hash); }
 		public void SetTrigger(string n) { parameters[n] = true; }
 		public void ResetTrigger(string n) { parameters.Remove(n); }
 		public void SetBool(string n, bool v) { parameters[n] = v; }
@@ -412,6 +413,8 @@ namespace UnityEngine
 		public float playbackSpeed { get; set; } = 1f;
 		public bool enableEmission { get; set; } = true;
 		public int particleCount { get { return 0; } }
+		public struct MainModule { internal ParticleSystem ps; public float duration { get { return ps.duration; } } }
+		public MainModule main { get { return new MainModule { ps = this }; } }
 		public void Play() { playing = true; }
 		public void Play(bool withChildren) { playing = true; }
 		public void Stop() { playing = false; }

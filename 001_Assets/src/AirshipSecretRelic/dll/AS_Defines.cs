@@ -53,6 +53,7 @@ public enum AS_ActionType
 	ATTACK = 1,
 	HEAL = 3,
 	SUPPORT = 4,
+	eAction1 = ATTACK,	// the other spelling AS_DetailCharInfo uses
 };
 
 public enum AS_SkillTargetType
@@ -95,6 +96,7 @@ public enum AS_ActionArea {
 	ROW_2,			// ４，５，６
 	ROW_3,			// ７，８，９
 	ALL_EXCLUDE_SELF,    // AllExcludeSelf
+	eCenter = SINGLE, eSelfPos = ROW, eSwapSameCol = COLUMN_2,	// the other spellings AS_DetailCharInfo uses
 };
 
 public enum AS_ActionPos {

@@ -1,0 +1,167 @@
+// Characters (jobs C1-C11, C13): each job from home with the saved player of tests/replies (Aki: 501 = ID 3 fire
+// Lv10, 502 = ID 7 water Lv8, 503 = ID 11 wood Lv5, all three in party 1), then the rules the jobs rest on.
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class CharactersTests
+{
+	const string Pending = "until AS_MainButtonBarClass builds (it needs AS_ShopGoogleClass) and with it the character screens";
+
+	// home with the saved player and his characters, plus the materials the test adds (uid, id, level)
+	static TestGame Home(params int[] extra)
+	{
+		var game = new TestGame(server: true);
+		game.StartReplies();
+		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+		for (int i = 0; i + 2 < extra.Length; i += 3)
+			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = extra[i], ID = extra[i + 1], level = extra[i + 2] });
+		return game;
+	}
+
+	static GameServer.Request Sent(TestGame game, string name)
+	{
+		return game.Server.Received.LastOrDefault(r => r.Name == name);
+	}
+
+	// the data tables and an AS_GlobalData holding these characters (uid, id, level), without the home scene
+	static TestGame Tables(params int[] chars)
+	{
+		var game = new TestGame();
+		game.Start(Scenes.First, "wait 1");
+		for (int i = 0; i < 20 && !(AS_CharacterTable.Instance.loaded && AS_FormulaPara.instance != null && AS_FormulaPara.instance.c1 > 0); i++)
+			game.Do("wait 0.5");
+		AS_GlobalData.Instance.charData.Clear();
+		for (int i = 0; i + 2 < chars.Length; i += 3)
+			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = chars[i], ID = chars[i + 1], level = chars[i + 2] });
+		return game;
+	}
+
+	// ---- jobs ----
+
+	[Fact(Skip = Pending)]
+	public void C1_TheListSortsByLevelAndFiltersByElement()
+	{
+		using (var game = Home())
+		{
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_SortMenuClass Sort01ButtonClick", "tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "wait 1");
+			Assert.Equal(new[] { 501, 502, 503 }, AS_GlobalData.Instance.charData.Select(c => c.UID));
+			Assert.False(AS_GlobalData.Instance.charFilterElement[(int)AS_Element.ELE_FIRE]);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void C3_LockingOnTheStatusPageIsUploadedWithTheLockList()
+	{
+		using (var game = Home())
+		{
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass Selected 502", "wait 2", "tap AS_CharStatusClass LockButton", "tap AS_CharLockUploadClass UpdateLoad", "wait 2");
+			Assert.True(AS_GlobalData.Instance.GetLockChar(502));
+			Assert.Contains("502", Sent(game, "as_update_char_lock_list").Fields.Values.First(v => v.Contains("502")));
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void C4_PowerUpPostsTheBaseAndItsMaterials()
+	{
+		using (var game = Home(601, 1, 3))
+		{
+			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterListUpgradeClass Selected 501", "wait 1",
+				"tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterListUpgradeClass Selected 601", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "wait 2");
+			var sent = Sent(game, "as_char_composite");
+			Assert.Equal("501", sent.Fields["charUID"]);
+			Assert.Contains(sent.Fields, f => f.Value == "601");
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void C5_EvolvePostsThePathAndTheMaterialsTheTableAsks()
+	{
+		using (var game = Home(601, 1, 3, 602, 1, 4))
+		{
+			game.Reply("as_char_evo", "{\"UID\": 501, \"newChar\": {\"UID\": 501, \"ID\": 4, \"level\": 1}, \"deletedCharUID\": [601, 602]}");
+			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterListEvolveClass Selected 501", "wait 1",
+				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterListEvolveClass Selected 601", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterListEvolveClass Selected 602",
+				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 3");
+			var sent = Sent(game, "as_char_evo");
+			Assert.Equal(new[] { "501", "1", "601", "602", "0" }, new[] { "charUID", "path", "food0", "food1", "food2" }.Select(k => sent.Fields[k]));
+			Assert.Equal(4, AS_GlobalData.Instance.FindCharByUID(501).ID);
+			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void C6_SellPostsTheChosenCharactersAndShowsTheirPrice()
+	{
+		using (var game = Home(601, 1, 3))
+		{
+			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
+			game.Do("tap AS_MainButtonBarClass CharSellButtonClick", "wait 2", "tap AS_CharacterListSellClass Selected 601", "screen");
+			Assert.Contains("100", game.Output);
+			game.Do("tap AS_CharacterListSellClass SellChar", "tap AS_MessageDialogClass OkButtonClick", "wait 2");
+			Assert.Contains("601", Sent(game, "as_char_sell").Fields["charUIDList"]);
+			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void C8_TerrainSkillExchangeThenConfirm()
+	{
+		using (var game = Home(601, 1, 3))
+		{
+			game.Reply("as_char_exchange_terrain_skill", "{\"newTerrainSkillID\": 2, \"timestamp\": 77}");
+			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterListTnSkillClass Selected 501", "wait 1",
+				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterListTnSkillClass Selected 601", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
+				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "tap AS_CharEffectTnSkillClass ConfirmButton", "wait 2");
+			Assert.Equal("601", Sent(game, "as_char_exchange_terrain_skill").Fields["foodUID"]);
+			Assert.Equal("77", Sent(game, "as_char_confirm_terrain_skill").Fields["timestamp"]);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void C9_PartyEditSavesTheNewMemberWithSetParty()
+	{
+		using (var game = Home(601, 1, 3))
+		{
+			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2", "tap AS_PartyEditClass MemberChange 2", "tap AS_CharacterListPartyClass Selected 601", "wait 1",
+				"tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
+			Assert.Equal(601, AS_GlobalData.Instance.partyData[0].charUID[2]);
+			Assert.Contains("601", Sent(game, "as_set_party").Fields.Values.First(v => v.Contains("601")));
+		}
+	}
+
+	// ---- rules ----
+
+	[Fact]
+	public void SellPrice_IsTheFixedPriceElseTheSellingFormula_AndExchangePointsComeFromThreeStars()
+	{
+		using (var game = Tables(501, 3, 10, 601, 4, 7))
+		{
+			AS_CharData lv10 = AS_GlobalData.Instance.FindCharByUID(501), star3 = AS_GlobalData.Instance.FindCharByUID(601);
+			Assert.Equal(200, AS_Calculations.CharToMoney(lv10));
+			Assert.Equal(0, AS_Calculations.CharToExchangePoint(lv10));
+			Assert.Equal(1, AS_Calculations.CharToExchangePoint(star3));
+
+			AS_CharacterTable.Instance.GetCharDefine(3).fixedPrice = 0;
+			AS_FormulaPara p = AS_FormulaPara.instance;
+			Assert.Equal((int)((2 * p.a1 + 10 * p.a2) * p.a3), AS_Calculations.CharToMoney(lv10));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void PowerUpExp_GrowsForTheSameElement_AndItsCostWithLevelsAndMaterials()
+	{
+		using (var game = Tables(501, 3, 10, 601, 1, 3, 602, 5, 4))
+		{
+			// fire target: a fire material gives its fixed exp and c4 more, a water one its fixed exp
+			Assert.Equal(75 + 50, AS_CharacterUpgrade.Exp(501, new[] { 601, 602, 0, 0, 0 }));
+			// level 10 x 2 materials x b1 + material levels 7 x b2 - b3 x 3 materials and one
+			Assert.Equal(2000 + 70 - 3, AS_CharacterUpgrade.Expense(501, new[] { 601, 602, 0, 0, 0 }));
+			Assert.Equal(0, AS_CharacterUpgrade.Exp(501, new int[5]));
+		}
+	}
+}
