@@ -15,12 +15,12 @@ public static class Scenes
 		Engine.RegisterScene(First, () => { Data(settings); Engine.Root("Logo", typeof(AS_LogoClass)); });
 		// title: tap to start (the "RescueCode" object holds the rescue-code dialog)
 		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); });
+		// new player: the tutorial download (patch list and the tutorial's files), then the new game
+		Engine.RegisterScene("AS_DownPatchTutorialScene", () => Engine.Root("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass)));
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		// home: the top bar figures, the menu bar, the scrolling text
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); });
-		// new player: the tutorial download (patch list and the tutorial's files), then the new game
-		Engine.RegisterScene("AS_DownPatchTutorialScene", () => Engine.Root("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass)));
 
 		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects (a class whose file does not build yet is left off)
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
@@ -37,7 +37,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
-		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
+		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// the "connecting" layer of a request
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only
