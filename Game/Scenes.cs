@@ -21,6 +21,34 @@ public static class Scenes
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); });
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
+		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
+		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", Types("AS_AchievementsClass"));
+		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
+		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
+		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", Types("AS_GiftExchangeClass"));
+		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", Types("AS_PointEventMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", Types("AS_RaidBossMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", Types("AS_RaidBossUIInfoClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
+		// after a battle: point event result, raid boss result, raid found, share with friends
+		Resources.RegisterPrefab("UIPrefabs/PointEventResult", Types("AS_PointEventResultClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossResult", Types("AS_RaidBossResultClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", Types("AS_RaidBossRaidClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", Types("AS_RaidBossShareListClass"));
+		// item list and item edit, weapons, smelting, explore, alchemy hub
+		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
+		Resources.RegisterPrefab("UIPrefabs/ItemEditLayer", Types("AS_ItemEditClass"));
+		Resources.RegisterPrefab("UIPrefabs/EventItemEditorLayer", Types("AS_EventItemEditor"));
+		Resources.RegisterPrefab("UIPrefabs/WeaponMenuLayer", Types("AS_WeaponMenuClass"));
+		Resources.RegisterPrefab("UIPrefabs/WeaponListLayer", Types("MS_WeaponListClass"));
+		Resources.RegisterPrefab("UIPrefabs/WeaponInfoLayer", Types("MS_WeaponInfoClass"));
+		Resources.RegisterPrefab("UIPrefabs/SmeltingLayer", Types("MS_SmeltingClass"));
+		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass"));
+		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class"));
+		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass"));
+		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
+		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only
@@ -44,6 +72,10 @@ public static class Scenes
 		foreach (Type t in new[] { typeof(AS_SyncRateTable), typeof(AS_EvolveTable), typeof(AS_CharacterExpTable), typeof(AS_FormulaPara),
 			typeof(AS_ItemDataDefine), typeof(AS_SkillTerrainExchangeTable), typeof(AS_ShopDefine), typeof(AS_BannerTable),
 			typeof(AS_GachaBannerDefine), typeof(AS_ShopBannerDefine) })
+			Child(data, t.Name, t);
+		// the event and item tables: achievements, bingo card, point and raid events, explore
+		foreach (Type t in Types("AS_AchievementsTable", "AS_TicTacToeTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
+			"MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
 	}
 

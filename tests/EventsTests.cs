@@ -1,0 +1,111 @@
+// Jobs E1-E6: achievements, daily achievements, bingo card, gift exchange, point event, raid boss.
+// The screens open from home (AS_MainButtonBarClass, AS_ShortCutClass); the parts that are in the build are driven from
+// the home scene as their screens call them.
+using System;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class EventsTests
+{
+	static double Now() { return (DateTime.UtcNow - new DateTime(1970, 1, 1, 0, 0, 0, DateTimeKind.Utc)).TotalSeconds; }
+
+	static TestGame Home(TestGame game)
+	{
+		game.SavedPlayer().Start("AS_HomeScene", "wait 1");
+		AS_GlobalData.Instance.dailyAchievementEnabled = true;
+		return game;
+	}
+
+	[Fact]
+	public void E2_AnOverDailyListIsFetchedAgainAndTheDailyAchievementsReset()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			double ts = Math.Floor(Now()) - 60;
+			game.Reply("as_get_daily_achievements_ids", "{\"timestamp\": " + ts + ", \"achievements\": [[5, 6], [7]]}");
+			game.Reply("as_reset_daily_achievements", "{\"achievements\": [5]}");
+			Home(game);
+			AS_AchievementsTable.instance.DailyEndTime = ts;		// last week's list is over
+
+			AS_AchievementDailyStateClass daily = AS_AchievementDailyStateClass.CheckNResetDaily();
+			Assert.NotNull(daily);
+			game.Do("wait 1");
+
+			Assert.True(daily.resetComplete);
+			Assert.Equal(new[] { "as_get_daily_achievements_ids", "as_reset_daily_achievements" },
+				game.Server.Received.Select(r => r.Name).Where(n => n.Contains("daily")).ToArray());
+			Assert.Equal(new[] { 5, 6, 7 }, AS_AchievementsTable.instance.DailyList);
+			Assert.Equal(ts + 604800d, AS_AchievementsTable.instance.DailyEndTime);
+			AS_AchievementDailyStateClass.DestroyUI();
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void E5_TheRankingShowsTheTopPlayersAndThePlayersOwnRank()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_point_event_rank", "{\"rankSelf\": {\"point\": 120, \"rank\": 2}, \"rankList\": ["
+				+ "{\"name\": \"Mio\", \"point\": 300, \"rank\": 1}, {\"name\": \"Tester\", \"point\": 120, \"rank\": 2}, {\"name\": \"Ren\", \"point\": 90, \"rank\": 3}]}");
+			Home(game);
+			// the point event screen's RankLayer
+			GameObject layer = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UIPrefabs/PointEventMainLayer/RankLayer"));
+			bool closed = false;
+			layer.AddComponent<AS_PointEventRankClass>().Show(7, () => closed = true);
+			game.Do("wait 1");
+
+			var request = game.Server.Received.Last(r => r.Name == "as_get_point_event_rank");
+			Assert.Equal("7", request.Fields["eventid"]);
+			Assert.Equal("1", request.Fields["start"]);
+			Assert.Equal(2, AS_GlobalData.Instance.PointEventRank);
+			Assert.Equal(120, AS_GlobalData.Instance.PointEventPoint);
+			string screen = EngineConsole.Screen();
+			Assert.Contains("Rank1/Name: Mio", screen);
+			Assert.Contains("Rank3/Point: 90", screen);
+			Assert.Contains("Self/Rank: 2", screen);
+
+			game.Do("tap AS_PointEventRankClass CloseButton");
+			Assert.True(closed);
+			Assert.False(layer.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// ---- rules ----
+
+	[Fact]
+	public void E2_ACurrentDailyListOrDisabledDailyAchievementsAreNotReset()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game);
+			AS_AchievementsTable.instance.DailyEndTime = Now() + 3600;
+			Assert.Null(AS_AchievementDailyStateClass.CheckNResetDaily());
+
+			AS_AchievementsTable.instance.DailyEndTime = 0;
+			AS_GlobalData.Instance.dailyAchievementEnabled = false;
+			Assert.Null(AS_AchievementDailyStateClass.CheckNResetDaily());
+			game.Do("wait 1");
+			Assert.DoesNotContain(game.Server.Received, r => r.Name.Contains("daily"));
+		}
+	}
+
+	[Fact]
+	public void E5_ARefusedRankingClosesWithTheServersMessage()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_point_event_rank", "{\"result\": 0, \"promptMsg\": \"event over\"}");
+			Home(game);
+			GameObject layer = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UIPrefabs/PointEventMainLayer/RankLayer"));
+			bool closed = false;
+			layer.AddComponent<AS_PointEventRankClass>().Show(7, () => closed = true);
+			game.Do("wait 1");
+			Assert.True(closed);
+			Assert.False(layer.activeSelf);
+			Assert.Equal(0, AS_GlobalData.Instance.PointEventRank);
+		}
+	}
+}
