@@ -386,6 +386,7 @@ namespace UnityEngine
 		public void Play(string name, int layer) { Play(name); }
 		public void Play(string name, int layer, float normalizedTime) { Play(name); }
 		public void Play(int hash) { state = hash; stateAt = Time.time; }
+		public void Play(int hash, int layer, float normalizedTime) { Play(hash); }
 		public void SetTrigger(string n) { parameters[n] = true; }
 		public void ResetTrigger(string n) { parameters.Remove(n); }
 		public void SetBool(string n, bool v) { parameters[n] = v; }
