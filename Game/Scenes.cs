@@ -22,6 +22,49 @@ public static class Scenes
 		// home: the top bar figures, the menu bar, the scrolling text
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); });
 
+		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects (a class whose file does not build yet is left off)
+		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
+		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEffectEvolveLayer", Types("AS_CharEffectEvolveClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharSellDialog", Types("AS_CharSellDialogClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharTerrainSkillLayer", Types("AS_CharTerrainSkillClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEffectTnSkillLayer", Types("AS_CharEffectTnSkillClass"));
+		Resources.RegisterPrefab("UIPrefabs/PartyEditLayer", Types("AS_PartyEditClass"));
+		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
+		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
+		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
+		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", Types("AS_AchievementsClass"));
+		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
+		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
+		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", Types("AS_GiftExchangeClass"));
+		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", Types("AS_PointEventMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", Types("AS_RaidBossMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", Types("AS_RaidBossUIInfoClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
+		// after a battle: point event result, raid boss result, raid found, share with friends
+		Resources.RegisterPrefab("UIPrefabs/PointEventResult", Types("AS_PointEventResultClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossResult", Types("AS_RaidBossResultClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", Types("AS_RaidBossRaidClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", Types("AS_RaidBossShareListClass"));
+		// item list and item edit, weapons, smelting, explore, alchemy hub
+		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
+		Resources.RegisterPrefab("UIPrefabs/ItemEditLayer", Types("AS_ItemEditClass"));
+		Resources.RegisterPrefab("UIPrefabs/EventItemEditorLayer", Types("AS_EventItemEditor"));
+		Resources.RegisterPrefab("UIPrefabs/WeaponMenuLayer", Types("AS_WeaponMenuClass"));
+		Resources.RegisterPrefab("UIPrefabs/WeaponListLayer", Types("MS_WeaponListClass"));
+		Resources.RegisterPrefab("UIPrefabs/WeaponInfoLayer", Types("MS_WeaponInfoClass"));
+		Resources.RegisterPrefab("UIPrefabs/SmeltingLayer", Types("MS_SmeltingClass"));
+		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass"));
+		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class"));
+		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass"));
+		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
+		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// the "connecting" layer of a request
 	}
 
@@ -46,6 +89,10 @@ public static class Scenes
 		foreach (Type t in new[] { typeof(AS_SyncRateTable), typeof(AS_EvolveTable), typeof(AS_CharacterExpTable), typeof(AS_FormulaPara),
 			typeof(AS_ItemDataDefine), typeof(AS_SkillTerrainExchangeTable), typeof(AS_ShopDefine), typeof(AS_BannerTable),
 			typeof(AS_GachaBannerDefine), typeof(AS_ShopBannerDefine) })
+			Child(data, t.Name, t);
+		// the event and item tables: achievements, bingo card, point and raid events, explore
+		foreach (Type t in Types("AS_AchievementsTable", "AS_TicTacToeTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
+			"MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
 	}
 
