@@ -17,7 +17,8 @@ public enum AS_Element {
 	ELE_WOOD,
 	ELE_LIGHT,
 	ELE_DARK,
-	MAX_ELE = ELE_DARK
+	MAX_ELE = ELE_DARK,
+	None = ELE_NONE	// the other spelling (MS_WeaponInfoClass)
 }
 
 public enum AS_Race {
@@ -33,7 +34,8 @@ public enum AS_UnitType
 	RANGER,		// レンジャー
 	MAGE,		// 魔法
 	HEALER,		// ヒーラー
-	MAX_TYPE = HEALER
+	MAX_TYPE = HEALER,
+	None = NONE	// the other spelling (MS_WeaponInfoClass)
 };
 
 public enum AS_SkillType
@@ -51,6 +53,7 @@ public enum AS_ActionType
 	ATTACK = 1,
 	HEAL = 3,
 	SUPPORT = 4,
+	eAction1 = ATTACK,
 };
 
 public enum AS_SkillTargetType
@@ -62,6 +65,7 @@ public enum AS_SkillTargetType
 	ALL_ENEMY,
 	TEAM_EXCLUDE_SELF,
 	ENVIRONMENT = 8,
+	ENEMY_AREA = TEAM, TERRAIN = ENVIRONMENT, PLAYER_LEADER = 9,	// the battle's spellings (an item on the whole team, a terrain skill, the leader)
 };
 
 public enum AS_VoiceType {
@@ -69,6 +73,7 @@ public enum AS_VoiceType {
 	ATTACK,
 	SKILL,
 	WIN,
+	BATTLE_START = APPEAR, BATTLE_WIN = WIN,
 };
 
 public enum AS_ActionArea {
@@ -93,6 +98,7 @@ public enum AS_ActionArea {
 	ROW_2,			// ４，５，６
 	ROW_3,			// ７，８，９
 	ALL_EXCLUDE_SELF,    // AllExcludeSelf
+	eSelfPos, eCenter, eSwapSameCol,	// AS_DetailCharInfo's spellings
 };
 
 public enum AS_ActionPos {
@@ -127,7 +133,8 @@ public enum AS_ModifierApplyTime {
 public enum AS_SkillApplyType {
 	FOREVER = 1,
 	ONCE,
-	TURN
+	TURN,
+	AREA = ONCE,	// an item used at once on its targets, not kept as an instance
 }
 
 public enum AS_ModifierProcessOrder
@@ -145,7 +152,8 @@ public enum AS_SupportInstanceType
 	AS_POST_SKILL_INSTANCE,
 	AS_ITEM_INSTANCE,
 	AS_TERRAIN_STATE_INSTANCE,
-	AS_PLAYER_SKILL_INSTANCE
+	AS_PLAYER_SKILL_INSTANCE,
+	ITEM = AS_ITEM_INSTANCE, TERRAIN = AS_PRE_SKILL_INSTANCE, ASSIST = AS_POST_SKILL_INSTANCE,	// the snapshot's spellings
 }
 
 [System.Serializable]
@@ -176,6 +184,10 @@ public enum AS_DropType
 	EGG_5,	  //【聖剣のタマゴ】　レア度
 	POINT,
 	EX_TICKET,
+	// the battle drops' spellings (AS_BattleDrop); the clay dolls are the eggs, ORANGE..RED
+	COIN = MONEY, AS_DROP_MONEY = MONEY, AS_DROP_SOUL = SOUL, AS_DROP_SP_SOUL = S_STONE, AS_DROP_HP_HEART = R_STONE, AS_DROP_SKILL_STONE_TOWN = BS_STONE, AS_DROP_HP_HEART_TOWN = BR_STONE,
+	AS_DROP_EXP = EXP, AS_SP_DROP_ITEM = ITEM, AS_DROP_CLAY_DOLL_ORANGE = EGG_1, AS_DROP_CLAY_DOLL_GREEN = EGG_2, AS_DROP_CLAY_DOLL_YELLOW = EGG_3, AS_DROP_CLAY_DOLL_BLUE = EGG_4, AS_DROP_CLAY_DOLL_RED = EGG_5,
+	AS_DROP_POINT = POINT, AS_DROP_EX_TICKET = EX_TICKET,
 };
 
 public struct AS_EggDrop
@@ -199,6 +211,19 @@ public enum AS_LoginGiftType {
 	GACHA_TICKET_EX,
 	ENERGY_TICKET,
 	QUEST_TICKET,
+	// the other spellings of the event and achievement screens (AS_AchievementsClass, AS_PointEventMainClass, AS_PointEventRewardClass, AS_PointEventResultClass, AS_RaidBossRewardClass, AS_VIPLoginBonusClass)
+	None = INVALID, NONE = INVALID, Error = INVALID, GAIN_NONE = INVALID,
+	Money = MONEY, Coin = MONEY, COIN = MONEY, GOLD = MONEY, GAIN_GOLD = MONEY,
+	FriendPoint = FRIEND_POINT, FRIENDPOINT = FRIEND_POINT, TOKEN = FRIEND_POINT, GAIN_FRIENDPOINT = FRIEND_POINT,
+	Magicstone = MAGIC_STONE, MagicStone = MAGIC_STONE, MAGICSTONE = MAGIC_STONE, STONE = MAGIC_STONE, GAIN_STONE = MAGIC_STONE,
+	Char = CHARACTER, CHAR = CHARACTER, CARD = CHARACTER, LIST_CHAR = CHARACTER,
+	Item = ITEM, GAIN_ITEM = ITEM,
+	GachaTicket = GACHA_TICKET, Ticket = GACHA_TICKET, TICKET = GACHA_TICKET, GAIN_TICKET = GACHA_TICKET,
+	StaminaFruit = STAMINA_TICKET, STAMINA_FRUIT = STAMINA_TICKET, GAIN_TILISOUP = STAMINA_TICKET,
+	ContinueItem = CONTINUE_TICKET, ContinueLife = CONTINUE_TICKET, CONTINUE = CONTINUE_TICKET, GAIN_REPEATSOUP = CONTINUE_TICKET,
+	ExTicket = GACHA_TICKET_EX, TicketEx = GACHA_TICKET_EX, TICKET_EX = GACHA_TICKET_EX, GAIN_TICKET_EXTRA = GACHA_TICKET_EX,
+	ENERGY = ENERGY_TICKET, APEVENT_ITEM = ENERGY_TICKET,
+	QuestTicket = QUEST_TICKET, Quest = QUEST_TICKET, QUEST = QUEST_TICKET, EXPEVENT_ITEM = QUEST_TICKET, GAIN_TICKET_S = QUEST_TICKET,
 }
 
 public enum AS_WelcomeBackGiftType {
@@ -223,6 +248,11 @@ public enum AS_NextScene {
 	BATTLE,     // バトルシーン
 	BACK_HOME,  // AS_HomeScene.cs等
 	RAID_BOSS,  // RAIDBOSSシーン
+	// the other spellings the scripts use, one value each; states with no counterpart have values of their own
+	START = NEW_GAME, DownPatchTutorialScene = NEW_GAME,
+	MAIN_SCENE = ENTER_GAME, DownPatchScene = ENTER_GAME, HomeAfterSecretStage = ENTER_GAME, REENTER_GAME = ENTER_GAME, HOME = ENTER_GAME, NS_HOME = ENTER_GAME, EXTRA_BOSS_BATTLE = ENTER_GAME, NORMAL_BATTLE_MENU = ENTER_GAME,
+	GAME = BATTLE, PraparationScene = BATTLE, BATTLE_SCENE = BATTLE, Battle = BATTLE, RaidBoss = RAID_BOSS,
+	Title = RAID_BOSS + 1, Event, COMPOSITION2, COMPOSITION3, GAMBLING_EVENT_RESULT,
 }
 
 public enum AS_ServerType
@@ -230,6 +260,8 @@ public enum AS_ServerType
 	TestServer = 0,		//_beta(開発用)
 	AdHoc		,		//_adhoc(_betaの一般公開版)
 	ProductionServer,	//_live(本番用)
+	DEV = TestServer,	// the other spelling of the test server
+	LOCAL = ProductionServer + 1,	// a local build
 }
 
 public enum AS_Localization {
@@ -297,7 +329,8 @@ public enum AS_ExpDisplayStyle
 	PORTION = 0,
 	REMAIN,
 	MIN = 0x00,
-	MAX = 0x01
+	MAX = 0x01,
+	Fraction = PORTION, Exp = PORTION,	// the other spellings the scripts use ("gained / next")
 };
 
 public enum AS_LogLevel
