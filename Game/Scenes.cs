@@ -24,6 +24,9 @@ public static class Scenes
 
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
+		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
+		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
+		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects (a class whose file does not build yet is left off)

@@ -2,13 +2,12 @@
 // patch list and the files it lists); S8 and C12 are in NewGameDramaTests.cs.
 using System;
 using System.IO;
-using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public partial class NewGameTests
 {
-	// a new player: no save; the English strings; what the title leaves for the next scenes
+	// a new player: no save; the server stand-in serving tests/replies and tests/files
 	static TestGame NewPlayer()
 	{
 		var game = new TestGame(server: true);
@@ -22,24 +21,23 @@ public partial class NewGameTests
 				File.Copy(f, to);
 			}
 		}
-		GameObject persistent = new GameObject("Data");	// the title's persistent "Data" object
-		UnityEngine.Object.DontDestroyOnLoad(persistent);
-		persistent.AddComponent<AS_GlobalData>();
-		persistent.AddComponent<AS_ProjectSetting>().localization = AS_Localization.English;
-		PlayerPrefs.SetInt("Localization", (int)AS_Define.LanguageType.EN);
-		AS_GlobalData.Instance.serverPath = AS_GlobalData.Instance.eventDataPath = AS_GlobalData.Instance.patchPath = game.Server.Url;
-		AS_GlobalData.Instance.nextScene = AS_NextScene.NEW_GAME;
 		return game;
 	}
 
-	static bool Posted(TestGame game, string name) { return game.Server.Received.Any(r => r.Name == name); }
+	// the tutorial download as the title starts it for a new player, run to its end
+	static TestGame Tutorial(TestGame game)
+	{
+		game.Start("AS_DownPatchTutorialScene");
+		AS_GlobalData.Instance.nextScene = AS_NextScene.DownPatchTutorialScene;
+		return game.Do("wait 5");
+	}
 
 	[Fact]
 	public void S7_TutorialDownloadFetchesThePatchListAndItsFilesThenStartsTheNewGame()
 	{
 		using (var game = NewPlayer())
 		{
-			game.Start("AS_DownPatchTutorialScene", "wait 5");
+			Tutorial(game);
 
 			Assert.True(File.Exists(game.Data + "/AS_PatchENAndroid.json"));
 			Assert.True(File.Exists(game.Data + "/ZoneMap/Zone00_00Prefab.unity3d"));
