@@ -21,6 +21,23 @@ public static class Scenes
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); });
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
+		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
+		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", Types("AS_GachaMainExClass"));	// gachas: tabs, banners, draw
+		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
+		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
+		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
+		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
+		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
+		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", Types("AS_AgeConfirmClass"));	// the spending limit by age
+		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", Types("AS_RaidBossMainClass"));	// raid bosses, energy
+		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
+		Resources.RegisterPrefab("UIPrefabs/FriendsLayer", Types("AS_FriendsClass"));	// friends, favourites, delete
+		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
+		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
+		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
+		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail
+		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box
+		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only

@@ -48,6 +48,7 @@ public class AS_ShopGoogleClass : MonoBehaviour
 	void Awake() 
 	{
 		instance = this;
+		AS_ShopPurchase.Listen();	// the store's answer to ClientBuyItem
 		
 		TitleLayer = ShopGoogleLayer.transform.Find("Title").gameObject;
 		GoodsListLayer = ShopGoogleLayer.transform.Find("GoodsList").gameObject;
