@@ -28,7 +28,6 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
-		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", Types("AS_AgeConfirmClass"));	// the spending limit by age
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", Types("AS_RaidBossMainClass"));	// raid bosses, energy
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
 		Resources.RegisterPrefab("UIPrefabs/FriendsLayer", Types("AS_FriendsClass"));	// friends, favourites, delete
