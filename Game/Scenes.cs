@@ -21,6 +21,26 @@ public static class Scenes
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); });
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
+		// the airship's layers in AS_HomeScene (jobs A1-A8)
+		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
+		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass"));	// A2 a device's crew
+		Resources.RegisterPrefab("UIPrefabs/AirshipCharListLayer", Types("AS_AirshipCharListClass"));	// A2 choosing the crew
+		Resources.RegisterPrefab("UIPrefabs/AirshipDeviceUpgradeDlgLayer", Types("AS_AirshipDeviceUpgradeDlgClass"));	// A3 device upgrade
+		Resources.RegisterPrefab("UIPrefabs/AirshipUpgradeEffectLayer", Types("AS_AirshipDeviceUpgradeEffectClass"));	// A3 the upgrade effect
+		Resources.RegisterPrefab("UIPrefabs/AirshipBattleTeamLayer", Types("AS_AirshipBattleTeamClass"));	// A4/A6 total power, the team before a quest
+		Resources.RegisterPrefab("UIPrefabs/AirshipSkillLayer", Types("AS_AirshipSkillListClass"));	// A5 the ship skills
+		Resources.RegisterPrefab("UIPrefabs/AirshipSkillUpgradeDlgLayer", Types("AS_AirshipSkillUpgradeDlgClass"));	// A5 skill upgrade
+		Resources.RegisterPrefab("UIPrefabs/AirshipSkillInfoLayer", Types("AS_AirshipSkillInfoClass"));	// A5 skill info
+		Resources.RegisterPrefab("UIPrefabs/AirshipSkillCaptainListLayer", Types("AS_AirshipSkillCaptainListClass"));	// A5 a skill's captains
+		Resources.RegisterPrefab("UIPrefabs/AirshipQuestMenuLayer", Types("AS_AirshipQuestMenuClass"));	// A6 quest worlds
+		Resources.RegisterPrefab("UIPrefabs/AirshipQuestLayer", Types("AS_AirshipQuestListClass"));	// A6 the quests of a world
+		Resources.RegisterPrefab("UIPrefabs/AirshipMapLayer", Types("AS_AirshipMapClass"));	// A7 the route
+		Resources.RegisterPrefab("UIPrefabs/AirshipBattleLayer", Types("AS_AirshipBattleClass"));	// A7 a battle
+		Resources.RegisterPrefab("UIPrefabs/AirshipBattleResultLayer", Types("AS_AirshipBattleResultClass"));	// A7 the result
+		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLayer", Types("AS_AirshipWorldBossClass"));	// A8 the world bosses
+		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
+		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
+		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only
@@ -44,6 +64,9 @@ public static class Scenes
 		foreach (Type t in new[] { typeof(AS_SyncRateTable), typeof(AS_EvolveTable), typeof(AS_CharacterExpTable), typeof(AS_FormulaPara),
 			typeof(AS_ItemDataDefine), typeof(AS_SkillTerrainExchangeTable), typeof(AS_ShopDefine), typeof(AS_BannerTable),
 			typeof(AS_GachaBannerDefine), typeof(AS_ShopBannerDefine) })
+			Child(data, t.Name, t);
+		foreach (Type t in new[] { typeof(AS_AirShipDefine), typeof(AS_AirShipDeviceTable), typeof(AS_AirShipSkillTable), typeof(AS_AirshipQuestTable),
+			typeof(AS_AirShipEnemyTable), typeof(AS_AirShipWorldBossTable) })	// the airship tables (AS_DownLoadPatchClass waits on them)
 			Child(data, t.Name, t);
 	}
 

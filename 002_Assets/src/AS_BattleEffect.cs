@@ -25,7 +25,7 @@ public class AS_BattleEffect : MonoBehaviour {
 	void Start () {	
 	}
 
-	public void StartEffect(AS_Side side, int effectID, bool isLoop)
+	public void StartEffect(AS_Side side, int effectID, bool isLoop = false)
 	{
 		if (effectID >= 0 && effectID < GetComponent<Animation>().GetClipCount())
 		{
@@ -33,7 +33,7 @@ public class AS_BattleEffect : MonoBehaviour {
 		}
 	}
 
-	public void StartEffect(AS_Side side, string effectName, bool isLoop)
+	public void StartEffect(AS_Side side, string effectName, bool isLoop = false)
 	{
 		this.gameObject.SetActive(true);
 		isActive = true;

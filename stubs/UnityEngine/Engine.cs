@@ -404,7 +404,7 @@ namespace UnityEngine
 			return t.Assembly == typeof(Engine).Assembly || a.StartsWith("Plugins", StringComparison.Ordinal);
 		}
 
-		/// <summary>Fills the null GameObject/Component fields of a component on a placeholder, as the scene would.</summary>
+		/// <summary>Fills the null GameObject/Component fields (and array elements) of a component on a placeholder, as the scene would.</summary>
 		static void FillPlaceholderFields(Component c)
 		{
 			if (!(c is MonoBehaviour) || fillDepth > 3) return;
@@ -414,6 +414,17 @@ namespace UnityEngine
 				foreach (FieldInfo f in SerializedFields(c.GetType()))
 				{
 					Type ft = f.FieldType;
+					Array array = f.GetValue(c) as Array;
+					if (array != null && (ft.GetElementType() == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft.GetElementType())))
+					{	// a serialized array of references: each empty element is a placeholder child named field + index
+						for (int i = 0; i < array.Length; i++)
+							if ((array.GetValue(i) as Object) == null)
+							{
+								GameObject e = (c.transform.Find(f.Name + i) ?? GameObject.NewPlaceholder(f.Name + i, c.transform).transform).gameObject;
+								array.SetValue(ft.GetElementType() == typeof(GameObject) ? (object)e : e.GetComponent(ft.GetElementType()), i);
+							}
+						continue;
+					}
 					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))) continue;
 					if ((f.GetValue(c) as Object) != null) continue;
 					if (ft != typeof(GameObject) && !IsStandIn(ft))

@@ -62,6 +62,7 @@ public enum AS_SkillTargetType
 	ALL_ENEMY,
 	TEAM_EXCLUDE_SELF,
 	ENVIRONMENT = 8,
+	FRACTION = TEAM,	// the airship skills' name for their own side
 };
 
 public enum AS_VoiceType {

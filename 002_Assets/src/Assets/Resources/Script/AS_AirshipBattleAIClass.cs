@@ -690,7 +690,7 @@ public class AS_AirshipBattleAIClass : MonoBehaviour {
 		return StatFinal.HP;
 	}
 	
-	public void SetBody(string bodyName, int charID, List<AS_AirShipActionDefine> subCharList) {
+	public void SetBody(string bodyName, int charID, List<AS_AirShipActionDefine> subCharList = null) {
 		StartCoroutine(coLoadBody(bodyName, charID, subCharList));
 	}
 	public void SetBody(int id) {

@@ -1128,7 +1128,7 @@ public class AS_AirshipBattleClass : MonoBehaviour
 		List<int> enemy = new List<int>();
 		enemy.Add(EnemyID);
 		
-		AS_AirShipEnemyTable.Instance().LoadData(enemy);
+		AS_AirShipEnemyTable.Instance().LoadData(enemy, false);
 		while (AS_AirShipEnemyTable.Instance().loaded == false) yield return null;
 		
 		AS_AirShipEnemyDefine EnemyDefine = AS_AirShipEnemyTable.Instance().Find(EnemyID);
