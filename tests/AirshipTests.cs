@@ -1,5 +1,6 @@
 // Airship mode (jobs A1-A8): the shipped airship tables, the device level rule, the airship battle's damage rule.
 using System.Collections.Generic;
+using System.IO;
 using UnityEngine;
 using Xunit;
 
@@ -113,6 +114,116 @@ public class AirshipTests
 			Assert.True(battle.isFinish);
 			Assert.False(battle.isWin);
 			Assert.Equal(0, AS_GlobalData.Instance.airshipData.AirshipHP);
+		}
+	}
+
+	// ---------- the jobs, from the start with a saved player, through loading to home ----------
+	const string Pending = "until AS_AirshipClass and its screens build (they need AS_MainButtonBarClass, AS_TopBarClass, AS_CharacterBoxButtonClass)";
+
+	// home with the airship on: the start's replies plus the player's airship (device 1 crewed by 501, device 2 at level 2)
+	static TestGame Home(TestGame game, params string[] commands)
+	{
+		game.StartReplies();
+		string enter = Path.Combine(game.Replies, "as_enter_game.json");
+		File.WriteAllText(enter, File.ReadAllText(enter).TrimEnd().TrimEnd('}') + @", ""airshipEnabled"": 1,
+			""airship"": { ""party"": { ""1"": [501, 0, 0, 0, 0] }, ""device"": { ""2"": { ""exp"": 150 } }, ""skill"": { ""2"": { ""exp"": 0 } } } }");
+		game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_ShortCutClass AirshipButtonClick", "wait 2");
+		return game.Do(commands);
+	}
+
+	static GameServer.Request Posted(TestGame game, string name) { return game.Server.Received.FindLast(r => r.Name == name); }
+
+	[Fact(Skip = Pending)]
+	public void A1_A4_HangarShowsTheShipAndItsTotalPower()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game, "screen", "tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
+			Assert.Contains("Lv 2", game.Output);	// device 2 with 150 exp
+			Assert.Contains("AirshipBattleTeamLayer", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A2_CrewIsAssignedAndCleared()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game, "tap AS_AirshipClass ShipDevice3ButtonClick", "tap AS_AirshipTeamClass EditButton",
+				"tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass OkButtonClick", "wait 1");
+			Assert.Equal("3", Posted(game, "as_set_airship_party").Fields["slot"]);
+			Assert.Equal("502", Posted(game, "as_set_airship_party").Fields["charUID0"]);
+			game.Do("tap AS_AirshipTeamClass ClearButtonClick", "wait 1");
+			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID0"));	// five zeros: none sent
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A3_DeviceUpgradeIsPostedAndRefusedWithoutMoney()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game, "tap AS_AirshipClass ShipDevice2ButtonClick", "tap AS_AirshipTeamClass LevelUpButtonClick", "wait 1", "screen");
+			Assert.Contains(ST.sys(301), game.Output);	// level 3 costs 2,000 and 150 exp tickets; the player has no tickets
+			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
+			game.Do("tap AS_AirshipTeamClass LevelUpButtonClick", "tap AS_AirshipDeviceUpgradeDlgClass OKButtonClick", "wait 1");
+			Assert.Equal("2", Posted(game, "as_airship_device_levelup").Fields["airshipDevice"]);
+			Assert.Equal("2", Posted(game, "as_airship_device_levelup").Fields["targetLevelIndex"]);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A5_SkillLevelUpIsPosted()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
+			Home(game, "tap AS_AirshipClass SkillButtonClick", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
+			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A6_A7_QuestIsEnteredFlownAndCompleted()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
+			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick",
+				"tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick", "wait 60",
+				"tap AS_AirshipMapPointClass#2 SelectButtonClick", "wait 120");
+			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
+			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
+			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen at point 2
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A6_QuestIsNotEnteredWithoutStamina()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game);
+			AS_GlobalData.Instance.playerData.stamina = 1;
+			game.Do("tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			Assert.Null(Posted(game, "as_enter_airship_quest"));
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A8_WorldBossIsListedAttackedAndLogged()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_airship_world_boss", "{\"worldBoss\": [{\"eventID\": 7, \"bossID\": 1, \"hp\": 150000, \"damage\": 0, \"lifeTime\": 86400}]}");
+			game.Reply("as_attack_airship_world_boss", "{\"hp\": 140000, \"damage\": 10000}");
+			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1", "screen",
+				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 3");
+			Assert.Contains("Sky Leviathan", game.Output);
+			Assert.Equal("7", Posted(game, "as_get_airship_world_boss_log").Fields["eventID"]);
+			Assert.Equal("7", Posted(game, "as_attack_airship_world_boss").Fields["eventID"]);
 		}
 	}
 }
