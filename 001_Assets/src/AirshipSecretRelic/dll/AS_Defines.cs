@@ -66,6 +66,7 @@ public enum AS_SkillTargetType
 	TEAM_EXCLUDE_SELF,
 	ENVIRONMENT = 8,
 	ENEMY_AREA = TEAM, TERRAIN = ENVIRONMENT, PLAYER_LEADER = 9,	// the battle's spellings (an item on the whole team, a terrain skill, the leader)
+	FRACTION = TEAM,	// the airship skills' name for their own side
 };
 
 public enum AS_VoiceType {

@@ -1,0 +1,229 @@
+// Airship mode (jobs A1-A8): the shipped airship tables, the device level rule, the airship battle's damage rule.
+using System.Collections.Generic;
+using System.IO;
+using UnityEngine;
+using Xunit;
+
+public class AirshipTests
+{
+	// the airship tables as the persistent data object holds them, loaded from the shipped Resources/GameData
+	static void LoadTables()
+	{
+		GameObject data = new GameObject("AirshipData");
+		data.AddComponent<AS_AirShipDefine>();
+		data.AddComponent<AS_AirShipDeviceTable>();
+		data.AddComponent<AS_AirShipSkillTable>();
+		data.AddComponent<AS_AirshipQuestTable>();
+		data.AddComponent<AS_AirShipEnemyTable>();
+		data.AddComponent<AS_AirShipWorldBossTable>();
+		Engine.Run(0.5f);
+	}
+
+	[Fact]
+	public void ShippedAirshipTablesLoadInTheFormTheirLoadersRead()
+	{
+		using (new TestGame())
+		{
+			LoadTables();
+			Assert.Empty(Engine.Exceptions);
+			Assert.Equal(502, AS_AirShipDefine.Instance().expItemID);
+			Assert.NotNull(AS_AirShipDefine.Instance().FindAction(0));	// the ship with no majority element
+			Assert.Equal(2, AS_AirShipDefine.Instance().FindAction((int)AS_Element.ELE_WATER).element);
+			for (int device = 1; device <= 8; device++)
+				Assert.Equal(5, AS_AirShipDeviceTable.Instance().FindDevice(device).statTable.Count);
+			Assert.Equal(5000, AS_AirShipDeviceTable.Instance().FindDevice(99).statTable[4].stat.HP);	// the hull
+			Assert.Equal(6, AS_AirShipSkillTable.Instance().FindCaptainSkill(3));
+			Assert.Equal(AS_SkillTargetType.FRACTION, AS_AirShipSkillTable.Instance().Find(4).target);
+			AS_AirShipQuestDefine quest = AS_AirshipQuestTable.Instance().Find(1);
+			Assert.Equal(new List<int> { 3, 4 }, quest.pointList[2].nextPoint);
+			Assert.Equal(4000, AS_AirShipEnemyTable.Instance().Find(3).stat.HP);
+			Assert.Equal(200000, AS_AirShipWorldBossTable.Instance().Find(1).hp);
+		}
+	}
+
+	[Fact]
+	public void DeviceLevelIsTheLastLevelWhoseExpIsReached()
+	{
+		using (new TestGame())
+		{
+			LoadTables();
+			AS_AirShipDefine define = AS_AirShipDefine.Instance();
+			Assert.Equal(0, define.FindExpDefineIndexByExp(99));
+			Assert.Equal(1, define.FindExpDefineIndexByExp(100));
+			Assert.Equal(2, define.FindExpDefineIndexByExp(599));
+			Assert.Equal(4, define.FindExpDefineIndexByExp(100000));	// capped at the top level
+			Assert.Equal(200, define.FindExpDefine(1).expDef);		// exp from level 2 to level 3
+		}
+	}
+
+	// a ship of the airship battle with its stats and element
+	static AS_AirshipBattleAIClass Ship(int hp, int def, AS_Element element)
+	{
+		AS_AirshipBattleAIClass ship = new GameObject("Ship").AddComponent<AS_AirshipBattleAIClass>();
+		ship.SetStat(new AS_LevelStat { HP = hp, DEF = def });
+		ship.ValiFinalStat();
+		ship.SetElement((int)element);
+		return ship;
+	}
+
+	[Fact]
+	public void BattleDamageIsCutByDefenseAndElement()
+	{
+		using (new TestGame())
+		{
+			Assert.Equal(800, Ship(10000, 6250, AS_Element.ELE_NONE).AddDamage(1000, (int)AS_Element.ELE_FIRE));	// 1000 / (1 + 6250/25000)
+			Assert.Equal(1000, Ship(10000, 6250, AS_Element.ELE_NONE).AddDamage(1000, 0, true));				// defense ignored
+			Assert.Equal(1300, Ship(10000, 0, AS_Element.ELE_FIRE).AddDamage(1000, (int)AS_Element.ELE_WATER));	// water beats fire
+			Assert.Equal(700, Ship(10000, 0, AS_Element.ELE_WATER).AddDamage(1000, (int)AS_Element.ELE_FIRE));
+			Assert.Equal(850, Ship(10000, 0, AS_Element.ELE_DARK).AddDamage(1000, (int)AS_Element.ELE_DARK));
+			AS_AirshipBattleAIClass ship = Ship(500, 0, AS_Element.ELE_NONE);
+			ship.AddDamage(800, 0);
+			Assert.Equal(0, ship.GetHP());	// never below zero
+		}
+	}
+
+	// an airship battle (UIPrefabs/AirshipBattleLayer) against one enemy, fought to its end
+	static AS_AirshipBattleClass Fight(int enemy)
+	{
+		LoadTables();
+		new GameObject("AssetsBundle").AddComponent<AS_AssetsBundleManageClass>();	// the home scene's icon loader
+		AS_AirshipBattleClass.CreateUI();
+		AS_AirshipBattleClass.instance.Show(enemy, new float[] { 1, 1, 1, 1 });
+		Engine.Run(100f);
+		return AS_AirshipBattleClass.instance;
+	}
+
+	[Fact]
+	public void BattleIsWonWhenTheEnemyShipFallsInTime()
+	{
+		using (new TestGame())
+		{
+			AS_AirshipBattleClass battle = Fight(1);
+			Assert.True(battle.isFinish);
+			Assert.True(battle.isWin);
+			Assert.True(AS_GlobalData.Instance.airshipData.AirshipHP > 0);	// the ship's HP is carried to the next battle of the route
+		}
+	}
+
+	[Fact]
+	public void BattleIsLostWhenTheShipFalls()
+	{
+		using (new TestGame())
+		{
+			AS_AirshipBattleClass battle = Fight(4);
+			Assert.True(battle.isFinish);
+			Assert.False(battle.isWin);
+			Assert.Equal(0, AS_GlobalData.Instance.airshipData.AirshipHP);
+		}
+	}
+
+	// ---------- the jobs, from the start with a saved player, through loading to home ----------
+	const string Pending = "until AS_AirshipClass and its screens build (they need AS_MainButtonBarClass, AS_TopBarClass, AS_CharacterBoxButtonClass)";
+
+	// home with the airship on: the start's replies plus the player's airship (device 1 crewed by 501, device 2 at level 2)
+	static TestGame Home(TestGame game, params string[] commands)
+	{
+		game.StartReplies();
+		string enter = Path.Combine(game.Replies, "as_enter_game.json");
+		File.WriteAllText(enter, File.ReadAllText(enter).TrimEnd().TrimEnd('}') + @", ""airshipEnabled"": 1,
+			""airship"": { ""party"": { ""1"": [501, 0, 0, 0, 0] }, ""device"": { ""2"": { ""exp"": 150 } }, ""skill"": { ""2"": { ""exp"": 0 } } } }");
+		game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_ShortCutClass AirshipButtonClick", "wait 2");
+		return game.Do(commands);
+	}
+
+	static GameServer.Request Posted(TestGame game, string name) { return game.Server.Received.FindLast(r => r.Name == name); }
+
+	[Fact(Skip = Pending)]
+	public void A1_A4_HangarShowsTheShipAndItsTotalPower()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game, "screen", "tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
+			Assert.Contains("Lv 2", game.Output);	// device 2 with 150 exp
+			Assert.Contains("AirshipBattleTeamLayer", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A2_CrewIsAssignedAndCleared()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game, "tap AS_AirshipClass ShipDevice3ButtonClick", "tap AS_AirshipTeamClass EditButton",
+				"tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass OkButtonClick", "wait 1");
+			Assert.Equal("3", Posted(game, "as_set_airship_party").Fields["slot"]);
+			Assert.Equal("502", Posted(game, "as_set_airship_party").Fields["charUID0"]);
+			game.Do("tap AS_AirshipTeamClass ClearButtonClick", "wait 1");
+			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID0"));	// five zeros: none sent
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A3_DeviceUpgradeIsPostedAndRefusedWithoutMoney()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game, "tap AS_AirshipClass ShipDevice2ButtonClick", "tap AS_AirshipTeamClass LevelUpButtonClick", "wait 1", "screen");
+			Assert.Contains(ST.sys(301), game.Output);	// level 3 costs 2,000 and 150 exp tickets; the player has no tickets
+			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
+			game.Do("tap AS_AirshipTeamClass LevelUpButtonClick", "tap AS_AirshipDeviceUpgradeDlgClass OKButtonClick", "wait 1");
+			Assert.Equal("2", Posted(game, "as_airship_device_levelup").Fields["airshipDevice"]);
+			Assert.Equal("2", Posted(game, "as_airship_device_levelup").Fields["targetLevelIndex"]);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A5_SkillLevelUpIsPosted()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
+			Home(game, "tap AS_AirshipClass SkillButtonClick", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
+			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A6_A7_QuestIsEnteredFlownAndCompleted()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
+			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick",
+				"tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick", "wait 60",
+				"tap AS_AirshipMapPointClass#2 SelectButtonClick", "wait 120");
+			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
+			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
+			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen at point 2
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A6_QuestIsNotEnteredWithoutStamina()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game);
+			AS_GlobalData.Instance.playerData.stamina = 1;
+			game.Do("tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			Assert.Null(Posted(game, "as_enter_airship_quest"));
+		}
+	}
+
+	[Fact(Skip = Pending)]
+	public void A8_WorldBossIsListedAttackedAndLogged()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_airship_world_boss", "{\"worldBoss\": [{\"eventID\": 7, \"bossID\": 1, \"hp\": 150000, \"damage\": 0, \"lifeTime\": 86400}]}");
+			game.Reply("as_attack_airship_world_boss", "{\"hp\": 140000, \"damage\": 10000}");
+			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1", "screen",
+				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 3");
+			Assert.Contains("Sky Leviathan", game.Output);
+			Assert.Equal("7", Posted(game, "as_get_airship_world_boss_log").Fields["eventID"]);
+			Assert.Equal("7", Posted(game, "as_attack_airship_world_boss").Fields["eventID"]);
+		}
+	}
+}
