@@ -15,8 +15,6 @@ public static class Scenes
 		Engine.RegisterScene(First, () => { Data(settings); Engine.Root("Logo", typeof(AS_LogoClass)); });
 		// title: tap to start (the "RescueCode" object holds the rescue-code dialog)
 		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); });
-		// new player: the tutorial download (patch list and the tutorial's files), then the new game
-		Engine.RegisterScene("AS_DownPatchTutorialScene", () => Engine.Root("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass)));
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		// home: the top bar figures, the menu bar, the scrolling text
