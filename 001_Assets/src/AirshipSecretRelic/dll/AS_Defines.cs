@@ -99,7 +99,7 @@ public enum AS_ActionArea {
 	ROW_2,			// ４，５，６
 	ROW_3,			// ７，８，９
 	ALL_EXCLUDE_SELF,    // AllExcludeSelf
-	eSelfPos, eCenter, eSwapSameCol,	// AS_DetailCharInfo's spellings
+	eCenter = SINGLE, eSelfPos = ROW, eSwapSameCol = COLUMN_2,	// the other spellings AS_DetailCharInfo uses
 };
 
 public enum AS_ActionPos {
