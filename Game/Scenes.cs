@@ -21,6 +21,24 @@ public static class Scenes
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); });
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
+		// home's screens, each a layer prefab its class instantiates in CreateUI (a class not in the build yet is left off)
+		Resources.RegisterPrefab("UIPrefabs/MainInfoLayer", Types("AS_MainInfoClass"));	// home panel: leader art, the pop-up schedule
+		Resources.RegisterPrefab("UIPrefabs/ShortCutLayer", Types("AS_ShortCutClass"));	// side icons with badges
+		Resources.RegisterPrefab("UIPrefabs/BannerLayer", Types("AS_BannerClass"));	// banners
+		Resources.RegisterPrefab("UIPrefabs/NoticeLayer", Types("AS_NoticeMainClass"));	// notices
+		Resources.RegisterPrefab("UIPrefabs/LoginBonusLayer", typeof(AS_LoginBonusClass));	// daily login bonus
+		Resources.RegisterPrefab("UIPrefabs/WelcomeBackBonusLayer", typeof(AS_WelcomeBackBonusClass));	// welcome-back bonus
+		Resources.RegisterPrefab("UIPrefabs/VIPServiceLayer", Types("AS_VIPServiceClass"));	// VIP service
+		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
+		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
+		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes
+		Resources.RegisterPrefab("UIPrefabs/ItemCodeLayer", Types("AS_ItemCodeClass"));	// gift code
+		Resources.RegisterPrefab("UIPrefabs/PlayerInfoLayer", Types("AS_PlayerInfoClass"));	// profile: rename, titles, share
+		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
+		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits
+		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
+		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", typeof(AS_ReportDialogClass));	// report dialogs
+		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", typeof(AS_ReportDialog2Class));
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only

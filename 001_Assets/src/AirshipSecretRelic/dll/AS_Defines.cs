@@ -199,6 +199,10 @@ public enum AS_LoginGiftType {
 	GACHA_TICKET_EX,
 	ENERGY_TICKET,
 	QUEST_TICKET,
+	// the other spellings the scripts use, one value each (matched by the texts each shows: ST.sys 1012 stamina, 1013 continue, 1014 quest, 1030 energy)
+	Error = INVALID, BasilCoin = MONEY, Money = MONEY, Friend = FRIEND_POINT, FriendPoint = FRIEND_POINT, Glasstal = MAGIC_STONE,
+	Character = CHARACTER, Char = CHARACTER, Item = ITEM, AddTime = STAMINA_TICKET, ContinueUse = CONTINUE_TICKET, TicketEx = GACHA_TICKET_EX,
+	ServantCoin = ENERGY_TICKET, Ticket = QUEST_TICKET,
 }
 
 public enum AS_WelcomeBackGiftType {
@@ -214,6 +218,9 @@ public enum AS_WelcomeBackGiftType {
 	GACHA_TICKET_EX,
 	ENERGY_TICKET,
 	QUEST_TICKET,
+	// the other spellings the scripts use, one value each (as AS_LoginGiftType's)
+	Special = INVALID, Money = MONEY, FriendPoint = FRIEND_POINT, MagicStone = MAGIC_STONE, Char = CHARACTER, Item = ITEM,
+	Stamina = STAMINA_TICKET, Continue = CONTINUE_TICKET, Ticket = GACHA_TICKET_EX, Uses = ENERGY_TICKET, Quest = QUEST_TICKET,
 }
 
 public enum AS_NextScene {
@@ -275,6 +282,8 @@ public struct AS_BannerDefine {
 		BUYQUEST,				// ショップクエストへの誘導
 		RAIDBOSS,				// フリーレイドへの誘導
 		POINTEVENT,				// ポイントイベントへの誘導
+		// the other spellings the scripts use, one value each
+		URI = URL, USER_QUEST = QUEST, FRIEND = TOFRIEND, GOOGLE_STORE = SHOP, ITEM_SHOP = BUYQUEST, RAID = RAIDBOSS,
 	}
 
 	public BANNER_TYPE 			Type;

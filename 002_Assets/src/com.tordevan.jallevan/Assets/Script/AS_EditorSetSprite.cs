@@ -1,6 +1,6 @@
 using UnityEngine;
 
-public class AS_EditorSetSprite {
+public static class AS_EditorSetSprite {
 	public static void SetSprite(Transform tf , string path , tk2dSpriteCollectionData data , string sp)
 	{
 		tf = tf.Find(path);
@@ -10,7 +10,7 @@ public class AS_EditorSetSprite {
 		s.SetSprite( data , sp );
 	}
 
-	public static void SetSprite(GameObject go , string path , tk2dSpriteCollectionData data , string sp)
+	public static void SetSprite(this GameObject go , string path , tk2dSpriteCollectionData data , string sp)
 	{
 		Transform tf = go.transform.Find(path);
 		if (tf == null ) 
