@@ -61,7 +61,7 @@ public static class Scenes
 		project.localization = (AS_Localization)PlayerPrefs.GetInt("Localization");
 		foreach (Type t in new[] { typeof(AS_SyncRateTable), typeof(AS_EvolveTable), typeof(AS_CharacterExpTable), typeof(AS_FormulaPara),
 			typeof(AS_ItemDataDefine), typeof(AS_SkillTerrainExchangeTable), typeof(AS_ShopDefine), typeof(AS_BannerTable),
-			typeof(AS_GachaBannerDefine), typeof(AS_ShopBannerDefine) })
+			typeof(AS_GachaBannerDefine), typeof(AS_ShopBannerDefine), typeof(AS_StaffTable) })
 			Child(data, t.Name, t);
 	}
 

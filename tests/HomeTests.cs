@@ -105,4 +105,49 @@ public class HomeTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	// S19: the welcome-back day stamped, as the login bonus's
+	[Fact]
+	public void WelcomeBackBonusStampsTheNewDay()
+	{
+		using (var game = Home(new TestGame(server: true)))
+		{
+			Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
+			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_WelcomeBackGiftTable.json"),
+				"{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"m\":1000},{\"stamina\":1}]}");
+			AS_WelcomeBackGiftTable.Instance.LoadData();
+			game.Do("wait 1");
+			AS_GlobalData.Instance.welcomeBackDayCount = 1;
+			AS_GlobalData.Instance.welcomeBackDayCountNew = 2;
+			AS_WelcomeBackBonusClass.CreateUI();
+			AS_WelcomeBackBonusClass.instance.Show();
+			game.Do("wait 6");
+			Assert.Equal(2, AS_GlobalData.Instance.welcomeBackDayCount);
+			Transform[] days = AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>()
+				.Where(t => t.name.StartsWith("Dummy(")).ToArray();
+			Assert.Equal(3, days.Length);
+			Assert.Equal(new[] { true, true, false }, days.Select(d => d.Find("Stamp").gameObject.activeSelf).ToArray());
+			Assert.Equal("1", days[2].Find("Count").GetComponent<tk2dTextMesh>().text);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S26: the staff table scrolls by, title lines marked with @, and closes at its end
+	[Fact]
+	public void StaffCreditsScrollTheStaffTableAndClose()
+	{
+		using (var game = Home(new TestGame(server: true)))
+		{
+			AS_StaffClass.CreateUI();
+			AS_StaffClass.instance.Show();
+			game.Do("wait 1");
+			string screen = EngineConsole.Screen();
+			Assert.Contains("Programming", screen);
+			Assert.Contains("Server team", screen);
+			Assert.DoesNotContain("@", screen);
+			game.Do("tap AS_StaffClass SkipButtonDown", "wait 10");
+			Assert.Null(AS_StaffClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }
