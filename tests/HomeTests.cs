@@ -150,4 +150,20 @@ public class HomeTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	// S28: the regulation dialog shows the regulation table's text and closes
+	[Fact]
+	public void RegulationDialogShowsItsTextAndCloses()
+	{
+		using (var game = Home(new TestGame(server: true)))
+		{
+			AS_RegulationClass.CreateUI();
+			AS_RegulationClass.instance.ShowRegulation();
+			game.Do("wait 1");
+			Assert.Contains("Terms of use", EngineConsole.Screen());
+			game.Do("tap AS_RegulationClass CloseButton");
+			Assert.Null(AS_RegulationClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }
