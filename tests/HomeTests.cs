@@ -166,4 +166,25 @@ public class HomeTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	// S20: the VIP login bonus lists the month's gifts, each day with its icon and amount
+	[Fact]
+	public void VipLoginBonusListsTheMonthsGifts()
+	{
+		using (var game = Home(new TestGame(server: true)))
+		{
+			LoginGifts(game, Month);
+			AS_VIPLoginBonusClass.CreateUI();
+			AS_VIPLoginBonusClass.instance.Show();
+			game.Do("wait 1");
+			Transform[] days = AS_VIPLoginBonusClass.instance.transform.Find("BonusList").Cast<Transform>()
+				.Where(t => t.name.StartsWith("Dummy(")).ToArray();
+			Assert.Equal(new[] { "1", "2", "3", "4" }, days.Select(d => d.Find("Number").GetComponent<tk2dTextMesh>().text).ToArray());
+			Assert.Equal(new[] { "Money", "FriendPoint", "MagicStone", "Item" }, days.Select(d => d.Cast<Transform>().Select(c => c.name).Single(n => n != "Number" && n != "Count")).ToArray());
+			Assert.Equal("5", days[2].Find("Count").GetComponent<tk2dTextMesh>().text);
+			game.Do("tap AS_VIPLoginBonusClass BGButtonClick");
+			Assert.Null(AS_VIPLoginBonusClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }
