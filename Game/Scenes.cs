@@ -15,12 +15,14 @@ public static class Scenes
 		Engine.RegisterScene(First, () => { Data(settings); Engine.Root("Logo", typeof(AS_LogoClass)); });
 		// title: tap to start (the "RescueCode" object holds the rescue-code dialog)
 		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); });
+		// new player: the tutorial download (patch list and the tutorial's files), then the new game
+		Engine.RegisterScene("AS_DownPatchTutorialScene", () => Engine.Root("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass)));
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		// home: the top bar figures, the menu bar, the scrolling text
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); });
 
-		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
+		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// the "connecting" layer of a request
 		// home's screens, each a layer prefab its class instantiates in CreateUI (a class not in the build yet is left off)
 		Resources.RegisterPrefab("UIPrefabs/MainInfoLayer", Types("AS_MainInfoClass"));	// home panel: leader art, the pop-up schedule
 		Resources.RegisterPrefab("UIPrefabs/ShortCutLayer", Types("AS_ShortCutClass"));	// side icons with badges
