@@ -240,6 +240,9 @@ public enum AS_WelcomeBackGiftType {
 	GACHA_TICKET_EX,
 	ENERGY_TICKET,
 	QUEST_TICKET,
+	// the other spellings the scripts use, one value each (as AS_LoginGiftType's)
+	Special = INVALID, Money = MONEY, FriendPoint = FRIEND_POINT, MagicStone = MAGIC_STONE, Char = CHARACTER, Item = ITEM,
+	Stamina = STAMINA_TICKET, Continue = CONTINUE_TICKET, Ticket = GACHA_TICKET_EX, Uses = ENERGY_TICKET, Quest = QUEST_TICKET,
 }
 
 public enum AS_NextScene {
@@ -302,6 +305,8 @@ public struct AS_BannerDefine {
 		BUYQUEST,				// ショップクエストへの誘導
 		RAIDBOSS,				// フリーレイドへの誘導
 		POINTEVENT,				// ポイントイベントへの誘導
+		// the other spellings the scripts use, one value each
+		URI = URL, USER_QUEST = QUEST, FRIEND = TOFRIEND, GOOGLE_STORE = SHOP, ITEM_SHOP = BUYQUEST, RAID = RAIDBOSS,
 	}
 
 	public BANNER_TYPE 			Type;
