@@ -16,7 +16,7 @@ public static class Scenes
 		// title: tap to start (the "RescueCode" object holds the rescue-code dialog)
 		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); });
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
-		Engine.RegisterScene("AS_DownPatchTutorialScene", () => Engine.Root("DownLoadPatchTutorial", typeof(AS_DownLoadPatchTutorialClass)));
+		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		// home: the top bar figures, the menu bar, the scrolling text
@@ -65,6 +65,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass"));
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
+		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
+		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
+		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// the "connecting" layer of a request
 	}
 

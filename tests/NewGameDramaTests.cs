@@ -1,7 +1,6 @@
 // Jobs S8 (new game: name, starter, opening drama), its refusal of an empty name, and C12 (a drama played to its end).
 // Held out of the tests' build (tests/Tests.csproj) until MS_DramaClass is in the game's build (it waits on
-// AS_BackButtonClass and MS_SlotIconClass), with the scene AS_NewGameScene and the prefab UIPrefabs/DramaLayer
-// registered in Game/Scenes.cs.
+// AS_BackButtonClass and MS_SlotIconClass).
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -18,7 +17,7 @@ public partial class NewGameTests
 	{
 		using (var game = NewPlayer())
 		{
-			game.Start("AS_DownPatchTutorialScene", "wait 5").Do(NameAndStarter);
+			Tutorial(game).Do(NameAndStarter);
 
 			GameServer.Request post = game.Server.Received.Single(r => r.Name == "as_new_player");
 			Assert.Equal("Aria", post.Fields["playerName"]);
@@ -53,7 +52,7 @@ public partial class NewGameTests
 		using (var game = NewPlayer())
 		{
 			bool ended = false;
-			game.Start("AS_DownPatchTutorialScene", "wait 5");
+			Tutorial(game);
 			TestGame.Find<AS_Drama>("DramaMain").StartDrama(5001, () => ended = true);
 			game.Do("wait 5", "screen", "tap MS_DramaClass OnBGButtonClick", "wait 5", "screen", "tap MS_DramaClass OnBGButtonClick", "wait 5", "screen");
 
