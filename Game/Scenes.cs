@@ -15,6 +15,8 @@ public static class Scenes
 		Engine.RegisterScene(First, () => { Data(settings); Engine.Root("Logo", typeof(AS_LogoClass)); });
 		// title: tap to start (the "RescueCode" object holds the rescue-code dialog)
 		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); });
+		// new player: the tutorial download (patch list and the tutorial's files), then the new game
+		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		// home: the top bar figures, the menu bar, the scrolling text
@@ -131,6 +133,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", typeof(AS_ReportDialogClass));	// report dialogs
 		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", typeof(AS_ReportDialog2Class));
+		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
+		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
+		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only
