@@ -75,9 +75,9 @@ public static class Scenes
 			typeof(AS_ItemDataDefine), typeof(AS_SkillTerrainExchangeTable), typeof(AS_ShopDefine), typeof(AS_BannerTable),
 			typeof(AS_GachaBannerDefine), typeof(AS_ShopBannerDefine) })
 			Child(data, t.Name, t);
-		// the event and item tables: achievements, bingo card, point and raid events, explore
-		foreach (Type t in Types("AS_AchievementsTable", "AS_TicTacToeTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
-			"MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
+		// the event and item tables: achievements, point and raid events, weapons, explore
+		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
+			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
 	}
 
