@@ -109,3 +109,47 @@ public class EventsTests
 		}
 	}
 }
+
+public class AchievementProgressTests
+{
+	static AS_AchievementDefine Ach(int id, int count, int week = -1, bool bingo = false)
+	{
+		return new AS_AchievementDefine { id = id, version = 1, curCount = count, week = week, bingo = bingo };
+	}
+
+	[Fact]
+	public void E1_ProgressIsReportedWithEachAchievementsCount()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer().Start("AS_HomeScene", "wait 1");
+			AS_GlobalData.Instance.dailyAchievementEnabled = true;
+			AS_GlobalData.Instance.TicTacToeEnabled = true;
+			AS_AchievementState.SetAchievement(new System.Collections.Generic.List<AS_AchievementDefine> { Ach(3, 5), Ach(4, 1, week: 2), Ach(9, 2, bingo: true) });
+			game.Do("wait 1");
+
+			Assert.True(AS_AchievementState.instance.loaded);
+			var request = game.Server.Received.Last(r => r.Name == "as_set_achievements");
+			var values = System.Text.Json.JsonDocument.Parse(request.Fields["achievementValues"]).RootElement;
+			Assert.Equal(new[] { "3:1:5", "4:1:1", "9:1:2" }, values.EnumerateArray()
+				.Select(v => v.GetProperty("id").GetInt32() + ":" + v.GetProperty("v").GetInt32() + ":" + v.GetProperty("count").GetInt32()).ToArray());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void E1_WeeklyAndBingoAchievementsAreNotReportedWhileTheirFeatureIsOff()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer().Start("AS_HomeScene", "wait 1");
+			AS_GlobalData.Instance.dailyAchievementEnabled = false;
+			AS_GlobalData.Instance.TicTacToeEnabled = false;
+			AS_AchievementState.SetAchievement(new System.Collections.Generic.List<AS_AchievementDefine> { Ach(4, 1, week: 2), Ach(9, 2, bingo: true) });
+			game.Do("wait 1");
+
+			Assert.True(AS_AchievementState.instance.loaded);
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_set_achievements");
+		}
+	}
+}
