@@ -90,6 +90,13 @@ public class MS_Explore2Class : MonoBehaviour
 		AS_MainButtonBarClass.instance.ToHome();
 	}
 
+	// the screen's texts: its block of the string table (as MS_Explore2DetailClass's), after the detail's
+	// 1 open, 2 not open, 3 open this map?, 4 leader zone, 5 zone, 6 set the leader first, 7 close this map?, 8 collected {0} G, 9 map
+	string Text(int n)
+	{
+		return ST.s(GetComponent<UITextMeshClass>().GetStartID() + 100 + n);
+	}
+
 	// ---- the map list ----
 	void BuildList()
 	{
@@ -107,8 +114,8 @@ public class MS_Explore2Class : MonoBehaviour
 			obj.transform.localScale = DummyMap.transform.localScale;
 			obj.transform.localPosition = DummyMap.transform.localPosition + new Vector3(0f, -0.22f * i, 0f);
 			obj.SetActive(true);
-			obj.transform.Find("Name").GetComponent<TextMesh>().text = ST.s(3100000 + maps[i]);
-			obj.transform.Find("State").GetComponent<TextMesh>().text = AS_GlobalData.Instance.exploreMap.ContainsKey(maps[i]) ? ST.sys(1482) : ST.sys(1483);
+			obj.transform.Find("Name").GetComponent<TextMesh>().text = Text(9) + " " + maps[i];
+			obj.transform.Find("State").GetComponent<TextMesh>().text = AS_GlobalData.Instance.exploreMap.ContainsKey(maps[i]) ? Text(1) : Text(2);
 			rowList.Add(obj);
 		}
 		ScrollableArea.ContentLength = 0.22f * maps.Count + 0.05f;
@@ -135,7 +142,7 @@ public class MS_Explore2Class : MonoBehaviour
 			return;
 		}
 		ActionMap = map;
-		AS_MessageDialogClass.Show(ST.sys(1484), OpenConfirm, null);
+		AS_MessageDialogClass.Show(Text(3), OpenConfirm, null);
 	}
 
 	void OpenConfirm()
@@ -187,7 +194,7 @@ public class MS_Explore2Class : MonoBehaviour
 		int uid = (c != null) ? c.UID : 0;
 		int id = (c != null) ? c.ID : 0;
 		row.transform.Find("SlotButton").GetComponent<AS_CharacterBoxButtonClass>().SetInfo(uid, id, gameObject);
-		row.transform.Find("Name").GetComponent<TextMesh>().text = (define.leaderZone == questID ? ST.sys(1485) : ST.sys(1486)) + " " + questID + ((uid > 0) ? " " + ST.s(id) : "");
+		row.transform.Find("Name").GetComponent<TextMesh>().text = (define.leaderZone == questID ? Text(4) : Text(5)) + " " + questID + ((uid > 0) ? " " + ST.s(600000 + id) : "");
 	}
 
 	// a zone: its characters and rewards; the member zones take characters once the leader is set
@@ -201,7 +208,7 @@ public class MS_Explore2Class : MonoBehaviour
 
 		if (zone != define.leaderZone && (data.leaderChar == null || data.leaderChar.UID <= 0))
 		{
-			AS_MessageClass.ShowSys(1487);
+			AS_MessageClass.Show(Text(6));
 			return;
 		}
 
@@ -232,7 +239,7 @@ public class MS_Explore2Class : MonoBehaviour
 		if (CurMap <= 0)
 			return;
 		ActionMap = CurMap;
-		AS_MessageDialogClass.Show(ST.sys(1488), CloseConfirm, null);
+		AS_MessageDialogClass.Show(Text(7), CloseConfirm, null);
 	}
 
 	void CloseConfirm()
@@ -333,11 +340,11 @@ public class MS_Explore2Class : MonoBehaviour
 		}
 
 		if (command.result) {
-			string msg = string.Format(ST.sys(1489), command.moneyAdded);
+			string msg = string.Format(Text(8), command.moneyAdded);
 			for (int i = 0; i < command.itemList.Count; i++)
 				msg += "\n" + ST.s(100000 + command.itemList[i].itemID) + " x" + command.itemList[i].count;
 			for (int i = 0; i < command.charList.Count; i++)
-				msg += "\n" + ST.s(command.charList[i].ID);
+				msg += "\n" + ST.s(600000 + command.charList[i].ID);
 			AS_MessageDialogClass.Show(msg, null, null, true);
 			BuildList();
 		} else {
