@@ -160,11 +160,9 @@ public static class Scenes
 			typeof(AS_ItemDataDefine), typeof(AS_SkillTerrainExchangeTable), typeof(AS_ShopDefine), typeof(AS_BannerTable),
 			typeof(AS_GachaBannerDefine), typeof(AS_ShopBannerDefine), typeof(AS_StaffTable), typeof(AS_RegulationTable) })
 			Child(data, t.Name, t);
-		// the event and item tables: achievements, bingo card, point and raid events, explore
-		foreach (Type t in Types("AS_AchievementsTable", "AS_TicTacToeTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
-			"MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 		foreach (Type t in new[] { typeof(AS_AirShipDefine), typeof(AS_AirShipDeviceTable), typeof(AS_AirShipSkillTable), typeof(AS_AirshipQuestTable),
 			typeof(AS_AirShipEnemyTable), typeof(AS_AirShipWorldBossTable) })	// the airship tables (AS_DownLoadPatchClass waits on them)
+			Child(data, t.Name, t);
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
