@@ -23,6 +23,21 @@ public static class Scenes
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); });
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// the "connecting" layer of a request
+		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects (a class whose file does not build yet is left off)
+		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
+		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEffectEvolveLayer", Types("AS_CharEffectEvolveClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharSellDialog", Types("AS_CharSellDialogClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharTerrainSkillLayer", Types("AS_CharTerrainSkillClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEffectTnSkillLayer", Types("AS_CharEffectTnSkillClass"));
+		Resources.RegisterPrefab("UIPrefabs/PartyEditLayer", Types("AS_PartyEditClass"));
+		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
+		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));

@@ -413,6 +413,8 @@ namespace UnityEngine
 		public float playbackSpeed { get; set; } = 1f;
 		public bool enableEmission { get; set; } = true;
 		public int particleCount { get { return 0; } }
+		public struct MainModule { internal ParticleSystem ps; public float duration { get { return ps.duration; } } }
+		public MainModule main { get { return new MainModule { ps = this }; } }
 		public void Play() { playing = true; }
 		public void Play(bool withChildren) { playing = true; }
 		public void Stop() { playing = false; }
