@@ -74,6 +74,7 @@ public enum AS_VoiceType {
 	ATTACK,
 	SKILL,
 	WIN,
+	BATTLE_START = APPEAR, BATTLE_WIN = WIN,
 };
 
 public enum AS_ActionArea {
@@ -133,7 +134,8 @@ public enum AS_ModifierApplyTime {
 public enum AS_SkillApplyType {
 	FOREVER = 1,
 	ONCE,
-	TURN
+	TURN,
+	AREA = ONCE,	// an item used at once on its targets, not kept as an instance
 }
 
 public enum AS_ModifierProcessOrder
@@ -151,7 +153,8 @@ public enum AS_SupportInstanceType
 	AS_POST_SKILL_INSTANCE,
 	AS_ITEM_INSTANCE,
 	AS_TERRAIN_STATE_INSTANCE,
-	AS_PLAYER_SKILL_INSTANCE
+	AS_PLAYER_SKILL_INSTANCE,
+	ITEM = AS_ITEM_INSTANCE, TERRAIN = AS_PRE_SKILL_INSTANCE, ASSIST = AS_POST_SKILL_INSTANCE,	// the snapshot's spellings
 }
 
 [System.Serializable]
@@ -182,6 +185,10 @@ public enum AS_DropType
 	EGG_5,	  //【聖剣のタマゴ】　レア度
 	POINT,
 	EX_TICKET,
+	// the battle drops' spellings (AS_BattleDrop); the clay dolls are the eggs, ORANGE..RED
+	COIN = MONEY, AS_DROP_MONEY = MONEY, AS_DROP_SOUL = SOUL, AS_DROP_SP_SOUL = S_STONE, AS_DROP_HP_HEART = R_STONE, AS_DROP_SKILL_STONE_TOWN = BS_STONE, AS_DROP_HP_HEART_TOWN = BR_STONE,
+	AS_DROP_EXP = EXP, AS_SP_DROP_ITEM = ITEM, AS_DROP_CLAY_DOLL_ORANGE = EGG_1, AS_DROP_CLAY_DOLL_GREEN = EGG_2, AS_DROP_CLAY_DOLL_YELLOW = EGG_3, AS_DROP_CLAY_DOLL_BLUE = EGG_4, AS_DROP_CLAY_DOLL_RED = EGG_5,
+	AS_DROP_POINT = POINT, AS_DROP_EX_TICKET = EX_TICKET,
 };
 
 public struct AS_EggDrop
