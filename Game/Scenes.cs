@@ -19,8 +19,8 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
-		// home: the top bar figures, the menu bar, the scrolling text
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); });
+		// home: the top bar figures, the menu bar, the scrolling text, the icon loader
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); });
 
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
@@ -167,6 +167,14 @@ public static class Scenes
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
+	}
+
+	/// <summary>The top bar's figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
+	static void TopBarFigures()
+	{
+		Transform bar = Engine.Root("TopBar").transform;
+		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
+			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
 	}
 
 	static GameObject Child(GameObject parent, string name, Type component)

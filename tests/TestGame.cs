@@ -44,6 +44,9 @@ public sealed class TestGame : IDisposable
 	public TestGame Start(string scene = Scenes.First, params string[] commands)
 	{
 		Engine.LoadScene(scene);
+		// a saved player started past the title has the tutorial's quests cleared, as his enter-game reply says
+		if (savedPlayer && scene != Scenes.First && scene != "AS_TitleScene")
+			for (int quest = 1000; quest <= 1003; quest++) AS_GlobalData.Instance.AddClearQuest(quest);
 		return Do(commands);
 	}
 
@@ -68,8 +71,11 @@ public sealed class TestGame : IDisposable
 	/// tutorial download. Call before Start: the
 	/// "Data" object the first scene builds loads him, so a start from the title goes on to loading and home, and
 	/// Start("AS_HomeScene") starts from home with him, e.g. game.SavedPlayer().Start("AS_HomeScene", "wait 2").</summary>
+	bool savedPlayer;
+
 	public TestGame SavedPlayer(int uid = 1001, string name = "Tester")
 	{
+		savedPlayer = true;
 		AS_GlobalData saver = AS_GlobalData.Instance;
 		saver.playerData.UID = uid;
 		saver.playerData.playerName = name;

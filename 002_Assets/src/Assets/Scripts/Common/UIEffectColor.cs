@@ -47,6 +47,11 @@ public class UIEffectColor : MonoBehaviour
 		StartAlpha(time, 1f, 0f);
 	}
 
+	public void Stop()
+	{
+		playing = false;
+	}
+
 	public bool IsEnd()
 	{
 		return !playing;
