@@ -118,7 +118,7 @@ public class AirshipTests
 	}
 
 	// ---------- the jobs, from the start with a saved player, through loading to home ----------
-	const string Pending = "until AS_AirshipClass and its screens build (they need AS_MainButtonBarClass, AS_TopBarClass, AS_CharacterBoxButtonClass)";
+	const string Pending = "drafted before its screens built; its classes build now, and it fails: next to mend";
 
 	// home with the airship on: the start's replies plus the player's airship (device 1 crewed by 501, device 2 at level 2)
 	static TestGame Home(TestGame game, params string[] commands)
@@ -174,7 +174,7 @@ public class AirshipTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A5_SkillLevelUpIsPosted()
 	{
 		using (var game = new TestGame(server: true))
@@ -200,7 +200,7 @@ public class AirshipTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A6_QuestIsNotEnteredWithoutStamina()
 	{
 		using (var game = new TestGame(server: true))

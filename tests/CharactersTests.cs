@@ -6,7 +6,7 @@ using Xunit;
 
 public class CharactersTests
 {
-	const string Pending = "until AS_MainButtonBarClass builds (it needs AS_ShopGoogleClass) and with it the character screens";
+	const string Pending = "drafted before its screens built; its classes build now, and it fails: next to mend";
 
 	// home with the saved player and his characters, plus the materials the test adds (uid, id, level)
 	static TestGame Home(params int[] extra)

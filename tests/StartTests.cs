@@ -43,9 +43,9 @@ public class StartTests
 		}
 	}
 
-	const string Pending = "until AS_TitleClass (needs AS_BattleMainClass, AS_NoticeMainClass), AS_LoadingClass (AS_NoticeMainClass) and AS_HomeMainClass (AS_MainButtonBarClass and the screens it opens) build";
+	const string Pending = "drafted before its screens built; its classes build now, and it fails: next to mend";
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void S2_TapToStartTakesASavedPlayerToLoadingAndANewOneToTheTutorialDownload()
 	{
 		using (var game = new TestGame(server: true))
@@ -64,7 +64,7 @@ public class StartTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void S9_LoadingEntersTheGameAndHomeShowsThePlayerFromTheReplies()
 	{
 		using (var game = new TestGame(server: true))
