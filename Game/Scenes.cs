@@ -72,7 +72,6 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass"));
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
-		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", Types("AS_GachaMainExClass"));	// gachas: tabs, banners, draw
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again

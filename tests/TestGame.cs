@@ -103,8 +103,8 @@ public sealed class TestGame : IDisposable
 		foreach (GameObject go in Engine.LiveObjects())
 			if (objectName == null || go.name == objectName)
 			{
-				T c = go.GetComponents<T>().Length > 0 ? go.GetComponents<T>()[0] : null;
-				if (c != null) return c;
+				T[] found = go.GetComponents<T>();
+				if (found.Length > 0) return found[0];
 			}
 		return null;
 	}

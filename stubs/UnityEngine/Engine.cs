@@ -167,7 +167,6 @@ namespace UnityEngine
 				foreach (AsyncOperation op in pendingSceneOps) op.done = true;
 				pendingSceneOps.Clear();
 			}
-			Hooks.EndOfFrame?.Invoke();
 		}
 
 		/// <summary>Runs frames for that much simulated time.</summary>
@@ -177,8 +176,6 @@ namespace UnityEngine
 			for (int i = 0; i < n; i++) Frame();
 		}
 
-		/// <summary>Extension points for the other stand-ins.</summary>
-		public static class Hooks { public static Action EndOfFrame; }
 
 		// ---------- objects and lifecycle ----------
 		internal static void Register(GameObject go) { objects.Add(go); }
