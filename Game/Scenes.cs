@@ -19,8 +19,8 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
-		// home: the top bar figures, the menu bar, the scrolling text, the icon loader
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); });
+		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the short message line
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("Message", typeof(AS_MessageClass)); });
 
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
@@ -73,16 +73,16 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
-		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", Types("AS_GachaMainExClass"));	// gachas: tabs, banners, draw
-		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
-		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
+		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
+		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
+		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
 		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
 		Resources.RegisterPrefab("UIPrefabs/FriendsLayer", Types("AS_FriendsClass"));	// friends, favourites, delete
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
-		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
+		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail
 		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box
@@ -166,6 +166,7 @@ public static class Scenes
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
+		Child(data, "GachaList", typeof(AS_GachaList));	// the gachas of the server's list (a scene object: its Start empties it)
 	}
 
 	/// <summary>The top bar's figures as the home scene holds them (the screen reads the shown money back as a number).</summary>

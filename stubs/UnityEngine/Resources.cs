@@ -43,15 +43,21 @@ namespace UnityEngine
 			return TextExtensions.Select(ext => Path.Combine(root, path + ext)).FirstOrDefault(File.Exists);
 		}
 
+		static readonly Dictionary<string, string> rootFields = new Dictionary<string, string>();
+		/// <summary>A layer prefab whose script holds the root (the layer it shows and destroys) in a field not named after the prefab.</summary>
+		public static void RegisterPrefab(string path, string rootField, params Type[] components) { rootFields[path] = rootField; RegisterPrefab(path, components); }
+
 		/// <summary>A placeholder prefab (an asset, not in the scene) for a path that has no file.</summary>
 		static GameObject Prefab(string path)
 		{
 			Object o;
 			if (cache.TryGetValue("prefab:" + path, out o) && o != null) return (GameObject)o;
-			var go = new GameObject(Path.GetFileName(path)) { placeholder = true, isAsset = true };
+			string rootField;
+			var go = new GameObject(rootFields.TryGetValue(path, out rootField) ? rootField : Path.GetFileName(path)) { placeholder = true, isAsset = true };
 			cache["prefab:" + path] = go;
 			Type[] types;
 			if (prefabs.TryGetValue(path, out types)) foreach (Type t in types) go.AddComponent(t);
+			go.name = Path.GetFileName(path);
 			return go;
 		}
 
