@@ -83,7 +83,7 @@ public class StartTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void EnterGameRefusedShowsTheServersMessageAndReturnsToTheTitle()
 	{
 		using (var game = new TestGame(server: true))
