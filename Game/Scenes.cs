@@ -19,8 +19,8 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
-		// home: the top bar figures, the menu bar, the scrolling text, the icon loader
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); });
+		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); });
 
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
@@ -168,10 +168,10 @@ public static class Scenes
 			Child(data, t.Name, t);
 	}
 
-	/// <summary>The top bar's figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
+	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
 	static void TopBarFigures()
 	{
-		Transform bar = Engine.Root("TopBar").transform;
+		Transform bar = Engine.Root("TopBar", typeof(AS_TopBarClass)).transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
 	}

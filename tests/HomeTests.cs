@@ -1,6 +1,4 @@
-// Home screen and system screens (jobs S12-S28): each screen opened as home opens it, from a saved player at home.
-// (The menu bar, the home panel's schedule, the shortcut panel, notices, banners, profile and gift code are not in the
-// build yet: AS_MainButtonBarClass needs the screens of every other area. Their jobs get their tests when it is.)
+// Home screen and system screens (jobs S12-S28): a saved player started at home, each screen opened as home opens it.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -184,6 +182,176 @@ public class HomeTests
 			Assert.Equal("5", days[2].Find("Count").GetComponent<tk2dTextMesh>().text);
 			game.Do("tap AS_VIPLoginBonusClass BGButtonClick");
 			Assert.Null(AS_VIPLoginBonusClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	/// <summary>A saved player at home (with the data and image folders loading left), the notice the schedule opens first closed.</summary>
+	static TestGame AtHome(TestGame game, params string[] then)
+	{
+		Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
+		Directory.CreateDirectory(Path.Combine(game.Data, "Image"));
+		game.SavedPlayer().Start("AS_HomeScene", "wait 2", "tap AS_NoticeMainClass CloseButton", "wait 1");
+		return game.Do(then);
+	}
+
+	// S12: home asks for the content time-stamp; a newer patch whose files are missing offers the download, which OK starts
+	[Fact]
+	public void NewerPatchOffersTheDownload()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_content_timestamp", "{\"patchTS\": 2}");
+			File.WriteAllText(Path.Combine(game.Files, "AS_PatchENAndroidVer.txt"), "2");
+			File.WriteAllText(Path.Combine(game.Files, "AS_PatchENAndroid.json"), "{\"Sound\": {\"AS_se_New\": \"0123\"}}");
+			AtHome(game);
+			Assert.Contains("New game data is available.", EngineConsole.Screen());
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 1");
+			Assert.Equal("AS_DownPatchScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S13: after the notice, an unreceived purchase is replayed to the server and the lock changes uploaded
+	[Fact]
+	public void HomeScheduleReplaysThePurchaseAndUploadsTheLocks()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer().Start("AS_HomeScene", "wait 0.1");	// his save loaded: a purchase left unreceived, a lock not uploaded
+			AS_GlobalData.Instance.purchaseLogList.Add(new AS_PurchaseLog { id = "stone60", receipt = "r-1" });
+			AS_GlobalData.Instance.charLockDirty.Add(501);
+			game.Do("wait 2");
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_add_magic_stone");	// the notice comes first
+			game.Do("tap AS_NoticeMainClass CloseButton", "wait 2");
+			Assert.Contains("r-1", game.Server.Received.Single(r => r.Name == "as_add_magic_stone").Fields["receipt"]);
+			Assert.Equal(1, AS_GlobalData.Instance.purchaseLogList[0].received);
+			Assert.Contains("501", game.Server.Received.Single(r => r.Name == "as_update_char_lock_list").Fields["lockList"]);
+			Assert.Empty(AS_GlobalData.Instance.charLockDirty);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S14: a menu button hides home and shows its screen; the back bar goes home again
+	[Fact]
+	public void MenuButtonOpensItsScreenAndBackReturnsHome()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 1"))
+		{
+			Assert.Null(AS_MainInfoClass.instance);
+			Assert.True(AS_PlayerInfoClass.instance.PlayerInfoLayer.activeSelf);
+			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1");
+			Assert.Null(AS_PlayerInfoClass.instance);
+			Assert.True(AS_MainInfoClass.instance.MainInfoLayer.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S15: the shortcut panel's badges show the server's counts of presents and friend requests
+	[Fact]
+	public void ShortcutBadgesShowTheServersCounts()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gift_count", "{\"giftCount\": 4}");
+			game.Reply("as_get_all_friend_request_count", "{\"requestCount\": 2}");
+			AtHome(game);
+			AS_ShortCutClass shortcut = TestGame.Find<AS_ShortCutClass>();
+			Assert.True(shortcut.PresentCountBG.gameObject.activeSelf);
+			Assert.Equal("4", shortcut.PresentCountBG.transform.Find("TextMesh").GetComponent<tk2dTextMesh>().text);
+			Assert.Equal("2", shortcut.transform.Find("Friend/CountBG/TextMesh").GetComponent<tk2dTextMesh>().text);
+			Assert.True(shortcut.transform.Find("Friend/CountBG").gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S16: a banner of the banner table shows at home; tapping it runs its command (here: open a notice)
+	[Fact]
+	public void BannerTapRunsItsCommand()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Directory.CreateDirectory(Path.Combine(game.Files, "Image"));
+			File.WriteAllBytes(Path.Combine(game.Files, "Image", "b1.png"), Png(900, 300));
+			Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
+			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_BannerDefine.json"), "{\"Banner\": [{\"type\": 1, \"nameEN\": \"b1.png\", \"value\": 7, \"startTime\": \"1-1-2000 0:0:0\", \"endTime\": \"1-1-2100 0:0:0\"}]}");
+			AtHome(game, "tap AS_BannerClass BannerClick", "wait 1");
+			Assert.NotNull(AS_NoticeMainClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	static byte[] Png(int width, int height)
+	{
+		byte[] png = new byte[2048];
+		new byte[] { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10, 0, 0, 0, 13, (byte)'I', (byte)'H', (byte)'D', (byte)'R' }.CopyTo(png, 0);
+		new[] { width >> 24, width >> 16, width >> 8, width, height >> 24, height >> 16, height >> 8, height }.Select(b => (byte)b).ToArray().CopyTo(png, 16);
+		return png;
+	}
+
+	// S17: the notices opened after the server's content changed are fetched; the player's group lists them; a row opens its detail
+	[Fact]
+	public void NoticesAreFetchedListedAndOpened()
+	{
+		using (var game = AtHome(new TestGame(server: true)))
+		{
+			game.Reply("as_get_content_timestamp", "{\"contentTS\": 5}");
+			game.Reply("as_get_notice", "{\"update\": 1, \"notice\": [" + Notice(3, 1, "Maintenance", "The servers stop at 3.") + ", " + Notice(4, 2, "Other group", "Not listed.") + "]}");
+			game.Do("tap AS_MainButtonBarClass NoticeButtonClick", "wait 2");
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_notice");
+			Assert.Equal(new[] { "Maintenance" }, Engine.LiveObjects().SelectMany(o => o.GetComponents<AS_NoticeButtonClass>()).Where(b => b.gameObject.activeInHierarchy)
+				.Select(b => b.transform.Find("Title").GetComponent<TextMesh>().text).ToArray());
+			game.Do("tap AS_NoticeButtonClass NoticeButtonClick", "wait 1");
+			Assert.Contains("The servers stop at 3.", EngineConsole.Screen());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	static string Notice(int id, int group, string title, string content)
+	{
+		return "{\"id\": " + id + ", \"group\": " + group + ", \"titleEN\": \"" + title + "\", \"summaryEN\": \"" + title + "\", \"contentEN\": \"" + content
+			+ "\", \"startTime\": \"1-1-2000 0:0:0\", \"endTime\": \"1-1-2100 0:0:0\"}";
+	}
+
+	// S22: a volume slider moved sets its volume and shows it
+	[Fact]
+	public void VolumeSliderSetsTheVolume()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass VolumeButtonClick", "wait 1"))
+		{
+			AS_AudioOptionLayer.instance.BGMSlider.GetComponent<tk2dUIScrollbar>().Value = 0.4f;
+			game.Do("tap AS_AudioOptionLayer changeBGMVolume", "screen");
+			Assert.Equal(0.4f, AS_GlobalData.Instance.bgmVolume);
+			Assert.Contains("BGM Text: 40", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S24: a typed gift code is sent; the server's answer is shown
+	[Fact]
+	public void GiftCodeIsSent()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass ItemCodeButtonClick", "wait 1",
+			"tap AS_ItemCodeClass CodeKeyboardClick", "type GIFT-42", "tap AS_ItemCodeClass OKButtonClick", "wait 1"))
+		{
+			Assert.Equal("GIFT-42", game.Server.Received.Single(r => r.Name == "as_use_gift_code").Fields["code"]);
+			Assert.Contains("The gift was received.", EngineConsole.Screen());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S25: the profile's rename sends the typed name and shows the server's
+	[Fact]
+	public void ProfileRenameSendsTheNewName()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_rename_player", "{\"name\": \"Akira\"}");
+			AtHome(game, "tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 1", "tap AS_PlayerInfoClass RemaneButtonClick",
+				"tap AS_PlayerInfoClass RenameKeyboardClick", "type Akira", "tap AS_PlayerInfoClass RenameComfirmClick", "wait 1", "screen");
+			Assert.Equal("Akira", game.Server.Received.Single(r => r.Name == "as_rename_player").Fields["newName"]);
+			Assert.Equal("Akira", AS_GlobalData.Instance.playerData.playerName);
+			Assert.Contains("TopBar/TextName: Akira", game.Output);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
