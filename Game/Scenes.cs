@@ -132,6 +132,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", typeof(AS_ReportDialogClass));	// report dialogs
 		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", typeof(AS_ReportDialog2Class));
+		// their ReportLayer is the prefab's root (shown, faded, destroyed as the whole dialog), though not named after it
+		Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer").GetComponent<AS_ReportDialogClass>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer");
+		Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer").GetComponent<AS_ReportDialog2Class>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer");
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
 		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
 		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on

@@ -74,10 +74,8 @@ public class HomeTests
 	[InlineData(new[] { "ChooseAge13Button", "ParentalPermissionCloseButton", "NoConfirmCloseButton" }, 0)]
 	public void AgeConfirmationSetsTheAgeBracket(string[] taps, int bracket)
 	{
-		using (var game = Home(new TestGame(server: true)))
+		using (var game = AtHome(new TestGame(server: true), OtherMenu(4)))
 		{
-			AS_AgeConfirmClass.CreateUI();
-			AS_AgeConfirmClass.instance.ShowChooseAge();
 			game.Do(taps.Select(t => "tap AS_AgeConfirmClass " + t).ToArray());
 			Assert.Equal(bracket, AS_GlobalData.Instance.AgeConfirm);
 			Assert.Null(AS_AgeConfirmClass.instance);
@@ -134,11 +132,8 @@ public class HomeTests
 	[Fact]
 	public void StaffCreditsScrollTheStaffTableAndClose()
 	{
-		using (var game = Home(new TestGame(server: true)))
+		using (var game = AtHome(new TestGame(server: true), OtherMenu(6)))
 		{
-			AS_StaffClass.CreateUI();
-			AS_StaffClass.instance.Show();
-			game.Do("wait 1");
 			string screen = EngineConsole.Screen();
 			Assert.Contains("Programming", screen);
 			Assert.Contains("Server team", screen);
@@ -153,11 +148,8 @@ public class HomeTests
 	[Fact]
 	public void RegulationDialogShowsItsTextAndCloses()
 	{
-		using (var game = Home(new TestGame(server: true)))
+		using (var game = AtHome(new TestGame(server: true), OtherMenu(1)))
 		{
-			AS_RegulationClass.CreateUI();
-			AS_RegulationClass.instance.ShowRegulation();
-			game.Do("wait 1");
 			Assert.Contains("Terms of use", EngineConsole.Screen());
 			game.Do("tap AS_RegulationClass CloseButton");
 			Assert.Null(AS_RegulationClass.instance);
@@ -194,6 +186,9 @@ public class HomeTests
 		game.SavedPlayer().Start("AS_HomeScene", "wait 2", "tap AS_NoticeMainClass CloseButton", "wait 1");
 		return game.Do(then);
 	}
+
+	/// <summary>The other menu's button n (1 regulation, 4 age, 5 report, 6 staff).</summary>
+	static string[] OtherMenu(int n) { return new[] { "tap AS_MainButtonBarClass OtherSubButtonClick", "wait 1", "tap AS_OtherInfoClas Button" + n, "wait 1" }; }
 
 	// S12: home asks for the content time-stamp; a newer patch whose files are missing offers the download, which OK starts
 	[Fact]
@@ -352,6 +347,24 @@ public class HomeTests
 			Assert.Equal("Akira", game.Server.Received.Single(r => r.Name == "as_rename_player").Fields["newName"]);
 			Assert.Equal("Akira", AS_GlobalData.Instance.playerData.playerName);
 			Assert.Contains("TopBar/TextName: Akira", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S28: the other menu's report dialog shows the contact text and the regulation's lines, opens the contact page with the player's ID, and closes
+	[Fact]
+	public void ReportDialogShowsTheContactTextAndOpensTheContactPage()
+	{
+		using (var game = AtHome(new TestGame(server: true), OtherMenu(5)))
+		{
+			string screen = EngineConsole.Screen();
+			Assert.Contains("ReportDialogLayer(Clone)/Text: Report an abusive", screen);
+			Assert.Contains("Tell us the player ID", screen);
+			game.Do("tap AS_ReportDialogClass ReportButton");
+			Assert.EndsWith("?id=1001", Application.OpenedURLs.Last());
+			game.Do("tap AS_ReportDialogClass CloseButton");
+			Assert.Null(AS_ReportDialogClass.instance);
+			Assert.DoesNotContain(Engine.LiveObjects(), o => o.name.StartsWith("ReportDialogLayer"));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
