@@ -44,6 +44,8 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
+		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
+		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));

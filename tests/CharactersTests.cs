@@ -6,14 +6,13 @@ using Xunit;
 
 public class CharactersTests
 {
-	const string Pending = "drafted before its screens built; its classes build now, and it fails: next to mend";
 
-	// home with the saved player and his characters, plus the materials the test adds (uid, id, level)
+	// home with the saved player and his characters (the notices it opens on closed), plus the materials the test adds (uid, id, level)
 	static TestGame Home(params int[] extra)
 	{
 		var game = new TestGame(server: true);
 		game.StartReplies();
-		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 		for (int i = 0; i + 2 < extra.Length; i += 3)
 			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = extra[i], ID = extra[i + 1], level = extra[i + 2] });
 		return game;
@@ -39,30 +38,31 @@ public class CharactersTests
 
 	// ---- jobs ----
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void C1_TheListSortsByLevelAndFiltersByElement()
 	{
 		using (var game = Home())
 		{
-			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_SortMenuClass Sort01ButtonClick", "tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "wait 1");
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass SortTitleButtonClick", "tap AS_SortMenuClass Sort01ButtonClick",
+				"tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "tap AS_SortMenuClass CloseButtonClick", "wait 1");
 			Assert.Equal(new[] { 501, 502, 503 }, AS_GlobalData.Instance.charData.Select(c => c.UID));
 			Assert.False(AS_GlobalData.Instance.charFilterElement[(int)AS_Element.ELE_FIRE]);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void C3_LockingOnTheStatusPageIsUploadedWithTheLockList()
 	{
 		using (var game = Home())
 		{
-			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass Selected 502", "wait 2", "tap AS_CharStatusClass LockButton", "tap AS_CharLockUploadClass UpdateLoad", "wait 2");
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass Selected 502", "wait 2", "tap AS_CharStatusClass LockButton", "tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.True(AS_GlobalData.Instance.GetLockChar(502));
 			Assert.Contains("502", Sent(game, "as_update_char_lock_list").Fields.Values.First(v => v.Contains("502")));
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void C4_PowerUpPostsTheBaseAndItsMaterials()
 	{
 		using (var game = Home(601, 1, 3))
@@ -76,7 +76,7 @@ public class CharactersTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void C5_EvolvePostsThePathAndTheMaterialsTheTableAsks()
 	{
 		using (var game = Home(601, 1, 3, 602, 1, 4))
@@ -93,7 +93,7 @@ public class CharactersTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void C6_SellPostsTheChosenCharactersAndShowsTheirPrice()
 	{
 		using (var game = Home(601, 1, 3))
@@ -101,13 +101,13 @@ public class CharactersTests
 			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
 			game.Do("tap AS_MainButtonBarClass CharSellButtonClick", "wait 2", "tap AS_CharacterListSellClass Selected 601", "screen");
 			Assert.Contains("100", game.Output);
-			game.Do("tap AS_CharacterListSellClass SellChar", "tap AS_MessageDialogClass OkButtonClick", "wait 2");
+			game.Do("tap AS_CharacterListSellClass SellChar", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("601", Sent(game, "as_char_sell").Fields["charUIDList"]);
 			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void C8_TerrainSkillExchangeThenConfirm()
 	{
 		using (var game = Home(601, 1, 3))
@@ -116,17 +116,17 @@ public class CharactersTests
 			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterListTnSkillClass Selected 501", "wait 1",
 				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterListTnSkillClass Selected 601", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
 				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "tap AS_CharEffectTnSkillClass ConfirmButton", "wait 2");
-			Assert.Equal("601", Sent(game, "as_char_exchange_terrain_skill").Fields["foodUID"]);
+			Assert.Equal("601", Sent(game, "as_char_exchange_terrain_skill").Fields["food0"]);
 			Assert.Equal("77", Sent(game, "as_char_confirm_terrain_skill").Fields["timestamp"]);
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void C9_PartyEditSavesTheNewMemberWithSetParty()
 	{
 		using (var game = Home(601, 1, 3))
 		{
-			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2", "tap AS_PartyEditClass MemberChange 2", "tap AS_CharacterListPartyClass Selected 601", "wait 1",
+			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2", "tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterListPartyClass Selected 601", "wait 1",
 				"tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.Equal(601, AS_GlobalData.Instance.partyData[0].charUID[2]);
 			Assert.Contains("601", Sent(game, "as_set_party").Fields.Values.First(v => v.Contains("601")));

@@ -36,6 +36,9 @@ namespace UnityEngine
 
 		/// <summary>What a prefab's root holds (the start registers them, as the asset files would hold them).</summary>
 		public static void RegisterPrefab(string path, params Type[] components) { prefabs[path] = components; cache.Remove("prefab:" + path); }
+		static readonly Dictionary<string, Type> assetKinds = new Dictionary<string, Type>();
+		/// <summary>What kind of asset the paths that start so are (art: Texture2D, sounds: AudioClip), so that an untyped Load gives it.</summary>
+		public static void RegisterAssets(string pathStart, Type type) { assetKinds[pathStart] = type; }
 
 		static string TextFile(string path)
 		{
@@ -62,6 +65,7 @@ namespace UnityEngine
 			string file = TextFile(path);
 			if (type == typeof(TextAsset) || ((type == typeof(Object)) && file != null))
 				return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+			if (type == typeof(Object)) type = assetKinds.Where(k => path.StartsWith(k.Key)).Select(k => k.Value).FirstOrDefault() ?? type;
 			if (type == typeof(Object) || type == typeof(GameObject)) return Prefab(path);
 			if (typeof(Component).IsAssignableFrom(type)) return Prefab(path).GetComponent(type);
 			if (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null) return null;
