@@ -19,8 +19,8 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
-		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the short message line
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("Message", typeof(AS_MessageClass)); });
+		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
 
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
@@ -44,6 +44,8 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
+		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
+		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
@@ -132,6 +134,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", typeof(AS_ReportDialogClass));	// report dialogs
 		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", typeof(AS_ReportDialog2Class));
+		// their ReportLayer is the prefab's root (shown, faded, destroyed as the whole dialog), though not named after it
+		Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer").GetComponent<AS_ReportDialogClass>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer");
+		Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer").GetComponent<AS_ReportDialog2Class>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer");
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
 		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
 		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
@@ -162,17 +167,17 @@ public static class Scenes
 		foreach (Type t in new[] { typeof(AS_AirShipDefine), typeof(AS_AirShipDeviceTable), typeof(AS_AirShipSkillTable), typeof(AS_AirshipQuestTable),
 			typeof(AS_AirShipEnemyTable), typeof(AS_AirShipWorldBossTable) })	// the airship tables (AS_DownLoadPatchClass waits on them)
 			Child(data, t.Name, t);
+		Child(data, "GachaList", typeof(AS_GachaList));	// the gachas of the server's list (a scene object: its Start empties it)
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
-		Child(data, "GachaList", typeof(AS_GachaList));	// the gachas of the server's list (a scene object: its Start empties it)
 	}
 
-	/// <summary>The top bar's figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
+	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
 	static void TopBarFigures()
 	{
-		Transform bar = Engine.Root("TopBar").transform;
+		Transform bar = Engine.Root("TopBar", typeof(AS_TopBarClass)).transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
 	}

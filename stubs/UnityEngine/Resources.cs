@@ -1,5 +1,5 @@
 // Stand-in for Unity's Resources and TextAsset. Text data is read from the shipped Resources/ folder; a prefab or
-// art path that has no file is a blank placeholder (missing text data is null, as in Unity); a prefab registered
+// art path that has no file is a blank placeholder (an image file, .png, is a texture) (missing text data is null, as in Unity); a prefab registered
 // by the start holds the components its asset would hold.
 using System;
 using System.Collections.Generic;
@@ -36,6 +36,14 @@ namespace UnityEngine
 
 		/// <summary>What a prefab's root holds (the start registers them, as the asset files would hold them).</summary>
 		public static void RegisterPrefab(string path, params Type[] components) { prefabs[path] = components; cache.Remove("prefab:" + path); }
+		/// <summary>The same, where the root's scripts name the root itself by another field than the prefab's name (e.g. a layer's script
+		/// whose AchievementLayer is the AchievementsLayer prefab's root).</summary>
+		public static void RegisterPrefab(string path, string rootField, params Type[] components) { rootFields[Path.GetFileName(path)] = rootField; RegisterPrefab(path, components); }
+		static readonly Dictionary<string, string> rootFields = new Dictionary<string, string>();
+		internal static bool IsRootField(string prefab, string field) { string f; return rootFields.TryGetValue(prefab, out f) && f == field; }
+		static readonly Dictionary<string, Type> assetKinds = new Dictionary<string, Type>();
+		/// <summary>What kind of asset the paths that start so are (art: Texture2D, sounds: AudioClip), so that an untyped Load gives it.</summary>
+		public static void RegisterAssets(string pathStart, Type type) { assetKinds[pathStart] = type; }
 
 		static string TextFile(string path)
 		{
@@ -43,21 +51,15 @@ namespace UnityEngine
 			return TextExtensions.Select(ext => Path.Combine(root, path + ext)).FirstOrDefault(File.Exists);
 		}
 
-		static readonly Dictionary<string, string> rootFields = new Dictionary<string, string>();
-		/// <summary>A layer prefab whose script holds the root (the layer it shows and destroys) in a field not named after the prefab.</summary>
-		public static void RegisterPrefab(string path, string rootField, params Type[] components) { rootFields[path] = rootField; RegisterPrefab(path, components); }
-
 		/// <summary>A placeholder prefab (an asset, not in the scene) for a path that has no file.</summary>
 		static GameObject Prefab(string path)
 		{
 			Object o;
 			if (cache.TryGetValue("prefab:" + path, out o) && o != null) return (GameObject)o;
-			string rootField;
-			var go = new GameObject(rootFields.TryGetValue(path, out rootField) ? rootField : Path.GetFileName(path)) { placeholder = true, isAsset = true };
+			var go = new GameObject(Path.GetFileName(path)) { placeholder = true, isAsset = true };
 			cache["prefab:" + path] = go;
 			Type[] types;
 			if (prefabs.TryGetValue(path, out types)) foreach (Type t in types) go.AddComponent(t);
-			go.name = Path.GetFileName(path);
 			return go;
 		}
 
@@ -65,9 +67,17 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type type)
 		{
+			string image = Path.Combine(Engine.ContentRoot, "Resources", path + ".png");
+			if ((type == typeof(Object) || typeof(Texture).IsAssignableFrom(type)) && File.Exists(image))
+			{
+				var t = new Texture2D { name = Path.GetFileName(path) };
+				t.LoadImage(File.ReadAllBytes(image));
+				return t;
+			}
 			string file = TextFile(path);
 			if (type == typeof(TextAsset) || ((type == typeof(Object)) && file != null))
 				return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
+			if (type == typeof(Object)) type = assetKinds.Where(k => path.StartsWith(k.Key)).Select(k => k.Value).FirstOrDefault() ?? type;
 			if (type == typeof(Object) || type == typeof(GameObject)) return Prefab(path);
 			if (typeof(Component).IsAssignableFrom(type)) return Prefab(path).GetComponent(type);
 			if (type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null) return null;
