@@ -7,11 +7,11 @@ public class FriendsMailTests
 {
 	const string Pending = "next to mend";
 
-	const string Friends = "{\"friend\":[{\"UID\":2001,\"playerName\":\"Bea\",\"playerRank\":12},{\"UID\":2002,\"playerName\":\"Cid\",\"playerRank\":30}]}";
+	const string Friends = "{\"friend\":[{\"UID\":2001,\"playerName\":\"Bea\",\"playerRank\":12,\"leaderChar\":{\"ID\":3,\"level\":10}},{\"UID\":2002,\"playerName\":\"Cid\",\"playerRank\":30,\"leaderChar\":{\"ID\":7,\"level\":8}}]}";
 
 	static TestGame Home(TestGame game)
 	{
-		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3");
+		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");	// home, the notices it opens on closed
 	}
 
 	static GameServer.Request Last(TestGame game, string name)
@@ -19,12 +19,13 @@ public class FriendsMailTests
 		return game.Server.Received.LastOrDefault(r => r.Name == name);
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void F1_TheFriendListShowsTheServersFriendsAndDeletesOne()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_all_friend", Friends);
+			game.Reply("as_delete_friend", "{\"deletedUID\":2002}");
 			Home(game).Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2");
 			Assert.NotNull(Last(game, "as_get_all_friend"));
 			Assert.Equal(new[] { "Bea", "Cid" }, AS_GlobalData.Instance.friendData.Select(f => f.playerName));
@@ -36,7 +37,7 @@ public class FriendsMailTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void F5_AMailToAFriendPostsItsTypedSubjectAndContent()
 	{
 		using (var game = new TestGame(server: true))
@@ -52,7 +53,7 @@ public class FriendsMailTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void AMailWithoutASubjectIsNotSent()
 	{
 		using (var game = new TestGame(server: true))

@@ -17,7 +17,11 @@ public class GachaShopTests
 		System.IO.Directory.CreateDirectory(System.IO.Path.Combine(game.Data, "Image"));	// the player's downloaded images (his patch list's folder)
 		foreach (string image in new[] { "g11.png", "b11.png", "g12.png", "b12.png" })
 			System.IO.File.WriteAllBytes(System.IO.Path.Combine(game.Files, "Image", image), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 64, 0, 0, 0, 64 });
-		game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3");
+		// the screens' text sprites his patch download left (art-only bundles)
+		System.IO.Directory.CreateDirectory(System.IO.Path.Combine(game.Data, "EN", "UI"));
+		foreach (string sprites in new[] { "ShopGoogleTextSpriteCollection", "ShopTextSpriteCollection" })
+			System.IO.File.WriteAllBytes(System.IO.Path.Combine(game.Data, "EN", "UI", sprites + ".unity3d"), System.Text.Encoding.ASCII.GetBytes("UnityFS\0\0\0\0\u00065.x.x\0"));
+		game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");	// home, the notices it opens on closed
 		AS_GlobalData.Instance.playerData.magicStone = stones;
 		AS_GlobalData.Instance.playerData.freeMagicStone = 0;
 		return game;
@@ -56,7 +60,7 @@ public class GachaShopTests
 		return Home(game, 0).Do("tap AS_MainButtonBarClass ShopGoogleClick", "wait 2", "tap AS_ShopGoodsButtonClass#2 ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 1");
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void P3_AnUnpaidPurchaseGrantsNothingAndSaysItFailed()
 	{
 		using (var game = new TestGame(server: true))
@@ -66,11 +70,11 @@ public class GachaShopTests
 			Assert.Equal(0, AS_GlobalData.Instance.playerData.magicStone);
 			Assert.Empty(AS_GlobalData.Instance.purchaseLogList);
 			Assert.Equal(0, Posted(game, "as_add_magic_stone"));
-			Assert.Contains(ST.sys(6), EngineConsole.Screen());
+			Assert.Contains(ST.sys(6), EngineConsole.Screen().Replace("\\n", ""));	// the dialog's text in lines
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void ACompletedPurchaseJoinsThePurchaseLogWhoseReceiptHomeReplays()
 	{
 		using (var game = new TestGame(server: true))
