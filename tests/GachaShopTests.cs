@@ -1,4 +1,5 @@
 // Gacha and shop (jobs G1-G4, P1-P4), from home with a saved player; billing answers unpaid.
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,21 +8,26 @@ public class GachaShopTests
 {
 	const string Pending = "next to mend";
 
-	const string Gachas = "{\"list\":{\"1\":{\"type\":1,\"id\":11,\"name\":\"Rare gacha\",\"info\":\"Five stones a draw\",\"buttonIcon\":\"g11.png\",\"banner\":[\"b11.png\"],\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"},"
+	const string Gachas = "{\"list\":{\"1\":{\"type\":1,\"id\":11,\"name\":\"Rare gacha\",\"info\":\"Five stones a draw\",\"buttonIcon\":\"g11.png\",\"banner\":[\"b11.png\"],\"selectableGiftChar\":[3,7],\"selectableGiftGet\":1,\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"},"
 		+ "\"2\":{\"type\":2,\"id\":12,\"name\":\"Friend gacha\",\"info\":\"Friend points\",\"buttonIcon\":\"g12.png\",\"banner\":[\"b12.png\"],\"friendPoint\":1,\"friendPointCount\":200,\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"}}}";
 
+	// what a draw gives: two characters (IDs 3 and 7), the stones left
+	const string Drawn = "{\"newCharacter\":[{\"UID\":701,\"ID\":3,\"level\":1},{\"UID\":702,\"ID\":7,\"level\":1}],\"newMagicStone\":0,\"newFreeMagicStone\":5,\"newFriendPoint\":0}";
+
+	/// <summary>Home from the title through loading (which loads the patch list a draw's downloads read), with the notices
+	/// closed and these stones; the gachas' icons and banners on the event-data server, and the screens' text sprites his
+	/// patch download left (art-only bundles) in his data.</summary>
 	static TestGame Home(TestGame game, int stones)
 	{
-		// the gachas' icons and banners on the event-data server (a PNG's header: 64 x 64), fetched into the player's Image folder
-		System.IO.Directory.CreateDirectory(System.IO.Path.Combine(game.Files, "Image"));
-		System.IO.Directory.CreateDirectory(System.IO.Path.Combine(game.Data, "Image"));	// the player's downloaded images (his patch list's folder)
-		foreach (string image in new[] { "g11.png", "b11.png", "g12.png", "b12.png" })
-			System.IO.File.WriteAllBytes(System.IO.Path.Combine(game.Files, "Image", image), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 64, 0, 0, 0, 64 });
-		// the screens' text sprites his patch download left (art-only bundles)
-		System.IO.Directory.CreateDirectory(System.IO.Path.Combine(game.Data, "EN", "UI"));
-		foreach (string sprites in new[] { "ShopGoogleTextSpriteCollection", "ShopTextSpriteCollection" })
-			System.IO.File.WriteAllBytes(System.IO.Path.Combine(game.Data, "EN", "UI", sprites + ".unity3d"), System.Text.Encoding.ASCII.GetBytes("UnityFS\0\0\0\0\u00065.x.x\0"));
-		game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");	// home, the notices it opens on closed
+		Directory.CreateDirectory(Path.Combine(game.Files, "Image"));
+		Directory.CreateDirectory(Path.Combine(game.Data, "Image"));
+		foreach (string image in new[] { "g11.png", "b11.png", "g12.png", "b12.png" })	// a PNG's header: 64 x 64
+			File.WriteAllBytes(Path.Combine(game.Files, "Image", image), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 64, 0, 0, 0, 64 });
+		Directory.CreateDirectory(Path.Combine(game.Data, "EN", "UI"));
+		foreach (string sprites in new[] { "ShopGoogleTextSpriteCollection", "ShopTextSpriteCollection", "GachsExchangeTextSpriteCollection" })
+			File.WriteAllBytes(Path.Combine(game.Data, "EN", "UI", sprites + ".unity3d"), System.Text.Encoding.ASCII.GetBytes("UnityFS\0\0\0\0\u00065.x.x\0"));
+		game.StartReplies();
+		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 		AS_GlobalData.Instance.playerData.magicStone = stones;
 		AS_GlobalData.Instance.playerData.freeMagicStone = 0;
 		return game;
@@ -39,6 +45,110 @@ public class GachaShopTests
 			Assert.Equal(1, Posted(game, "as_get_gacha_list"));
 			Assert.Equal(new[] { "Rare gacha", "Friend gacha" }, AS_GachaList.Instance.infoList.Select(g => g.name));
 			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void G2_ARareDrawAddsItsCharactersShowsThemAndDrawsAgain()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gacha_list", Gachas);
+			game.Reply("as_rare_gacha", Drawn);
+			Home(game, 10).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaMainExClass OneGachaClick", "tap AS_GachaMainExClass ConfirmClick", "wait 5");
+			GameServer.Request draw = game.Server.Received.Single(r => r.Name == "as_rare_gacha");
+			Assert.Equal(new[] { "1", "0", "1" }, new[] { draw.Fields["count"], draw.Fields["useTicket"], draw.Fields["type"] });
+			Assert.Equal(new[] { 701, 702 }, AS_GlobalData.Instance.charData.Where(c => c.UID > 700).Select(c => c.UID));
+			Assert.Equal(5, AS_GlobalData.Instance.playerData.totalMagicStone);
+			Assert.NotNull(AS_GachaEffectClass.instance);
+
+			game.Do("tap AS_GachaEffectClass GachaStartClick", "wait 10", "tap AS_GachaEffectClass GachaContinueClick", "wait 3");
+			Assert.Equal(2, Posted(game, "as_rare_gacha"));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void G3_AFriendPointDrawPaysInFriendPoints()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gacha_list", Gachas);
+			game.Reply("as_friend_gacha", Drawn);
+			Home(game, 0);
+			AS_GlobalData.Instance.playerData.friendPoint = 450;
+			game.Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaTitleButton#2 DraggableButtonRelease", "wait 1",
+				"tap AS_GachaMainExClass NineFrinedGachaClick", "tap AS_GachaMainExClass ConfirmClick", "wait 5");
+			Assert.Equal("2", game.Server.Received.Single(r => r.Name == "as_friend_gacha").Fields["count"]);	// 450 points: two draws of 200
+			Assert.Equal(0, AS_GlobalData.Instance.playerData.friendPoint);
+			Assert.Contains(AS_GlobalData.Instance.charData, c => c.UID == 702);
+			Assert.NotNull(AS_GachaEffectClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void G4_TheGachasSelectableGiftIsExchangedForTheChosenCharacter()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gacha_list", Gachas);
+			game.Reply("as_selectable_gacha_gift", "{\"selectableGiftGet\":1,\"selectableGiftReceived\":1}");
+			Home(game, 0).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaMainExClass GachaExchangeButtonClick", "wait 1",
+				"tap AS_GachaExchangeButtonClass#2 ExchangebuttonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			GameServer.Request gift = game.Server.Received.Single(r => r.Name == "as_selectable_gacha_gift");
+			Assert.Equal(new[] { "1", "7" }, new[] { gift.Fields["type"], gift.Fields["charID"] });
+			Assert.Equal(1, AS_GachaList.Instance.Find(1).selectableGiftReceived);
+			Assert.Null(AS_GachaExchangeClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void P1_StaminaIsRecoveredWithStones()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_recover_stamina", "{\"stamina\":60,\"magicStone\":9,\"freeMagicStone\":0}");
+			Home(game, 10);
+			AS_GlobalData.Instance.playerData.stamina = 5;
+			game.Do("tap AS_MainButtonBarClass ShopClick", "wait 2", "tap AS_ShopClass HPButton", "tap AS_ShopClass StaminaUseMagicStone", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_recover_stamina").Fields["useTicket"]);
+			Assert.Equal(60f, AS_GlobalData.Instance.playerData.stamina);
+			Assert.Equal(9, AS_GlobalData.Instance.playerData.totalMagicStone);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void P2_TheCharacterAndFriendLimitsAreRaisedWithStones()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_add_char_limit", "{\"magicStone\":9,\"charLimit\":35}");
+			game.Reply("as_add_friend_limit", "{\"magicStone\":8,\"shopFriendLimit\":5}");
+			Home(game, 10).Do("tap AS_MainButtonBarClass ShopClick", "wait 2", "tap AS_ShopClass CharButton", "tap AS_ShopClass ConfirmButton", "wait 2",
+				"tap AS_ShopClass FriendButton", "tap AS_ShopClass ConfirmButton", "wait 2");
+			Assert.Equal(1, Posted(game, "as_add_char_limit"));
+			Assert.Equal(35, AS_GlobalData.Instance.playerData.characterListLimit);
+			Assert.Equal(5, AS_GlobalData.Instance.playerData.shopFriendLimit);
+			Assert.Equal(8, AS_GlobalData.Instance.playerData.totalMagicStone);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void ALimitRaiseWithoutStonesOrARecoveryAtFullStaminaIsRefused()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game, 0).Do("tap AS_MainButtonBarClass ShopClick", "wait 2", "tap AS_ShopClass CharButton");
+			Assert.Contains(ST.s(1300602), EngineConsole.Screen());
+			game.Do("wait 1");
+			AS_GlobalData.Instance.playerData.stamina = AS_GlobalData.Instance.playerData.maxStamina;
+			game.Do("tap AS_ShopClass HPButton");
+			Assert.Contains(ST.s(1300605), EngineConsole.Screen());
+			Assert.Equal(0, Posted(game, "as_add_char_limit") + Posted(game, "as_recover_stamina"));
 		}
 	}
 
