@@ -108,7 +108,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
 		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters
-		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); });
+		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); BattleCharBases(); });
 		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Root("BattleResult", Types("AS_BattleResultClass")); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
@@ -166,6 +166,16 @@ public static class Scenes
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
+	}
+
+	/// <summary>The battle field's 3x3 slots a side (BattleCharBase01-09 the player's, 11-19 the enemy's: front row 1-3,
+	/// middle 4-6, back 7-9; the columns across), where the battle places the characters.</summary>
+	static void BattleCharBases()
+	{
+		for (int side = 0; side < 2; side++)
+			for (int slot = 0; slot < 9; slot++)
+				Engine.Root("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position =
+					new Vector3((side == 0 ? -1 : 1) * (3f + 2.5f * (slot / 3)), 1.5f - 1.5f * (slot % 3), 0f);
 	}
 
 	/// <summary>The top bar's figures as the home scene holds them (the screen reads the shown money back as a number).</summary>

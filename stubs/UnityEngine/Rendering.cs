@@ -26,7 +26,7 @@ namespace UnityEngine
 		public Material() { }
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; props = new Dictionary<string, object>(source.props); }
-		public Shader shader { get; set; }
+		public Shader shader { get; set; } = new Shader { name = "Sprites/Default" };	// a material always has one
 		public Color color { get; set; } = Color.white;
 		public Texture mainTexture { get; set; }
 		public Vector2 mainTextureOffset { get; set; }

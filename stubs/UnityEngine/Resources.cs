@@ -60,6 +60,7 @@ namespace UnityEngine
 		public static Object Load(string path, Type type)
 		{
 			string file = TextFile(path);
+			if (type == typeof(Object) && path.StartsWith("Sound/")) type = typeof(AudioClip);	// the shipped sounds are clips
 			if (type == typeof(TextAsset) || ((type == typeof(Object)) && file != null))
 				return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
 			if (type == typeof(Object) || type == typeof(GameObject)) return Prefab(path);

@@ -338,4 +338,102 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		detailCharInfo.SetCharInfo(battleChar, charButton[slot]);
 		detailCharInfo.Show();
 	}
+
+	// the enemies of the current section (pos 1..9 is the slot), as StartBattlePart2 and a new section start them
+	public IEnumerator InitEnemyCharacter()
+	{
+		enemyInitOk = false;
+		curBattleSection = AS_QuestPrediction.Instance.sectionList[curBattleSectionIndex];
+
+		yield return null;
+
+		for (int iSlot = 0; iSlot < AS_BattleDefine.MAX_BATTLE_SLOT; iSlot++)
+		{
+			RemoveChar((int)AS_Side.ENEMY_SIDE, iSlot);
+		}
+
+		foreach (AS_EnemyConfig enemyConfig in curBattleSection.enemyList)
+		{
+			AS_EnemyDefine enemyDefine = AS_EnemyTable.Instance.GetEnemyDefine(enemyConfig.ID, enemyConfig.level);
+			if (enemyDefine == null)
+			{
+				continue;
+			}
+			yield return StartCoroutine(NewEnemy(enemyConfig.pos - 1, enemyConfig, enemyDefine));
+		}
+
+		PreloadAllSkillEffect((int)AS_Side.ENEMY_SIDE, (int)AS_ActionID.NORMAL_ATTACK);
+
+		InitAllAbility(AS_Side.ENEMY_SIDE);
+		RecalculateAttribute(AS_Side.ENEMY_SIDE);
+		ResetEnemyHPSP();
+
+		enemyInitOk = true;
+	}
+
+	IEnumerator NewEnemy(int iSlot, AS_EnemyConfig enemyConfig, AS_EnemyDefine enemyDefine)
+	{
+		bundleLoader.Reset();
+		bundleLoader.LoadAndResolvingAlias(enemyConfig.ID);
+		do
+		{
+			yield return null;
+		} while (!bundleLoader.Loaded);
+
+		try
+		{
+			NewEnemyCharacter(iSlot, enemyConfig, enemyDefine);
+		}
+		catch (System.Exception exception)
+		{
+			AS_Log.Error("Exception: InitEnemyCharacter: Load Char fail. charID:" + enemyConfig.ID);
+			AS_Log.Error(exception.ToString());
+		}
+	}
+
+	// the section's terrain state launchers (copies: their cool-down counts down in this battle)
+	public IEnumerator InitTerrainState()
+	{
+		playerTerrainStateInitOk = false;
+		playerTerrainStateLauncherList.Clear();
+		foreach (AS_TerrainStateLauncher launcher in curBattleSection.terrainStateLauncher)
+		{
+			AS_TerrainStateLauncher copy = new AS_TerrainStateLauncher();
+			copy.ID = launcher.ID;
+			copy.startTurn = launcher.startTurn;
+			copy.isRepeat = launcher.isRepeat;
+			copy.coolDown = launcher.coolDown;
+			copy.rate = launcher.rate;
+			playerTerrainStateLauncherList.Add(copy);
+		}
+		yield return null;
+		playerTerrainStateInitOk = true;
+	}
+
+	// a restored battle: the enemies the snapshot holds that the section did not start (spawned in battle)
+	public IEnumerator RestoreSpawnEnemy()
+	{
+		restoreSpawnEnemyOk = false;
+		foreach (AS_CharSnapshot charSnapshot in snapshot.enemyList)
+		{
+			if (charObject[(int)AS_Side.ENEMY_SIDE, charSnapshot.slot] != null)
+			{
+				continue;
+			}
+			AS_EnemyDefine enemyDefine = AS_EnemyTable.Instance.GetEnemyDefine(charSnapshot.charID, charSnapshot.level);
+			if (enemyDefine == null)
+			{
+				continue;
+			}
+			AS_EnemyConfig enemyConfig = new AS_EnemyConfig();
+			enemyConfig.ID = charSnapshot.charID;
+			enemyConfig.level = charSnapshot.level;
+			enemyConfig.pos = charSnapshot.slot + 1;
+			enemyConfig.motherCharID = charSnapshot.motherCharID;
+			yield return StartCoroutine(NewEnemy(charSnapshot.slot, enemyConfig, enemyDefine));
+			InitAbility((int)AS_Side.ENEMY_SIDE, charSnapshot.slot);
+		}
+		RecalculateAttribute(AS_Side.ENEMY_SIDE);
+		restoreSpawnEnemyOk = true;
+	}
 }
