@@ -45,14 +45,14 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
-		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", Types("AS_AchievementsClass"));
+		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
-		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", Types("AS_GiftExchangeClass"));
+		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", Types("AS_PointEventMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", Types("AS_RaidBossMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", Types("AS_RaidBossUIInfoClass"));
+		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		// after a battle: point event result, raid boss result, raid found, share with friends
 		Resources.RegisterPrefab("UIPrefabs/PointEventResult", Types("AS_PointEventResultClass"));
@@ -165,6 +165,9 @@ public static class Scenes
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
+			Child(data, t.Name, t);
+		// the bingo card, the gift exchange shops (old and new) and the smelting tables
+		foreach (Type t in Types("AS_TicTacToeTable", "AS_GiftExchangeTable", "MS_GiftExchangeTable", "MS_SmeltingItemTable", "MS_SmeltingLevelTable", "MS_SmeltingPoolTable"))
 			Child(data, t.Name, t);
 	}
 

@@ -73,6 +73,83 @@ public class EventsTests
 		}
 	}
 
+	/// <summary>Home with the achievements the loading fetched (downloaded: their progress is reported from here on),
+	/// the player at rank 12, and 30 exchange points.</summary>
+	static TestGame Achiever(TestGame game)
+	{
+		foreach (string art in new[] { "Achievement", "GiftExchange" })	// the screens' sprite collections, from the full download
+			Downloaded(game, "EN/UI/" + art + "TextSpriteCollection");
+		game.Reply("as_set_achievements", "{\"achievements\": [{\"id\": 10000001, \"v\": 1, \"count\": 5, \"completedAt\": 1}, {\"id\": 10000002, \"v\": 1, \"count\": 12}]}");
+		Home(game).Do("wait 1");
+		AS_AchievementsTable.instance.downLoadState = true;
+		AS_GlobalData.Instance.playerData.playerRank = 12;
+		AS_GlobalData.Instance.systemItem.exchangePoint = 30;
+		return game;
+	}
+
+	/// <summary>A downloaded art bundle (a Unity 5 bundle header and no text) in the player's data.</summary>
+	internal static void Downloaded(TestGame game, string path)
+	{
+		string file = System.IO.Path.Combine(game.Data, path + ".unity3d");
+		System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
+		System.IO.File.WriteAllText(file, "UnityFS\u00005.x.x\u0000");
+	}
+
+	[Fact]
+	public void E1_AReachedAchievementIsReportedThenItsRewardClaimed()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_receive_achievement_gift", "{\"achievement\": {\"id\": 10000001, \"v\": 1, \"giftedAt\": 1}}");
+			Achiever(game).Do("tap AS_MainButtonBarClass ToAchievementLocal", "wait 6");
+			var values = game.Server.Received.Last(r => r.Name == "as_set_achievements").Fields["achievementValues"];
+			Assert.Contains("10000001", values);
+			Assert.Contains("{\"id\":10000002,\"v\":1,\"count\":12}", values);		// rank 20: 12 of 20
+			string screen = EngineConsole.Screen();
+			Assert.Contains("Reach rank 5", screen);
+			Assert.Contains("12 /20", screen);
+
+			game.Do("tap AS_AchievementButtonClass ButtonClick", "wait 2");
+			var claim = game.Server.Received.Last(r => r.Name == "as_receive_achievement_gift");
+			Assert.Equal("10000001", claim.Fields["id"]);
+			Assert.Equal("1", claim.Fields["v"]);
+			Assert.True(AS_AchievementsTable.instance.GetAchievement(10000001, 1).gain);
+			Assert.DoesNotContain("Reach rank 5", EngineConsole.Screen());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void E3_TheBingoCardShowsEachCellsAchievementAndItsText()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Achiever(game);
+			AS_GlobalData.Instance.TicTacToeEnabled = true;
+			game.Do("tap AS_ShortCutClass TicTacToaClick", "wait 3");
+			string screen = EngineConsole.Screen();
+			Assert.Contains("/Index: 9", screen);
+			Assert.Contains("Count: 5/5", screen);
+			Assert.Contains("Count: 12/20", screen);
+			game.Do("tap AS_TicTacToaButtonClass#2 ButtonClick");
+			Assert.Contains("Dec: Reach rank 20", EngineConsole.Screen());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void E4_TheOldExchangeShopTradesExchangePointsForAGift()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_exchange_gift", "{\"newExchangePoint\": 20}");
+			Achiever(game).Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6", "tap AS_GiftExchangeButtonClass BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
+			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_exchange_gift").Fields["giftID"]);
+			Assert.Equal(20, AS_GlobalData.Instance.systemItem.exchangePoint);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// ---- rules ----
 
 	[Fact]

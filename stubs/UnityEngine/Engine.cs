@@ -425,7 +425,7 @@ namespace UnityEngine
 					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))) continue;
 					if ((f.GetValue(c) as Object) != null) continue;
 					// a prefab root's GameObject field named after the prefab is the root itself (a layer prefab: the script on its layer)
-					if (ft == typeof(GameObject) && c.gameObject.isAsset && c.transform.parent == null && f.Name == c.gameObject.name) { f.SetValue(c, c.gameObject); continue; }
+					if (ft == typeof(GameObject) && c.gameObject.isAsset && c.transform.parent == null && (f.Name == c.gameObject.name || Resources.IsRootField(c.gameObject.name, f.Name))) { f.SetValue(c, c.gameObject); continue; }
 					if (ft != typeof(GameObject) && !IsStandIn(ft))
 					{
 						Object found = objects.Where(g => !g.destroyed && g.isAsset == c.gameObject.isAsset).SelectMany(g => g.components).FirstOrDefault(ft.IsInstanceOfType);

@@ -470,6 +470,7 @@ namespace UnityEngine
 		public Object Load(string n) { return Load(n, typeof(Object)); }
 		public Object Load(string n, Type type)
 		{
+			if (type == typeof(Object) && data.Length == 0) type = typeof(GameObject);	// a bundle of art only (nothing after its header): a blank placeholder
 			if (type == typeof(TextAsset) || type == typeof(Object)) return new TextAsset(data) { name = n };
 			if (type == typeof(GameObject)) return new GameObject(n) { placeholder = true, isAsset = true };
 			if (type == typeof(Texture2D) || type == typeof(Texture)) { var t = new Texture2D { name = n }; t.LoadImage(data); return t; }

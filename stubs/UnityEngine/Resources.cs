@@ -36,6 +36,11 @@ namespace UnityEngine
 
 		/// <summary>What a prefab's root holds (the start registers them, as the asset files would hold them).</summary>
 		public static void RegisterPrefab(string path, params Type[] components) { prefabs[path] = components; cache.Remove("prefab:" + path); }
+		/// <summary>The same, where the root's scripts name the root itself by another field than the prefab's name (e.g. a layer's script
+		/// whose AchievementLayer is the AchievementsLayer prefab's root).</summary>
+		public static void RegisterPrefab(string path, string rootField, params Type[] components) { rootFields[Path.GetFileName(path)] = rootField; RegisterPrefab(path, components); }
+		static readonly Dictionary<string, string> rootFields = new Dictionary<string, string>();
+		internal static bool IsRootField(string prefab, string field) { string f; return rootFields.TryGetValue(prefab, out f) && f == field; }
 
 		static string TextFile(string path)
 		{
@@ -60,7 +65,9 @@ namespace UnityEngine
 		public static Object Load(string path, Type type)
 		{
 			string file = TextFile(path);
-			if (type == typeof(TextAsset) || ((type == typeof(Object)) && file != null))
+			if (type == typeof(Object) && path.StartsWith("Other/")) type = typeof(Texture2D);	// Other/ holds the icon textures
+			// GameData/ holds text data only: a missing table is null, as in Unity
+			if (type == typeof(TextAsset) || ((type == typeof(Object)) && (file != null || path.StartsWith("GameData/"))))
 				return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
 			if (type == typeof(Object) || type == typeof(GameObject)) return Prefab(path);
 			if (typeof(Component).IsAssignableFrom(type)) return Prefab(path).GetComponent(type);
