@@ -150,6 +150,24 @@ public class EventsTests
 		}
 	}
 
+	[Fact]
+	public void E4_TheNewExchangeShopTradesExchangePointsForAGift()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}}}");
+			Achiever(game);
+			AS_GlobalData.Instance.giftExchangeEnabled2 = true;
+			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
+			Assert.Contains("ExchangeLayer/1/GiftName: Potion", EngineConsole.Screen());
+			game.Do("tap MS_GiftExchangeButtonClass ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			var exchange = game.Server.Received.Last(r => r.Name == "as_exchange_gift_2");
+			Assert.Equal("1", exchange.Fields["shopID"]);
+			Assert.Equal("1", exchange.Fields["giftID"]);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// ---- rules ----
 
 	[Fact]
@@ -185,6 +203,38 @@ public class EventsTests
 			Assert.Equal(0, AS_GlobalData.Instance.PointEventRank);
 		}
 	}
+
+	[Fact]
+	public void E1_AnUnfinishedAchievementCannotBeClaimed()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Achiever(game).Do("tap AS_MainButtonBarClass ToAchievementLocal", "wait 6");
+			Func<string, bool> claimable = id => Engine.LiveObjects().First(o => o.name == id).transform.Find("Button").GetComponent<BoxCollider>().enabled;
+			Assert.True(claimable("10000001"));
+			Assert.False(claimable("10000002"));	// 12 of 20
+			Assert.False(claimable("10000003"));
+		}
+	}
+
+	[Fact]
+	public void E4_AGiftDearerThanThePlayersExchangePointsIsNotExchanged()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}}}");
+			Achiever(game);
+			AS_GlobalData.Instance.giftExchangeEnabled2 = true;
+			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4", "tap MS_GiftExchangeButtonClass#2 ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_exchange_gift_2");	// 50 points, he holds 30
+			AS_GlobalData.Instance.giftExchangeEnabled2 = false;
+			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6",
+				"tap AS_GiftExchangeButtonClass#2 BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
+			Assert.NotNull(AS_GiftExchangeClass.instance);
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_exchange_gift");
+		}
+	}
+
 }
 
 public class AchievementProgressTests

@@ -70,4 +70,47 @@ public class ItemsTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	[Fact]
+	public void W2_AWeaponIsLevelledUpThenSold()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_weapon_level_up", "{\"weapon\": {\"id\": 101, \"uid\": 71, \"level\": 2}, \"newMoney\": 24900}");
+			Home(game);
+			foreach (string w in new[] { "{\"id\": 101, \"uid\": 71, \"level\": 1}", "{\"id\": 102, \"uid\": 72, \"level\": 1}" })
+			{
+				var weapon = new MS_WeaponData();
+				weapon.ParseJSONObject(Boomlagoon.JSON.JSONObject.Parse(w));
+				AS_GlobalData.Instance.weaponData.Add(weapon);
+			}
+			game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2",
+				"tap MS_WeaponButtonClass SelectButtonClick", "wait 1", "tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
+			GameServer.Request up = Last(game, "as_weapon_level_up");
+			Assert.Equal("71", up.Fields["weapon"]);
+			game.Do("tap MS_WeaponInfoClass SellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.NotNull(Last(game, "as_weapon_sell"));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// ---- rules ----
+
+	[Fact]
+	public void W3_NothingIsSmeltedWithoutThreeOresOrWithTheWeaponListFull()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game);
+			AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(5001, 3));
+			AS_GlobalData.Instance.playerData.weaponLimitBase = 0;	// full: no room for a new weapon
+			game.Do("tap AS_MainButtonBarClass ToSmelting", "wait 2", "tap MS_SmeltingClass SmeltWeaponButtonClick", "tap MS_SmeltingClass SlotButtonClick", "wait 1",
+				"tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemListClass OkButtonClick", "wait 1",
+				"tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 1");
+			Assert.Null(Last(game, "as_smelt_weapon"));		// two ores
+			game.Do("tap MS_SmeltingClass SlotButtonClick", "wait 1", "tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemListClass OkButtonClick", "wait 1",
+				"tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 1");
+			Assert.Null(Last(game, "as_smelt_weapon"));		// three, but the weapon list is full
+		}
+	}
 }
