@@ -75,8 +75,8 @@ namespace UnityEngine
 				return t;
 			}
 			string file = TextFile(path);
-			if (type == typeof(Object) && path.StartsWith("Sound/")) type = typeof(AudioClip);	// the shipped sounds are clips
-			if (type == typeof(TextAsset) || ((type == typeof(Object)) && file != null))
+			// GameData/ holds text data only: a missing table is null, as in Unity
+			if (type == typeof(TextAsset) || ((type == typeof(Object)) && (file != null || path.StartsWith("GameData/"))))
 				return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
 			if (type == typeof(Object)) type = assetKinds.Where(k => path.StartsWith(k.Key)).Select(k => k.Value).FirstOrDefault() ?? type;
 			if (type == typeof(Object) || type == typeof(GameObject)) return Prefab(path);
