@@ -118,7 +118,7 @@ public class AirshipTests
 	}
 
 	// ---------- the jobs, from the start with a saved player, through loading to home ----------
-	const string Pending = "drafted before its screens built; its classes build now, and it fails: next to mend";
+	const string Pending = "being mended: the quest list and world-boss screens do not yet reach their requests";
 
 	// home with the airship on: the start's replies plus the player's airship (device 1 crewed by 501, device 2 at level 2)
 	static TestGame Home(TestGame game, params string[] commands)
@@ -133,44 +133,51 @@ public class AirshipTests
 
 	static GameServer.Request Posted(TestGame game, string name) { return game.Server.Received.FindLast(r => r.Name == name); }
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A1_A4_HangarShowsTheShipAndItsTotalPower()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			Home(game, "screen", "tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
-			Assert.Contains("Lv 2", game.Output);	// device 2 with 150 exp
-			Assert.Contains("AirshipBattleTeamLayer", game.Output);
+			Assert.Contains("AirshipBattleTeamLayer(Clone)/DeviceLayer/Text2: 2", game.Output);	// device 2 with 150 exp is at level 2
+			Assert.Contains("AirshipBattleTeamLayer(Clone)/PowerTotal: 3,565", game.Output);	// the devices' stats and 501's crewing device 1
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A2_CrewIsAssignedAndCleared()
 	{
 		using (var game = new TestGame(server: true))
 		{
+			game.Reply("as_set_airship_party", "{\"party\": [502]}");	// the slot's new crew
 			Home(game, "tap AS_AirshipClass ShipDevice3ButtonClick", "tap AS_AirshipTeamClass EditButton",
 				"tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass OkButtonClick", "wait 1");
 			Assert.Equal("3", Posted(game, "as_set_airship_party").Fields["slot"]);
 			Assert.Equal("502", Posted(game, "as_set_airship_party").Fields["charUID0"]);
+			game.Reply("as_set_airship_party", "{\"party\": []}");
 			game.Do("tap AS_AirshipTeamClass ClearButtonClick", "wait 1");
 			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID0"));	// five zeros: none sent
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A3_DeviceUpgradeIsPostedAndRefusedWithoutMoney()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game, "tap AS_AirshipClass ShipDevice2ButtonClick", "tap AS_AirshipTeamClass LevelUpButtonClick", "wait 1", "screen");
-			Assert.Contains(ST.sys(301), game.Output);	// level 3 costs 2,000 and 150 exp tickets; the player has no tickets
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
+			Home(game);
+			AS_GlobalData.Instance.playerData.playerMoney = 1000;	// level 3 costs 2,000 and 150 exp tickets
+			game.Do("tap AS_AirshipClass ShipDevice2ButtonClick", "tap AS_AirshipTeamClass LevelUpButtonClick", "screen");
+			Assert.Contains("DecText: Not enough money.", game.Output);
+			Assert.False(AS_AirshipDeviceUpgradeDlgClass.instance.OKButton.GetComponent<BoxCollider>().enabled);
+			AS_GlobalData.Instance.playerData.playerMoney = 25000;
 			game.Do("tap AS_AirshipTeamClass LevelUpButtonClick", "tap AS_AirshipDeviceUpgradeDlgClass OKButtonClick", "wait 1");
 			Assert.Equal("2", Posted(game, "as_airship_device_levelup").Fields["airshipDevice"]);
 			Assert.Equal("2", Posted(game, "as_airship_device_levelup").Fields["targetLevelIndex"]);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
