@@ -118,7 +118,7 @@ public class AirshipTests
 	}
 
 	// ---------- the jobs, from the start with a saved player, through loading to home ----------
-	const string Pending = "being mended: the quest list and world-boss screens do not yet reach their requests";
+	const string Pending = "being mended: the world-boss list waits on its sprite collection, which the saved player has not downloaded";
 
 	// home with the airship on: the start's replies plus the player's airship (device 1 crewed by 501, device 2 at level 2)
 	static TestGame Home(TestGame game, params string[] commands)
@@ -192,18 +192,19 @@ public class AirshipTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A6_A7_QuestIsEnteredFlownAndCompleted()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
 			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick",
-				"tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick", "wait 60",
-				"tap AS_AirshipMapPointClass#2 SelectButtonClick", "wait 120");
+				"tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick", "wait 60",
+				"tap AS_AirshipMapPointClass#4 SelectButtonClick", "wait 120");
 			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
-			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen at point 2
+			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen after point 2 (the stations: 0, 2, 3, 4, 5)
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -214,7 +215,8 @@ public class AirshipTests
 		{
 			Home(game);
 			AS_GlobalData.Instance.playerData.stamina = 1;
-			game.Do("tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			game.Do("tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			Assert.NotNull(AS_AirshipBattleTeamClass.instance);	// quest 1 asks 5: the team screen stays
 			Assert.Null(Posted(game, "as_enter_airship_quest"));
 		}
 	}
