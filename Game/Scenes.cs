@@ -109,6 +109,8 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
+		Resources.RegisterAssets("Airship/", typeof(Material));	// the devices' art (untyped loads cast it to Material)
+		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the ticket icons (the icon loader's fallback casts them to Texture)
 		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); });
 		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Root("BattleResult", Types("AS_BattleResultClass")); });

@@ -58,8 +58,7 @@ namespace UnityEngine
 			return go;
 		}
 
-		// art the scripts load untyped: the icon loaders' fallback textures, the airship devices' materials
-		public static Object Load(string path) { return Load(path, new[] { "CharBox/Box_", "QuestIcon/", "Other/" }.Any(path.StartsWith) ? typeof(Texture2D) : path.StartsWith("Airship/") ? typeof(Material) : typeof(Object)); }
+		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type type)
 		{
