@@ -46,15 +46,16 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
+		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the icon textures
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
-		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", Types("AS_AchievementsClass"));
+		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
-		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", Types("AS_GiftExchangeClass"));
+		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", Types("AS_PointEventMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", Types("AS_RaidBossMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", Types("AS_RaidBossUIInfoClass"));
+		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		// after a battle: point event result, raid boss result, raid found, share with friends
 		Resources.RegisterPrefab("UIPrefabs/PointEventResult", Types("AS_PointEventResultClass"));
@@ -109,8 +110,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
+		Resources.RegisterAssets("Airship/", typeof(Material));	// the devices' art (untyped loads cast it to Material)
+		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the ticket icons (the icon loader's fallback casts them to Texture)
 		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters
-		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); });
+		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); BattleCharBases(); });
 		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Root("BattleResult", Types("AS_BattleResultClass")); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
@@ -172,6 +175,19 @@ public static class Scenes
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
+		// the bingo card, the gift exchange shops (old and new) and the smelting tables
+		foreach (Type t in Types("AS_TicTacToeTable", "AS_GiftExchangeTable", "MS_GiftExchangeTable", "MS_SmeltingItemTable", "MS_SmeltingLevelTable", "MS_SmeltingPoolTable"))
+			Child(data, t.Name, t);
+	}
+
+	/// <summary>The battle field's 3x3 slots a side (BattleCharBase01-09 the player's, 11-19 the enemy's: front row 1-3,
+	/// middle 4-6, back 7-9; the columns across), where the battle places the characters.</summary>
+	static void BattleCharBases()
+	{
+		for (int side = 0; side < 2; side++)
+			for (int slot = 0; slot < 9; slot++)
+				Engine.Root("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position =
+					new Vector3((side == 0 ? -1 : 1) * (3f + 2.5f * (slot / 3)), 1.5f - 1.5f * (slot % 3), 0f);
 	}
 
 	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
