@@ -1,4 +1,5 @@
 // Friends, mail and presents (jobs F1-F6), from home with a saved player.
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -9,9 +10,14 @@ public class FriendsMailTests
 
 	const string Friends = "{\"friend\":[{\"UID\":2001,\"playerName\":\"Bea\",\"playerRank\":12,\"leaderChar\":{\"ID\":3,\"level\":10}},{\"UID\":2002,\"playerName\":\"Cid\",\"playerRank\":30,\"leaderChar\":{\"ID\":7,\"level\":8}}]}";
 
+	/// <summary>Home with the saved player, the notices it opens on closed; the screens' text sprites his patch download
+	/// left (art-only bundles) in his data.</summary>
 	static TestGame Home(TestGame game)
 	{
-		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");	// home, the notices it opens on closed
+		Directory.CreateDirectory(Path.Combine(game.Data, "EN", "UI"));
+		foreach (string sprites in new[] { "FriendInviteTextSpriteCollection", "PresentTextSpriteCollection", "CommonTextSpriteCollection", "PlayerInfoTextSpriteCollection" })
+			File.WriteAllBytes(Path.Combine(game.Data, "EN", "UI", sprites + ".unity3d"), System.Text.Encoding.ASCII.GetBytes("UnityFS\0\0\0\0\u00065.x.x\0"));
+		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");
 	}
 
 	static GameServer.Request Last(TestGame game, string name)
@@ -34,6 +40,56 @@ public class FriendsMailTests
 			Assert.Equal("2002", Last(game, "as_delete_friend").Fields["friendUID"]);
 			Assert.Equal(new[] { "Bea" }, AS_GlobalData.Instance.friendData.Select(f => f.playerName));
 			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void F2_APlayerFoundByIDIsSentAFriendRequest()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_find_player_by_id", "{\"player\":{\"UID\":2003,\"playerName\":\"Dan\",\"playerRank\":20,\"leaderChar\":{\"ID\":11,\"level\":5}}}");
+			Home(game).Do("tap AS_MainButtonBarClass FriendFindButtonClick", "wait 2", "tap AS_FriendFindClass IDKeyboardClick", "type 2003", "tap AS_FriendFindClass FindButtonClick", "wait 2");
+			Assert.Equal("2003", Last(game, "as_find_player_by_id").Fields["targetUID"]);
+			Assert.Contains("Name: Dan", EngineConsole.Screen());
+			game.Do("tap AS_FriendFindClass InviteButtonClick", "wait 2");
+			Assert.Equal("2003", Last(game, "as_request_friend").Fields["targetUID"]);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void F3_ARequestIsAcceptedAndAnotherRejected()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_all_friend_request", "{\"request\":[{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}},"
+				+ "{\"UID\":2005,\"playerName\":\"Fay\",\"playerRank\":15,\"leaderChar\":{\"ID\":7,\"level\":6}}]}");
+			game.Reply("as_confirm_friend", "{\"newFriend\":{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}}}");
+			Home(game).Do("tap AS_MainButtonBarClass FriendInviteButtonClick", "wait 2", "tap AS_FriendConfirmButtonClass OKButtonClick", "wait 2");
+			Assert.Equal(new[] { "2004", "1" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
+			Assert.Contains(AS_GlobalData.Instance.friendData, f => f.UID == 2004);
+			game.Reply("as_confirm_friend", "{}");
+			game.Do("tap AS_FriendConfirmButtonClass CancelButtonClick", "wait 2");
+			Assert.Equal(new[] { "2005", "0" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
+			Assert.DoesNotContain(AS_GlobalData.Instance.friendData, f => f.UID == 2005);
+			Assert.Null(TestGame.Find<AS_FriendConfirmButtonClass>());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void AnIDThatIsNobodysOrOnesOwnFindsNoOne()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_find_player_by_id", "{\"player\":{\"UID\":0}}");
+			Home(game).Do("tap AS_MainButtonBarClass FriendFindButtonClick", "wait 2", "tap AS_FriendFindClass IDKeyboardClick", "type 9999", "tap AS_FriendFindClass FindButtonClick");
+			Assert.Contains(ST.s(1300504), EngineConsole.Screen());
+			game.Do("wait 1", "tap AS_FriendFindClass IDKeyboardClick", "type 1001", "tap AS_FriendFindClass FindButtonClick");
+			Assert.Contains(ST.s(1300516), EngineConsole.Screen());
+			Assert.Single(game.Server.Received, r => r.Name == "as_find_player_by_id");
+			Assert.Null(Last(game, "as_request_friend"));
 		}
 	}
 

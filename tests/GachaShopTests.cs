@@ -24,7 +24,7 @@ public class GachaShopTests
 		foreach (string image in new[] { "g11.png", "b11.png", "g12.png", "b12.png" })	// a PNG's header: 64 x 64
 			File.WriteAllBytes(Path.Combine(game.Files, "Image", image), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 64, 0, 0, 0, 64 });
 		Directory.CreateDirectory(Path.Combine(game.Data, "EN", "UI"));
-		foreach (string sprites in new[] { "ShopGoogleTextSpriteCollection", "ShopTextSpriteCollection", "GachsExchangeTextSpriteCollection" })
+		foreach (string sprites in new[] { "ShopGoogleTextSpriteCollection", "ShopTextSpriteCollection", "GachsExchangeTextSpriteCollection", "RaidBossTextSpriteCollection" })
 			File.WriteAllBytes(Path.Combine(game.Data, "EN", "UI", sprites + ".unity3d"), System.Text.Encoding.ASCII.GetBytes("UnityFS\0\0\0\0\u00065.x.x\0"));
 		game.StartReplies();
 		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
@@ -149,6 +149,26 @@ public class GachaShopTests
 			game.Do("tap AS_ShopClass HPButton");
 			Assert.Contains(ST.s(1300605), EngineConsole.Screen());
 			Assert.Equal(0, Posted(game, "as_add_char_limit") + Posted(game, "as_recover_stamina"));
+		}
+	}
+
+	[Fact]
+	public void P4_RaidEnergyIsRecoveredWithStones()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_raid_boss_list", "{\"killCount\": 0, \"list\": []}");
+			game.Reply("as_recover_energy", "{\"energy\":100,\"magicStone\":9,\"freeMagicStone\":0}");
+			Home(game, 10);
+			AS_GlobalData.Instance.raidEventID = 3;		// the raid event the enter-game reply named, its table loaded
+			AS_RaidEventTableClass.instance.LoadData();
+			AS_GlobalData.Instance.playerData.energy = 10;
+			game.Do("wait 1", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4", "tap AS_PointEventHelpClass CloseButton", "wait 2",
+				"tap AS_RaidBossMainClass ItemButtonClick", "tap AS_RaidBossMainClass RecoverEnergyButton", "wait 2");
+			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_recover_energy").Fields["useTicket"]);
+			Assert.Equal(100f, AS_GlobalData.Instance.playerData.energy);
+			Assert.Equal(9, AS_GlobalData.Instance.playerData.totalMagicStone);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
