@@ -171,6 +171,7 @@ public static class Scenes
 			typeof(AS_AirShipEnemyTable), typeof(AS_AirShipWorldBossTable) })	// the airship tables (AS_DownLoadPatchClass waits on them)
 			Child(data, t.Name, t);
 		Child(data, "GachaList", typeof(AS_GachaList));	// the gachas of the server's list (a scene object: its Start empties it)
+		Child(data, "EntertainBannerTable", typeof(AS_EntertainBannerTable));	// the invite code's banners (the player-info screen's EntertainFriend layer)
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
