@@ -20,6 +20,10 @@ public class FriendsMailTests
 		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");
 	}
 
+	// the present box: money, two potions, a character
+	const string Gifts = "{\"gift\":[{\"giftUID\":31,\"subject\":\"Login bonus\",\"money\":1000},{\"giftUID\":32,\"subject\":\"Event reward\",\"itemID\":1,\"itemCount\":2},"
+		+ "{\"giftUID\":33,\"subject\":\"Welcome\",\"charID\":7,\"charCount\":1}]}";
+
 	static GameServer.Request Last(TestGame game, string name)
 	{
 		return game.Server.Received.LastOrDefault(r => r.Name == name);
@@ -109,6 +113,40 @@ public class FriendsMailTests
 			Assert.Equal("2001", Last(game, "as_use_invite_code").Fields["code"]);
 			Assert.Single(game.Server.Received, r => r.Name == "as_use_invite_code");
 			Assert.Contains(ST.s(1300525), EngineConsole.Screen());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void F6_APresentIsReceivedAndShown()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gift_after_id", Gifts);
+			game.Reply("as_receive_gift", "{\"money\":1000,\"newMoney\":26000}");
+			Home(game).Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2");
+			Assert.Equal(new[] { 31, 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
+			game.Do("tap AS_PresentButtonClass ReceiveButtonClick", "wait 2");
+			Assert.Equal("31", Last(game, "as_receive_gift").Fields["giftUID"]);
+			Assert.Equal(26000, AS_GlobalData.Instance.playerData.playerMoney);
+			Assert.Equal(new[] { 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
+			Assert.NotNull(AS_PresentDialogClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void ReceiveAllTakesTheFilteredKindThenEveryGiftLeft()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gift_after_id", Gifts);
+			Home(game).Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxChar", "tap AS_PresentClass ReceiveAllPresent", "wait 2");
+			Assert.Equal(new[] { "33" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
+			Assert.True(AS_GlobalData.Instance.FindCharGain(7));
+			game.Do("tap AS_PresentDialogClass OKButtonClick", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxAll", "tap AS_PresentClass ReceiveAllPresent", "wait 3");
+			Assert.Equal(new[] { "33", "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
+			Assert.Empty(AS_GlobalData.Instance.giftList);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
