@@ -6,8 +6,6 @@ using Xunit;
 
 public class FriendsMailTests
 {
-	const string Pending = "next to mend";
-
 	const string Friends = "{\"friend\":[{\"UID\":2001,\"playerName\":\"Bea\",\"playerRank\":12,\"leaderChar\":{\"ID\":3,\"level\":10}},{\"UID\":2002,\"playerName\":\"Cid\",\"playerRank\":30,\"leaderChar\":{\"ID\":7,\"level\":8}}]}";
 
 	/// <summary>Home with the saved player, the notices it opens on closed; the screens' text sprites his patch download
@@ -43,6 +41,20 @@ public class FriendsMailTests
 			game.Do("tap AS_FriendButtonClass#2 ButtonClick", "tap AS_FriendsClass DeleteButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("2002", Last(game, "as_delete_friend").Fields["friendUID"]);
 			Assert.Equal(new[] { "Bea" }, AS_GlobalData.Instance.friendData.Select(f => f.playerName));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void FavouritesPastTheLimitAreNotMarkedAndTheChoiceIsSent()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_all_friend", Friends.Replace("]}", "],\"favLimit\":1}"));
+			Home(game).Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2", "tap AS_FriendsClass FavSelectModeButtonClick",
+				"tap AS_FriendButtonClass#1 ButtonClick", "tap AS_FriendButtonClass#2 ButtonClick", "tap AS_FriendsClass FavSelectCompleteButtonClick", "wait 2");
+			Assert.Equal(new[] { 2001 }, AS_GlobalData.Instance.favFriendIdList);
+			Assert.Equal("[2001]", Last(game, "as_update_fav_friends").Fields["favFriendIDs"]);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -163,6 +175,24 @@ public class FriendsMailTests
 			GameServer.Request sent = Last(game, "as_send_mail");
 			Assert.Equal("Hello", sent.Fields["subject"]);
 			Assert.Equal("Raid tonight?", sent.Fields["content"]);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void F5_TheMailBoxListsTheMailsOneIsReadThenDeleted()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_mail_after_id", "{\"mail\":[{\"mailUID\":41,\"fromPlayerUID\":2001,\"fromPlayerName\":\"Bea\",\"subject\":\"Hi\",\"content\":\"Thanks for the help\"},"
+				+ "{\"mailUID\":42,\"fromPlayerUID\":2002,\"fromPlayerName\":\"Cid\",\"subject\":\"Raid\",\"content\":\"Tonight at nine\"}]}");
+			Home(game).Do("tap AS_MainButtonBarClass MailButtonClick", "wait 2");
+			Assert.Equal(new[] { 41, 42 }, AS_GlobalData.Instance.mailList.Select(m => m.mailUID));
+			game.Do("tap AS_MailButtonClass#2 OpenButtonClick", "wait 1");
+			Assert.Contains("Tonight at nine", EngineConsole.Screen());
+			game.Do("tap AS_MailDialogClass DeleteButtonClick", "wait 2");
+			Assert.Equal("42", Last(game, "as_delete_mail").Fields["mailUID"]);
+			Assert.Equal(new[] { 41 }, AS_GlobalData.Instance.mailList.Select(m => m.mailUID));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

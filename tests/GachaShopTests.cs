@@ -6,8 +6,6 @@ using Xunit;
 
 public class GachaShopTests
 {
-	const string Pending = "next to mend";
-
 	const string Gachas = "{\"list\":{\"1\":{\"type\":1,\"id\":11,\"name\":\"Rare gacha\",\"info\":\"Five stones a draw\",\"buttonIcon\":\"g11.png\",\"banner\":[\"b11.png\"],\"selectableGiftChar\":[3,7],\"selectableGiftGet\":1,\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"},"
 		+ "\"2\":{\"type\":2,\"id\":12,\"name\":\"Friend gacha\",\"info\":\"Friend points\",\"buttonIcon\":\"g12.png\",\"banner\":[\"b12.png\"],\"friendPoint\":1,\"friendPointCount\":200,\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"}}}";
 
@@ -217,6 +215,27 @@ public class GachaShopTests
 			Assert.Equal("com.advancedsaga.stone60", log.id);
 			Assert.Equal(1, log.received);
 			Assert.Equal("{\"orderId\":\"GPA.1\"}", game.Server.Received.Single(r => r.Name == "as_add_magic_stone").Fields["receipt"]);
+		}
+	}
+
+	[Fact]
+	public void APurchasePastTheMonthsLimitForTheAgeOrTheGoodsBuyCountIsNotStarted()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game, 0);
+			AS_GlobalData.Instance.shopBuyCount["starter"] = 1;		// the starter pack (one a week) bought this week
+			game.Do("tap AS_MainButtonBarClass ShopGoogleClick", "wait 2");
+			AS_ProjectSetting.Instance.localization = AS_Localization.Japanese;	// the age brackets are Japan's
+			AS_GlobalData.Instance.AgeConfirm = 1;			// the youngest: 5,000 a month
+			AS_GlobalData.Instance.TotalExpense = 4500;
+			game.Do("tap AS_ShopGoodsButtonClass#2 ButtonClick");	// 980
+			Assert.NotNull(AS_AgeConfirmClass.instance);
+			AS_AgeConfirmClass.instance.Hide();
+			game.Do("tap AS_ShopGoodsButtonClass#3 ButtonClick");	// 360, but none left to buy
+			Assert.Null(AS_AgeConfirmClass.instance);
+			Assert.DoesNotContain(ST.sys(1008), EngineConsole.Screen());
+			Assert.Empty(Unibiller.Requests);
 		}
 	}
 }
