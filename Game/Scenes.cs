@@ -20,7 +20,7 @@ public static class Scenes
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); Absent("TownMainClass", "BattleListMain"); });
 
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
@@ -46,7 +46,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
-		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the icon textures
+		Resources.RegisterAssets("QuestIcon/", typeof(Texture2D));	// the quests' icons (untyped loads cast them to Texture)
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
@@ -188,6 +188,13 @@ public static class Scenes
 			for (int slot = 0; slot < 9; slot++)
 				Engine.Root("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position =
 					new Vector3((side == 0 ? -1 : 1) * (3f + 2.5f * (slot / 3)), 1.5f - 1.5f * (slot % 3), 0f);
+	}
+
+	/// <summary>Names the scripts look up that the scene does not hold (the town of an older home screen): Find gives null, as an inactive root.</summary>
+	static void Absent(params string[] names)
+	{
+		foreach (string name in names)
+			Engine.Root(name).SetActive(false);
 	}
 
 	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
