@@ -168,6 +168,63 @@ public class EventsTests
 		}
 	}
 
+	[Fact]
+	public void E5_ThePointEventShowsThePlayersPointsItsHelpAndItsRewards()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
+			Home(game);
+			AS_GlobalData.Instance.pointEventID = 7;		// the event the enter-game reply named, its table loaded
+			AS_PointEventTableClass.instance.LoadData();
+			game.Do("wait 1", "tap AS_MainButtonBarClass ToEvent", "wait 4");
+			Assert.Equal("7", game.Server.Received.Last(r => r.Name == "as_get_point_event").Fields["eventid"]);
+			string screen = EngineConsole.Screen();
+			Assert.Contains("InfoLayer/Total: 120", screen);
+			Assert.Contains("InfoLayer/Next: 180", screen);		// 300 points for the next reward
+			Assert.Contains("1 / 2", screen);				// its help opens first
+			game.Do("tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_PointEventMainClass Button01Click", "wait 3");
+			screen = EngineConsole.Screen();				// the rewards by points
+			Assert.Contains("RewardLayer/Info/Total: 120", screen);
+			Assert.Contains("Icon/Count: 1000 G", screen);
+			Assert.Contains("Icon/Count:  x5", screen);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void E6_TheRaidBossListShowsABossInfoAndTheKillRewards()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			foreach (string art in new[] { "RaidBoss", "RaidBossInfo", "RaidBossReward" })
+				Downloaded(game, "EN/UI/" + art + "TextSpriteCollection");
+			game.Reply("as_get_raid_boss_list", "{\"killCount\": 4, \"list\": ["
+				+ "{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Tester\", \"level\": 3, \"questID\": 9001, \"bossHP\": 700, \"bossMaxHP\": 1000, \"timeLeft\": 3600},"
+				+ "{\"raidUID\": 52, \"ownerUID\": 2001, \"ownerName\": \"Bea\", \"level\": 5, \"questID\": 9001, \"bossHP\": 0, \"bossMaxHP\": 2000, \"timeLeft\": 0}]}");
+			Home(game);
+			AS_GlobalData.Instance.raidEventID = 3;		// the raid event the enter-game reply named, its table loaded
+			AS_RaidEventTableClass.instance.LoadData();
+			game.Do("wait 1", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4");
+			Assert.Equal("3", game.Server.Received.Last(r => r.Name == "as_get_raid_boss_list").Fields["eventID"]);
+			string screen = EngineConsole.Screen();
+			Assert.Contains("HelpLayer/Count: 1 / 1", screen);		// its help opens first
+			Assert.Contains("BossCount/Count: 4", screen);
+			Assert.Contains("Dummy(Clone)/Name: Tester", screen);
+			Assert.Contains("Dummy(Clone)/Hp: 700/1000", screen);
+			Assert.Contains("Dummy(Clone)/Name: Bea", screen);
+			game.Do("tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_RaidBossListButtonClass#2 ButtonClick", "wait 2");
+			screen = EngineConsole.Screen();
+			Assert.Contains("RaidBossInfoLayer(Clone)/Info/Name: Bea", screen);
+			Assert.Contains("Info/Hp: 0/2000", screen);
+			game.Do("tap AS_RaidBossUIInfoClass CancelButton", "wait 2", "tap AS_RaidBossMainClass RewardButtonClick", "wait 3");
+			screen = EngineConsole.Screen();				// the rewards by kills
+			Assert.Contains("RaidBossRewardLayer(Clone)/RaidPoint: 4", screen);
+			Assert.Contains("Icon/Count: 500 G", screen);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// ---- rules ----
 
 	[Fact]

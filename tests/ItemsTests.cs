@@ -94,6 +94,31 @@ public class ItemsTests
 		}
 	}
 
+	[Fact]
+	public void W4_AnExploreMapIsOpenedCollectedAndClosed()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_explore2_list_get", "{\"explore\": [{\"map\": 2, \"zone\": {\"leader\": {\"UID\": 501, \"ID\": 1}}}], \"exploreCount\": 1}");
+			game.Reply("as_explore2_open", "{\"exploreData\": {\"map\": 1, \"zone\": {}}, \"exploreCount\": 2}");
+			game.Reply("as_explore2_collect", "{\"moneyAdded\": 300, \"newMoney\": 25300}");
+			game.Reply("as_explore2_close", "{\"mapDeleted\": 1, \"exploreCount\": 1}");
+			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3");
+			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.exploreMap.Keys);
+			Assert.Contains("Explore2Layer(Clone)/2/Name", EngineConsole.Screen());
+			game.Do("tap MS_Explore2Class MapButtonClick 1", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("1", Last(game, "as_explore2_open").Fields["map"]);
+			Assert.Equal(new[] { 1, 2 }, AS_GlobalData.Instance.exploreMap.Keys.OrderBy(k => k));
+			game.Do("tap MS_Explore2Class CollectButtonClick", "wait 2");
+			Assert.Equal("1", Last(game, "as_explore2_collect").Fields["map"]);
+			Assert.Equal(25300, AS_GlobalData.Instance.playerData.playerMoney);
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "tap MS_Explore2Class CloseMapButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("1", Last(game, "as_explore2_close").Fields["map"]);
+			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.exploreMap.Keys);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// ---- rules ----
 
 	[Fact]
