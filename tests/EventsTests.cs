@@ -292,6 +292,22 @@ public class EventsTests
 		}
 	}
 
+
+	[Fact]
+	public void E3_ACompletedLineOfTheCardIsReportedAsItsBingoAchievement()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Achiever(game);
+			game.Reply("as_set_achievements", "{\"achievements\": [{\"id\": 10000001, \"v\": 1, \"count\": 5, \"completedAt\": 1}]}");
+			AS_GlobalData.Instance.TicTacToeEnabled = true;
+			foreach (int id in new[] { 10000002, 10000003 })		// the first row's others, as the loading's as_get_all_achievements gave them
+				AS_AchievementsTable.instance.SetState(id, 1, 20, 1, true);
+			game.Do("tap AS_ShortCutClass TicTacToaClick", "wait 3");
+			Assert.Contains(game.Server.Received, r => r.Name == "as_set_achievements" && r.Fields["achievementValues"].Contains("{\"id\":10000006,\"v\":1,\"count\":3}"));
+		}
+	}
+
 }
 
 public class AchievementProgressTests

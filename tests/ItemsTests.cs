@@ -71,25 +71,41 @@ public class ItemsTests
 		}
 	}
 
+	/// <summary>Home holding two weapons (as the loading's as_get_all_weapon gave them), smelting level 5 and two upgrade items.</summary>
+	static TestGame Armed(TestGame game)
+	{
+		Home(game);
+		foreach (string w in new[] { "{\"id\": 101, \"uid\": 71, \"level\": 1}", "{\"id\": 102, \"uid\": 72, \"level\": 1}" })
+		{
+			var weapon = new MS_WeaponData();
+			weapon.ParseJSONObject(Boomlagoon.JSON.JSONObject.Parse(w));
+			AS_GlobalData.Instance.weaponData.Add(weapon);
+		}
+		AS_GlobalData.Instance.playerData.smeltingLevel = 5;
+		AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(1, 2));
+		return game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2",
+			"tap MS_WeaponButtonClass SelectButtonClick", "wait 1", "tap MS_WeaponInfoClass NextLevelButtonClick");
+	}
+
 	[Fact]
 	public void W2_AWeaponIsLevelledUpThenSold()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_weapon_level_up", "{\"weapon\": {\"id\": 101, \"uid\": 71, \"level\": 2}, \"newMoney\": 24900}");
-			Home(game);
-			foreach (string w in new[] { "{\"id\": 101, \"uid\": 71, \"level\": 1}", "{\"id\": 102, \"uid\": 72, \"level\": 1}" })
-			{
-				var weapon = new MS_WeaponData();
-				weapon.ParseJSONObject(Boomlagoon.JSON.JSONObject.Parse(w));
-				AS_GlobalData.Instance.weaponData.Add(weapon);
-			}
-			game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2",
-				"tap MS_WeaponButtonClass SelectButtonClick", "wait 1", "tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
+			game.Reply("as_weapon_level_up", "{\"weaponLevel\": 2, \"newMoney\": 24800, \"updatedTicketArray\": {\"1\": 1}}");
+			game.Reply("as_weapon_sell", "{\"newMoney\": 24900}");
+			Armed(game);
+			Assert.Contains("WeaponListLayer(Clone)/72/Level: 1", EngineConsole.Screen());
+			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
+			game.Do("tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
 			GameServer.Request up = Last(game, "as_weapon_level_up");
-			Assert.Equal("71", up.Fields["weapon"]);
+			Assert.Equal(new[] { "71", "2" }, new[] { up.Fields["weapon"], up.Fields["level"] });
+			Assert.Equal(2, AS_GlobalData.Instance.GetWeaponData(71).level);
+			Assert.Equal(1, AS_GlobalData.Instance.GetExGachaTicketData(1).count);
 			game.Do("tap MS_WeaponInfoClass SellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
-			Assert.NotNull(Last(game, "as_weapon_sell"));
+			Assert.Equal("71", Last(game, "as_weapon_sell").Fields["weapon"]);
+			Assert.Equal(new[] { 72 }, AS_GlobalData.Instance.weaponData.Select(w => w.UID));
+			Assert.Equal(24900, AS_GlobalData.Instance.playerData.playerMoney);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -119,6 +135,30 @@ public class ItemsTests
 		}
 	}
 
+	const string OpenMap2 = "{\"explore\": [{\"map\": 2, \"zone\": {}}], \"exploreCount\": 1}";
+
+	[Fact]
+	public void W4_ACharacterIsSetAsAnExploreZonesLeader()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_explore2_list_get", OpenMap2);
+			game.Reply("as_explore2_set_zone_char", "{\"exploreData\": {\"map\": 2, \"zone\": {\"leader\": {\"UID\": 501, \"ID\": 1}}}, \"exploreCharUIDList\": [501]}");
+			Home(game);
+			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = 501, ID = 1, level = 5 });
+			game.Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3", "tap MS_Explore2Class MapButtonClick 2", "tap MS_Explore2Class ZoneButtonClick 1", "wait 1",
+				"tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1");
+			Assert.Contains("Explore2CharListLayer(Clone)/501/", EngineConsole.Screen());
+			// his box in the character list chooses him (its ButtonClick, whose GetComponent checks a placeholder layer would answer with new components)
+			MS_Explore2CharListClass.instance.SelectChar(501, 1, 5);
+			game.Do("wait 2");
+			var set = Last(game, "as_explore2_set_zone_char");
+			Assert.Equal(new[] { "2", "1", "2", "501" }, new[] { "map", "zone", "type", "charUID" }.Select(f => set.Fields[f]));
+			Assert.Equal(501, AS_GlobalData.Instance.exploreMap[2].leaderChar.UID);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// ---- rules ----
 
 	[Fact]
@@ -136,6 +176,33 @@ public class ItemsTests
 			game.Do("tap MS_SmeltingClass SlotButtonClick", "wait 1", "tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemListClass OkButtonClick", "wait 1",
 				"tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 1");
 			Assert.Null(Last(game, "as_smelt_weapon"));		// three, but the weapon list is full
+		}
+	}
+
+	[Fact]
+	public void W4_AMemberZoneTakesNoCharacterBeforeTheLeaderZone()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_explore2_list_get", OpenMap2);
+			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3", "tap MS_Explore2Class MapButtonClick 2", "tap MS_Explore2Class ZoneButtonClick 2", "wait 1");
+			Assert.True(MS_Explore2DetailClass.instance == null);
+			game.Do("tap MS_Explore2Class ZoneButtonClick 1", "wait 1");
+			Assert.True(MS_Explore2DetailClass.instance != null);
+		}
+	}
+
+	[Fact]
+	public void W2_ALevelUpThePlayerCannotPayForIsNotOffered()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Armed(game);
+			Assert.True(MS_WeaponInfoClass.instance.UpgradeButton.GetComponent<BoxCollider>().enabled);
+			AS_GlobalData.Instance.playerData.playerMoney = 150;	// the level costs 200
+			game.Do("tap MS_WeaponInfoClass BackLevelButtonClick", "tap MS_WeaponInfoClass NextLevelButtonClick");
+			Assert.False(MS_WeaponInfoClass.instance.UpgradeButton.GetComponent<BoxCollider>().enabled);
+			Assert.Equal(Color.red, MS_WeaponInfoClass.instance.UpgradePrice.color);
 		}
 	}
 }

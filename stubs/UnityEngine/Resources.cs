@@ -65,7 +65,7 @@ namespace UnityEngine
 		public static Object Load(string path, Type type)
 		{
 			string file = TextFile(path);
-			if (type == typeof(Object) && new[] { "Other/", "CharBox/", "QuestIcon/" }.Any(path.StartsWith)) type = typeof(Texture2D);	// the icon textures
+			if (type == typeof(Object) && new[] { "Other/", "CharBox/Box_", "QuestIcon/" }.Any(path.StartsWith)) type = typeof(Texture2D);	// the icon textures
 			// GameData/ holds text data only: a missing table is null, as in Unity
 			if (type == typeof(TextAsset) || ((type == typeof(Object)) && (file != null || path.StartsWith("GameData/"))))
 				return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
