@@ -55,10 +55,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		// after a battle: point event result, raid boss result, raid found, share with friends
-		Resources.RegisterPrefab("UIPrefabs/PointEventResult", Types("AS_PointEventResultClass"));
+		Resources.RegisterPrefab("UIPrefabs/PointEventResult", "ResultLayer", Types("AS_PointEventResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossResult", Types("AS_RaidBossResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", Types("AS_RaidBossRaidClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", Types("AS_RaidBossShareListClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", "HelperLayer", Types("AS_RaidBossShareListClass"));
 		// item list and item edit, weapons, smelting, explore, alchemy hub
 		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
 		Resources.RegisterPrefab("UIPrefabs/ItemEditLayer", Types("AS_ItemEditClass"));

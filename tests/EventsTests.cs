@@ -225,6 +225,53 @@ public class EventsTests
 		}
 	}
 
+	[Fact]
+	public void E5_AfterABattleTheEventResultCountsThePointsAndGivesTheReachedReward()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer().Start("AS_BattleResultScene");
+			AS_GlobalData.Instance.pointEventID = 7;
+			AS_PointEventTableClass.instance.LoadData();
+			AS_GlobalData.Instance.PointEventGet = 200;		// the battle's points, and the new total (120 before)
+			AS_GlobalData.Instance.PointEventPoint = 320;
+			AS_PointEventResultClass.CreateUI();			// as the battle result scene does
+			AS_PointEventResultClass.instance.Show();
+			game.Do("wait 6");
+			string screen = EngineConsole.Screen();
+			Assert.Contains("PointEventResult(Clone)/Get: 200", screen);
+			Assert.Contains("PointEventResult(Clone)/Total: 320", screen);
+			Assert.True(AS_PresentDialogClass.instance != null);	// 300 points reached: its 5 magic stones
+			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 2");
+			Assert.Contains("PointEventResult(Clone)/Next: -", EngineConsole.Screen());	// every reward reached
+			game.Do("tap AS_PointEventResultClass BGButton");
+			Assert.True(AS_PointEventResultClass.instance == null);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void E6_AFoundRaidBossIsSharedWithFriends()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer().Start("AS_BattleResultScene");
+			AS_GlobalData.Instance.friendData.Add(new AS_FriendData { UID = 2001, playerName = "Bea", playerRank = 12 });
+			AS_GlobalData.Instance.friendData.Add(new AS_FriendData { UID = 2002, playerName = "Cid", playerRank = 30 });
+			AS_GlobalData.Instance.maxRaidBossShare = 5;
+			AS_QuestPrediction.Instance.raidUID = 51;		// the raid boss the battle found
+			AS_RaidBossShareListClass.CreateUI();			// as the battle result scene does
+			AS_RaidBossShareListClass.instance.Show();
+			game.Do("wait 2");
+			Assert.Contains("Dummy(Clone)/Name: Cid", EngineConsole.Screen());
+			game.Do("tap AS_RaidBossShareListClass CallFriendOkButton", "wait 2");
+			var share = game.Server.Received.Last(r => r.Name == "as_share_raid_quest");
+			Assert.Equal("51", share.Fields["raidUID"]);
+			Assert.Equal("[2001,2002]", share.Fields["playerUIDList"].Replace(" ", ""));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// ---- rules ----
 
 	[Fact]

@@ -62,10 +62,13 @@ namespace UnityEngine
 
 		public static Object Load(string path) { return Load(path, typeof(Object)); }
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
+		static readonly Dictionary<string, Type> ArtFolders = new Dictionary<string, Type> {
+			{ "Other/", typeof(Texture2D) }, { "CharBox/Box_", typeof(Texture2D) }, { "QuestIcon/", typeof(Texture2D) }, { "Sound/", typeof(AudioClip) } };
 		public static Object Load(string path, Type type)
 		{
 			string file = TextFile(path);
-			if (type == typeof(Object) && new[] { "Other/", "CharBox/Box_", "QuestIcon/" }.Any(path.StartsWith)) type = typeof(Texture2D);	// the icon textures
+			if (type == typeof(Object))	// the art folders the scripts load untyped: icon textures, sounds
+				foreach (KeyValuePair<string, Type> art in ArtFolders) if (path.StartsWith(art.Key)) { type = art.Value; break; }
 			// GameData/ holds text data only: a missing table is null, as in Unity
 			if (type == typeof(TextAsset) || ((type == typeof(Object)) && (file != null || path.StartsWith("GameData/"))))
 				return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
