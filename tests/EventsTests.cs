@@ -156,6 +156,8 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}}}");
+			game.Reply("as_exchange_gift_2", "{\"newExchangePoint\": 20}");
+			game.Reply("as_gift_exchange_refresh_2", "{\"newExchangePoint\": 15, \"giftData\": {\"resetCount\": 1, \"gift\": [2]}}");
 			Achiever(game);
 			AS_GlobalData.Instance.giftExchangeEnabled2 = true;
 			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
@@ -164,6 +166,10 @@ public class EventsTests
 			var exchange = game.Server.Received.Last(r => r.Name == "as_exchange_gift_2");
 			Assert.Equal("1", exchange.Fields["shopID"]);
 			Assert.Equal("1", exchange.Fields["giftID"]);
+			game.Do("tap MS_GiftExchangeClass RefleshButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");	// new goods for 5 points
+			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_gift_exchange_refresh_2").Fields["id"]);
+			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.giftExchangeDataList[1].giftList);
+			Assert.Equal(15, AS_GlobalData.Instance.systemItem.exchangePoint);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

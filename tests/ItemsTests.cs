@@ -54,19 +54,29 @@ public class ItemsTests
 	}
 
 	[Fact]
-	public void W3_ThreeOresAreSmeltedIntoAWeapon()
+	public void W3_ThreeOresAreSmeltedIntoAWeaponAndTheWeaponLimitRaised()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_smelt_weapon", "{\"weapon\": {\"UID\": 900, \"ID\": 101, \"level\": 1}}");
+			game.Reply("as_smelt_weapon", "{\"weapon\": {\"uid\": 900, \"id\": 101, \"level\": 1}, \"updatedTicketArray\": {\"5001\": 0, \"5002\": 0}}");
+			game.Reply("as_add_weapon_limit", "{\"magicStone\": 20, \"weaponLimitAdd\": 5}");
 			Home(game);
 			AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(5001, 2));
 			AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(5002, 1));
 			AS_GlobalData.Instance.playerData.weaponLimitBase = 10;
+			AS_GlobalData.Instance.playerData.weaponLimitMax = 20;
+			AS_GlobalData.Instance.playerData.magicStone = 30;
 			game.Do("tap AS_MainButtonBarClass ToSmelting", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1",
 				"tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
 				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
-			Assert.NotNull(Last(game, "as_smelt_weapon"));
+			Assert.Equal("[5002,5001,5001]", Last(game, "as_smelt_weapon").Fields["input"].Replace(" ", ""));
+			Assert.Equal(101, AS_GlobalData.Instance.GetWeaponData(900).ID);		// the new weapon, shown in its info
+			Assert.True(MS_WeaponInfoClass.instance != null);
+			Assert.Equal(0, AS_GlobalData.Instance.GetExGachaTicketData(5001).count);
+
+			game.Do("tap MS_WeaponInfoClass OnBackButtonClick", "wait 2", "tap MS_SmeltingClass WeaponLimitButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.NotNull(Last(game, "as_add_weapon_limit"));
+			Assert.Equal(15, AS_GlobalData.Instance.playerData.weaponLimit);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -203,6 +213,18 @@ public class ItemsTests
 			game.Do("tap MS_WeaponInfoClass BackLevelButtonClick", "tap MS_WeaponInfoClass NextLevelButtonClick");
 			Assert.False(MS_WeaponInfoClass.instance.UpgradeButton.GetComponent<BoxCollider>().enabled);
 			Assert.Equal(Color.red, MS_WeaponInfoClass.instance.UpgradePrice.color);
+		}
+	}
+
+	[Fact]
+	public void W1_NoMoreItemsAreSoldThanThePlayerHolds()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game).Do("tap AS_MainButtonBarClass ToItemList", "wait 2", "tap AS_ItemButtonClass SellButtonClick", "wait 1");
+			TestGame.Find<tk2dUIScrollbar>("SellScroll").Value = 1f;		// the count dragged to its end
+			game.Do("tap AS_ItemListClass ScrollButton", "tap AS_ItemListClass SellConfirm", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("3", Last(game, "as_sell_item").Fields["itemCount"]);		// all three potions, no more
 		}
 	}
 }
