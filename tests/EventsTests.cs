@@ -198,20 +198,27 @@ public class EventsTests
 		}
 	}
 
+	/// <summary>Home with the raid event the enter-game reply named (its table loaded) and its art, then the raid boss screen with
+	/// two bosses found: his own (700 of 1000 HP left, an hour to go) and Bea's (defeated).</summary>
+	static TestGame Raid(TestGame game)
+	{
+		foreach (string art in new[] { "RaidBoss", "RaidBossInfo", "RaidBossReward" })
+			Downloaded(game, "EN/UI/" + art + "TextSpriteCollection");
+		game.Reply("as_get_raid_boss_list", "{\"killCount\": 4, \"list\": ["
+			+ "{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Tester\", \"level\": 3, \"questID\": 9001, \"bossHP\": 700, \"bossMaxHP\": 1000, \"timeLeft\": 3600},"
+			+ "{\"raidUID\": 52, \"ownerUID\": 2001, \"ownerName\": \"Bea\", \"level\": 5, \"questID\": 9001, \"bossHP\": 0, \"bossMaxHP\": 2000, \"timeLeft\": 0}]}");
+		Home(game);
+		AS_GlobalData.Instance.raidEventID = 3;
+		AS_RaidEventTableClass.instance.LoadData();
+		return game.Do("wait 1", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4");
+	}
+
 	[Fact]
 	public void E6_TheRaidBossListShowsABossInfoAndTheKillRewards()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			foreach (string art in new[] { "RaidBoss", "RaidBossInfo", "RaidBossReward" })
-				Downloaded(game, "EN/UI/" + art + "TextSpriteCollection");
-			game.Reply("as_get_raid_boss_list", "{\"killCount\": 4, \"list\": ["
-				+ "{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Tester\", \"level\": 3, \"questID\": 9001, \"bossHP\": 700, \"bossMaxHP\": 1000, \"timeLeft\": 3600},"
-				+ "{\"raidUID\": 52, \"ownerUID\": 2001, \"ownerName\": \"Bea\", \"level\": 5, \"questID\": 9001, \"bossHP\": 0, \"bossMaxHP\": 2000, \"timeLeft\": 0}]}");
-			Home(game);
-			AS_GlobalData.Instance.raidEventID = 3;		// the raid event the enter-game reply named, its table loaded
-			AS_RaidEventTableClass.instance.LoadData();
-			game.Do("wait 1", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4");
+			Raid(game);
 			Assert.Equal("3", game.Server.Received.Last(r => r.Name == "as_get_raid_boss_list").Fields["eventID"]);
 			string screen = EngineConsole.Screen();
 			Assert.Contains("HelpLayer/Count: 1 / 1", screen);		// its help opens first
@@ -358,6 +365,27 @@ public class EventsTests
 				AS_AchievementsTable.instance.SetState(id, 1, 20, 1, true);
 			game.Do("tap AS_ShortCutClass TicTacToaClick", "wait 3");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_set_achievements" && r.Fields["achievementValues"].Contains("{\"id\":10000006,\"v\":1,\"count\":3}"));
+		}
+	}
+
+
+	[Fact]
+	public void E6_ARaidBossIsFoughtOnlyAliveAndWithTheEnergyItCosts()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Raid(game).Do("tap AS_PointEventHelpClass CloseButton", "wait 2");
+			AS_GlobalData.Instance.energyRecoverTime = 300;
+			AS_GlobalData.Instance.playerData.maxEnergy = 100;
+			AS_GlobalData.Instance.playerData.energy = 20;
+			game.Do("tap AS_RaidBossListButtonClass#2 ButtonClick", "wait 1", "tap AS_RaidBossUIInfoClass OkButton", "wait 1");	// Bea's: defeated
+			game.Do("tap AS_RaidBossUIInfoClass CancelButton", "tap AS_RaidBossListButtonClass ButtonClick", "wait 1", "tap AS_RaidBossUIInfoClass Use30Button", "wait 1");
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
+			Assert.True(TestGame.Find<AS_RaidBossMainClass>().RaidBossLayer.transform.Find("RecoverEnergy").gameObject.activeSelf);	// 20 of 30: recover first
+			AS_GlobalData.Instance.playerData.energy = 40;
+			game.Do("tap AS_RaidBossListButtonClass ButtonClick", "wait 1", "tap AS_RaidBossUIInfoClass Use30Button", "wait 1");
+			Assert.NotNull(game.Server.Received.LastOrDefault(r => r.Name == "as_get_quest_assist"));
+			Assert.Equal(51, AS_GlobalData.Instance.raidUID);
 		}
 	}
 
