@@ -120,7 +120,7 @@ public class EventsTests
 	}
 
 	[Fact]
-	public void E3_TheBingoCardShowsEachCellsAchievementAndItsText()
+	public void E3_TheBingoCardsShowEachCellsAchievementAndItsText()
 	{
 		using (var game = new TestGame(server: true))
 		{
@@ -133,6 +133,10 @@ public class EventsTests
 			Assert.Contains("Count: 12/20", screen);
 			game.Do("tap AS_TicTacToaButtonClass#2 ButtonClick");
 			Assert.Contains("Dec: Reach rank 20", EngineConsole.Screen());
+			game.Do("tap AS_TicTacToaClass NextPageClick", "wait 3");		// the event card
+			screen = EngineConsole.Screen();
+			Assert.DoesNotContain("Count: 12/20", screen);
+			Assert.Contains("Count: 0/3", screen);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
