@@ -1,5 +1,5 @@
 // Stand-in for Unity's Resources and TextAsset. Text data is read from the shipped Resources/ folder; a prefab or
-// art path that has no file is a blank placeholder (an image file, .png, is a texture) (missing text data is null, as in Unity); a prefab registered
+// art path that has no file is a blank placeholder (missing text data is null, as in Unity); a prefab registered
 // by the start holds the components its asset would hold.
 using System;
 using System.Collections.Generic;
@@ -59,13 +59,6 @@ namespace UnityEngine
 		public static T Load<T>(string path) where T : Object { return (T)Load(path, typeof(T)); }
 		public static Object Load(string path, Type type)
 		{
-			string image = Path.Combine(Engine.ContentRoot, "Resources", path + ".png");
-			if ((type == typeof(Object) || typeof(Texture).IsAssignableFrom(type)) && File.Exists(image))
-			{
-				var t = new Texture2D { name = Path.GetFileName(path) };
-				t.LoadImage(File.ReadAllBytes(image));
-				return t;
-			}
 			string file = TextFile(path);
 			if (type == typeof(TextAsset) || ((type == typeof(Object)) && file != null))
 				return file == null ? null : new TextAsset(File.ReadAllBytes(file)) { name = Path.GetFileName(path) };
