@@ -19,6 +19,10 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
+		Resources.RegisterAssets("CharFull/", typeof(Texture2D));	// the characters' full art (the tips show one; untyped loads cast it to Texture)
+		// the full download with its tap mini-game (S10); a battle's or the characters' files, then the battle or home (S11)
+		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); });
+		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
 		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); });
 

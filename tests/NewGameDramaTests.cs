@@ -27,8 +27,11 @@ public partial class NewGameTests
 			Assert.NotNull(MS_DramaClass.instance);	// the opening drama plays
 
 			game.Do("wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick");
-			Assert.Equal("AS_LoadingScene", Engine.CurrentScene);
+			// then loading (it reads the first battle's prediction), the battle's files (S11), the tutorial battle
 			Assert.Equal(AS_NextScene.BATTLE, AS_GlobalData.Instance.nextScene);
+			int loading = game.Output.IndexOf("scene: AS_LoadingScene");
+			Assert.True(loading > 0 && loading < game.Output.IndexOf("scene: AS_DownPatchScene2"));
+			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -70,6 +70,10 @@ public class AS_LoadingClass : MonoBehaviour {
 			if(!AS_EnemyTable.Instance.loaded) {
 				AS_EnemyTable.Instance.LoadData();
 			}
+
+			if(!AS_QuestPrediction.Instance.loaded) {
+				AS_QuestPrediction.Instance.LoadData();
+			}
 		}
 
 		StartCoroutine("WaitDataAndStart");
