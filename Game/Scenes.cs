@@ -14,14 +14,14 @@ public static class Scenes
 		// the splash logo, with the persistent "Data" root
 		Engine.RegisterScene(First, () => { Data(settings); Engine.Root("Logo", typeof(AS_LogoClass)); });
 		// title: tap to start (the "RescueCode" object holds the rescue-code dialog)
-		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); });
+		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); Hidden("Title", "SystemLayer", "FileRestoreLayer", "BindingCodeLayer", "InheritanceOptionLayer", "LanguageLayer"); Hidden("RescueCode", "Dialog"); });
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		Resources.RegisterAssets("CharFull/", typeof(Texture2D));	// the characters' full art (the tips show one; untyped loads cast it to Texture)
 		// the full download with its tap mini-game (S10); a battle's or the characters' files, then the battle or home (S11)
-		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); });
+		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
 		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
 		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); });
@@ -183,6 +183,12 @@ public static class Scenes
 		Transform bar = Engine.Root("TopBar", typeof(AS_TopBarClass)).transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
+	}
+
+	/// <summary>The layers of a scene's root that the scene holds hidden until its script shows them.</summary>
+	static void Hidden(string root, params string[] layers)
+	{
+		foreach (string layer in layers) GameObject.Find(root).transform.Find(layer).gameObject.SetActive(false);
 	}
 
 	static GameObject Child(GameObject parent, string name, Type component)

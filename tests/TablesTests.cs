@@ -65,7 +65,7 @@ public class TablesTests
 			Assert.False(string.IsNullOrEmpty(ST.s(700000 + 7)));
 			Assert.False(string.IsNullOrEmpty(ST.s((int)StringTable.ID.AS_UI_GENERAL_1302000)));
 			Assert.Equal(string.Empty, ST.s(600000 + 9999));
-			Assert.Equal("Tap to start", ST.sys(18));
+			Assert.Equal("Download all game data now?", ST.sys(22));
 			Assert.Equal(string.Empty, ST.sys(9999));
 		}
 	}

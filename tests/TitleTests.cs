@@ -7,6 +7,104 @@ using Xunit;
 
 public class TitleTests
 {
+	// a saved player at the title, the server serving the start's replies and files (and a file the player lacks)
+	static TestGame Title(string newFolder = null, string newFile = null)
+	{
+		var game = new TestGame(server: true);
+		game.StartReplies();
+		if (newFolder != null) NewPatchFile(game, newFolder, newFile);
+		return game.SavedPlayer().Start(Scenes.First, "wait 3");
+	}
+
+	// the server's patch list also names a file the player lacks, in a folder the usual download leaves out (CharFull) or takes (Sound)
+	static void NewPatchFile(TestGame game, string folder, string file)
+	{
+		string list = Path.Combine(game.Files, "AS_PatchENAndroid.json");
+		File.WriteAllText(list, File.ReadAllText(list).TrimEnd().TrimEnd('}') + ", \"" + folder + "\": {\"" + file + "\": \"0123\"}}");
+		Directory.CreateDirectory(Path.Combine(game.Files, folder));
+		File.WriteAllText(Path.Combine(game.Files, folder, file + ".unity3d"), file);
+	}
+
+	[Fact]
+	public void S3_FileRestoreDeletesTheDownloadedDataAndForgetsTheLocalPatchList()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.SavedPlayer();
+			Directory.CreateDirectory(game.Data + "/Data");
+			File.WriteAllText(game.Data + "/Data/AS_NoticeTable.json", "{}");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass FileRestoreButtonClick", "screen");
+			Assert.Contains("FileRestoreLayer/Text: Delete the downloaded files", game.Output);
+
+			game.Do("tap AS_TitleClass FileRestore", "screen");
+			Assert.Empty(Directory.GetFiles(game.Data + "/Data"));
+			Assert.DoesNotContain("0123", File.ReadAllText(game.Data + "/AS_PatchENAndroidLocal.json"));
+			Assert.Empty(AS_PatchListClass.Instance.PatchTableLocal.SelectMany(f => f.Value));
+			Assert.Contains("MessageDialog(Clone)/Text: The downloaded", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S3_DownloadAllTakesTheFoldersTheUsualDownloadLeavesOut()
+	{
+		using (var game = Title("CharFull", "Mon_0099_n"))
+		{
+			game.Do("tap AS_TitleClass StarButtonClick", "wait 8");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);	// the usual check leaves CharFull out
+		}
+		using (var game = Title("CharFull", "Mon_0099_n"))
+		{
+			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass DownloadAllDataButton", "tap AS_MessageDialogClass OKButtonClick",
+				"tap AS_TitleClass StarButtonClick", "wait 8", "tap AS_DownLoadPatchClass StartButton", "wait 5");
+			Assert.Contains(game.Server.Received, r => r.Path == "/CharFull/Mon_0099_n.unity3d");
+			Assert.False(AS_DownLoadPatchClass.downLoadAll);	// once
+		}
+	}
+
+	[Fact]
+	public void S3_LanguageChangeSavesTheChoiceReloadsTheTextsAndRestartsTheTitle()
+	{
+		using (var game = Title())
+		{
+			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "tap AS_TitleClass LanguageChineseButtonClick", "screen");
+			Assert.Contains("Switch the language to Chinese?", game.Output);
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 3");
+			Assert.False(TestGame.Find<AS_TitleClass>().LanguageLayer.activeSelf);	// a new title
+			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "screen");
+
+			Assert.Equal((int)AS_Define.LanguageType.TC, PlayerPrefs.GetInt("Localization"));
+			Assert.Contains("TextCurrent: 中文", game.Output);
+			Assert.Equal("歡迎來到進擊的傳說！", ST.s(1200001));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S10_TheFullDownloadFetchesTheNewFilesWhileTapsScoreTheMiniGameWhoseRewardIsSent()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_enter_game", File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).Replace("\"UID\": 1001,", "\"UID\": 1001, \"haveMiniGameReward\": 1,"));
+			NewPatchFile(game, "Sound", "AS_se_Hit");
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 8", "screen");
+			Assert.Equal("AS_DownPatchScene", Engine.CurrentScene);
+			Assert.Contains("StartLayer/Text: New game data is available.", game.Output);
+
+			game.Do("tap AS_DownLoadPatchClass StartButton", "tap AS_DownLoadPatchClass AttacButton", "tap AS_DownLoadPatchClass AttacButton", "wait 5", "screen");
+			Assert.Equal("AS_se_Hit", File.ReadAllText(game.Data + "/Sound/AS_se_Hit.unity3d"));
+			Assert.Contains("Score: SCORE 00000020", game.Output);	// 10 a tap at the slowest pace
+			Assert.Contains("CompleteLayer/Text: The download is complete.", game.Output);
+
+			game.Do("tap AS_DownLoadPatchClass OKButton", "wait 1");
+			Assert.Equal("20", game.Server.Received.Single(r => r.Name == "as_mini_game_score").Fields["score"]);
+			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	[Fact]
 	public void S11_LoadingForABattleFetchesItsFilesThenStartsTheBattle()
 	{
