@@ -81,6 +81,53 @@ public class TitleTests
 		}
 	}
 
+	// a player whose battle was cut off: the prediction of quest 10175 saved when he entered it (snapshots on)
+	static TestGame InterruptedBattle()
+	{
+		var game = new TestGame(server: true);
+		game.StartReplies();
+		AS_GlobalData.Instance.battleSnapshotEnabled = true;
+		game.SavedPlayer();
+		string prediction = File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_QuestPrediction.json"));
+		File.WriteAllText(game.Data + AS_QuestPrediction.PREDICTION_SAVE, prediction.Replace("\"id\":1001", "\"id\":10175"));
+		File.WriteAllText(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME, "{}");
+		return game.Start(Scenes.First, "wait 3", "screen");
+	}
+
+	[Fact]
+	public void S4_TheTitleAsksToResumeAnInterruptedBattleAndResumingLoadsItsQuest()
+	{
+		using (var game = InterruptedBattle())
+		{
+			Assert.Contains("MessageDialog(Clone)/Text: A battle was inter", game.Output);
+			Assert.True(AS_MessageDialogClass.instance.transform.Find("CancelButton").gameObject.activeSelf);	// resume or give up
+			game.Do("tap AS_MessageDialogClass OKButtonClick");
+
+			Assert.Contains("scene: AS_LoadingScene", game.Output);
+			Assert.Equal(10175, AS_QuestPrediction.Instance.ID);
+			Assert.True(AS_QuestPrediction.Instance.isSnapshot);
+			Assert.Equal(AS_NextScene.BATTLE, AS_GlobalData.Instance.nextScene);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S4_GivingUpAsksAgainThenDeletesTheSnapshotOrGoesBackToTheQuestion()
+	{
+		using (var game = InterruptedBattle())
+		{
+			game.Do("tap AS_MessageDialogClass CancelButtonClick", "screen", "tap AS_MessageDialogClass CancelButtonClick", "screen");
+			Assert.Contains("Text: Give up the interrupt", game.Output);
+			Assert.Equal(2, game.Output.Split("Text: A battle was inter").Length - 1);	// the question again
+			Assert.True(File.Exists(game.Data + AS_QuestPrediction.PREDICTION_SAVE));
+
+			game.Do("tap AS_MessageDialogClass CancelButtonClick", "tap AS_MessageDialogClass OKButtonClick");
+			Assert.False(File.Exists(game.Data + AS_QuestPrediction.PREDICTION_SAVE));
+			Assert.False(File.Exists(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME));
+			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+		}
+	}
+
 	[Fact]
 	public void S10_TheFullDownloadFetchesTheNewFilesWhileTapsScoreTheMiniGameWhoseRewardIsSent()
 	{

@@ -443,7 +443,8 @@ namespace UnityEngine
 	}
 
 	/// <summary>A downloaded bundle file stands in as its main asset: a TextAsset of its text; art in it is a blank placeholder.
-	/// A file that starts with a Unity 5 bundle header ("UnityFS", NUL-separated fields such as "5.x.x") holds its text after the header's last NUL.</summary>
+	/// A file that starts with a Unity 5 bundle header ("UnityFS", NUL-separated fields such as "5.x.x") holds its text after the header's last NUL;
+	/// one with no text holds a blank prefab (a sprite collection's, say).</summary>
 	public class AssetBundle : Object
 	{
 		byte[] raw = new byte[0];
@@ -465,7 +466,7 @@ namespace UnityEngine
 		public static AssetBundle CreateFromFile(string path) { return LoadFromFile(path); }
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest { bundle = LoadFromFile(path), done = true }; }
 		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] bytes) { return new AssetBundleCreateRequest { bundle = LoadFromMemory(bytes), done = true }; }
-		public Object mainAsset { get { return Load(name, typeof(Object)); } }
+		public Object mainAsset { get { return data.Length == 0 ? Load(name, typeof(GameObject)) : Load(name, typeof(Object)); } }	// no text: a blank prefab
 		public bool Contains(string n) { return true; }
 		public Object Load(string n) { return Load(n, typeof(Object)); }
 		public Object Load(string n, Type type)

@@ -1,9 +1,9 @@
 using System;
 using UnityEngine;
 
-// The common message dialog: a message with an OK and a Cancel button, or only the OK button when single. A button
-// closes the dialog, then runs the caller's action for it (the single button runs the cancel action when there is no
-// OK action). Made on first use and kept, hidden, until its scene goes.
+// The common message dialog: a message with an OK and a Cancel button, or only the OK button when single and it has one
+// action at most. A button closes the dialog, then runs the caller's action for it (the single button runs the cancel
+// action when there is no OK action). Made on first use and kept, hidden, until its scene goes.
 public class AS_MessageDialogClass : MonoBehaviour
 {
 	public static AS_MessageDialogClass instance;
@@ -60,7 +60,7 @@ public class AS_MessageDialogClass : MonoBehaviour
 		instance.Single = single;
 		instance.TextMsg.text = StringCommand.LimitMultiLine(msg, 16);
 		instance.OkButton.SetActive(true);
-		instance.CancelButton.SetActive(!single);
+		instance.CancelButton.SetActive(!single || (ok != null && cancel != null));
 		instance.BuyButton.SetActive(false);
 		instance.gameObject.SetActive(true);
 		instance.DlgFadeInOut.ScaleEffect(0.2f, false);

@@ -57,6 +57,7 @@ public partial class AS_GlobalData : MonoBehaviour
 		"mainVolume", "bgmVolume", "sfxVolume", "voiceVolume", "dramaTextSpeed", "dramaAutoTime", "dramaAlpha",
 		"AgeConfirm", "monthLoginCount", "welcomeBackDayCount", "raidEventHelp", "pointEventHelp", "purchaseLogList",
 		"debugServerPath", "debugEventDataPath", "debugPatchPath", "debugNotice", "isShowBattleDebugPanel",
+		"battleSnapshotEnabled",	// the title asks about an interrupted battle's snapshot before any reply
 	};
 
 	void Awake()
