@@ -129,6 +129,52 @@ public class TitleTests
 	}
 
 	[Fact]
+	public void S5_ABindingCodeIsAskedOfTheServerOnceAndUsedOnAnotherDeviceItTakesTheAccountOver()
+	{
+		using (var game = Title())
+		{
+			game.Reply("as_new_binding_code", "{\"code\": \"AB12CD\", \"expiryTime\": 1796947200}");
+			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass GetBindingCodeClick", "screen",
+				"tap AS_TitleClass BindingCodeLayerClose", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass GetBindingCodeClick");
+			Assert.Contains("BindingCodeLayer/Text: Your transfer code:\\n\\nAB12CD", game.Output);
+			Assert.Single(game.Server.Received, r => r.Name == "as_new_binding_code");	// then kept
+		}
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_use_rescue_code", "{\"changedUID\": 1001, \"updatedChecksum\": 55}");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass InheritacceOptionClick",
+				"tap AS_TitleClass UseBindingCodeClick", "tap AS_RescueCodeClass CodeKeyboardClick", "type AB12CD", "tap AS_RescueCodeClass OKButtonClick", "wait 2", "screen");
+
+			Assert.Equal("AB12CD", game.Server.Received.Single(r => r.Name == "as_use_rescue_code").Fields["code"]);
+			Assert.Contains("\"UID\":1001", File.ReadAllText(game.Data + "/AS_BaseData.json").Replace(" ", ""));
+			Assert.Contains("ASPlayerID: ID: 1001", game.Output);	// the title again, with the account
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S5_NoCodeForANewPlayerNorForAnEmptyCodeAndARefusedCodeSaysWhy()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_use_rescue_code", "{\"result\": 0, \"promptMsg\": \"Unknown code\"}");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass GetBindingCodeClick", "screen");
+			Assert.Contains("Text: Start a game before", game.Output);
+
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass InheritacceOptionClick",
+				"tap AS_TitleClass UseBindingCodeClick", "tap AS_RescueCodeClass OKButtonClick", "screen");
+			Assert.Contains("Message/Text: Enter a code.", game.Output);
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_new_binding_code" || r.Name == "as_use_rescue_code");
+
+			game.Do("tap AS_RescueCodeClass CodeKeyboardClick", "type ZZZZ", "tap AS_RescueCodeClass OKButtonClick", "screen");
+			Assert.Contains("MessageDialog(Clone)/Text: Unknown code", game.Output);
+			Assert.Equal(0, AS_GlobalData.Instance.playerData.UID);
+		}
+	}
+
+	[Fact]
 	public void S10_TheFullDownloadFetchesTheNewFilesWhileTapsScoreTheMiniGameWhoseRewardIsSent()
 	{
 		using (var game = new TestGame(server: true))
