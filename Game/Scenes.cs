@@ -167,6 +167,7 @@ public static class Scenes
 		foreach (Type t in new[] { typeof(AS_AirShipDefine), typeof(AS_AirShipDeviceTable), typeof(AS_AirShipSkillTable), typeof(AS_AirshipQuestTable),
 			typeof(AS_AirShipEnemyTable), typeof(AS_AirShipWorldBossTable) })	// the airship tables (AS_DownLoadPatchClass waits on them)
 			Child(data, t.Name, t);
+		Child(data, "AS_PlayerTitleTable", typeof(AS_PlayerTitleTable));	// the player titles (profile)
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))

@@ -368,4 +368,23 @@ public class HomeTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	// S25: titles the server says the player gained are listed in his profile; using one sends it and shows it
+	[Fact]
+	public void ProfileTitleInUseIsSentAndShown()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			string enter = File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).TrimEnd().TrimEnd('}');
+			game.Reply("as_enter_game", enter + ", \"PlayerTitleEnabled\": 1}");
+			game.Reply("as_get_player_all_title", "{\"playerTitle\": [1, 2]}");
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton", "wait 1",
+				"tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 1", "tap AS_PlayerTitleButtonClass#2 UseButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 1");
+			Assert.Equal("2", game.Server.Received.Single(r => r.Name == "as_set_player_title").Fields["id"]);
+			Assert.Equal(2, AS_GlobalData.Instance.playerData.playerTitle);
+			Assert.Contains("Dragon Slayer", EngineConsole.Screen());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }
