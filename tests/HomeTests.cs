@@ -387,4 +387,19 @@ public class HomeTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	// S27: the raid boss screen's push switch turns the server's push notifications on and shows it
+	[Fact]
+	public void PushSwitchTurnsPushNotificationsOn()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_set_push_enabled", "{\"pushNotificationEnabled\": 1}");
+			AtHome(game, "tap AS_MainButtonBarClass RaidBossClick", "wait 2", "tap AS_RaidBossMainClass ClientPushEnable", "wait 1");
+			Assert.Equal("1", game.Server.Received.Single(r => r.Name == "as_set_push_enabled").Fields["isEnabled"]);
+			Assert.True(AS_GlobalData.Instance.pushNotificationEnabled);
+			Assert.True(AS_RaidBossMainClass.instance.RaidBossLayer.transform.Find("PushMsg/OtherButton/ButtonGraphic/Dot").gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }
