@@ -130,6 +130,8 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
 		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
 		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes
+		// its story-text options panel, hidden until a button the prefab wires opens it (nothing in the scripts names the panel: its place is a guess)
+		Resources.Load<GameObject>("UIPrefabs/AudioOptionLayer").transform.Find("DramaOption").gameObject.AddComponent<MS_OptionDramaClass>().gameObject.SetActive(false);
 		Resources.RegisterPrefab("UIPrefabs/ItemCodeLayer", Types("AS_ItemCodeClass"));	// gift code
 		Resources.RegisterPrefab("UIPrefabs/PlayerInfoLayer", Types("AS_PlayerInfoClass"));	// profile: rename, titles, share
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu

@@ -402,4 +402,26 @@ public class HomeTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	// S23: the volume screen's story-text options set the drama's text speed and frame alpha, shown as set
+	[Fact]
+	public void StoryTextOptionsSetTheDramasTextSpeedAndAlpha()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass VolumeButtonClick", "wait 1"))
+		{
+			MS_OptionDramaClass options = AS_AudioOptionLayer.instance.GetComponentInChildren<MS_OptionDramaClass>(true);
+			options.gameObject.SetActive(true);	// its button
+			game.Do("wait 1");
+			options.SpeedSlider.Value = 1f;
+			options.AlphaSlider.Value = 0.5f;
+			game.Do("tap MS_OptionDramaClass changeSpeed", "tap MS_OptionDramaClass changeAlpha");
+			Assert.Equal(1f, AS_GlobalData.Instance.dramaTextSpeed);
+			Assert.Equal("2.0", options.TextSpeed.text);
+			Assert.Equal(0.5f, AS_GlobalData.Instance.dramaAlpha);
+			Assert.Equal(0.5f, options.DramaFrame.color.a);
+			game.Do("tap MS_OptionDramaClass OnBackButtonClick");
+			Assert.False(options.gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }
