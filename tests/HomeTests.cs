@@ -271,7 +271,7 @@ public class HomeTests
 			Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
 			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_BannerDefine.json"), "{\"Banner\": [{\"type\": 1, \"nameEN\": \"b1.png\", \"value\": 7, \"startTime\": \"1-1-2000 0:0:0\", \"endTime\": \"1-1-2100 0:0:0\"}]}");
 			AtHome(game, "tap AS_BannerClass BannerClick", "wait 1");
-			Assert.NotNull(AS_NoticeMainClass.instance);
+			Assert.True(AS_NoticeMainClass.instance != null);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -421,6 +421,110 @@ public class HomeTests
 			Assert.Equal(0.5f, options.DramaFrame.color.a);
 			game.Do("tap MS_OptionDramaClass OnBackButtonClick");
 			Assert.False(options.gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// rule (S12): an unchanged patch time-stamp fetches no patch list
+	[Fact]
+	public void UnchangedPatchTimestampFetchesNoPatchList()
+	{
+		using (var game = AtHome(new TestGame(server: true)))
+		{
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_content_timestamp");
+			Assert.DoesNotContain(game.Server.Received, r => r.Method == "GET");
+			Assert.True(AS_MessageDialogClass.instance == null || !AS_MessageDialogClass.instance.IsEnable());
+		}
+	}
+
+	// rule (S13): the day's login bonus (enter game's new login count, loading's gift table) comes before the notices, which open once it is closed
+	[Fact]
+	public void LoginBonusComesBeforeTheNotices()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_get_login_gift_table", Month);
+			Directory.CreateDirectory(Path.Combine(game.Data, "Data"));	// the data folder his download left
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+			Assert.True(AS_LoginBonusClass.instance != null);
+			Assert.True(AS_NoticeMainClass.instance == null);	// (a destroyed one of an earlier run is null to the game)
+			game.Do("wait 5", "tap AS_LoginBonusClass OkButtonClick", "wait 1");
+			Assert.Equal(3, AS_GlobalData.Instance.monthLoginCount);
+			Assert.True(AS_NoticeMainClass.instance != null);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// rule (S13): a purchase log without a receipt is skipped; one the server refuses is closed with an error and said so
+	[Fact]
+	public void RefusedPurchaseIsClosedWithAnError()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_add_magic_stone", "{\"result\": 0}");
+			game.SavedPlayer().Start("AS_HomeScene", "wait 0.1");
+			AS_PurchaseLog none = new AS_PurchaseLog { id = "stone60" }, refused = new AS_PurchaseLog { id = "stone60", receipt = "r-2" };
+			AS_GlobalData.Instance.purchaseLogList.AddRange(new[] { none, refused });
+			game.Do("wait 2", "tap AS_NoticeMainClass CloseButton", "wait 2");
+			Assert.Equal("r-2", game.Server.Received.Single(r => r.Name == "as_add_magic_stone").Fields["receipt"]);
+			Assert.Equal(0, none.received);
+			Assert.Equal(new[] { 1, 1 }, new[] { refused.received, refused.error });
+			Assert.Contains("The purchase could not", EngineConsole.Screen());
+		}
+	}
+
+	// rule (S15): no presents and no friend requests show no badges
+	[Fact]
+	public void NoCountsShowNoBadges()
+	{
+		using (var game = AtHome(new TestGame(server: true)))
+		{
+			AS_ShortCutClass shortcut = TestGame.Find<AS_ShortCutClass>();
+			Assert.False(shortcut.PresentCountBG.gameObject.activeSelf);
+			Assert.False(shortcut.transform.Find("Friend/CountBG").gameObject.activeSelf);
+		}
+	}
+
+	// rule (S17): with the content time-stamp unchanged the notices are not fetched again
+	[Fact]
+	public void UnchangedContentFetchesNoNotices()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass NoticeButtonClick", "wait 2"))
+		{
+			Assert.True(AS_NoticeMainClass.instance != null);
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_notice");
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// rules (S24): an empty code is refused before sending; the server's refusal is shown
+	[Fact]
+	public void GiftCodeRefusals()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass ItemCodeButtonClick", "wait 1", "tap AS_ItemCodeClass OKButtonClick"))
+		{
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_use_gift_code");
+			Assert.Contains("Enter a code.", EngineConsole.Screen());
+			game.Reply("as_use_gift_code", "{\"result\": 0, \"promptMsg\": \"Code used\"}");
+			game.Do("tap AS_ItemCodeClass CodeKeyboardClick", "type GIFT-42", "tap AS_ItemCodeClass OKButtonClick", "wait 1");
+			Assert.Contains("MessageDialog(Clone)/Text: Code used", EngineConsole.Screen());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// rules (S25): an empty name is not sent; the server's refusal is shown and the name kept
+	[Fact]
+	public void RenameRefusals()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 1",
+			"tap AS_PlayerInfoClass RemaneButtonClick", "tap AS_PlayerInfoClass RenameComfirmClick"))
+		{
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_rename_player");
+			game.Reply("as_rename_player", "{\"result\": 0, \"promptMsg\": \"Name taken\"}");
+			game.Do("tap AS_PlayerInfoClass RenameKeyboardClick", "type Akira", "tap AS_PlayerInfoClass RenameComfirmClick", "wait 1");
+			Assert.Contains("MessageDialog(Clone)/Text: Name taken", EngineConsole.Screen());
+			Assert.Equal("Tester", AS_GlobalData.Instance.playerData.playerName);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
