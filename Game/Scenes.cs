@@ -190,10 +190,11 @@ public static class Scenes
 					new Vector3((side == 0 ? -1 : 1) * (3f + 2.5f * (slot / 3)), 1.5f - 1.5f * (slot % 3), 0f);
 	}
 
-	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
+	/// <summary>The top bar's figures as the home scene holds them (the screen reads the shown money back as a number). Its AS_TopBarClass
+	/// is left off: its Awake finds the legacy "TownMainClass"/"BattleListMain", which as placeholders would start stray screens.</summary>
 	static void TopBarFigures()
 	{
-		Transform bar = Engine.Root("TopBar", typeof(AS_TopBarClass)).transform;
+		Transform bar = Engine.Root("TopBar").transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
 	}
