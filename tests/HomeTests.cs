@@ -260,6 +260,27 @@ public class HomeTests
 		}
 	}
 
+	// S15: with a raid event on (enter game's raid event, its downloaded table), the raid boss icon shows the server's count of found bosses
+	[Fact]
+	public void RaidBossIconShowsTheFoundBosses()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			string enter = File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).TrimEnd().TrimEnd('}');
+			game.Reply("as_enter_game", enter + ", \"raidEventID\": 3}");
+			game.Reply("as_get_raid_boss_count", "{\"raidBossCount\": 2}");
+			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));
+			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_RaidEvent3.unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0{\"event\": {\"eventID\": 3, \"startTime\": \"1-1-2020 0:0:0\", \"endTime\": \"1-1-2099 0:0:0\"}}");
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_raid_boss_count");
+			Transform raid = TestGame.Find<AS_ShortCutClass>().transform.Find("RaidBoss");
+			Assert.True(raid.gameObject.activeSelf);
+			Assert.Equal("2", raid.Find("Button/ButtonGraphic/Bar/Count").GetComponent<tk2dTextMesh>().text);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// S16: a banner of the banner table shows at home; tapping it runs its command (here: open a notice)
 	[Fact]
 	public void BannerTapRunsItsCommand()
