@@ -132,16 +132,15 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
 		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
 		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes
+		// its story-text options panel, hidden until a button the prefab wires opens it (nothing in the scripts names the panel: its place is a guess)
+		Resources.Load<GameObject>("UIPrefabs/AudioOptionLayer").transform.Find("DramaOption").gameObject.AddComponent<MS_OptionDramaClass>().gameObject.SetActive(false);
 		Resources.RegisterPrefab("UIPrefabs/ItemCodeLayer", Types("AS_ItemCodeClass"));	// gift code
 		Resources.RegisterPrefab("UIPrefabs/PlayerInfoLayer", Types("AS_PlayerInfoClass"));	// profile: rename, titles, share
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
-		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", typeof(AS_ReportDialogClass));	// report dialogs
-		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", typeof(AS_ReportDialog2Class));
-		// their ReportLayer is the prefab's root (shown, faded, destroyed as the whole dialog), though not named after it
-		Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer").GetComponent<AS_ReportDialogClass>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer");
-		Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer").GetComponent<AS_ReportDialog2Class>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer");
+		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", "ReportLayer", typeof(AS_ReportDialogClass));	// report dialogs (their ReportLayer is the root)
+		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", "ReportLayer", typeof(AS_ReportDialog2Class));
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only
@@ -170,6 +169,7 @@ public static class Scenes
 			typeof(AS_AirShipEnemyTable), typeof(AS_AirShipWorldBossTable) })	// the airship tables (AS_DownLoadPatchClass waits on them)
 			Child(data, t.Name, t);
 		Child(data, "GachaList", typeof(AS_GachaList));	// the gachas of the server's list (a scene object: its Start empties it)
+		Child(data, "AS_PlayerTitleTable", typeof(AS_PlayerTitleTable));	// the player titles (profile)
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
