@@ -109,9 +109,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
-		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters
+		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list)
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Root("BattleResult", Types("AS_BattleResultClass")); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle

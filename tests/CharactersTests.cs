@@ -6,7 +6,6 @@ using Xunit;
 
 public class CharactersTests
 {
-
 	// home with the saved player and his characters (the notices it opens on closed), plus the materials the test adds (uid, id, level)
 	static TestGame Home(params int[] extra)
 	{
@@ -47,6 +46,26 @@ public class CharactersTests
 				"tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "tap AS_SortMenuClass CloseButtonClick", "wait 1");
 			Assert.Equal(new[] { 501, 502, 503 }, AS_GlobalData.Instance.charData.Select(c => c.UID));
 			Assert.False(AS_GlobalData.Instance.charFilterElement[(int)AS_Element.ELE_FIRE]);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void C2_TheStatusPageShowsAnOwnCharacterWithItsLock_AndAFriendsLeaderWithout()
+	{
+		using (var game = Home())
+		{
+			game.Reply("as_get_all_friend", "{\"friend\":[{\"UID\":2001,\"playerName\":\"Bea\",\"leaderChar\":{\"UID\":901,\"ID\":12,\"level\":25}}]}");
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass Selected 502", "wait 2", "screen");
+			Assert.Contains("Header/Name: Mina", game.Output);
+			Assert.Contains("Status/Level: 8/30", game.Output);
+			Transform status = AS_CharStatusClass.instance.CharStatusLayer.transform;
+			Assert.True(status.Find("Status/LockButton").gameObject.activeSelf);
+			// a friend's leader, held down in the friend list
+			game.Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2", "tap AS_FriendButtonClass IconButtonDown", "wait 1", "screen");
+			Assert.Contains("Header/Name: Toto the Hunter", game.Output);
+			Assert.Contains("Status/Level: 25/40", game.Output);
+			Assert.False(status.Find("Status/LockButton").gameObject.activeSelf);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -104,6 +123,28 @@ public class CharactersTests
 			game.Do("tap AS_CharacterListSellClass SellChar", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("601", Sent(game, "as_char_sell").Fields["charUIDList"]);
 			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
+		}
+	}
+
+	[Fact]
+	public void C7_TheResultSellsAWonCharacterAndKeepsTheOther()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
+			game.SavedPlayer(1001, "Aki").Start("AS_BattleResultScene", "wait 0.1");
+			// what the battle left: the tables loaded, the characters won
+			Assert.NotNull(AS_CharacterTable.Instance);
+			foreach (int[] won in new[] { new[] { 601, 1 }, new[] { 602, 5 } })
+			{
+				AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = won[0], ID = won[1], level = 1 });
+				AS_GlobalData.Instance.newCharList.Add(new AS_EggDrop { UID = won[0], eggID = won[1], eggLevel = 1 });
+			}
+			game.Do("wait 15", "tap AS_CharacterBoxButtonClass ButtonClick", "tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("[601]", Sent(game, "as_char_sell").Fields["charUIDList"]);
+			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
+			Assert.NotNull(AS_GlobalData.Instance.FindCharByUID(602));
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 

@@ -87,6 +87,9 @@ namespace UnityEngine
 			return go;
 		}
 
+		/// <summary>Scripts (and their subclasses) that a scene object does not hold: asked for, it answers none.</summary>
+		public static GameObject Lacks(GameObject go, params Type[] scripts) { go.lacks.AddRange(scripts); return go; }
+
 		internal static void RequestScene(string name, AsyncOperation op)
 		{
 			pendingScene = name;

@@ -15,6 +15,7 @@ namespace UnityEngine
 		internal bool placeholder;
 		internal bool dontDestroy;
 		internal bool isAsset;
+		internal readonly List<Type> lacks = new List<Type>();	// scripts the scene says this placeholder does not hold
 		public string tag = "Untagged";
 		public int layer;
 		public bool isStatic;
@@ -80,7 +81,7 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			foreach (Component c in components) if (type.IsInstanceOfType(c)) return c;
-			if (placeholder && Engine.CanAdd(type)) return AddComponent(type);
+			if (placeholder && Engine.CanAdd(type) && !lacks.Any(t => t.IsAssignableFrom(type))) return AddComponent(type);
 			return null;
 		}
 		public Component GetComponent(string type)

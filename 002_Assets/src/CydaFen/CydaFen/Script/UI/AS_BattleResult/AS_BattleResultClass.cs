@@ -147,6 +147,7 @@ public class AS_BattleResultClass : MonoBehaviour
 		seller = transform.Find("CharSellLayer").GetComponent<AS_BattleResultCharSell>();
 
 		StartCoroutine (LoadCollectionData ());
+		Show ();
 	}
 
 	IEnumerator LoadCollectionData()
