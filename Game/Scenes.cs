@@ -46,6 +46,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
+		Resources.RegisterAssets("Other/", typeof(Texture2D));	// item and ticket icons
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
@@ -168,6 +169,8 @@ public static class Scenes
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
+		// the characters' dramas (the album's story list and the status page read them at once)
+		Child(data, "MS_CharDramaTable", typeof(MS_CharDramaTable));
 	}
 
 	/// <summary>The top bar's figures as the home scene holds them (the screen reads the shown money back as a number).</summary>

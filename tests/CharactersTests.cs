@@ -1,5 +1,6 @@
 // Characters (jobs C1-C11, C13): each job from home with the saved player of tests/replies (Aki: 501 = ID 3 fire
 // Lv10, 502 = ID 7 water Lv8, 503 = ID 11 wood Lv5, all three in party 1), then the rules the jobs rest on.
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,10 +8,17 @@ using Xunit;
 public class CharactersTests
 {
 	// home with the saved player and his characters (the notices it opens on closed), plus the materials the test adds (uid, id, level)
-	static TestGame Home(params int[] extra)
+	static TestGame Home(params int[] extra) { return Home(null, extra); }
+
+	// the same, with more keys in the enter-game reply (feature switches, tickets...)
+	static TestGame Home(string enterGame, params int[] extra)
 	{
 		var game = new TestGame(server: true);
 		game.StartReplies();
+		string reply = Path.Combine(game.Replies, "as_enter_game.json");
+		var keys = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(reply)).AsObject();
+		foreach (var key in System.Text.Json.Nodes.JsonNode.Parse("{" + enterGame + "}").AsObject()) keys[key.Key] = key.Value.DeepClone();
+		File.WriteAllText(reply, keys.ToJsonString());
 		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 		for (int i = 0; i + 2 < extra.Length; i += 3)
 			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = extra[i], ID = extra[i + 1], level = extra[i + 2] });
@@ -171,6 +179,49 @@ public class CharactersTests
 				"tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.Equal(601, AS_GlobalData.Instance.partyData[0].charUID[2]);
 			Assert.Contains("601", Sent(game, "as_set_party").Fields.Values.First(v => v.Contains("601")));
+		}
+	}
+
+	[Fact]
+	public void C10_AnAffectionItemRaisesTheHeartToItsFirstLevel_WhoseDramaThenPlays()
+	{
+		using (var game = Home("\"charHeartEnabled\": 1, \"exGachaTicket\": {\"3001\": 2}, " + HeartTutorialsDone))
+		{
+			game.Reply("as_add_char_heart", "{\"newHeart\": 10, \"exGachaTicketID\": 3001, \"newExGachaTicketCount\": 1}");
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass Selected 501", "wait 2",
+				"tap AS_CharStatusClass HeartButton", "wait 2", "tap AS_CharHeartItemButtonClass ButtonClick", "wait 3");
+			var sent = Sent(game, "as_add_char_heart");
+			Assert.Equal(new[] { "501", "3001", "1" }, new[] { "charUID", "itemID", "itemCount" }.Select(k => sent.Fields[k]));
+			Assert.Equal(10, AS_GlobalData.Instance.charHeartList[3]);
+			Assert.Equal(1, MS_CharHeartSettingTable.Instance.GetHeartLevel(AS_GlobalData.Instance.charHeartList[3]));
+			Assert.Equal(1, AS_GlobalData.Instance.GetExGachaTicketData(3001).count);
+			// the character's drama (its script downloaded before)
+			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_CharDrama0003_1.unity3d"), Ryle);
+			game.Do("tap AS_CharStatusClass ShowDrama", "wait 5", "screen");
+			Assert.Contains("DramaLayer(Clone)/DummyButton(Clone)/Content: I swore to guard this town.", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// the player has done the heart tutorials (quests 1006, 1007) besides the first quests
+	const string HeartTutorialsDone = "\"questClear\": [1000, 1001, 1002, 1003, 1006, 1007, 10175]";
+	const string Ryle = "{\"id\": 1, \"drama\": [{\"name\": \"Ryle\", \"content\": \"I swore to guard this town.\"}, {\"name\": \"Ryle\", \"content\": \"And I will.\"}]}";
+
+	[Fact]
+	public void C11_TheAlbumShowsTheKindsOwned_AndItsStoriesReplay()
+	{
+		using (var game = Home("\"charDramaEnabled\": 1, \"charGain2\": [3, 7, 11], " + HeartTutorialsDone))
+		{
+			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_CharDrama0003_1.unity3d"), Ryle);
+			game.Do("tap AS_MainButtonBarClass CharOmakeButtonClick", "wait 3", "screen");
+			Assert.Contains("CharButton_7/ButtonGraphic/Info_Number(Clone): 007", game.Output);
+			Assert.DoesNotContain("CharButton_4/ButtonGraphic/Info_Number", game.Output);	// never owned
+			game.Do("tap AS_CharacterListOmakeClass Selected 7", "wait 2", "screen");
+			Assert.Contains("Status/Level: 1/30", game.Output);
+			// the stories: the kinds that have dramas, the first one's replayed
+			game.Do("tap AS_CharacterListOmakeClass DramaButton", "wait 2", "tap AS_CharacterBoxButtonClass ShowDrama", "wait 5", "screen");
+			Assert.Contains("DramaLayer(Clone)/DummyButton(Clone)/Content: I swore to guard this town.", game.Output);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
