@@ -19,8 +19,8 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
-		// home: the top bar figures, the menu bar, the scrolling text, the icon loader
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); });
+		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
 
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
@@ -46,16 +46,16 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
-		Resources.RegisterAssets("Other/", typeof(Texture2D));	// item and ticket icons
+		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the icon textures
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
-		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", Types("AS_AchievementsClass"));
+		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
-		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", Types("AS_GiftExchangeClass"));
+		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", Types("AS_PointEventMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", Types("AS_RaidBossMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", Types("AS_RaidBossUIInfoClass"));
+		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		// after a battle: point event result, raid boss result, raid found, share with friends
 		Resources.RegisterPrefab("UIPrefabs/PointEventResult", Types("AS_PointEventResultClass"));
@@ -76,16 +76,16 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
-		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", Types("AS_GachaMainExClass"));	// gachas: tabs, banners, draw
-		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
-		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
+		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
+		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
+		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
 		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
 		Resources.RegisterPrefab("UIPrefabs/FriendsLayer", Types("AS_FriendsClass"));	// friends, favourites, delete
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
-		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
+		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail
 		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box
@@ -110,8 +110,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
+		Resources.RegisterAssets("Airship/", typeof(Material));	// the devices' art (untyped loads cast it to Material)
+		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the ticket icons (the icon loader's fallback casts them to Texture)
 		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list)
-		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); });
+		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); BattleCharBases(); });
 		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
@@ -135,6 +137,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", typeof(AS_ReportDialogClass));	// report dialogs
 		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", typeof(AS_ReportDialog2Class));
+		// their ReportLayer is the prefab's root (shown, faded, destroyed as the whole dialog), though not named after it
+		Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer").GetComponent<AS_ReportDialogClass>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer");
+		Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer").GetComponent<AS_ReportDialog2Class>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer");
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
 		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
 		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
@@ -165,18 +170,32 @@ public static class Scenes
 		foreach (Type t in new[] { typeof(AS_AirShipDefine), typeof(AS_AirShipDeviceTable), typeof(AS_AirShipSkillTable), typeof(AS_AirshipQuestTable),
 			typeof(AS_AirShipEnemyTable), typeof(AS_AirShipWorldBossTable) })	// the airship tables (AS_DownLoadPatchClass waits on them)
 			Child(data, t.Name, t);
+		Child(data, "GachaList", typeof(AS_GachaList));	// the gachas of the server's list (a scene object: its Start empties it)
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
+			Child(data, t.Name, t);
+		// the bingo card, the gift exchange shops (old and new) and the smelting tables
+		foreach (Type t in Types("AS_TicTacToeTable", "AS_GiftExchangeTable", "MS_GiftExchangeTable", "MS_SmeltingItemTable", "MS_SmeltingLevelTable", "MS_SmeltingPoolTable"))
 			Child(data, t.Name, t);
 		// the characters' dramas (the album's story list and the status page read them at once)
 		Child(data, "MS_CharDramaTable", typeof(MS_CharDramaTable));
 	}
 
-	/// <summary>The top bar's figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
+	/// <summary>The battle field's 3x3 slots a side (BattleCharBase01-09 the player's, 11-19 the enemy's: front row 1-3,
+	/// middle 4-6, back 7-9; the columns across), where the battle places the characters.</summary>
+	static void BattleCharBases()
+	{
+		for (int side = 0; side < 2; side++)
+			for (int slot = 0; slot < 9; slot++)
+				Engine.Root("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position =
+					new Vector3((side == 0 ? -1 : 1) * (3f + 2.5f * (slot / 3)), 1.5f - 1.5f * (slot % 3), 0f);
+	}
+
+	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
 	static void TopBarFigures()
 	{
-		Transform bar = Engine.Root("TopBar").transform;
+		Transform bar = Engine.Root("TopBar", typeof(AS_TopBarClass)).transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
 	}
