@@ -8,12 +8,13 @@ using Xunit;
 public class CharactersTests
 {
 	// home with the saved player and his characters (the notices it opens on closed), plus the materials the test adds (uid, id, level)
-	static TestGame Home(params int[] extra) { return Home(null, extra); }
+	static TestGame Home(params int[] extra) { return Home(new TestGame(server: true), null, extra); }
 
-	// the same, with more keys in the enter-game reply (feature switches, tickets...)
-	static TestGame Home(string enterGame, params int[] extra)
+	// the same, with more keys in the enter-game reply (feature switches, tickets...), on a game whose server may have more replies
+	static TestGame Home(string enterGame, params int[] extra) { return Home(new TestGame(server: true), enterGame, extra); }
+
+	static TestGame Home(TestGame game, string enterGame, params int[] extra)
 	{
-		var game = new TestGame(server: true);
 		game.StartReplies();
 		string reply = Path.Combine(game.Replies, "as_enter_game.json");
 		var keys = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(reply)).AsObject();
@@ -221,6 +222,23 @@ public class CharactersTests
 			// the stories: the kinds that have dramas, the first one's replayed
 			game.Do("tap AS_CharacterListOmakeClass DramaButton", "wait 2", "tap AS_CharacterBoxButtonClass ShowDrama", "wait 5", "screen");
 			Assert.Contains("DramaLayer(Clone)/DummyButton(Clone)/Content: I swore to guard this town.", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void C13_AWeaponPickedForASlotIsEquipped()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_all_weapon", "{\"weapon\": {\"801\": {\"uid\": 801, \"id\": 101, \"level\": 1}, \"802\": {\"uid\": 802, \"id\": 102, \"level\": 1}}}");
+			game.Reply("as_char_set_weapon", "{\"weaponSlot\": [801, 0, 0, 0], \"weaponState\": {\"801\": 501}}");
+			Home(game, "\"charWeaponEnabled\": 1").Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterListWeaponClass Selected 501", "wait 2",
+				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2", "tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
+			var sent = Sent(game, "as_char_set_weapon");
+			Assert.Equal(new[] { "501", "0", "801" }, new[] { "charUID", "slot", "weapon" }.Select(k => sent.Fields[k]));
+			Assert.Equal(801, AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0]);
+			Assert.Equal(501, AS_GlobalData.Instance.GetWeaponData(801).equipCharUID);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
