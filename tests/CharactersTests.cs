@@ -245,6 +245,116 @@ public class CharactersTests
 
 	// ---- rules ----
 
+	static AS_CharacterBoxButtonClass Box(int uid)
+	{
+		return Engine.LiveObjects().SelectMany(g => g.GetComponents<AS_CharacterBoxButtonClass>()).First(b => b.charUID == uid && b.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
+	public void SellList_OffersNeitherPartyNorLockedCharacters_AndSellsNothingUnchosen()
+	{
+		using (var game = Home(601, 1, 3, 602, 5, 3))
+		{
+			AS_GlobalData.Instance.LockChar(601);
+			game.Do("tap AS_MainButtonBarClass CharSellButtonClick", "wait 2", "tap AS_CharacterListSellClass SellChar");
+			Assert.False(Box(501).CanSelect);	// in the party
+			Assert.True(Box(601).LockChar);
+			Assert.True(Box(602).CanSelect && !Box(602).LockChar);
+			Assert.Null(Sent(game, "as_char_sell"));
+			Assert.Null(TestGame.Find<AS_MessageDialogClass>());
+		}
+	}
+
+	[Fact]
+	public void PowerUp_NeedsAMaterial_AndTheMoneyItCosts()
+	{
+		using (var game = Home(601, 1, 3))
+		{
+			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterListUpgradeClass Selected 501", "wait 1", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
+			Assert.Contains("Choose the materials first.", game.Output);
+			AS_GlobalData.Instance.playerData.playerMoney = 10;
+			game.Do("tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterListUpgradeClass Selected 601", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
+			Assert.Contains("Not enough money.", game.Output);
+			Assert.Null(Sent(game, "as_char_composite"));
+		}
+	}
+
+	[Fact]
+	public void Evolve_NeedsEveryMaterialItsPathNames()
+	{
+		using (var game = Home(601, 1, 3, 602, 1, 4))
+		{
+			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterListEvolveClass Selected 501", "wait 1",
+				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterListEvolveClass Selected 601", "tap AS_CharEvolveClass ExecuteCharEvolve", "screen");
+			Assert.Contains("Choose the materials first.", game.Output);
+			Assert.Null(Sent(game, "as_char_evo"));
+		}
+	}
+
+	[Fact]
+	public void ResultSell_SelectAllTakesEveryWonCharacter_AndARareOneAsksTwice()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer(1001, "Aki").Start("AS_BattleResultScene", "wait 0.1");
+			Assert.NotNull(AS_CharacterTable.Instance);
+			foreach (int[] won in new[] { new[] { 601, 4 }, new[] { 602, 5 } })
+			{
+				AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = won[0], ID = won[1], level = 1 });
+				AS_GlobalData.Instance.newCharList.Add(new AS_EggDrop { UID = won[0], eggID = won[1], eggLevel = 1 });
+			}
+			game.Do("wait 15", "tap AS_BattleResultCharSell ToggleSelectAll", "tap AS_BattleResultCharSell OnSellButtonClick");
+			Assert.Null(TestGame.Find<AS_MessageDialogClass>());	// 601 is three stars: the rare sale's own dialog
+			game.Do("tap AS_CharSellDialogClass OkButton", "wait 2");
+			Assert.Equal("[601,602]", Sent(game, "as_char_sell").Fields["charUIDList"]);
+		}
+	}
+
+	[Fact]
+	public void PartyEdit_ALeaderWhoLeavesPassesTheLead_AndTheLastMemberStays()
+	{
+		using (var game = Home())
+		{
+			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2");
+			foreach (int slot in new[] { 1, 2, 3 })
+				game.Do("tap AS_PartyEditClass SlotBtnDown" + slot, "tap AS_PartyEditClass MemberChange", "tap AS_CharacterListPartyClass Selected " + (500 + slot), "screen");
+			AS_PartyData party = AS_GlobalData.Instance.partyData[0];
+			Assert.Equal(new[] { 0, 0, 503 }, party.charUID.Take(3));
+			Assert.Equal(2, party.charLeader);
+			Assert.Contains("A party needs at least one member.", game.Output);
+		}
+	}
+
+	[Fact]
+	public void Hearts_AtTheTopLevelTakeNoMoreItems()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_heart_value", "{\"heartList\": {\"3\": 550}}");
+			Home(game, "\"charHeartEnabled\": 1, \"exGachaTicket\": {\"3001\": 2}, " + HeartTutorialsDone).Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2",
+				"tap AS_CharacterListMainClass Selected 501", "wait 2", "tap AS_CharStatusClass ShowHeartUI", "wait 2", "tap AS_CharHeartItemButtonClass ButtonClick", "wait 2");
+			Assert.Null(Sent(game, "as_add_char_heart"));
+			Assert.Equal(2, AS_GlobalData.Instance.GetExGachaTicketData(3001).count);
+		}
+	}
+
+	[Fact]
+	public void Equip_TheSecondSlotWaitsForAHeartLevel_AndNoKindTwice()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_all_weapon", "{\"weapon\": {\"801\": {\"uid\": 801, \"id\": 101, \"level\": 1, \"charUID\": 501}, \"802\": {\"uid\": 802, \"id\": 101, \"level\": 1}}}");
+			Home(game, "\"charWeaponEnabled\": 1, \"charHeartEnabled\": 1, " + HeartTutorialsDone);
+			AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0] = 801;
+			game.Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterListWeaponClass Selected 501", "wait 2", "tap MS_CharEquipClass Slot2ButtonClick", "wait 2");
+			Assert.Null(TestGame.Find<MS_WeaponListClass>());
+			AS_GlobalData.Instance.charHeartList[3] = 10;
+			game.Do("tap MS_CharEquipClass Slot2ButtonClick", "wait 2", "tap MS_WeaponButtonClass#2 SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
+			Assert.NotNull(TestGame.Find<MS_WeaponListClass>());
+			Assert.Null(Sent(game, "as_char_set_weapon"));
+		}
+	}
+
 	[Fact]
 	public void SellPrice_IsTheFixedPriceElseTheSellingFormula_AndExchangePointsComeFromThreeStars()
 	{
