@@ -266,6 +266,31 @@ public class CharactersTests
 	}
 
 	[Fact]
+	public void LockList_ComesFromTheServerAtLogin_AndAnUnlockIsUploaded()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_char_lock_list", "{\"lockList\": [502]}");
+			Home(game, null).Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2");
+			Assert.True(Box(502).GetLockIcon());
+			game.Do("tap AS_CharacterListMainClass Selected 502", "wait 2", "tap AS_CharStatusClass LockButton", "tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
+			Assert.False(AS_GlobalData.Instance.GetLockChar(502));
+			Assert.Equal("[502]", Sent(game, "as_update_char_lock_list").Fields["unlockList"]);
+		}
+	}
+
+	[Fact]
+	public void TerrainSkill_NeedsAMaterial()
+	{
+		using (var game = Home(601, 1, 3))
+		{
+			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterListTnSkillClass Selected 501", "wait 1", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "screen");
+			Assert.Contains("Choose the materials first.", game.Output);
+			Assert.Null(Sent(game, "as_char_exchange_terrain_skill"));
+		}
+	}
+
+	[Fact]
 	public void PowerUp_NeedsAMaterial_AndTheMoneyItCosts()
 	{
 		using (var game = Home(601, 1, 3))
