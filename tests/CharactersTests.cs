@@ -26,6 +26,19 @@ public class CharactersTests
 		return game;
 	}
 
+	// the battle result, started with the saved player, after a battle that won these characters (uid, id), its display run
+	static TestGame Result(TestGame game, params int[] won)
+	{
+		game.SavedPlayer(1001, "Aki").Start("AS_BattleResultScene", "wait 0.1");
+		Assert.NotNull(AS_CharacterTable.Instance);	// the tables, loaded before the battle
+		for (int i = 0; i + 1 < won.Length; i += 2)
+		{
+			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = won[i], ID = won[i + 1], level = 1 });
+			AS_GlobalData.Instance.newCharList.Add(new AS_EggDrop { UID = won[i], eggID = won[i + 1], eggLevel = 1 });
+		}
+		return game.Do("wait 15");
+	}
+
 	static GameServer.Request Sent(TestGame game, string name)
 	{
 		return game.Server.Received.LastOrDefault(r => r.Name == name);
@@ -141,15 +154,7 @@ public class CharactersTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
-			game.SavedPlayer(1001, "Aki").Start("AS_BattleResultScene", "wait 0.1");
-			// what the battle left: the tables loaded, the characters won
-			Assert.NotNull(AS_CharacterTable.Instance);
-			foreach (int[] won in new[] { new[] { 601, 1 }, new[] { 602, 5 } })
-			{
-				AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = won[0], ID = won[1], level = 1 });
-				AS_GlobalData.Instance.newCharList.Add(new AS_EggDrop { UID = won[0], eggID = won[1], eggLevel = 1 });
-			}
-			game.Do("wait 15", "tap AS_CharacterBoxButtonClass ButtonClick", "tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Result(game, 601, 1, 602, 5).Do("tap AS_CharacterBoxButtonClass ButtonClick", "tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("[601]", Sent(game, "as_char_sell").Fields["charUIDList"]);
 			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
 			Assert.NotNull(AS_GlobalData.Instance.FindCharByUID(602));
@@ -321,14 +326,7 @@ public class CharactersTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.SavedPlayer(1001, "Aki").Start("AS_BattleResultScene", "wait 0.1");
-			Assert.NotNull(AS_CharacterTable.Instance);
-			foreach (int[] won in new[] { new[] { 601, 4 }, new[] { 602, 5 } })
-			{
-				AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = won[0], ID = won[1], level = 1 });
-				AS_GlobalData.Instance.newCharList.Add(new AS_EggDrop { UID = won[0], eggID = won[1], eggLevel = 1 });
-			}
-			game.Do("wait 15", "tap AS_BattleResultCharSell ToggleSelectAll", "tap AS_BattleResultCharSell OnSellButtonClick");
+			Result(game, 601, 4, 602, 5).Do("tap AS_BattleResultCharSell ToggleSelectAll", "tap AS_BattleResultCharSell OnSellButtonClick");
 			Assert.Null(TestGame.Find<AS_MessageDialogClass>());	// 601 is three stars: the rare sale's own dialog
 			game.Do("tap AS_CharSellDialogClass OkButton", "wait 2");
 			Assert.Equal("[601,602]", Sent(game, "as_char_sell").Fields["charUIDList"]);
