@@ -114,9 +114,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
 		Resources.RegisterAssets("Airship/", typeof(Material));	// the devices' art (untyped loads cast it to Material)
 		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the ticket icons (the icon loader's fallback casts them to Texture)
-		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters
+		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list)
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); BattleCharBases(); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Root("BattleResult", Types("AS_BattleResultClass")); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
@@ -177,6 +177,8 @@ public static class Scenes
 		// the bingo card, the gift exchange shops (old and new) and the smelting tables
 		foreach (Type t in Types("AS_TicTacToeTable", "AS_GiftExchangeTable", "MS_GiftExchangeTable", "MS_SmeltingItemTable", "MS_SmeltingLevelTable", "MS_SmeltingPoolTable"))
 			Child(data, t.Name, t);
+		// the characters' dramas (the album's story list and the status page read them at once)
+		Child(data, "MS_CharDramaTable", typeof(MS_CharDramaTable));
 	}
 
 	/// <summary>The battle field's 3x3 slots a side (BattleCharBase01-09 the player's, 11-19 the enemy's: front row 1-3,
