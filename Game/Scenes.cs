@@ -109,6 +109,25 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
+		// quests (home menu, jobs Q1-Q3, Q10): worlds, chapters, zone maps, stages, helpers, the party before a quest, the quest shop
+		Resources.RegisterPrefab("UIPrefabs/BattleListLayer", Types("AS_BattleListClass"));	// Q1 worlds
+		Resources.RegisterPrefab("UIPrefabs/BattleListChapter", Types("AS_BattleListChapterClass"));	// Q1 a world's chapters
+		Resources.RegisterPrefab("UIPrefabs/BattleListMap", Types("AS_BattleListMapClass"));	// Q1 a chapter's zones
+		Resources.RegisterPrefab("UIPrefabs/BattleListMap2", Types("AS_BattleListMap2Class"));	// Q1 the event zones (new list)
+		Resources.RegisterPrefab("UIPrefabs/BattleListStage", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
+		Resources.RegisterPrefab("UIPrefabs/AssistLayer", Types("AS_AssistsClass"));	// Q2 helpers
+		Resources.RegisterPrefab("UIPrefabs/BattleListParty", Types("AS_BattleListPartyClass"));	// Q3 the party, start
+		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
+		Resources.RegisterAssets("QuestIcon/", typeof(Texture2D));	// the quests' icons (untyped loads cast them to Texture)
+		// Q3: a quest's files (characters, effects, sounds), then the battle (the title's S11 registers the same)
+		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
+		// their layer field holds the prefab's root (shown, hidden, destroyed as the whole layer), though not named after it
+		LayerRoot("UIPrefabs/BattleListChapter", "BattleChapterLayer");
+		LayerRoot("UIPrefabs/BattleListMap", "BattleMapLayer");
+		LayerRoot("UIPrefabs/BattleListMap2", "BattleMapLayer");
+		LayerRoot("UIPrefabs/BattleListStage", "BattleStageLayer");
+		LayerRoot("UIPrefabs/AssistLayer", "AssistsLayer");
+		LayerRoot("UIPrefabs/BattleListParty", "BattlePartyLayer");
 		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); });
 		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Root("BattleResult", Types("AS_BattleResultClass")); });
@@ -171,14 +190,23 @@ public static class Scenes
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
+		Child(data, "AS_QuestInfoTable", typeof(AS_QuestInfoTable));	// the quests (the quest screens read them as they open)
 	}
 
 	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
 	static void TopBarFigures()
 	{
+		// its Awake looks for the old town and battle-list roots, which this scene does not hold (the quest list is a layer made on demand)
+		foreach (string old in new[] { "TownMainClass", "BattleListMain" }) Engine.Root(old).SetActive(false);
 		Transform bar = Engine.Root("TopBar", typeof(AS_TopBarClass)).transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
+	}
+
+	static void LayerRoot(string path, string field)
+	{
+		GameObject root = Resources.Load<GameObject>(path);
+		foreach (MonoBehaviour c in root.GetComponents<MonoBehaviour>()) c.GetType().GetField(field).SetValue(c, root);
 	}
 
 	static GameObject Child(GameObject parent, string name, Type component)

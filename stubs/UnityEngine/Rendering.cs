@@ -465,7 +465,9 @@ namespace UnityEngine
 		public static AssetBundle CreateFromFile(string path) { return LoadFromFile(path); }
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest { bundle = LoadFromFile(path), done = true }; }
 		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] bytes) { return new AssetBundleCreateRequest { bundle = LoadFromMemory(bytes), done = true }; }
-		public Object mainAsset { get { return Load(name, typeof(Object)); } }
+		/// <summary>A header field "GameObject" (a prefab, such as a sprite collection) makes the main asset a blank placeholder object.</summary>
+		public Object mainAsset { get { return Load(name, Header.Contains("\0GameObject\0") ? typeof(GameObject) : typeof(Object)); } }
+		string Header { get { return System.Text.Encoding.ASCII.GetString(raw, 0, raw.Length - data.Length); } }
 		public bool Contains(string n) { return true; }
 		public Object Load(string n) { return Load(n, typeof(Object)); }
 		public Object Load(string n, Type type)

@@ -1,0 +1,99 @@
+// Jobs Q1-Q4, Q10: pick a quest (world, chapter, zone, stage), choose a helper, confirm the party and start the quest,
+// the battle items, the quest shop. Each runs from the start: a saved player through the title and loading to home.
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class QuestsTests
+{
+	/// <summary>A saved player at home, with the quest screens' sprite collections his patch download left.</summary>
+	static TestGame Home(TestGame game)
+	{
+		game.StartReplies();
+		game.SavedPlayer();
+		Directory.CreateDirectory(Path.Combine(game.Data, "EN", "UI"));
+		foreach (string name in new[] { "Quest", "Common", "Assist", "QuestParty", "ItemEdit", "ShopQuest" })
+			File.WriteAllText(Path.Combine(game.Data, "EN", "UI", name + "TextSpriteCollection.unity3d"), "UnityFS\u00005.x.x\u0000GameObject\u0000");
+		return game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+	}
+
+	/// <summary>Home, quests, the first chapter, its first zone: the stage list.</summary>
+	static TestGame Stages(TestGame game)
+	{
+		return Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2",
+			"tap AS_BattleListMapClass ZoneButton00", "wait 2");
+	}
+
+	static AS_BattleListButtonClass Row(int quest)
+	{
+		return Object.FindObjectsOfType<AS_BattleListButtonClass>().FirstOrDefault(r => r.BattleID == quest);
+	}
+
+	static void TapRow(TestGame game, int quest)
+	{
+		Row(quest).ButtonClick();
+		game.Do("wait 2");
+	}
+
+	const string Helper = "{\"assist\": [{\"UID\": 2002, \"playerName\": \"Mio\", \"playerRank\": 20, \"leaderChar\": {\"UID\": 9001, \"ID\": 7, \"level\": 30}}]}";
+
+	[Fact]
+	public void Q1_TheQuestButtonLeadsThroughChapterAndZoneToTheZonesOpenStages()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Stages(game);
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_event_info");
+			Assert.Equal(new[] { 1001, 1002, 1003, 1004 }, Object.FindObjectsOfType<AS_BattleListButtonClass>().Select(r => r.BattleID).OrderBy(i => i).ToArray());
+			string screen = EngineConsole.Screen();
+			Assert.Contains("1001/ButtonGraphic/Name: Border Town", screen);
+			Assert.Contains("1004/ButtonGraphic/Point: 45", screen);
+			Assert.Contains("PlayerStatus/TextStamina: 40 / 60", screen);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q2_TheHelpersOfTheReplyAreListedAndTheChosenOneGoesWithTheParty()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_quest_assist", Helper);
+			Stages(game);
+			TapRow(game, 1001);
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_quest_assist");
+			Assert.Equal(1001, AS_GlobalData.Instance.SelectQuest);
+			Assert.Contains("Mio", EngineConsole.Screen());
+
+			game.Do("tap AS_FriendButtonClass ButtonClick", "wait 2");
+			Assert.NotNull(AS_BattleListPartyClass.instance);
+			Assert.Equal(2002, AS_GlobalData.Instance.curAssist.data.UID);
+			Assert.Equal(9001, AS_GlobalData.Instance.curAssist.data.leaderChar.UID);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q3_BattleEntersTheQuestWithPartyAndHelperThenLoadsTheBattle()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_quest_assist", Helper);
+			Stages(game);
+			TapRow(game, 1001);
+			game.Do("tap AS_FriendButtonClass ButtonClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
+
+			var enter = game.Server.Received.Single(r => r.Name == "as_enter_quest").Fields;
+			Assert.Equal("1001", enter["questID"]);
+			Assert.Equal("0", enter["mode"]);
+			Assert.Equal("501", enter["charUID0"]);
+			Assert.Equal("501", enter["leaderUID"]);
+			Assert.Equal("2002", enter["friendPlayerUID"]);
+			Assert.Equal("9001", enter["friendCharUID"]);
+			Assert.Empty(Engine.Exceptions);
+			game.Do("wait 5");
+			Assert.Contains("scene: AS_BattleScene", game.Output);
+		}
+	}
+}
