@@ -96,4 +96,49 @@ public class QuestsTests
 			Assert.Contains("scene: AS_BattleScene", game.Output);
 		}
 	}
+
+	[Fact]
+	public void Q4_TheItemEditFromThePartyPutsAHeldItemInACarrySlot()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Stages(game);
+			TapRow(game, 1001);
+			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass EditButton", "wait 2");
+			AS_ItemButtonClass hiPotion = Object.FindObjectsOfType<AS_ItemButtonClass>().Single(b => b.GetItemID() == 2);
+			hiPotion.EditButtonClick();
+			game.Do("tap AS_ItemEditClass SlotSelect0");
+			Assert.Equal(2, AS_GlobalData.Instance.itemCarryID[0]);
+			Assert.Contains("Slot0/Name: Hi-Potion", EngineConsole.Screen());
+
+			game.Do("tap AS_ItemEditClass BackButton", "wait 2");
+			Assert.NotNull(AS_BattleListPartyClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	const string ShopQuests = "{\"groupList\": [{\"id\": 30, \"name\": 1005, \"icon\": 1, \"count\": 0, \"countMax\": 3, \"stonePrice\": 5, \"ticketPrice\": 1}]}";
+
+	[Fact]
+	public void Q10_TheQuestShopListsTheQuestsForSaleAndBuysOneWithATicket()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_shop_quest_2", ShopQuests);
+			game.Reply("as_buy_quest_2", "{\"questTicket\": 1}");
+			Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2");
+			AS_GlobalData.Instance.systemItem.questTicket = 2;
+			game.Do("tap AS_BattleListClass KeyButton", "wait 2");
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_shop_quest_2");
+
+			game.Do("tap AS_ShopQuestButtonClass ButtonClick", "screen", "tap AS_ShopQuestListClass ConfirmTicketBuyButton", "wait 2");
+			Assert.Contains("Confirm/Name: River Ford", game.Output);
+			var buy = game.Server.Received.Single(r => r.Name == "as_buy_quest_2").Fields;
+			Assert.Equal("30", buy["groupID"]);
+			Assert.Equal("1", buy["useTicket"]);
+			Assert.Equal(1, AS_GlobalData.Instance.systemItem.questTicket);
+			Assert.Equal(1, AS_ShopQuestListClass.instance.QuestInfoList[0].count);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }
