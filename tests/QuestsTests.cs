@@ -80,6 +80,7 @@ public class QuestsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_quest_assist", Helper);
+			game.Reply("as_enter_quest", "{\"id\": 1001, \"maxSection\": 2, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}, {\"enemy\": [{\"id\": 102, \"level\": 2, \"pos\": 4}]}]}");
 			Stages(game);
 			TapRow(game, 1001);
 			game.Do("tap AS_FriendButtonClass ButtonClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
@@ -91,6 +92,8 @@ public class QuestsTests
 			Assert.Equal("501", enter["leaderUID"]);
 			Assert.Equal("2002", enter["friendPlayerUID"]);
 			Assert.Equal("9001", enter["friendCharUID"]);
+			Assert.Equal(new[] { 101, 102 }, AS_QuestPrediction.Instance.sectionList.Select(section => section.enemyList[0].ID).ToArray());
+			Assert.False(AS_GlobalData.Instance.CheckQuestNew(1001));	// entered: no longer new
 			Assert.Empty(Engine.Exceptions);
 			game.Do("wait 5");
 			Assert.Contains("scene: AS_BattleScene", game.Output);
@@ -139,6 +142,98 @@ public class QuestsTests
 			Assert.Equal(1, AS_GlobalData.Instance.systemItem.questTicket);
 			Assert.Equal(1, AS_ShopQuestListClass.instance.QuestInfoList[0].count);
 			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// ---- rules ----
+
+	static bool Active(string zonePath)
+	{
+		return AS_BattleListMapClass.instance.BattleMapLayer.transform.Find("Zone01_01Prefab(Clone)/" + zonePath).gameObject.activeSelf;
+	}
+
+	[Fact]
+	public void Q1_TheMapAndTheStagesMarkClearedAndNewQuestsAndAZoneOpensWhenItsFirstQuestDoes()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");
+			Assert.Contains("Button00/Button/ButtonGraphic/Text: Border Road", EngineConsole.Screen());
+			Assert.True(Active("Button00/IconNew"));		// 1004 is open and was never entered
+			Assert.False(Active("Button00/IconClear"));
+			Assert.False(Active("Button01"));				// zone 2's 1005 waits for 1004
+
+			game.Do("tap AS_BattleListMapClass ZoneButton00", "wait 2");
+			Transform cleared = Row(1001).transform.Find("ButtonGraphic"), open = Row(1004).transform.Find("ButtonGraphic");
+			Assert.True(cleared.Find("Clear").gameObject.activeSelf);
+			Assert.False(cleared.Find("New").gameObject.activeSelf);
+			Assert.False(open.Find("Clear").gameObject.activeSelf);
+			Assert.True(open.Find("New").gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q1_AQuestNeedingMoreStaminaThanLeftOffersTheItemOrStonesToRecoverIt()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_recover_stamina", "{\"stamina\": 60, \"staminaTicket\": 0}");
+			Stages(game);
+			TapRow(game, 1004);		// 45 stamina, 40 left
+			Assert.True(AS_BattleListStageClass.instance.UseItemDialog.activeSelf);
+			Assert.Contains("UseItemDialog/ItemButton/ButtonGraphic/Count: (1)", EngineConsole.Screen());
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
+
+			game.Do("tap AS_BattleListStageClass StaminaUseItem", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("1", game.Server.Received.Single(r => r.Name == "as_recover_stamina").Fields["useTicket"]);
+			Assert.Equal(60f, AS_GlobalData.Instance.playerData.stamina);
+			Assert.Equal(0, AS_GlobalData.Instance.systemItem.staminaTicket);
+
+			TapRow(game, 1004);
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_quest_assist");
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q1_WithNoItemLeftOnlyStonesRecoverAndAQuestAboveTheMaxStaminaIsRefused()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Stages(game);
+			AS_GlobalData.Instance.systemItem.staminaTicket = 0;
+			TapRow(game, 1004);
+			game.Do("tap AS_BattleListStageClass StaminaUseItem", "wait 1");
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_recover_stamina");
+			game.Do("tap AS_BattleListStageClass StaminaUseMagicStone", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_recover_stamina").Fields["useTicket"]);
+
+			AS_GlobalData.Instance.playerData.maxStamina = 44;
+			AS_GlobalData.Instance.playerData.stamina = 44;
+			TapRow(game, 1004);
+			Assert.False(AS_BattleListStageClass.instance.UseItemDialog.activeSelf);
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
+		}
+	}
+
+	[Fact]
+	public void Q3_WithoutAHelperTheQuestIsEnteredWithNoFriendAndARefusalStaysOnTheParty()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_quest", "{\"result\": 0, \"promptMsg\": \"Quest closed\"}");
+			Stages(game);
+			TapRow(game, 1001);
+			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
+			var enter = game.Server.Received.Single(r => r.Name == "as_enter_quest").Fields;
+			Assert.Equal("0", enter["friendPlayerUID"]);
+			Assert.Equal("0", enter["friendCharID"]);
+			Assert.Equal(new[] { "501", "502", "503" }, new[] { enter["charUID0"], enter["charUID1"], enter["charUID2"] });
+			Assert.Equal("0", enter["leaderIndex"]);
+			Assert.Contains("Quest closed", EngineConsole.Screen());
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			Assert.True(AS_GlobalData.Instance.CheckQuestNew(1001));
 		}
 	}
 }
