@@ -236,4 +236,27 @@ public class QuestsTests
 			Assert.True(AS_GlobalData.Instance.CheckQuestNew(1001));
 		}
 	}
+
+	[Fact]
+	public void Q1_TheEventWorldListsTheReplysEventQuestsByZoneAndAsksBeforeAZoneWithoutContinues()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_event_info", "{\"event\": [{\"id\": 9001, \"chapter\": 1, \"zone\": 1, \"stage\": 1, \"stamina\": 5, \"group\": 1},"
+				+ " {\"id\": 9002, \"chapter\": 1, \"zone\": 2, \"stage\": 1, \"stamina\": 5, \"group\": 1, \"noCont\": 1}]}");
+			Home(game);
+			AS_GlobalData.Instance.newQuestListEnabled = true;
+			game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListClass EventButton", "wait 2",
+				"tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");
+			var zones = Object.FindObjectsOfType<AS_BattleListMapButtonClass>();
+			Assert.Equal(new[] { "9001", "9002" }, zones.Select(z => z.name).OrderBy(n => n).ToArray());
+
+			zones.Single(z => z.name == "9002").ButtonClick();
+			Assert.True(AS_BattleListMap2Class.instance.BattleMapLayer.transform.Find("NoConDialog").gameObject.activeSelf);
+			Assert.Null(AS_BattleListStageClass.instance);
+			game.Do("tap AS_BattleListMap2Class NoContinueOK", "wait 2");
+			Assert.Equal(new[] { 9002 }, Object.FindObjectsOfType<AS_BattleListButtonClass>().Select(r => r.BattleID).ToArray());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }
