@@ -259,4 +259,24 @@ public class QuestsTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	[Fact]
+	public void Q3_ANewQuestWithAnOpeningStoryPlaysItBeforeTheBattle()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Directory.CreateDirectory(Path.Combine(game.Data, "Drama"));
+			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_Drama101002.unity3d"),
+				"{\"id\": 101002, \"drama\": [{\"name\": \"Guide\", \"content\": \"The cave is damp and dark.\"}]}");
+			Stages(game);
+			TapRow(game, 1002);
+			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
+			Assert.Contains("The cave is damp and dark.", EngineConsole.Screen());
+			Assert.DoesNotContain("scene: AS_LoadingScene", game.Output.Substring(game.Output.LastIndexOf("scene: AS_HomeScene")));
+			Assert.Empty(Engine.Exceptions);
+
+			game.Do("tap MS_DramaClass OnBGButtonClick", "wait 8");
+			Assert.Contains("scene: AS_BattleScene", game.Output);
+		}
+	}
 }
