@@ -279,4 +279,23 @@ public class QuestsTests
 			Assert.Contains("scene: AS_BattleScene", game.Output);
 		}
 	}
+
+	[Fact]
+	public void Q10_TooFewTicketsBuyNothingStonesBuyAndARefusalShowsTheServersMessage()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_shop_quest_2", ShopQuests);
+			game.Reply("as_buy_quest_2", "{\"result\": 0, \"promptMsg\": \"Sold out\"}");
+			Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2");
+			AS_GlobalData.Instance.systemItem.questTicket = 0;
+			game.Do("tap AS_BattleListClass KeyButton", "wait 2", "tap AS_ShopQuestButtonClass ButtonClick", "tap AS_ShopQuestListClass ConfirmTicketBuyButton", "wait 1");
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_buy_quest_2");
+
+			game.Do("tap AS_ShopQuestListClass ConfirmBuyButton");
+			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_buy_quest_2").Fields["useTicket"]);
+			Assert.Contains("Sold out", EngineConsole.Screen());
+			Assert.Equal(0, AS_ShopQuestListClass.instance.QuestInfoList[0].count);
+		}
+	}
 }
