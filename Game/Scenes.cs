@@ -114,6 +114,15 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
 		Resources.RegisterAssets("Airship/", typeof(Material));	// the devices' art (untyped loads cast it to Material)
 		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the ticket icons (the icon loader's fallback casts them to Texture)
+		// quests (home menu, jobs Q1-Q3, Q10): worlds, chapters, zone maps, stages, helpers, the party before a quest, the quest shop
+		Resources.RegisterPrefab("UIPrefabs/BattleListLayer", Types("AS_BattleListClass"));	// Q1 worlds
+		Resources.RegisterPrefab("UIPrefabs/BattleListChapter", "BattleChapterLayer", Types("AS_BattleListChapterClass"));	// Q1 a world's chapters
+		Resources.RegisterPrefab("UIPrefabs/BattleListMap", "BattleMapLayer", Types("AS_BattleListMapClass"));	// Q1 a chapter's zones
+		Resources.RegisterPrefab("UIPrefabs/BattleListMap2", "BattleMapLayer", Types("AS_BattleListMap2Class"));	// Q1 the event zones (new list)
+		Resources.RegisterPrefab("UIPrefabs/BattleListStage", "BattleStageLayer", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
+		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
+		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start
+		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
 		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list)
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); BattleCharBases(); });
 		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); });
@@ -174,6 +183,7 @@ public static class Scenes
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
+		Child(data, "AS_QuestInfoTable", typeof(AS_QuestInfoTable));	// the quests (the quest screens read them as they open)
 		// the bingo card, the gift exchange shops (old and new) and the smelting tables
 		foreach (Type t in Types("AS_TicTacToeTable", "AS_GiftExchangeTable", "MS_GiftExchangeTable", "MS_SmeltingItemTable", "MS_SmeltingLevelTable", "MS_SmeltingPoolTable"))
 			Child(data, t.Name, t);
@@ -201,6 +211,8 @@ public static class Scenes
 	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
 	static void TopBarFigures()
 	{
+		// its Awake looks for the old town and battle-list roots, which this scene does not hold (the quest list is a layer made on demand)
+		foreach (string old in new[] { "TownMainClass", "BattleListMain" }) Engine.Root(old).SetActive(false);
 		Transform bar = Engine.Root("TopBar", typeof(AS_TopBarClass)).transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
