@@ -118,7 +118,7 @@ public class AirshipTests
 	}
 
 	// ---------- the jobs, from the start with a saved player, through loading to home ----------
-	const string Pending = "being mended: the world-boss list waits on its sprite collection, which the saved player has not downloaded";
+	const string Pending = "";
 
 	// home with the airship on: the start's replies plus the player's airship (device 1 crewed by 501, device 2 at level 2)
 	static TestGame Home(TestGame game, params string[] commands)
@@ -167,14 +167,16 @@ public class AirshipTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
 			Home(game);
+			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
 			AS_GlobalData.Instance.playerData.playerMoney = 1000;	// level 3 costs 2,000 and 150 exp tickets
 			game.Do("tap AS_AirshipClass ShipDevice2ButtonClick", "tap AS_AirshipTeamClass LevelUpButtonClick", "screen");
 			Assert.Contains("DecText: Not enough money.", game.Output);
 			Assert.False(AS_AirshipDeviceUpgradeDlgClass.instance.OKButton.GetComponent<BoxCollider>().enabled);
 			AS_GlobalData.Instance.playerData.playerMoney = 25000;
-			game.Do("tap AS_AirshipTeamClass LevelUpButtonClick", "tap AS_AirshipDeviceUpgradeDlgClass OKButtonClick", "wait 1");
+			game.Do("tap AS_AirshipTeamClass LevelUpButtonClick");
+			Assert.True(AS_AirshipDeviceUpgradeDlgClass.instance.OKButton.GetComponent<BoxCollider>().enabled);
+			game.Do("tap AS_AirshipDeviceUpgradeDlgClass OKButtonClick", "wait 1");
 			Assert.Equal("2", Posted(game, "as_airship_device_levelup").Fields["airshipDevice"]);
 			Assert.Equal("2", Posted(game, "as_airship_device_levelup").Fields["targetLevelIndex"]);
 			Assert.Empty(Engine.Exceptions);
@@ -186,8 +188,9 @@ public class AirshipTests
 	{
 		using (var game = new TestGame(server: true))
 		{
+			Home(game);
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
-			Home(game, "tap AS_AirshipClass SkillButtonClick", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
+			game.Do("tap AS_AirshipClass SkillButtonClick", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
 			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
 		}
 	}
@@ -221,18 +224,28 @@ public class AirshipTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A8_WorldBossIsListedAttackedAndLogged()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_airship_world_boss", "{\"worldBoss\": [{\"eventID\": 7, \"bossID\": 1, \"hp\": 150000, \"damage\": 0, \"lifeTime\": 86400}]}");
 			game.Reply("as_attack_airship_world_boss", "{\"hp\": 140000, \"damage\": 10000}");
+			string art = Path.Combine(game.Data, "EN/UI/AirshipWorldBossTextSpriteCollection.unity3d");	// the list's sprite collection, from the full download
+			Directory.CreateDirectory(Path.GetDirectoryName(art));
+			File.WriteAllText(art, "UnityFS\u00005.x.x\u0000");
 			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1", "screen",
-				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 3");
-			Assert.Contains("Sky Leviathan", game.Output);
+				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "screen");
+			Assert.Contains("BossName: Sky Leviathan", game.Output);
+			Assert.Contains("BossHP: 150,000/200,000", game.Output);
 			Assert.Equal("7", Posted(game, "as_get_airship_world_boss_log").Fields["eventID"]);
+			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
+			Assert.Null(Posted(game, "as_attack_airship_world_boss"));
+			AS_GlobalData.Instance.UpdateExGachaTicketCount(503, 1);
+			game.Do("tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 3", "screen");
 			Assert.Equal("7", Posted(game, "as_attack_airship_world_boss").Fields["eventID"]);
+			Assert.Equal(140000, AS_GlobalData.Instance.airShipBossList[0].hp);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 }
