@@ -118,7 +118,6 @@ public class AirshipTests
 	}
 
 	// ---------- the jobs, from the start with a saved player, through loading to home ----------
-	const string Pending = "";
 
 	// home with the airship on: the start's replies plus the player's airship (device 1 crewed by 501, device 2 at level 2)
 	static TestGame Home(TestGame game, params string[] commands)
@@ -211,16 +210,37 @@ public class AirshipTests
 		}
 	}
 
+	const string Quests = "tap AS_AirshipClass QuestButtonClick|tap AS_AirshipQuestMenuClass MainButtonClick|tap AS_AirshipQuestButtonClass ButtonClick";	// the main story's chapter 1
+
 	[Fact]
-	public void A6_QuestIsNotEnteredWithoutStamina()
+	public void A6_QuestIsNotEnteredWithoutStaminaOrFlightMiles()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			Home(game);
 			AS_GlobalData.Instance.playerData.stamina = 1;
-			game.Do("tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
-			Assert.NotNull(AS_AirshipBattleTeamClass.instance);	// quest 1 asks 5: the team screen stays
+			game.Do(Quests.Split('|')).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			Assert.NotNull(AS_AirshipBattleTeamClass.instance);	// quest 1 asks 5 stamina: the team screen stays
+			AS_GlobalData.Instance.playerData.stamina = 40;
+			game.Do("tap AS_AirshipBattleTeamClass CloseButtonClick").Do(Quests.Split('|')).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			Assert.NotNull(AS_AirshipBattleTeamClass.instance);	// quest 2 asks 10 flight miles
 			Assert.Null(Posted(game, "as_enter_airship_quest"));
+		}
+	}
+
+	[Fact]
+	public void A7_ALostBattleEndsTheRouteAndIsPostedLost()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 2}}");
+			Home(game);
+			AS_GlobalData.Instance.UpdateExGachaTicketCount(AS_AirShipDefine.Instance().flightMiles, 10);
+			game.Do(Quests.Split('|')).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3",
+				"tap AS_AirshipMapClass StartButtonClick", "wait 60");
+			Assert.Equal("2", Posted(game, "as_enter_airship_quest").Fields["questID"]);
+			Assert.Equal("0", Posted(game, "as_complete_airship_quest").Fields["win"]);	// enemy 4 downs the ship at point 2
+			Assert.Equal(0, AS_GlobalData.Instance.airshipData.AirshipHP);
 		}
 	}
 

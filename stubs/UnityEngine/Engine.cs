@@ -509,6 +509,13 @@ namespace UnityEngine
 						}
 						f.SetValue(c, arr);
 					}
+					else if ((v is IList && !(v is Array)) || v is IDictionary)
+					{	// a list or dictionary is the copy's own, as Unity makes each field anew, with its references remapped
+						object own = Activator.CreateInstance(v.GetType());
+						if (v is IList) foreach (object e in (IList)v) ((IList)own).Add(e is Object && map.TryGetValue((Object)e, out mapped) ? mapped : e);
+						else foreach (DictionaryEntry e in (IDictionary)v) ((IDictionary)own).Add(e.Key, e.Value is Object && map.TryGetValue((Object)e.Value, out mapped) ? mapped : e.Value);
+						f.SetValue(c, own);
+					}
 				}
 		}
 
