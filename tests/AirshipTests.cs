@@ -130,6 +130,9 @@ public class AirshipTests
 		return game.Do(commands);
 	}
 
+	// the main story's chapter 1: its quests are the rows #2 (quest 1) and #3 (quest 2)
+	static readonly string[] Quests = { "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick" };
+
 	static GameServer.Request Posted(TestGame game, string name) { return game.Server.Received.FindLast(r => r.Name == name); }
 
 	[Fact]
@@ -189,8 +192,12 @@ public class AirshipTests
 		{
 			Home(game);
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
-			game.Do("tap AS_AirshipClass SkillButtonClick", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
-			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
+			AS_GlobalData.Instance.airshipData.shipSkillExp[1] = 100;	// skill 1 (the first row) at level 2
+			game.Do("tap AS_AirshipClass SkillButtonClick", "screen", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
+			Assert.Contains("AirshipSkillLayer(Clone)/DummyButton(Clone)/TextLevel: LV 2", game.Output);
+			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["skillID"]);
+			Assert.Equal("2", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -200,17 +207,14 @@ public class AirshipTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
-			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick",
-				"tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick", "wait 60",
-				"tap AS_AirshipMapPointClass#4 SelectButtonClick", "wait 120");
+			Home(game).Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3",
+				"tap AS_AirshipMapClass StartButtonClick", "wait 60", "tap AS_AirshipMapPointClass#4 SelectButtonClick", "wait 120");
 			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
 			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen after point 2 (the stations: 0, 2, 3, 4, 5)
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
-
-	const string Quests = "tap AS_AirshipClass QuestButtonClick|tap AS_AirshipQuestMenuClass MainButtonClick|tap AS_AirshipQuestButtonClass ButtonClick";	// the main story's chapter 1
 
 	[Fact]
 	public void A6_QuestIsNotEnteredWithoutStaminaOrFlightMiles()
@@ -219,10 +223,10 @@ public class AirshipTests
 		{
 			Home(game);
 			AS_GlobalData.Instance.playerData.stamina = 1;
-			game.Do(Quests.Split('|')).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
 			Assert.NotNull(AS_AirshipBattleTeamClass.instance);	// quest 1 asks 5 stamina: the team screen stays
 			AS_GlobalData.Instance.playerData.stamina = 40;
-			game.Do("tap AS_AirshipBattleTeamClass CloseButtonClick").Do(Quests.Split('|')).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			game.Do("tap AS_AirshipBattleTeamClass CloseButtonClick").Do(Quests).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
 			Assert.NotNull(AS_AirshipBattleTeamClass.instance);	// quest 2 asks 10 flight miles
 			Assert.Null(Posted(game, "as_enter_airship_quest"));
 		}
@@ -236,7 +240,7 @@ public class AirshipTests
 			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 2}}");
 			Home(game);
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(AS_AirShipDefine.Instance().flightMiles, 10);
-			game.Do(Quests.Split('|')).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3",
+			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3",
 				"tap AS_AirshipMapClass StartButtonClick", "wait 60");
 			Assert.Equal("2", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("0", Posted(game, "as_complete_airship_quest").Fields["win"]);	// enemy 4 downs the ship at point 2
@@ -262,7 +266,7 @@ public class AirshipTests
 			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
 			Assert.Null(Posted(game, "as_attack_airship_world_boss"));
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(503, 1);
-			game.Do("tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 3", "screen");
+			game.Do("tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 3");
 			Assert.Equal("7", Posted(game, "as_attack_airship_world_boss").Fields["eventID"]);
 			Assert.Equal(140000, AS_GlobalData.Instance.airShipBossList[0].hp);
 			Assert.Empty(Engine.Exceptions);
