@@ -266,9 +266,9 @@ public class AirshipTests
 			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
 			Assert.Null(Posted(game, "as_attack_airship_world_boss"));
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(503, 1);
-			game.Do("tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 3");
+			game.Do("tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 12", "screen");
 			Assert.Equal("7", Posted(game, "as_attack_airship_world_boss").Fields["eventID"]);
-			Assert.Equal(140000, AS_GlobalData.Instance.airShipBossList[0].hp);
+			Assert.Contains("AirshipWorldBossAttackLayer(Clone)/EnemyHPText: 140000/200000", game.Output);	// the attack's 10,000 damage played out
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
