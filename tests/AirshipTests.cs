@@ -154,9 +154,11 @@ public class AirshipTests
 		{
 			game.Reply("as_set_airship_party", "{\"party\": [502]}");	// the slot's new crew
 			Home(game, "tap AS_AirshipClass ShipDevice3ButtonClick", "tap AS_AirshipTeamClass EditButton",
-				"tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass OkButtonClick", "wait 1");
+				"tap AS_AirshipCharListClass SelectChar 503", "tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass SelectChar 503",	// a second tap takes 503 off
+				"tap AS_AirshipCharListClass OkButtonClick", "wait 1");
 			Assert.Equal("3", Posted(game, "as_set_airship_party").Fields["slot"]);
 			Assert.Equal("502", Posted(game, "as_set_airship_party").Fields["charUID0"]);
+			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID1"));
 			game.Reply("as_set_airship_party", "{\"party\": []}");
 			game.Do("tap AS_AirshipTeamClass ClearButtonClick", "wait 1");
 			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID0"));	// five zeros: none sent
