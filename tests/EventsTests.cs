@@ -120,7 +120,7 @@ public class EventsTests
 	}
 
 	[Fact]
-	public void E3_TheBingoCardShowsEachCellsAchievementAndItsText()
+	public void E3_TheBingoCardsShowEachCellsAchievementAndItsText()
 	{
 		using (var game = new TestGame(server: true))
 		{
@@ -133,6 +133,10 @@ public class EventsTests
 			Assert.Contains("Count: 12/20", screen);
 			game.Do("tap AS_TicTacToaButtonClass#2 ButtonClick");
 			Assert.Contains("Dec: Reach rank 20", EngineConsole.Screen());
+			game.Do("tap AS_TicTacToaClass NextPageClick", "wait 3");		// the event card
+			screen = EngineConsole.Screen();
+			Assert.DoesNotContain("Count: 12/20", screen);
+			Assert.Contains("Count: 0/3", screen);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -156,6 +160,8 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}}}");
+			game.Reply("as_exchange_gift_2", "{\"newExchangePoint\": 20}");
+			game.Reply("as_gift_exchange_refresh_2", "{\"newExchangePoint\": 15, \"giftData\": {\"resetCount\": 1, \"gift\": [2]}}");
 			Achiever(game);
 			AS_GlobalData.Instance.giftExchangeEnabled2 = true;
 			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
@@ -164,6 +170,121 @@ public class EventsTests
 			var exchange = game.Server.Received.Last(r => r.Name == "as_exchange_gift_2");
 			Assert.Equal("1", exchange.Fields["shopID"]);
 			Assert.Equal("1", exchange.Fields["giftID"]);
+			game.Do("tap MS_GiftExchangeClass RefleshButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");	// new goods for 5 points
+			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_gift_exchange_refresh_2").Fields["id"]);
+			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.giftExchangeDataList[1].giftList);
+			Assert.Equal(15, AS_GlobalData.Instance.systemItem.exchangePoint);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void E5_ThePointEventShowsThePlayersPointsItsHelpAndItsRewards()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
+			Home(game);
+			AS_GlobalData.Instance.pointEventID = 7;		// the event the enter-game reply named, its table loaded
+			AS_PointEventTableClass.instance.LoadData();
+			game.Do("wait 1", "tap AS_MainButtonBarClass ToEvent", "wait 4");
+			Assert.Equal("7", game.Server.Received.Last(r => r.Name == "as_get_point_event").Fields["eventid"]);
+			string screen = EngineConsole.Screen();
+			Assert.Contains("InfoLayer/Total: 120", screen);
+			Assert.Contains("InfoLayer/Next: 180", screen);		// 300 points for the next reward
+			Assert.Contains("1 / 2", screen);				// its help opens first
+			game.Do("tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_PointEventMainClass Button01Click", "wait 3");
+			screen = EngineConsole.Screen();				// the rewards by points
+			Assert.Contains("RewardLayer/Info/Total: 120", screen);
+			Assert.Contains("Icon/Count: 1000 G", screen);
+			Assert.Contains("Icon/Count:  x5", screen);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	/// <summary>Home with the raid event the enter-game reply named (its table loaded) and its art, then the raid boss screen with
+	/// two bosses found: his own (700 of 1000 HP left, an hour to go) and Bea's (defeated).</summary>
+	static TestGame Raid(TestGame game)
+	{
+		foreach (string art in new[] { "RaidBoss", "RaidBossInfo", "RaidBossReward" })
+			Downloaded(game, "EN/UI/" + art + "TextSpriteCollection");
+		game.Reply("as_get_raid_boss_list", "{\"killCount\": 4, \"list\": ["
+			+ "{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Tester\", \"level\": 3, \"questID\": 9001, \"bossHP\": 700, \"bossMaxHP\": 1000, \"timeLeft\": 3600},"
+			+ "{\"raidUID\": 52, \"ownerUID\": 2001, \"ownerName\": \"Bea\", \"level\": 5, \"questID\": 9001, \"bossHP\": 0, \"bossMaxHP\": 2000, \"timeLeft\": 0}]}");
+		Home(game);
+		AS_GlobalData.Instance.raidEventID = 3;
+		AS_RaidEventTableClass.instance.LoadData();
+		return game.Do("wait 1", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4");
+	}
+
+	[Fact]
+	public void E6_TheRaidBossListShowsABossInfoAndTheKillRewards()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Raid(game);
+			Assert.Equal("3", game.Server.Received.Last(r => r.Name == "as_get_raid_boss_list").Fields["eventID"]);
+			string screen = EngineConsole.Screen();
+			Assert.Contains("HelpLayer/Count: 1 / 1", screen);		// its help opens first
+			Assert.Contains("BossCount/Count: 4", screen);
+			Assert.Contains("Dummy(Clone)/Name: Tester", screen);
+			Assert.Contains("Dummy(Clone)/Hp: 700/1000", screen);
+			Assert.Contains("Dummy(Clone)/Name: Bea", screen);
+			game.Do("tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_RaidBossListButtonClass#2 ButtonClick", "wait 2");
+			screen = EngineConsole.Screen();
+			Assert.Contains("RaidBossInfoLayer(Clone)/Info/Name: Bea", screen);
+			Assert.Contains("Info/Hp: 0/2000", screen);
+			game.Do("tap AS_RaidBossUIInfoClass CancelButton", "wait 2", "tap AS_RaidBossMainClass RewardButtonClick", "wait 3");
+			screen = EngineConsole.Screen();				// the rewards by kills
+			Assert.Contains("RaidBossRewardLayer(Clone)/RaidPoint: 4", screen);
+			Assert.Contains("Icon/Count: 500 G", screen);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void E5_AfterABattleTheEventResultCountsThePointsAndGivesTheReachedReward()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer().Start("AS_BattleResultScene");
+			AS_GlobalData.Instance.pointEventID = 7;
+			AS_PointEventTableClass.instance.LoadData();
+			AS_GlobalData.Instance.PointEventGet = 200;		// the battle's points, and the new total (120 before)
+			AS_GlobalData.Instance.PointEventPoint = 320;
+			AS_PointEventResultClass.CreateUI();			// as the battle result scene does
+			AS_PointEventResultClass.instance.Show();
+			game.Do("wait 6");
+			string screen = EngineConsole.Screen();
+			Assert.Contains("PointEventResult(Clone)/Get: 200", screen);
+			Assert.Contains("PointEventResult(Clone)/Total: 320", screen);
+			Assert.True(AS_PresentDialogClass.instance != null);	// 300 points reached: its 5 magic stones
+			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 2");
+			Assert.Contains("PointEventResult(Clone)/Next: -", EngineConsole.Screen());	// every reward reached
+			game.Do("tap AS_PointEventResultClass BGButton");
+			Assert.True(AS_PointEventResultClass.instance == null);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void E6_AFoundRaidBossIsSharedWithFriends()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer().Start("AS_BattleResultScene");
+			AS_GlobalData.Instance.friendData.Add(new AS_FriendData { UID = 2001, playerName = "Bea", playerRank = 12 });
+			AS_GlobalData.Instance.friendData.Add(new AS_FriendData { UID = 2002, playerName = "Cid", playerRank = 30 });
+			AS_GlobalData.Instance.maxRaidBossShare = 5;
+			AS_QuestPrediction.Instance.raidUID = 51;		// the raid boss the battle found
+			AS_RaidBossShareListClass.CreateUI();			// as the battle result scene does
+			AS_RaidBossShareListClass.instance.Show();
+			game.Do("wait 2");
+			Assert.Contains("Dummy(Clone)/Name: Cid", EngineConsole.Screen());
+			game.Do("tap AS_RaidBossShareListClass CallFriendOkButton", "wait 2");
+			var share = game.Server.Received.Last(r => r.Name == "as_share_raid_quest");
+			Assert.Equal("51", share.Fields["raidUID"]);
+			Assert.Equal("[2001,2002]", share.Fields["playerUIDList"].Replace(" ", ""));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -232,6 +353,43 @@ public class EventsTests
 				"tap AS_GiftExchangeButtonClass#2 BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
 			Assert.NotNull(AS_GiftExchangeClass.instance);
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_exchange_gift");
+		}
+	}
+
+
+	[Fact]
+	public void E3_ACompletedLineOfTheCardIsReportedAsItsBingoAchievement()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Achiever(game);
+			game.Reply("as_set_achievements", "{\"achievements\": [{\"id\": 10000001, \"v\": 1, \"count\": 5, \"completedAt\": 1}]}");
+			AS_GlobalData.Instance.TicTacToeEnabled = true;
+			foreach (int id in new[] { 10000002, 10000003 })		// the first row's others, as the loading's as_get_all_achievements gave them
+				AS_AchievementsTable.instance.SetState(id, 1, 20, 1, true);
+			game.Do("tap AS_ShortCutClass TicTacToaClick", "wait 3");
+			Assert.Contains(game.Server.Received, r => r.Name == "as_set_achievements" && r.Fields["achievementValues"].Contains("{\"id\":10000006,\"v\":1,\"count\":3}"));
+		}
+	}
+
+
+	[Fact]
+	public void E6_ARaidBossIsFoughtOnlyAliveAndWithTheEnergyItCosts()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Raid(game).Do("tap AS_PointEventHelpClass CloseButton", "wait 2");
+			AS_GlobalData.Instance.energyRecoverTime = 300;
+			AS_GlobalData.Instance.playerData.maxEnergy = 100;
+			AS_GlobalData.Instance.playerData.energy = 20;
+			game.Do("tap AS_RaidBossListButtonClass#2 ButtonClick", "wait 1", "tap AS_RaidBossUIInfoClass OkButton", "wait 1");	// Bea's: defeated
+			game.Do("tap AS_RaidBossUIInfoClass CancelButton", "tap AS_RaidBossListButtonClass ButtonClick", "wait 1", "tap AS_RaidBossUIInfoClass Use30Button", "wait 1");
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
+			Assert.True(TestGame.Find<AS_RaidBossMainClass>().RaidBossLayer.transform.Find("RecoverEnergy").gameObject.activeSelf);	// 20 of 30: recover first
+			AS_GlobalData.Instance.playerData.energy = 40;
+			game.Do("tap AS_RaidBossListButtonClass ButtonClick", "wait 1", "tap AS_RaidBossUIInfoClass Use30Button", "wait 1");
+			Assert.NotNull(game.Server.Received.LastOrDefault(r => r.Name == "as_get_quest_assist"));
+			Assert.Equal(51, AS_GlobalData.Instance.raidUID);
 		}
 	}
 

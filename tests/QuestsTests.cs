@@ -1,0 +1,301 @@
+// Jobs Q1-Q4, Q10: pick a quest (world, chapter, zone, stage), choose a helper, confirm the party and start the quest,
+// the battle items, the quest shop. Each runs from the start: a saved player through the title and loading to home.
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class QuestsTests
+{
+	/// <summary>A saved player at home, with the quest screens' sprite collections his patch download left.</summary>
+	static TestGame Home(TestGame game)
+	{
+		game.StartReplies();
+		game.SavedPlayer();
+		Directory.CreateDirectory(Path.Combine(game.Data, "EN", "UI"));
+		foreach (string name in new[] { "Quest", "Common", "Assist", "QuestParty", "ItemEdit", "ShopQuest" })
+			File.WriteAllText(Path.Combine(game.Data, "EN", "UI", name + "TextSpriteCollection.unity3d"), "UnityFS\u00005.x.x\u0000");
+		return game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+	}
+
+	/// <summary>Home, quests, the first chapter, its first zone: the stage list.</summary>
+	static TestGame Stages(TestGame game)
+	{
+		return Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2",
+			"tap AS_BattleListMapClass ZoneButton00", "wait 2");
+	}
+
+	static AS_BattleListButtonClass Row(int quest)
+	{
+		return Object.FindObjectsOfType<AS_BattleListButtonClass>().FirstOrDefault(r => r.BattleID == quest);
+	}
+
+	static void TapRow(TestGame game, int quest)
+	{
+		Row(quest).ButtonClick();
+		game.Do("wait 2");
+	}
+
+	const string Helper = "{\"assist\": [{\"UID\": 2002, \"playerName\": \"Mio\", \"playerRank\": 20, \"leaderChar\": {\"UID\": 9001, \"ID\": 7, \"level\": 30}}]}";
+
+	[Fact]
+	public void Q1_TheQuestButtonLeadsThroughChapterAndZoneToTheZonesOpenStages()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Stages(game);
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_event_info");
+			Assert.Equal(new[] { 1001, 1002, 1003, 1004 }, Object.FindObjectsOfType<AS_BattleListButtonClass>().Select(r => r.BattleID).OrderBy(i => i).ToArray());
+			string screen = EngineConsole.Screen();
+			Assert.Contains("1001/ButtonGraphic/Name: Border Town", screen);
+			Assert.Contains("1004/ButtonGraphic/Point: 45", screen);
+			Assert.Contains("PlayerStatus/TextStamina: 40 / 60", screen);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q2_TheHelpersOfTheReplyAreListedAndTheChosenOneGoesWithTheParty()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_quest_assist", Helper);
+			Stages(game);
+			TapRow(game, 1001);
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_quest_assist");
+			Assert.Equal(1001, AS_GlobalData.Instance.SelectQuest);
+			Assert.Contains("Mio", EngineConsole.Screen());
+
+			game.Do("tap AS_FriendButtonClass ButtonClick", "wait 2");
+			Assert.NotNull(AS_BattleListPartyClass.instance);
+			Assert.Equal(2002, AS_GlobalData.Instance.curAssist.data.UID);
+			Assert.Equal(9001, AS_GlobalData.Instance.curAssist.data.leaderChar.UID);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q3_BattleEntersTheQuestWithPartyAndHelperThenLoadsTheBattle()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_quest_assist", Helper);
+			game.Reply("as_enter_quest", "{\"id\": 1001, \"maxSection\": 2, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}, {\"enemy\": [{\"id\": 102, \"level\": 2, \"pos\": 4}]}]}");
+			Stages(game);
+			TapRow(game, 1001);
+			game.Do("tap AS_FriendButtonClass ButtonClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
+
+			var enter = game.Server.Received.Single(r => r.Name == "as_enter_quest").Fields;
+			Assert.Equal("1001", enter["questID"]);
+			Assert.Equal("0", enter["mode"]);
+			Assert.Equal("501", enter["charUID0"]);
+			Assert.Equal("501", enter["leaderUID"]);
+			Assert.Equal("2002", enter["friendPlayerUID"]);
+			Assert.Equal("9001", enter["friendCharUID"]);
+			Assert.Equal(new[] { 101, 102 }, AS_QuestPrediction.Instance.sectionList.Select(section => section.enemyList[0].ID).ToArray());
+			Assert.False(AS_GlobalData.Instance.CheckQuestNew(1001));	// entered: no longer new
+			Assert.Empty(Engine.Exceptions);
+			game.Do("wait 5");
+			Assert.Contains("scene: AS_BattleScene", game.Output);
+		}
+	}
+
+	[Fact]
+	public void Q4_TheItemEditFromThePartyPutsAHeldItemInACarrySlot()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Stages(game);
+			TapRow(game, 1001);
+			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass EditButton", "wait 2");
+			AS_ItemButtonClass hiPotion = Object.FindObjectsOfType<AS_ItemButtonClass>().Single(b => b.GetItemID() == 2);
+			hiPotion.EditButtonClick();
+			game.Do("tap AS_ItemEditClass SlotSelect0");
+			Assert.Equal(2, AS_GlobalData.Instance.itemCarryID[0]);
+			Assert.Contains("Slot0/Name: Hi-Potion", EngineConsole.Screen());
+
+			game.Do("tap AS_ItemEditClass BackButton", "wait 2");
+			Assert.NotNull(AS_BattleListPartyClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	const string ShopQuests = "{\"groupList\": [{\"id\": 30, \"name\": 1005, \"icon\": 1, \"count\": 0, \"countMax\": 3, \"stonePrice\": 5, \"ticketPrice\": 1}]}";
+
+	[Fact]
+	public void Q10_TheQuestShopListsTheQuestsForSaleAndBuysOneWithATicket()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_shop_quest_2", ShopQuests);
+			game.Reply("as_buy_quest_2", "{\"questTicket\": 1}");
+			Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2");
+			AS_GlobalData.Instance.systemItem.questTicket = 2;
+			game.Do("tap AS_BattleListClass KeyButton", "wait 2");
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_shop_quest_2");
+
+			game.Do("tap AS_ShopQuestButtonClass ButtonClick", "screen", "tap AS_ShopQuestListClass ConfirmTicketBuyButton", "wait 2");
+			Assert.Contains("Confirm/Name: River Ford", game.Output);
+			var buy = game.Server.Received.Single(r => r.Name == "as_buy_quest_2").Fields;
+			Assert.Equal("30", buy["groupID"]);
+			Assert.Equal("1", buy["useTicket"]);
+			Assert.Equal(1, AS_GlobalData.Instance.systemItem.questTicket);
+			Assert.Equal(1, AS_ShopQuestListClass.instance.QuestInfoList[0].count);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// ---- rules ----
+
+	static bool Active(string zonePath)
+	{
+		return AS_BattleListMapClass.instance.BattleMapLayer.transform.Find("Zone01_01Prefab(Clone)/" + zonePath).gameObject.activeSelf;
+	}
+
+	[Fact]
+	public void Q1_TheMapAndTheStagesMarkClearedAndNewQuestsAndAZoneOpensWhenItsFirstQuestDoes()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");
+			Assert.Contains("Button00/Button/ButtonGraphic/Text: Border Road", EngineConsole.Screen());
+			Assert.True(Active("Button00/IconNew"));		// 1004 is open and was never entered
+			Assert.False(Active("Button00/IconClear"));
+			Assert.False(Active("Button01"));				// zone 2's 1005 waits for 1004
+
+			game.Do("tap AS_BattleListMapClass ZoneButton00", "wait 2");
+			Transform cleared = Row(1001).transform.Find("ButtonGraphic"), open = Row(1004).transform.Find("ButtonGraphic");
+			Assert.True(cleared.Find("Clear").gameObject.activeSelf);
+			Assert.False(cleared.Find("New").gameObject.activeSelf);
+			Assert.False(open.Find("Clear").gameObject.activeSelf);
+			Assert.True(open.Find("New").gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q1_AQuestNeedingMoreStaminaThanLeftOffersTheItemOrStonesToRecoverIt()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_recover_stamina", "{\"stamina\": 60, \"staminaTicket\": 0}");
+			Stages(game);
+			TapRow(game, 1004);		// 45 stamina, 40 left
+			Assert.True(AS_BattleListStageClass.instance.UseItemDialog.activeSelf);
+			Assert.Contains("UseItemDialog/ItemButton/ButtonGraphic/Count: (1)", EngineConsole.Screen());
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
+
+			game.Do("tap AS_BattleListStageClass StaminaUseItem", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("1", game.Server.Received.Single(r => r.Name == "as_recover_stamina").Fields["useTicket"]);
+			Assert.Equal(60f, AS_GlobalData.Instance.playerData.stamina);
+			Assert.Equal(0, AS_GlobalData.Instance.systemItem.staminaTicket);
+
+			TapRow(game, 1004);
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_quest_assist");
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q1_WithNoItemLeftOnlyStonesRecoverAndAQuestAboveTheMaxStaminaIsRefused()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Stages(game);
+			AS_GlobalData.Instance.systemItem.staminaTicket = 0;
+			TapRow(game, 1004);
+			game.Do("tap AS_BattleListStageClass StaminaUseItem", "wait 1");
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_recover_stamina");
+			game.Do("tap AS_BattleListStageClass StaminaUseMagicStone", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_recover_stamina").Fields["useTicket"]);
+
+			AS_GlobalData.Instance.playerData.maxStamina = 44;
+			AS_GlobalData.Instance.playerData.stamina = 44;
+			TapRow(game, 1004);
+			Assert.False(AS_BattleListStageClass.instance.UseItemDialog.activeSelf);
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
+		}
+	}
+
+	[Fact]
+	public void Q3_WithoutAHelperTheQuestIsEnteredWithNoFriendAndARefusalStaysOnTheParty()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_quest", "{\"result\": 0, \"promptMsg\": \"Quest closed\"}");
+			Stages(game);
+			TapRow(game, 1001);
+			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
+			var enter = game.Server.Received.Single(r => r.Name == "as_enter_quest").Fields;
+			Assert.Equal("0", enter["friendPlayerUID"]);
+			Assert.Equal("0", enter["friendCharID"]);
+			Assert.Equal(new[] { "501", "502", "503" }, new[] { enter["charUID0"], enter["charUID1"], enter["charUID2"] });
+			Assert.Equal("0", enter["leaderIndex"]);
+			Assert.Contains("Quest closed", EngineConsole.Screen());
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			Assert.True(AS_GlobalData.Instance.CheckQuestNew(1001));
+		}
+	}
+
+	[Fact]
+	public void Q1_TheEventWorldListsTheReplysEventQuestsByZoneAndAsksBeforeAZoneWithoutContinues()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_event_info", "{\"event\": [{\"id\": 9001, \"chapter\": 1, \"zone\": 1, \"stage\": 1, \"stamina\": 5, \"group\": 1},"
+				+ " {\"id\": 9002, \"chapter\": 1, \"zone\": 2, \"stage\": 1, \"stamina\": 5, \"group\": 1, \"noCont\": 1}]}");
+			Home(game);
+			AS_GlobalData.Instance.newQuestListEnabled = true;
+			game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListClass EventButton", "wait 2",
+				"tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");
+			var zones = Object.FindObjectsOfType<AS_BattleListMapButtonClass>();
+			Assert.Equal(new[] { "9001", "9002" }, zones.Select(z => z.name).OrderBy(n => n).ToArray());
+
+			zones.Single(z => z.name == "9002").ButtonClick();
+			Assert.True(AS_BattleListMap2Class.instance.BattleMapLayer.transform.Find("NoConDialog").gameObject.activeSelf);
+			Assert.Null(AS_BattleListStageClass.instance);
+			game.Do("tap AS_BattleListMap2Class NoContinueOK", "wait 2");
+			Assert.Equal(new[] { 9002 }, Object.FindObjectsOfType<AS_BattleListButtonClass>().Select(r => r.BattleID).ToArray());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q3_ANewQuestWithAnOpeningStoryPlaysItBeforeTheBattle()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Directory.CreateDirectory(Path.Combine(game.Data, "Drama"));
+			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_Drama101002.unity3d"),
+				"{\"id\": 101002, \"drama\": [{\"name\": \"Guide\", \"content\": \"The cave is damp and dark.\"}]}");
+			Stages(game);
+			TapRow(game, 1002);
+			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
+			Assert.Contains("The cave is damp and dark.", EngineConsole.Screen());
+			Assert.DoesNotContain("scene: AS_LoadingScene", game.Output.Substring(game.Output.LastIndexOf("scene: AS_HomeScene")));
+			Assert.Empty(Engine.Exceptions);
+
+			game.Do("tap MS_DramaClass OnBGButtonClick", "wait 8");
+			Assert.Contains("scene: AS_BattleScene", game.Output);
+		}
+	}
+
+	[Fact]
+	public void Q10_TooFewTicketsBuyNothingStonesBuyAndARefusalShowsTheServersMessage()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_shop_quest_2", ShopQuests);
+			game.Reply("as_buy_quest_2", "{\"result\": 0, \"promptMsg\": \"Sold out\"}");
+			Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2");
+			AS_GlobalData.Instance.systemItem.questTicket = 0;
+			game.Do("tap AS_BattleListClass KeyButton", "wait 2", "tap AS_ShopQuestButtonClass ButtonClick", "tap AS_ShopQuestListClass ConfirmTicketBuyButton", "wait 1");
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_buy_quest_2");
+
+			game.Do("tap AS_ShopQuestListClass ConfirmBuyButton");
+			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_buy_quest_2").Fields["useTicket"]);
+			Assert.Contains("Sold out", EngineConsole.Screen());
+			Assert.Equal(0, AS_ShopQuestListClass.instance.QuestInfoList[0].count);
+		}
+	}
+}

@@ -1,0 +1,217 @@
+// Jobs S3-S6 (the title's system menu, the interrupted battle, binding and rescue codes, inheritance codes), S10 (the
+// full download with its mini-game) and S11 (a battle's files), from the title through Game/'s scenes.
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class TitleTests
+{
+	// a saved player at the title, the server serving the start's replies and files (and a file the player lacks)
+	static TestGame Title(string newFolder = null, string newFile = null)
+	{
+		var game = new TestGame(server: true);
+		game.StartReplies();
+		if (newFolder != null) NewPatchFile(game, newFolder, newFile);
+		return game.SavedPlayer().Start(Scenes.First, "wait 3");
+	}
+
+	// the server's patch list also names a file the player lacks, in a folder the usual download leaves out (CharFull) or takes (Sound)
+	static void NewPatchFile(TestGame game, string folder, string file)
+	{
+		string list = Path.Combine(game.Files, "AS_PatchENAndroid.json");
+		File.WriteAllText(list, File.ReadAllText(list).TrimEnd().TrimEnd('}') + ", \"" + folder + "\": {\"" + file + "\": \"0123\"}}");
+		Directory.CreateDirectory(Path.Combine(game.Files, folder));
+		File.WriteAllText(Path.Combine(game.Files, folder, file + ".unity3d"), file);
+	}
+
+	[Fact]
+	public void S3_FileRestoreDeletesTheDownloadedDataAndForgetsTheLocalPatchList()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.SavedPlayer();
+			Directory.CreateDirectory(game.Data + "/Data");
+			File.WriteAllText(game.Data + "/Data/AS_NoticeTable.json", "{}");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass FileRestoreButtonClick", "screen");
+			Assert.Contains("FileRestoreLayer/Text: Delete the downloaded files", game.Output);
+
+			game.Do("tap AS_TitleClass FileRestore", "screen");
+			Assert.Empty(Directory.GetFiles(game.Data + "/Data"));
+			Assert.DoesNotContain("0123", File.ReadAllText(game.Data + "/AS_PatchENAndroidLocal.json"));
+			Assert.Empty(AS_PatchListClass.Instance.PatchTableLocal.SelectMany(f => f.Value));
+			Assert.Contains("MessageDialog(Clone)/Text: The downloaded", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S3_DownloadAllTakesTheFoldersTheUsualDownloadLeavesOut()
+	{
+		using (var game = Title("CharFull", "Mon_0099_n"))
+		{
+			game.Do("tap AS_TitleClass StarButtonClick", "wait 8");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);	// the usual check leaves CharFull out
+		}
+		using (var game = Title("CharFull", "Mon_0099_n"))
+		{
+			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass DownloadAllDataButton", "tap AS_MessageDialogClass OKButtonClick",
+				"tap AS_TitleClass StarButtonClick", "wait 8", "tap AS_DownLoadPatchClass StartButton", "wait 5");
+			Assert.Contains(game.Server.Received, r => r.Path == "/CharFull/Mon_0099_n.unity3d");
+			Assert.False(AS_DownLoadPatchClass.downLoadAll);	// once
+		}
+	}
+
+	[Fact]
+	public void S3_LanguageChangeSavesTheChoiceReloadsTheTextsAndRestartsTheTitle()
+	{
+		using (var game = Title())
+		{
+			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "tap AS_TitleClass LanguageChineseButtonClick", "screen");
+			Assert.Contains("Switch the language to Chinese?", game.Output);
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 3");
+			Assert.False(TestGame.Find<AS_TitleClass>().LanguageLayer.activeSelf);	// a new title
+			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "screen");
+
+			Assert.Equal((int)AS_Define.LanguageType.TC, PlayerPrefs.GetInt("Localization"));
+			Assert.Contains("TextCurrent: 中文", game.Output);
+			Assert.Equal("歡迎來到進擊的傳說！", ST.s(1200001));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// a player whose battle was cut off: the prediction of quest 10175 saved when he entered it (snapshots on)
+	static TestGame InterruptedBattle()
+	{
+		var game = new TestGame(server: true);
+		game.StartReplies();
+		AS_GlobalData.Instance.battleSnapshotEnabled = true;
+		game.SavedPlayer();
+		string prediction = File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_QuestPrediction.json"));
+		File.WriteAllText(game.Data + AS_QuestPrediction.PREDICTION_SAVE, prediction.Replace("\"id\":1001", "\"id\":10175"));
+		File.WriteAllText(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME, "{}");
+		return game.Start(Scenes.First, "wait 3", "screen");
+	}
+
+	[Fact]
+	public void S4_TheTitleAsksToResumeAnInterruptedBattleAndResumingLoadsItsQuest()
+	{
+		using (var game = InterruptedBattle())
+		{
+			Assert.Contains("MessageDialog(Clone)/Text: A battle was inter", game.Output);
+			Assert.True(AS_MessageDialogClass.instance.transform.Find("CancelButton").gameObject.activeSelf);	// resume or give up
+			game.Do("tap AS_MessageDialogClass OKButtonClick");
+
+			Assert.Contains("scene: AS_LoadingScene", game.Output);
+			Assert.Equal(10175, AS_QuestPrediction.Instance.ID);
+			Assert.True(AS_QuestPrediction.Instance.isSnapshot);
+			Assert.Equal(AS_NextScene.BATTLE, AS_GlobalData.Instance.nextScene);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S4_GivingUpAsksAgainThenDeletesTheSnapshotOrGoesBackToTheQuestion()
+	{
+		using (var game = InterruptedBattle())
+		{
+			game.Do("tap AS_MessageDialogClass CancelButtonClick", "screen", "tap AS_MessageDialogClass CancelButtonClick", "screen");
+			Assert.Contains("Text: Give up the interrupt", game.Output);
+			Assert.Equal(2, game.Output.Split("Text: A battle was inter").Length - 1);	// the question again
+			Assert.True(File.Exists(game.Data + AS_QuestPrediction.PREDICTION_SAVE));
+
+			game.Do("tap AS_MessageDialogClass CancelButtonClick", "tap AS_MessageDialogClass OKButtonClick");
+			Assert.False(File.Exists(game.Data + AS_QuestPrediction.PREDICTION_SAVE));
+			Assert.False(File.Exists(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME));
+			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+		}
+	}
+
+	[Fact]
+	public void S5_ABindingCodeIsAskedOfTheServerOnceAndUsedOnAnotherDeviceItTakesTheAccountOver()
+	{
+		using (var game = Title())
+		{
+			game.Reply("as_new_binding_code", "{\"code\": \"AB12CD\", \"expiryTime\": 1796947200}");
+			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass GetBindingCodeClick", "screen",
+				"tap AS_TitleClass BindingCodeLayerClose", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass GetBindingCodeClick");
+			Assert.Contains("BindingCodeLayer/Text: Your transfer code:\\n\\nAB12CD", game.Output);
+			Assert.Single(game.Server.Received, r => r.Name == "as_new_binding_code");	// then kept
+		}
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_use_rescue_code", "{\"changedUID\": 1001, \"updatedChecksum\": 55}");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass InheritacceOptionClick",
+				"tap AS_TitleClass UseBindingCodeClick", "tap AS_RescueCodeClass CodeKeyboardClick", "type AB12CD", "tap AS_RescueCodeClass OKButtonClick", "wait 2", "screen");
+
+			Assert.Equal("AB12CD", game.Server.Received.Single(r => r.Name == "as_use_rescue_code").Fields["code"]);
+			Assert.Contains("\"UID\":1001", File.ReadAllText(game.Data + "/AS_BaseData.json").Replace(" ", ""));
+			Assert.Contains("ASPlayerID: ID: 1001", game.Output);	// the title again, with the account
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S5_NoCodeForANewPlayerNorForAnEmptyCodeAndARefusedCodeSaysWhy()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_use_rescue_code", "{\"result\": 0, \"promptMsg\": \"Unknown code\"}");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass GetBindingCodeClick", "screen");
+			Assert.Contains("Text: Start a game before", game.Output);
+
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass InheritacceOptionClick",
+				"tap AS_TitleClass UseBindingCodeClick", "tap AS_RescueCodeClass OKButtonClick", "screen");
+			Assert.Contains("Message/Text: Enter a code.", game.Output);
+			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_new_binding_code" || r.Name == "as_use_rescue_code");
+
+			game.Do("tap AS_RescueCodeClass CodeKeyboardClick", "type ZZZZ", "tap AS_RescueCodeClass OKButtonClick", "screen");
+			Assert.Contains("MessageDialog(Clone)/Text: Unknown code", game.Output);
+			Assert.Equal(0, AS_GlobalData.Instance.playerData.UID);
+		}
+	}
+
+	[Fact]
+	public void S10_TheFullDownloadFetchesTheNewFilesWhileTapsScoreTheMiniGameWhoseRewardIsSent()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_enter_game", File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).Replace("\"UID\": 1001,", "\"UID\": 1001, \"haveMiniGameReward\": 1,"));
+			NewPatchFile(game, "Sound", "AS_se_Hit");
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 8", "screen");
+			Assert.Equal("AS_DownPatchScene", Engine.CurrentScene);
+			Assert.Contains("StartLayer/Text: New game data is available.", game.Output);
+
+			game.Do("tap AS_DownLoadPatchClass StartButton", "tap AS_DownLoadPatchClass AttacButton", "tap AS_DownLoadPatchClass AttacButton", "wait 5", "screen");
+			Assert.Equal("AS_se_Hit", File.ReadAllText(game.Data + "/Sound/AS_se_Hit.unity3d"));
+			Assert.Contains("Score: SCORE 00000020", game.Output);	// 10 a tap at the slowest pace
+			Assert.Contains("CompleteLayer/Text: The download is complete.", game.Output);
+
+			game.Do("tap AS_DownLoadPatchClass OKButton", "wait 1");
+			Assert.Equal("20", game.Server.Received.Single(r => r.Name == "as_mini_game_score").Fields["score"]);
+			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S11_LoadingForABattleFetchesItsFilesThenStartsTheBattle()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Start("AS_LoadingScene");
+			AS_GlobalData.Instance.nextScene = AS_NextScene.BATTLE;
+			game.Do("wait 8");
+
+			Assert.Contains("scene: AS_DownPatchScene2", game.Output);
+			Assert.Contains(game.Server.Received, r => r.Path == "/Sound/AS_se_Count_digit.unity3d");	// a battle takes every sound
+			Assert.True(File.Exists(game.Data + "/Sound/AS_se_Count_digit.unity3d"));
+			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
+		}
+	}
+}
