@@ -183,6 +183,25 @@ public class GachaShopTests
 		}
 	}
 
+	[Fact]
+	public void ATicketDrawNeedsATicketAndTheNewGachaServerDrawsThroughItsSecondEndpoint()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gacha_list", Gachas);
+			game.Reply("as_rare_gacha_2", Drawn);
+			Home(game, 10);
+			AS_GlobalData.Instance.newGachaEnabled = true;
+			AS_GlobalData.Instance.systemItem.gachaTicket = 0;
+			game.Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaMainExClass TicketGachaClick", "tap AS_GachaMainExClass ConfirmTicketClick");
+			Assert.Contains(ST.s(1300912), EngineConsole.Screen());
+			Assert.Equal(0, Posted(game, "as_rare_gacha_2"));
+			game.Do("wait 1", "tap AS_GachaMainExClass OneGachaClick", "tap AS_GachaMainExClass ConfirmClick", "wait 5");
+			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_rare_gacha_2").Fields["useTicket"]);
+			Assert.Equal(0, Posted(game, "as_rare_gacha"));
+		}
+	}
+
 	static TestGame BuyStones(TestGame game)
 	{
 		return Home(game, 0).Do("tap AS_MainButtonBarClass ShopGoogleClick", "wait 2", "tap AS_ShopGoodsButtonClass#2 ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 1");
@@ -199,6 +218,7 @@ public class GachaShopTests
 			Assert.Empty(AS_GlobalData.Instance.purchaseLogList);
 			Assert.Equal(0, Posted(game, "as_add_magic_stone"));
 			Assert.Contains(ST.sys(6), EngineConsole.Screen().Replace("\\n", ""));	// the dialog's text in lines
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
