@@ -1,4 +1,4 @@
-// Friends, mail and presents (jobs F1-F6), from home with a saved player.
+// Friends, mail and presents (jobs F1-F6), from home with a saved player, then the rules they rest on.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -7,6 +7,10 @@ using Xunit;
 public class FriendsMailTests
 {
 	const string Friends = "{\"friend\":[{\"UID\":2001,\"playerName\":\"Bea\",\"playerRank\":12,\"leaderChar\":{\"ID\":3,\"level\":10}},{\"UID\":2002,\"playerName\":\"Cid\",\"playerRank\":30,\"leaderChar\":{\"ID\":7,\"level\":8}}]}";
+
+	// the present box: money, two potions, a character
+	const string Gifts = "{\"gift\":[{\"giftUID\":31,\"subject\":\"Login bonus\",\"money\":1000},{\"giftUID\":32,\"subject\":\"Event reward\",\"itemID\":1,\"itemCount\":2},"
+		+ "{\"giftUID\":33,\"subject\":\"Welcome\",\"charID\":7,\"charCount\":1}]}";
 
 	/// <summary>Home with the saved player, the notices it opens on closed; the screens' text sprites his patch download
 	/// left (art-only bundles) in his data.</summary>
@@ -17,10 +21,6 @@ public class FriendsMailTests
 			File.WriteAllBytes(Path.Combine(game.Data, "EN", "UI", sprites + ".unity3d"), System.Text.Encoding.ASCII.GetBytes("UnityFS\0\0\0\0\u00065.x.x\0"));
 		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");
 	}
-
-	// the present box: money, two potions, a character
-	const string Gifts = "{\"gift\":[{\"giftUID\":31,\"subject\":\"Login bonus\",\"money\":1000},{\"giftUID\":32,\"subject\":\"Event reward\",\"itemID\":1,\"itemCount\":2},"
-		+ "{\"giftUID\":33,\"subject\":\"Welcome\",\"charID\":7,\"charCount\":1}]}";
 
 	static GameServer.Request Last(TestGame game, string name)
 	{
@@ -41,20 +41,6 @@ public class FriendsMailTests
 			game.Do("tap AS_FriendButtonClass#2 ButtonClick", "tap AS_FriendsClass DeleteButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("2002", Last(game, "as_delete_friend").Fields["friendUID"]);
 			Assert.Equal(new[] { "Bea" }, AS_GlobalData.Instance.friendData.Select(f => f.playerName));
-			Assert.Empty(Engine.Exceptions);
-		}
-	}
-
-	[Fact]
-	public void FavouritesPastTheLimitAreNotMarkedAndTheChoiceIsSent()
-	{
-		using (var game = new TestGame(server: true))
-		{
-			game.Reply("as_get_all_friend", Friends.Replace("]}", "],\"favLimit\":1}"));
-			Home(game).Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2", "tap AS_FriendsClass FavSelectModeButtonClick",
-				"tap AS_FriendButtonClass#1 ButtonClick", "tap AS_FriendButtonClass#2 ButtonClick", "tap AS_FriendsClass FavSelectCompleteButtonClick", "wait 2");
-			Assert.Equal(new[] { 2001 }, AS_GlobalData.Instance.favFriendIdList);
-			Assert.Equal("[2001]", Last(game, "as_update_fav_friends").Fields["favFriendIDs"]);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -95,21 +81,6 @@ public class FriendsMailTests
 	}
 
 	[Fact]
-	public void AnIDThatIsNobodysOrOnesOwnFindsNoOne()
-	{
-		using (var game = new TestGame(server: true))
-		{
-			game.Reply("as_find_player_by_id", "{\"player\":{\"UID\":0}}");
-			Home(game).Do("tap AS_MainButtonBarClass FriendFindButtonClick", "wait 2", "tap AS_FriendFindClass IDKeyboardClick", "type 9999", "tap AS_FriendFindClass FindButtonClick");
-			Assert.Contains(ST.s(1300504), EngineConsole.Screen());
-			game.Do("wait 1", "tap AS_FriendFindClass IDKeyboardClick", "type 1001", "tap AS_FriendFindClass FindButtonClick");
-			Assert.Contains(ST.s(1300516), EngineConsole.Screen());
-			Assert.Single(game.Server.Received, r => r.Name == "as_find_player_by_id");
-			Assert.Null(Last(game, "as_request_friend"));
-		}
-	}
-
-	[Fact]
 	public void F4_AFriendsInviteCodeIsEnteredOnThePlayerInfoScreen()
 	{
 		using (var game = new TestGame(server: true))
@@ -125,40 +96,6 @@ public class FriendsMailTests
 			Assert.Equal("2001", Last(game, "as_use_invite_code").Fields["code"]);
 			Assert.Single(game.Server.Received, r => r.Name == "as_use_invite_code");
 			Assert.Contains(ST.s(1300525), EngineConsole.Screen());
-			Assert.Empty(Engine.Exceptions);
-		}
-	}
-
-	[Fact]
-	public void F6_APresentIsReceivedAndShown()
-	{
-		using (var game = new TestGame(server: true))
-		{
-			game.Reply("as_get_gift_after_id", Gifts);
-			game.Reply("as_receive_gift", "{\"money\":1000,\"newMoney\":26000}");
-			Home(game).Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2");
-			Assert.Equal(new[] { 31, 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
-			game.Do("tap AS_PresentButtonClass ReceiveButtonClick", "wait 2");
-			Assert.Equal("31", Last(game, "as_receive_gift").Fields["giftUID"]);
-			Assert.Equal(26000, AS_GlobalData.Instance.playerData.playerMoney);
-			Assert.Equal(new[] { 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
-			Assert.NotNull(AS_PresentDialogClass.instance);
-			Assert.Empty(Engine.Exceptions);
-		}
-	}
-
-	[Fact]
-	public void ReceiveAllTakesTheFilteredKindThenEveryGiftLeft()
-	{
-		using (var game = new TestGame(server: true))
-		{
-			game.Reply("as_get_gift_after_id", Gifts);
-			Home(game).Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxChar", "tap AS_PresentClass ReceiveAllPresent", "wait 2");
-			Assert.Equal(new[] { "33" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
-			Assert.True(AS_GlobalData.Instance.FindCharGain(7));
-			game.Do("tap AS_PresentDialogClass OKButtonClick", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxAll", "tap AS_PresentClass ReceiveAllPresent", "wait 3");
-			Assert.Equal(new[] { "33", "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
-			Assert.Empty(AS_GlobalData.Instance.giftList);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -198,6 +135,55 @@ public class FriendsMailTests
 	}
 
 	[Fact]
+	public void F6_APresentIsReceivedAndShown()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gift_after_id", Gifts);
+			game.Reply("as_receive_gift", "{\"money\":1000,\"newMoney\":26000}");
+			Home(game).Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2");
+			Assert.Equal(new[] { 31, 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
+			game.Do("tap AS_PresentButtonClass ReceiveButtonClick", "wait 2");
+			Assert.Equal("31", Last(game, "as_receive_gift").Fields["giftUID"]);
+			Assert.Equal(26000, AS_GlobalData.Instance.playerData.playerMoney);
+			Assert.Equal(new[] { 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
+			Assert.NotNull(AS_PresentDialogClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// ---- rules ----
+
+	[Fact]
+	public void FavouritesPastTheLimitAreNotMarkedAndTheChoiceIsSent()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_all_friend", Friends.Replace("]}", "],\"favLimit\":1}"));
+			Home(game).Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2", "tap AS_FriendsClass FavSelectModeButtonClick",
+				"tap AS_FriendButtonClass#1 ButtonClick", "tap AS_FriendButtonClass#2 ButtonClick", "tap AS_FriendsClass FavSelectCompleteButtonClick", "wait 2");
+			Assert.Equal(new[] { 2001 }, AS_GlobalData.Instance.favFriendIdList);
+			Assert.Equal("[2001]", Last(game, "as_update_fav_friends").Fields["favFriendIDs"]);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void AnIDThatIsNobodysOrOnesOwnFindsNoOne()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_find_player_by_id", "{\"player\":{\"UID\":0}}");
+			Home(game).Do("tap AS_MainButtonBarClass FriendFindButtonClick", "wait 2", "tap AS_FriendFindClass IDKeyboardClick", "type 9999", "tap AS_FriendFindClass FindButtonClick");
+			Assert.Contains(ST.s(1300504), EngineConsole.Screen());
+			game.Do("wait 1", "tap AS_FriendFindClass IDKeyboardClick", "type 1001", "tap AS_FriendFindClass FindButtonClick");
+			Assert.Contains(ST.s(1300516), EngineConsole.Screen());
+			Assert.Single(game.Server.Received, r => r.Name == "as_find_player_by_id");
+			Assert.Null(Last(game, "as_request_friend"));
+		}
+	}
+
+	[Fact]
 	public void AMailWithoutASubjectIsNotSent()
 	{
 		using (var game = new TestGame(server: true))
@@ -206,6 +192,22 @@ public class FriendsMailTests
 			Home(game).Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2", "tap AS_FriendButtonClass ButtonClick", "tap AS_FriendsClass MailButtonClick",
 				"tap AS_MailDialogClass ContentKeyboardClick", "type Raid tonight?", "tap AS_MailDialogClass SendButtonClick", "wait 2");
 			Assert.Null(Last(game, "as_send_mail"));
+		}
+	}
+
+	[Fact]
+	public void ReceiveAllTakesTheFilteredKindThenEveryGiftLeft()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gift_after_id", Gifts);
+			Home(game).Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxChar", "tap AS_PresentClass ReceiveAllPresent", "wait 2");
+			Assert.Equal(new[] { "33" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
+			Assert.True(AS_GlobalData.Instance.FindCharGain(7));
+			game.Do("tap AS_PresentDialogClass OKButtonClick", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxAll", "tap AS_PresentClass ReceiveAllPresent", "wait 3");
+			Assert.Equal(new[] { "33", "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
+			Assert.Empty(AS_GlobalData.Instance.giftList);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 }

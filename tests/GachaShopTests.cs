@@ -1,4 +1,5 @@
-// Gacha and shop (jobs G1-G4, P1-P4), from home with a saved player; billing answers unpaid.
+// Gacha and shop (jobs G1-G4, P1-P4), from the title through loading to home with a saved player, then the rules they
+// rest on; billing answers unpaid: only a test's own call completes a purchase.
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -32,6 +33,11 @@ public class GachaShopTests
 	}
 
 	static int Posted(TestGame game, string name) { return game.Server.Received.Count(r => r.Name == name); }
+
+	static TestGame BuyStones(TestGame game)
+	{
+		return Home(game, 0).Do("tap AS_MainButtonBarClass ShopGoogleClick", "wait 2", "tap AS_ShopGoodsButtonClass#2 ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 1");
+	}
 
 	[Fact]
 	public void G1_TheGachaScreenListsTheServersGachas()
@@ -136,17 +142,17 @@ public class GachaShopTests
 	}
 
 	[Fact]
-	public void ALimitRaiseWithoutStonesOrARecoveryAtFullStaminaIsRefused()
+	public void P3_AnUnpaidPurchaseGrantsNothingAndSaysItFailed()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game, 0).Do("tap AS_MainButtonBarClass ShopClick", "wait 2", "tap AS_ShopClass CharButton");
-			Assert.Contains(ST.s(1300602), EngineConsole.Screen());
-			game.Do("wait 1");
-			AS_GlobalData.Instance.playerData.stamina = AS_GlobalData.Instance.playerData.maxStamina;
-			game.Do("tap AS_ShopClass HPButton");
-			Assert.Contains(ST.s(1300605), EngineConsole.Screen());
-			Assert.Equal(0, Posted(game, "as_add_char_limit") + Posted(game, "as_recover_stamina"));
+			BuyStones(game);
+			Assert.Equal(new[] { "com.advancedsaga.stone60" }, Unibiller.Requests);
+			Assert.Equal(0, AS_GlobalData.Instance.playerData.magicStone);
+			Assert.Empty(AS_GlobalData.Instance.purchaseLogList);
+			Assert.Equal(0, Posted(game, "as_add_magic_stone"));
+			Assert.Contains(ST.sys(6), EngineConsole.Screen().Replace("\\n", ""));	// the dialog's text in lines
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -169,6 +175,8 @@ public class GachaShopTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	// ---- rules ----
 
 	[Fact]
 	public void ADrawWithTooFewStonesIsRefusedAndPostsNothing()
@@ -202,23 +210,18 @@ public class GachaShopTests
 		}
 	}
 
-	static TestGame BuyStones(TestGame game)
-	{
-		return Home(game, 0).Do("tap AS_MainButtonBarClass ShopGoogleClick", "wait 2", "tap AS_ShopGoodsButtonClass#2 ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 1");
-	}
-
 	[Fact]
-	public void P3_AnUnpaidPurchaseGrantsNothingAndSaysItFailed()
+	public void ALimitRaiseWithoutStonesOrARecoveryAtFullStaminaIsRefused()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			BuyStones(game);
-			Assert.Equal(new[] { "com.advancedsaga.stone60" }, Unibiller.Requests);
-			Assert.Equal(0, AS_GlobalData.Instance.playerData.magicStone);
-			Assert.Empty(AS_GlobalData.Instance.purchaseLogList);
-			Assert.Equal(0, Posted(game, "as_add_magic_stone"));
-			Assert.Contains(ST.sys(6), EngineConsole.Screen().Replace("\\n", ""));	// the dialog's text in lines
-			Assert.Empty(Engine.Exceptions);
+			Home(game, 0).Do("tap AS_MainButtonBarClass ShopClick", "wait 2", "tap AS_ShopClass CharButton");
+			Assert.Contains(ST.s(1300602), EngineConsole.Screen());
+			game.Do("wait 1");
+			AS_GlobalData.Instance.playerData.stamina = AS_GlobalData.Instance.playerData.maxStamina;
+			game.Do("tap AS_ShopClass HPButton");
+			Assert.Contains(ST.s(1300605), EngineConsole.Screen());
+			Assert.Equal(0, Posted(game, "as_add_char_limit") + Posted(game, "as_recover_stamina"));
 		}
 	}
 
