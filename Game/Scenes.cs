@@ -145,6 +145,9 @@ public static class Scenes
 		Resources.Load<GameObject>("UIPrefabs/AudioOptionLayer").transform.Find("DramaOption").gameObject.AddComponent<MS_OptionDramaClass>().gameObject.SetActive(false);
 		Resources.RegisterPrefab("UIPrefabs/ItemCodeLayer", Types("AS_ItemCodeClass"));	// gift code
 		Resources.RegisterPrefab("UIPrefabs/PlayerInfoLayer", Types("AS_PlayerInfoClass"));	// profile: rename, titles, share
+		// its EntertainFriend panel enters a friend's invite code (AS_EntertainFriendClass: the panel is its layer), shown when the server enables it
+		GameObject entertain = Resources.Load<GameObject>("UIPrefabs/PlayerInfoLayer").transform.Find("EntertainFriend").gameObject;
+		entertain.AddComponent<AS_EntertainFriendClass>().EntertainLayer = entertain;
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
@@ -179,7 +182,7 @@ public static class Scenes
 			Child(data, t.Name, t);
 		Child(data, "GachaList", typeof(AS_GachaList));	// the gachas of the server's list (a scene object: its Start empties it)
 		Child(data, "AS_PlayerTitleTable", typeof(AS_PlayerTitleTable));	// the player titles (profile)
-		Child(data, "EntertainBannerTable", typeof(AS_EntertainBannerTable));	// the invite code's banners (the player-info screen's EntertainFriend layer)
+		Child(data, "EntertainBannerTable", typeof(AS_EntertainBannerTable));	// the invite code's banners (the player-info screen's EntertainFriend panel)
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))

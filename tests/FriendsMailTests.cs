@@ -81,7 +81,7 @@ public class FriendsMailTests
 	}
 
 	[Fact]
-	public void F4_AFriendsInviteCodeIsEnteredOnThePlayerInfoScreen()
+	public void F4_AFriendsInviteCodeIsEnteredOnTheProfile()
 	{
 		using (var game = new TestGame(server: true))
 		{
@@ -90,7 +90,7 @@ public class FriendsMailTests
 			File.WriteAllBytes(Path.Combine(game.Files, "Image", "banner-o_friendscode.png"), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 2, 0, 0, 0, 0, 128 });
 			Home(game);
 			AS_GlobalData.Instance.inviteCodeEnabled = true;
-			game.Do("tap AS_MainButtonBarClass EntertainButtonClick", "wait 2", "tap AS_EntertainFriendClass OKButtonClick");
+			game.Do("tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 2", "tap AS_EntertainFriendClass OKButtonClick");
 			Assert.Contains(ST.s(1300701), EngineConsole.Screen());		// no code typed: nothing sent
 			game.Do("tap AS_EntertainFriendClass CodeKeyboardClick", "type 2001", "tap AS_EntertainFriendClass OKButtonClick");
 			Assert.Equal("2001", Last(game, "as_use_invite_code").Fields["code"]);

@@ -1590,19 +1590,10 @@ public class AS_MainButtonBarClass : MonoBehaviour {
 
 	private void EntertainButtonClick()
 	{
-		HideAllSubBar();
-		if (AS_PlayerInfoClass.instance != null)
-			return;
-
-		NextShow = ShowEntertain;
-		NextCreate = AS_EntertainFriendClass.CreateUI;
-		CurrentHide();
 	}
 
 	private void ShowEntertain()
 	{
-		ShowPlayerInfo();
-		CurDestory = AS_EntertainFriendClass.DestroyUI;
 	}
 
 

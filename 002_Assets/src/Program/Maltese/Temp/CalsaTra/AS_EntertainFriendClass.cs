@@ -37,15 +37,9 @@ public class AS_EntertainFriendClass : MonoBehaviour
 	
 	public static void CreateUI()
 	{
-		if (AS_PlayerInfoClass.instance != null)
-			return;
-		AS_PlayerInfoClass.CreateUI();
-		GameObject layer = AS_PlayerInfoClass.instance.PlayerInfoLayer.transform.Find("EntertainFriend").gameObject;
-		layer.AddComponent<AS_EntertainFriendClass>().EntertainLayer = layer;
 	}
 	public static void DestroyUI()
 	{
-		AS_PlayerInfoClass.DestroyUI();
 	}
 	public void BannerClick()
 	{
