@@ -298,4 +298,26 @@ public class QuestsTests
 			Assert.Equal(0, AS_ShopQuestListClass.instance.QuestInfoList[0].count);
 		}
 	}
+
+	[Fact]
+	public void Q2_TheHelperListRefreshesAndOpenedFromThePartyGoesBackToIt()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_quest_assist", Helper);
+			Stages(game);
+			TapRow(game, 1001);
+			game.Reply("as_get_quest_assist", Helper.Replace("Mio", "Ren"));
+			game.Do("tap AS_AssistsClass RefButton", "wait 2");
+			Assert.Equal(2, game.Server.Received.Count(r => r.Name == "as_get_quest_assist"));
+			Assert.Contains("Ren", EngineConsole.Screen());
+
+			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass AssistClick", "wait 2");
+			Assert.NotNull(AS_AssistsClass.instance);
+			game.Do("tap AS_AssistsClass BackButton", "wait 2");
+			Assert.NotNull(AS_BattleListPartyClass.instance);
+			Assert.Null(AS_GlobalData.Instance.curAssist);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
 }
