@@ -13,17 +13,19 @@ public static class Scenes
 	{
 		// the splash logo, with the persistent "Data" root
 		Engine.RegisterScene(First, () => { Data(settings); Engine.Root("Logo", typeof(AS_LogoClass)); });
-		// title: tap to start (the "RescueCode" object holds the rescue-code dialog)
-		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); });
+		// title: tap to start (the "RescueCode" object holds the rescue-code dialog; "Message" the short message line)
+		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); Engine.Root("Message", typeof(AS_MessageClass)); Hidden("Title", "SystemLayer", "FileRestoreLayer", "BindingCodeLayer", "InheritanceOptionLayer", "LanguageLayer"); Hidden("RescueCode", "Dialog"); });
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
+		Resources.RegisterAssets("CharFull/", typeof(Texture2D));	// the characters' full art (the tips show one; untyped loads cast it to Texture)
+		// the full download with its tap mini-game (S10); a battle's or the characters' files, then the battle or home (S11)
+		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
+		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
 		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); Absent("TownMainClass", "BattleListMain"); });
 
-		// new player: the tutorial download (patch list and the tutorial's files), then the new game
-		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
 		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
 		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
@@ -46,7 +48,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
-		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the icon textures
+		Resources.RegisterAssets("QuestIcon/", typeof(Texture2D));	// the quests' icons (untyped loads cast them to Texture)
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
@@ -58,10 +60,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		// after a battle: point event result, raid boss result, raid found, share with friends
-		Resources.RegisterPrefab("UIPrefabs/PointEventResult", Types("AS_PointEventResultClass"));
+		Resources.RegisterPrefab("UIPrefabs/PointEventResult", "ResultLayer", Types("AS_PointEventResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossResult", Types("AS_RaidBossResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", Types("AS_RaidBossRaidClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", Types("AS_RaidBossShareListClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", "HelperLayer", Types("AS_RaidBossShareListClass"));
 		// item list and item edit, weapons, smelting, explore, alchemy hub
 		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
 		Resources.RegisterPrefab("UIPrefabs/ItemEditLayer", Types("AS_ItemEditClass"));
@@ -114,26 +116,16 @@ public static class Scenes
 		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the ticket icons (the icon loader's fallback casts them to Texture)
 		// quests (home menu, jobs Q1-Q3, Q10): worlds, chapters, zone maps, stages, helpers, the party before a quest, the quest shop
 		Resources.RegisterPrefab("UIPrefabs/BattleListLayer", Types("AS_BattleListClass"));	// Q1 worlds
-		Resources.RegisterPrefab("UIPrefabs/BattleListChapter", Types("AS_BattleListChapterClass"));	// Q1 a world's chapters
-		Resources.RegisterPrefab("UIPrefabs/BattleListMap", Types("AS_BattleListMapClass"));	// Q1 a chapter's zones
-		Resources.RegisterPrefab("UIPrefabs/BattleListMap2", Types("AS_BattleListMap2Class"));	// Q1 the event zones (new list)
-		Resources.RegisterPrefab("UIPrefabs/BattleListStage", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
-		Resources.RegisterPrefab("UIPrefabs/AssistLayer", Types("AS_AssistsClass"));	// Q2 helpers
-		Resources.RegisterPrefab("UIPrefabs/BattleListParty", Types("AS_BattleListPartyClass"));	// Q3 the party, start
+		Resources.RegisterPrefab("UIPrefabs/BattleListChapter", "BattleChapterLayer", Types("AS_BattleListChapterClass"));	// Q1 a world's chapters
+		Resources.RegisterPrefab("UIPrefabs/BattleListMap", "BattleMapLayer", Types("AS_BattleListMapClass"));	// Q1 a chapter's zones
+		Resources.RegisterPrefab("UIPrefabs/BattleListMap2", "BattleMapLayer", Types("AS_BattleListMap2Class"));	// Q1 the event zones (new list)
+		Resources.RegisterPrefab("UIPrefabs/BattleListStage", "BattleStageLayer", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
+		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
+		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start
 		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
-		Resources.RegisterAssets("QuestIcon/", typeof(Texture2D));	// the quests' icons (untyped loads cast them to Texture)
-		// Q3: a quest's files (characters, effects, sounds), then the battle (the title's S11 registers the same)
-		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
-		// their layer field holds the prefab's root (shown, hidden, destroyed as the whole layer), though not named after it
-		LayerRoot("UIPrefabs/BattleListChapter", "BattleChapterLayer");
-		LayerRoot("UIPrefabs/BattleListMap", "BattleMapLayer");
-		LayerRoot("UIPrefabs/BattleListMap2", "BattleMapLayer");
-		LayerRoot("UIPrefabs/BattleListStage", "BattleStageLayer");
-		LayerRoot("UIPrefabs/AssistLayer", "AssistsLayer");
-		LayerRoot("UIPrefabs/BattleListParty", "BattlePartyLayer");
-		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters
+		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list)
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); BattleCharBases(); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Root("BattleResult", Types("AS_BattleResultClass")); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
@@ -149,19 +141,15 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
 		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
 		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes
+		// its story-text options panel, hidden until a button the prefab wires opens it (nothing in the scripts names the panel: its place is a guess)
+		Resources.Load<GameObject>("UIPrefabs/AudioOptionLayer").transform.Find("DramaOption").gameObject.AddComponent<MS_OptionDramaClass>().gameObject.SetActive(false);
 		Resources.RegisterPrefab("UIPrefabs/ItemCodeLayer", Types("AS_ItemCodeClass"));	// gift code
 		Resources.RegisterPrefab("UIPrefabs/PlayerInfoLayer", Types("AS_PlayerInfoClass"));	// profile: rename, titles, share
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
-		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", typeof(AS_ReportDialogClass));	// report dialogs
-		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", typeof(AS_ReportDialog2Class));
-		// their ReportLayer is the prefab's root (shown, faded, destroyed as the whole dialog), though not named after it
-		Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer").GetComponent<AS_ReportDialogClass>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer");
-		Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer").GetComponent<AS_ReportDialog2Class>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer");
-		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
-		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
-		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
+		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", "ReportLayer", typeof(AS_ReportDialogClass));	// report dialogs (their ReportLayer is the root)
+		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", "ReportLayer", typeof(AS_ReportDialog2Class));
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only
@@ -190,6 +178,8 @@ public static class Scenes
 			typeof(AS_AirShipEnemyTable), typeof(AS_AirShipWorldBossTable) })	// the airship tables (AS_DownLoadPatchClass waits on them)
 			Child(data, t.Name, t);
 		Child(data, "GachaList", typeof(AS_GachaList));	// the gachas of the server's list (a scene object: its Start empties it)
+		Child(data, "AS_PlayerTitleTable", typeof(AS_PlayerTitleTable));	// the player titles (profile)
+		Child(data, "EntertainBannerTable", typeof(AS_EntertainBannerTable));	// the invite code's banners (the player-info screen's EntertainFriend layer)
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
@@ -198,6 +188,8 @@ public static class Scenes
 		// the bingo card, the gift exchange shops (old and new) and the smelting tables
 		foreach (Type t in Types("AS_TicTacToeTable", "AS_GiftExchangeTable", "MS_GiftExchangeTable", "MS_SmeltingItemTable", "MS_SmeltingLevelTable", "MS_SmeltingPoolTable"))
 			Child(data, t.Name, t);
+		// the characters' dramas (the album's story list and the status page read them at once)
+		Child(data, "MS_CharDramaTable", typeof(MS_CharDramaTable));
 	}
 
 	/// <summary>The battle field's 3x3 slots a side (BattleCharBase01-09 the player's, 11-19 the enemy's: front row 1-3,
@@ -210,6 +202,13 @@ public static class Scenes
 					new Vector3((side == 0 ? -1 : 1) * (3f + 2.5f * (slot / 3)), 1.5f - 1.5f * (slot % 3), 0f);
 	}
 
+	/// <summary>Names the scripts look up that the scene does not hold (the town of an older home screen): Find gives null, as an inactive root.</summary>
+	static void Absent(params string[] names)
+	{
+		foreach (string name in names)
+			Engine.Root(name).SetActive(false);
+	}
+
 	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
 	static void TopBarFigures()
 	{
@@ -220,10 +219,10 @@ public static class Scenes
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
 	}
 
-	static void LayerRoot(string path, string field)
+	/// <summary>The layers of a scene's root that the scene holds hidden until its script shows them.</summary>
+	static void Hidden(string root, params string[] layers)
 	{
-		GameObject root = Resources.Load<GameObject>(path);
-		foreach (MonoBehaviour c in root.GetComponents<MonoBehaviour>()) c.GetType().GetField(field).SetValue(c, root);
+		foreach (string layer in layers) GameObject.Find(root).transform.Find(layer).gameObject.SetActive(false);
 	}
 
 	static GameObject Child(GameObject parent, string name, Type component)

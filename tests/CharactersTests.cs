@@ -1,21 +1,42 @@
 // Characters (jobs C1-C11, C13): each job from home with the saved player of tests/replies (Aki: 501 = ID 3 fire
 // Lv10, 502 = ID 7 water Lv8, 503 = ID 11 wood Lv5, all three in party 1), then the rules the jobs rest on.
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
 
 public class CharactersTests
 {
-
 	// home with the saved player and his characters (the notices it opens on closed), plus the materials the test adds (uid, id, level)
-	static TestGame Home(params int[] extra)
+	static TestGame Home(params int[] extra) { return Home(new TestGame(server: true), null, extra); }
+
+	// the same, with more keys in the enter-game reply (feature switches, tickets...), on a game whose server may have more replies
+	static TestGame Home(string enterGame, params int[] extra) { return Home(new TestGame(server: true), enterGame, extra); }
+
+	static TestGame Home(TestGame game, string enterGame, params int[] extra)
 	{
-		var game = new TestGame(server: true);
 		game.StartReplies();
+		string reply = Path.Combine(game.Replies, "as_enter_game.json");
+		var keys = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(reply)).AsObject();
+		foreach (var key in System.Text.Json.Nodes.JsonNode.Parse("{" + enterGame + "}").AsObject()) keys[key.Key] = key.Value.DeepClone();
+		File.WriteAllText(reply, keys.ToJsonString());
 		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 		for (int i = 0; i + 2 < extra.Length; i += 3)
 			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = extra[i], ID = extra[i + 1], level = extra[i + 2] });
 		return game;
+	}
+
+	// the battle result, started with the saved player, after a battle that won these characters (uid, id), its display run
+	static TestGame Result(TestGame game, params int[] won)
+	{
+		game.SavedPlayer(1001, "Aki").Start("AS_BattleResultScene", "wait 0.1");
+		Assert.NotNull(AS_CharacterTable.Instance);	// the tables, loaded before the battle
+		for (int i = 0; i + 1 < won.Length; i += 2)
+		{
+			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = won[i], ID = won[i + 1], level = 1 });
+			AS_GlobalData.Instance.newCharList.Add(new AS_EggDrop { UID = won[i], eggID = won[i + 1], eggLevel = 1 });
+		}
+		return game.Do("wait 15");
 	}
 
 	static GameServer.Request Sent(TestGame game, string name)
@@ -47,6 +68,26 @@ public class CharactersTests
 				"tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "tap AS_SortMenuClass CloseButtonClick", "wait 1");
 			Assert.Equal(new[] { 501, 502, 503 }, AS_GlobalData.Instance.charData.Select(c => c.UID));
 			Assert.False(AS_GlobalData.Instance.charFilterElement[(int)AS_Element.ELE_FIRE]);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void C2_TheStatusPageShowsAnOwnCharacterWithItsLock_AndAFriendsLeaderWithout()
+	{
+		using (var game = Home())
+		{
+			game.Reply("as_get_all_friend", "{\"friend\":[{\"UID\":2001,\"playerName\":\"Bea\",\"leaderChar\":{\"UID\":901,\"ID\":12,\"level\":25}}]}");
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass Selected 502", "wait 2", "screen");
+			Assert.Contains("Header/Name: Mina", game.Output);
+			Assert.Contains("Status/Level: 8/30", game.Output);
+			Transform status = AS_CharStatusClass.instance.CharStatusLayer.transform;
+			Assert.True(status.Find("Status/LockButton").gameObject.activeSelf);
+			// a friend's leader, held down in the friend list
+			game.Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2", "tap AS_FriendButtonClass IconButtonDown", "wait 1", "screen");
+			Assert.Contains("Header/Name: Toto the Hunter", game.Output);
+			Assert.Contains("Status/Level: 25/40", game.Output);
+			Assert.False(status.Find("Status/LockButton").gameObject.activeSelf);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -108,6 +149,20 @@ public class CharactersTests
 	}
 
 	[Fact]
+	public void C7_TheResultSellsAWonCharacterAndKeepsTheOther()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
+			Result(game, 601, 1, 602, 5).Do("tap AS_CharacterBoxButtonClass ButtonClick", "tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("[601]", Sent(game, "as_char_sell").Fields["charUIDList"]);
+			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
+			Assert.NotNull(AS_GlobalData.Instance.FindCharByUID(602));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void C8_TerrainSkillExchangeThenConfirm()
 	{
 		using (var game = Home(601, 1, 3))
@@ -133,7 +188,195 @@ public class CharactersTests
 		}
 	}
 
+	[Fact]
+	public void C10_AnAffectionItemRaisesTheHeartToItsFirstLevel_WhoseDramaThenPlays()
+	{
+		using (var game = Home("\"charHeartEnabled\": 1, \"exGachaTicket\": {\"3001\": 2}, " + HeartTutorialsDone))
+		{
+			game.Reply("as_add_char_heart", "{\"newHeart\": 10, \"exGachaTicketID\": 3001, \"newExGachaTicketCount\": 1}");
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass Selected 501", "wait 2",
+				"tap AS_CharStatusClass HeartButton", "wait 2", "tap AS_CharHeartItemButtonClass ButtonClick", "wait 3");
+			var sent = Sent(game, "as_add_char_heart");
+			Assert.Equal(new[] { "501", "3001", "1" }, new[] { "charUID", "itemID", "itemCount" }.Select(k => sent.Fields[k]));
+			Assert.Equal(10, AS_GlobalData.Instance.charHeartList[3]);
+			Assert.Equal(1, MS_CharHeartSettingTable.Instance.GetHeartLevel(AS_GlobalData.Instance.charHeartList[3]));
+			Assert.Equal(1, AS_GlobalData.Instance.GetExGachaTicketData(3001).count);
+			// the character's drama (its script downloaded before)
+			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_CharDrama0003_1.unity3d"), Ryle);
+			game.Do("tap AS_CharStatusClass ShowDrama", "wait 5", "screen");
+			Assert.Contains("DramaLayer(Clone)/DummyButton(Clone)/Content: I swore to guard this town.", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// the player has done the heart tutorials (quests 1006, 1007) besides the first quests
+	const string HeartTutorialsDone = "\"questClear\": [1000, 1001, 1002, 1003, 1006, 1007, 10175]";
+	const string Ryle = "{\"id\": 1, \"drama\": [{\"name\": \"Ryle\", \"content\": \"I swore to guard this town.\"}, {\"name\": \"Ryle\", \"content\": \"And I will.\"}]}";
+
+	[Fact]
+	public void C11_TheAlbumShowsTheKindsOwned_AndItsStoriesReplay()
+	{
+		using (var game = Home("\"charDramaEnabled\": 1, \"charGain2\": [3, 7, 11], " + HeartTutorialsDone))
+		{
+			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_CharDrama0003_1.unity3d"), Ryle);
+			game.Do("tap AS_MainButtonBarClass CharOmakeButtonClick", "wait 3", "screen");
+			Assert.Contains("CharButton_7/ButtonGraphic/Info_Number(Clone): 007", game.Output);
+			Assert.DoesNotContain("CharButton_4/ButtonGraphic/Info_Number", game.Output);	// never owned
+			game.Do("tap AS_CharacterListOmakeClass Selected 7", "wait 2", "screen");
+			Assert.Contains("Status/Level: 1/30", game.Output);
+			// the stories: the kinds that have dramas, the first one's replayed
+			game.Do("tap AS_CharacterListOmakeClass DramaButton", "wait 2", "tap AS_CharacterBoxButtonClass ShowDrama", "wait 5", "screen");
+			Assert.Contains("DramaLayer(Clone)/DummyButton(Clone)/Content: I swore to guard this town.", game.Output);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void C13_AWeaponPickedForASlotIsEquipped()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_all_weapon", "{\"weapon\": {\"801\": {\"uid\": 801, \"id\": 101, \"level\": 1}, \"802\": {\"uid\": 802, \"id\": 102, \"level\": 1}}}");
+			game.Reply("as_char_set_weapon", "{\"weaponSlot\": [801, 0, 0, 0], \"weaponState\": {\"801\": 501}}");
+			Home(game, "\"charWeaponEnabled\": 1").Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterListWeaponClass Selected 501", "wait 2",
+				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2", "tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
+			var sent = Sent(game, "as_char_set_weapon");
+			Assert.Equal(new[] { "501", "0", "801" }, new[] { "charUID", "slot", "weapon" }.Select(k => sent.Fields[k]));
+			Assert.Equal(801, AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0]);
+			Assert.Equal(501, AS_GlobalData.Instance.GetWeaponData(801).equipCharUID);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// ---- rules ----
+
+	static AS_CharacterBoxButtonClass Box(int uid)
+	{
+		return Engine.LiveObjects().SelectMany(g => g.GetComponents<AS_CharacterBoxButtonClass>()).First(b => b.charUID == uid && b.gameObject.activeInHierarchy);
+	}
+
+	[Fact]
+	public void SellList_OffersNeitherPartyNorLockedCharacters_AndSellsNothingUnchosen()
+	{
+		using (var game = Home(601, 1, 3, 602, 5, 3))
+		{
+			AS_GlobalData.Instance.LockChar(601);
+			game.Do("tap AS_MainButtonBarClass CharSellButtonClick", "wait 2", "tap AS_CharacterListSellClass SellChar");
+			Assert.False(Box(501).CanSelect);	// in the party
+			Assert.True(Box(601).LockChar);
+			Assert.True(Box(602).CanSelect && !Box(602).LockChar);
+			Assert.Null(Sent(game, "as_char_sell"));
+			Assert.Null(TestGame.Find<AS_MessageDialogClass>());
+		}
+	}
+
+	[Fact]
+	public void LockList_ComesFromTheServerAtLogin_AndAnUnlockIsUploaded()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_char_lock_list", "{\"lockList\": [502]}");
+			Home(game, null).Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2");
+			Assert.True(Box(502).GetLockIcon());
+			game.Do("tap AS_CharacterListMainClass Selected 502", "wait 2", "tap AS_CharStatusClass LockButton", "tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
+			Assert.False(AS_GlobalData.Instance.GetLockChar(502));
+			Assert.Equal("[502]", Sent(game, "as_update_char_lock_list").Fields["unlockList"]);
+		}
+	}
+
+	[Fact]
+	public void TerrainSkill_NeedsAMaterial()
+	{
+		using (var game = Home(601, 1, 3))
+		{
+			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterListTnSkillClass Selected 501", "wait 1", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "screen");
+			Assert.Contains("Choose the materials first.", game.Output);
+			Assert.Null(Sent(game, "as_char_exchange_terrain_skill"));
+		}
+	}
+
+	[Fact]
+	public void PowerUp_NeedsAMaterial_AndTheMoneyItCosts()
+	{
+		using (var game = Home(601, 1, 3))
+		{
+			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterListUpgradeClass Selected 501", "wait 1", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
+			Assert.Contains("Choose the materials first.", game.Output);
+			AS_GlobalData.Instance.playerData.playerMoney = 10;
+			game.Do("tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterListUpgradeClass Selected 601", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
+			Assert.Contains("Not enough money.", game.Output);
+			Assert.Null(Sent(game, "as_char_composite"));
+		}
+	}
+
+	[Fact]
+	public void Evolve_NeedsEveryMaterialItsPathNames()
+	{
+		using (var game = Home(601, 1, 3, 602, 1, 4))
+		{
+			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterListEvolveClass Selected 501", "wait 1",
+				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterListEvolveClass Selected 601", "tap AS_CharEvolveClass ExecuteCharEvolve", "screen");
+			Assert.Contains("Choose the materials first.", game.Output);
+			Assert.Null(Sent(game, "as_char_evo"));
+		}
+	}
+
+	[Fact]
+	public void ResultSell_SelectAllTakesEveryWonCharacter_AndARareOneAsksTwice()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Result(game, 601, 4, 602, 5).Do("tap AS_BattleResultCharSell ToggleSelectAll", "tap AS_BattleResultCharSell OnSellButtonClick");
+			Assert.Null(TestGame.Find<AS_MessageDialogClass>());	// 601 is three stars: the rare sale's own dialog
+			game.Do("tap AS_CharSellDialogClass OkButton", "wait 2");
+			Assert.Equal("[601,602]", Sent(game, "as_char_sell").Fields["charUIDList"]);
+		}
+	}
+
+	[Fact]
+	public void PartyEdit_ALeaderWhoLeavesPassesTheLead_AndTheLastMemberStays()
+	{
+		using (var game = Home())
+		{
+			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2");
+			foreach (int slot in new[] { 1, 2, 3 })
+				game.Do("tap AS_PartyEditClass SlotBtnDown" + slot, "tap AS_PartyEditClass MemberChange", "tap AS_CharacterListPartyClass Selected " + (500 + slot), "screen");
+			AS_PartyData party = AS_GlobalData.Instance.partyData[0];
+			Assert.Equal(new[] { 0, 0, 503 }, party.charUID.Take(3));
+			Assert.Equal(2, party.charLeader);
+			Assert.Contains("A party needs at least one member.", game.Output);
+		}
+	}
+
+	[Fact]
+	public void Hearts_AtTheTopLevelTakeNoMoreItems()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_heart_value", "{\"heartList\": {\"3\": 550}}");
+			Home(game, "\"charHeartEnabled\": 1, \"exGachaTicket\": {\"3001\": 2}, " + HeartTutorialsDone).Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2",
+				"tap AS_CharacterListMainClass Selected 501", "wait 2", "tap AS_CharStatusClass ShowHeartUI", "wait 2", "tap AS_CharHeartItemButtonClass ButtonClick", "wait 2");
+			Assert.Null(Sent(game, "as_add_char_heart"));
+			Assert.Equal(2, AS_GlobalData.Instance.GetExGachaTicketData(3001).count);
+		}
+	}
+
+	[Fact]
+	public void Equip_TheSecondSlotWaitsForAHeartLevel_AndNoKindTwice()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_all_weapon", "{\"weapon\": {\"801\": {\"uid\": 801, \"id\": 101, \"level\": 1, \"charUID\": 501}, \"802\": {\"uid\": 802, \"id\": 101, \"level\": 1}}}");
+			Home(game, "\"charWeaponEnabled\": 1, \"charHeartEnabled\": 1, " + HeartTutorialsDone);
+			AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0] = 801;
+			game.Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterListWeaponClass Selected 501", "wait 2", "tap MS_CharEquipClass Slot2ButtonClick", "wait 2");
+			Assert.Null(TestGame.Find<MS_WeaponListClass>());
+			AS_GlobalData.Instance.charHeartList[3] = 10;
+			game.Do("tap MS_CharEquipClass Slot2ButtonClick", "wait 2", "tap MS_WeaponButtonClass#2 SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
+			Assert.NotNull(TestGame.Find<MS_WeaponListClass>());
+			Assert.Null(Sent(game, "as_char_set_weapon"));
+		}
+	}
 
 	[Fact]
 	public void SellPrice_IsTheFixedPriceElseTheSellingFormula_AndExchangePointsComeFromThreeStars()

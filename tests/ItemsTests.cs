@@ -54,21 +54,47 @@ public class ItemsTests
 	}
 
 	[Fact]
-	public void W3_ThreeOresAreSmeltedIntoAWeapon()
+	public void W3_ThreeOresAreSmeltedIntoAWeaponAndTheWeaponLimitRaised()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_smelt_weapon", "{\"weapon\": {\"UID\": 900, \"ID\": 101, \"level\": 1}}");
+			game.Reply("as_smelt_weapon", "{\"weapon\": {\"uid\": 900, \"id\": 101, \"level\": 1}, \"updatedTicketArray\": {\"5001\": 0, \"5002\": 0}}");
+			game.Reply("as_add_weapon_limit", "{\"magicStone\": 20, \"weaponLimitAdd\": 5}");
 			Home(game);
 			AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(5001, 2));
 			AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(5002, 1));
 			AS_GlobalData.Instance.playerData.weaponLimitBase = 10;
+			AS_GlobalData.Instance.playerData.weaponLimitMax = 20;
+			AS_GlobalData.Instance.playerData.magicStone = 30;
 			game.Do("tap AS_MainButtonBarClass ToSmelting", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1",
 				"tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
 				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
-			Assert.NotNull(Last(game, "as_smelt_weapon"));
+			Assert.Equal("[5002,5001,5001]", Last(game, "as_smelt_weapon").Fields["input"].Replace(" ", ""));
+			Assert.Equal(101, AS_GlobalData.Instance.GetWeaponData(900).ID);		// the new weapon, shown in its info
+			Assert.True(MS_WeaponInfoClass.instance != null);
+			Assert.Equal(0, AS_GlobalData.Instance.GetExGachaTicketData(5001).count);
+
+			game.Do("tap MS_WeaponInfoClass OnBackButtonClick", "wait 2", "tap MS_SmeltingClass WeaponLimitButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.NotNull(Last(game, "as_add_weapon_limit"));
+			Assert.Equal(15, AS_GlobalData.Instance.playerData.weaponLimit);
 			Assert.Empty(Engine.Exceptions);
 		}
+	}
+
+	/// <summary>Home holding two weapons (as the loading's as_get_all_weapon gave them), smelting level 5 and two upgrade items.</summary>
+	static TestGame Armed(TestGame game)
+	{
+		Home(game);
+		foreach (string w in new[] { "{\"id\": 101, \"uid\": 71, \"level\": 1}", "{\"id\": 102, \"uid\": 72, \"level\": 1}" })
+		{
+			var weapon = new MS_WeaponData();
+			weapon.ParseJSONObject(Boomlagoon.JSON.JSONObject.Parse(w));
+			AS_GlobalData.Instance.weaponData.Add(weapon);
+		}
+		AS_GlobalData.Instance.playerData.smeltingLevel = 5;
+		AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(1, 2));
+		return game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2",
+			"tap MS_WeaponButtonClass SelectButtonClick", "wait 1", "tap MS_WeaponInfoClass NextLevelButtonClick");
 	}
 
 	[Fact]
@@ -76,20 +102,69 @@ public class ItemsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_weapon_level_up", "{\"weapon\": {\"id\": 101, \"uid\": 71, \"level\": 2}, \"newMoney\": 24900}");
-			Home(game);
-			foreach (string w in new[] { "{\"id\": 101, \"uid\": 71, \"level\": 1}", "{\"id\": 102, \"uid\": 72, \"level\": 1}" })
-			{
-				var weapon = new MS_WeaponData();
-				weapon.ParseJSONObject(Boomlagoon.JSON.JSONObject.Parse(w));
-				AS_GlobalData.Instance.weaponData.Add(weapon);
-			}
-			game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2",
-				"tap MS_WeaponButtonClass SelectButtonClick", "wait 1", "tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
+			game.Reply("as_weapon_level_up", "{\"weaponLevel\": 2, \"newMoney\": 24800, \"updatedTicketArray\": {\"1\": 1}}");
+			game.Reply("as_weapon_sell", "{\"newMoney\": 24900}");
+			Armed(game);
+			Assert.Contains("WeaponListLayer(Clone)/72/Level: 1", EngineConsole.Screen());
+			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
+			game.Do("tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
 			GameServer.Request up = Last(game, "as_weapon_level_up");
-			Assert.Equal("71", up.Fields["weapon"]);
+			Assert.Equal(new[] { "71", "2" }, new[] { up.Fields["weapon"], up.Fields["level"] });
+			Assert.Equal(2, AS_GlobalData.Instance.GetWeaponData(71).level);
+			Assert.Equal(1, AS_GlobalData.Instance.GetExGachaTicketData(1).count);
 			game.Do("tap MS_WeaponInfoClass SellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
-			Assert.NotNull(Last(game, "as_weapon_sell"));
+			Assert.Equal("71", Last(game, "as_weapon_sell").Fields["weapon"]);
+			Assert.Equal(new[] { 72 }, AS_GlobalData.Instance.weaponData.Select(w => w.UID));
+			Assert.Equal(24900, AS_GlobalData.Instance.playerData.playerMoney);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void W4_AnExploreMapIsOpenedCollectedAndClosed()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_explore2_list_get", "{\"explore\": [{\"map\": 2, \"zone\": {\"leader\": {\"UID\": 501, \"ID\": 1}}}], \"exploreCount\": 1}");
+			game.Reply("as_explore2_open", "{\"exploreData\": {\"map\": 1, \"zone\": {}}, \"exploreCount\": 2}");
+			game.Reply("as_explore2_collect", "{\"moneyAdded\": 300, \"newMoney\": 25300}");
+			game.Reply("as_explore2_close", "{\"mapDeleted\": 1, \"exploreCount\": 1}");
+			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3");
+			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.exploreMap.Keys);
+			Assert.Contains("Explore2Layer(Clone)/2/Name", EngineConsole.Screen());
+			game.Do("tap MS_Explore2Class MapButtonClick 1", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("1", Last(game, "as_explore2_open").Fields["map"]);
+			Assert.Equal(new[] { 1, 2 }, AS_GlobalData.Instance.exploreMap.Keys.OrderBy(k => k));
+			game.Do("tap MS_Explore2Class CollectButtonClick", "wait 2");
+			Assert.Equal("1", Last(game, "as_explore2_collect").Fields["map"]);
+			Assert.Equal(25300, AS_GlobalData.Instance.playerData.playerMoney);
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "tap MS_Explore2Class CloseMapButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("1", Last(game, "as_explore2_close").Fields["map"]);
+			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.exploreMap.Keys);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	const string OpenMap2 = "{\"explore\": [{\"map\": 2, \"zone\": {}}], \"exploreCount\": 1}";
+
+	[Fact]
+	public void W4_ACharacterIsSetAsAnExploreZonesLeader()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_explore2_list_get", OpenMap2);
+			game.Reply("as_explore2_set_zone_char", "{\"exploreData\": {\"map\": 2, \"zone\": {\"leader\": {\"UID\": 501, \"ID\": 1}}}, \"exploreCharUIDList\": [501]}");
+			Home(game);
+			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = 501, ID = 1, level = 5 });
+			game.Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3", "tap MS_Explore2Class MapButtonClick 2", "tap MS_Explore2Class ZoneButtonClick 1", "wait 1",
+				"tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1");
+			Assert.Contains("Explore2CharListLayer(Clone)/501/", EngineConsole.Screen());
+			// his box in the character list chooses him (its ButtonClick, whose GetComponent checks a placeholder layer would answer with new components)
+			MS_Explore2CharListClass.instance.SelectChar(501, 1, 5);
+			game.Do("wait 2");
+			var set = Last(game, "as_explore2_set_zone_char");
+			Assert.Equal(new[] { "2", "1", "2", "501" }, new[] { "map", "zone", "type", "charUID" }.Select(f => set.Fields[f]));
+			Assert.Equal(501, AS_GlobalData.Instance.exploreMap[2].leaderChar.UID);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -111,6 +186,45 @@ public class ItemsTests
 			game.Do("tap MS_SmeltingClass SlotButtonClick", "wait 1", "tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemListClass OkButtonClick", "wait 1",
 				"tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 1");
 			Assert.Null(Last(game, "as_smelt_weapon"));		// three, but the weapon list is full
+		}
+	}
+
+	[Fact]
+	public void W4_AMemberZoneTakesNoCharacterBeforeTheLeaderZone()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_explore2_list_get", OpenMap2);
+			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3", "tap MS_Explore2Class MapButtonClick 2", "tap MS_Explore2Class ZoneButtonClick 2", "wait 1");
+			Assert.True(MS_Explore2DetailClass.instance == null);
+			game.Do("tap MS_Explore2Class ZoneButtonClick 1", "wait 1");
+			Assert.True(MS_Explore2DetailClass.instance != null);
+		}
+	}
+
+	[Fact]
+	public void W2_ALevelUpThePlayerCannotPayForIsNotOffered()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Armed(game);
+			Assert.True(MS_WeaponInfoClass.instance.UpgradeButton.GetComponent<BoxCollider>().enabled);
+			AS_GlobalData.Instance.playerData.playerMoney = 150;	// the level costs 200
+			game.Do("tap MS_WeaponInfoClass BackLevelButtonClick", "tap MS_WeaponInfoClass NextLevelButtonClick");
+			Assert.False(MS_WeaponInfoClass.instance.UpgradeButton.GetComponent<BoxCollider>().enabled);
+			Assert.Equal(Color.red, MS_WeaponInfoClass.instance.UpgradePrice.color);
+		}
+	}
+
+	[Fact]
+	public void W1_NoMoreItemsAreSoldThanThePlayerHolds()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game).Do("tap AS_MainButtonBarClass ToItemList", "wait 2", "tap AS_ItemButtonClass SellButtonClick", "wait 1");
+			TestGame.Find<tk2dUIScrollbar>("SellScroll").Value = 1f;		// the count dragged to its end
+			game.Do("tap AS_ItemListClass ScrollButton", "tap AS_ItemListClass SellConfirm", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("3", Last(game, "as_sell_item").Fields["itemCount"]);		// all three potions, no more
 		}
 	}
 }

@@ -14,7 +14,7 @@ public class QuestsTests
 		game.SavedPlayer();
 		Directory.CreateDirectory(Path.Combine(game.Data, "EN", "UI"));
 		foreach (string name in new[] { "Quest", "Common", "Assist", "QuestParty", "ItemEdit", "ShopQuest" })
-			File.WriteAllText(Path.Combine(game.Data, "EN", "UI", name + "TextSpriteCollection.unity3d"), "UnityFS\u00005.x.x\u0000GameObject\u0000");
+			File.WriteAllText(Path.Combine(game.Data, "EN", "UI", name + "TextSpriteCollection.unity3d"), "UnityFS\u00005.x.x\u0000");
 		return game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 	}
 
