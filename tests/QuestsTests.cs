@@ -48,7 +48,7 @@ public class QuestsTests
 			Assert.Equal(new[] { 1001, 1002, 1003, 1004 }, Object.FindObjectsOfType<AS_BattleListButtonClass>().Select(r => r.BattleID).OrderBy(i => i).ToArray());
 			string screen = EngineConsole.Screen();
 			Assert.Contains("1001/ButtonGraphic/Name: Border Town", screen);
-			Assert.Contains("1004/ButtonGraphic/Point: 45", screen);
+			Assert.Contains("1004/ButtonGraphic/Point: 1", screen);
 			Assert.Contains("PlayerStatus/TextStamina: 40 / 60", screen);
 			Assert.Empty(Engine.Exceptions);
 		}
@@ -180,7 +180,8 @@ public class QuestsTests
 		{
 			game.Reply("as_recover_stamina", "{\"stamina\": 60, \"staminaTicket\": 0}");
 			Stages(game);
-			TapRow(game, 1004);		// 45 stamina, 40 left
+			AS_GlobalData.Instance.playerData.stamina = 0;
+			TapRow(game, 1004);		// 1 stamina, none left
 			Assert.True(AS_BattleListStageClass.instance.UseItemDialog.activeSelf);
 			Assert.Contains("UseItemDialog/ItemButton/ButtonGraphic/Count: (1)", EngineConsole.Screen());
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
@@ -203,14 +204,15 @@ public class QuestsTests
 		{
 			Stages(game);
 			AS_GlobalData.Instance.systemItem.staminaTicket = 0;
+			AS_GlobalData.Instance.playerData.stamina = 0;
 			TapRow(game, 1004);
 			game.Do("tap AS_BattleListStageClass StaminaUseItem", "wait 1");
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_recover_stamina");
 			game.Do("tap AS_BattleListStageClass StaminaUseMagicStone", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_recover_stamina").Fields["useTicket"]);
 
-			AS_GlobalData.Instance.playerData.maxStamina = 44;
-			AS_GlobalData.Instance.playerData.stamina = 44;
+			AS_GlobalData.Instance.playerData.maxStamina = 0;
+			AS_GlobalData.Instance.playerData.stamina = 0;
 			TapRow(game, 1004);
 			Assert.False(AS_BattleListStageClass.instance.UseItemDialog.activeSelf);
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
