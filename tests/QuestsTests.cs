@@ -48,7 +48,7 @@ public class QuestsTests
 			Assert.Equal(new[] { 1001, 1002, 1003, 1004 }, Object.FindObjectsOfType<AS_BattleListButtonClass>().Select(r => r.BattleID).OrderBy(i => i).ToArray());
 			string screen = EngineConsole.Screen();
 			Assert.Contains("1001/ButtonGraphic/Name: Border Town", screen);
-			Assert.Contains("1004/ButtonGraphic/Point: 45", screen);
+			Assert.Contains("1004/ButtonGraphic/Point: 1", screen);
 			Assert.Contains("PlayerStatus/TextStamina: 40 / 60", screen);
 			Assert.Empty(Engine.Exceptions);
 		}
@@ -180,7 +180,8 @@ public class QuestsTests
 		{
 			game.Reply("as_recover_stamina", "{\"stamina\": 60, \"staminaTicket\": 0}");
 			Stages(game);
-			TapRow(game, 1004);		// 45 stamina, 40 left
+			AS_GlobalData.Instance.playerData.stamina = 0;
+			TapRow(game, 1004);		// 1 stamina, none left
 			Assert.True(AS_BattleListStageClass.instance.UseItemDialog.activeSelf);
 			Assert.Contains("UseItemDialog/ItemButton/ButtonGraphic/Count: (1)", EngineConsole.Screen());
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
@@ -203,14 +204,15 @@ public class QuestsTests
 		{
 			Stages(game);
 			AS_GlobalData.Instance.systemItem.staminaTicket = 0;
+			AS_GlobalData.Instance.playerData.stamina = 0;
 			TapRow(game, 1004);
 			game.Do("tap AS_BattleListStageClass StaminaUseItem", "wait 1");
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_recover_stamina");
 			game.Do("tap AS_BattleListStageClass StaminaUseMagicStone", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_recover_stamina").Fields["useTicket"]);
 
-			AS_GlobalData.Instance.playerData.maxStamina = 44;
-			AS_GlobalData.Instance.playerData.stamina = 44;
+			AS_GlobalData.Instance.playerData.maxStamina = 0;
+			AS_GlobalData.Instance.playerData.stamina = 0;
 			TapRow(game, 1004);
 			Assert.False(AS_BattleListStageClass.instance.UseItemDialog.activeSelf);
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
@@ -296,6 +298,28 @@ public class QuestsTests
 			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_buy_quest_2").Fields["useTicket"]);
 			Assert.Contains("Sold out", EngineConsole.Screen());
 			Assert.Equal(0, AS_ShopQuestListClass.instance.QuestInfoList[0].count);
+		}
+	}
+
+	[Fact]
+	public void Q2_TheHelperListRefreshesAndOpenedFromThePartyGoesBackToIt()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_quest_assist", Helper);
+			Stages(game);
+			TapRow(game, 1001);
+			game.Reply("as_get_quest_assist", Helper.Replace("Mio", "Ren"));
+			game.Do("tap AS_AssistsClass RefButton", "wait 2");
+			Assert.Equal(2, game.Server.Received.Count(r => r.Name == "as_get_quest_assist"));
+			Assert.Contains("Ren", EngineConsole.Screen());
+
+			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass AssistClick", "wait 2");
+			Assert.NotNull(AS_AssistsClass.instance);
+			game.Do("tap AS_AssistsClass BackButton", "wait 2");
+			Assert.NotNull(AS_BattleListPartyClass.instance);
+			Assert.Null(AS_GlobalData.Instance.curAssist);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 }
