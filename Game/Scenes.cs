@@ -24,7 +24,7 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
 		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
 		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); Absent("TownMainClass", "BattleListMain"); });
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
 
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
 		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
@@ -200,13 +200,6 @@ public static class Scenes
 			for (int slot = 0; slot < 9; slot++)
 				Engine.Root("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position =
 					new Vector3((side == 0 ? -1 : 1) * (3f + 2.5f * (slot / 3)), 1.5f - 1.5f * (slot % 3), 0f);
-	}
-
-	/// <summary>Names the scripts look up that the scene does not hold (the town of an older home screen): Find gives null, as an inactive root.</summary>
-	static void Absent(params string[] names)
-	{
-		foreach (string name in names)
-			Engine.Root(name).SetActive(false);
 	}
 
 	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
