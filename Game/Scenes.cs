@@ -23,6 +23,7 @@ public static class Scenes
 		// the full download with its tap mini-game (S10); a battle's or the characters' files, then the battle or home (S11)
 		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
 		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
+		Resources.RegisterPrefab("UIPrefabs/InheritanceLayer", Types("AS_InheritanceUIClass"));	// home menu: the binding code, an inheritance code (S5, S6)
 		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); });
 

@@ -175,6 +175,45 @@ public class TitleTests
 	}
 
 	[Fact]
+	public void S6_AnInheritanceCodeIsMadeFromHomeWithAPasswordAndUsedAtTheTitleItTakesTheAccountOver()
+	{
+		using (var game = Title())
+		{
+			game.Do("tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton", "wait 1",	// home, past its notices
+				"tap AS_MainButtonBarClass InheritnaceStartButtonClick", "wait 2", "screen");
+			Assert.Contains("InheritanceLayer(Clone)/Des: An inheritance code", game.Output);
+
+			game.Do("tap AS_InheritanceUIClass InheritanceButton", "screen", "tap AS_MessageDialogClass OKButtonClick");
+			Assert.Contains("Text: Issue an inheritanc", game.Output);
+			string password = game.Server.Received.Single(r => r.Name == "as_create_inheritance_code").Fields["password"];
+			Assert.InRange(int.Parse(password), 10000000, 99999999);
+			Assert.Empty(Engine.Exceptions);
+		}
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_use_inheritance_code", "{\"inheritanceUID\": 1001, \"checksum\": 77}");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass ProcUseInheritanceCode", "tap AS_MessageDialogClass OKButtonClick", "wait 2", "screen");
+
+			Assert.Contains(game.Server.Received, r => r.Name == "as_use_inheritance_code");
+			Assert.Contains("\"UID\":1001", File.ReadAllText(game.Data + "/AS_BaseData.json").Replace(" ", ""));
+			Assert.Contains("ASPlayerID: ID: 1001", game.Output);
+		}
+	}
+
+	[Fact]
+	public void S6_ARefusedInheritanceCodeSaysWhyAndKeepsThePlayer()
+	{
+		using (var game = Title())
+		{
+			game.Reply("as_use_inheritance_code", "{\"result\": 0, \"promptMsg\": \"Wrong password\"}");
+			game.Do("tap AS_TitleClass ProcUseInheritanceCode", "screen");
+			Assert.Contains("MessageDialog(Clone)/Text: Wrong password", game.Output);
+			Assert.Equal(1001, AS_GlobalData.Instance.playerData.UID);
+		}
+	}
+
+	[Fact]
 	public void S10_TheFullDownloadFetchesTheNewFilesWhileTapsScoreTheMiniGameWhoseRewardIsSent()
 	{
 		using (var game = new TestGame(server: true))

@@ -775,6 +775,7 @@ public class AS_TitleClass : MonoBehaviour
     {
         AS_ClientUseInheritanceCode command = new AS_ClientUseInheritanceCode();
         string gpgsEmail = string.Empty;
+        command.Execute(0, 0, 0, gpgsEmail, string.Empty);
 
 
         // 等待結果 timeout from AS_NetworkConfig.AS_TIMEOUT (10 sec)     
