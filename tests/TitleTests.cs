@@ -16,7 +16,7 @@ public class TitleTests
 		return game.SavedPlayer().Start(Scenes.First, "wait 3");
 	}
 
-	// the server's patch list also names a file the player lacks, in a folder the usual download leaves out (CharFull) or takes (Sound)
+	// the server's patch list also names a file the player lacks, in a new folder (one the usual download leaves out: CharFull)
 	static void NewPatchFile(TestGame game, string folder, string file)
 	{
 		string list = Path.Combine(game.Files, "AS_PatchENAndroid.json");
@@ -220,13 +220,13 @@ public class TitleTests
 		{
 			game.StartReplies();
 			game.Reply("as_enter_game", File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).Replace("\"UID\": 1001,", "\"UID\": 1001, \"haveMiniGameReward\": 1,"));
-			NewPatchFile(game, "Sound", "AS_se_Hit");
+			NewPatchFile(game, "BattleBG", "BG01");
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 8", "screen");
 			Assert.Equal("AS_DownPatchScene", Engine.CurrentScene);
 			Assert.Contains("StartLayer/Text: New game data is available.", game.Output);
 
 			game.Do("tap AS_DownLoadPatchClass StartButton", "tap AS_DownLoadPatchClass AttacButton", "tap AS_DownLoadPatchClass AttacButton", "wait 5", "screen");
-			Assert.Equal("AS_se_Hit", File.ReadAllText(game.Data + "/Sound/AS_se_Hit.unity3d"));
+			Assert.Equal("BG01", File.ReadAllText(game.Data + "/BattleBG/BG01.unity3d"));
 			Assert.Contains("Score: SCORE 00000020", game.Output);	// 10 a tap at the slowest pace
 			Assert.Contains("CompleteLayer/Text: The download is complete.", game.Output);
 
@@ -250,6 +250,38 @@ public class TitleTests
 			Assert.Contains("scene: AS_DownPatchScene2", game.Output);
 			Assert.Contains(game.Server.Received, r => r.Path == "/Sound/AS_se_Count_digit.unity3d");	// a battle takes every sound
 			Assert.True(File.Exists(game.Data + "/Sound/AS_se_Count_digit.unity3d"));
+			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
+		}
+	}
+
+	[Fact]
+	public void S11_TheTitleFetchesItsUIFilesBeforeItShowsItsStartButton()
+	{
+		using (var game = Title())
+		{
+			Assert.Contains(game.Server.Received, r => r.Path == "/EN/UI/TitleTextSpriteCollection.unity3d");
+			Assert.True(File.Exists(game.Data + "/EN/UI/CommonTextSpriteCollection.unity3d"));
+			Assert.True(TestGame.Find<AS_TitleClass>().TitleLayer.transform.Find("StartButton").gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void S11_AFileThatFailsToComeIsRetriedWhenThePlayerSaysSo()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			NewPatchFile(game, "BattleEffect", "Effect01");
+			File.Delete(Path.Combine(game.Files, "BattleEffect", "Effect01.unity3d"));	// not on the server yet
+			game.Start("AS_LoadingScene");
+			AS_GlobalData.Instance.nextScene = AS_NextScene.BATTLE;
+			game.Do("wait 8", "screen");
+			Assert.Contains("MessageDialog(Clone)/Text: Could not read the", game.Output);
+			Assert.Equal("AS_DownPatchScene2", Engine.CurrentScene);
+
+			File.WriteAllText(Path.Combine(game.Files, "BattleEffect", "Effect01.unity3d"), "effect");
+			game.Do("tap AS_MessageDialogClass CancelButtonClick", "wait 3");	// its second button retries
+			Assert.True(File.Exists(game.Data + "/BattleEffect/Effect01.unity3d"));
 			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
 		}
 	}
