@@ -36,10 +36,11 @@ public class TitleTests
 			File.WriteAllText(game.Data + "/Data/AS_NoticeTable.json", "{}");
 			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass FileRestoreButtonClick", "screen");
 			Assert.Contains("FileRestoreLayer/Text: Delete the downloaded files", game.Output);
+			Assert.NotEmpty(AS_PatchListClass.Instance.PatchTableLocal.SelectMany(f => f.Value));	// the title's UI files
 
 			game.Do("tap AS_TitleClass FileRestore", "screen");
 			Assert.Empty(Directory.GetFiles(game.Data + "/Data"));
-			Assert.DoesNotContain("0123", File.ReadAllText(game.Data + "/AS_PatchENAndroidLocal.json"));
+			Assert.DoesNotContain("TitleTextSpriteCollection", File.ReadAllText(game.Data + "/AS_PatchENAndroidLocal.json"));
 			Assert.Empty(AS_PatchListClass.Instance.PatchTableLocal.SelectMany(f => f.Value));
 			Assert.Contains("MessageDialog(Clone)/Text: The downloaded", game.Output);
 			Assert.Empty(Engine.Exceptions);
@@ -78,6 +79,18 @@ public class TitleTests
 			Assert.Contains("TextCurrent: 中文", game.Output);
 			Assert.Equal("歡迎來到進擊的傳說！", ST.s(1200001));
 			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S3_ChoosingTheLanguageInUseOnlySaysSo()
+	{
+		using (var game = Title())
+		{
+			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "tap AS_TitleClass LanguageEnglishButtonClick", "screen");
+			Assert.Contains("Message/Text: English", game.Output);
+			Assert.Null(AS_MessageDialogClass.instance);	// no question
+			Assert.Equal((int)AS_Define.LanguageType.EN, PlayerPrefs.GetInt("Localization"));
 		}
 	}
 
