@@ -89,7 +89,7 @@ public class TitleTests
 		{
 			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "tap AS_TitleClass LanguageEnglishButtonClick", "screen");
 			Assert.Contains("Message/Text: English", game.Output);
-			Assert.Null(AS_MessageDialogClass.instance);	// no question
+			Assert.DoesNotContain("MessageDialog", game.Output);	// no question
 			Assert.Equal((int)AS_Define.LanguageType.EN, PlayerPrefs.GetInt("Localization"));
 		}
 	}
