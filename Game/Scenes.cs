@@ -24,11 +24,9 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
 		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
 		Resources.RegisterPrefab("UIPrefabs/InheritanceLayer", Types("AS_InheritanceUIClass"));	// home menu: the binding code, an inheritance code (S5, S6)
-		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); });
+		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); Absent("TownMainClass", "BattleListMain"); });
 
-		// new player: the tutorial download (patch list and the tutorial's files), then the new game
-		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
 		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
 		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
@@ -51,21 +49,24 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
+		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the icon textures
+		Resources.RegisterAssets("QuestIcon/", typeof(Texture2D));	// the quest icons (the icon loader's fallback casts them to Texture)
+		Resources.RegisterAssets("Airship/", typeof(Material));	// the airship devices' art (untyped loads cast it to Material)
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
-		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", Types("AS_AchievementsClass"));
+		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
-		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", Types("AS_GiftExchangeClass"));
+		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", Types("AS_PointEventMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", Types("AS_RaidBossMainClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", Types("AS_RaidBossUIInfoClass"));
+		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		// after a battle: point event result, raid boss result, raid found, share with friends
-		Resources.RegisterPrefab("UIPrefabs/PointEventResult", Types("AS_PointEventResultClass"));
+		Resources.RegisterPrefab("UIPrefabs/PointEventResult", "ResultLayer", Types("AS_PointEventResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossResult", Types("AS_RaidBossResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", Types("AS_RaidBossRaidClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", Types("AS_RaidBossShareListClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", "HelperLayer", Types("AS_RaidBossShareListClass"));
 		// item list and item edit, weapons, smelting, explore, alchemy hub
 		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
 		Resources.RegisterPrefab("UIPrefabs/ItemEditLayer", Types("AS_ItemEditClass"));
@@ -80,16 +81,16 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
-		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", Types("AS_GachaMainExClass"));	// gachas: tabs, banners, draw
-		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
-		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
+		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
+		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
+		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
 		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
 		Resources.RegisterPrefab("UIPrefabs/FriendsLayer", Types("AS_FriendsClass"));	// friends, favourites, delete
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
-		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
+		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail
 		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box
@@ -114,9 +115,18 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
-		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters
-		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Root("BattleResult", Types("AS_BattleResultClass")); });
+		// quests (home menu, jobs Q1-Q3, Q10): worlds, chapters, zone maps, stages, helpers, the party before a quest, the quest shop
+		Resources.RegisterPrefab("UIPrefabs/BattleListLayer", Types("AS_BattleListClass"));	// Q1 worlds
+		Resources.RegisterPrefab("UIPrefabs/BattleListChapter", "BattleChapterLayer", Types("AS_BattleListChapterClass"));	// Q1 a world's chapters
+		Resources.RegisterPrefab("UIPrefabs/BattleListMap", "BattleMapLayer", Types("AS_BattleListMapClass"));	// Q1 a chapter's zones
+		Resources.RegisterPrefab("UIPrefabs/BattleListMap2", "BattleMapLayer", Types("AS_BattleListMap2Class"));	// Q1 the event zones (new list)
+		Resources.RegisterPrefab("UIPrefabs/BattleListStage", "BattleStageLayer", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
+		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
+		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start
+		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
+		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list)
+		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); BattleCharBases(); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
@@ -132,19 +142,15 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
 		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
 		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes
+		// its story-text options panel, hidden until a button the prefab wires opens it (nothing in the scripts names the panel: its place is a guess)
+		Resources.Load<GameObject>("UIPrefabs/AudioOptionLayer").transform.Find("DramaOption").gameObject.AddComponent<MS_OptionDramaClass>().gameObject.SetActive(false);
 		Resources.RegisterPrefab("UIPrefabs/ItemCodeLayer", Types("AS_ItemCodeClass"));	// gift code
 		Resources.RegisterPrefab("UIPrefabs/PlayerInfoLayer", Types("AS_PlayerInfoClass"));	// profile: rename, titles, share
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
-		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", typeof(AS_ReportDialogClass));	// report dialogs
-		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", typeof(AS_ReportDialog2Class));
-		// their ReportLayer is the prefab's root (shown, faded, destroyed as the whole dialog), though not named after it
-		Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer").GetComponent<AS_ReportDialogClass>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer");
-		Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer").GetComponent<AS_ReportDialog2Class>().ReportLayer = Resources.Load<GameObject>("UIPrefabs/ReportDialog2Layer");
-		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
-		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
-		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
+		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", "ReportLayer", typeof(AS_ReportDialogClass));	// report dialogs (their ReportLayer is the root)
+		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", "ReportLayer", typeof(AS_ReportDialog2Class));
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only
@@ -172,15 +178,43 @@ public static class Scenes
 		foreach (Type t in new[] { typeof(AS_AirShipDefine), typeof(AS_AirShipDeviceTable), typeof(AS_AirShipSkillTable), typeof(AS_AirshipQuestTable),
 			typeof(AS_AirShipEnemyTable), typeof(AS_AirShipWorldBossTable) })	// the airship tables (AS_DownLoadPatchClass waits on them)
 			Child(data, t.Name, t);
+		Child(data, "GachaList", typeof(AS_GachaList));	// the gachas of the server's list (a scene object: its Start empties it)
+		Child(data, "AS_PlayerTitleTable", typeof(AS_PlayerTitleTable));	// the player titles (profile)
+		Child(data, "EntertainBannerTable", typeof(AS_EntertainBannerTable));	// the invite code's banners (the player-info screen's EntertainFriend layer)
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
+		Child(data, "AS_QuestInfoTable", typeof(AS_QuestInfoTable));	// the quests (the quest screens read them as they open)
+		// the bingo card, the gift exchange shops (old and new) and the smelting tables
+		foreach (Type t in Types("AS_TicTacToeTable", "AS_GiftExchangeTable", "MS_GiftExchangeTable", "MS_SmeltingItemTable", "MS_SmeltingLevelTable", "MS_SmeltingPoolTable"))
+			Child(data, t.Name, t);
+		// the characters' dramas (the album's story list and the status page read them at once)
+		Child(data, "MS_CharDramaTable", typeof(MS_CharDramaTable));
+	}
+
+	/// <summary>The battle field's 3x3 slots a side (BattleCharBase01-09 the player's, 11-19 the enemy's: front row 1-3,
+	/// middle 4-6, back 7-9; the columns across), where the battle places the characters.</summary>
+	static void BattleCharBases()
+	{
+		for (int side = 0; side < 2; side++)
+			for (int slot = 0; slot < 9; slot++)
+				Engine.Root("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position =
+					new Vector3((side == 0 ? -1 : 1) * (3f + 2.5f * (slot / 3)), 1.5f - 1.5f * (slot % 3), 0f);
+	}
+
+	/// <summary>Names the scripts look up that the scene does not hold (the town of an older home screen): Find gives null, as an inactive root.</summary>
+	static void Absent(params string[] names)
+	{
+		foreach (string name in names)
+			Engine.Root(name).SetActive(false);
 	}
 
 	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
 	static void TopBarFigures()
 	{
+		// its Awake looks for the old town and battle-list roots, which this scene does not hold (the quest list is a layer made on demand)
+		foreach (string old in new[] { "TownMainClass", "BattleListMain" }) Engine.Root(old).SetActive(false);
 		Transform bar = Engine.Root("TopBar", typeof(AS_TopBarClass)).transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";

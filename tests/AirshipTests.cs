@@ -118,7 +118,6 @@ public class AirshipTests
 	}
 
 	// ---------- the jobs, from the start with a saved player, through loading to home ----------
-	const string Pending = "drafted before its screens built; its classes build now, and it fails: next to mend";
 
 	// home with the airship on: the start's replies plus the player's airship (device 1 crewed by 501, device 2 at level 2)
 	static TestGame Home(TestGame game, params string[] commands)
@@ -131,46 +130,60 @@ public class AirshipTests
 		return game.Do(commands);
 	}
 
+	// the main story's chapter 1: its quests are the rows #2 (quest 1) and #3 (quest 2)
+	static readonly string[] Quests = { "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick" };
+
 	static GameServer.Request Posted(TestGame game, string name) { return game.Server.Received.FindLast(r => r.Name == name); }
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A1_A4_HangarShowsTheShipAndItsTotalPower()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			Home(game, "screen", "tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
-			Assert.Contains("Lv 2", game.Output);	// device 2 with 150 exp
-			Assert.Contains("AirshipBattleTeamLayer", game.Output);
+			Assert.Contains("AirshipBattleTeamLayer(Clone)/DeviceLayer/Text2: 2", game.Output);	// device 2 with 150 exp is at level 2
+			Assert.Contains("AirshipBattleTeamLayer(Clone)/PowerTotal: 3,565", game.Output);	// the devices' stats and 501's crewing device 1
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A2_CrewIsAssignedAndCleared()
 	{
 		using (var game = new TestGame(server: true))
 		{
+			game.Reply("as_set_airship_party", "{\"party\": [502]}");	// the slot's new crew
 			Home(game, "tap AS_AirshipClass ShipDevice3ButtonClick", "tap AS_AirshipTeamClass EditButton",
-				"tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass OkButtonClick", "wait 1");
+				"tap AS_AirshipCharListClass SelectChar 503", "tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass SelectChar 503",	// a second tap takes 503 off
+				"tap AS_AirshipCharListClass OkButtonClick", "wait 1");
 			Assert.Equal("3", Posted(game, "as_set_airship_party").Fields["slot"]);
 			Assert.Equal("502", Posted(game, "as_set_airship_party").Fields["charUID0"]);
+			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID1"));
+			game.Reply("as_set_airship_party", "{\"party\": []}");
 			game.Do("tap AS_AirshipTeamClass ClearButtonClick", "wait 1");
 			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID0"));	// five zeros: none sent
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A3_DeviceUpgradeIsPostedAndRefusedWithoutMoney()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game, "tap AS_AirshipClass ShipDevice2ButtonClick", "tap AS_AirshipTeamClass LevelUpButtonClick", "wait 1", "screen");
-			Assert.Contains(ST.sys(301), game.Output);	// level 3 costs 2,000 and 150 exp tickets; the player has no tickets
+			Home(game);
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
-			game.Do("tap AS_AirshipTeamClass LevelUpButtonClick", "tap AS_AirshipDeviceUpgradeDlgClass OKButtonClick", "wait 1");
+			AS_GlobalData.Instance.playerData.playerMoney = 1000;	// level 3 costs 2,000 and 150 exp tickets
+			game.Do("tap AS_AirshipClass ShipDevice2ButtonClick", "tap AS_AirshipTeamClass LevelUpButtonClick", "screen");
+			Assert.Contains("DecText: Not enough money.", game.Output);
+			Assert.False(AS_AirshipDeviceUpgradeDlgClass.instance.OKButton.GetComponent<BoxCollider>().enabled);
+			AS_GlobalData.Instance.playerData.playerMoney = 25000;
+			game.Do("tap AS_AirshipTeamClass LevelUpButtonClick");
+			Assert.True(AS_AirshipDeviceUpgradeDlgClass.instance.OKButton.GetComponent<BoxCollider>().enabled);
+			game.Do("tap AS_AirshipDeviceUpgradeDlgClass OKButtonClick", "wait 1");
 			Assert.Equal("2", Posted(game, "as_airship_device_levelup").Fields["airshipDevice"]);
 			Assert.Equal("2", Posted(game, "as_airship_device_levelup").Fields["targetLevelIndex"]);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -179,51 +192,86 @@ public class AirshipTests
 	{
 		using (var game = new TestGame(server: true))
 		{
+			Home(game);
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
-			Home(game, "tap AS_AirshipClass SkillButtonClick", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
-			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
+			AS_GlobalData.Instance.airshipData.shipSkillExp[1] = 100;	// skill 1 (the first row) at level 2
+			game.Do("tap AS_AirshipClass SkillButtonClick", "screen", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
+			Assert.Contains("AirshipSkillLayer(Clone)/DummyButton(Clone)/TextLevel: LV 2", game.Output);
+			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["skillID"]);
+			Assert.Equal("2", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void A6_A7_QuestIsEnteredFlownAndCompleted()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
-			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick",
-				"tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick", "wait 60",
-				"tap AS_AirshipMapPointClass#2 SelectButtonClick", "wait 120");
+			Home(game).Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3",
+				"tap AS_AirshipMapClass StartButtonClick", "wait 60", "tap AS_AirshipMapPointClass#4 SelectButtonClick", "wait 120");
 			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
-			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen at point 2
+			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen after point 2 (the stations: 0, 2, 3, 4, 5)
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
 	[Fact]
-	public void A6_QuestIsNotEnteredWithoutStamina()
+	public void A6_QuestIsNotEnteredWithoutStaminaOrFlightMiles()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			Home(game);
 			AS_GlobalData.Instance.playerData.stamina = 1;
-			game.Do("tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass MainButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			Assert.NotNull(AS_AirshipBattleTeamClass.instance);	// quest 1 asks 5 stamina: the team screen stays
+			AS_GlobalData.Instance.playerData.stamina = 40;
+			game.Do("tap AS_AirshipBattleTeamClass CloseButtonClick").Do(Quests).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
+			Assert.NotNull(AS_AirshipBattleTeamClass.instance);	// quest 2 asks 10 flight miles
 			Assert.Null(Posted(game, "as_enter_airship_quest"));
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
+	public void A7_ALostBattleEndsTheRouteAndIsPostedLost()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 2}}");
+			Home(game);
+			AS_GlobalData.Instance.UpdateExGachaTicketCount(AS_AirShipDefine.Instance().flightMiles, 10);
+			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3",
+				"tap AS_AirshipMapClass StartButtonClick", "wait 60");
+			Assert.Equal("2", Posted(game, "as_enter_airship_quest").Fields["questID"]);
+			Assert.Equal("0", Posted(game, "as_complete_airship_quest").Fields["win"]);	// enemy 4 downs the ship at point 2
+			Assert.Equal(0, AS_GlobalData.Instance.airshipData.AirshipHP);
+		}
+	}
+
+	[Fact]
 	public void A8_WorldBossIsListedAttackedAndLogged()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_airship_world_boss", "{\"worldBoss\": [{\"eventID\": 7, \"bossID\": 1, \"hp\": 150000, \"damage\": 0, \"lifeTime\": 86400}]}");
 			game.Reply("as_attack_airship_world_boss", "{\"hp\": 140000, \"damage\": 10000}");
+			string art = Path.Combine(game.Data, "EN/UI/AirshipWorldBossTextSpriteCollection.unity3d");	// the list's sprite collection, from the full download
+			Directory.CreateDirectory(Path.GetDirectoryName(art));
+			File.WriteAllText(art, "UnityFS\u00005.x.x\u0000");
 			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1", "screen",
-				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 3");
-			Assert.Contains("Sky Leviathan", game.Output);
+				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "screen");
+			Assert.Contains("BossName: Sky Leviathan", game.Output);
+			Assert.Contains("BossHP: 150,000/200,000", game.Output);
 			Assert.Equal("7", Posted(game, "as_get_airship_world_boss_log").Fields["eventID"]);
+			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
+			Assert.Null(Posted(game, "as_attack_airship_world_boss"));
+			AS_GlobalData.Instance.UpdateExGachaTicketCount(503, 1);
+			game.Do("tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 12", "screen");
 			Assert.Equal("7", Posted(game, "as_attack_airship_world_boss").Fields["eventID"]);
+			Assert.Contains("AirshipWorldBossAttackLayer(Clone)/EnemyHPText: 140000/200000", game.Output);	// the attack's 10,000 damage played out
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 }

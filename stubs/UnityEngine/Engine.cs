@@ -87,6 +87,9 @@ namespace UnityEngine
 			return go;
 		}
 
+		/// <summary>Scripts (and their subclasses) that a scene object does not hold: asked for, it answers none.</summary>
+		public static GameObject Lacks(GameObject go, params Type[] scripts) { go.lacks.AddRange(scripts); return go; }
+
 		internal static void RequestScene(string name, AsyncOperation op)
 		{
 			pendingScene = name;
@@ -425,7 +428,7 @@ namespace UnityEngine
 					if (!(ft == typeof(GameObject) || typeof(Component).IsAssignableFrom(ft))) continue;
 					if ((f.GetValue(c) as Object) != null) continue;
 					// a prefab root's GameObject field named after the prefab is the root itself (a layer prefab: the script on its layer)
-					if (ft == typeof(GameObject) && c.gameObject.isAsset && c.transform.parent == null && f.Name == c.gameObject.name) { f.SetValue(c, c.gameObject); continue; }
+					if (ft == typeof(GameObject) && c.gameObject.isAsset && c.transform.parent == null && (f.Name == c.gameObject.name || Resources.IsRootField(c.gameObject.name, f.Name))) { f.SetValue(c, c.gameObject); continue; }
 					if (ft != typeof(GameObject) && !IsStandIn(ft))
 					{
 						Object found = objects.Where(g => !g.destroyed && g.isAsset == c.gameObject.isAsset).SelectMany(g => g.components).FirstOrDefault(ft.IsInstanceOfType);
@@ -508,6 +511,13 @@ namespace UnityEngine
 							if (e != null && map.TryGetValue(e, out mapped)) arr.SetValue(mapped, i);
 						}
 						f.SetValue(c, arr);
+					}
+					else if ((v is IList && !(v is Array)) || v is IDictionary)
+					{	// a list or dictionary is the copy's own, as Unity makes each field anew, with its references remapped
+						object own = Activator.CreateInstance(v.GetType());
+						if (v is IList) foreach (object e in (IList)v) ((IList)own).Add(e is Object && map.TryGetValue((Object)e, out mapped) ? mapped : e);
+						else foreach (DictionaryEntry e in (IDictionary)v) ((IDictionary)own).Add(e.Key, e.Value is Object && map.TryGetValue((Object)e.Value, out mapped) ? mapped : e.Value);
+						f.SetValue(c, own);
 					}
 				}
 		}

@@ -26,7 +26,7 @@ namespace UnityEngine
 		public Material() { }
 		public Material(Shader shader) { this.shader = shader; }
 		public Material(Material source) { shader = source.shader; color = source.color; mainTexture = source.mainTexture; props = new Dictionary<string, object>(source.props); }
-		public Shader shader { get; set; }
+		public Shader shader { get; set; } = new Shader { name = "Sprites/Default" };	// a material always has one
 		public Color color { get; set; } = Color.white;
 		public Texture mainTexture { get; set; }
 		public Vector2 mainTextureOffset { get; set; }
@@ -471,6 +471,7 @@ namespace UnityEngine
 		public Object Load(string n) { return Load(n, typeof(Object)); }
 		public Object Load(string n, Type type)
 		{
+			if (type == typeof(Object) && data.Length == 0) type = typeof(GameObject);	// a bundle of art only (nothing after its header): a blank placeholder
 			if (type == typeof(TextAsset) || type == typeof(Object)) return new TextAsset(data) { name = n };
 			if (type == typeof(GameObject)) return new GameObject(n) { placeholder = true, isAsset = true };
 			if (type == typeof(Texture2D) || type == typeof(Texture)) { var t = new Texture2D { name = n }; t.LoadImage(data); return t; }
