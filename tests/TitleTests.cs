@@ -16,7 +16,7 @@ public class TitleTests
 		return game.SavedPlayer().Start(Scenes.First, "wait 3");
 	}
 
-	// the server's patch list also names a file the player lacks, in a folder the usual download leaves out (CharFull) or takes (Sound)
+	// the server's patch list also names a file the player lacks, in a new folder (one the usual download leaves out: CharFull)
 	static void NewPatchFile(TestGame game, string folder, string file)
 	{
 		string list = Path.Combine(game.Files, "AS_PatchENAndroid.json");
@@ -36,10 +36,11 @@ public class TitleTests
 			File.WriteAllText(game.Data + "/Data/AS_NoticeTable.json", "{}");
 			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass FileRestoreButtonClick", "screen");
 			Assert.Contains("FileRestoreLayer/Text: Delete the downloaded files", game.Output);
+			Assert.NotEmpty(AS_PatchListClass.Instance.PatchTableLocal.SelectMany(f => f.Value));	// the title's UI files
 
 			game.Do("tap AS_TitleClass FileRestore", "screen");
 			Assert.Empty(Directory.GetFiles(game.Data + "/Data"));
-			Assert.DoesNotContain("0123", File.ReadAllText(game.Data + "/AS_PatchENAndroidLocal.json"));
+			Assert.DoesNotContain("TitleTextSpriteCollection", File.ReadAllText(game.Data + "/AS_PatchENAndroidLocal.json"));
 			Assert.Empty(AS_PatchListClass.Instance.PatchTableLocal.SelectMany(f => f.Value));
 			Assert.Contains("MessageDialog(Clone)/Text: The downloaded", game.Output);
 			Assert.Empty(Engine.Exceptions);
@@ -78,6 +79,18 @@ public class TitleTests
 			Assert.Contains("TextCurrent: 中文", game.Output);
 			Assert.Equal("歡迎來到進擊的傳說！", ST.s(1200001));
 			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S3_ChoosingTheLanguageInUseOnlySaysSo()
+	{
+		using (var game = Title())
+		{
+			game.Do("tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "tap AS_TitleClass LanguageEnglishButtonClick", "screen");
+			Assert.Contains("Message/Text: English", game.Output);
+			Assert.DoesNotContain("MessageDialog", game.Output);	// no question
+			Assert.Equal((int)AS_Define.LanguageType.EN, PlayerPrefs.GetInt("Localization"));
 		}
 	}
 
@@ -175,19 +188,58 @@ public class TitleTests
 	}
 
 	[Fact]
+	public void S6_AnInheritanceCodeIsMadeFromHomeWithAPasswordAndUsedAtTheTitleItTakesTheAccountOver()
+	{
+		using (var game = Title())
+		{
+			game.Do("tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton", "wait 1",	// home, past its notices
+				"tap AS_MainButtonBarClass InheritnaceStartButtonClick", "wait 2", "screen");
+			Assert.Contains("InheritanceLayer(Clone)/Des: An inheritance code", game.Output);
+
+			game.Do("tap AS_InheritanceUIClass InheritanceButton", "screen", "tap AS_MessageDialogClass OKButtonClick");
+			Assert.Contains("Text: Issue an inheritanc", game.Output);
+			string password = game.Server.Received.Single(r => r.Name == "as_create_inheritance_code").Fields["password"];
+			Assert.InRange(int.Parse(password), 10000000, 99999999);
+			Assert.Empty(Engine.Exceptions);
+		}
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_use_inheritance_code", "{\"inheritanceUID\": 1001, \"checksum\": 77}");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass ProcUseInheritanceCode", "tap AS_MessageDialogClass OKButtonClick", "wait 2", "screen");
+
+			Assert.Contains(game.Server.Received, r => r.Name == "as_use_inheritance_code");
+			Assert.Contains("\"UID\":1001", File.ReadAllText(game.Data + "/AS_BaseData.json").Replace(" ", ""));
+			Assert.Contains("ASPlayerID: ID: 1001", game.Output);
+		}
+	}
+
+	[Fact]
+	public void S6_ARefusedInheritanceCodeSaysWhyAndKeepsThePlayer()
+	{
+		using (var game = Title())
+		{
+			game.Reply("as_use_inheritance_code", "{\"result\": 0, \"promptMsg\": \"Wrong password\"}");
+			game.Do("tap AS_TitleClass ProcUseInheritanceCode", "screen");
+			Assert.Contains("MessageDialog(Clone)/Text: Wrong password", game.Output);
+			Assert.Equal(1001, AS_GlobalData.Instance.playerData.UID);
+		}
+	}
+
+	[Fact]
 	public void S10_TheFullDownloadFetchesTheNewFilesWhileTapsScoreTheMiniGameWhoseRewardIsSent()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			game.StartReplies();
 			game.Reply("as_enter_game", File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).Replace("\"UID\": 1001,", "\"UID\": 1001, \"haveMiniGameReward\": 1,"));
-			NewPatchFile(game, "Sound", "AS_se_Hit");
+			NewPatchFile(game, "BattleBG", "BG01");
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 8", "screen");
 			Assert.Equal("AS_DownPatchScene", Engine.CurrentScene);
 			Assert.Contains("StartLayer/Text: New game data is available.", game.Output);
 
 			game.Do("tap AS_DownLoadPatchClass StartButton", "tap AS_DownLoadPatchClass AttacButton", "tap AS_DownLoadPatchClass AttacButton", "wait 5", "screen");
-			Assert.Equal("AS_se_Hit", File.ReadAllText(game.Data + "/Sound/AS_se_Hit.unity3d"));
+			Assert.Equal("BG01", File.ReadAllText(game.Data + "/BattleBG/BG01.unity3d"));
 			Assert.Contains("Score: SCORE 00000020", game.Output);	// 10 a tap at the slowest pace
 			Assert.Contains("CompleteLayer/Text: The download is complete.", game.Output);
 
@@ -211,6 +263,38 @@ public class TitleTests
 			Assert.Contains("scene: AS_DownPatchScene2", game.Output);
 			Assert.Contains(game.Server.Received, r => r.Path == "/Sound/AS_se_Count_digit.unity3d");	// a battle takes every sound
 			Assert.True(File.Exists(game.Data + "/Sound/AS_se_Count_digit.unity3d"));
+			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
+		}
+	}
+
+	[Fact]
+	public void S11_TheTitleFetchesItsUIFilesBeforeItShowsItsStartButton()
+	{
+		using (var game = Title())
+		{
+			Assert.Contains(game.Server.Received, r => r.Path == "/EN/UI/TitleTextSpriteCollection.unity3d");
+			Assert.True(File.Exists(game.Data + "/EN/UI/CommonTextSpriteCollection.unity3d"));
+			Assert.True(TestGame.Find<AS_TitleClass>().TitleLayer.transform.Find("StartButton").gameObject.activeSelf);
+		}
+	}
+
+	[Fact]
+	public void S11_AFileThatFailsToComeIsRetriedWhenThePlayerSaysSo()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			NewPatchFile(game, "BattleEffect", "Effect01");
+			File.Delete(Path.Combine(game.Files, "BattleEffect", "Effect01.unity3d"));	// not on the server yet
+			game.Start("AS_LoadingScene");
+			AS_GlobalData.Instance.nextScene = AS_NextScene.BATTLE;
+			game.Do("wait 8", "screen");
+			Assert.Contains("MessageDialog(Clone)/Text: Could not read the", game.Output);
+			Assert.Equal("AS_DownPatchScene2", Engine.CurrentScene);
+
+			File.WriteAllText(Path.Combine(game.Files, "BattleEffect", "Effect01.unity3d"), "effect");
+			game.Do("tap AS_MessageDialogClass CancelButtonClick", "wait 3");	// its second button retries
+			Assert.True(File.Exists(game.Data + "/BattleEffect/Effect01.unity3d"));
 			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
 		}
 	}
