@@ -20,7 +20,7 @@ public static class Scenes
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
 
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
@@ -197,6 +197,20 @@ public static class Scenes
 		Transform bar = Engine.Root("TopBar").transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
+	}
+
+	/// <summary>The menu bar's three sub-bars and the numbered buttons each holds (the team and other menus look their buttons up by
+	/// number until one is missing).</summary>
+	static void SubBars(GameObject menuBar)
+	{
+		int[] buttons = { 9, 10, 6 };
+		for (int bar = 0; bar < 3; bar++)
+		{
+			GameObject sub = new GameObject("SecondButtonBar" + (bar + 1), typeof(UIFadeInOut));
+			sub.transform.parent = menuBar.transform;
+			for (int button = 1; button <= buttons[bar]; button++)
+				Engine.Root(button.ToString("D2") + " BasicButton").transform.parent = sub.transform;
+		}
 	}
 
 	static GameObject Child(GameObject parent, string name, Type component)

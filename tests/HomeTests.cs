@@ -242,6 +242,24 @@ public class HomeTests
 		}
 	}
 
+	// S14: the team, other and communication buttons open their sub-bars (the team bar without its hidden menus); the background closes them
+	[Fact]
+	public void MenuSubBarsOpenAndClose()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass TeamButtonClick", "wait 1"))
+		{
+			Transform bar = AS_MainButtonBarClass.instance.transform;
+			Assert.True(bar.Find("SecondButtonBar1").gameObject.activeSelf);
+			Assert.Equal(6, bar.Find("SecondButtonBar1").Cast<Transform>().Count(b => b.gameObject.activeSelf));	// terrain skills, weapons off
+			game.Do("tap AS_MainButtonBarClass OtherButtonClick", "wait 1");
+			Assert.False(bar.Find("SecondButtonBar1").gameObject.activeSelf);
+			Assert.True(bar.Find("SecondButtonBar2").gameObject.activeSelf);
+			game.Do("tap AS_MainButtonBarClass BGButtonClick", "wait 1");
+			Assert.False(bar.Find("SecondButtonBar2").gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// S15: the shortcut panel's badges show the server's counts of presents and friend requests
 	[Fact]
 	public void ShortcutBadgesShowTheServersCounts()
