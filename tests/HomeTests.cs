@@ -299,20 +299,38 @@ public class HomeTests
 		}
 	}
 
-	// S16: a banner of the banner table shows at home; tapping it runs its command (here: open a notice)
+	// S16: a banner of the banner table shows at home; tapping it runs its command (here: open its notice)
 	[Fact]
 	public void BannerTapRunsItsCommand()
 	{
-		using (var game = new TestGame(server: true))
+		using (var game = Banners(new TestGame(server: true), "1-1-2100 0:0:0"))
 		{
-			Directory.CreateDirectory(Path.Combine(game.Files, "Image"));
-			File.WriteAllBytes(Path.Combine(game.Files, "Image", "b1.png"), Png(900, 300));
-			Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
-			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_BannerDefine.json"), "{\"Banner\": [{\"type\": 1, \"nameEN\": \"b1.png\", \"value\": 7, \"startTime\": \"1-1-2000 0:0:0\", \"endTime\": \"1-1-2100 0:0:0\"}]}");
+			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_NoticeTable.json"), "{\"notice\": [" + Notice(3, 1, "Campaign", "Double drops all week.") + "]}");
 			AtHome(game, "tap AS_BannerClass BannerClick", "wait 1");
-			Assert.True(AS_NoticeMainClass.instance != null);
+			Assert.Contains("Double drops all week.", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
+	}
+
+	// rule (S16): a banner past its end time is not shown
+	[Fact]
+	public void EndedBannerIsNotShown()
+	{
+		using (var game = AtHome(Banners(new TestGame(server: true), "1-1-2001 0:0:0")))
+		{
+			Assert.True(AS_BannerClass.instance.gameObject.activeSelf);
+			Assert.False(AS_BannerClass.instance.transform.Find("ScrollAreaPage").gameObject.activeSelf);
+		}
+	}
+
+	/// <summary>The banner table loading left (one banner opening notice 3, until the end time) and its image on the server.</summary>
+	static TestGame Banners(TestGame game, string end)
+	{
+		Directory.CreateDirectory(Path.Combine(game.Files, "Image"));
+		File.WriteAllBytes(Path.Combine(game.Files, "Image", "b1.png"), Png(900, 300));
+		Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
+		File.WriteAllText(Path.Combine(game.Data, "Data", "AS_BannerDefine.json"), "{\"Banner\": [{\"type\": 1, \"nameEN\": \"b1.png\", \"value\": 3, \"startTime\": \"1-1-2000 0:0:0\", \"endTime\": \"" + end + "\"}]}");
+		return game;
 	}
 
 	static byte[] Png(int width, int height)
