@@ -13,17 +13,19 @@ public static class Scenes
 	{
 		// the splash logo, with the persistent "Data" root
 		Engine.RegisterScene(First, () => { Data(settings); Engine.Root("Logo", typeof(AS_LogoClass)); });
-		// title: tap to start (the "RescueCode" object holds the rescue-code dialog)
-		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); });
+		// title: tap to start (the "RescueCode" object holds the rescue-code dialog; "Message" the short message line)
+		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); Engine.Root("Message", typeof(AS_MessageClass)); Hidden("Title", "SystemLayer", "FileRestoreLayer", "BindingCodeLayer", "InheritanceOptionLayer", "LanguageLayer"); Hidden("RescueCode", "Dialog"); });
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
+		Resources.RegisterAssets("CharFull/", typeof(Texture2D));	// the characters' full art (the tips show one; untyped loads cast it to Texture)
+		// the full download with its tap mini-game (S10); a battle's or the characters' files, then the battle or home (S11)
+		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
+		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
 		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); Absent("TownMainClass", "BattleListMain"); });
 
-		// new player: the tutorial download (patch list and the tutorial's files), then the new game
-		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
 		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
 		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
@@ -47,6 +49,8 @@ public static class Scenes
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
 		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the icon textures
+		Resources.RegisterAssets("QuestIcon/", typeof(Texture2D));	// the quest icons (the icon loader's fallback casts them to Texture)
+		Resources.RegisterAssets("Airship/", typeof(Material));	// the airship devices' art (untyped loads cast it to Material)
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", Types("AS_AchievementResultClass"));
@@ -58,10 +62,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		// after a battle: point event result, raid boss result, raid found, share with friends
-		Resources.RegisterPrefab("UIPrefabs/PointEventResult", Types("AS_PointEventResultClass"));
+		Resources.RegisterPrefab("UIPrefabs/PointEventResult", "ResultLayer", Types("AS_PointEventResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossResult", Types("AS_RaidBossResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", Types("AS_RaidBossRaidClass"));
-		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", Types("AS_RaidBossShareListClass"));
+		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", "HelperLayer", Types("AS_RaidBossShareListClass"));
 		// item list and item edit, weapons, smelting, explore, alchemy hub
 		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
 		Resources.RegisterPrefab("UIPrefabs/ItemEditLayer", Types("AS_ItemEditClass"));
@@ -110,11 +114,18 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
-		Resources.RegisterAssets("Airship/", typeof(Material));	// the devices' art (untyped loads cast it to Material)
-		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the ticket icons (the icon loader's fallback casts them to Texture)
-		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters
+		// quests (home menu, jobs Q1-Q3, Q10): worlds, chapters, zone maps, stages, helpers, the party before a quest, the quest shop
+		Resources.RegisterPrefab("UIPrefabs/BattleListLayer", Types("AS_BattleListClass"));	// Q1 worlds
+		Resources.RegisterPrefab("UIPrefabs/BattleListChapter", "BattleChapterLayer", Types("AS_BattleListChapterClass"));	// Q1 a world's chapters
+		Resources.RegisterPrefab("UIPrefabs/BattleListMap", "BattleMapLayer", Types("AS_BattleListMapClass"));	// Q1 a chapter's zones
+		Resources.RegisterPrefab("UIPrefabs/BattleListMap2", "BattleMapLayer", Types("AS_BattleListMap2Class"));	// Q1 the event zones (new list)
+		Resources.RegisterPrefab("UIPrefabs/BattleListStage", "BattleStageLayer", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
+		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
+		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start
+		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
+		// battle: the battle main (it finds its cameras, panels and buttons by name); result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list)
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); BattleCharBases(); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Root("BattleResult", Types("AS_BattleResultClass")); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
@@ -139,9 +150,6 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", "ReportLayer", typeof(AS_ReportDialogClass));	// report dialogs (their ReportLayer is the root)
 		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", "ReportLayer", typeof(AS_ReportDialog2Class));
-		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
-		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
-		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only
@@ -171,13 +179,17 @@ public static class Scenes
 			Child(data, t.Name, t);
 		Child(data, "GachaList", typeof(AS_GachaList));	// the gachas of the server's list (a scene object: its Start empties it)
 		Child(data, "AS_PlayerTitleTable", typeof(AS_PlayerTitleTable));	// the player titles (profile)
+		Child(data, "EntertainBannerTable", typeof(AS_EntertainBannerTable));	// the invite code's banners (the player-info screen's EntertainFriend layer)
 		// the event and item tables: achievements, point and raid events, weapons, explore
 		foreach (Type t in Types("AS_AchievementsTable", "AS_PointEventTableClass", "AS_RaidEventTableClass", "AS_RaidBossInfoTable",
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
+		Child(data, "AS_QuestInfoTable", typeof(AS_QuestInfoTable));	// the quests (the quest screens read them as they open)
 		// the bingo card, the gift exchange shops (old and new) and the smelting tables
 		foreach (Type t in Types("AS_TicTacToeTable", "AS_GiftExchangeTable", "MS_GiftExchangeTable", "MS_SmeltingItemTable", "MS_SmeltingLevelTable", "MS_SmeltingPoolTable"))
 			Child(data, t.Name, t);
+		// the characters' dramas (the album's story list and the status page read them at once)
+		Child(data, "MS_CharDramaTable", typeof(MS_CharDramaTable));
 	}
 
 	/// <summary>The battle field's 3x3 slots a side (BattleCharBase01-09 the player's, 11-19 the enemy's: front row 1-3,
@@ -190,13 +202,27 @@ public static class Scenes
 					new Vector3((side == 0 ? -1 : 1) * (3f + 2.5f * (slot / 3)), 1.5f - 1.5f * (slot % 3), 0f);
 	}
 
-	/// <summary>The top bar's figures as the home scene holds them (the screen reads the shown money back as a number). Its AS_TopBarClass
-	/// is left off: its Awake finds the legacy "TownMainClass"/"BattleListMain", which as placeholders would start stray screens.</summary>
+	/// <summary>Names the scripts look up that the scene does not hold (the town of an older home screen): Find gives null, as an inactive root.</summary>
+	static void Absent(params string[] names)
+	{
+		foreach (string name in names)
+			Engine.Root(name).SetActive(false);
+	}
+
+	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
 	static void TopBarFigures()
 	{
-		Transform bar = Engine.Root("TopBar").transform;
+		// its Awake looks for the old town and battle-list roots, which this scene does not hold (the quest list is a layer made on demand)
+		foreach (string old in new[] { "TownMainClass", "BattleListMain" }) Engine.Root(old).SetActive(false);
+		Transform bar = Engine.Root("TopBar", typeof(AS_TopBarClass)).transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
+	}
+
+	/// <summary>The layers of a scene's root that the scene holds hidden until its script shows them.</summary>
+	static void Hidden(string root, params string[] layers)
+	{
+		foreach (string layer in layers) GameObject.Find(root).transform.Find(layer).gameObject.SetActive(false);
 	}
 
 	/// <summary>The menu bar's three sub-bars and the numbered buttons each holds (the team and other menus look their buttons up by

@@ -1,4 +1,5 @@
 // Friends, mail and presents (jobs F1-F6), from home with a saved player.
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -7,11 +8,16 @@ public class FriendsMailTests
 {
 	const string Pending = "next to mend";
 
-	const string Friends = "{\"friend\":[{\"UID\":2001,\"playerName\":\"Bea\",\"playerRank\":12},{\"UID\":2002,\"playerName\":\"Cid\",\"playerRank\":30}]}";
+	const string Friends = "{\"friend\":[{\"UID\":2001,\"playerName\":\"Bea\",\"playerRank\":12,\"leaderChar\":{\"ID\":3,\"level\":10}},{\"UID\":2002,\"playerName\":\"Cid\",\"playerRank\":30,\"leaderChar\":{\"ID\":7,\"level\":8}}]}";
 
+	/// <summary>Home with the saved player, the notices it opens on closed; the screens' text sprites his patch download
+	/// left (art-only bundles) in his data.</summary>
 	static TestGame Home(TestGame game)
 	{
-		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3");
+		Directory.CreateDirectory(Path.Combine(game.Data, "EN", "UI"));
+		foreach (string sprites in new[] { "FriendInviteTextSpriteCollection", "PresentTextSpriteCollection", "CommonTextSpriteCollection", "PlayerInfoTextSpriteCollection" })
+			File.WriteAllBytes(Path.Combine(game.Data, "EN", "UI", sprites + ".unity3d"), System.Text.Encoding.ASCII.GetBytes("UnityFS\0\0\0\0\u00065.x.x\0"));
+		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");
 	}
 
 	static GameServer.Request Last(TestGame game, string name)
@@ -19,12 +25,13 @@ public class FriendsMailTests
 		return game.Server.Received.LastOrDefault(r => r.Name == name);
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void F1_TheFriendListShowsTheServersFriendsAndDeletesOne()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_all_friend", Friends);
+			game.Reply("as_delete_friend", "{\"deletedUID\":2002}");
 			Home(game).Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2");
 			Assert.NotNull(Last(game, "as_get_all_friend"));
 			Assert.Equal(new[] { "Bea", "Cid" }, AS_GlobalData.Instance.friendData.Select(f => f.playerName));
@@ -36,7 +43,77 @@ public class FriendsMailTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
+	public void F2_APlayerFoundByIDIsSentAFriendRequest()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_find_player_by_id", "{\"player\":{\"UID\":2003,\"playerName\":\"Dan\",\"playerRank\":20,\"leaderChar\":{\"ID\":11,\"level\":5}}}");
+			Home(game).Do("tap AS_MainButtonBarClass FriendFindButtonClick", "wait 2", "tap AS_FriendFindClass IDKeyboardClick", "type 2003", "tap AS_FriendFindClass FindButtonClick", "wait 2");
+			Assert.Equal("2003", Last(game, "as_find_player_by_id").Fields["targetUID"]);
+			Assert.Contains("Name: Dan", EngineConsole.Screen());
+			game.Do("tap AS_FriendFindClass InviteButtonClick", "wait 2");
+			Assert.Equal("2003", Last(game, "as_request_friend").Fields["targetUID"]);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void F3_ARequestIsAcceptedAndAnotherRejected()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_all_friend_request", "{\"request\":[{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}},"
+				+ "{\"UID\":2005,\"playerName\":\"Fay\",\"playerRank\":15,\"leaderChar\":{\"ID\":7,\"level\":6}}]}");
+			game.Reply("as_confirm_friend", "{\"newFriend\":{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}}}");
+			Home(game).Do("tap AS_MainButtonBarClass FriendInviteButtonClick", "wait 2", "tap AS_FriendConfirmButtonClass OKButtonClick", "wait 2");
+			Assert.Equal(new[] { "2004", "1" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
+			Assert.Contains(AS_GlobalData.Instance.friendData, f => f.UID == 2004);
+			game.Reply("as_confirm_friend", "{}");
+			game.Do("tap AS_FriendConfirmButtonClass CancelButtonClick", "wait 2");
+			Assert.Equal(new[] { "2005", "0" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
+			Assert.DoesNotContain(AS_GlobalData.Instance.friendData, f => f.UID == 2005);
+			Assert.Null(TestGame.Find<AS_FriendConfirmButtonClass>());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void AnIDThatIsNobodysOrOnesOwnFindsNoOne()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_find_player_by_id", "{\"player\":{\"UID\":0}}");
+			Home(game).Do("tap AS_MainButtonBarClass FriendFindButtonClick", "wait 2", "tap AS_FriendFindClass IDKeyboardClick", "type 9999", "tap AS_FriendFindClass FindButtonClick");
+			Assert.Contains(ST.s(1300504), EngineConsole.Screen());
+			game.Do("wait 1", "tap AS_FriendFindClass IDKeyboardClick", "type 1001", "tap AS_FriendFindClass FindButtonClick");
+			Assert.Contains(ST.s(1300516), EngineConsole.Screen());
+			Assert.Single(game.Server.Received, r => r.Name == "as_find_player_by_id");
+			Assert.Null(Last(game, "as_request_friend"));
+		}
+	}
+
+	[Fact]
+	public void F4_AFriendsInviteCodeIsEnteredOnThePlayerInfoScreen()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Directory.CreateDirectory(Path.Combine(game.Files, "Image"));		// its banner on the event-data server, fetched into his images
+			Directory.CreateDirectory(Path.Combine(game.Data, "Image"));
+			File.WriteAllBytes(Path.Combine(game.Files, "Image", "banner-o_friendscode.png"), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 2, 0, 0, 0, 0, 128 });
+			Home(game);
+			AS_GlobalData.Instance.inviteCodeEnabled = true;
+			game.Do("tap AS_MainButtonBarClass EntertainButtonClick", "wait 2", "tap AS_EntertainFriendClass OKButtonClick");
+			Assert.Contains(ST.s(1300701), EngineConsole.Screen());		// no code typed: nothing sent
+			game.Do("tap AS_EntertainFriendClass CodeKeyboardClick", "type 2001", "tap AS_EntertainFriendClass OKButtonClick");
+			Assert.Equal("2001", Last(game, "as_use_invite_code").Fields["code"]);
+			Assert.Single(game.Server.Received, r => r.Name == "as_use_invite_code");
+			Assert.Contains(ST.s(1300525), EngineConsole.Screen());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void F5_AMailToAFriendPostsItsTypedSubjectAndContent()
 	{
 		using (var game = new TestGame(server: true))
@@ -52,7 +129,7 @@ public class FriendsMailTests
 		}
 	}
 
-	[Fact(Skip = Pending)]
+	[Fact]
 	public void AMailWithoutASubjectIsNotSent()
 	{
 		using (var game = new TestGame(server: true))
