@@ -242,6 +242,19 @@ public class HomeTests
 		}
 	}
 
+	// S14: the top bar's quest button asks for the events and opens the quest list in home's place
+	[Fact]
+	public void TopBarQuestButtonOpensTheQuestList()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_TopBarClass TownButtonClick", "wait 2"))
+		{
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_event_info");
+			Assert.True(AS_BattleListClass.instance != null);
+			Assert.Null(AS_MainInfoClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// S14: the team, other and communication buttons open their sub-bars (the team bar without its hidden menus); the background closes them
 	[Fact]
 	public void MenuSubBarsOpenAndClose()
