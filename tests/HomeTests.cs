@@ -354,22 +354,29 @@ public class HomeTests
 		return png;
 	}
 
-	// S17: the notices opened after the server's content changed are fetched; the player's group lists them; a row opens its detail
+	// S17: the notices opened after the server's content changed are fetched; the player's group lists them; a row opens its detail; a tab lists its group
 	[Fact]
 	public void NoticesAreFetchedListedAndOpened()
 	{
 		using (var game = AtHome(new TestGame(server: true)))
 		{
 			game.Reply("as_get_content_timestamp", "{\"contentTS\": 5}");
-			game.Reply("as_get_notice", "{\"update\": 1, \"notice\": [" + Notice(3, 1, "Maintenance", "The servers stop at 3.") + ", " + Notice(4, 2, "Other group", "Not listed.") + "]}");
+			game.Reply("as_get_notice", "{\"update\": 1, \"notice\": [" + Notice(3, 1, "Maintenance", "The servers stop at 3.") + ", " + Notice(4, 2, "Other group", "In the others tab.") + "]}");
 			game.Do("tap AS_MainButtonBarClass NoticeButtonClick", "wait 2");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_notice");
-			Assert.Equal(new[] { "Maintenance" }, Engine.LiveObjects().SelectMany(o => o.GetComponents<AS_NoticeButtonClass>()).Where(b => b.gameObject.activeInHierarchy)
-				.Select(b => b.transform.Find("Title").GetComponent<TextMesh>().text).ToArray());
+			Assert.Equal(new[] { "Maintenance" }, NoticeRows());	// a rank-1 player's group: the normal notices
 			game.Do("tap AS_NoticeButtonClass NoticeButtonClick", "wait 1");
 			Assert.Contains("The servers stop at 3.", EngineConsole.Screen());
+			game.Do("tap AS_NoticeMainClass BackButtonClick", "tap AS_NoticeMainClass GroupButton03Click", "wait 1");
+			Assert.Equal(new[] { "Other group" }, NoticeRows());
 			Assert.Empty(Engine.Exceptions);
 		}
+	}
+
+	static string[] NoticeRows()
+	{
+		return Engine.LiveObjects().SelectMany(o => o.GetComponents<AS_NoticeButtonClass>()).Where(b => b.gameObject.activeInHierarchy)
+			.Select(b => b.transform.Find("Title").GetComponent<TextMesh>().text).ToArray();
 	}
 
 	static string Notice(int id, int group, string title, string content)
