@@ -514,6 +514,24 @@ public class HomeTests
 		}
 	}
 
+	// rule (S13): friend points a quest earned are shown first; the notices wait for that dialog
+	[Fact]
+	public void FriendPointsComeFirst()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer().Start("AS_HomeScene", "wait 0.1");
+			AS_GlobalData.Instance.friendPointAdd = 15;	// as a completed quest's reply leaves it
+			game.Do("wait 2");
+			Assert.True(AS_PresentDialogClass.instance != null && AS_PresentDialogClass.instance.gameObject.activeSelf);
+			Assert.True(AS_NoticeMainClass.instance == null);
+			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 2");
+			Assert.Equal(0, AS_GlobalData.Instance.friendPointAdd);
+			Assert.True(AS_NoticeMainClass.instance != null);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// rule (S13): the day's login bonus (enter game's new login count, loading's gift table) comes before the notices, which open once it is closed
 	[Fact]
 	public void LoginBonusComesBeforeTheNotices()
