@@ -255,7 +255,7 @@ public class HomeTests
 		}
 	}
 
-	// S14: the team, other and communication buttons open their sub-bars (the team bar without its hidden menus); the background closes them
+	// S14: the team and other buttons open their sub-bars (the team bar without its hidden menus), one at a time; the background closes them
 	[Fact]
 	public void MenuSubBarsOpenAndClose()
 	{
