@@ -26,7 +26,7 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
 		Resources.RegisterPrefab("UIPrefabs/InheritanceLayer", Types("AS_InheritanceUIClass"));	// home menu: the binding code, an inheritance code (S5, S6)
 		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass")); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
 
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
 		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
@@ -221,6 +221,20 @@ public static class Scenes
 	static void Hidden(string root, params string[] layers)
 	{
 		foreach (string layer in layers) GameObject.Find(root).transform.Find(layer).gameObject.SetActive(false);
+	}
+
+	/// <summary>The menu bar's three sub-bars and the numbered buttons each holds (the team and other menus look their buttons up by
+	/// number until one is missing).</summary>
+	static void SubBars(GameObject menuBar)
+	{
+		int[] buttons = { 9, 10, 6 };
+		for (int bar = 0; bar < 3; bar++)
+		{
+			GameObject sub = new GameObject("SecondButtonBar" + (bar + 1), typeof(UIFadeInOut));
+			sub.transform.parent = menuBar.transform;
+			for (int button = 1; button <= buttons[bar]; button++)
+				Engine.Root(button.ToString("D2") + " BasicButton").transform.parent = sub.transform;
+		}
 	}
 
 	static GameObject Child(GameObject parent, string name, Type component)

@@ -242,6 +242,37 @@ public class HomeTests
 		}
 	}
 
+	// S14: the top bar's quest button asks for the events and opens the quest list in home's place
+	[Fact]
+	public void TopBarQuestButtonOpensTheQuestList()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_TopBarClass TownButtonClick", "wait 2"))
+		{
+			Assert.Contains(game.Server.Received, r => r.Name == "as_get_event_info");
+			Assert.True(AS_BattleListClass.instance != null);
+			Assert.Null(AS_MainInfoClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S14: the team and other buttons open their sub-bars (the team bar without its hidden menus), one at a time; the background closes them
+	[Fact]
+	public void MenuSubBarsOpenAndClose()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass TeamButtonClick", "wait 1"))
+		{
+			Transform bar = AS_MainButtonBarClass.instance.transform;
+			Assert.True(bar.Find("SecondButtonBar1").gameObject.activeSelf);
+			Assert.Equal(6, bar.Find("SecondButtonBar1").Cast<Transform>().Count(b => b.gameObject.activeSelf));	// terrain skills, weapons off
+			game.Do("tap AS_MainButtonBarClass OtherButtonClick", "wait 1");
+			Assert.False(bar.Find("SecondButtonBar1").gameObject.activeSelf);
+			Assert.True(bar.Find("SecondButtonBar2").gameObject.activeSelf);
+			game.Do("tap AS_MainButtonBarClass BGButtonClick", "wait 1");
+			Assert.False(bar.Find("SecondButtonBar2").gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// S15: the shortcut panel's badges show the server's counts of presents and friend requests
 	[Fact]
 	public void ShortcutBadgesShowTheServersCounts()
@@ -281,20 +312,38 @@ public class HomeTests
 		}
 	}
 
-	// S16: a banner of the banner table shows at home; tapping it runs its command (here: open a notice)
+	// S16: a banner of the banner table shows at home; tapping it runs its command (here: open its notice)
 	[Fact]
 	public void BannerTapRunsItsCommand()
 	{
-		using (var game = new TestGame(server: true))
+		using (var game = Banners(new TestGame(server: true), "1-1-2100 0:0:0"))
 		{
-			Directory.CreateDirectory(Path.Combine(game.Files, "Image"));
-			File.WriteAllBytes(Path.Combine(game.Files, "Image", "b1.png"), Png(900, 300));
-			Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
-			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_BannerDefine.json"), "{\"Banner\": [{\"type\": 1, \"nameEN\": \"b1.png\", \"value\": 7, \"startTime\": \"1-1-2000 0:0:0\", \"endTime\": \"1-1-2100 0:0:0\"}]}");
+			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_NoticeTable.json"), "{\"notice\": [" + Notice(3, 1, "Campaign", "Double drops all week.") + "]}");
 			AtHome(game, "tap AS_BannerClass BannerClick", "wait 1");
-			Assert.True(AS_NoticeMainClass.instance != null);
+			Assert.Contains("Double drops all week.", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
+	}
+
+	// rule (S16): a banner past its end time is not shown
+	[Fact]
+	public void EndedBannerIsNotShown()
+	{
+		using (var game = AtHome(Banners(new TestGame(server: true), "1-1-2001 0:0:0")))
+		{
+			Assert.True(AS_BannerClass.instance.gameObject.activeSelf);
+			Assert.False(AS_BannerClass.instance.transform.Find("ScrollAreaPage").gameObject.activeSelf);
+		}
+	}
+
+	/// <summary>The banner table loading left (one banner opening notice 3, until the end time) and its image on the server.</summary>
+	static TestGame Banners(TestGame game, string end)
+	{
+		Directory.CreateDirectory(Path.Combine(game.Files, "Image"));
+		File.WriteAllBytes(Path.Combine(game.Files, "Image", "b1.png"), Png(900, 300));
+		Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
+		File.WriteAllText(Path.Combine(game.Data, "Data", "AS_BannerDefine.json"), "{\"Banner\": [{\"type\": 1, \"nameEN\": \"b1.png\", \"value\": 3, \"startTime\": \"1-1-2000 0:0:0\", \"endTime\": \"" + end + "\"}]}");
+		return game;
 	}
 
 	static byte[] Png(int width, int height)
@@ -305,22 +354,29 @@ public class HomeTests
 		return png;
 	}
 
-	// S17: the notices opened after the server's content changed are fetched; the player's group lists them; a row opens its detail
+	// S17: the notices opened after the server's content changed are fetched; the player's group lists them; a row opens its detail; a tab lists its group
 	[Fact]
 	public void NoticesAreFetchedListedAndOpened()
 	{
 		using (var game = AtHome(new TestGame(server: true)))
 		{
 			game.Reply("as_get_content_timestamp", "{\"contentTS\": 5}");
-			game.Reply("as_get_notice", "{\"update\": 1, \"notice\": [" + Notice(3, 1, "Maintenance", "The servers stop at 3.") + ", " + Notice(4, 2, "Other group", "Not listed.") + "]}");
+			game.Reply("as_get_notice", "{\"update\": 1, \"notice\": [" + Notice(3, 1, "Maintenance", "The servers stop at 3.") + ", " + Notice(4, 2, "Other group", "In the others tab.") + "]}");
 			game.Do("tap AS_MainButtonBarClass NoticeButtonClick", "wait 2");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_notice");
-			Assert.Equal(new[] { "Maintenance" }, Engine.LiveObjects().SelectMany(o => o.GetComponents<AS_NoticeButtonClass>()).Where(b => b.gameObject.activeInHierarchy)
-				.Select(b => b.transform.Find("Title").GetComponent<TextMesh>().text).ToArray());
+			Assert.Equal(new[] { "Maintenance" }, NoticeRows());	// a rank-1 player's group: the normal notices
 			game.Do("tap AS_NoticeButtonClass NoticeButtonClick", "wait 1");
 			Assert.Contains("The servers stop at 3.", EngineConsole.Screen());
+			game.Do("tap AS_NoticeMainClass BackButtonClick", "tap AS_NoticeMainClass GroupButton03Click", "wait 1");
+			Assert.Equal(new[] { "Other group" }, NoticeRows());
 			Assert.Empty(Engine.Exceptions);
 		}
+	}
+
+	static string[] NoticeRows()
+	{
+		return Engine.LiveObjects().SelectMany(o => o.GetComponents<AS_NoticeButtonClass>()).Where(b => b.gameObject.activeInHierarchy)
+			.Select(b => b.transform.Find("Title").GetComponent<TextMesh>().text).ToArray();
 	}
 
 	static string Notice(int id, int group, string title, string content)
@@ -455,6 +511,24 @@ public class HomeTests
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_content_timestamp");
 			Assert.DoesNotContain(game.Server.Received, r => r.Method == "GET");
 			Assert.True(AS_MessageDialogClass.instance == null || !AS_MessageDialogClass.instance.IsEnable());
+		}
+	}
+
+	// rule (S13): friend points a quest earned are shown first; the notices wait for that dialog
+	[Fact]
+	public void FriendPointsComeFirst()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.SavedPlayer().Start("AS_HomeScene", "wait 0.1");
+			AS_GlobalData.Instance.friendPointAdd = 15;	// as a completed quest's reply leaves it
+			game.Do("wait 2");
+			Assert.True(AS_PresentDialogClass.instance != null && AS_PresentDialogClass.instance.gameObject.activeSelf);
+			Assert.True(AS_NoticeMainClass.instance == null);
+			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 2");
+			Assert.Equal(0, AS_GlobalData.Instance.friendPointAdd);
+			Assert.True(AS_NoticeMainClass.instance != null);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
