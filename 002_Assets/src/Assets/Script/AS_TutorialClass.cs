@@ -238,7 +238,8 @@ public class AS_TutorialClass : MonoBehaviour
 			GameObject uiGameObject;
 		
 			uiGameObject = Resources.Load("UIPrefabs/Tutorial1Layer", typeof(GameObject)) as GameObject;
-			instance.Tutorial1Layer = (GameObject)GameObject.Instantiate(uiGameObject);
+			GameObject layer1 = (GameObject)GameObject.Instantiate(uiGameObject);
+			instance.Tutorial1Layer = layer1;
 			instance.Tutorial1Layer.transform.parent = GameObject.Find("tk2dCamera MainUI/Anchor (LowerCenter)").transform;
 			instance.Tutorial1Layer.transform.localPosition = uiGameObject.transform.localPosition;
 			
