@@ -78,6 +78,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class"));
 		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass"));
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
+		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/Explore2CharListLayer"), typeof(AS_CharacterListBaseClass), typeof(MS_Explore2DetailClass), typeof(MS_GiftExchangeButtonClass));	// its boxes ask which screen holds them
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw

@@ -42,6 +42,15 @@ public class EventsTests
 		}
 	}
 
+	/// <summary>The point event screen (event 7, its table loaded), its help closed, then its ranking tab (help, rewards, ranking).</summary>
+	static TestGame Ranking(TestGame game)
+	{
+		Home(game);
+		AS_GlobalData.Instance.pointEventID = 7;
+		AS_PointEventTableClass.instance.LoadData();
+		return game.Do("wait 1", "tap AS_MainButtonBarClass ToEvent", "wait 4", "tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_PointEventMainClass Button02Click");
+	}
+
 	[Fact]
 	public void E5_TheRankingShowsTheTopPlayersAndThePlayersOwnRank()
 	{
@@ -49,12 +58,7 @@ public class EventsTests
 		{
 			game.Reply("as_get_point_event_rank", "{\"rankSelf\": {\"point\": 120, \"rank\": 2}, \"rankList\": ["
 				+ "{\"name\": \"Mio\", \"point\": 300, \"rank\": 1}, {\"name\": \"Tester\", \"point\": 120, \"rank\": 2}, {\"name\": \"Ren\", \"point\": 90, \"rank\": 3}]}");
-			Home(game);
-			// the point event screen's RankLayer
-			GameObject layer = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UIPrefabs/PointEventMainLayer/RankLayer"));
-			bool closed = false;
-			layer.AddComponent<AS_PointEventRankClass>().Show(7, () => closed = true);
-			game.Do("wait 1");
+			Ranking(game);
 
 			var request = game.Server.Received.Last(r => r.Name == "as_get_point_event_rank");
 			Assert.Equal("7", request.Fields["eventid"]);
@@ -66,9 +70,10 @@ public class EventsTests
 			Assert.Contains("Rank3/Point: 90", screen);
 			Assert.Contains("Self/Rank: 2", screen);
 
-			game.Do("tap AS_PointEventRankClass CloseButton");
-			Assert.True(closed);
-			Assert.False(layer.activeSelf);
+			game.Do("tap AS_PointEventRankClass CloseButton", "wait 2");
+			Transform main = TestGame.Find<AS_PointEventMainClass>().transform;
+			Assert.False(main.Find("RankLayer").gameObject.activeSelf);
+			Assert.True(main.Find("Button").gameObject.activeSelf);		// back to the tabs
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -314,13 +319,11 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_point_event_rank", "{\"result\": 0, \"promptMsg\": \"event over\"}");
-			Home(game);
-			GameObject layer = (GameObject)UnityEngine.Object.Instantiate(Resources.Load("UIPrefabs/PointEventMainLayer/RankLayer"));
-			bool closed = false;
-			layer.AddComponent<AS_PointEventRankClass>().Show(7, () => closed = true);
-			game.Do("wait 1");
-			Assert.True(closed);
-			Assert.False(layer.activeSelf);
+			Ranking(game);
+			Assert.Contains("event over", EngineConsole.Screen());
+			Transform main = TestGame.Find<AS_PointEventMainClass>().transform;
+			Assert.False(main.Find("RankLayer").gameObject.activeSelf);
+			Assert.True(main.Find("Button").gameObject.activeSelf);		// back to the tabs
 			Assert.Equal(0, AS_GlobalData.Instance.PointEventRank);
 		}
 	}

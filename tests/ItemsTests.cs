@@ -159,9 +159,7 @@ public class ItemsTests
 			game.Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3", "tap MS_Explore2Class MapButtonClick 2", "tap MS_Explore2Class ZoneButtonClick 1", "wait 1",
 				"tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1");
 			Assert.Contains("Explore2CharListLayer(Clone)/501/", EngineConsole.Screen());
-			// his box in the character list chooses him (its ButtonClick, whose GetComponent checks a placeholder layer would answer with new components)
-			MS_Explore2CharListClass.instance.SelectChar(501, 1, 5);
-			game.Do("wait 2");
+			game.Do("tap AS_CharacterBoxButtonClass#5 ButtonClick", "wait 2");	// his box in the list (after the map and zone slots)
 			var set = Last(game, "as_explore2_set_zone_char");
 			Assert.Equal(new[] { "2", "1", "2", "501" }, new[] { "map", "zone", "type", "charUID" }.Select(f => set.Fields[f]));
 			Assert.Equal(501, AS_GlobalData.Instance.exploreMap[2].leaderChar.UID);

@@ -470,6 +470,7 @@ namespace UnityEngine
 		static GameObject CloneObject(GameObject src, Transform parent, Dictionary<Object, Object> map)
 		{
 			var go = new GameObject(src.name) { placeholder = src.placeholder, tag = src.tag, layer = src.layer };
+			go.lacks.AddRange(src.lacks);
 			go.activeSelfValue = src.activeSelfValue;
 			map[src] = go;
 			map[src.transform] = go.transform;
