@@ -502,7 +502,7 @@ namespace UnityEngine
 					Object o = v as Object;
 					Object mapped;
 					if (o != null && map.TryGetValue(o, out mapped)) f.SetValue(c, mapped);
-					else if (v is Array && typeof(Object).IsAssignableFrom(v.GetType().GetElementType()))
+					else if (v is Array && ((Array)v).Rank == 1 && typeof(Object).IsAssignableFrom(v.GetType().GetElementType()))	// Unity serializes no [,] arrays
 					{
 						var arr = (Array)((Array)v).Clone();
 						for (int i = 0; i < arr.Length; i++)

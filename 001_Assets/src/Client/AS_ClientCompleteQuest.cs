@@ -87,6 +87,7 @@ public class AS_ClientCompleteQuest : AS_Client
 			else if(string.Compare(e.Key, "newExp", true) == 0) AS_GlobalData.Instance.playerData.playerExp = (int)e.Value.Number;
 			else if(string.Compare(e.Key, "newMoney", true) == 0) AS_GlobalData.Instance.playerData.playerMoney = (int)e.Value.Number;
 			else if(string.Compare(e.Key, "newSoul", true) == 0) AS_GlobalData.Instance.playerData.soul = (int)e.Value.Number;
+			else if(string.Compare(e.Key, "player", true) == 0) AS_GlobalData.Instance.ParsePlayerJSONObject(e.Value.Obj);	// rank, exp, money after the quest
 			else if(string.Compare(e.Key, "friendPointAdd", true) == 0) AS_GlobalData.Instance.friendPointAdd = (int)e.Value.Number;
 			else if(string.Compare(e.Key, "newCharacter", true) == 0)
 			{

@@ -258,7 +258,8 @@ public enum AS_NextScene {
 	START = NEW_GAME, DownPatchTutorialScene = NEW_GAME,
 	MAIN_SCENE = ENTER_GAME, DownPatchScene = ENTER_GAME, HomeAfterSecretStage = ENTER_GAME, REENTER_GAME = ENTER_GAME, HOME = ENTER_GAME, NS_HOME = ENTER_GAME,
 	GAME = BATTLE, PraparationScene = BATTLE, BATTLE_SCENE = BATTLE, Battle = BATTLE, RaidBoss = RAID_BOSS,
-	Title = RAID_BOSS + 1, Event, COMPOSITION2, COMPOSITION3, EXTRA_BOSS_BATTLE, NORMAL_BATTLE_MENU, GAMBLING_EVENT_RESULT,
+	Title = RAID_BOSS + 1, Event, EXTRA_BOSS_BATTLE, NORMAL_BATTLE_MENU = EXTRA_BOSS_BATTLE, GAMBLING_EVENT_RESULT,
+	COMPOSITION2 = BACK_HOME, COMPOSITION3 = EXTRA_BOSS_BATTLE,	// loading's way home from a battle: the result's, and leaving the battle (menu, error)
 }
 
 public enum AS_ServerType

@@ -11,7 +11,7 @@ public enum AS_CharacterState {
 	// 死亡状態
 	CHAR_ENTER = 6,
 	// 出撃状態
-	DEAD = CHAR_DEAD, DIE = CHAR_FINISH, NORMAL_ATTACK = CHAR_ACTION, DISAPPEAR = CHAR_DEAD, ESCAPE = 5,	// the other spellings the scripts use (the turn checks: DIE done for the turn, DISAPPEAR dead)
+	DEAD = CHAR_DEAD, DIE = CHAR_FINISH, NORMAL_ATTACK = CHAR_ACTION, DISAPPEAR = CHAR_DEAD, ESCAPE = CHAR_DEAD,	// the other spellings the scripts use (the turn checks: DIE done for the turn, DISAPPEAR and ESCAPE out of the fight)
 };
 
 public enum AS_HitTextType {

@@ -6,7 +6,7 @@ public class AS_BattleMenuClass : MonoBehaviour
 {
 	public static AS_BattleMenuClass instance;
 
-	public AS_BattleMainClass BattleMain;
+	[System.NonSerialized] public AS_BattleMainClass BattleMain;	// the battle that opened it (MenuButton)
 
 	public tk2dTextMesh NameText;
 	public tk2dTextMesh StageText;

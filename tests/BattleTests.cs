@@ -1,0 +1,211 @@
+// Jobs Q5-Q9 and S4's restore: the battle (AS_BattleScene, root AS_BattleMainClass), its result (AS_BattleResultScene,
+// AS_BattleResultClass), the quest's story scenes, the snapshot of a battle left midway.
+// A battle starts as the quest path starts it: the player Aki (tests/replies: three characters in his party) at home,
+// the quest entered (as_enter_quest's reply fills AS_QuestPrediction), then the battle scene that loading loads.
+using System;
+using System.IO;
+using System.Linq;
+using UnityEngine;
+using Xunit;
+
+public class BattleTests
+{
+	// the shipped quest 1001: two slimes (101, slots 1 and 7), then the boss (102)
+	static string Quest(string extra = "")
+	{
+		string quest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_QuestPrediction.json")).Trim();
+		return quest.Substring(0, quest.Length - 1) + ", \"timestamp\": 1796860900" + extra + "}";
+	}
+
+	static AS_BattleMainClass Enter(TestGame game, string quest = null)
+	{
+		game.StartReplies();
+		game.Reply("as_enter_quest", quest ?? Quest());
+		game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+		var enter = new AS_ClientEnterQuest();
+		enter.Execute(1001, 0, 0, 0, 0, 0);
+		game.Do("wait 0.1");
+		Assert.True(enter.CheckReply() && enter.result);
+		AS_GlobalData.Instance.LastQuest = 1001;
+		Assert.NotNull(AS_QuestInfoTable.Instance);	// the quest list's table (the list loaded it)
+		Engine.LoadScene("AS_BattleScene");
+		game.Do("wait 3");
+		return TestGame.Find<AS_BattleMainClass>();
+	}
+
+	static AS_BattleCharacterClass Char(AS_BattleMainClass main, int side, int slot)
+	{
+		GameObject o = main.GetCharObject(side, slot);
+		return o == null ? null : o.GetComponent<AS_BattleCharacterClass>();
+	}
+
+	// a turn: each member (and the helper) attacks, then the enemies act
+	static void Turn(TestGame game)
+	{
+		int members = Engine.LiveObjects().Count(o => o.GetComponents<AS_BattleButtonClass>().Length > 0);
+		for (int i = 1; i <= members; i++) game.Do("tap AS_BattleButtonClass#" + i + " NormalActtack");
+		game.Do("wait 3");
+	}
+
+	static void FightWhile(TestGame game, Func<bool> going, int turns = 10)
+	{
+		for (int t = 0; t < turns && going(); t++) Turn(game);
+	}
+
+	// the party left at 1 HP: the enemies' next turn wipes it
+	static void Weaken(AS_BattleMainClass main)
+	{
+		for (int slot = 0; slot < 3; slot++) Char(main, 0, slot).HP = 1;
+	}
+
+	static int Received(TestGame game, string name) { return game.Server.Received.Count(r => r.Name == name); }
+
+	[Fact]
+	public void Q5_TheShippedQuestIsFoughtThroughItsSectionsToAWinAndCompleted()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_complete_quest", "{\"addMoney\": 150, \"addExp\": 30}");
+			AS_BattleMainClass main = Enter(game);
+			Assert.Equal(AS_BattleState.BATTLE_FIGHTING, main.battleState);
+			Assert.Equal(101, Char(main, 1, 0).charID);
+			Assert.Equal(300, Char(main, 1, 6).HP);
+
+			Turn(game);
+			Assert.True(Char(main, 1, 0).HP < 300);
+			FightWhile(game, () => main.curBattleSectionIndex == 0);
+			Assert.Equal(102, Char(main, 1, 3).charID);
+			FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
+
+			Assert.Equal("AS_BattleResultScene", Engine.CurrentScene);
+			var complete = game.Server.Received.Single(r => r.Name == "as_complete_quest");
+			Assert.Equal("1001", complete.Fields["questID"]);
+			Assert.Equal("1", complete.Fields["success"]);
+			Assert.Equal("1796860900", complete.Fields["timestamp"]);
+			Assert.Equal(0, Received(game, "as_quest_fail"));
+			Assert.True(AS_GlobalData.Instance.isBattleWin);
+			Assert.Equal(150, AS_GlobalData.Instance.addMoney);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q5_AWipedPartyWithNoContinueLosesTheQuest()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			AS_BattleMainClass main = Enter(game, Quest(", \"noCont\": 1"));
+			Weaken(main);
+			FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
+
+			Assert.Equal("AS_BattleResultScene", Engine.CurrentScene);
+			Assert.Equal("1001", game.Server.Received.Single(r => r.Name == "as_quest_fail").Fields["questID"]);
+			Assert.Equal(0, Received(game, "as_complete_quest"));
+			Assert.False(AS_GlobalData.Instance.isBattleWin);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q6_ThePauseMenuShowsTheQuestThenResumesOrLeavesForHome()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			AS_BattleMainClass main = Enter(game);
+			game.Do("tap AS_BattleMainClass MenuButton");
+			Assert.True(AS_BattleMenuClass.instance.gameObject.activeSelf);
+			Assert.Equal("Border Town", AS_BattleMenuClass.instance.NameText.text);
+			Assert.Equal("1/2", AS_BattleMenuClass.instance.StageText.text);
+
+			game.Do("tap AS_BattleMenuClass BackButton");
+			Assert.Null(AS_BattleMenuClass.instance);
+			Turn(game);
+			Assert.True(Char(main, 1, 0).HP < 300);
+
+			game.Do("wait 2", "tap AS_BattleMainClass MenuButton");
+			Assert.Equal(AS_BattleState.BATTLE_FIGHTING, main.battleState);
+			Assert.NotNull(AS_BattleMenuClass.instance);
+			game.Do("tap AS_BattleMenuClass BackHomeButton", "tap AS_BattleMainClass ConfirmButton", "wait 5");
+			Assert.Contains("scene: AS_LoadingScene", game.Output);
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			Assert.Equal(0, Received(game, "as_complete_quest") + Received(game, "as_quest_fail"));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q7_AWipeOffersARevive_MagicStonesContinueTheBattleWithThePartyRevived()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			AS_BattleMainClass main = Enter(game);
+			Weaken(main);
+			FightWhile(game, () => main.battleState != AS_BattleState.BATTLE_WAIT_REVIVE);
+			Assert.Equal(AS_BattleState.BATTLE_WAIT_REVIVE, main.battleState);
+			Assert.True(main.ReviveDialog.activeSelf);
+
+			game.Do("tap AS_BattleMainClass UseMagicStoneButtonClick");
+			var revive = game.Server.Received.Single(r => r.Name == "as_continue_quest");
+			Assert.Equal("1001", revive.Fields["questID"]);
+			Assert.Equal(AS_BattleState.BATTLE_FIGHTING, main.battleState);
+			Assert.Equal(1, AS_GlobalData.Instance.continueCount);
+			Assert.Equal(850, Char(main, 0, 0).HP);
+			Turn(game);
+			Assert.Equal(0, Received(game, "as_quest_fail"));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void Q8_TheResultAddsExpAndMoneyRanksUpListsTheNewCharacterAsksToBefriendTheHelperAndGoesHome()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_complete_quest", "{\"addMoney\": 150, \"addExp\": 1400, \"player\": {\"playerRank\": 13, \"playerExp\": 7900, \"playerMoney\": 25150},"
+				+ " \"newCharacter\": [{\"UID\": 601, \"ID\": 5, \"level\": 1}]}");
+			AS_BattleMainClass main = Enter(game);
+			var helper = new AS_AssistData();
+			helper.data.UID = 2002;
+			helper.data.playerName = "Mio";
+			AS_GlobalData.Instance.curAssist = helper;
+			FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
+			Assert.Equal("2002", game.Server.Received.Single(r => r.Name == "as_complete_quest").Fields["assistPlayerUID"]);
+
+			game.Do("wait 10");	// the result counts up money and exp, ranks up, shows the new character, then asks about the helper
+			Assert.Equal(13, AS_GlobalData.Instance.playerData.playerRank);
+			Assert.Equal(25150, AS_GlobalData.Instance.playerData.playerMoney);
+			Assert.Equal(13, AS_GlobalData.Instance.lastPlayerRank);
+			Assert.NotNull(AS_GlobalData.Instance.FindCharByUID(601));
+			Assert.Equal(5, AS_GlobalData.Instance.newCharList.Single().eggID);
+			string screen = EngineConsole.Screen();
+			Assert.Contains("150", screen);
+			Assert.Contains("Mio", screen);
+
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Equal("2002", game.Server.Received.Single(r => r.Name == "as_request_friend").Fields["targetUID"]);
+			game.Do("tap AS_BattleResultClass BackHome", "wait 5");
+			Assert.Contains("scene: AS_LoadingScene", game.Output);
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// ---- rules ----
+
+	[Fact]
+	public void Q7_CancellingTheReviveAsksAgainThenLeavesTheQuestWithoutAResult()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			AS_BattleMainClass main = Enter(game);
+			Weaken(main);
+			FightWhile(game, () => main.battleState != AS_BattleState.BATTLE_WAIT_REVIVE);
+			game.Do("tap AS_BattleMainClass CancelReviveButtonClick", "tap AS_BattleMainClass ConfirmCloseButton");
+			Assert.True(main.ReviveDialog.activeSelf);
+			game.Do("tap AS_BattleMainClass CancelReviveButtonClick", "tap AS_BattleMainClass ConfirmButton", "wait 5");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			Assert.Equal(0, Received(game, "as_continue_quest") + Received(game, "as_complete_quest") + Received(game, "as_quest_fail"));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+}
