@@ -17,11 +17,12 @@ public class BattleTests
 		return quest.Substring(0, quest.Length - 1) + ", \"timestamp\": 1796860900" + extra + "}";
 	}
 
-	static AS_BattleMainClass Enter(TestGame game, string quest = null)
+	static AS_BattleMainClass Enter(TestGame game, string quest = null, bool snapshots = false)
 	{
 		game.StartReplies();
 		game.Reply("as_enter_quest", quest ?? Quest());
 		game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+		AS_GlobalData.Instance.battleSnapshotEnabled = snapshots;
 		var enter = new AS_ClientEnterQuest();
 		enter.Execute(1001, 0, 0, 0, 0, 0);
 		game.Do("wait 0.1");
@@ -186,6 +187,32 @@ public class BattleTests
 			game.Do("tap AS_BattleResultClass BackHome", "wait 5");
 			Assert.Contains("scene: AS_LoadingScene", game.Output);
 			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void S4_ABattleLeftMidwayIsOfferedAtTheNextTitleAndGoesOnFromItsSnapshot()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			AS_BattleMainClass main = Enter(game, Quest(), snapshots: true);
+			Turn(game);
+			int slimeHP = Char(main, 1, 6).HP, turn = AS_GlobalData.Instance.turnCount;
+			Assert.True(File.Exists(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME));
+			Assert.DoesNotContain("questID", File.ReadAllText(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME));	// encrypted
+
+			Engine.LoadScene("AS_TitleScene");	// the app closed midway and started again
+			game.Do("wait 3");
+			Assert.Contains("A battle was interrupted", EngineConsole.Screen());
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 8");
+			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
+			main = TestGame.Find<AS_BattleMainClass>();
+			Assert.True(main.snapshotLoaded);
+			Assert.Equal(AS_BattleState.BATTLE_FIGHTING, main.battleState);
+			Assert.Equal(slimeHP, Char(main, 1, 6).HP);
+			Assert.Equal(turn, AS_GlobalData.Instance.turnCount);
+			Assert.Equal(1001, AS_QuestPrediction.Instance.ID);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
