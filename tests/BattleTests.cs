@@ -192,6 +192,27 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void Q9_AFirstClearPlaysTheQuestsEndingStoryThenGoesHome()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Directory.CreateDirectory(Path.Combine(game.Data, "Drama"));
+			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_Drama2001004.unity3d"),
+				"{\"id\": 2001004, \"drama\": [{\"name\": \"Guide\", \"content\": \"The old fort is ours.\"}]}");
+			Enter(game, Quest().Replace("\"id\":1001", "\"id\":1004"));	// Old Fort, not cleared yet
+			FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
+			Assert.True(AS_GlobalData.Instance.isFirstClear);
+
+			game.Do("wait 10", "tap AS_BattleResultClass BackHome", "wait 3");
+			Assert.Contains("The old fort is ours.", EngineConsole.Screen());
+			Assert.Equal("AS_BattleResultScene", Engine.CurrentScene);
+			game.Do("tap MS_DramaClass OnBGButtonClick", "wait 6");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void S4_ABattleLeftMidwayIsOfferedAtTheNextTitleAndGoesOnFromItsSnapshot()
 	{
 		using (var game = new TestGame(server: true))
