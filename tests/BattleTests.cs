@@ -256,4 +256,53 @@ public class BattleTests
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
+
+	// a normal attack (power 100%) of a member on the enemy picked, its element and the attacker's critical rate set: the HP it takes
+	static int Hit(AS_BattleMainClass main, TestGame game, int member, int target, AS_Element element, float criticalRate)
+	{
+		AS_BattleCharacterClass enemy = Char(main, 1, target);
+		enemy.element1 = element;
+		Char(main, 0, member).criticalRate = criticalRate;
+		main.targetSelected = target;
+		int before = enemy.HP;
+		game.Do("tap AS_BattleButtonClass#" + (member + 1) + " NormalActtack", "wait 1");
+		return before - enemy.HP;
+	}
+
+	// the element an attacker of this element is strong (power above 1) or weak against
+	static AS_Element Against(AS_Element attacker, bool strong)
+	{
+		for (int e = 1; e <= (int)AS_Element.MAX_ELE; e++)
+			if (strong ? AS_ElementPower.power[(int)attacker, e] > 1f : AS_ElementPower.power[(int)attacker, e] < 1f) return (AS_Element)e;
+		return AS_Element.ELE_NONE;
+	}
+
+	[Fact]
+	public void Damage_IsAttackLessHalfDefenceTimesTheElementsPowerAndCriticalPower()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			AS_BattleMainClass main = Enter(game);
+			AS_BattleCharacterClass ryle = Char(main, 0, 0), mina = Char(main, 0, 1);
+			int def = Char(main, 1, 0).Def;
+			AS_Element strong = Against(ryle.element1, true), weak = Against(mina.element1, false);
+
+			Assert.Equal((int)((ryle.Atk - def * 0.5f) * AS_ElementPower.power[(int)ryle.element1, (int)strong]), Hit(main, game, 0, 0, strong, 0f));
+			Assert.Equal((int)((mina.Atk - def * 0.5f) * AS_ElementPower.power[(int)mina.element1, (int)weak] * AS_Attribute.criticalPower),
+				Hit(main, game, 1, 6, weak, 100f));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void TheSnapshotIsEncryptedWithTheBattlesKeyAndReadBackOnlyWithIt()
+	{
+		AS_BattleProtect.SetKey("0123456789abcdef0123456789abcdef");
+		AS_BattleProtect.SetIV("fedcba9876543210");
+		string sealed_ = AS_BattleProtect.EncryptRJ256("{\"questID\": 1001}");
+		Assert.DoesNotContain("questID", sealed_);
+		Assert.Equal("{\"questID\": 1001}", AS_BattleProtect.DecryptRJ256(sealed_));
+		AS_BattleProtect.SetKey("another key of thirty-two chars!");
+		Assert.NotEqual("{\"questID\": 1001}", AS_BattleProtect.DecryptRJ256(sealed_));
+	}
 }
