@@ -295,6 +295,25 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void AFullSkillBarFiresTheSuperSkillWithTheSkillsPowerAndEmptiesTheBar()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			AS_BattleMainClass main = Enter(game);
+			AS_BattleCharacterClass ryle = Char(main, 0, 0), slime = Char(main, 1, 0);
+			slime.element1 = ryle.element1;	// power 1
+			slime.Def = 200;	// a hard one: the skill does not kill it
+			ryle.criticalRate = 0f;
+			ryle.FillSP();
+			int before = slime.HP, expected = (int)((ryle.Atk - 200 * 0.5f) * AS_SkillTable.Instance.GetSkillDefine(ryle.charDefine.skill).power * 0.01f);
+			game.Do("tap AS_BattleButtonClass#1 SuperAttack", "wait 3");
+			Assert.Equal(expected, before - slime.HP);
+			Assert.Equal(0, ryle.SP);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void TheSnapshotIsEncryptedWithTheBattlesKeyAndReadBackOnlyWithIt()
 	{
 		AS_BattleProtect.SetKey("0123456789abcdef0123456789abcdef");
