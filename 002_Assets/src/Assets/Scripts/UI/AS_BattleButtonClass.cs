@@ -145,7 +145,7 @@ public class AS_BattleButtonClass : MonoBehaviour
 
     private void Update()
     {
-        if (battleChar == null || battleChar.charDefine == null)	// its character cleared (ClearScene) in this frame
+        if (battleChar == null)
         {
             return;
         }
