@@ -192,6 +192,7 @@ public static class Scenes
 			"MS_WeaponTable", "MS_WeaponLevelTable", "MS_Explore2Table", "MS_Explore2ItemPoolTable", "MS_ExploreSkillTable"))
 			Child(data, t.Name, t);
 		Child(data, "AS_QuestInfoTable", typeof(AS_QuestInfoTable));	// the quests (the quest screens read them as they open)
+		Child(data, "TerrainStateTable", typeof(AS_TerrainStateTable));	// the terrain states a quest's sections launch in battle (only a patch download reloads it)
 		// the bingo card, the gift exchange shops (old and new) and the smelting tables
 		foreach (Type t in Types("AS_TicTacToeTable", "AS_GiftExchangeTable", "MS_GiftExchangeTable", "MS_SmeltingItemTable", "MS_SmeltingLevelTable", "MS_SmeltingPoolTable"))
 			Child(data, t.Name, t);

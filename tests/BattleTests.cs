@@ -320,6 +320,68 @@ public class BattleTests
 		}
 	}
 
+	// the slimes of the first section left standing (a hit takes nothing), so that it goes on for the turns a rule needs
+	static void Harden(AS_BattleMainClass main)
+	{
+		for (int slot = 0; slot < 9; slot += 6) Char(main, 1, slot).Def = Char(main, 1, slot).baseAttr.Def = 10000;
+	}
+
+	[Fact]
+	public void ATerrainStatesPoisonHurtsThePartyEachTurnForItsTurnsThenEnds()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			// the first section launches terrain state 1 (shipped: poison of 10 on player slots 1-3 for 2 turns) at its first turn
+			AS_BattleMainClass main = Enter(game, Quest().Replace("{\"id\":101,\"level\":1,\"pos\":7}]", "{\"id\":101,\"level\":1,\"pos\":7}],\"terrainState\":[{\"id\":1,\"startTurn\":1}]"));
+			Harden(main);
+			foreach (int poisoned in new[] { 10, 20, 20 })
+			{
+				Turn(game);
+				game.Do("wait 2");	// the enemies' turn ends: the party's turn begins with the state's turn
+				for (int slot = 0; slot < 3; slot++) Assert.Equal(poisoned, Char(main, 0, slot).accumulatedPoison);
+			}
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void ASkillsPoisonTakesOnlyATargetThatMeetsItsCondition()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			// skill 5 (shipped): an attack that poisons a fire target only, for 2 turns
+			AS_BattleMainClass main = Enter(game);
+			Harden(main);
+			AS_BattleCharacterClass ryle = Char(main, 0, 0), slime = Char(main, 1, 0);
+			ryle.charDefine.skill = 5;
+			main.targetSelected = 0;
+			foreach (AS_Element element in new[] { AS_Element.ELE_WATER, AS_Element.ELE_FIRE })
+			{
+				slime.element1 = element;
+				ryle.FillSP();
+				game.Do("tap AS_BattleButtonClass#1 SuperAttack", "wait 3", "tap AS_BattleButtonClass#2 NormalActtack", "tap AS_BattleButtonClass#3 NormalActtack", "wait 3");
+				Assert.Equal(element == AS_Element.ELE_FIRE ? 10 : 0, slime.accumulatedPoison);	// the enemies' turn began: a poisoned one lost 10
+			}
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void EachHitDropsWhatTheEnemysHitDropTableGivesWorthTheQuestsDropAndTheTurnsEndCollectsIt()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			// the first slime at level 10 (shipped: hit drop 2, money only); the quest's drop money is 50
+			AS_BattleMainClass main = Enter(game, Quest().Replace("\"level\":1,\"pos\":1", "\"level\":10,\"pos\":1"));
+			Harden(main);
+			main.targetSelected = 0;
+			Turn(game);	// three hits on it
+			Assert.Equal(150, main.battleReward[AS_RewardType.MONEY]);
+			Assert.Equal(0, main.battleReward[AS_RewardType.SOUL]);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	[Fact]
 	public void TheSnapshotIsEncryptedWithTheBattlesKeyAndReadBackOnlyWithIt()
 	{
