@@ -1,5 +1,6 @@
 // Characters (jobs C1-C11, C13): each job from home with the saved player of tests/replies (Aki: 501 = ID 3 fire
-// Lv10, 502 = ID 7 water Lv8, 503 = ID 11 wood Lv5, all three in party 1), then the rules the jobs rest on.
+// Lv10, 502 = ID 7 water Lv8, 503 = ID 11 wood Lv5, all three in party 1), then the rules the jobs rest on. A list shows
+// its tiles by kind, highest first (AS_CharacterBoxButtonClass#1 = 503, #2 = 502, #3 = 501, then the materials added).
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -78,7 +79,7 @@ public class CharactersTests
 		using (var game = Home())
 		{
 			game.Reply("as_get_all_friend", "{\"friend\":[{\"UID\":2001,\"playerName\":\"Bea\",\"leaderChar\":{\"UID\":901,\"ID\":12,\"level\":25}}]}");
-			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass Selected 502", "wait 2", "screen");
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "wait 2", "screen");
 			Assert.Contains("Header/Name: Mina", game.Output);
 			Assert.Contains("Status/Level: 8/30", game.Output);
 			Transform status = AS_CharStatusClass.instance.CharStatusLayer.transform;
@@ -97,7 +98,7 @@ public class CharactersTests
 	{
 		using (var game = Home())
 		{
-			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass Selected 502", "wait 2", "tap AS_CharStatusClass LockButton", "tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "wait 2", "tap AS_CharStatusClass LockButton", "tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.True(AS_GlobalData.Instance.GetLockChar(502));
 			Assert.Contains("502", Sent(game, "as_update_char_lock_list").Fields.Values.First(v => v.Contains("502")));
 		}
@@ -108,8 +109,8 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3))
 		{
-			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterListUpgradeClass Selected 501", "wait 1",
-				"tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterListUpgradeClass Selected 601", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "wait 2");
+			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
+				"tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "wait 2");
 			var sent = Sent(game, "as_char_composite");
 			Assert.Equal("501", sent.Fields["charUID"]);
 			Assert.Contains(sent.Fields, f => f.Value == "601");
@@ -123,8 +124,8 @@ public class CharactersTests
 		using (var game = Home(601, 1, 3, 602, 1, 4))
 		{
 			game.Reply("as_char_evo", "{\"UID\": 501, \"newChar\": {\"UID\": 501, \"ID\": 4, \"level\": 1}, \"deletedCharUID\": [601, 602]}");
-			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterListEvolveClass Selected 501", "wait 1",
-				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterListEvolveClass Selected 601", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterListEvolveClass Selected 602",
+			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
+				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
 				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 3");
 			var sent = Sent(game, "as_char_evo");
 			Assert.Equal(new[] { "501", "1", "601", "602", "0" }, new[] { "charUID", "path", "food0", "food1", "food2" }.Select(k => sent.Fields[k]));
@@ -140,7 +141,7 @@ public class CharactersTests
 		using (var game = Home(601, 1, 3))
 		{
 			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
-			game.Do("tap AS_MainButtonBarClass CharSellButtonClick", "wait 2", "tap AS_CharacterListSellClass Selected 601", "screen");
+			game.Do("tap AS_MainButtonBarClass CharSellButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "screen");
 			Assert.Contains("100", game.Output);
 			game.Do("tap AS_CharacterListSellClass SellChar", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("601", Sent(game, "as_char_sell").Fields["charUIDList"]);
@@ -168,8 +169,8 @@ public class CharactersTests
 		using (var game = Home(601, 1, 3))
 		{
 			game.Reply("as_char_exchange_terrain_skill", "{\"newTerrainSkillID\": 2, \"timestamp\": 77}");
-			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterListTnSkillClass Selected 501", "wait 1",
-				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterListTnSkillClass Selected 601", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
+			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
+				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
 				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "tap AS_CharEffectTnSkillClass ConfirmButton", "wait 2");
 			Assert.Equal("601", Sent(game, "as_char_exchange_terrain_skill").Fields["food0"]);
 			Assert.Equal("77", Sent(game, "as_char_confirm_terrain_skill").Fields["timestamp"]);
@@ -181,7 +182,7 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3))
 		{
-			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2", "tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterListPartyClass Selected 601", "wait 1",
+			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2", "tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "wait 1",
 				"tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.Equal(601, AS_GlobalData.Instance.partyData[0].charUID[2]);
 			Assert.Contains("601", Sent(game, "as_set_party").Fields.Values.First(v => v.Contains("601")));
@@ -194,7 +195,7 @@ public class CharactersTests
 		using (var game = Home("\"charHeartEnabled\": 1, \"exGachaTicket\": {\"3001\": 2}, " + HeartTutorialsDone))
 		{
 			game.Reply("as_add_char_heart", "{\"newHeart\": 10, \"exGachaTicketID\": 3001, \"newExGachaTicketCount\": 1}");
-			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass Selected 501", "wait 2",
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 2",
 				"tap AS_CharStatusClass HeartButton", "wait 2", "tap AS_CharHeartItemButtonClass ButtonClick", "wait 3");
 			var sent = Sent(game, "as_add_char_heart");
 			Assert.Equal(new[] { "501", "3001", "1" }, new[] { "charUID", "itemID", "itemCount" }.Select(k => sent.Fields[k]));
@@ -222,7 +223,7 @@ public class CharactersTests
 			game.Do("tap AS_MainButtonBarClass CharOmakeButtonClick", "wait 3", "screen");
 			Assert.Contains("CharButton_7/ButtonGraphic/Info_Number(Clone): 007", game.Output);
 			Assert.DoesNotContain("CharButton_4/ButtonGraphic/Info_Number", game.Output);	// never owned
-			game.Do("tap AS_CharacterListOmakeClass Selected 7", "wait 2", "screen");
+			game.Do("tap AS_CharacterBoxButtonClass#5 ButtonClick", "wait 2", "screen");
 			Assert.Contains("Status/Level: 1/30", game.Output);
 			// the stories: the kinds that have dramas, the first one's replayed
 			game.Do("tap AS_CharacterListOmakeClass DramaButton", "wait 2", "tap AS_CharacterBoxButtonClass ShowDrama", "wait 5", "screen");
@@ -238,7 +239,7 @@ public class CharactersTests
 		{
 			game.Reply("as_get_all_weapon", "{\"weapon\": {\"801\": {\"uid\": 801, \"id\": 101, \"level\": 1}, \"802\": {\"uid\": 802, \"id\": 102, \"level\": 1}}}");
 			game.Reply("as_char_set_weapon", "{\"weaponSlot\": [801, 0, 0, 0], \"weaponState\": {\"801\": 501}}");
-			Home(game, "\"charWeaponEnabled\": 1").Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterListWeaponClass Selected 501", "wait 2",
+			Home(game, "\"charWeaponEnabled\": 1").Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 2",
 				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2", "tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
 			var sent = Sent(game, "as_char_set_weapon");
 			Assert.Equal(new[] { "501", "0", "801" }, new[] { "charUID", "slot", "weapon" }.Select(k => sent.Fields[k]));
@@ -278,7 +279,7 @@ public class CharactersTests
 			game.Reply("as_get_char_lock_list", "{\"lockList\": [502]}");
 			Home(game, null).Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2");
 			Assert.True(Box(502).GetLockIcon());
-			game.Do("tap AS_CharacterListMainClass Selected 502", "wait 2", "tap AS_CharStatusClass LockButton", "tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
+			game.Do("tap AS_CharacterBoxButtonClass#2 ButtonClick", "wait 2", "tap AS_CharStatusClass LockButton", "tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.False(AS_GlobalData.Instance.GetLockChar(502));
 			Assert.Equal("[502]", Sent(game, "as_update_char_lock_list").Fields["unlockList"]);
 		}
@@ -289,7 +290,7 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3))
 		{
-			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterListTnSkillClass Selected 501", "wait 1", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "screen");
+			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "screen");
 			Assert.Contains("Choose the materials first.", game.Output);
 			Assert.Null(Sent(game, "as_char_exchange_terrain_skill"));
 		}
@@ -300,10 +301,10 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3))
 		{
-			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterListUpgradeClass Selected 501", "wait 1", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
+			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
 			Assert.Contains("Choose the materials first.", game.Output);
 			AS_GlobalData.Instance.playerData.playerMoney = 10;
-			game.Do("tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterListUpgradeClass Selected 601", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
+			game.Do("tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
 			Assert.Contains("Not enough money.", game.Output);
 			Assert.Null(Sent(game, "as_char_composite"));
 		}
@@ -314,8 +315,8 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3, 602, 1, 4))
 		{
-			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterListEvolveClass Selected 501", "wait 1",
-				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterListEvolveClass Selected 601", "tap AS_CharEvolveClass ExecuteCharEvolve", "screen");
+			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
+				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass ExecuteCharEvolve", "screen");
 			Assert.Contains("Choose the materials first.", game.Output);
 			Assert.Null(Sent(game, "as_char_evo"));
 		}
@@ -340,7 +341,7 @@ public class CharactersTests
 		{
 			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2");
 			foreach (int slot in new[] { 1, 2, 3 })
-				game.Do("tap AS_PartyEditClass SlotBtnDown" + slot, "tap AS_PartyEditClass MemberChange", "tap AS_CharacterListPartyClass Selected " + (500 + slot), "screen");
+				game.Do("tap AS_PartyEditClass SlotBtnDown" + slot, "tap AS_PartyEditClass MemberChange", "tap AS_CharacterBoxButtonClass#" + (4 - slot) + " ButtonClick", "screen");
 			AS_PartyData party = AS_GlobalData.Instance.partyData[0];
 			Assert.Equal(new[] { 0, 0, 503 }, party.charUID.Take(3));
 			Assert.Equal(2, party.charLeader);
@@ -355,7 +356,7 @@ public class CharactersTests
 		{
 			game.Reply("as_get_heart_value", "{\"heartList\": {\"3\": 550}}");
 			Home(game, "\"charHeartEnabled\": 1, \"exGachaTicket\": {\"3001\": 2}, " + HeartTutorialsDone).Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2",
-				"tap AS_CharacterListMainClass Selected 501", "wait 2", "tap AS_CharStatusClass ShowHeartUI", "wait 2", "tap AS_CharHeartItemButtonClass ButtonClick", "wait 2");
+				"tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 2", "tap AS_CharStatusClass ShowHeartUI", "wait 2", "tap AS_CharHeartItemButtonClass ButtonClick", "wait 2");
 			Assert.Null(Sent(game, "as_add_char_heart"));
 			Assert.Equal(2, AS_GlobalData.Instance.GetExGachaTicketData(3001).count);
 		}
@@ -369,7 +370,7 @@ public class CharactersTests
 			game.Reply("as_get_all_weapon", "{\"weapon\": {\"801\": {\"uid\": 801, \"id\": 101, \"level\": 1, \"charUID\": 501}, \"802\": {\"uid\": 802, \"id\": 101, \"level\": 1}}}");
 			Home(game, "\"charWeaponEnabled\": 1, \"charHeartEnabled\": 1, " + HeartTutorialsDone);
 			AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0] = 801;
-			game.Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterListWeaponClass Selected 501", "wait 2", "tap MS_CharEquipClass Slot2ButtonClick", "wait 2");
+			game.Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 2", "tap MS_CharEquipClass Slot2ButtonClick", "wait 2");
 			Assert.Null(TestGame.Find<MS_WeaponListClass>());
 			AS_GlobalData.Instance.charHeartList[3] = 10;
 			game.Do("tap MS_CharEquipClass Slot2ButtonClick", "wait 2", "tap MS_WeaponButtonClass#2 SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
