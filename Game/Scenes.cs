@@ -39,6 +39,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass"));
+		foreach (string popup in new[] { "Status/DesType", "Header/DesTerrain", "Header/DesAbility" }) Resources.Load<GameObject>("UIPrefabs/CharStatusLayer").transform.Find(popup).gameObject.SetActive(false);	// its info popups, hidden until their buttons show them
 		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));

@@ -1,6 +1,7 @@
 // Characters (jobs C1-C11, C13): each job from home with the saved player of tests/replies (Aki: 501 = ID 3 fire
 // Lv10, 502 = ID 7 water Lv8, 503 = ID 11 wood Lv5, all three in party 1), then the rules the jobs rest on. A list shows
 // its tiles by kind, highest first (AS_CharacterBoxButtonClass#1 = 503, #2 = 502, #3 = 501, then the materials added).
+using System;
 using System.IO;
 using System.Linq;
 using UnityEngine;
@@ -82,13 +83,17 @@ public class CharactersTests
 			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "wait 2", "screen");
 			Assert.Contains("Header/Name: Mina", game.Output);
 			Assert.Contains("Status/Level: 8/30", game.Output);
-			Transform status = AS_CharStatusClass.instance.CharStatusLayer.transform;
-			Assert.True(status.Find("Status/LockButton").gameObject.activeSelf);
+			Func<bool> lockShown = () => AS_CharStatusClass.instance.CharStatusLayer.transform.Find("Status/LockButton").gameObject.activeSelf;
+			Assert.True(lockShown());
+			// its Back returns to the list
+			game.Do("tap AS_CharStatusClass BackButton", "wait 1");
+			Assert.Null(AS_CharStatusClass.instance);
+			Assert.True(AS_CharacterListMainClass.instance.CharacterListLayer.activeInHierarchy);
 			// a friend's leader, held down in the friend list
 			game.Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2", "tap AS_FriendButtonClass IconButtonDown", "wait 1", "screen");
 			Assert.Contains("Header/Name: Toto the Hunter", game.Output);
 			Assert.Contains("Status/Level: 25/40", game.Output);
-			Assert.False(status.Find("Status/LockButton").gameObject.activeSelf);
+			Assert.False(lockShown());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
