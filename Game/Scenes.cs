@@ -35,9 +35,11 @@ public static class Scenes
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects (a class whose file does not build yet is left off)
+		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/CharListBaseLayer").transform.Find("CharListMain").gameObject, typeof(AS_CharacterListBaseClass));	// every list (main, sell, upgrade, evolve, party, weapon, album...) adds its own class to this object; its boxes ask which one
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass"));
+		foreach (string popup in new[] { "Status/DesType", "Header/DesTerrain", "Header/DesAbility" }) Resources.Load<GameObject>("UIPrefabs/CharStatusLayer").transform.Find(popup).gameObject.SetActive(false);	// its info popups, hidden until their buttons show them
 		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
