@@ -10,10 +10,10 @@ using Xunit;
 
 public class BattleTests
 {
-	// the shipped quest 1001: two slimes (101, slots 1 and 7), then the boss (102)
+	// the shipped prediction (the tutorial battle's) as quest 1001: two slimes (101, slots 1 and 7), then the boss (102)
 	static string Quest(string extra = "")
 	{
-		string quest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_QuestPrediction.json")).Trim();
+		string quest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_QuestPrediction.json")).Trim().Replace("\"id\":1000", "\"id\":1001");
 		return quest.Substring(0, quest.Length - 1) + ", \"timestamp\": 1796860900" + extra + "}";
 	}
 

@@ -1,4 +1,4 @@
-// Jobs S8 (new game: name, starter, opening drama), its refusal of an empty name, and C12 (a drama played to its end).
+// Jobs S8 (new game: name, starter, opening drama, the tutorial battle, home), its refusal of an empty name, and C12 (a drama played to its end).
 // Held out of the tests' build (tests/Tests.csproj) until MS_DramaClass is in the game's build (it waits on
 // AS_BackButtonClass and MS_SlotIconClass).
 using System.IO;
@@ -13,7 +13,7 @@ public partial class NewGameTests
 		"tap AS_NewGameMainClass Char0ButtonClick", "tap AS_NewGameMainClass OKButtonClick" };
 
 	[Fact]
-	public void S8_NameAndStarterArePostedTheSaveHoldsTheReplysUIDAndTheOpeningDramaLeadsToTheBattle()
+	public void S8_NameAndStarterArePostedTheSaveHoldsTheReplysUIDTheOpeningDramaLeadsToTheTutorialBattleWhoseWinGoesHome()
 	{
 		using (var game = NewPlayer())
 		{
@@ -32,6 +32,32 @@ public partial class NewGameTests
 			int loading = game.Output.IndexOf("scene: AS_LoadingScene");
 			Assert.True(loading > 0 && loading < game.Output.IndexOf("scene: AS_DownPatchScene2"));
 			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
+
+			// the tutorial battle (quest 1000): each section opens with its tutorial pages, paged through and closed, then both attack
+			Assert.Equal(1000, AS_QuestPrediction.Instance.ID);
+			game.Reply("as_complete_quest", "{\"addMoney\": 100, \"addExp\": 30, \"player\": {\"playerRank\": 1, \"playerExp\": 30, \"playerMoney\": 3100}}");
+			int tutorials = 0;
+			for (int turn = 0; turn < 20 && Engine.CurrentScene == "AS_BattleScene"; turn++)
+			{
+				if (Engine.LiveObjects().Any(o => o.activeInHierarchy && o.GetComponents<AS_BattlePopup>().Length > 0))
+				{
+					tutorials++;
+					game.Do("tap ScrollAreaPage NextButton", "tap ScrollAreaPage NextButton", "tap ScrollAreaPage NextButton", "tap AS_BattleMainClass HideTutorial");
+				}
+				game.Do("tap AS_BattleButtonClass#1 NormalActtack", "tap AS_BattleButtonClass#2 NormalActtack", "wait 3");
+			}
+			Assert.Equal(2, tutorials);
+			Assert.Equal("1000", game.Server.Received.Single(r => r.Name == "as_complete_quest").Fields["questID"]);
+			Assert.Equal("AS_BattleResultScene", Engine.CurrentScene);
+
+			// the result, then loading (timely info) and home: the new player's name and money, the home tutorial's next step
+			game.Do("wait 10", "tap AS_BattleResultClass BackHome", "wait 5");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			Assert.Contains("as_get_timely_info", game.Server.Received.SkipWhile(r => r.Name != "as_complete_quest").Select(r => r.Name));
+			string screen = EngineConsole.Screen();
+			Assert.Contains("TopBar/TextName: Aria", screen);
+			Assert.Contains("TopBar/TextMoney: 3,100", screen);
+			Assert.Contains("Tutorial1Layer(Clone)/Drama/Text: Your first victory!", screen);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -102,7 +102,7 @@ public class TitleTests
 		AS_GlobalData.Instance.battleSnapshotEnabled = true;
 		game.SavedPlayer();
 		string prediction = File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_QuestPrediction.json"));
-		File.WriteAllText(game.Data + AS_QuestPrediction.PREDICTION_SAVE, prediction.Replace("\"id\":1001", "\"id\":10175"));
+		File.WriteAllText(game.Data + AS_QuestPrediction.PREDICTION_SAVE, prediction.Replace("\"id\":1000", "\"id\":10175"));
 		File.WriteAllText(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME, "{}");
 		return game.Start(Scenes.First, "wait 3", "screen");
 	}
