@@ -34,7 +34,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
-		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects (a class whose file does not build yet is left off)
+		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects
 		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/CharListBaseLayer").transform.Find("CharListMain").gameObject, typeof(AS_CharacterListBaseClass));	// every list (main, sell, upgrade, evolve, party, weapon, album...) adds its own class to this object; its boxes ask which one
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
@@ -136,7 +136,7 @@ public static class Scenes
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
 		Resources.RegisterPrefab("UIPrefabs/BattleMenuLayer", Types("AS_BattleMenuClass"));	// the pause menu in battle
-		// home's screens, each a layer prefab its class instantiates in CreateUI (a class not in the build yet is left off)
+		// home's screens, each a layer prefab its class instantiates in CreateUI
 		Resources.RegisterPrefab("UIPrefabs/MainInfoLayer", Types("AS_MainInfoClass"));	// home panel: leader art, the pop-up schedule
 		Resources.RegisterPrefab("UIPrefabs/ShortCutLayer", Types("AS_ShortCutClass"));	// side icons with badges
 		Resources.RegisterPrefab("UIPrefabs/BannerLayer", Types("AS_BannerClass"));	// banners
@@ -249,10 +249,9 @@ public static class Scenes
 		return go;
 	}
 
-	/// <summary>The game's classes of these names that are in the build (a class whose file does not compile yet
-	/// is left off its object until it does).</summary>
+	/// <summary>The game's classes of these names.</summary>
 	static Type[] Types(params string[] names)
 	{
-		return names.Select(n => typeof(AS_GlobalData).Assembly.GetType(n)).Where(t => t != null).ToArray();
+		return names.Select(n => typeof(AS_GlobalData).Assembly.GetType(n, true)).ToArray();
 	}
 }

@@ -466,7 +466,7 @@ namespace UnityEngine
 		public static AssetBundle CreateFromFile(string path) { return LoadFromFile(path); }
 		public static AssetBundleCreateRequest LoadFromFileAsync(string path) { return new AssetBundleCreateRequest { bundle = LoadFromFile(path), done = true }; }
 		public static AssetBundleCreateRequest LoadFromMemoryAsync(byte[] bytes) { return new AssetBundleCreateRequest { bundle = LoadFromMemory(bytes), done = true }; }
-		public Object mainAsset { get { return data.Length == 0 ? Load(name, typeof(GameObject)) : Load(name, typeof(Object)); } }	// no text: a blank prefab
+		public Object mainAsset { get { return Load(name, typeof(Object)); } }
 		public bool Contains(string n) { return true; }
 		public Object Load(string n) { return Load(n, typeof(Object)); }
 		public Object Load(string n, Type type)
