@@ -83,21 +83,13 @@ public class EventsTests
 	static TestGame Achiever(TestGame game)
 	{
 		foreach (string art in new[] { "Achievement", "GiftExchange" })	// the screens' sprite collections, from the full download
-			Downloaded(game, "EN/UI/" + art + "TextSpriteCollection");
+			game.Downloaded("EN/UI/" + art + "TextSpriteCollection");
 		game.Reply("as_set_achievements", "{\"achievements\": [{\"id\": 10000001, \"v\": 1, \"count\": 5, \"completedAt\": 1}, {\"id\": 10000002, \"v\": 1, \"count\": 12}]}");
 		Home(game).Do("wait 1");
 		AS_AchievementsTable.instance.downLoadState = true;
 		AS_GlobalData.Instance.playerData.playerRank = 12;
 		AS_GlobalData.Instance.systemItem.exchangePoint = 30;
 		return game;
-	}
-
-	/// <summary>A downloaded art bundle (a Unity 5 bundle header and no text) in the player's data.</summary>
-	internal static void Downloaded(TestGame game, string path)
-	{
-		string file = System.IO.Path.Combine(game.Data, path + ".unity3d");
-		System.IO.Directory.CreateDirectory(System.IO.Path.GetDirectoryName(file));
-		System.IO.File.WriteAllText(file, "UnityFS\u00005.x.x\u0000");
 	}
 
 	[Fact]
@@ -212,7 +204,7 @@ public class EventsTests
 	static TestGame Raid(TestGame game)
 	{
 		foreach (string art in new[] { "RaidBoss", "RaidBossInfo", "RaidBossReward" })
-			Downloaded(game, "EN/UI/" + art + "TextSpriteCollection");
+			game.Downloaded("EN/UI/" + art + "TextSpriteCollection");
 		game.Reply("as_get_raid_boss_list", "{\"killCount\": 4, \"list\": ["
 			+ "{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Tester\", \"level\": 3, \"questID\": 9001, \"bossHP\": 700, \"bossMaxHP\": 1000, \"timeLeft\": 3600},"
 			+ "{\"raidUID\": 52, \"ownerUID\": 2001, \"ownerName\": \"Bea\", \"level\": 5, \"questID\": 9001, \"bossHP\": 0, \"bossMaxHP\": 2000, \"timeLeft\": 0}]}");

@@ -16,9 +16,7 @@ public class FriendsMailTests
 	/// left (art-only bundles) in his data.</summary>
 	static TestGame Home(TestGame game)
 	{
-		Directory.CreateDirectory(Path.Combine(game.Data, "EN", "UI"));
-		foreach (string sprites in new[] { "FriendInviteTextSpriteCollection", "PresentTextSpriteCollection", "CommonTextSpriteCollection", "PlayerInfoTextSpriteCollection" })
-			File.WriteAllBytes(Path.Combine(game.Data, "EN", "UI", sprites + ".unity3d"), System.Text.Encoding.ASCII.GetBytes("UnityFS\0\0\0\0\u00065.x.x\0"));
+		game.Downloaded("EN/UI/FriendInviteTextSpriteCollection", "EN/UI/PresentTextSpriteCollection", "EN/UI/CommonTextSpriteCollection", "EN/UI/PlayerInfoTextSpriteCollection");
 		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");
 	}
 

@@ -12,9 +12,8 @@ public class QuestsTests
 	{
 		game.StartReplies();
 		game.SavedPlayer();
-		Directory.CreateDirectory(Path.Combine(game.Data, "EN", "UI"));
 		foreach (string name in new[] { "Quest", "Common", "Assist", "QuestParty", "ItemEdit", "ShopQuest" })
-			File.WriteAllText(Path.Combine(game.Data, "EN", "UI", name + "TextSpriteCollection.unity3d"), "UnityFS\u00005.x.x\u0000");
+			game.Downloaded("EN/UI/" + name + "TextSpriteCollection");
 		return game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 	}
 

@@ -92,6 +92,19 @@ public sealed class TestGame : IDisposable
 		return this;
 	}
 
+	/// <summary>Downloaded art bundles (a Unity 5 bundle header and no text) in the player's data, as his patch download
+	/// leaves them, at these paths (without ".unity3d").</summary>
+	public TestGame Downloaded(params string[] paths)
+	{
+		foreach (string path in paths)
+		{
+			string file = Path.Combine(Data, path + ".unity3d");
+			Directory.CreateDirectory(Path.GetDirectoryName(file));
+			File.WriteAllText(file, "UnityFS\u00005.x.x\u0000");
+		}
+		return this;
+	}
+
 	public TestGame Do(params string[] commands)
 	{
 		foreach (string c in commands) EngineConsole.Execute(c);
