@@ -32,6 +32,11 @@ public static class Scenes
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
 		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
 		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
+		// its text options, hidden until the menu's option button opens them; their sliders send their changes to them
+		GameObject dramaOptions = Resources.Load<GameObject>("UIPrefabs/DramaLayer").GetComponent<MS_DramaClass>().OptionLayout;
+		dramaOptions.AddComponent<MS_OptionDramaClass>();
+		foreach (string option in new[] { "Speed", "AutoTime", "Alpha" }) Slider(dramaOptions, option + "Slider", "change" + option);
+		dramaOptions.SetActive(false);
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects
@@ -73,6 +78,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", "HelperLayer", Types("AS_RaidBossShareListClass"));
 		// item list and item edit, weapons, smelting, explore, alchemy hub
 		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
+		Slider(Resources.Load<GameObject>("UIPrefabs/ItemListLayer"), "ItemInfo/SellFrame/SellScroll", "ScrollButton");	// the sell count's slider
 		Resources.RegisterPrefab("UIPrefabs/ItemEditLayer", Types("AS_ItemEditClass"));
 		Resources.RegisterPrefab("UIPrefabs/EventItemEditorLayer", Types("AS_EventItemEditor"));
 		Resources.RegisterPrefab("UIPrefabs/WeaponMenuLayer", Types("AS_WeaponMenuClass"));
@@ -146,9 +152,8 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/VIPServiceLayer", Types("AS_VIPServiceClass"));	// VIP service
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
 		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
-		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes
-		// its story-text options panel, hidden until a button the prefab wires opens it (nothing in the scripts names the panel: its place is a guess)
-		Resources.Load<GameObject>("UIPrefabs/AudioOptionLayer").transform.Find("DramaOption").gameObject.AddComponent<MS_OptionDramaClass>().gameObject.SetActive(false);
+		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes, a slider each that sends its change to the layer
+		foreach (string volume in new[] { "Main", "BGM", "SFX", "Voice" }) Slider(Resources.Load<GameObject>("UIPrefabs/AudioOptionLayer"), (volume == "Main" ? "MainVolume" : volume) + "Scroll", "change" + volume + "Volume");
 		Resources.RegisterPrefab("UIPrefabs/ItemCodeLayer", Types("AS_ItemCodeClass"));	// gift code
 		Resources.RegisterPrefab("UIPrefabs/PlayerInfoLayer", Types("AS_PlayerInfoClass"));	// profile: rename, titles, share
 		// its EntertainFriend panel enters a friend's invite code (AS_EntertainFriendClass: the panel is its layer), shown when the server enables it
@@ -240,6 +245,14 @@ public static class Scenes
 			for (int button = 1; button <= buttons[bar]; button++)
 				Engine.Root(button.ToString("D2") + " BasicButton").transform.parent = sub.transform;
 		}
+	}
+
+	/// <summary>The slider at the path under the target, wired as its prefab holds it: moved, it sends the method to the target.</summary>
+	static void Slider(GameObject target, string path, string method)
+	{
+		tk2dUIScrollbar slider = target.transform.Find(path).GetComponent<tk2dUIScrollbar>();
+		slider.SendMessageTarget = target;
+		slider.SendMessageOnScrollMethodName = method;
 	}
 
 	static GameObject Child(GameObject parent, string name, Type component)

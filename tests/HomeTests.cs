@@ -385,17 +385,20 @@ public class HomeTests
 			+ "\", \"startTime\": \"1-1-2000 0:0:0\", \"endTime\": \"1-1-2100 0:0:0\"}";
 	}
 
-	// S22: a volume slider moved sets its volume and shows it
+	// S22: a volume slider dragged sets its volume and shows it; the volume is kept after a restart
 	[Fact]
 	public void VolumeSliderSetsTheVolume()
 	{
-		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass VolumeButtonClick", "wait 1"))
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass VolumeButtonClick", "wait 1", "drag AS_AudioOptionLayer BGMSlider 0.4", "screen"))
 		{
-			AS_AudioOptionLayer.instance.BGMSlider.GetComponent<tk2dUIScrollbar>().Value = 0.4f;
-			game.Do("tap AS_AudioOptionLayer changeBGMVolume", "screen");
 			Assert.Equal(0.4f, AS_GlobalData.Instance.bgmVolume);
 			Assert.Contains("BGM Text: 40", game.Output);
 			Assert.Empty(Engine.Exceptions);
+			Engine.Reset(game.Data);	// the game started again
+			Scenes.Register(game.Settings);
+			AtHome(game, "tap AS_MainButtonBarClass VolumeButtonClick", "wait 1");
+			Assert.Equal(0.4f, PlayerPrefs.GetFloat("bgmVolume"));
+			Assert.Contains("BGM Text: 40", EngineConsole.Screen());
 		}
 	}
 
@@ -480,24 +483,24 @@ public class HomeTests
 		}
 	}
 
-	// S23: the volume screen's story-text options set the drama's text speed and frame alpha, shown as set
+	// S23: a story's option button opens its text options; their sliders set the text speed, auto time and frame alpha, which
+	// the story takes up when Back closes them
 	[Fact]
-	public void StoryTextOptionsSetTheDramasTextSpeedAndAlpha()
+	public void StoryTextOptionsSetTheDramasTextSpeedAutoTimeAndAlpha()
 	{
-		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass VolumeButtonClick", "wait 1"))
+		using (var game = new TestGame(server: true))
 		{
-			MS_OptionDramaClass options = AS_AudioOptionLayer.instance.GetComponentInChildren<MS_OptionDramaClass>(true);
-			options.gameObject.SetActive(true);	// its button
-			game.Do("wait 1");
-			options.SpeedSlider.Value = 1f;
-			options.AlphaSlider.Value = 0.5f;
-			game.Do("tap MS_OptionDramaClass changeSpeed", "tap MS_OptionDramaClass changeAlpha");
-			Assert.Equal(1f, AS_GlobalData.Instance.dramaTextSpeed);
-			Assert.Equal("2.0", options.TextSpeed.text);
-			Assert.Equal(0.5f, AS_GlobalData.Instance.dramaAlpha);
-			Assert.Equal(0.5f, options.DramaFrame.color.a);
+			game.StartReplies();
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton", "wait 1");
+			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_CharDrama0003_1.unity3d"), "{\"id\": 1, \"drama\": [{\"name\": \"Ryle\", \"content\": \"I swore to guard this town.\"}]}");
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 2", "tap AS_CharStatusClass ShowDrama", "wait 5",
+				"tap MS_DramaClass MenuButtonClick", "tap MS_DramaClass OptionButtonClick",
+				"drag MS_OptionDramaClass SpeedSlider 1", "drag MS_OptionDramaClass AutoTimeSlider 0.2", "drag MS_OptionDramaClass AlphaSlider 0.5", "screen");
+			Assert.Contains("OptionLayout/TextSpeed: 2.0", game.Output);
+			Assert.Equal(new[] { 1f, 0.2f, 0.5f }, new[] { AS_GlobalData.Instance.dramaTextSpeed, AS_GlobalData.Instance.dramaAutoTime, AS_GlobalData.Instance.dramaAlpha });
 			game.Do("tap MS_OptionDramaClass OnBackButtonClick");
-			Assert.False(options.gameObject.activeSelf);
+			Assert.False(MS_DramaClass.instance.OptionLayout.activeSelf);
+			Assert.Equal(0.5f, MS_DramaClass.instance.dramaDialog.GetComponent<tk2dSlicedSprite>().color.a);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

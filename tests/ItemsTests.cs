@@ -25,14 +25,16 @@ public class ItemsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_sell_item", "{\"newItemID\": 1, \"newItemCount\": 2, \"newMoney\": 25010}");
+			game.Reply("as_sell_item", "{\"newItemID\": 1, \"newItemCount\": 1, \"newMoney\": 25020}");
 			Home(game).Do("tap AS_MainButtonBarClass ToItemList", "wait 2", "tap AS_ItemButtonClass SellButtonClick", "wait 1",
-				"tap AS_ItemListClass SellConfirm", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+				"drag AS_ItemListClass CountScrollbar 0.7", "screen", "tap AS_ItemListClass SellConfirm", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Contains("SellFrame/Count: 2", game.Output);		// the count dragged to two of three, for 20
+			Assert.Contains("SellFrame/Expense: 20", game.Output);
 			GameServer.Request sold = Last(game, "as_sell_item");
 			Assert.Equal("1", sold.Fields["itemID"]);
-			Assert.Equal("1", sold.Fields["itemCount"]);
-			Assert.Equal(2, AS_GlobalData.Instance.GetItemData(1).count);
-			Assert.Equal(25010, AS_GlobalData.Instance.playerData.playerMoney);
+			Assert.Equal("2", sold.Fields["itemCount"]);
+			Assert.Equal(1, AS_GlobalData.Instance.GetItemData(1).count);
+			Assert.Equal(25020, AS_GlobalData.Instance.playerData.playerMoney);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -219,9 +221,8 @@ public class ItemsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game).Do("tap AS_MainButtonBarClass ToItemList", "wait 2", "tap AS_ItemButtonClass SellButtonClick", "wait 1");
-			TestGame.Find<tk2dUIScrollbar>("SellScroll").Value = 1f;		// the count dragged to its end
-			game.Do("tap AS_ItemListClass ScrollButton", "tap AS_ItemListClass SellConfirm", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Home(game).Do("tap AS_MainButtonBarClass ToItemList", "wait 2", "tap AS_ItemButtonClass SellButtonClick", "wait 1",
+				"drag AS_ItemListClass CountScrollbar 1", "tap AS_ItemListClass SellConfirm", "tap AS_MessageDialogClass OKButtonClick", "wait 2");		// the count dragged to its end
 			Assert.Equal("3", Last(game, "as_sell_item").Fields["itemCount"]);		// all three potions, no more
 		}
 	}

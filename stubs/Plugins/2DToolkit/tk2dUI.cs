@@ -1,7 +1,8 @@
 // Stand-in for 2D Toolkit's UI components: tk2dUIItem (a button), tk2dUIManager, tk2dUIAudioManager,
 // tk2dUISoundItem, tk2dUIScrollableArea, tk2dUIScrollbar, tk2dUIUpDownButton, tk2dUITextInput, tk2dUITweenItem.
 // Nothing is touched or drawn: the engine console taps a button with `tap tk2dUIItem[#n] SimulateClick`, which
-// raises its events and sends its configured messages; scroll areas and scroll bars hold their values.
+// raises its events and sends its configured messages, and drags a scroll bar (`drag`), which sends its message as
+// its Value is set; scroll areas hold their values.
 using System;
 using UnityEngine;
 
@@ -136,12 +137,27 @@ public class tk2dUIScrollableArea : MonoBehaviour
 	}
 }
 
+/// <summary>A slider. Setting its Value (as a finger's drag does, or the scripts) raises OnScroll and sends
+/// SendMessageOnScrollMethodName (with the bar as argument) to SendMessageTarget.</summary>
 public class tk2dUIScrollbar : MonoBehaviour
 {
 	public Transform thumbTransform;
 	public float scrollBarLength;
+	// Set by the prefab's wiring (a property, so the engine does not fill it with a placeholder as a scene reference).
+	public GameObject SendMessageTarget { get; set; }
+	public string SendMessageOnScrollMethodName = "";
+	public event Action<tk2dUIScrollbar> OnScroll;
 	float value;
 
 	/// <summary>The bar's position, 0 to 1.</summary>
-	public float Value { get { return value; } set { this.value = Mathf.Clamp01(value); } }
+	public float Value
+	{
+		get { return value; }
+		set
+		{
+			this.value = Mathf.Clamp01(value);
+			if (OnScroll != null) OnScroll(this);
+			if (SendMessageTarget != null && SendMessageOnScrollMethodName.Length > 0) SendMessageTarget.SendMessage(SendMessageOnScrollMethodName, this, SendMessageOptions.RequireReceiver);
+		}
+	}
 }

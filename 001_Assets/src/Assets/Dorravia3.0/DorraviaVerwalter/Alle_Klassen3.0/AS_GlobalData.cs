@@ -54,7 +54,7 @@ public partial class AS_GlobalData : MonoBehaviour
 		"playerData", "charDataTS", "charData", "partyData", "curParty", "partyUploaded", "itemCarryID",
 		"questNewData", "charLockData", "charLockDirty", "charUnlockDirty", "charLockUploaded", "himts",
 		"charSortType", "charFilterElement", "charFilterType", "charFilterRace", "playerExpDispStyle", "charExpDispStyle",
-		"mainVolume", "bgmVolume", "sfxVolume", "voiceVolume", "dramaTextSpeed", "dramaAutoTime", "dramaAlpha",
+		"dramaTextSpeed", "dramaAutoTime", "dramaAlpha",
 		"AgeConfirm", "monthLoginCount", "welcomeBackDayCount", "raidEventHelp", "pointEventHelp", "purchaseLogList",
 		"debugServerPath", "debugEventDataPath", "debugPatchPath", "debugNotice", "isShowBattleDebugPanel",
 		"battleSnapshotEnabled",	// the title asks about an interrupted battle's snapshot before any reply
@@ -406,10 +406,11 @@ public partial class AS_GlobalData : MonoBehaviour
 	#endregion
 
 	#region options
-	public float mainVolume = 1f;
-	public float bgmVolume = 1f;
-	public float sfxVolume = 1f;
-	public float voiceVolume = 1f;
+	// the sound volumes are the device's, kept in PlayerPrefs as they are set
+	public float mainVolume { get { return PlayerPrefs.GetFloat("mainVolume", 1f); } set { PlayerPrefs.SetFloat("mainVolume", value); } }
+	public float bgmVolume { get { return PlayerPrefs.GetFloat("bgmVolume", 1f); } set { PlayerPrefs.SetFloat("bgmVolume", value); } }
+	public float sfxVolume { get { return PlayerPrefs.GetFloat("sfxVolume", 1f); } set { PlayerPrefs.SetFloat("sfxVolume", value); } }
+	public float voiceVolume { get { return PlayerPrefs.GetFloat("voiceVolume", 1f); } set { PlayerPrefs.SetFloat("voiceVolume", value); } }
 	public float dramaTextSpeed = 0.5f;
 	public float dramaAutoTime = 0.5f;
 	public float dramaAlpha = 1f;
