@@ -137,8 +137,8 @@ public class tk2dUIScrollableArea : MonoBehaviour
 	}
 }
 
-/// <summary>A slider. Setting its Value (as a finger's drag does, or the scripts) raises OnScroll and sends
-/// SendMessageOnScrollMethodName (with the bar as argument) to SendMessageTarget.</summary>
+/// <summary>A slider. Setting its Value (as a finger's drag does, or the scripts) sends SendMessageOnScrollMethodName (with
+/// the bar as argument) to SendMessageTarget.</summary>
 public class tk2dUIScrollbar : MonoBehaviour
 {
 	public Transform thumbTransform;
@@ -146,7 +146,6 @@ public class tk2dUIScrollbar : MonoBehaviour
 	// Set by the prefab's wiring (a property, so the engine does not fill it with a placeholder as a scene reference).
 	public GameObject SendMessageTarget { get; set; }
 	public string SendMessageOnScrollMethodName = "";
-	public event Action<tk2dUIScrollbar> OnScroll;
 	float value;
 
 	/// <summary>The bar's position, 0 to 1.</summary>
@@ -156,7 +155,6 @@ public class tk2dUIScrollbar : MonoBehaviour
 		set
 		{
 			this.value = Mathf.Clamp01(value);
-			if (OnScroll != null) OnScroll(this);
 			if (SendMessageTarget != null && SendMessageOnScrollMethodName.Length > 0) SendMessageTarget.SendMessage(SendMessageOnScrollMethodName, this, SendMessageOptions.RequireReceiver);
 		}
 	}
