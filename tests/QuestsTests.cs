@@ -100,21 +100,30 @@ public class QuestsTests
 	}
 
 	[Fact]
-	public void Q4_TheItemEditFromThePartyPutsAHeldItemInACarrySlot()
+	public void Q4_TheItemEditFromThePartyPutsHeldItemsInCarrySlotsAndTheBattleBarShowsThem()
 	{
 		using (var game = new TestGame(server: true))
 		{
+			game.Reply("as_enter_quest", "{\"id\": 1001, \"maxSection\": 1, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}]}");
 			Stages(game);
 			TapRow(game, 1001);
 			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass EditButton", "wait 2");
-			AS_ItemButtonClass hiPotion = Object.FindObjectsOfType<AS_ItemButtonClass>().Single(b => b.GetItemID() == 2);
-			hiPotion.EditButtonClick();
-			game.Do("tap AS_ItemEditClass SlotSelect0");
-			Assert.Equal(2, AS_GlobalData.Instance.itemCarryID[0]);
+			foreach (int item in new[] { 2, 1 })	// Hi-Potion in slot 0, Potion in slot 1
+			{
+				Object.FindObjectsOfType<AS_ItemButtonClass>().Single(b => b.GetItemID() == item).EditButtonClick();
+				game.Do("tap AS_ItemEditClass SlotSelect" + (2 - item));
+			}
+			Assert.Equal(new[] { 2, 1 }, AS_GlobalData.Instance.itemCarryID.Take(2).ToArray());
 			Assert.Contains("Slot0/Name: Hi-Potion", EngineConsole.Screen());
 
 			game.Do("tap AS_ItemEditClass BackButton", "wait 2");
 			Assert.NotNull(AS_BattleListPartyClass.instance);
+			game.Do("tap AS_BattleListPartyClass BattleButtonClick", "wait 8");
+			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
+			var bar = Object.FindObjectsOfType<AS_BattleItemClass>().Where(b => b.itemID > 0).OrderBy(b => b.itemID).ToArray();
+			Assert.Equal(new[] { "Potion", "Hi-Potion" }, bar.Select(b => b.textName.text).ToArray());
+			foreach (AS_BattleItemClass button in bar)	// each icon loaded
+				Assert.NotNull(button.icon.transform.Find("Icon").GetComponent<MS_SlotIconClass>().IconRenderer.material.mainTexture);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
