@@ -302,6 +302,20 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void TheLeadersSkillRaisesThePartysAttackByItsPercent()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			// the leader Ryle (character 3): leader skill 101, "Party ATK +10%"
+			AS_BattleMainClass main = Enter(game);
+			Assert.Equal(101, Char(main, 0, 0).charDefine.leaderSkill);
+			for (int slot = 0; slot < 3; slot++)
+				Assert.Equal((int)(Char(main, 0, slot).baseAttr.Atk * 1.1f), Char(main, 0, slot).Atk);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void AFullSkillBarFiresTheSuperSkillWithTheSkillsPowerAndEmptiesTheBar()
 	{
 		using (var game = new TestGame(server: true))
