@@ -41,14 +41,14 @@ public class BattleTests
 	}
 
 	// a turn: each member (and the helper) attacks, then the enemies act
-	static void Turn(TestGame game)
+	internal static void Turn(TestGame game)
 	{
 		int members = Engine.LiveObjects().Count(o => o.GetComponents<AS_BattleButtonClass>().Length > 0);
 		for (int i = 1; i <= members; i++) game.Do("tap AS_BattleButtonClass#" + i + " NormalActtack");
 		game.Do("wait 3");
 	}
 
-	static void FightWhile(TestGame game, Func<bool> going, int turns = 10)
+	internal static void FightWhile(TestGame game, Func<bool> going, int turns = 10)
 	{
 		for (int t = 0; t < turns && going(); t++) Turn(game);
 	}

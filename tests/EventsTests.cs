@@ -2,6 +2,7 @@
 // The screens open from home (AS_MainButtonBarClass, AS_ShortCutClass); the parts that are in the build are driven from
 // the home scene as their screens call them.
 using System;
+using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -239,49 +240,101 @@ public class EventsTests
 		}
 	}
 
+	/// <summary>The player Aki from the title to home (tests/replies), his enter-game reply naming the event (eventKeys) and
+	/// adding to his player data (playerKeys), with the quest screens' art his download left.</summary>
+	static TestGame FromTitle(TestGame game, string eventKeys, string playerKeys = "")
+	{
+		game.StartReplies();
+		string reply = Path.Combine(game.Replies, "as_enter_game.json");
+		File.WriteAllText(reply, File.ReadAllText(reply).Replace("\"UID\": 1001,", "\"UID\": 1001, " + eventKeys + ",")
+			.Replace("\"stamina\": 40", playerKeys + "\"stamina\": 40"));
+		foreach (string art in new[] { "Quest", "Common", "Assist", "QuestParty", "RaidBoss", "RaidBossInfo" })
+			game.Downloaded("EN/UI/" + art + "TextSpriteCollection");
+		return game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+	}
+
+	/// <summary>The shipped prediction (the tutorial battle's: two slimes, then the boss) as this quest's.</summary>
+	static string Quest(int id)
+	{
+		return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_QuestPrediction.json")).Replace("\"id\":1000", "\"id\":" + id);
+	}
+
+	/// <summary>From the helper list: no helper, the party's Battle, the battle fought to a win, its result counted up.</summary>
+	static void Battle(TestGame game)
+	{
+		game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 8");
+		Assert.Equal("AS_BattleScene", Engine.CurrentScene);
+		BattleTests.FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
+		Assert.Equal("AS_BattleResultScene", Engine.CurrentScene);
+		game.Do("wait 15");
+	}
+
 	[Fact]
-	public void E5_AfterABattleTheEventResultCountsThePointsAndGivesTheReachedReward()
+	public void E5_TheEventsQuestEndsOnTheEventResultWithTheBattlesPointsTheNewTotalAndTheReachedReward()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.SavedPlayer().Start("AS_BattleResultScene");
-			AS_GlobalData.Instance.pointEventID = 7;
-			AS_PointEventTableClass.instance.LoadData();
-			AS_GlobalData.Instance.PointEventGet = 200;		// the battle's points, and the new total (120 before)
-			AS_GlobalData.Instance.PointEventPoint = 320;
-			AS_PointEventResultClass.CreateUI();			// as the battle result scene does
-			AS_PointEventResultClass.instance.Show();
-			game.Do("wait 6");
+			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
+			game.Reply("as_get_event_info", "{\"event\": [{\"id\": 9001, \"chapter\": 1, \"zone\": 1, \"stage\": 1, \"stamina\": 5, \"group\": 1}]}");
+			game.Reply("as_enter_quest", Quest(9001));
+			game.Reply("as_complete_quest", "{\"addMoney\": 150, \"PointEventGet\": 200, \"PointEventPoint\": 320}");
+			game.Reply("as_set_achievements", "{\"achievements\": [{\"id\": 10000001, \"v\": 1, \"count\": 5, \"completedAt\": 1}]}");	// rank 12: rank 5's achievement done
+			FromTitle(game, "\"pointEventID\": 7, \"achievementEnabled\": 1").Do("tap AS_MainButtonBarClass ToEvent", "wait 4", "tap AS_PointEventHelpClass CloseButton", "wait 2",
+				"tap AS_PointEventMainClass Button03Click", "wait 4", "tap AS_BattleListButtonClass ButtonClick", "wait 2");	// the event's quest
+			Battle(game);
+			Assert.Contains("AchievementResultLayer(Clone)/AchievementList/ScrollableArea/contentContainer/Dummy(Clone)/Name: Reach rank 5", EngineConsole.Screen());
+			game.Do("tap AS_AchievementResultClass CloseButton", "wait 6");
 			string screen = EngineConsole.Screen();
 			Assert.Contains("PointEventResult(Clone)/Get: 200", screen);
 			Assert.Contains("PointEventResult(Clone)/Total: 320", screen);
 			Assert.True(AS_PresentDialogClass.instance != null);	// 300 points reached: its 5 magic stones
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("PointEventResult(Clone)/Next: -", EngineConsole.Screen());	// every reward reached
-			game.Do("tap AS_PointEventResultClass BGButton");
-			Assert.True(AS_PointEventResultClass.instance == null);
+			game.Do("tap AS_PointEventResultClass BGButton", "wait 2", "tap AS_BattleResultClass BackHome", "wait 8");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
 	[Fact]
-	public void E6_AFoundRaidBossIsSharedWithFriends()
+	public void E6_ARaidBossFoundInABattleIsFoughtFromTheRaidScreenThenItsResultAndTheShareListShow()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.SavedPlayer().Start("AS_BattleResultScene");
-			AS_GlobalData.Instance.friendData.Add(new AS_FriendData { UID = 2001, playerName = "Bea", playerRank = 12 });
-			AS_GlobalData.Instance.friendData.Add(new AS_FriendData { UID = 2002, playerName = "Cid", playerRank = 30 });
-			AS_GlobalData.Instance.maxRaidBossShare = 5;
-			AS_QuestPrediction.Instance.raidUID = 51;		// the raid boss the battle found
-			AS_RaidBossShareListClass.CreateUI();			// as the battle result scene does
-			AS_RaidBossShareListClass.instance.Show();
-			game.Do("wait 2");
+			game.Reply("as_get_all_friend", "{\"friend\": [{\"UID\": 2001, \"playerName\": \"Bea\", \"playerRank\": 12}, {\"UID\": 2002, \"playerName\": \"Cid\", \"playerRank\": 30}]}");
+			game.Reply("as_enter_quest", Quest(1001));
+			game.Reply("as_complete_quest", "{\"newRaidQuestUID\": 51, \"newRaidLevel\": 3, \"newRaidBossHP\": 1000, \"newRaidBossMaxHP\": 1000}");
+			FromTitle(game, "\"raidEventID\": 3, \"maxRaidBossShare\": 5, \"energyRecoverTime\": 300", "\"energy\": 60, \"maxEnergy\": 100, ")
+				.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2",
+				"tap AS_BattleListMapClass ZoneButton00", "wait 2", "tap AS_BattleListButtonClass ButtonClick", "wait 2");	// a quest of the first zone
+			Battle(game);
+			game.Do("tap AS_BattleResultClass BackHome", "wait 2");		// the boss the battle found
+			string screen = EngineConsole.Screen();
+			Assert.Contains("RaidBossRaid(Clone)/Boss/Lv: Lv. 3", screen);
+			Assert.Contains("RaidBossRaid(Clone)/Boss/Hp: 1000/1000", screen);
+
+			game.Reply("as_get_raid_boss_list", "{\"killCount\": 0, \"list\": [{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Aki\", \"level\": 3, \"questID\": 9001, \"bossHP\": 1000, \"bossMaxHP\": 1000, \"timeLeft\": 3600}]}");
+			game.Reply("as_enter_quest", Quest(9001));
+			game.Reply("as_complete_quest", "{\"raidQuestComplete\": 1, \"raidJoinBP\": 20, \"raidOwnerBP\": 50, \"raidQuest\": {\"raidUID\": 51, \"ownerUID\": 1001,"
+				+ " \"ownerName\": \"Aki\", \"level\": 3, \"questID\": 9001, \"bossHP\": 400, \"bossMaxHP\": 1000, \"damageList\": {\"1\": {\"name\": \"Aki\", \"damage\": 600, \"battleCount\": 1}}}}");
+			game.Do("tap AS_RaidBossRaidClass ToEventUIButtonClick", "wait 8", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4", "tap AS_PointEventHelpClass CloseButton", "wait 2",
+				"tap AS_RaidBossListButtonClass ButtonClick", "wait 2", "tap AS_RaidBossUIInfoClass Use30Button", "wait 2");
+			Battle(game);
+			Assert.Equal("51", game.Server.Received.Last(r => r.Name == "as_complete_quest").Fields["raidUID"]);
+			screen = EngineConsole.Screen();
+			Assert.Contains("RaidBossResult(Clone)/Info/Point1: 20", screen);
+			Assert.Contains("RaidBossResult(Clone)/Info/Point2: 50", screen);
+			Assert.Contains("RaidBossResult(Clone)/Info/Hp: 400/1000", screen);
+			Assert.Contains("Dummy(Clone)/Dmg: 600", screen);
+
+			game.Do("tap AS_RaidBossResultClass CloseButton", "wait 2");	// the boss lives: share it
 			Assert.Contains("Dummy(Clone)/Name: Cid", EngineConsole.Screen());
 			game.Do("tap AS_RaidBossShareListClass CallFriendOkButton", "wait 2");
 			var share = game.Server.Received.Last(r => r.Name == "as_share_raid_quest");
 			Assert.Equal("51", share.Fields["raidUID"]);
 			Assert.Equal("[2001,2002]", share.Fields["playerUIDList"].Replace(" ", ""));
+			game.Do("tap AS_BattleResultClass BackHome", "wait 8");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

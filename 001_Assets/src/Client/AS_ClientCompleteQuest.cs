@@ -142,6 +142,20 @@ public class AS_ClientCompleteQuest : AS_Client
 			else if(string.Compare(e.Key, "questExGachaTicketID", true) == 0) AS_GlobalData.Instance.questExGachaTicketID = (int)e.Value.Number;
 			else if(string.Compare(e.Key, "questExGachaTicketAdded", true) == 0) AS_GlobalData.Instance.questExGachaTicketAdded = (int)e.Value.Number;
 			else if(string.Compare(e.Key, "raidQuestComplete", true) == 0) AS_GlobalData.Instance.raidQuestComplete = (int)e.Value.Number;
+			else if(string.Compare(e.Key, "PointEventPoint", true) == 0) AS_GlobalData.Instance.PointEventPoint = (int)e.Value.Number;	// the event's new total
+			else if(string.Compare(e.Key, "raidQuest", true) == 0)
+			{
+				if(e.Value.Type == JSONValueType.Object) {
+					AS_GlobalData.Instance.raidQuestInfo.Reset();
+					AS_RaidBossInfoTable.ParseRaidBossInfoJSONObject(e.Value.Obj, AS_GlobalData.Instance.raidQuestInfo);
+				}
+			}
+			else if(string.Compare(e.Key, "raidJoinBP", true) == 0) AS_GlobalData.Instance.raidJoinBP = (int)e.Value.Number;
+			else if(string.Compare(e.Key, "raidOwnerBP", true) == 0) AS_GlobalData.Instance.raidOwnerBP = (int)e.Value.Number;
+			else if(string.Compare(e.Key, "newRaidQuestUID", true) == 0) AS_GlobalData.Instance.newRaidQuestUID = (int)e.Value.Number;	// a raid boss the battle found
+			else if(string.Compare(e.Key, "newRaidLevel", true) == 0) AS_GlobalData.Instance.newRaidLevel = (int)e.Value.Number;
+			else if(string.Compare(e.Key, "newRaidBossHP", true) == 0) AS_GlobalData.Instance.newRaidBossHP = (int)e.Value.Number;
+			else if(string.Compare(e.Key, "newRaidBossMaxHP", true) == 0) AS_GlobalData.Instance.newRaidBossMaxHP = (int)e.Value.Number;
 		}
 		
 		if(result) {
