@@ -41,14 +41,14 @@ public class BattleTests
 	}
 
 	// a turn: each member (and the helper) attacks, then the enemies act
-	static void Turn(TestGame game)
+	internal static void Turn(TestGame game)
 	{
 		int members = Engine.LiveObjects().Count(o => o.GetComponents<AS_BattleButtonClass>().Length > 0);
 		for (int i = 1; i <= members; i++) game.Do("tap AS_BattleButtonClass#" + i + " NormalActtack");
 		game.Do("wait 3");
 	}
 
-	static void FightWhile(TestGame game, Func<bool> going, int turns = 10)
+	internal static void FightWhile(TestGame game, Func<bool> going, int turns = 10)
 	{
 		for (int t = 0; t < turns && going(); t++) Turn(game);
 	}
@@ -297,6 +297,20 @@ public class BattleTests
 			Assert.Equal((int)((ryle.Atk - def * 0.5f) * AS_ElementPower.power[(int)ryle.element1, (int)strong]), Hit(main, game, 0, 0, strong, 0f));
 			Assert.Equal((int)((mina.Atk - def * 0.5f) * AS_ElementPower.power[(int)mina.element1, (int)weak] * AS_Attribute.criticalPower),
 				Hit(main, game, 1, 6, weak, 100f));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
+	public void TheLeadersSkillRaisesThePartysAttackByItsPercent()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			// the leader Ryle (character 3): leader skill 101, "Party ATK +10%"
+			AS_BattleMainClass main = Enter(game);
+			Assert.Equal(101, Char(main, 0, 0).charDefine.leaderSkill);
+			for (int slot = 0; slot < 3; slot++)
+				Assert.Equal((int)(Char(main, 0, slot).baseAttr.Atk * 1.1f), Char(main, 0, slot).Atk);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
