@@ -26,7 +26,7 @@ public partial class NewGameTests
 			Assert.Equal(new[] { 3, 12 }, AS_GlobalData.Instance.charData.Select(c => c.ID));
 			Assert.NotNull(MS_DramaClass.instance);	// the opening drama plays
 
-			game.Do("wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick");
+			game.Do("wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 1");
 			// then loading (it reads the first battle's prediction), the battle's files (S11), the tutorial battle
 			Assert.Equal(AS_NextScene.BATTLE, AS_GlobalData.Instance.nextScene);
 			int loading = game.Output.IndexOf("scene: AS_LoadingScene");

@@ -51,7 +51,7 @@ namespace UnityEngine
 		public int priority { get; set; }
 	}
 
-	/// <summary>A running coroutine: a stack of iterators (a yielded IEnumerator runs nested) and what it waits on.</summary>
+	/// <summary>A running coroutine: a stack of iterators (a yielded IEnumerator runs nested) and what it waits on (a WWW or custom yield: from the next frame).</summary>
 	public sealed class Coroutine : YieldInstruction
 	{
 		internal readonly MonoBehaviour owner;
@@ -78,6 +78,7 @@ namespace UnityEngine
 			if (waitOn is WaitForSeconds) return Time.time >= readyTime;
 			if (waitOn is Coroutine) return ((Coroutine)waitOn).done;
 			if (waitOn is AsyncOperation) return ((AsyncOperation)waitOn).isDone;
+			if (waitOn is CustomYieldInstruction) return !((CustomYieldInstruction)waitOn).keepWaiting;
 			return true;
 		}
 
@@ -95,7 +96,7 @@ namespace UnityEngine
 				if (done) return false;
 				if (!moved) { stack.Pop(); continue; }
 				object y = top.Current;
-				if (y is IEnumerator) { stack.Push((IEnumerator)y); continue; }
+				if (y is IEnumerator && !(y is CustomYieldInstruction)) { stack.Push((IEnumerator)y); continue; }
 				waitOn = y;
 				readyFrame = Time.frameCount + 1;
 				if (y is WaitForSeconds) { readyTime = Time.time + ((WaitForSeconds)y).seconds; readyFrame = Time.frameCount; }
