@@ -66,7 +66,7 @@ public class ItemsTests
 			AS_GlobalData.Instance.playerData.weaponLimitBase = 10;
 			AS_GlobalData.Instance.playerData.weaponLimitMax = 20;
 			AS_GlobalData.Instance.playerData.magicStone = 30;
-			game.Do("tap AS_MainButtonBarClass ToSmelting", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1",
+			game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass SmeltingButtonClick", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1",
 				"tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
 				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
 			Assert.Equal("[5002,5001,5001]", Last(game, "as_smelt_weapon").Fields["input"].Replace(" ", ""));
@@ -77,6 +77,8 @@ public class ItemsTests
 			game.Do("tap MS_WeaponInfoClass OnBackButtonClick", "wait 2", "tap MS_SmeltingClass WeaponLimitButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.NotNull(Last(game, "as_add_weapon_limit"));
 			Assert.Equal(15, AS_GlobalData.Instance.playerData.weaponLimit);
+			game.Do("tap AS_BackBarClass BackButtonClick", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2");	// back to the weapon menu, then its list
+			Assert.Contains("WeaponListLayer(Clone)/900/Level: 1", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -431,7 +431,7 @@ namespace UnityEngine
 					if (ft == typeof(GameObject) && c.gameObject.isAsset && c.transform.parent == null && (f.Name == c.gameObject.name || Resources.IsRootField(c.gameObject.name, f.Name))) { f.SetValue(c, c.gameObject); continue; }
 					if (ft != typeof(GameObject) && !IsStandIn(ft))
 					{
-						Object found = objects.Where(g => !g.destroyed && g.isAsset == c.gameObject.isAsset).SelectMany(g => g.components).FirstOrDefault(ft.IsInstanceOfType);
+						Object found = objects.Where(g => !g.destroyed && g.isAsset == c.gameObject.isAsset && (!g.isAsset || g.transform.root == c.transform.root)).SelectMany(g => g.components).FirstOrDefault(ft.IsInstanceOfType);
 						if (found != null) { f.SetValue(c, found); continue; }
 					}
 					Transform child = c.transform.Find(f.Name) ?? GameObject.NewPlaceholder(f.Name, c.transform).transform;
