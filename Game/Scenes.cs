@@ -19,8 +19,8 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
-		foreach (int art in new[] { 1, 5, 9 })	// the starters' full art ships with the game (the tips' fallback: characters 3, 7, 11)
-			Resources.RegisterAssets("CharFull/Mon_" + art.ToString("D4") + "_n", typeof(Texture2D));
+		Resources.RegisterAssets("CharFull/", typeof(Texture2D));	// the characters' full art and cut-ins (untyped loads cast them to Texture)
+		Resources.RegisterAssets("CutInNew/", typeof(Texture2D));
 		// the full download with its tap mini-game (S10); a battle's or the characters' files, then the battle or home (S11)
 		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
 		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });

@@ -171,14 +171,16 @@ public class CharactersTests
 	[Fact]
 	public void C8_TerrainSkillExchangeThenConfirm()
 	{
-		using (var game = Home(601, 1, 3))
+		using (var game = Home(601, 1, 3, 602, 4, 10))
 		{
 			game.Reply("as_char_exchange_terrain_skill", "{\"newTerrainSkillID\": 2, \"timestamp\": 77}");
-			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
+			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#5 ButtonClick", "wait 1",
 				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
 				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "tap AS_CharEffectTnSkillClass ConfirmButton", "wait 2");
-			Assert.Equal("601", Sent(game, "as_char_exchange_terrain_skill").Fields["food0"]);
+			GameServer.Request exchange = Sent(game, "as_char_exchange_terrain_skill");
+			Assert.Equal(new[] { "602", "601" }, new[] { exchange.Fields["charUID"], exchange.Fields["food0"] });	// 602: not a starter, no art of its own
 			Assert.Equal("77", Sent(game, "as_char_confirm_terrain_skill").Fields["timestamp"]);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
