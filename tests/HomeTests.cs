@@ -83,20 +83,18 @@ public class HomeTests
 		}
 	}
 
-	// S27: local reminders scheduled at start; the push token sent when the service hands one out
+	// S27: the start (loading) schedules the local reminders and sends the push token the device hands out
 	[Fact]
 	public void PushRemindersAreScheduledAndTheTokenIsSent()
 	{
-		using (var game = Home(new TestGame(server: true)))
+		using (var game = new TestGame(server: true))
 		{
-			AS_PushMsgManager.Instance.Initialize();
-			game.Do("wait 1");
+			game.StartReplies();
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
 			Assert.Equal(5, UTNotifications.Manager.Instance.Scheduled.Count);
-			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_set_push_token");
-			UTNotifications.Manager.Instance.DeliverRegistrationIdForTest("GooglePlay", "tok-123");
-			game.Do("wait 1");
 			var sent = game.Server.Received.Single(r => r.Name == "as_set_push_token");
-			Assert.Equal("tok-123", sent.Fields["token"]);
+			Assert.NotEmpty(sent.Fields["token"]);
 			Assert.Equal("GooglePlay", sent.Fields["providerName"]);
 			Assert.Empty(Engine.Exceptions);
 		}

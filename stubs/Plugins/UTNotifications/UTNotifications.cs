@@ -1,9 +1,12 @@
 // Stand-in for UTNotifications (namespace UTNotifications), a device notification service: a plain stand-in with the
 // members the scripts call. Nothing reaches a device: local notifications are recorded in Manager.Instance.Scheduled
-// (with their trigger time and repeat interval), the badge and the enabled switch are held. A push registration id
-// never arrives by itself; only a test's own call of DeliverRegistrationIdForTest raises OnSendRegistrationId.
+// (with their trigger time and repeat interval), the badge and the enabled switch are held. The push service plays the
+// device: once initialized, it hands the scripts this device's registration id (OnSendRegistrationId) on the next frame;
+// the id is made at its first use and kept in the device's storage (persistentDataPath).
 using System;
 using System.Collections.Generic;
+using System.IO;
+using PluginStandIns;
 using UnityEngine;
 
 namespace UTNotifications
@@ -53,7 +56,16 @@ namespace UTNotifications
 		public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
 		{
 			Initialized = true;
+			PluginLoop.Add(dt => { if (OnSendRegistrationId != null) OnSendRegistrationId("GooglePlay", RegistrationId()); return false; });
 			return true;
+		}
+
+		/// <summary>This device's push registration id: made once, then kept.</summary>
+		static string RegistrationId()
+		{
+			string file = Path.Combine(Application.persistentDataPath, "UTNotificationsRegistrationId.txt");
+			if (!File.Exists(file)) File.WriteAllText(file, Guid.NewGuid().ToString("N"));
+			return File.ReadAllText(file);
 		}
 
 		public void ScheduleNotification(DateTime triggerDateTime, string title, string text, int id, IDictionary<string, string> userData = null, string notificationProfile = null)
@@ -72,12 +84,5 @@ namespace UTNotifications
 		public void HideAllNotifications() { }
 		public void SetBadge(int badgeNumber) { Badge = badgeNumber; }
 		public void SetNotificationsEnabled(bool enabled) { NotificationsEnabled = enabled; }
-
-		/// <summary>TEST ONLY: the push service hands out a registration id (raises OnSendRegistrationId).
-		/// Nothing in the game or the start calls this; only a test may.</summary>
-		public void DeliverRegistrationIdForTest(string providerName, string registrationId)
-		{
-			if (OnSendRegistrationId != null) OnSendRegistrationId(providerName, registrationId);
-		}
 	}
 }
