@@ -7,11 +7,11 @@ using Xunit;
 
 public class GachaShopTests
 {
-	const string Gachas = "{\"list\":{\"1\":{\"type\":1,\"id\":11,\"name\":\"Rare gacha\",\"info\":\"Five stones a draw\",\"buttonIcon\":\"g11.png\",\"banner\":[\"b11.png\"],\"selectableGiftChar\":[3,7],\"selectableGiftGet\":1,\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"},"
+	const string Gachas = "{\"list\":{\"1\":{\"type\":1,\"id\":11,\"name\":\"Rare gacha\",\"info\":\"Five stones a draw\",\"buttonIcon\":\"g11.png\",\"banner\":[\"b11.png\"],\"ultraChar\":[7],\"selectableGiftChar\":[3,7],\"selectableGiftGet\":1,\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"},"
 		+ "\"2\":{\"type\":2,\"id\":12,\"name\":\"Friend gacha\",\"info\":\"Friend points\",\"buttonIcon\":\"g12.png\",\"banner\":[\"b12.png\"],\"friendPoint\":1,\"friendPointCount\":200,\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"}}}";
 
 	// what a draw gives: two characters (IDs 3 and 7), the stones left
-	const string Drawn = "{\"newCharacter\":[{\"UID\":701,\"ID\":3,\"level\":1},{\"UID\":702,\"ID\":7,\"level\":1}],\"newMagicStone\":0,\"newFreeMagicStone\":5,\"newFriendPoint\":0}";
+	const string Drawn = "{\"newCharacter\":[{\"UID\":701,\"ID\":3,\"level\":1},{\"UID\":702,\"ID\":7,\"level\":1}],\"newMagicStone\":0,\"newFreeMagicStone\":45,\"newFriendPoint\":0}";
 
 	/// <summary>Home from the title through loading (which loads the patch list a draw's downloads read), with the notices
 	/// closed and these stones; the gachas' icons and banners on the event-data server, and the screens' text sprites his
@@ -57,15 +57,19 @@ public class GachaShopTests
 		{
 			game.Reply("as_get_gacha_list", Gachas);
 			game.Reply("as_rare_gacha", Drawn);
-			Home(game, 10).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaMainExClass OneGachaClick", "tap AS_GachaMainExClass ConfirmClick", "wait 5");
+			Home(game, 50).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaMainExClass NineGachaClick", "tap AS_GachaMainExClass ConfirmClick", "wait 5");
 			GameServer.Request draw = game.Server.Received.Single(r => r.Name == "as_rare_gacha");
-			Assert.Equal(new[] { "1", "0", "1" }, new[] { draw.Fields["count"], draw.Fields["useTicket"], draw.Fields["type"] });
+			Assert.Equal(new[] { "9", "0", "1" }, new[] { draw.Fields["count"], draw.Fields["useTicket"], draw.Fields["type"] });
 			Assert.Equal(new[] { 701, 702 }, AS_GlobalData.Instance.charData.Where(c => c.UID > 700).Select(c => c.UID));
-			Assert.Equal(5, AS_GlobalData.Instance.playerData.totalMagicStone);
+			Assert.Equal(45, AS_GlobalData.Instance.playerData.totalMagicStone);
 			Assert.NotNull(AS_GachaEffectClass.instance);
+			Transform effect = AS_GachaEffectClass.instance.GachaLayer.transform.Find("GachaEffect");
 
-			game.Do("tap AS_GachaEffectClass GachaStartClick", "wait 10", "tap AS_GachaEffectClass GachaContinueClick", "wait 3");
+			game.Do("tap AS_GachaEffectClass GachaStartClick", "wait 20");
+			Assert.True(effect.Find("ExitButton").gameObject.activeSelf && effect.Find("ContinueButton").gameObject.activeSelf);
+			game.Do("tap AS_GachaEffectClass GachaContinueClick", "wait 3", "tap AS_GachaEffectClass GachaStartClick", "wait 20");
 			Assert.Equal(2, Posted(game, "as_rare_gacha"));
+			Assert.True(effect.Find("ExitButton").gameObject.activeSelf && effect.Find("ContinueButton").gameObject.activeSelf);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -19,6 +19,7 @@ public class UIEffectColor : MonoBehaviour
 
 	public void ReStart()
 	{
+		gameObject.SetActive(true);
 		elapsed = 0f;
 		playing = true;
 		SetColor(ColorStart);
