@@ -8,7 +8,7 @@ using Xunit;
 public class GachaShopTests
 {
 	const string Gachas = "{\"list\":{\"1\":{\"type\":1,\"id\":11,\"name\":\"Rare gacha\",\"info\":\"Five stones a draw\",\"buttonIcon\":\"g11.png\",\"banner\":[\"b11.png\"],\"ultraChar\":[7],\"selectableGiftChar\":[3,7],\"selectableGiftGet\":1,\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"},"
-		+ "\"2\":{\"type\":2,\"id\":12,\"name\":\"Friend gacha\",\"info\":\"Friend points\",\"buttonIcon\":\"g12.png\",\"banner\":[\"b12.png\"],\"friendPoint\":1,\"friendPointCount\":200,\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"}}}";
+		+ "\"2\":{\"type\":2,\"id\":12,\"name\":\"Friend gacha\",\"info\":\"Friend points\",\"buttonIcon\":\"g12.png\",\"banner\":[\"b12.png\"],\"friendPoint\":1,\"friendPointCount\":150,\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"}}}";
 
 	// what a draw gives: two characters (IDs 3 and 7), the stones left
 	const string Drawn = "{\"newCharacter\":[{\"UID\":701,\"ID\":3,\"level\":1},{\"UID\":702,\"ID\":7,\"level\":1}],\"newMagicStone\":0,\"newFreeMagicStone\":45,\"newFriendPoint\":0}";
@@ -83,9 +83,10 @@ public class GachaShopTests
 			game.Reply("as_friend_gacha", Drawn);
 			Home(game, 0);
 			AS_GlobalData.Instance.playerData.friendPoint = 450;
-			game.Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaTitleButton#2 DraggableButtonRelease", "wait 1",
+			// the friend gacha's tab, pressed and released (the pressed tab hides the others: it is then the second title button)
+			game.Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaTitleButton#3 DraggableButtonDown", "tap AS_GachaTitleButton#2 DraggableButtonRelease", "wait 1",
 				"tap AS_GachaMainExClass NineFrinedGachaClick", "tap AS_GachaMainExClass ConfirmClick", "wait 5");
-			Assert.Equal("2", game.Server.Received.Single(r => r.Name == "as_friend_gacha").Fields["count"]);	// 450 points: two draws of 200
+			Assert.Equal("3", game.Server.Received.Single(r => r.Name == "as_friend_gacha").Fields["count"]);	// 450 points: three draws of 150
 			Assert.Equal(0, AS_GlobalData.Instance.playerData.friendPoint);
 			Assert.Contains(AS_GlobalData.Instance.charData, c => c.UID == 702);
 			Assert.NotNull(AS_GachaEffectClass.instance);
