@@ -126,16 +126,17 @@ public class CharactersTests
 	[Fact]
 	public void C5_EvolvePostsThePathAndTheMaterialsTheTableAsks()
 	{
-		using (var game = Home(601, 1, 3, 602, 1, 4))
+		using (var game = Home("\"achievementEnabled\": 1", 601, 1, 3, 602, 1, 4))
 		{
 			game.Reply("as_char_evo", "{\"UID\": 501, \"newChar\": {\"UID\": 501, \"ID\": 4, \"level\": 1}, \"deletedCharUID\": [601, 602]}");
 			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
 				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
-				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 3");
+				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 10", "tap AS_CharEffectEvolveClass CloseButtonClick", "wait 2");
 			var sent = Sent(game, "as_char_evo");
 			Assert.Equal(new[] { "501", "1", "601", "602", "0" }, new[] { "charUID", "path", "food0", "food1", "food2" }.Select(k => sent.Fields[k]));
 			Assert.Equal(4, AS_GlobalData.Instance.FindCharByUID(501).ID);
 			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
+			Assert.Contains("{\"id\":10000007,\"v\":1,\"count\":1}", Sent(game, "as_set_achievements")?.Fields["achievementValues"]);	// one evolve of five
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

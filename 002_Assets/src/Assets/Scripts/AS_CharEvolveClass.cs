@@ -329,7 +329,7 @@ public class AS_CharEvolveClass : MonoBehaviour
 
 	public void EffectCallBack()
 	{
-		CharListMain.SetEvolveAchievement();
 		BackButton();
+		CharListMain.SetEvolveAchievement();
 	}
 }
