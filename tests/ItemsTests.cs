@@ -81,16 +81,15 @@ public class ItemsTests
 		}
 	}
 
-	/// <summary>Home holding two weapons (as the loading's as_get_all_weapon gave them), smelting level 5 and two upgrade items.</summary>
+	/// <summary>Home from the title through loading, whose enter-game reply turns weapons on with a weapon limit of 12 and
+	/// whose as_get_all_weapon gives two weapons; smelting level 5 and two upgrade items; the weapon list open on the first.</summary>
 	static TestGame Armed(TestGame game)
 	{
-		Home(game);
-		foreach (string w in new[] { "{\"id\": 101, \"uid\": 71, \"level\": 1}", "{\"id\": 102, \"uid\": 72, \"level\": 1}" })
-		{
-			var weapon = new MS_WeaponData();
-			weapon.ParseJSONObject(Boomlagoon.JSON.JSONObject.Parse(w));
-			AS_GlobalData.Instance.weaponData.Add(weapon);
-		}
+		game.StartReplies();
+		string enterGame = System.IO.Path.Combine(game.Replies, "as_enter_game.json");
+		System.IO.File.WriteAllText(enterGame, System.IO.File.ReadAllText(enterGame).Replace("\"player\": {", "\"charWeaponEnabled\": 1, \"player\": { \"weaponLimitBase\": 12,"));
+		game.Reply("as_get_all_weapon", "{\"weapon\": {\"71\": {\"id\": 101, \"uid\": 71, \"level\": 1}, \"72\": {\"id\": 102, \"uid\": 72, \"level\": 1}}}");
+		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 		AS_GlobalData.Instance.playerData.smeltingLevel = 5;
 		AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(1, 2));
 		return game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2",
@@ -116,6 +115,9 @@ public class ItemsTests
 			Assert.Equal("71", Last(game, "as_weapon_sell").Fields["weapon"]);
 			Assert.Equal(new[] { 72 }, AS_GlobalData.Instance.weaponData.Select(w => w.UID));
 			Assert.Equal(24900, AS_GlobalData.Instance.playerData.playerMoney);
+			string list = EngineConsole.Screen();
+			Assert.DoesNotContain("WeaponListLayer(Clone)/71/", list);		// the sold weapon has left the open list
+			Assert.Contains("WeaponListLayer(Clone)/TextCount: 1 / 12", list);	// the limit the smelting screen shows: 12 and none added
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -42,7 +42,7 @@ public class MS_WeaponListClass : MonoBehaviour
 		buttonList.Clear();
 		DummyButton.gameObject.SetActive(false);
 
-		MS_WeaponInfoDelegate select = (CharUID > 0) ? (MS_WeaponInfoDelegate)SelectEquip : null;
+		MS_WeaponInfoDelegate select = SelectEquip;
 		List<MS_WeaponData> list = AS_GlobalData.Instance.weaponData;
 		for (int i = 0; i < list.Count; i++)
 		{
@@ -59,15 +59,15 @@ public class MS_WeaponListClass : MonoBehaviour
 			buttonList.Add(button);
 		}
 		ScrollableArea.ContentLength = 0.19f * (list.Count / 5 + 1) + 0.1f;
-		TextCount.text = list.Count + " / " + AS_GlobalData.Instance.playerData.weaponLimit;
+		TextCount.text = list.Count + " / " + (AS_GlobalData.Instance.playerData.weaponLimitBase + AS_GlobalData.Instance.playerData.weaponLimitAdd);
 	}
 
-	// equip mode: the chosen weapon's detail, with the character's slot to equip it to
+	// the chosen weapon's detail (in equip mode with the character's slot to equip it to), which refreshes the list
 	void SelectEquip(int uid)
 	{
 		if (MS_WeaponInfoClass.instance == null)
 			MS_WeaponInfoClass.CreateUI();
-		MS_CharEquipClass equip = MainObject.GetComponent<MS_CharEquipClass>();
+		MS_CharEquipClass equip = (CharUID > 0) ? MainObject.GetComponent<MS_CharEquipClass>() : null;
 		MS_WeaponInfoClass.instance.Show(CharUID, Slot, uid, equip != null ? (MS_WeaponInfoDelegate)equip.RefreshWeaponButton : RefreshButton);
 	}
 
