@@ -140,7 +140,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/MainInfoLayer", Types("AS_MainInfoClass"));	// home panel: leader art, the pop-up schedule
 		Resources.RegisterPrefab("UIPrefabs/ShortCutLayer", Types("AS_ShortCutClass"));	// side icons with badges
 		Resources.RegisterPrefab("UIPrefabs/BannerLayer", Types("AS_BannerClass"));	// banners
-		Resources.RegisterPrefab("UIPrefabs/NoticeLayer", Types("AS_NoticeMainClass"));	// notices
+		Resources.RegisterPrefab("UIPrefabs/NoticeLayer");	// notices: the layer, whose NoticeMainClass child holds the script (its rows look it up there)
+		GameObject notice = Resources.Load<GameObject>("UIPrefabs/NoticeLayer");
+		notice.transform.Find("NoticeMainClass").gameObject.AddComponent<AS_NoticeMainClass>().NoticeLayer = notice;
 		Resources.RegisterPrefab("UIPrefabs/LoginBonusLayer", typeof(AS_LoginBonusClass));	// daily login bonus
 		Resources.RegisterPrefab("UIPrefabs/WelcomeBackBonusLayer", typeof(AS_WelcomeBackBonusClass));	// welcome-back bonus
 		Resources.RegisterPrefab("UIPrefabs/VIPServiceLayer", Types("AS_VIPServiceClass"));	// VIP service

@@ -367,7 +367,9 @@ public class HomeTests
 			Assert.Equal(new[] { "Maintenance" }, NoticeRows());	// a rank-1 player's group: the normal notices
 			game.Do("tap AS_NoticeButtonClass NoticeButtonClick", "wait 1");
 			Assert.Contains("The servers stop at 3.", EngineConsole.Screen());
-			game.Do("tap AS_NoticeMainClass BackButtonClick", "tap AS_NoticeMainClass GroupButton03Click", "wait 1");
+			game.Do("tap AS_NoticeMainClass BackButtonClick", "wait 1");
+			Assert.DoesNotContain("The servers stop at 3.", EngineConsole.Screen());
+			game.Do("tap AS_NoticeMainClass GroupButton03Click", "wait 1");
 			Assert.Equal(new[] { "Other group" }, NoticeRows());
 			Assert.Empty(Engine.Exceptions);
 		}
