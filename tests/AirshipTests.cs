@@ -257,7 +257,6 @@ public class AirshipTests
 		{
 			game.Reply("as_get_airship_world_boss", "{\"worldBoss\": [{\"eventID\": 7, \"bossID\": 1, \"hp\": 150000, \"damage\": 0, \"lifeTime\": 86400}]}");
 			game.Reply("as_attack_airship_world_boss", "{\"hp\": 140000, \"damage\": 10000}");
-			game.Downloaded("EN/UI/AirshipWorldBossTextSpriteCollection");	// the list's sprite collection, from the full download
 			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1", "screen",
 				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "screen");
 			Assert.Contains("BossName: Sky Leviathan", game.Output);

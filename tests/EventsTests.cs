@@ -82,8 +82,6 @@ public class EventsTests
 	/// the player at rank 12, and 30 exchange points.</summary>
 	static TestGame Achiever(TestGame game)
 	{
-		foreach (string art in new[] { "Achievement", "GiftExchange" })	// the screens' sprite collections, from the full download
-			game.Downloaded("EN/UI/" + art + "TextSpriteCollection");
 		game.Reply("as_set_achievements", "{\"achievements\": [{\"id\": 10000001, \"v\": 1, \"count\": 5, \"completedAt\": 1}, {\"id\": 10000002, \"v\": 1, \"count\": 12}]}");
 		Home(game).Do("wait 1");
 		AS_AchievementsTable.instance.downLoadState = true;
@@ -203,8 +201,6 @@ public class EventsTests
 	/// two bosses found: his own (700 of 1000 HP left, an hour to go) and Bea's (defeated).</summary>
 	static TestGame Raid(TestGame game)
 	{
-		foreach (string art in new[] { "RaidBoss", "RaidBossInfo", "RaidBossReward" })
-			game.Downloaded("EN/UI/" + art + "TextSpriteCollection");
 		game.Reply("as_get_raid_boss_list", "{\"killCount\": 4, \"list\": ["
 			+ "{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Tester\", \"level\": 3, \"questID\": 9001, \"bossHP\": 700, \"bossMaxHP\": 1000, \"timeLeft\": 3600},"
 			+ "{\"raidUID\": 52, \"ownerUID\": 2001, \"ownerName\": \"Bea\", \"level\": 5, \"questID\": 9001, \"bossHP\": 0, \"bossMaxHP\": 2000, \"timeLeft\": 0}]}");

@@ -12,11 +12,9 @@ public class FriendsMailTests
 	const string Gifts = "{\"gift\":[{\"giftUID\":31,\"subject\":\"Login bonus\",\"money\":1000},{\"giftUID\":32,\"subject\":\"Event reward\",\"itemID\":1,\"itemCount\":2},"
 		+ "{\"giftUID\":33,\"subject\":\"Welcome\",\"charID\":7,\"charCount\":1}]}";
 
-	/// <summary>Home with the saved player, the notices it opens on closed; the screens' text sprites his patch download
-	/// left (art-only bundles) in his data.</summary>
+	/// <summary>Home with the saved player, the notices it opens on closed.</summary>
 	static TestGame Home(TestGame game)
 	{
-		game.Downloaded("EN/UI/FriendInviteTextSpriteCollection", "EN/UI/PresentTextSpriteCollection", "EN/UI/CommonTextSpriteCollection", "EN/UI/PlayerInfoTextSpriteCollection");
 		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");
 	}
 
@@ -83,12 +81,11 @@ public class FriendsMailTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Directory.CreateDirectory(Path.Combine(game.Files, "Image"));		// its banner on the event-data server, fetched into his images
-			Directory.CreateDirectory(Path.Combine(game.Data, "Image"));
-			File.WriteAllBytes(Path.Combine(game.Files, "Image", "banner-o_friendscode.png"), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 2, 0, 0, 0, 0, 128 });
+			game.StartReplies();	// its banner on the event-data server (tests/files/Image), fetched into his images
 			Home(game);
 			AS_GlobalData.Instance.inviteCodeEnabled = true;
 			game.Do("tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 2", "tap AS_EntertainFriendClass OKButtonClick");
+			Assert.Single(game.Server.Received, r => r.Path.EndsWith("/Image/banner-o_friendscode.png"));	// fetched once, kept in his images
 			Assert.Contains(ST.s(1300701), EngineConsole.Screen());		// no code typed: nothing sent
 			game.Do("tap AS_EntertainFriendClass CodeKeyboardClick", "type 2001", "tap AS_EntertainFriendClass OKButtonClick");
 			Assert.Equal("2001", Last(game, "as_use_invite_code").Fields["code"]);

@@ -19,10 +19,8 @@ public class GachaShopTests
 	static TestGame Home(TestGame game, int stones)
 	{
 		Directory.CreateDirectory(Path.Combine(game.Files, "Image"));
-		Directory.CreateDirectory(Path.Combine(game.Data, "Image"));
 		foreach (string image in new[] { "g11.png", "b11.png", "g12.png", "b12.png" })	// a PNG's header: 64 x 64
 			File.WriteAllBytes(Path.Combine(game.Files, "Image", image), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 64, 0, 0, 0, 64 });
-		game.Downloaded("EN/UI/ShopGoogleTextSpriteCollection", "EN/UI/ShopTextSpriteCollection", "EN/UI/GachsExchangeTextSpriteCollection", "EN/UI/RaidBossTextSpriteCollection");
 		game.StartReplies();
 		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 		AS_GlobalData.Instance.playerData.magicStone = stones;

@@ -17,7 +17,6 @@ public class HomeTests
 	/// <summary>The month's gift table as loading leaves it (/Data/AS_LoginGiftTable.json, read by LoadData).</summary>
 	static void LoginGifts(TestGame game, string json)
 	{
-		Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
 		File.WriteAllText(Path.Combine(game.Data, "Data", "AS_LoginGiftTable.json"), json);
 		AS_LoginGiftTable.Instance.LoadData();
 		game.Do("wait 1");
@@ -108,7 +107,6 @@ public class HomeTests
 	{
 		using (var game = Home(new TestGame(server: true)))
 		{
-			Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
 			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_WelcomeBackGiftTable.json"),
 				"{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"m\":1000},{\"stamina\":1}]}");
 			AS_WelcomeBackGiftTable.Instance.LoadData();
@@ -178,11 +176,9 @@ public class HomeTests
 		}
 	}
 
-	/// <summary>A saved player at home (with the data and image folders loading left), the notice the schedule opens first closed.</summary>
+	/// <summary>A saved player at home, the notice the schedule opens first closed.</summary>
 	static TestGame AtHome(TestGame game, params string[] then)
 	{
-		Directory.CreateDirectory(Path.Combine(game.Data, "Data"));
-		Directory.CreateDirectory(Path.Combine(game.Data, "Image"));
 		game.SavedPlayer().Start("AS_HomeScene", "wait 2", "tap AS_NoticeMainClass CloseButton", "wait 1");
 		return game.Do(then);
 	}
@@ -540,7 +536,6 @@ public class HomeTests
 		{
 			game.StartReplies();
 			game.Reply("as_get_login_gift_table", Month);
-			Directory.CreateDirectory(Path.Combine(game.Data, "Data"));	// the data folder his download left
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 			Assert.True(AS_LoginBonusClass.instance != null);
 			Assert.True(AS_NoticeMainClass.instance == null);	// (a destroyed one of an earlier run is null to the game)

@@ -7,13 +7,11 @@ using Xunit;
 
 public class QuestsTests
 {
-	/// <summary>A saved player at home, with the quest screens' sprite collections his patch download left.</summary>
+	/// <summary>A saved player at home.</summary>
 	static TestGame Home(TestGame game)
 	{
 		game.StartReplies();
 		game.SavedPlayer();
-		foreach (string name in new[] { "Quest", "Common", "Assist", "QuestParty", "ItemEdit", "ShopQuest" })
-			game.Downloaded("EN/UI/" + name + "TextSpriteCollection");
 		return game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 	}
 

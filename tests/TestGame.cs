@@ -68,7 +68,7 @@ public sealed class TestGame : IDisposable
 
 	/// <summary>Saves a player in the --data folder as the game does (AS_GlobalData.Save: the base data with his UID and
 	/// name, and his data), through a throwaway AS_GlobalData that is gone before the start, with the files of his
-	/// tutorial download. Call before Start: the
+	/// downloads. Call before Start: the
 	/// "Data" object the first scene builds loads him, so a start from the title goes on to loading and home, and
 	/// Start("AS_HomeScene") starts from home with him, e.g. game.SavedPlayer().Start("AS_HomeScene", "wait 2").</summary>
 	bool savedPlayer;
@@ -81,26 +81,13 @@ public sealed class TestGame : IDisposable
 		saver.playerData.playerName = name;
 		saver.Save();
 		UnityEngine.Object.DestroyImmediate(saver.gameObject);
-		// and the patch files his tutorial download left (tests/files/<folder>/<file>.unity3d)
+		// and the patch files his downloads left (tests/files/<folder>/<file>.unity3d, the folders the patch list names)
 		string files = Path.Combine(AppContext.BaseDirectory, "files");
-		foreach (string dir in Directory.GetDirectories(files))
-			foreach (string f in Directory.GetFiles(dir))
-			{
-				Directory.CreateDirectory(Path.Combine(Data, Path.GetFileName(dir)));
-				File.Copy(f, Path.Combine(Data, Path.GetFileName(dir), Path.GetFileName(f)), true);
-			}
-		return this;
-	}
-
-	/// <summary>Downloaded art bundles (a Unity 5 bundle header and no text) in the player's data, as his patch download
-	/// leaves them, at these paths (without ".unity3d").</summary>
-	public TestGame Downloaded(params string[] paths)
-	{
-		foreach (string path in paths)
+		foreach (string f in Directory.GetFiles(files, "*.unity3d", SearchOption.AllDirectories))
 		{
-			string file = Path.Combine(Data, path + ".unity3d");
-			Directory.CreateDirectory(Path.GetDirectoryName(file));
-			File.WriteAllText(file, "UnityFS\u00005.x.x\u0000");
+			string to = Path.Combine(Data, Path.GetRelativePath(files, f));
+			Directory.CreateDirectory(Path.GetDirectoryName(to));
+			File.Copy(f, to, true);
 		}
 		return this;
 	}

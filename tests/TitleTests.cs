@@ -32,7 +32,6 @@ public class TitleTests
 		{
 			game.StartReplies();
 			game.SavedPlayer();
-			Directory.CreateDirectory(game.Data + "/Data");
 			File.WriteAllText(game.Data + "/Data/AS_NoticeTable.json", "{}");
 			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass FileRestoreButtonClick", "screen");
 			Assert.Contains("FileRestoreLayer/Text: Delete the downloaded files", game.Output);
@@ -270,8 +269,10 @@ public class TitleTests
 	[Fact]
 	public void S11_TheTitleFetchesItsUIFilesBeforeItShowsItsStartButton()
 	{
-		using (var game = Title())
+		using (var game = new TestGame(server: true))
 		{
+			game.StartReplies();
+			game.Start(Scenes.First, "wait 3");	// a new player: none of the patch's files yet
 			Assert.Contains(game.Server.Received, r => r.Path == "/EN/UI/TitleTextSpriteCollection.unity3d");
 			Assert.True(File.Exists(game.Data + "/EN/UI/CommonTextSpriteCollection.unity3d"));
 			Assert.True(TestGame.Find<AS_TitleClass>().TitleLayer.transform.Find("StartButton").gameObject.activeSelf);
