@@ -1,6 +1,4 @@
 // Jobs S8 (new game: name, starter, opening drama, the tutorial battle, home), its refusal of an empty name, and C12 (a drama played to its end).
-// Held out of the tests' build (tests/Tests.csproj) until MS_DramaClass is in the game's build (it waits on
-// AS_BackButtonClass and MS_SlotIconClass).
 using System.IO;
 using System.Linq;
 using UnityEngine;

@@ -43,8 +43,6 @@ public class StartTests
 		}
 	}
 
-	const string Pending = "drafted before its screens built; its classes build now, and it fails: next to mend";
-
 	[Fact]
 	public void S2_TapToStartTakesASavedPlayerToLoadingAndANewOneToTheTutorialDownload()
 	{
