@@ -40,7 +40,7 @@ public static class Scenes
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects
-		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/CharListBaseLayer").transform.Find("CharListMain").gameObject, typeof(AS_CharacterListBaseClass));	// every list (main, sell, upgrade, evolve, party, weapon, album...) adds its own class to this object; its boxes ask which one
+		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/CharListBaseLayer").transform.Find("CharListMain").gameObject, typeof(AS_CharacterListBaseClass), typeof(AS_AirshipCharListClass));	// every list (main, sell, upgrade, evolve, party, weapon, album...) adds its own class to this object; its boxes and the sort menu ask which one
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass"));

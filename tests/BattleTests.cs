@@ -171,7 +171,6 @@ public class BattleTests
 		{
 			game.Reply("as_complete_quest", "{\"addMoney\": 150, \"addExp\": 1400, \"player\": {\"playerRank\": 13, \"playerExp\": 7900, \"playerMoney\": 25150},"
 				+ " \"newCharacter\": [{\"UID\": 601, \"ID\": 5, \"level\": 1}]}");
-			game.Downloaded("EN/UI/ResultTextSpriteCollection");	// the result's text art, as a full download leaves it
 			AS_BattleMainClass main = Enter(game);
 			var helper = new AS_AssistData();
 			helper.data.UID = 2002;

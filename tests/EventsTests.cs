@@ -244,8 +244,6 @@ public class EventsTests
 		string reply = Path.Combine(game.Replies, "as_enter_game.json");
 		File.WriteAllText(reply, File.ReadAllText(reply).Replace("\"UID\": 1001,", "\"UID\": 1001, " + eventKeys + ",")
 			.Replace("\"stamina\": 40", playerKeys + "\"stamina\": 40"));
-		foreach (string art in new[] { "Quest", "Common", "Assist", "QuestParty", "RaidBoss", "RaidBossInfo" })
-			game.Downloaded("EN/UI/" + art + "TextSpriteCollection");
 		return game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 	}
 

@@ -392,7 +392,7 @@ public class HomeTests
 			Assert.Empty(Engine.Exceptions);
 			Engine.Reset(game.Data);	// the game started again
 			Scenes.Register(game.Settings);
-			AtHome(game, "tap AS_MainButtonBarClass VolumeButtonClick", "wait 1");
+			game.Start("AS_HomeScene", "wait 2", "tap AS_NoticeMainClass CloseButton", "wait 1", "tap AS_MainButtonBarClass VolumeButtonClick", "wait 1");
 			Assert.Equal(0.4f, PlayerPrefs.GetFloat("bgmVolume"));
 			Assert.Contains("BGM Text: 40", EngineConsole.Screen());
 		}
