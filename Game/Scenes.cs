@@ -38,7 +38,7 @@ public static class Scenes
 		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/CharListBaseLayer").transform.Find("CharListMain").gameObject, typeof(AS_CharacterListBaseClass));	// every list (main, sell, upgrade, evolve, party, weapon, album...) adds its own class to this object; its boxes ask which one
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
-		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass"));
+		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass")); StartID("UIPrefabs/CharStatusLayer", 5003000, "CharStatusEquipLayer");
 		foreach (string popup in new[] { "Status/DesType", "Header/DesTerrain", "Header/DesAbility" }) Resources.Load<GameObject>("UIPrefabs/CharStatusLayer").transform.Find(popup).gameObject.SetActive(false);	// its info popups, hidden until their buttons show them
 		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
@@ -49,8 +49,8 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharEffectTnSkillLayer", Types("AS_CharEffectTnSkillClass"));
 		Resources.RegisterPrefab("UIPrefabs/PartyEditLayer", Types("AS_PartyEditClass"));
 		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
-		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass"));
-		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass"));
+		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass")); StartID("UIPrefabs/HeartItemLayer", 5010000);
+		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass")); StartID("UIPrefabs/CharEquipLayer", 5003000);
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
 		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the icon textures
@@ -77,11 +77,11 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/EventItemEditorLayer", Types("AS_EventItemEditor"));
 		Resources.RegisterPrefab("UIPrefabs/WeaponMenuLayer", Types("AS_WeaponMenuClass"));
 		Resources.RegisterPrefab("UIPrefabs/WeaponListLayer", Types("MS_WeaponListClass"));
-		Resources.RegisterPrefab("UIPrefabs/WeaponInfoLayer", Types("MS_WeaponInfoClass"));
-		Resources.RegisterPrefab("UIPrefabs/SmeltingLayer", Types("MS_SmeltingClass"));
-		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass"));
-		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class"));
-		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass"));
+		Resources.RegisterPrefab("UIPrefabs/WeaponInfoLayer", Types("MS_WeaponInfoClass")); StartID("UIPrefabs/WeaponInfoLayer", 5000000);
+		Resources.RegisterPrefab("UIPrefabs/SmeltingLayer", Types("MS_SmeltingClass")); StartID("UIPrefabs/SmeltingLayer", 5001000);
+		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass")); StartID("UIPrefabs/SmeltingItemListLayer", 5002000);
+		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class")); StartID("UIPrefabs/Explore2Layer", 5004000);
+		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass")); StartID("UIPrefabs/Explore2DetailLayer", 5004000);
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
 		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/Explore2CharListLayer"), typeof(AS_CharacterListBaseClass), typeof(MS_Explore2DetailClass), typeof(MS_GiftExchangeButtonClass));	// its boxes ask which screen holds them
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
@@ -102,13 +102,13 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
-		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass"));	// A2 a device's crew
+		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000);	// A2 a device's crew
 		Resources.RegisterPrefab("UIPrefabs/AirshipCharListLayer", Types("AS_AirshipCharListClass"));	// A2 choosing the crew
-		Resources.RegisterPrefab("UIPrefabs/AirshipDeviceUpgradeDlgLayer", Types("AS_AirshipDeviceUpgradeDlgClass"));	// A3 device upgrade
+		Resources.RegisterPrefab("UIPrefabs/AirshipDeviceUpgradeDlgLayer", Types("AS_AirshipDeviceUpgradeDlgClass")); StartID("UIPrefabs/AirshipDeviceUpgradeDlgLayer", 5008000);	// A3 device upgrade
 		Resources.RegisterPrefab("UIPrefabs/AirshipUpgradeEffectLayer", Types("AS_AirshipDeviceUpgradeEffectClass"));	// A3 the upgrade effect
-		Resources.RegisterPrefab("UIPrefabs/AirshipBattleTeamLayer", Types("AS_AirshipBattleTeamClass"));	// A4/A6 total power, the team before a quest
+		Resources.RegisterPrefab("UIPrefabs/AirshipBattleTeamLayer", Types("AS_AirshipBattleTeamClass")); StartID("UIPrefabs/AirshipBattleTeamLayer", 5009000);	// A4/A6 total power, the team before a quest
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillLayer", Types("AS_AirshipSkillListClass"));	// A5 the ship skills
-		Resources.RegisterPrefab("UIPrefabs/AirshipSkillUpgradeDlgLayer", Types("AS_AirshipSkillUpgradeDlgClass"));	// A5 skill upgrade
+		Resources.RegisterPrefab("UIPrefabs/AirshipSkillUpgradeDlgLayer", Types("AS_AirshipSkillUpgradeDlgClass")); StartID("UIPrefabs/AirshipSkillUpgradeDlgLayer", 5007000);	// A5 skill upgrade
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillInfoLayer", Types("AS_AirshipSkillInfoClass"));	// A5 skill info
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillCaptainListLayer", Types("AS_AirshipSkillCaptainListClass"));	// A5 a skill's captains
 		Resources.RegisterPrefab("UIPrefabs/AirshipQuestMenuLayer", Types("AS_AirshipQuestMenuClass"));	// A6 quest worlds
@@ -116,7 +116,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipMapLayer", Types("AS_AirshipMapClass"));	// A7 the route
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleLayer", Types("AS_AirshipBattleClass"));	// A7 a battle
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleResultLayer", Types("AS_AirshipBattleResultClass"));	// A7 the result
-		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLayer", Types("AS_AirshipWorldBossClass"));	// A8 the world bosses
+		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLayer", Types("AS_AirshipWorldBossClass")); StartID("UIPrefabs/AirshipWorldBossLayer", 5006000, "DummyButton");	// A8 the world bosses
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
@@ -220,6 +220,13 @@ public static class Scenes
 		Transform bar = Engine.Root("TopBar", typeof(AS_TopBarClass)).transform;
 		foreach (string figure in new[] { "TextMoney", "TextMagicStone" })
 			bar.Find(figure).GetComponent<tk2dTextMesh>().text = "0";
+	}
+
+	/// <summary>Where the texts of a prefab's object (its root, or the child at that path) start in the string table: its
+	/// UITextMeshClass's StartID, as the prefab holds it (the screen reads its texts at StartID + n).</summary>
+	static void StartID(string prefab, int startID, string child = null)
+	{
+		Resources.PrefabValues(prefab, go => (child == null ? go.transform : go.transform.Find(child)).GetComponent<UITextMeshClass>().StartID = startID);
 	}
 
 	/// <summary>The layers of a scene's root that the scene holds hidden until its script shows them.</summary>

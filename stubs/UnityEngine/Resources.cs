@@ -40,6 +40,9 @@ namespace UnityEngine
 		/// whose AchievementLayer is the AchievementsLayer prefab's root).</summary>
 		public static void RegisterPrefab(string path, string rootField, params Type[] components) { rootFields[Path.GetFileName(path)] = rootField; RegisterPrefab(path, components); }
 		static readonly Dictionary<string, string> rootFields = new Dictionary<string, string>();
+		static readonly Dictionary<string, Action<GameObject>> values = new Dictionary<string, Action<GameObject>>();
+		/// <summary>The values a prefab's objects hold (e.g. a script's field the asset sets), given to it when it is loaded first.</summary>
+		public static void PrefabValues(string path, Action<GameObject> set) { values[path] = set; cache.Remove("prefab:" + path); }
 		internal static bool IsRootField(string prefab, string field) { string f; return rootFields.TryGetValue(prefab, out f) && f == field; }
 		static readonly Dictionary<string, Type> assetKinds = new Dictionary<string, Type>();
 		/// <summary>What kind of asset the paths that start so are (art: Texture2D, sounds: AudioClip), so that an untyped Load gives it.</summary>
@@ -60,6 +63,8 @@ namespace UnityEngine
 			cache["prefab:" + path] = go;
 			Type[] types;
 			if (prefabs.TryGetValue(path, out types)) foreach (Type t in types) go.AddComponent(t);
+			Action<GameObject> set;
+			if (values.TryGetValue(path, out set)) set(go);
 			return go;
 		}
 
