@@ -153,9 +153,10 @@ public class AirshipTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_set_airship_party", "{\"party\": [502]}");	// the slot's new crew
-			Home(game, "tap AS_AirshipClass ShipDevice3ButtonClick", "tap AS_AirshipTeamClass EditButton",
+			Home(game, "tap AS_AirshipClass ShipDevice3ButtonClick", "screen", "tap AS_AirshipTeamClass EditButton",
 				"tap AS_AirshipCharListClass SelectChar 503", "tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass SelectChar 503",	// a second tap takes 503 off
 				"tap AS_AirshipCharListClass OkButtonClick", "wait 1");
+			Assert.Contains("AirshipTeamLayer(Clone)/TitleText: Hull", game.Output);	// device 3, in the screen's texts
 			Assert.Equal("3", Posted(game, "as_set_airship_party").Fields["slot"]);
 			Assert.Equal("502", Posted(game, "as_set_airship_party").Fields["charUID0"]);
 			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID1"));
@@ -195,7 +196,9 @@ public class AirshipTests
 			Home(game);
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
 			AS_GlobalData.Instance.airshipData.shipSkillExp[1] = 100;	// skill 1 (the first row) at level 2
-			game.Do("tap AS_AirshipClass SkillButtonClick", "screen", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
+			game.Do("tap AS_AirshipClass SkillButtonClick", "screen", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "screen", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
+			Assert.Contains("DecText: Level up this skill?", game.Output);
+			Assert.Contains("SkillName: Fire Cannon", game.Output);
 			Assert.Contains("AirshipSkillLayer(Clone)/DummyButton(Clone)/TextLevel: LV 2", game.Output);
 			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["skillID"]);
 			Assert.Equal("2", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
@@ -266,7 +269,8 @@ public class AirshipTests
 			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
 			Assert.Null(Posted(game, "as_attack_airship_world_boss"));
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(503, 1);
-			game.Do("tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 12", "screen");
+			game.Do("tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "screen", "tap AS_MessageDialogClass OKButtonClick", "wait 12", "screen");
+			Assert.Contains("MessageDialog(Clone)/Text: Attack this boss?", game.Output);	// the button's texts
 			Assert.Equal("7", Posted(game, "as_attack_airship_world_boss").Fields["eventID"]);
 			Assert.Contains("AirshipWorldBossAttackLayer(Clone)/EnemyHPText: 140000/200000", game.Output);	// the attack's 10,000 damage played out
 			Assert.Empty(Engine.Exceptions);

@@ -151,6 +151,7 @@ public class BattleTests
 			FightWhile(game, () => main.battleState != AS_BattleState.BATTLE_WAIT_REVIVE);
 			Assert.Equal(AS_BattleState.BATTLE_WAIT_REVIVE, main.battleState);
 			Assert.True(main.ReviveDialog.activeSelf);
+			Assert.Equal("Your party has fallen!", main.ReviveDialog.transform.Find("Text1").GetComponent<TextMesh>().text);
 
 			game.Do("tap AS_BattleMainClass UseMagicStoneButtonClick");
 			var revive = game.Server.Received.Single(r => r.Name == "as_continue_quest");
@@ -255,7 +256,9 @@ public class BattleTests
 			AS_BattleMainClass main = Enter(game);
 			Weaken(main);
 			FightWhile(game, () => main.battleState != AS_BattleState.BATTLE_WAIT_REVIVE);
-			game.Do("tap AS_BattleMainClass CancelReviveButtonClick", "tap AS_BattleMainClass ConfirmCloseButton");
+			game.Do("tap AS_BattleMainClass CancelReviveButtonClick");
+			Assert.Equal("Leave the quest?", main.ConfirmLayer.transform.Find("Text_2").GetComponent<TextMesh>().text);
+			game.Do("tap AS_BattleMainClass ConfirmCloseButton");
 			Assert.True(main.ReviveDialog.activeSelf);
 			game.Do("tap AS_BattleMainClass CancelReviveButtonClick", "tap AS_BattleMainClass ConfirmButton", "wait 5");
 			Assert.Equal("AS_HomeScene", Engine.CurrentScene);

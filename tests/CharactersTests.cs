@@ -176,7 +176,9 @@ public class CharactersTests
 			game.Reply("as_char_exchange_terrain_skill", "{\"newTerrainSkillID\": 2, \"timestamp\": 77}");
 			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
 				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
-				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "tap AS_CharEffectTnSkillClass ConfirmButton", "wait 2");
+				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "screen", "tap AS_CharEffectTnSkillClass ConfirmButton", "screen", "wait 2");
+			Assert.Contains("Confirm2/Text: Use the new terrain skill?", game.Output);
+			Assert.Contains("Message/Text: The new terrain skill is set.", game.Output);	// 1300417
 			Assert.Equal("601", Sent(game, "as_char_exchange_terrain_skill").Fields["food0"]);
 			Assert.Equal("77", Sent(game, "as_char_confirm_terrain_skill").Fields["timestamp"]);
 		}

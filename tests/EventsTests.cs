@@ -195,6 +195,7 @@ public class EventsTests
 			Assert.Contains("RewardLayer/Info/Total: 120", screen);
 			Assert.Contains("Icon/Count: 1000 G", screen);
 			Assert.Contains("Icon/Count:  x5", screen);
+			Assert.Contains("Condition: 300 points", screen);		// the event's condition text
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -235,6 +236,7 @@ public class EventsTests
 			screen = EngineConsole.Screen();				// the rewards by kills
 			Assert.Contains("RaidBossRewardLayer(Clone)/RaidPoint: 4", screen);
 			Assert.Contains("Icon/Count: 500 G", screen);
+			Assert.Contains("Condition: Bosses defeated: 5", screen);	// the event's condition text
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -44,6 +44,7 @@ public class HomeTests
 			Assert.False(Day(4).transform.Find("Stamp").gameObject.activeSelf);
 			Assert.Equal(Vector3.one, Day(3).transform.Find("Stamp").localScale);
 			Assert.Equal("5", Day(3).transform.Find("Count").GetComponent<tk2dTextMesh>().text);
+			Assert.Contains("NPC/Text: You received:\\n5 magic stones", EngineConsole.Screen());
 			game.Do("tap AS_LoginBonusClass OkButtonClick");
 			Assert.Null(AS_LoginBonusClass.instance);
 			Assert.Empty(Engine.Exceptions);
@@ -76,6 +77,7 @@ public class HomeTests
 	{
 		using (var game = AtHome(new TestGame(server: true), OtherMenu(4)))
 		{
+			Assert.Contains("ChooseAge/Text1: Under 13", EngineConsole.Screen());	// the brackets' texts
 			game.Do(taps.Select(t => "tap AS_AgeConfirmClass " + t).ToArray());
 			Assert.Equal(bracket, AS_GlobalData.Instance.AgeConfirm);
 			Assert.Null(AS_AgeConfirmClass.instance);
@@ -438,6 +440,7 @@ public class HomeTests
 			Assert.Contains("ReportDialogLayer(Clone)/Text: Report an abusive", screen);
 			Assert.Contains("Tell us the player ID", screen);
 			game.Do("tap AS_ReportDialogClass ReportButton");
+			Assert.StartsWith("https://", Application.OpenedURLs.Last());	// the contact page, with the player's ID
 			Assert.EndsWith("?id=1001", Application.OpenedURLs.Last());
 			game.Do("tap AS_ReportDialogClass CloseButton");
 			Assert.Null(AS_ReportDialogClass.instance);

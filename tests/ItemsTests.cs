@@ -68,7 +68,8 @@ public class ItemsTests
 			AS_GlobalData.Instance.playerData.magicStone = 30;
 			game.Do("tap AS_MainButtonBarClass ToSmelting", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1",
 				"tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
-				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
+				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "screen", "tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
+			Assert.Contains("InputInfo: Smelting grade: ", game.Output);	// the three ores' grade, in the screen's texts
 			Assert.Equal("[5002,5001,5001]", Last(game, "as_smelt_weapon").Fields["input"].Replace(" ", ""));
 			Assert.Equal(101, AS_GlobalData.Instance.GetWeaponData(900).ID);		// the new weapon, shown in its info
 			Assert.True(MS_WeaponInfoClass.instance != null);
@@ -105,14 +106,18 @@ public class ItemsTests
 			game.Reply("as_weapon_level_up", "{\"weaponLevel\": 2, \"newMoney\": 24800, \"updatedTicketArray\": {\"1\": 1}}");
 			game.Reply("as_weapon_sell", "{\"newMoney\": 24900}");
 			Armed(game);
-			Assert.Contains("WeaponListLayer(Clone)/72/Level: 1", EngineConsole.Screen());
+			string screen = EngineConsole.Screen();
+			Assert.Contains("WeaponListLayer(Clone)/72/Level: 1", screen);
+			Assert.Contains("WeaponInfoLayer(Clone)/DummyText: \\nLevel: 2", screen);	// the next level's, in the screen's texts
+			Assert.Contains("WeaponInfoLayer(Clone)/WeaponName: Bronze Sword", screen);
 			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
 			game.Do("tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
 			GameServer.Request up = Last(game, "as_weapon_level_up");
 			Assert.Equal(new[] { "71", "2" }, new[] { up.Fields["weapon"], up.Fields["level"] });
 			Assert.Equal(2, AS_GlobalData.Instance.GetWeaponData(71).level);
 			Assert.Equal(1, AS_GlobalData.Instance.GetExGachaTicketData(1).count);
-			game.Do("tap MS_WeaponInfoClass SellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			game.Do("tap MS_WeaponInfoClass SellButtonClick", "screen", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.Contains("MessageDialog(Clone)/Text: Sell this weapon?", game.Output);
 			Assert.Equal("71", Last(game, "as_weapon_sell").Fields["weapon"]);
 			Assert.Equal(new[] { 72 }, AS_GlobalData.Instance.weaponData.Select(w => w.UID));
 			Assert.Equal(24900, AS_GlobalData.Instance.playerData.playerMoney);
@@ -131,7 +136,8 @@ public class ItemsTests
 			game.Reply("as_explore2_close", "{\"mapDeleted\": 1, \"exploreCount\": 1}");
 			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3");
 			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.exploreMap.Keys);
-			Assert.Contains("Explore2Layer(Clone)/2/Name", EngineConsole.Screen());
+			Assert.Contains("Explore2Layer(Clone)/2/Name: Map 2", EngineConsole.Screen());	// the screen's texts
+			Assert.Contains("Explore2Layer(Clone)/2/State: Open", EngineConsole.Screen());
 			game.Do("tap MS_Explore2Class MapButtonClick 1", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("1", Last(game, "as_explore2_open").Fields["map"]);
 			Assert.Equal(new[] { 1, 2 }, AS_GlobalData.Instance.exploreMap.Keys.OrderBy(k => k));

@@ -65,6 +65,9 @@ public class TablesTests
 			Assert.False(string.IsNullOrEmpty(ST.s(700000 + 7)));
 			Assert.False(string.IsNullOrEmpty(ST.s((int)StringTable.ID.AS_UI_GENERAL_1302000)));
 			Assert.Equal(string.Empty, ST.s(600000 + 9999));
+			// every key of every group loads (a key twice across the groups stops the load at it)
+			var groups = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(Application.streamingAssetsPath, "Data/AS_StringTableEN.json"))).RootElement;
+			Assert.Equal(groups.EnumerateObject().Sum(g => g.Value.EnumerateObject().Count() - 1), AS_StringTable.Instance.stringMap.Count);
 			Assert.Equal("Download all game data now?", ST.sys(22));
 			Assert.Equal(string.Empty, ST.sys(9999));
 		}

@@ -1,6 +1,6 @@
 // Stand-in for Unity's Resources and TextAsset. Text data is read from the shipped Resources/ folder; a prefab or
 // art path that has no file is a blank placeholder (missing text data is null, as in Unity); a prefab registered
-// by the start holds the components its asset would hold.
+// by the start holds the components and the values its asset would hold.
 using System;
 using System.Collections.Generic;
 using System.IO;
