@@ -135,8 +135,8 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
 		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start
 		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
-		// battle: the battle main (it finds its cameras, panels and buttons by name), the icon loader (its item bar); result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list; the story player and the cameras the ending story uses)
-		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); BattleCharBases(); });
+		// battle: the battle main (it finds its cameras, panels and buttons by name), the icon loader (its item bar), the short message line; result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list; the story player and the cameras the ending story uses)
+		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("Message", typeof(AS_MessageClass)); BattleCharBases(); });
 		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle

@@ -153,6 +153,9 @@ public class BattleTests
 			Assert.True(main.ReviveDialog.activeSelf);
 			Assert.Equal("Your party has fallen!", main.ReviveDialog.transform.Find("Text1").GetComponent<TextMesh>().text);
 
+			game.Do("tap AS_BattleMainClass UseReviveItemButtonClick");	// no continue ticket: said, nothing sent
+			Assert.Contains("Message/Text: You have no", EngineConsole.Screen());
+			Assert.Equal(0, Received(game, "as_continue_quest"));
 			game.Do("tap AS_BattleMainClass UseMagicStoneButtonClick");
 			var revive = game.Server.Received.Single(r => r.Name == "as_continue_quest");
 			Assert.Equal("1001", revive.Fields["questID"]);
