@@ -76,6 +76,8 @@ public class MS_Explore2Class : MonoBehaviour
 
 	public void BackButton()
 	{
+		if (MS_Explore2DetailClass.instance != null || ZoneLayer.activeSelf)
+			AS_BackBarClass.Show(BackButton, TitleLayer);	// the bar hid itself on the tap: it stays for the map list
 		if (MS_Explore2DetailClass.instance != null)
 		{
 			MS_Explore2DetailClass.DestroyUI();
