@@ -175,8 +175,10 @@ public class ItemsTests
 			var set = Last(game, "as_explore2_set_zone_char");
 			Assert.Equal(new[] { "2", "1", "2", "501" }, new[] { "map", "zone", "type", "charUID" }.Select(f => set.Fields[f]));
 			Assert.Equal(501, AS_GlobalData.Instance.exploreMap[2].leaderChar.UID);
-			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1", "tap AS_BackBarClass BackButtonClick", "wait 1", "tap AS_BackBarClass BackButtonClick", "wait 2");	// the zone, the map, the screen
+			game.Do("tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1",	// the list opened again, left by the back bar
+				"tap AS_BackBarClass BackButtonClick", "wait 1", "tap AS_BackBarClass BackButtonClick", "wait 1", "tap AS_BackBarClass BackButtonClick", "wait 2");	// the zone, the map, the screen
 			Assert.Null(MS_Explore2Class.instance);
+			Assert.DoesNotContain("Explore2CharListLayer", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

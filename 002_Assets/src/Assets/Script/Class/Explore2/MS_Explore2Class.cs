@@ -44,6 +44,7 @@ public class MS_Explore2Class : MonoBehaviour
 
 	public static void DestroyUI()
 	{
+		MS_Explore2CharListClass.DestroyUI();
 		MS_Explore2DetailClass.DestroyUI();
 		if (instance != null)
 		{
@@ -80,6 +81,7 @@ public class MS_Explore2Class : MonoBehaviour
 			AS_BackBarClass.Show(BackButton, TitleLayer);	// the bar hid itself on the tap: it stays for the map list
 		if (MS_Explore2DetailClass.instance != null)
 		{
+			MS_Explore2CharListClass.DestroyUI();	// with the character list the detail opened
 			MS_Explore2DetailClass.DestroyUI();
 			return;
 		}
