@@ -95,6 +95,8 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
+		Resources.RegisterAssets("Gacha/menu_bu_gacha", typeof(Texture2D));	// the gacha buttons' and banners' shipped art, shown when the server's is missing (untyped loads cast it to Texture2D)
+		Resources.RegisterAssets("Gacha/bannerC_", typeof(Texture2D));
 		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner

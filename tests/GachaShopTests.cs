@@ -40,7 +40,7 @@ public class GachaShopTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_get_gacha_list", Gachas);
+			game.Reply("as_get_gacha_list", Gachas.Replace("g12.png", "g13.png"));	// the friend gacha's icon is not on the server: its shipped art shows
 			Home(game, 50).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2");
 			Assert.Equal(1, Posted(game, "as_get_gacha_list"));
 			Assert.Equal(new[] { "Rare gacha", "Friend gacha" }, AS_GachaList.Instance.infoList.Select(g => g.name));
