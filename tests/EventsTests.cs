@@ -234,6 +234,7 @@ public class EventsTests
 			Assert.Contains("RaidBossRewardLayer(Clone)/RaidPoint: 4", screen);
 			Assert.Contains("Icon/Count: 500 G", screen);
 			Assert.Contains("Condition: Bosses defeated: 5", screen);	// the event's condition text
+			Assert.Contains(game.Server.Received, r => r.Path.EndsWith("/Image/RaidEvent3Banner.png"));	// the event's banner
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
