@@ -64,9 +64,11 @@ public class CharactersTests
 	[Fact]
 	public void C1_TheListSortsByLevelAndFiltersByElement()
 	{
-		using (var game = Home())
+		using (var game = Home("\"charHeartEnabled\": 1, " + HeartTutorialsDone))
 		{
-			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass SortTitleButtonClick", "tap AS_SortMenuClass Sort01ButtonClick",
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "screen");
+			Assert.Contains("CharButton_0/ButtonGraphic/Info_Heart(Clone): 0%", game.Output);	// no heart yet (the heart table loaded before the list)
+			game.Do("tap AS_CharacterListMainClass SortTitleButtonClick", "tap AS_SortMenuClass Sort01ButtonClick",
 				"tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "tap AS_SortMenuClass CloseButtonClick", "wait 1");
 			Assert.Equal(new[] { 501, 502, 503 }, AS_GlobalData.Instance.charData.Select(c => c.UID));
 			Assert.False(AS_GlobalData.Instance.charFilterElement[(int)AS_Element.ELE_FIRE]);
