@@ -161,7 +161,6 @@ public class AS_CharEvolveClass : MonoBehaviour
 		CharEvolveLayer.SetActive(true);
 		AS_BackBarClass.Show(BackButton, TitleLayer);
 		LoadInfo();
-		AS_TutorialClass.Evolve(3);
 	}
 
 	private AS_EvolveDefine CurEvolve()
@@ -223,7 +222,6 @@ public class AS_CharEvolveClass : MonoBehaviour
 		AS_BackBarClass.Show(CharListMain.ButtonBack, TitleLayer);
 		CharListMain.Mode(true, path, target, StuffUIDSelectCallBack);
 		CharEvolveLayer.SetActive(false);
-		AS_TutorialClass.Evolve(2);
 	}
 
 	public void BackButton()
