@@ -5,7 +5,7 @@ using Xunit;
 
 public class TutorialTests
 {
-	// home's first step: the welcome, then the arrow to the quest button, which opens the quest list at its first chapter
+	// home's first step: the welcome, then the arrow to the quest button, which opens the quest list at its first chapter, and its map
 	[Fact]
 	public void ANewPlayerAtHomeIsLedToTheFirstQuestChapter()
 	{
@@ -22,6 +22,8 @@ public class TutorialTests
 			Assert.NotNull(AS_BattleListClass.instance);
 			Assert.Contains("Tutorial2Layer(Clone)/Drama/Text: Pick the first chapter.", screen);
 			Assert.DoesNotContain("Tap Quest", screen);
+			game.Do("tap AS_TutorialClass QuestChapterButton", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");	// the first chapter's map (its art downloaded by the tutorial)
+			Assert.Contains("Tutorial2Layer(Clone)/Drama/Text: Tap the zone to see its", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
