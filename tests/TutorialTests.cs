@@ -5,7 +5,7 @@ using Xunit;
 
 public class TutorialTests
 {
-	// home's first step: the welcome, then the arrow to the quest button, which opens the quest list at its first chapter, and its map
+	// home's first step: the welcome, then the arrow to the quest button, which opens the quest list at its first chapter, its map and the first quest
 	[Fact]
 	public void ANewPlayerAtHomeIsLedToTheFirstQuestChapter()
 	{
@@ -24,6 +24,8 @@ public class TutorialTests
 			Assert.DoesNotContain("Tap Quest", screen);
 			game.Do("tap AS_TutorialClass QuestChapterButton", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");	// the first chapter's map (its art downloaded by the tutorial)
 			Assert.Contains("Tutorial2Layer(Clone)/Drama/Text: Tap the zone to see its", EngineConsole.Screen());
+			game.Do("tap AS_BattleListMapClass ZoneButton00", "wait 2");	// its zone lists the first quest
+			Assert.Contains("contentContainer/1000/ButtonGraphic/Name: First Battle", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
