@@ -33,9 +33,11 @@ public static class StringCommand
 		var lines = new List<string>();
 		var line = new StringBuilder();
 		int width = 0;
+		bool tag = false;	// inside a rich-text tag (<color=...>, </color>): no width, no break
 		foreach (char c in str ?? string.Empty)
 		{
-			if (c == '\n' || (width + Width(c) > limit * 2 && line.Length > 0))
+			tag |= c == '<';
+			if (c == '\n' || (!tag && width + Width(c) > limit * 2 && line.Length > 0))
 			{
 				lines.Add(line.ToString());
 				line.Length = 0;
@@ -43,7 +45,8 @@ public static class StringCommand
 				if (c == '\n') continue;
 			}
 			line.Append(c);
-			width += Width(c);
+			if (!tag) width += Width(c);
+			tag &= c != '>';
 		}
 		lines.Add(line.ToString());
 		return lines;
