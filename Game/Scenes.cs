@@ -208,6 +208,7 @@ public static class Scenes
 		// the characters' dramas (the album's story list and the status page read them at once)
 		Child(data, "MS_CharDramaTable", typeof(MS_CharDramaTable));
 		Child(data, "MS_CharHeartGift", typeof(MS_CharHeartSettingTable));	// the heart levels (the character list's tiles read them as it opens)
+		Child(data, "SkillTable", typeof(AS_SkillTable));	// the skills (the terrain skill screen reads its base's skill as it opens)
 	}
 
 	/// <summary>The battle field's 3x3 slots a side (BattleCharBase01-09 the player's, 11-19 the enemy's: front row 1-3,
