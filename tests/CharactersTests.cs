@@ -64,9 +64,11 @@ public class CharactersTests
 	[Fact]
 	public void C1_TheListSortsByLevelAndFiltersByElement()
 	{
-		using (var game = Home())
+		using (var game = Home("\"charHeartEnabled\": 1, " + HeartTutorialsDone))
 		{
-			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterListMainClass SortTitleButtonClick", "tap AS_SortMenuClass Sort01ButtonClick",
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "screen");
+			Assert.Contains("CharButton_0/ButtonGraphic/Info_Heart(Clone): 0%", game.Output);	// no heart yet (the heart table loaded before the list)
+			game.Do("tap AS_CharacterListMainClass SortTitleButtonClick", "tap AS_SortMenuClass Sort01ButtonClick",
 				"tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "tap AS_SortMenuClass CloseButtonClick", "wait 1");
 			Assert.Equal(new[] { 501, 502, 503 }, AS_GlobalData.Instance.charData.Select(c => c.UID));
 			Assert.False(AS_GlobalData.Instance.charFilterElement[(int)AS_Element.ELE_FIRE]);
@@ -126,12 +128,14 @@ public class CharactersTests
 	[Fact]
 	public void C5_EvolvePostsThePathAndTheMaterialsTheTableAsks()
 	{
-		using (var game = Home("\"achievementEnabled\": 1", 601, 1, 3, 602, 1, 4))
+		using (var game = Home("\"achievementEnabled\": 1, \"questClear\": [1000]", 601, 1, 3, 602, 1, 4))	// still in the evolve tutorial (1001)
 		{
+			AS_GlobalData.Instance.FindCharByUID(501).level = 30;	// the tutorial offers only a character at its top level
 			game.Reply("as_char_evo", "{\"UID\": 501, \"newChar\": {\"UID\": 501, \"ID\": 4, \"level\": 1}, \"deletedCharUID\": [601, 602]}");
 			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
 				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
 				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 10", "tap AS_CharEffectEvolveClass CloseButtonClick", "wait 2");
+			Assert.Equal("1001", Sent(game, "as_set_tutorial_flag").Fields["questID"]);	// the tutorial ends with the evolve its materials were picked for
 			var sent = Sent(game, "as_char_evo");
 			Assert.Equal(new[] { "501", "1", "601", "602", "0" }, new[] { "charUID", "path", "food0", "food1", "food2" }.Select(k => sent.Fields[k]));
 			Assert.Equal(4, AS_GlobalData.Instance.FindCharByUID(501).ID);
@@ -174,11 +178,17 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3, 602, 4, 10))
 		{
+			AS_CharData base_ = AS_GlobalData.Instance.FindCharByUID(602);
+			base_.terrainSkillID = 201;	// its old skill, at level 2 (shipped: Campfire, heals by 5 and its level)
+			base_.terrainSkillLevel = 2;
 			game.Reply("as_char_exchange_terrain_skill", "{\"newTerrainSkillID\": 2, \"timestamp\": 77}");
-			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#5 ButtonClick", "wait 1",
+			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#5 ButtonClick", "wait 1", "screen",
 				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
 				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "screen", "tap AS_CharEffectTnSkillClass ConfirmButton", "screen", "wait 2");
 			Assert.Contains("Confirm2/Text: Use the new terrain skill?", game.Output);
+			Assert.Contains("OldSkill/AreaDes: Heals allies on this til\\ne by <color=#00F000FF>7</color>.", game.Output);	// its level's colour kept whole
+			Assert.Contains("InfoSkill/AreaDes: Heals allies on \\nthis tile by <color=#00F000FF>7</color>.", game.Output);
+			Assert.DoesNotContain("by <color=#00F000FF>2</color>", game.Output);	// as the screen opens too (the skills loaded before)
 			Assert.Contains("Message/Text: The new terrain skill is set.", game.Output);	// 1300417
 			GameServer.Request exchange = Sent(game, "as_char_exchange_terrain_skill");
 			Assert.Equal(new[] { "602", "601" }, new[] { exchange.Fields["charUID"], exchange.Fields["food0"] });	// 602: not a starter, no art of its own
