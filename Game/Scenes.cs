@@ -162,6 +162,7 @@ public static class Scenes
 		GameObject entertain = Resources.Load<GameObject>("UIPrefabs/PlayerInfoLayer").transform.Find("EntertainFriend").gameObject;
 		entertain.AddComponent<AS_EntertainFriendClass>().EntertainLayer = entertain;
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
+		Resources.RegisterPrefab("UIPrefabs/CommunicationLayer", typeof(AS_CommunicationClass));	// web pages (official site, wiki, social)
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", "ReportLayer", typeof(AS_ReportDialogClass));	// report dialogs (their ReportLayer is the root)

@@ -223,16 +223,16 @@ public class HomeTests
 		}
 	}
 
-	// S14: a menu button hides home and shows its screen; the back bar goes home again
+	// S14: a menu button (the communication bar's web pages) hides home and shows its screen; the back bar goes home again
 	[Fact]
 	public void MenuButtonOpensItsScreenAndBackReturnsHome()
 	{
-		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 1"))
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass CommunicationButtonClick", "tap AS_MainButtonBarClass InternetButtonClick", "wait 1"))
 		{
 			Assert.Null(AS_MainInfoClass.instance);
-			Assert.True(AS_PlayerInfoClass.instance.PlayerInfoLayer.activeSelf);
+			Assert.True(AS_CommunicationClass.instance.CommunicationLayer.activeSelf);
 			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1");
-			Assert.Null(AS_PlayerInfoClass.instance);
+			Assert.Null(AS_CommunicationClass.instance);
 			Assert.True(AS_MainInfoClass.instance.MainInfoLayer.activeSelf);
 			Assert.Empty(Engine.Exceptions);
 		}
