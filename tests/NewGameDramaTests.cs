@@ -21,7 +21,7 @@ public partial class NewGameTests
 			Assert.Equal("Aria", post.Fields["playerName"]);
 			Assert.Equal("1", post.Fields["firstSelected"]);	// the first starter
 			Assert.Contains("\"UID\":10001", File.ReadAllText(game.Data + "/AS_BaseData.json").Replace(" ", ""));
-			Assert.Equal(new[] { 3, 12 }, AS_GlobalData.Instance.charData.Select(c => c.ID));
+			Assert.Equal(new[] { 3, 1, 1 }, AS_GlobalData.Instance.charData.Select(c => c.ID));
 			Assert.NotNull(MS_DramaClass.instance);	// the opening drama plays
 
 			game.Do("wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 1");
@@ -31,9 +31,9 @@ public partial class NewGameTests
 			Assert.True(loading > 0 && loading < game.Output.IndexOf("scene: AS_DownPatchScene2"));
 			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
 
-			// the tutorial battle (quest 1000): each section opens with its tutorial pages, paged through and closed, then both attack
+			// the tutorial battle (quest 1000): each section opens with its tutorial pages, paged through and closed, then all three attack
 			Assert.Equal(1000, AS_QuestPrediction.Instance.ID);
-			game.Reply("as_complete_quest", "{\"addMoney\": 100, \"addExp\": 30, \"player\": {\"playerRank\": 1, \"playerExp\": 30, \"playerMoney\": 3100}}");
+			game.Reply("as_complete_quest", "{\"addMoney\": 100, \"addExp\": 30, \"player\": {\"playerRank\": 1, \"playerExp\": 30, \"playerMoney\": 5100}}");
 			int tutorials = 0;
 			for (int turn = 0; turn < 20 && Engine.CurrentScene == "AS_BattleScene"; turn++)
 			{
@@ -42,7 +42,7 @@ public partial class NewGameTests
 					tutorials++;
 					game.Do("tap ScrollAreaPage NextButton", "tap ScrollAreaPage NextButton", "tap ScrollAreaPage NextButton", "tap AS_BattleMainClass HideTutorial");
 				}
-				game.Do("tap AS_BattleButtonClass#1 NormalActtack", "tap AS_BattleButtonClass#2 NormalActtack", "wait 3");
+				game.Do("tap AS_BattleButtonClass#1 NormalActtack", "tap AS_BattleButtonClass#2 NormalActtack", "tap AS_BattleButtonClass#3 NormalActtack", "wait 3");
 			}
 			Assert.Equal(2, tutorials);
 			Assert.Equal("1000", game.Server.Received.Single(r => r.Name == "as_complete_quest").Fields["questID"]);
@@ -54,8 +54,18 @@ public partial class NewGameTests
 			Assert.Contains("as_get_timely_info", game.Server.Received.SkipWhile(r => r.Name != "as_complete_quest").Select(r => r.Name));
 			string screen = EngineConsole.Screen();
 			Assert.Contains("TopBar/TextName: Aria", screen);
-			Assert.Contains("TopBar/TextMoney: 3,100", screen);
+			Assert.Contains("TopBar/TextMoney: 5,100", screen);
 			Assert.Contains("Tutorial1Layer(Clone)/Drama/Text: Your first victory!", screen);
+
+			// the home tutorial's evolve: the team bar, evolve, the starter at its top level, his two materials (ID 1), evolve
+			game.Do("tap AS_MainButtonBarClass TeamButtonClick", "tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2");
+			Assert.Contains("Tutorial3Layer(Clone)/Drama/Text: Choose the character to \\nevolve.", EngineConsole.Screen());
+			game.Do("tap AS_CharacterBoxButtonClass#1 ButtonClick", "wait 1",
+				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
+				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 5");
+			Assert.Equal("1001", game.Server.Received.Single(r => r.Name == "as_set_tutorial_flag").Fields["questID"]);
+			GameServer.Request evolve = game.Server.Received.Single(r => r.Name == "as_char_evo");
+			Assert.Equal(new[] { "501", "502", "503" }, new[] { "charUID", "food0", "food1" }.Select(k => evolve.Fields[k]));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
