@@ -10,10 +10,10 @@ using Xunit;
 
 public class BattleTests
 {
-	// the shipped prediction (the tutorial battle's) as quest 1001: two slimes (101, slots 1 and 7), then the boss (102)
+	// the shipped prediction (the tutorial battle's) as quest 1101: two slimes (101, slots 1 and 7), then the boss (102)
 	static string Quest(string extra = "")
 	{
-		string quest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_QuestPrediction.json")).Trim().Replace("\"id\":1000", "\"id\":1001");
+		string quest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_QuestPrediction.json")).Trim().Replace("\"id\":1000", "\"id\":1101");
 		return quest.Substring(0, quest.Length - 1) + ", \"timestamp\": 1796860900" + extra + "}";
 	}
 
@@ -24,10 +24,10 @@ public class BattleTests
 		game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 		AS_GlobalData.Instance.battleSnapshotEnabled = snapshots;
 		var enter = new AS_ClientEnterQuest();
-		enter.Execute(1001, 0, 0, 0, 0, 0);
+		enter.Execute(1101, 0, 0, 0, 0, 0);
 		game.Do("wait 0.1");
 		Assert.True(enter.CheckReply() && enter.result);
-		AS_GlobalData.Instance.LastQuest = 1001;
+		AS_GlobalData.Instance.LastQuest = 1101;
 		Assert.NotNull(AS_QuestInfoTable.Instance);	// the quest list's table (the list loaded it)
 		Engine.LoadScene("AS_BattleScene");
 		game.Do("wait 3");
@@ -87,7 +87,7 @@ public class BattleTests
 
 			Assert.Equal("AS_BattleResultScene", Engine.CurrentScene);
 			var complete = game.Server.Received.Single(r => r.Name == "as_complete_quest");
-			Assert.Equal("1001", complete.Fields["questID"]);
+			Assert.Equal("1101", complete.Fields["questID"]);
 			Assert.Equal("1", complete.Fields["success"]);
 			Assert.Equal("1796860900", complete.Fields["timestamp"]);
 			Assert.Equal(0, Received(game, "as_quest_fail"));
@@ -107,7 +107,7 @@ public class BattleTests
 			FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
 
 			Assert.Equal("AS_BattleResultScene", Engine.CurrentScene);
-			Assert.Equal("1001", game.Server.Received.Single(r => r.Name == "as_quest_fail").Fields["questID"]);
+			Assert.Equal("1101", game.Server.Received.Single(r => r.Name == "as_quest_fail").Fields["questID"]);
 			Assert.Equal(0, Received(game, "as_complete_quest"));
 			Assert.False(AS_GlobalData.Instance.isBattleWin);
 			OnlyTheClearedButtonsThrew();
@@ -158,7 +158,7 @@ public class BattleTests
 			Assert.Equal(0, Received(game, "as_continue_quest"));
 			game.Do("tap AS_BattleMainClass UseMagicStoneButtonClick");
 			var revive = game.Server.Received.Single(r => r.Name == "as_continue_quest");
-			Assert.Equal("1001", revive.Fields["questID"]);
+			Assert.Equal("1101", revive.Fields["questID"]);
 			Assert.Equal(AS_BattleState.BATTLE_FIGHTING, main.battleState);
 			Assert.Equal(1, AS_GlobalData.Instance.continueCount);
 			Assert.Equal(850, Char(main, 0, 0).HP);
@@ -208,9 +208,9 @@ public class BattleTests
 		using (var game = new TestGame(server: true))
 		{
 			Directory.CreateDirectory(Path.Combine(game.Data, "Drama"));
-			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_Drama2001004.unity3d"),
-				"{\"id\": 2001004, \"drama\": [{\"name\": \"Guide\", \"content\": \"The old fort is ours.\"}]}");
-			Enter(game, Quest().Replace("\"id\":1001", "\"id\":1004"));	// Old Fort, not cleared yet
+			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_Drama2001104.unity3d"),
+				"{\"id\": 2001104, \"drama\": [{\"name\": \"Guide\", \"content\": \"The old fort is ours.\"}]}");
+			Enter(game, Quest().Replace("\"id\":1101", "\"id\":1104"));	// Old Fort, not cleared yet
 			FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
 			Assert.True(AS_GlobalData.Instance.isFirstClear);
 
@@ -244,7 +244,7 @@ public class BattleTests
 			Assert.Equal(AS_BattleState.BATTLE_FIGHTING, main.battleState);
 			Assert.Equal(slimeHP, Char(main, 1, 6).HP);
 			Assert.Equal(turn, AS_GlobalData.Instance.turnCount);
-			Assert.Equal(1001, AS_QuestPrediction.Instance.ID);
+			Assert.Equal(1101, AS_QuestPrediction.Instance.ID);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -407,10 +407,10 @@ public class BattleTests
 	{
 		AS_BattleProtect.SetKey("0123456789abcdef0123456789abcdef");
 		AS_BattleProtect.SetIV("fedcba9876543210");
-		string sealed_ = AS_BattleProtect.EncryptRJ256("{\"questID\": 1001}");
+		string sealed_ = AS_BattleProtect.EncryptRJ256("{\"questID\": 1101}");
 		Assert.DoesNotContain("questID", sealed_);
-		Assert.Equal("{\"questID\": 1001}", AS_BattleProtect.DecryptRJ256(sealed_));
+		Assert.Equal("{\"questID\": 1101}", AS_BattleProtect.DecryptRJ256(sealed_));
 		AS_BattleProtect.SetKey("another key of thirty-two chars!");
-		Assert.NotEqual("{\"questID\": 1001}", AS_BattleProtect.DecryptRJ256(sealed_));
+		Assert.NotEqual("{\"questID\": 1101}", AS_BattleProtect.DecryptRJ256(sealed_));
 	}
 }

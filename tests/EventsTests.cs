@@ -299,7 +299,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_all_friend", "{\"friend\": [{\"UID\": 2001, \"playerName\": \"Bea\", \"playerRank\": 12}, {\"UID\": 2002, \"playerName\": \"Cid\", \"playerRank\": 30}]}");
-			game.Reply("as_enter_quest", Quest(1001));
+			game.Reply("as_enter_quest", Quest(1101));
 			game.Reply("as_complete_quest", "{\"newRaidQuestUID\": 51, \"newRaidLevel\": 3, \"newRaidBossHP\": 1000, \"newRaidBossMaxHP\": 1000}");
 			FromTitle(game, "\"raidEventID\": 3, \"maxRaidBossShare\": 5, \"energyRecoverTime\": 300", "\"energy\": 60, \"maxEnergy\": 100, ")
 				.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2",

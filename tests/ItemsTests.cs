@@ -9,6 +9,7 @@ public class ItemsTests
 	static TestGame Home(TestGame game)
 	{
 		game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 2");
+		for (int quest = 1101; quest <= 1103; quest++) AS_GlobalData.Instance.AddClearQuest(quest);	// explore waits for the first chapter's quests
 		AS_GlobalData.Instance.itemData.Add(new AS_ItemData(1, 3));
 		AS_GlobalData.Instance.itemData.Add(new AS_ItemData(2, 1));
 		AS_GlobalData.Instance.playerData.playerMoney = 25000;

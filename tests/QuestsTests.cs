@@ -16,9 +16,11 @@ public class QuestsTests
 	}
 
 	/// <summary>Home, quests, the first chapter, its first zone: the stage list.</summary>
-	static TestGame Stages(TestGame game)
+	static TestGame Stages(TestGame game, params int[] cleared)
 	{
-		return Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2",
+		Home(game);
+		foreach (int quest in cleared) AS_GlobalData.Instance.AddClearQuest(quest);
+		return game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2",
 			"tap AS_BattleListMapClass ZoneButton00", "wait 2");
 	}
 
@@ -42,10 +44,11 @@ public class QuestsTests
 		{
 			Stages(game);
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_event_info");
-			Assert.Equal(new[] { 1001, 1002, 1003, 1004 }, Object.FindObjectsOfType<AS_BattleListButtonClass>().Select(r => r.BattleID).OrderBy(i => i).ToArray());
+			Assert.Equal(new[] { 1101 }, Object.FindObjectsOfType<AS_BattleListButtonClass>().Select(r => r.BattleID).ToArray());
+			Assert.False(AS_GlobalData.Instance.CheckQuestClear(1101));	// the tutorial's flags (1000-1003) clear no quest of the chapter
 			string screen = EngineConsole.Screen();
-			Assert.Contains("1001/ButtonGraphic/Name: Border Town", screen);
-			Assert.Contains("1004/ButtonGraphic/Point: 1", screen);
+			Assert.Contains("1101/ButtonGraphic/Name: Border Town", screen);
+			Assert.Contains("1101/ButtonGraphic/Point: 3", screen);
 			Assert.Contains("PlayerStatus/TextStamina: 40 / 60", screen);
 			Assert.Empty(Engine.Exceptions);
 		}
@@ -58,9 +61,9 @@ public class QuestsTests
 		{
 			game.Reply("as_get_quest_assist", Helper);
 			Stages(game);
-			TapRow(game, 1001);
+			TapRow(game, 1101);
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_quest_assist");
-			Assert.Equal(1001, AS_GlobalData.Instance.SelectQuest);
+			Assert.Equal(1101, AS_GlobalData.Instance.SelectQuest);
 			Assert.Contains("Mio", EngineConsole.Screen());
 
 			game.Do("tap AS_FriendButtonClass ButtonClick", "wait 2");
@@ -77,20 +80,20 @@ public class QuestsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_quest_assist", Helper);
-			game.Reply("as_enter_quest", "{\"id\": 1001, \"maxSection\": 2, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}, {\"enemy\": [{\"id\": 102, \"level\": 2, \"pos\": 4}]}]}");
+			game.Reply("as_enter_quest", "{\"id\": 1101, \"maxSection\": 2, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}, {\"enemy\": [{\"id\": 102, \"level\": 2, \"pos\": 4}]}]}");
 			Stages(game);
-			TapRow(game, 1001);
+			TapRow(game, 1101);
 			game.Do("tap AS_FriendButtonClass ButtonClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
 
 			var enter = game.Server.Received.Single(r => r.Name == "as_enter_quest").Fields;
-			Assert.Equal("1001", enter["questID"]);
+			Assert.Equal("1101", enter["questID"]);
 			Assert.Equal("0", enter["mode"]);
 			Assert.Equal("501", enter["charUID0"]);
 			Assert.Equal("501", enter["leaderUID"]);
 			Assert.Equal("2002", enter["friendPlayerUID"]);
 			Assert.Equal("9001", enter["friendCharUID"]);
 			Assert.Equal(new[] { 101, 102 }, AS_QuestPrediction.Instance.sectionList.Select(section => section.enemyList[0].ID).ToArray());
-			Assert.False(AS_GlobalData.Instance.CheckQuestNew(1001));	// entered: no longer new
+			Assert.False(AS_GlobalData.Instance.CheckQuestNew(1101));	// entered: no longer new
 			Assert.Empty(Engine.Exceptions);
 			game.Do("wait 5");
 			Assert.Contains("scene: AS_BattleScene", game.Output);
@@ -102,9 +105,9 @@ public class QuestsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_enter_quest", "{\"id\": 1001, \"maxSection\": 1, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}]}");
+			game.Reply("as_enter_quest", "{\"id\": 1101, \"maxSection\": 1, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}]}");
 			Stages(game);
-			TapRow(game, 1001);
+			TapRow(game, 1101);
 			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass EditButton", "wait 2");
 			foreach (int item in new[] { 2, 1 })	// Hi-Potion in slot 0, Potion in slot 1
 			{
@@ -126,7 +129,7 @@ public class QuestsTests
 		}
 	}
 
-	const string ShopQuests = "{\"groupList\": [{\"id\": 30, \"name\": 1005, \"icon\": 1, \"count\": 0, \"countMax\": 3, \"stonePrice\": 5, \"ticketPrice\": 1}]}";
+	const string ShopQuests = "{\"groupList\": [{\"id\": 30, \"name\": 1105, \"icon\": 1, \"count\": 0, \"countMax\": 3, \"stonePrice\": 5, \"ticketPrice\": 1}]}";
 
 	[Fact]
 	public void Q10_TheQuestShopListsTheQuestsForSaleAndBuysOneWithATicket()
@@ -163,14 +166,16 @@ public class QuestsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");
+			Home(game);
+			for (int quest = 1101; quest <= 1103; quest++) AS_GlobalData.Instance.AddClearQuest(quest);
+			game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");
 			Assert.Contains("Button00/Button/ButtonGraphic/Text: Border Road", EngineConsole.Screen());
-			Assert.True(Active("Button00/IconNew"));		// 1004 is open and was never entered
+			Assert.True(Active("Button00/IconNew"));		// 1104 is open and was never entered
 			Assert.False(Active("Button00/IconClear"));
-			Assert.False(Active("Button01"));				// zone 2's 1005 waits for 1004
+			Assert.False(Active("Button01"));				// zone 2's 1105 waits for 1104
 
 			game.Do("tap AS_BattleListMapClass ZoneButton00", "wait 2");
-			Transform cleared = Row(1001).transform.Find("ButtonGraphic"), open = Row(1004).transform.Find("ButtonGraphic");
+			Transform cleared = Row(1101).transform.Find("ButtonGraphic"), open = Row(1104).transform.Find("ButtonGraphic");
 			Assert.True(cleared.Find("Clear").gameObject.activeSelf);
 			Assert.False(cleared.Find("New").gameObject.activeSelf);
 			Assert.False(open.Find("Clear").gameObject.activeSelf);
@@ -187,7 +192,7 @@ public class QuestsTests
 			game.Reply("as_recover_stamina", "{\"stamina\": 60, \"staminaTicket\": 0}");
 			Stages(game);
 			AS_GlobalData.Instance.playerData.stamina = 0;
-			TapRow(game, 1004);		// 1 stamina, none left
+			TapRow(game, 1101);		// 3 stamina, none left
 			Assert.True(AS_BattleListStageClass.instance.UseItemDialog.activeSelf);
 			Assert.Contains("UseItemDialog/ItemButton/ButtonGraphic/Count: (1)", EngineConsole.Screen());
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
@@ -197,7 +202,7 @@ public class QuestsTests
 			Assert.Equal(60f, AS_GlobalData.Instance.playerData.stamina);
 			Assert.Equal(0, AS_GlobalData.Instance.systemItem.staminaTicket);
 
-			TapRow(game, 1004);
+			TapRow(game, 1101);
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_quest_assist");
 			Assert.Empty(Engine.Exceptions);
 		}
@@ -211,7 +216,7 @@ public class QuestsTests
 			Stages(game);
 			AS_GlobalData.Instance.systemItem.staminaTicket = 0;
 			AS_GlobalData.Instance.playerData.stamina = 0;
-			TapRow(game, 1004);
+			TapRow(game, 1101);
 			game.Do("tap AS_BattleListStageClass StaminaUseItem", "wait 1");
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_recover_stamina");
 			game.Do("tap AS_BattleListStageClass StaminaUseMagicStone", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
@@ -219,7 +224,7 @@ public class QuestsTests
 
 			AS_GlobalData.Instance.playerData.maxStamina = 0;
 			AS_GlobalData.Instance.playerData.stamina = 0;
-			TapRow(game, 1004);
+			TapRow(game, 1101);
 			Assert.False(AS_BattleListStageClass.instance.UseItemDialog.activeSelf);
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_get_quest_assist");
 		}
@@ -232,7 +237,7 @@ public class QuestsTests
 		{
 			game.Reply("as_enter_quest", "{\"result\": 0, \"promptMsg\": \"Quest closed\"}");
 			Stages(game);
-			TapRow(game, 1001);
+			TapRow(game, 1101);
 			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
 			var enter = game.Server.Received.Single(r => r.Name == "as_enter_quest").Fields;
 			Assert.Equal("0", enter["friendPlayerUID"]);
@@ -241,7 +246,7 @@ public class QuestsTests
 			Assert.Equal("0", enter["leaderIndex"]);
 			Assert.Contains("Quest closed", EngineConsole.Screen());
 			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
-			Assert.True(AS_GlobalData.Instance.CheckQuestNew(1001));
+			Assert.True(AS_GlobalData.Instance.CheckQuestNew(1101));
 		}
 	}
 
@@ -274,10 +279,10 @@ public class QuestsTests
 		using (var game = new TestGame(server: true))
 		{
 			Directory.CreateDirectory(Path.Combine(game.Data, "Drama"));
-			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_Drama101002.unity3d"),
-				"{\"id\": 101002, \"drama\": [{\"name\": \"Guide\", \"content\": \"The cave is damp and dark.\"}]}");
-			Stages(game);
-			TapRow(game, 1002);
+			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_Drama101102.unity3d"),
+				"{\"id\": 101102, \"drama\": [{\"name\": \"Guide\", \"content\": \"The cave is damp and dark.\"}]}");
+			Stages(game, 1101);
+			TapRow(game, 1102);
 			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
 			Assert.Contains("The cave is damp and dark.", EngineConsole.Screen());
 			Assert.DoesNotContain("scene: AS_LoadingScene", game.Output.Substring(game.Output.LastIndexOf("scene: AS_HomeScene")));
@@ -314,7 +319,7 @@ public class QuestsTests
 		{
 			game.Reply("as_get_quest_assist", Helper);
 			Stages(game);
-			TapRow(game, 1001);
+			TapRow(game, 1101);
 			game.Reply("as_get_quest_assist", Helper.Replace("Mio", "Ren"));
 			game.Do("tap AS_AssistsClass RefButton", "wait 2");
 			Assert.Equal(2, game.Server.Received.Count(r => r.Name == "as_get_quest_assist"));
