@@ -77,6 +77,18 @@ public class TitleTests
 			Assert.Equal((int)AS_Define.LanguageType.TC, PlayerPrefs.GetInt("Localization"));
 			Assert.Contains("TextCurrent: 中文", game.Output);
 			Assert.Equal("歡迎來到進擊的傳說！", ST.s(1200001));
+
+			// past the title, with the server's TC files: home, the character list and a status page in Chinese
+			game.Do("tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_MainButtonBarClass CharListButtonClick", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "screen");
+			Assert.Contains(game.Server.Received, r => r.Path == "/AS_PatchTCAndroid.json");
+			Assert.Contains("Header/Name: 米娜", game.Output);
+			Assert.Contains("Skill/SkillName: 潮汐巨浪", game.Output);
+			// and every text of the English files has its Chinese one
+			string dir = System.AppContext.BaseDirectory;
+			var groups = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(dir, "StreamingAssets/Data/AS_StringTableEN.json"))).RootElement.EnumerateObject();
+			Assert.All(groups.SelectMany(g => g.Value.EnumerateObject().Where(k => k.Name != "offset").Select(k => g.Value.GetProperty("offset").GetInt32() + int.Parse(k.Name))), id => Assert.NotEmpty(ST.s(id)));
+			var sys = System.Text.Json.JsonDocument.Parse(File.ReadAllText(Path.Combine(dir, "Resources/GameData/AS_SystemStringEN.json"))).RootElement.EnumerateObject();
+			Assert.All(sys, s => Assert.NotEmpty(ST.sys(int.Parse(s.Name))));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
