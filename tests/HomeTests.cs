@@ -448,7 +448,7 @@ public class HomeTests
 		}
 	}
 
-	// S25: titles the server says the player gained are listed in his profile; using one sends it and shows it
+	// S25: titles the server says the player gained are listed in his profile; one's info shows its description; using one sends it and shows it
 	[Fact]
 	public void ProfileTitleInUseIsSentAndShown()
 	{
@@ -459,7 +459,9 @@ public class HomeTests
 			game.Reply("as_enter_game", enter + ", \"PlayerTitleEnabled\": 1}");
 			game.Reply("as_get_player_all_title", "{\"playerTitle\": [1, 2]}");
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton", "wait 1",
-				"tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 1", "tap AS_PlayerTitleButtonClass#2 UseButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 1");
+				"tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 1", "tap AS_PlayerTitleButtonClass#2 InfoButtonClick", "screen", "tap AS_MessageDialogClass OKButtonClick",
+				"tap AS_PlayerTitleButtonClass#2 UseButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 1");
+			Assert.Contains("MessageDialog(Clone)/Text:Earnedbydefeatingadragon.", game.Output.Replace("\\n", "").Replace(" ", ""));	// the title's info
 			Assert.Equal("2", game.Server.Received.Single(r => r.Name == "as_set_player_title").Fields["id"]);
 			Assert.Equal(2, AS_GlobalData.Instance.playerData.playerTitle);
 			Assert.Contains("Dragon Slayer", EngineConsole.Screen());
