@@ -72,7 +72,7 @@ public class ItemsTests
 			game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass SmeltingButtonClick", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1",
 				"tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
 				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "screen", "tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
-			Assert.Contains("InputInfo: Smelting grade: ", game.Output);	// the three ores' grade, in the screen's texts
+			Assert.Contains("InputInfo: Smelting grade: 3\\n\\nSteel Blade: 20%\\nBronze Sword: 60%", game.Output);	// the three ores' grade and each weapon's chance: 80% in all
 			Assert.Equal("[5002,5001,5001]", Last(game, "as_smelt_weapon").Fields["input"].Replace(" ", ""));
 			Assert.Equal(101, AS_GlobalData.Instance.GetWeaponData(900).ID);		// the new weapon, shown in its info
 			Assert.True(MS_WeaponInfoClass.instance != null);
