@@ -253,18 +253,23 @@ public class CharactersTests
 	}
 
 	[Fact]
-	public void C13_AWeaponPickedForASlotIsEquipped()
+	public void C13_AWeaponPickedForASlotIsEquippedAndAddsItsStatsInBattle()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_get_all_weapon", "{\"weapon\": {\"801\": {\"uid\": 801, \"id\": 101, \"level\": 1}, \"802\": {\"uid\": 802, \"id\": 102, \"level\": 1}}}");
+			game.Reply("as_get_all_weapon", "{\"weapon\": {\"801\": {\"uid\": 801, \"id\": 101, \"level\": 1, \"stat\": [{\"id\": 1, \"rate\": 50}]}, \"802\": {\"uid\": 802, \"id\": 102, \"level\": 1}}}");
 			game.Reply("as_char_set_weapon", "{\"weaponSlot\": [801, 0, 0, 0], \"weaponState\": {\"801\": 501}}");
+			game.Reply("as_enter_quest", "{\"id\": 1101, \"maxSection\": 1, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}]}");
 			Home(game, "\"charWeaponEnabled\": 1").Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 2",
 				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2", "tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
 			var sent = Sent(game, "as_char_set_weapon");
 			Assert.Equal(new[] { "501", "0", "801" }, new[] { "charUID", "slot", "weapon" }.Select(k => sent.Fields[k]));
 			Assert.Equal(801, AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0]);
 			Assert.Equal(501, AS_GlobalData.Instance.GetWeaponData(801).equipCharUID);
+			game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2", "tap AS_BattleListMapClass ZoneButton00", "wait 2",
+				"tap AS_BattleListButtonClass ButtonClick", "wait 2", "tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 8",
+				"tap AS_BattleMainClass InfoModeButton", "tap AS_BattleMainClass ShowDetailCharInfo 0");	// in battle, his status (the info mode's touch on him)
+			Assert.Contains("ThreeSize/ValueText/Atk: 234", EngineConsole.Screen());	// his level's 180 and the sword's 33 (ATK 20-40 half way, +10% at level 1), then the leader's +10%
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

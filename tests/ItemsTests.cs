@@ -94,7 +94,7 @@ public class ItemsTests
 		game.StartReplies();
 		string enterGame = System.IO.Path.Combine(game.Replies, "as_enter_game.json");
 		System.IO.File.WriteAllText(enterGame, System.IO.File.ReadAllText(enterGame).Replace("\"player\": {", "\"charWeaponEnabled\": 1, \"player\": { \"weaponLimitBase\": 12,"));
-		game.Reply("as_get_all_weapon", "{\"weapon\": {\"71\": {\"id\": 101, \"uid\": 71, \"level\": 1}, \"72\": {\"id\": 102, \"uid\": 72, \"level\": 1}}}");
+		game.Reply("as_get_all_weapon", "{\"weapon\": {\"71\": {\"id\": 101, \"uid\": 71, \"level\": 1, \"stat\": [{\"id\": 1, \"rate\": 50}]}, \"72\": {\"id\": 102, \"uid\": 72, \"level\": 1}}}");
 		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 		AS_GlobalData.Instance.playerData.smeltingLevel = 5;
 		AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(1, 2));
@@ -112,7 +112,7 @@ public class ItemsTests
 			Armed(game);
 			string screen = EngineConsole.Screen();
 			Assert.Contains("WeaponListLayer(Clone)/72/Level: 1", screen);
-			Assert.Contains("WeaponInfoLayer(Clone)/DummyText: \\nLevel: 2", screen);	// the next level's, in the screen's texts
+			Assert.Contains("WeaponInfoLayer(Clone)/DummyText: \\nLevel: 2\\n\\nATK +36\\n", screen);	// the next level's, in the screen's texts: its ATK (20-40, half way) raised by 10% a level
 			Assert.Contains("WeaponInfoLayer(Clone)/WeaponName: Bronze Sword", screen);
 			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
 			game.Do("tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
