@@ -181,7 +181,7 @@ public class CharactersTests
 			AS_CharData base_ = AS_GlobalData.Instance.FindCharByUID(602);
 			base_.terrainSkillID = 201;	// its old skill, at level 2 (shipped: Campfire, heals by 5 and its level)
 			base_.terrainSkillLevel = 2;
-			game.Reply("as_char_exchange_terrain_skill", "{\"newTerrainSkillID\": 2, \"timestamp\": 77}");
+			game.Reply("as_char_exchange_terrain_skill", "{\"newTerrainSkillID\": 202, \"timestamp\": 77}");
 			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#5 ButtonClick", "wait 1", "screen",
 				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
 				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "screen", "tap AS_CharEffectTnSkillClass ConfirmButton", "screen", "wait 2");
@@ -189,6 +189,7 @@ public class CharactersTests
 			Assert.Contains("OldSkill/AreaDes: Heals allies on this til\\ne by <color=#00F000FF>7</color>.", game.Output);	// its level's colour kept whole
 			Assert.Contains("InfoSkill/AreaDes: Heals allies on \\nthis tile by <color=#00F000FF>7</color>.", game.Output);
 			Assert.DoesNotContain("by <color=#00F000FF>2</color>", game.Output);	// as the screen opens too (the skills loaded before)
+			Assert.Contains("NewSkill/AreaDes:Raisestheattackofalliesonthistileby10.", game.Output.Replace("\\n", "").Replace(" ", ""));	// the drawn skill's own value (shipped: Whirlwind, 10)
 			Assert.Contains("Message/Text: The new terrain skill is set.", game.Output);	// 1300417
 			GameServer.Request exchange = Sent(game, "as_char_exchange_terrain_skill");
 			Assert.Equal(new[] { "602", "601" }, new[] { exchange.Fields["charUID"], exchange.Fields["food0"] });	// 602: not a starter, no art of its own
