@@ -181,7 +181,7 @@ public class CharactersTests
 			AS_CharData base_ = AS_GlobalData.Instance.FindCharByUID(602);
 			base_.terrainSkillID = 201;	// its old skill, at level 2 (shipped: Campfire, heals by 5 and its level)
 			base_.terrainSkillLevel = 2;
-			game.Reply("as_char_exchange_terrain_skill", "{\"newTerrainSkillID\": 2, \"timestamp\": 77}");
+			game.Reply("as_char_exchange_terrain_skill", "{\"newTerrainSkillID\": 202, \"timestamp\": 77}");
 			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#5 ButtonClick", "wait 1", "screen",
 				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
 				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "screen", "tap AS_CharEffectTnSkillClass ConfirmButton", "screen", "wait 2");
@@ -189,6 +189,7 @@ public class CharactersTests
 			Assert.Contains("OldSkill/AreaDes: Heals allies on this til\\ne by <color=#00F000FF>7</color>.", game.Output);	// its level's colour kept whole
 			Assert.Contains("InfoSkill/AreaDes: Heals allies on \\nthis tile by <color=#00F000FF>7</color>.", game.Output);
 			Assert.DoesNotContain("by <color=#00F000FF>2</color>", game.Output);	// as the screen opens too (the skills loaded before)
+			Assert.Contains("NewSkill/AreaDes:Raisestheattackofalliesonthistileby10.", game.Output.Replace("\\n", "").Replace(" ", ""));	// the drawn skill's own value (shipped: Whirlwind, 10)
 			Assert.Contains("Message/Text: The new terrain skill is set.", game.Output);	// 1300417
 			GameServer.Request exchange = Sent(game, "as_char_exchange_terrain_skill");
 			Assert.Equal(new[] { "602", "601" }, new[] { exchange.Fields["charUID"], exchange.Fields["food0"] });	// 602: not a starter, no art of its own
@@ -253,18 +254,23 @@ public class CharactersTests
 	}
 
 	[Fact]
-	public void C13_AWeaponPickedForASlotIsEquipped()
+	public void C13_AWeaponPickedForASlotIsEquippedAndAddsItsStatsInBattle()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_get_all_weapon", "{\"weapon\": {\"801\": {\"uid\": 801, \"id\": 101, \"level\": 1}, \"802\": {\"uid\": 802, \"id\": 102, \"level\": 1}}}");
+			game.Reply("as_get_all_weapon", "{\"weapon\": {\"801\": {\"uid\": 801, \"id\": 101, \"level\": 1, \"stat\": [{\"id\": 1, \"rate\": 50}]}, \"802\": {\"uid\": 802, \"id\": 102, \"level\": 1}}}");
 			game.Reply("as_char_set_weapon", "{\"weaponSlot\": [801, 0, 0, 0], \"weaponState\": {\"801\": 501}}");
+			game.Reply("as_enter_quest", "{\"id\": 1101, \"maxSection\": 1, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}]}");
 			Home(game, "\"charWeaponEnabled\": 1").Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 2",
 				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2", "tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
 			var sent = Sent(game, "as_char_set_weapon");
 			Assert.Equal(new[] { "501", "0", "801" }, new[] { "charUID", "slot", "weapon" }.Select(k => sent.Fields[k]));
 			Assert.Equal(801, AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0]);
 			Assert.Equal(501, AS_GlobalData.Instance.GetWeaponData(801).equipCharUID);
+			game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2", "tap AS_BattleListMapClass ZoneButton00", "wait 2",
+				"tap AS_BattleListButtonClass ButtonClick", "wait 2", "tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 8",
+				"tap AS_BattleMainClass InfoModeButton", "tap AS_BattleMainClass ShowDetailCharInfo 0");	// in battle, his status (the info mode's touch on him)
+			Assert.Contains("ThreeSize/ValueText/Atk: 234", EngineConsole.Screen());	// his level's 180 and the sword's 33 (ATK 20-40 half way, +10% at level 1), then the leader's +10%
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

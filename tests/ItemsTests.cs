@@ -72,7 +72,7 @@ public class ItemsTests
 			game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass SmeltingButtonClick", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1",
 				"tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
 				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "screen", "tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
-			Assert.Contains("InputInfo: Smelting grade: ", game.Output);	// the three ores' grade, in the screen's texts
+			Assert.Contains("InputInfo: Smelting grade: 3\\n\\nSteel Blade: 20%\\nBronze Sword: 60%", game.Output);	// the three ores' grade and each weapon's chance: 80% in all
 			Assert.Equal("[5002,5001,5001]", Last(game, "as_smelt_weapon").Fields["input"].Replace(" ", ""));
 			Assert.Equal(101, AS_GlobalData.Instance.GetWeaponData(900).ID);		// the new weapon, shown in its info
 			Assert.True(MS_WeaponInfoClass.instance != null);
@@ -94,7 +94,7 @@ public class ItemsTests
 		game.StartReplies();
 		string enterGame = System.IO.Path.Combine(game.Replies, "as_enter_game.json");
 		System.IO.File.WriteAllText(enterGame, System.IO.File.ReadAllText(enterGame).Replace("\"player\": {", "\"charWeaponEnabled\": 1, \"player\": { \"weaponLimitBase\": 12,"));
-		game.Reply("as_get_all_weapon", "{\"weapon\": {\"71\": {\"id\": 101, \"uid\": 71, \"level\": 1}, \"72\": {\"id\": 102, \"uid\": 72, \"level\": 1}}}");
+		game.Reply("as_get_all_weapon", "{\"weapon\": {\"71\": {\"id\": 101, \"uid\": 71, \"level\": 1, \"stat\": [{\"id\": 1, \"rate\": 50}]}, \"72\": {\"id\": 102, \"uid\": 72, \"level\": 1}}}");
 		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 		AS_GlobalData.Instance.playerData.smeltingLevel = 5;
 		AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(1, 2));
@@ -112,7 +112,7 @@ public class ItemsTests
 			Armed(game);
 			string screen = EngineConsole.Screen();
 			Assert.Contains("WeaponListLayer(Clone)/72/Level: 1", screen);
-			Assert.Contains("WeaponInfoLayer(Clone)/DummyText: \\nLevel: 2", screen);	// the next level's, in the screen's texts
+			Assert.Contains("WeaponInfoLayer(Clone)/DummyText: \\nLevel: 2\\n\\nATK +36\\n", screen);	// the next level's, in the screen's texts: its ATK (20-40, half way) raised by 10% a level
 			Assert.Contains("WeaponInfoLayer(Clone)/WeaponName: Bronze Sword", screen);
 			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
 			game.Do("tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
