@@ -191,7 +191,7 @@ public static class Scenes
 		project.localization = (AS_Localization)PlayerPrefs.GetInt("Localization");
 		foreach (Type t in new[] { typeof(AS_SyncRateTable), typeof(AS_EvolveTable), typeof(AS_CharacterExpTable), typeof(AS_FormulaPara),
 			typeof(AS_ItemDataDefine), typeof(AS_SkillTerrainExchangeTable), typeof(AS_ShopDefine), typeof(AS_BannerTable),
-			typeof(AS_GachaBannerDefine), typeof(AS_ShopBannerDefine), typeof(AS_StaffTable), typeof(AS_RegulationTable) })
+			typeof(AS_GachaBannerDefine), typeof(AS_ShopBannerDefine), typeof(AS_StaffTable), typeof(AS_RegulationTable), typeof(AS_WelcomeBackGiftTable) })
 			Child(data, t.Name, t);
 		foreach (Type t in new[] { typeof(AS_AirShipDefine), typeof(AS_AirShipDeviceTable), typeof(AS_AirShipSkillTable), typeof(AS_AirshipQuestTable),
 			typeof(AS_AirShipEnemyTable), typeof(AS_AirShipWorldBossTable) })	// the airship tables (AS_DownLoadPatchClass waits on them)

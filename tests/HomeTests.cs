@@ -223,6 +223,52 @@ public class HomeTests
 		}
 	}
 
+	// S13, S18, S19 across a quit: what home's schedule changed (the receipt received, the locks uploaded, both bonus days
+	// stamped) is saved when the player quits; a start the same day posts none again, shows no bonus and fetches not the
+	// saved welcome-back table (its md5 the server's); a new day shows the next bonuses, the welcome-back gifts the saved ones
+	[Fact]
+	public void HomeScheduleChangesAreKeptAcrossAQuit()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			string enter = File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json"));
+			string[] start = { "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10" };
+			game.Reply("as_enter_game", enter.Replace("\"monthLoginCount\": 3", "\"monthLoginCount\": 3, \"welcomeBackFlag\": 1, \"welcomeBackDayCount\": 2, \"md5WelcomeBackGift\": \"b\""));
+			game.Reply("as_get_login_gift_table", Month.Replace("\"month\":5", "\"month\":12"));
+			game.Reply("as_get_welcomeback_gift_table", "{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"m\":1000},{\"stamina\":1}]}");
+			game.SavedPlayer().Start(Scenes.First, "wait 3");
+			AS_GlobalData.Instance.purchaseLogList.Add(new AS_PurchaseLog { id = "stone60", receipt = "r-1" });
+			AS_GlobalData.Instance.Save();	// as the shop's purchase left it, unreceived
+			game.Do(start.Skip(1).ToArray());
+			AS_GlobalData.Instance.charLockDirty.Add(501);
+			game.Do("wait 5", "tap AS_LoginBonusClass OkButtonClick", "wait 6", "tap AS_WelcomeBackBonusClass OkButtonClick", "wait 1", "tap AS_NoticeMainClass CloseButton", "wait 2");
+			Assert.Equal(new[] { 3, 2 }, new[] { AS_GlobalData.Instance.monthLoginCount, AS_GlobalData.Instance.welcomeBackDayCount });
+			Assert.Equal(1, game.Server.Received.Count(r => r.Name == "as_add_magic_stone"));
+
+			int first = game.Server.Received.Count;
+			game.Restart(start);
+			Assert.True(AS_LoginBonusClass.instance == null && AS_WelcomeBackBonusClass.instance == null && AS_NoticeMainClass.instance != null);
+			game.Do("tap AS_NoticeMainClass CloseButton", "wait 2");
+			string[] posted = game.Server.Received.Skip(first).Select(r => r.Name).ToArray();
+			Assert.Contains("as_enter_game", posted);
+			Assert.DoesNotContain("as_add_magic_stone", posted);
+			Assert.DoesNotContain("as_update_char_lock_list", posted);
+			Assert.DoesNotContain("as_get_welcomeback_gift_table", posted);
+
+			File.Delete(Path.Combine(game.Replies, "as_get_welcomeback_gift_table.json"));	// the next day's gifts are the saved table's
+			game.Reply("as_enter_game", enter.Replace("\"monthLoginCount\": 3", "\"monthLoginCount\": 4, \"welcomeBackFlag\": 1, \"welcomeBackDayCount\": 3, \"md5WelcomeBackGift\": \"b\""));
+			game.Restart(start);
+			Assert.True(AS_LoginBonusClass.instance != null);
+			game.Do("wait 5", "tap AS_LoginBonusClass OkButtonClick", "wait 6");
+			Transform[] days = AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>().Where(t => t.name.StartsWith("Dummy(")).ToArray();
+			Assert.Equal(3, days.Length);
+			Assert.Equal(new[] { "10", "1" }, new[] { days[0], days[2] }.Select(d => d.Find("Count").GetComponent<tk2dTextMesh>().text));
+			Assert.Equal(new[] { 4, 3 }, new[] { AS_GlobalData.Instance.monthLoginCount, AS_GlobalData.Instance.welcomeBackDayCount });
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// S14: a menu button (the communication bar's web pages) hides home and shows its screen; the back bar goes home again
 	[Fact]
 	public void MenuButtonOpensItsScreenAndBackReturnsHome()

@@ -67,6 +67,17 @@ public partial class NewGameTests
 			GameServer.Request evolve = game.Server.Received.Single(r => r.Name == "as_char_evo");
 			Assert.Equal(new[] { "501", "502", "503" }, new[] { "charUID", "food0", "food1" }.Select(k => evolve.Fields[k]));
 			Assert.Empty(Engine.Exceptions);
+
+			// quit, start again (S9): loading fetches the month's login gift table and saves it in Data/; home (its tutorial going
+			// on, the shortcut's login bonus) shows the day's gift
+			game.Reply("as_enter_game", "{\"monthLoginCount\": 1, \"questClear\": [1000, 1001]}");
+			game.Reply("as_get_login_gift_table", "{\"md5\": \"a\", \"loginGift\": [{\"month\": 12, \"1\": {\"s\": 5}}]}");
+			game.Restart("wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			game.Do("tap AS_ShortCutClass LoginBonusClick", "wait 5");
+			Assert.Contains("\"md5\": \"a\"", File.ReadAllText(game.Data + "/Data/AS_LoginGiftTable.json"));
+			Assert.Contains("NPC/Text: You received:\\n5 magic stones", EngineConsole.Screen());
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 

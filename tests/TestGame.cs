@@ -92,6 +92,15 @@ public sealed class TestGame : IDisposable
 		return this;
 	}
 
+	/// <summary>Quits (the console's quit) and starts the game again on the same data folder, from the first scene.</summary>
+	public TestGame Restart(params string[] commands)
+	{
+		Do("quit");
+		Engine.Reset(Data);
+		Scenes.Register(Settings);
+		return Start(Scenes.First, commands);
+	}
+
 	public TestGame Do(params string[] commands)
 	{
 		foreach (string c in commands) EngineConsole.Execute(c);

@@ -172,6 +172,13 @@ namespace UnityEngine
 			}
 		}
 
+		/// <summary>The application quits: OnApplicationQuit to every live, enabled script, as the player sends it.</summary>
+		public static void Quit()
+		{
+			foreach (MonoBehaviour b in behaviours.ToList())
+				if (!b.destroyed && b.isActiveAndEnabled) Call(b, "OnApplicationQuit", null);
+		}
+
 		/// <summary>Runs frames for that much simulated time.</summary>
 		public static void Run(float seconds)
 		{

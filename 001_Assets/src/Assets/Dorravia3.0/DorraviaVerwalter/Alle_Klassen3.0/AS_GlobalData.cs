@@ -83,10 +83,22 @@ public partial class AS_GlobalData : MonoBehaviour
 		defaultEventDataPath = eventDataPath;
 		defaultPatchPath = patchPath;
 
+		Directory.CreateDirectory(Application.persistentDataPath + "/Data");	// where the downloaded and received tables are written
 		Load();
 		InitServerPath();
 		CheckUsingDebugServerPath();
 		started = true;
+	}
+
+	// the app going to the background or quitting keeps what changed since the last save (bonus days, receipts, locks)
+	void OnApplicationPause(bool pause)
+	{
+		if (pause) Save();
+	}
+
+	void OnApplicationQuit()
+	{
+		Save();
 	}
 
 	/// <summary>A new player: no account, no characters, empty lists. Settings and debug paths are kept.</summary>
