@@ -69,6 +69,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
+		foreach (string dialog in new[] { "RecoverEnergy", "CharList" }) Resources.Load<GameObject>("UIPrefabs/RaidBossMainLayer").transform.Find(dialog).gameObject.SetActive(false);	// hidden until their buttons open them
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		// after a battle: point event result, raid boss result, raid found, share with friends
@@ -87,6 +88,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/SmeltingLayer", Types("MS_SmeltingClass")); StartID("UIPrefabs/SmeltingLayer", 5001000);
 		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass")); StartID("UIPrefabs/SmeltingItemListLayer", 5002000);
 		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class")); StartID("UIPrefabs/Explore2Layer", 5004000);
+		MS_Explore2Class explore = Resources.Load<GameObject>("UIPrefabs/Explore2Layer").GetComponent<MS_Explore2Class>(); explore.DummyZone.transform.parent = explore.ZoneLayer.transform;	// its zone row is inside the zones' layer
 		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass")); StartID("UIPrefabs/Explore2DetailLayer", 5004000);
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
 		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/Explore2CharListLayer"), typeof(AS_CharacterListBaseClass), typeof(MS_Explore2DetailClass), typeof(MS_GiftExchangeButtonClass));	// its boxes ask which screen holds them
@@ -107,6 +109,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail
 		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box
+		Resources.Load<GameObject>("UIPrefabs/PresentLayer").transform.Find("FilterMenu").gameObject.SetActive(false);	// its filter menu, hidden until the Filter button opens it
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
@@ -137,9 +140,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
 		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start
 		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
-		// battle: the battle main (it finds its cameras, panels and buttons by name), the icon loader (its item bar), the short message line; result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list; the story player and the cameras the ending story uses)
+		// battle: the battle main (it finds its cameras, panels and buttons by name), the icon loader (its item bar), the short message line; result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list; the story player and the cameras the ending story uses), the short message line
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("Message", typeof(AS_MessageClass)); BattleCharBases(); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle

@@ -193,8 +193,9 @@ public class BattleTests
 			Assert.Contains("150", screen);
 			Assert.Contains("Mio", screen);
 
-			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "screen", "wait 2");
 			Assert.Equal("2002", game.Server.Received.Single(r => r.Name == "as_request_friend").Fields["targetUID"]);
+			Assert.Contains("Message/Text: The friend", game.Output);	// ST.s(1300503), in lines
 			game.Do("tap AS_BattleResultClass BackHome", "wait 5");
 			Assert.Contains("scene: AS_LoadingScene", game.Output);
 			Assert.Equal("AS_HomeScene", Engine.CurrentScene);

@@ -220,7 +220,8 @@ public class EventsTests
 			Raid(game);
 			Assert.Equal("3", game.Server.Received.Last(r => r.Name == "as_get_raid_boss_list").Fields["eventID"]);
 			string screen = EngineConsole.Screen();
-			Assert.Contains("HelpLayer/Count: 1 / 1", screen);		// its help opens first
+			Assert.Contains("HelpLayer/Count: 1 / 1", screen);		// its help opens first, its dialogs closed
+			Assert.DoesNotContain("RecoverEnergy/", screen);
 			Assert.Contains("BossCount/Count: 4", screen);
 			Assert.Contains("Dummy(Clone)/Name: Tester", screen);
 			Assert.Contains("Dummy(Clone)/Hp: 700/1000", screen);
@@ -235,6 +236,8 @@ public class EventsTests
 			Assert.Contains("Icon/Count: 500 G", screen);
 			Assert.Contains("Condition: Bosses defeated: 5", screen);	// the event's condition text
 			Assert.Contains(game.Server.Received, r => r.Path.EndsWith("/Image/RaidEvent3Banner.png"));	// the event's banner
+			game.Do("tap AS_RaidBossMainClass BackButtonClick", "wait 2", "tap AS_RaidBossMainClass BackButtonClick", "wait 3");	// the rewards, then home
+			Assert.Null(AS_RaidBossMainClass.instance);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -326,7 +329,8 @@ public class EventsTests
 
 			game.Do("tap AS_RaidBossResultClass CloseButton", "wait 2");	// the boss lives: share it
 			Assert.Contains("Dummy(Clone)/Name: Cid", EngineConsole.Screen());
-			game.Do("tap AS_RaidBossShareListClass CallFriendOkButton", "wait 2");
+			game.Do("tap AS_RaidBossShareListClass CallFriendOkButton", "screen", "wait 2");
+			Assert.Contains("Message/Text: Shared", game.Output);	// ST.sys(827), in lines
 			var share = game.Server.Received.Last(r => r.Name == "as_share_raid_quest");
 			Assert.Equal("51", share.Fields["raidUID"]);
 			Assert.Equal("[2001,2002]", share.Fields["playerUIDList"].Replace(" ", ""));

@@ -138,6 +138,7 @@ public class FriendsMailTests
 			game.Reply("as_receive_gift", "{\"money\":1000,\"newMoney\":26000}");
 			Home(game).Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2");
 			Assert.Equal(new[] { 31, 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
+			Assert.DoesNotContain("FilterMenu/", EngineConsole.Screen());	// until the Filter button opens it
 			game.Do("tap AS_PresentButtonClass ReceiveButtonClick", "wait 2");
 			Assert.Equal("31", Last(game, "as_receive_gift").Fields["giftUID"]);
 			Assert.Equal(26000, AS_GlobalData.Instance.playerData.playerMoney);

@@ -96,7 +96,7 @@ public class HomeTests
 			Assert.Equal(5, UTNotifications.Manager.Instance.Scheduled.Count);
 			var sent = game.Server.Received.Single(r => r.Name == "as_set_push_token");
 			Assert.NotEmpty(sent.Fields["token"]);
-			Assert.Equal("GooglePlay", sent.Fields["providerName"]);
+			Assert.Equal(new[] { "APNS", "2" }, new[] { sent.Fields["providerName"], sent.Fields["provider"] });	// the push provider of the platform (not Android)
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -287,7 +287,7 @@ public class HomeTests
 		}
 	}
 
-	// S15: with a raid event on (enter game's raid event, its downloaded table), the raid boss icon shows the server's count of found bosses
+	// S15: with a raid event on (enter game's raid event, its downloaded table naming the icon's art), the raid boss icon shows the server's count of found bosses
 	[Fact]
 	public void RaidBossIconShowsTheFoundBosses()
 	{
@@ -298,12 +298,12 @@ public class HomeTests
 			game.Reply("as_enter_game", enter + ", \"raidEventID\": 3}");
 			game.Reply("as_get_raid_boss_count", "{\"raidBossCount\": 2}");
 			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));
-			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_RaidEvent3.unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0{\"event\": {\"eventID\": 3, \"startTime\": \"1-1-2020 0:0:0\", \"endTime\": \"1-1-2099 0:0:0\"}}");
+			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_RaidEvent3.unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0{\"event\": {\"eventID\": 3, \"startTime\": \"1-1-2020 0:0:0\", \"endTime\": \"1-1-2099 0:0:0\", \"button\": \"RaidEvent3Button\"}}");
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_raid_boss_count");
 			Transform raid = TestGame.Find<AS_ShortCutClass>().transform.Find("RaidBoss");
 			Assert.True(raid.gameObject.activeSelf);
-			Assert.Equal("2", raid.Find("Button/ButtonGraphic/Bar/Count").GetComponent<tk2dTextMesh>().text);
+			Assert.Contains("RaidBoss/Button/ButtonGraphic/Bar/Count: 2", EngineConsole.Screen());	// its bar, once the icon's art (his download) loaded
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -154,6 +154,9 @@ public class ItemsTests
 			game.Do("tap AS_MessageDialogClass OKButtonClick", "tap MS_Explore2Class CloseMapButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("1", Last(game, "as_explore2_close").Fields["map"]);
 			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.exploreMap.Keys);
+			game.Do("tap MS_Explore2Class MapButtonClick 2", "screen", "tap AS_BackBarClass BackButtonClick", "wait 1");	// its zones, then back to the map list
+			Assert.Contains("/Name: Leader zone 1", game.Output);
+			Assert.DoesNotContain("/Name: Leader zone 1", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

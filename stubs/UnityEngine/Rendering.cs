@@ -444,16 +444,18 @@ namespace UnityEngine
 
 	/// <summary>A downloaded bundle file stands in as its main asset: a TextAsset of its text; art in it is a blank placeholder.
 	/// A file that starts with a Unity 5 bundle header ("UnityFS", NUL-separated fields such as "5.x.x") holds its text after the header's last NUL;
-	/// one with no text holds a blank prefab (a sprite collection's, say).</summary>
+	/// one with no text holds a blank prefab (a sprite collection's, say); one with an image (a PNG from its signature on) holds that texture.</summary>
 	public class AssetBundle : Object
 	{
 		byte[] raw = new byte[0];
+		static readonly byte[] Png = { 0x89, (byte)'P', (byte)'N', (byte)'G', 13, 10, 26, 10 };	// a PNG's signature
 		internal byte[] data
 		{
 			get
 			{
 				if (raw.Length < 7 || System.Text.Encoding.ASCII.GetString(raw, 0, 7) != "UnityFS") return raw;
-				int start = Array.LastIndexOf(raw, (byte)0) + 1;
+				int start = raw.AsSpan().IndexOf(Png);
+				if (start < 0) start = Array.LastIndexOf(raw, (byte)0) + 1;
 				byte[] text = new byte[raw.Length - start];
 				Array.Copy(raw, start, text, 0, text.Length);
 				return text;
@@ -472,6 +474,7 @@ namespace UnityEngine
 		public Object Load(string n, Type type)
 		{
 			if (type == typeof(Object) && data.Length == 0) type = typeof(GameObject);	// a bundle of art only (nothing after its header): a blank placeholder
+			if (type == typeof(Object) && data.AsSpan().StartsWith(Png)) type = typeof(Texture2D);	// a bundle of an image: its texture
 			if (type == typeof(TextAsset) || type == typeof(Object)) return new TextAsset(data) { name = n };
 			if (type == typeof(GameObject)) return new GameObject(n) { placeholder = true, isAsset = true };
 			if (type == typeof(Texture2D) || type == typeof(Texture)) { var t = new Texture2D { name = n }; t.LoadImage(data); return t; }

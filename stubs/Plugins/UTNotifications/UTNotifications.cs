@@ -1,8 +1,9 @@
 // Stand-in for UTNotifications (namespace UTNotifications), a device notification service: a plain stand-in with the
 // members the scripts call. Nothing reaches a device: local notifications are recorded in Manager.Instance.Scheduled
 // (with their trigger time and repeat interval), the badge and the enabled switch are held. The push service plays the
-// device: once initialized, it hands the scripts this device's registration id (OnSendRegistrationId) on the next frame;
-// the id is made at its first use and kept in the device's storage (persistentDataPath).
+// device: once initialized, it hands the scripts this device's registration id (OnSendRegistrationId) on the next frame,
+// with the push provider of the platform the engine reports (GooglePlay on Android, else APNS); the id is made at its
+// first use and kept in the device's storage (persistentDataPath).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -56,7 +57,7 @@ namespace UTNotifications
 		public bool Initialize(bool willHandleReceivedNotifications, int startId = 0, bool incrementalId = false)
 		{
 			Initialized = true;
-			PluginLoop.Add(dt => { if (OnSendRegistrationId != null) OnSendRegistrationId("GooglePlay", RegistrationId()); return false; });
+			PluginLoop.Add(dt => { if (OnSendRegistrationId != null) OnSendRegistrationId(Application.platform == RuntimePlatform.Android ? "GooglePlay" : "APNS", RegistrationId()); return false; });
 			return true;
 		}
 
