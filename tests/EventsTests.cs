@@ -301,9 +301,9 @@ public class EventsTests
 			game.Reply("as_get_all_friend", "{\"friend\": [{\"UID\": 2001, \"playerName\": \"Bea\", \"playerRank\": 12}, {\"UID\": 2002, \"playerName\": \"Cid\", \"playerRank\": 30}]}");
 			game.Reply("as_enter_quest", Quest(1101));
 			game.Reply("as_complete_quest", "{\"newRaidQuestUID\": 51, \"newRaidLevel\": 3, \"newRaidBossHP\": 1000, \"newRaidBossMaxHP\": 1000}");
-			FromTitle(game, "\"raidEventID\": 3, \"maxRaidBossShare\": 5, \"energyRecoverTime\": 300", "\"energy\": 60, \"maxEnergy\": 100, ")
-				.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2",
-				"tap AS_BattleListMapClass ZoneButton00", "wait 2", "tap AS_BattleListButtonClass ButtonClick", "wait 2");	// a quest of the first zone
+			string[] quest = { "tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2",
+				"tap AS_BattleListMapClass ZoneButton00", "wait 2", "tap AS_BattleListButtonClass ButtonClick", "wait 2" };	// a quest of the first zone
+			FromTitle(game, "\"raidEventID\": 3, \"maxRaidBossShare\": 5, \"energyRecoverTime\": 300", "\"energy\": 60, \"maxEnergy\": 100, ").Do(quest);
 			Battle(game);
 			game.Do("tap AS_BattleResultClass BackHome", "wait 2");		// the boss the battle found
 			string screen = EngineConsole.Screen();
@@ -331,6 +331,16 @@ public class EventsTests
 			Assert.Equal("51", share.Fields["raidUID"]);
 			Assert.Equal("[2001,2002]", share.Fields["playerUIDList"].Replace(" ", ""));
 			game.Do("tap AS_BattleResultClass BackHome", "wait 8");
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+
+			game.Reply("as_enter_quest", Quest(1101));
+			game.Reply("as_complete_quest", "{}");		// a battle that finds no boss: neither the raid result nor the pop-up again
+			game.Do(quest);
+			Battle(game);
+			Assert.DoesNotContain("RaidBossResult(Clone)", EngineConsole.Screen());
+			game.Do("tap AS_BattleResultClass BackHome", "wait 2");
+			Assert.DoesNotContain("RaidBossRaid(Clone)", EngineConsole.Screen());
+			game.Do("wait 6");
 			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
 			Assert.Empty(Engine.Exceptions);
 		}

@@ -72,6 +72,8 @@ public class AS_ClientCompleteQuest : AS_Client
 	
 	protected override bool ParseReply(JSONObject jsonObject)
 	{
+		AS_GlobalData g = AS_GlobalData.Instance;	// the raid fields are this completion's: cleared where the reply has none
+		g.raidQuestComplete = g.newRaidQuestUID = g.newRaidLevel = g.newRaidBossHP = g.newRaidBossMaxHP = g.raidJoinBP = g.raidOwnerBP = 0;
 		foreach (KeyValuePair<string, JSONValue> e in jsonObject)
 		{
 			if(string.Compare(e.Key, "result", true) == 0) result = (int)e.Value.Number != 0;
