@@ -57,12 +57,12 @@ public class FriendsMailTests
 	}
 
 	[Fact]
-	public void F3_ARequestIsAcceptedAndAnotherRejected()
+	public void F3_ARequestIsAcceptedAnotherRejectedAndTheRestRejectedAll()
 	{
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_all_friend_request", "{\"request\":[{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}},"
-				+ "{\"UID\":2005,\"playerName\":\"Fay\",\"playerRank\":15,\"leaderChar\":{\"ID\":7,\"level\":6}}]}");
+				+ "{\"UID\":2005,\"playerName\":\"Fay\",\"playerRank\":15,\"leaderChar\":{\"ID\":7,\"level\":6}},{\"UID\":2006,\"playerName\":\"Gus\",\"playerRank\":20,\"leaderChar\":{\"ID\":11,\"level\":5}}]}");
 			game.Reply("as_confirm_friend", "{\"newFriend\":{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}}}");
 			Home(game).Do("tap AS_MainButtonBarClass FriendInviteButtonClick", "wait 2", "tap AS_FriendConfirmButtonClass OKButtonClick", "wait 2");
 			Assert.Equal(new[] { "2004", "1" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
@@ -71,6 +71,10 @@ public class FriendsMailTests
 			game.Do("tap AS_FriendConfirmButtonClass CancelButtonClick", "wait 2");
 			Assert.Equal(new[] { "2005", "0" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
 			Assert.DoesNotContain(AS_GlobalData.Instance.friendData, f => f.UID == 2005);
+			game.Do("tap AS_FriendRequestClass RejectAllButtonClick", "wait 2");
+			Assert.Equal(new[] { "2006", "0" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
+			Assert.Contains("CountBox/TextCount: 0", EngineConsole.Screen());
+			Assert.Equal(0, AS_GlobalData.Instance.friendRequest);		// the pending requests home's shortcut shows
 			Assert.Null(TestGame.Find<AS_FriendConfirmButtonClass>());
 			Assert.Empty(Engine.Exceptions);
 		}

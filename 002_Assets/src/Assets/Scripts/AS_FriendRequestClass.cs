@@ -399,6 +399,8 @@ public class AS_FriendRequestClass : MonoBehaviour
             {
                 Destroy(FdButtonClass[0].gameObject);
                 FdButtonClass.Remove(FdButtonClass[0]);
+                TextMeshCount.text = FdButtonClass.Count.ToString();
+                AS_GlobalData.Instance.friendRequest = FdButtonClass.Count;
             }
             else
             {
