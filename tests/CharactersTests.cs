@@ -186,8 +186,8 @@ public class CharactersTests
 				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
 				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "screen", "tap AS_CharEffectTnSkillClass ConfirmButton", "screen", "wait 2");
 			Assert.Contains("Confirm2/Text: Use the new terrain skill?", game.Output);
-			Assert.Contains("OldSkill/AreaDes: Heals allies on this til\\ne by <color=#00F000FF>7</color>.", game.Output);	// its level's colour kept whole
-			Assert.Contains("InfoSkill/AreaDes: Heals allies on \\nthis tile by <color=#00F000FF>7</color>.", game.Output);
+			Assert.Contains("OldSkill/AreaDes: Heals allies on this\\ntile by <color=#00F000FF>7</color>.", game.Output);	// whole words, its level's colour kept whole
+			Assert.Contains("InfoSkill/AreaDes: Heals allies on\\nthis tile by <color=#00F000FF>7</color>.", game.Output);
 			Assert.DoesNotContain("by <color=#00F000FF>2</color>", game.Output);	// as the screen opens too (the skills loaded before)
 			Assert.Contains("Message/Text: The new terrain skill is set.", game.Output);	// 1300417
 			GameServer.Request exchange = Sent(game, "as_char_exchange_terrain_skill");

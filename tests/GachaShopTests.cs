@@ -152,7 +152,7 @@ public class GachaShopTests
 			Assert.Equal(0, AS_GlobalData.Instance.playerData.magicStone);
 			Assert.Empty(AS_GlobalData.Instance.purchaseLogList);
 			Assert.Equal(0, Posted(game, "as_add_magic_stone"));
-			Assert.Contains(ST.sys(6), EngineConsole.Screen().Replace("\\n", ""));	// the dialog's text in lines
+			Assert.Contains(ST.sys(6), EngineConsole.Screen().Replace("\\n", " "));	// the dialog's text in lines, broken at spaces
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

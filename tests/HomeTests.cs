@@ -436,7 +436,7 @@ public class HomeTests
 		using (var game = AtHome(new TestGame(server: true), OtherMenu(5)))
 		{
 			string screen = EngineConsole.Screen();
-			Assert.Contains("ReportDialogLayer(Clone)/Text: Report an abusive", screen);
+			Assert.Contains("ReportDialogLayer(Clone)/Text: Report an abusive player or a problem with\\nthe game.", screen);	// whole words
 			Assert.Contains("Tell us the player ID", screen);
 			game.Do("tap AS_ReportDialogClass ReportButton");
 			Assert.StartsWith("https://", Application.OpenedURLs.Last());	// the contact page, with the player's ID

@@ -33,19 +33,23 @@ public static class StringCommand
 		var lines = new List<string>();
 		var line = new StringBuilder();
 		int width = 0;
+		int space = 0, spaceWidth = 0;	// the line's last space (0: none) and the width up to it
 		bool tag = false;	// inside a rich-text tag (<color=...>, </color>): no width, no break
 		foreach (char c in str ?? string.Empty)
 		{
 			tag |= c == '<';
 			if (c == '\n' || (!tag && width + Width(c) > limit * 2 && line.Length > 0))
 			{
-				lines.Add(line.ToString());
-				line.Length = 0;
-				width = 0;
-				if (c == '\n') continue;
+				bool word = space > 0 && c != '\n' && c != ' ';	// a line of words breaks at its last space, one with none (Chinese) at the limit
+				lines.Add(line.ToString(0, word ? space : line.Length));
+				line.Remove(0, word ? space + 1 : line.Length);
+				width = word ? width - spaceWidth : 0;
+				space = 0;
+				if (c == '\n' || c == ' ') continue;
 			}
 			line.Append(c);
 			if (!tag) width += Width(c);
+			if (!tag && c == ' ') { space = line.Length - 1; spaceWidth = width; }
 			tag &= c != '>';
 		}
 		lines.Add(line.ToString());
