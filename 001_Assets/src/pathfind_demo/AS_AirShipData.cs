@@ -40,6 +40,7 @@ public class AS_AirShipData
 
 		foreach (KeyValuePair<string, JSONValue> p in jsonObject) {
 			if (string.Compare(p.Key, "party", true) == 0) {
+				party.Clear();
 				if (p.Value!= null && p.Value.Type == JSONValueType.Object){
 					foreach (KeyValuePair<string, JSONValue> p2 in p.Value.Obj) {
 						int slot = 0;
