@@ -180,6 +180,11 @@ public class QuestsTests
 			Assert.False(cleared.Find("New").gameObject.activeSelf);
 			Assert.False(open.Find("Clear").gameObject.activeSelf);
 			Assert.True(open.Find("New").gameObject.activeSelf);
+
+			AS_GlobalData.Instance.AddClearQuest(1104);	// zone 2 opens, named as zone 1 (ST.s(500000 + world, chapter, zone))
+			game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");
+			Assert.True(Active("Button01"));
+			Assert.Contains("Button01/Button/ButtonGraphic/Text: River Road", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
