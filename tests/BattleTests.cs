@@ -221,6 +221,19 @@ public class BattleTests
 			game.Do("tap MS_DramaClass OnBGButtonClick", "wait 6");
 			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
 			Assert.Empty(Engine.Exceptions);
+
+			// Old Fort again from the quest list, lost: its result goes home without the story
+			for (int quest = 1101; quest <= 1103; quest++) AS_GlobalData.Instance.AddClearQuest(quest);
+			game.Reply("as_enter_quest", Quest(", \"noCont\": 1").Replace("\"id\":1101", "\"id\":1104"));
+			game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2", "tap AS_BattleListMapClass ZoneButton00", "wait 2");
+			UnityEngine.Object.FindObjectsOfType<AS_BattleListButtonClass>().Single(r => r.BattleID == 1104).ButtonClick();
+			game.Do("wait 2", "tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 8");
+			Weaken(TestGame.Find<AS_BattleMainClass>());
+			FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
+			game.Do("wait 10", "tap AS_BattleResultClass BackHome", "wait 6");
+			Assert.Equal(1, Received(game, "as_quest_fail"));
+			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
+			OnlyTheClearedButtonsThrew();
 		}
 	}
 

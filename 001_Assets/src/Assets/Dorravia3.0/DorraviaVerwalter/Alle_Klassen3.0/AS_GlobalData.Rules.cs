@@ -327,10 +327,11 @@ public partial class AS_GlobalData
 		questClearData[questID] = questID;
 	}
 
-	/// <summary>The quest was entered: no longer new.</summary>
+	/// <summary>The quest was entered: no longer new, and its battle has cleared nothing yet (isFirstClear).</summary>
 	public void AddOldQuest(int questID)
 	{
 		if (!questNewData.Contains(questID)) questNewData.Add(questID);
+		isFirstClear = false;
 	}
 
 	// the main quests of a chapter (and zone; zone 0: all zones)
