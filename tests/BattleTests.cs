@@ -137,6 +137,15 @@ public class BattleTests
 			Assert.Contains("scene: AS_LoadingScene", game.Output);
 			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
 			Assert.Equal(0, Received(game, "as_complete_quest") + Received(game, "as_quest_fail"));
+
+			// an event quest (the server's, not in the quest table), from the event world: the menu names it too
+			game.Reply("as_get_event_info", "{\"event\": [{\"id\": 9001, \"chapter\": 1, \"zone\": 1, \"stage\": 1, \"stamina\": 5, \"group\": 1}]}");
+			game.Reply("as_enter_quest", Quest().Replace("\"id\":1101", "\"id\":9001"));
+			AS_GlobalData.Instance.newQuestListEnabled = true;
+			game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListClass EventButton", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2",
+				"tap AS_BattleListMapButtonClass ButtonClick", "wait 2", "tap AS_BattleListButtonClass ButtonClick", "wait 2", "tap AS_AssistsClass NoAssistClick", "wait 2",
+				"tap AS_BattleListPartyClass BattleButtonClick", "wait 8", "tap AS_BattleMainClass MenuButton");
+			Assert.Equal("Festival Brawl", AS_BattleMenuClass.instance.NameText.text);
 			OnlyTheClearedButtonsThrew();
 		}
 	}

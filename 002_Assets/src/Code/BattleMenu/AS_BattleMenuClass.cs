@@ -45,11 +45,7 @@ public class AS_BattleMenuClass : MonoBehaviour
 
 	public void SetName(int questID)
 	{
-		AS_QuestInfo info;
-		if (AS_QuestInfoTable.Instance.questMap.TryGetValue(questID, out info))
-			NameText.text = info.name;
-		else
-			NameText.text = string.Empty;
+		NameText.text = ST.s(500000 + questID);	// as the stage list and the result name it (an event quest too)
 	}
 
 	public void SetStage(int stage, int maxStage)
