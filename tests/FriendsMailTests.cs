@@ -148,6 +148,11 @@ public class FriendsMailTests
 			Assert.Equal(26000, AS_GlobalData.Instance.playerData.playerMoney);
 			Assert.Equal(new[] { 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
 			Assert.NotNull(AS_PresentDialogClass.instance);
+
+			game.Reply("as_receive_gift", "{\"result\":0,\"promptMsg\":\"Gift expired\"}");	// Receive all: the first refused, the rest not sent
+			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 1", "tap AS_PresentClass ReceiveAllPresent", "wait 2");
+			Assert.Equal(new[] { "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
+			Assert.Null(AS_PresentDialogClass.instance);		// nothing received: nothing shown as received
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -635,7 +635,7 @@ public class AS_PresentClass : MonoBehaviour
 		AS_ConnectingMsgClass.hide();
 		if (ReceiveCount < ReceiveList.Count)
 		{
-			ReceiveList.RemoveAt(ReceiveCount);
+			ReceiveList.RemoveRange(ReceiveCount, ReceiveList.Count - ReceiveCount);
 		}
 
 		if (ReceiveList.Count == 0)
