@@ -180,7 +180,7 @@ public class GachaShopTests
 	// ---- rules ----
 
 	[Fact]
-	public void ADrawWithTooFewStonesIsRefusedAndPostsNothing()
+	public void ADrawWithTooFewStonesOrAFullCharacterListIsRefusedAndPostsNothing()
 	{
 		using (var game = new TestGame(server: true))
 		{
@@ -189,6 +189,11 @@ public class GachaShopTests
 			Assert.Equal(0, Posted(game, "as_rare_gacha") + Posted(game, "as_rare_gacha_2"));
 			Assert.Equal(4, AS_GlobalData.Instance.playerData.magicStone);
 			Assert.Contains(ST.sys(602), EngineConsole.Screen());
+			AS_GlobalData.Instance.playerData.characterListLimit = 2;	// his three characters fill more than the list
+			game.Do("wait 1", "tap AS_GachaMainExClass NineGachaClick", "tap AS_GachaMainExClass ConfirmClick");
+			Assert.Contains("Text1: Your character list is full.", EngineConsole.Screen());	// sell, power up, evolve or raise the limit
+			Assert.Equal(0, Posted(game, "as_rare_gacha") + Posted(game, "as_rare_gacha_2"));
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
