@@ -25,8 +25,8 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
 		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
 		Resources.RegisterPrefab("UIPrefabs/InheritanceLayer", Types("AS_InheritanceUIClass"));	// home menu: the binding code, an inheritance code (S5, S6)
-		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
+		// home (on the main camera: its music is the one the sound options set): the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Main Camera", Types("AS_HomeMainClass")).tag = "MainCamera"; SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
 		Resources.RegisterPrefab("UIPrefabs/Tutorial1Layer", Types("AS_TutorialClass"));	// home's tutorial: its lower layer holds the class (the middle and upper layers are plain)
 
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)

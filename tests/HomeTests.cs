@@ -429,7 +429,7 @@ public class HomeTests
 			+ "\", \"startTime\": \"1-1-2000 0:0:0\", \"endTime\": \"1-1-2100 0:0:0\"}";
 	}
 
-	// S22: a volume slider dragged sets its volume and shows it; the volume is kept after a restart
+	// S22: a volume slider dragged sets its volume, shows it and sets home's music; the volume is kept after a restart
 	[Fact]
 	public void VolumeSliderSetsTheVolume()
 	{
@@ -437,6 +437,7 @@ public class HomeTests
 		{
 			Assert.Equal(0.4f, AS_GlobalData.Instance.bgmVolume);
 			Assert.Contains("BGM Text: 40", game.Output);
+			Assert.Equal(0.4f, TestGame.Find<AS_HomeMainClass>().GetComponent<AudioSource>().volume);	// home's music
 			Assert.Empty(Engine.Exceptions);
 			Engine.Reset(game.Data);	// the game started again
 			Scenes.Register(game.Settings);
