@@ -315,6 +315,33 @@ public class HomeTests
 		}
 	}
 
+	// S14: the menu's "new" hints (team, character list; the upgrade's stays off) show a character received, across a quit, until the list is seen
+	[Fact]
+	public void MenuHintsShowANewCharacterUntilTheListIsSeen()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_get_gift_after_id", "{\"gift\":[{\"giftUID\":33,\"subject\":\"Welcome\",\"charID\":7,\"charCount\":1}]}");
+			string[] start = { "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton", "wait 1" };
+			game.SavedPlayer().Start(Scenes.First, start);
+			Assert.Equal(new[] { false, false, false }, Hints());	// nothing new
+			game.Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2", "tap AS_PresentButtonClass ReceiveButtonClick", "wait 2", "tap AS_PresentDialogClass OKButtonClick", "wait 1");
+			Assert.Equal(new[] { true, true, false }, Hints());
+			game.Restart(start);
+			Assert.Equal(new[] { true, true, false }, Hints());
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2");
+			Assert.Equal(new[] { false, false, false }, Hints());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	static bool[] Hints()
+	{
+		return new[] { "02 BasicButton/Himts", "SecondButtonBar1/04 BasicButton/Himts", "SecondButtonBar1/02 BasicButton/Himts" }
+			.Select(p => AS_MainButtonBarClass.instance.transform.Find(p).gameObject.activeSelf).ToArray();
+	}
+
 	// S15: the shortcut panel's badges show the server's counts of presents and friend requests
 	[Fact]
 	public void ShortcutBadgesShowTheServersCounts()

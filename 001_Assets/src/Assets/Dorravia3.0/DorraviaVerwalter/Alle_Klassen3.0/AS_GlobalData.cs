@@ -101,6 +101,12 @@ public partial class AS_GlobalData : MonoBehaviour
 		Save();
 	}
 
+	// a scene's new menu bar draws the menu hints kept (AS_MainButtonBarClass draws them when they changed)
+	void OnLevelWasLoaded(int level)
+	{
+		isDirtyUIHimts = true;
+	}
+
 	/// <summary>A new player: no account, no characters, empty lists. Settings and debug paths are kept.</summary>
 	public void Reset()
 	{
