@@ -150,6 +150,7 @@ public static class Scenes
 		// home's screens, each a layer prefab its class instantiates in CreateUI
 		Resources.RegisterPrefab("UIPrefabs/MainInfoLayer", Types("AS_MainInfoClass"));	// home panel: leader art, the pop-up schedule
 		Resources.RegisterPrefab("UIPrefabs/ShortCutLayer", Types("AS_ShortCutClass"));	// side icons with badges
+		Resources.Load<GameObject>("UIPrefabs/ShortCutLayer").transform.Find("Achievement").gameObject.SetActive(false);	// its achievements icon, hidden until Show finds them on
 		Resources.RegisterPrefab("UIPrefabs/BannerLayer", Types("AS_BannerClass"));	// banners
 		Resources.RegisterPrefab("UIPrefabs/NoticeLayer");	// notices: the layer, whose NoticeMainClass child holds the script (its rows look it up there)
 		GameObject notice = Resources.Load<GameObject>("UIPrefabs/NoticeLayer");

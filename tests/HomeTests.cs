@@ -646,7 +646,7 @@ public class HomeTests
 		}
 	}
 
-	// rule (S15): no presents and no friend requests show no badges
+	// rule (S15): no presents and no friend requests show no badges; achievements off show no achievements icon
 	[Fact]
 	public void NoCountsShowNoBadges()
 	{
@@ -655,6 +655,7 @@ public class HomeTests
 			AS_ShortCutClass shortcut = TestGame.Find<AS_ShortCutClass>();
 			Assert.False(shortcut.PresentCountBG.gameObject.activeSelf);
 			Assert.False(shortcut.transform.Find("Friend/CountBG").gameObject.activeSelf);
+			Assert.False(shortcut.transform.Find("Achievement").gameObject.activeSelf);	// achievements off: no icon
 		}
 	}
 
