@@ -167,6 +167,7 @@ public static class Scenes
 		// its EntertainFriend panel enters a friend's invite code (AS_EntertainFriendClass: the panel is its layer), shown when the server enables it
 		GameObject entertain = Resources.Load<GameObject>("UIPrefabs/PlayerInfoLayer").transform.Find("EntertainFriend").gameObject;
 		entertain.AddComponent<AS_EntertainFriendClass>().EntertainLayer = entertain;
+		foreach (string share in new[] { "Share", "Share/FBButton", "Share/TwtButton" }) Resources.Load<GameObject>("UIPrefabs/PlayerInfoLayer").transform.Find(share).gameObject.SetActive(false);	// its share panel and buttons, hidden until ShareClick shows them
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
 		Resources.RegisterPrefab("UIPrefabs/CommunicationLayer", typeof(AS_CommunicationClass));	// web pages (official site, wiki, social)
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits

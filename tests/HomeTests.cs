@@ -503,6 +503,22 @@ public class HomeTests
 		}
 	}
 
+	// S25: the profile's share panel opens only on its button, with the Facebook button (English), and closes
+	[Fact]
+	public void ProfileSharePanelOpensOnItsButton()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 1"))
+		{
+			Transform share = AS_PlayerInfoClass.instance.PlayerInfoLayer.transform.Find("Share");
+			Assert.False(share.gameObject.activeSelf);
+			game.Do("tap AS_PlayerInfoClass ShareClick", "wait 1");
+			Assert.Equal(new[] { true, true, false }, new[] { share, share.Find("FBButton"), share.Find("TwtButton") }.Select(t => t.gameObject.activeSelf));
+			game.Do("tap AS_PlayerInfoClass ShareCloseClick", "wait 1");
+			Assert.False(share.gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// S28: the other menu's report dialog shows the contact text and the regulation's lines, opens the contact page with the player's ID, and closes
 	[Fact]
 	public void ReportDialogShowsTheContactTextAndOpensTheContactPage()
