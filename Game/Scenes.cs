@@ -173,6 +173,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", "ReportLayer", typeof(AS_ReportDialogClass));	// report dialogs (their ReportLayer is the root)
+		foreach (string buttons in new[] { "ButtonJp", "ButtonTc" }) Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer").transform.Find(buttons).gameObject.SetActive(false);	// its buttons of each language, hidden until Show shows the player's
 		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", "ReportLayer", typeof(AS_ReportDialog2Class));
 	}
 

@@ -519,7 +519,7 @@ public class HomeTests
 		}
 	}
 
-	// S28: the other menu's report dialog shows the contact text and the regulation's lines, opens the contact page with the player's ID, and closes
+	// S28: the other menu's report dialog shows the contact text, the regulation's lines and its buttons of the language, opens the contact page with the player's ID, and closes
 	[Fact]
 	public void ReportDialogShowsTheContactTextAndOpensTheContactPage()
 	{
@@ -528,6 +528,7 @@ public class HomeTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("ReportDialogLayer(Clone)/Text: Report an abusive player or a problem with\\nthe game.", screen);	// whole words
 			Assert.Contains("Tell us the player ID", screen);
+			Assert.Equal(new[] { false, true }, new[] { "ButtonJp", "ButtonTc" }.Select(b => AS_ReportDialogClass.instance.ReportLayer.transform.Find(b).gameObject.activeSelf));	// the buttons of the language (not Japanese)
 			game.Do("tap AS_ReportDialogClass ReportButton");
 			Assert.StartsWith("https://", Application.OpenedURLs.Last());	// the contact page, with the player's ID
 			Assert.EndsWith("?id=1001", Application.OpenedURLs.Last());
