@@ -160,6 +160,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/VIPServiceLayer", Types("AS_VIPServiceClass"));	// VIP service
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
 		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
+		foreach (string step in new[] { "ChooseAge", "ParentalPermission", "Limit", "NoConfirm" }) Resources.Load<GameObject>("UIPrefabs/AgeConfirmLayer").transform.Find(step).gameObject.SetActive(false);	// its steps, hidden until each is shown
 		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes, a slider each that sends its change to the layer
 		foreach (string volume in new[] { "Main", "BGM", "SFX", "Voice" }) Slider(Resources.Load<GameObject>("UIPrefabs/AudioOptionLayer"), (volume == "Main" ? "MainVolume" : volume) + "Scroll", "change" + volume + "Volume");
 		Resources.RegisterPrefab("UIPrefabs/ItemCodeLayer", Types("AS_ItemCodeClass"));	// gift code

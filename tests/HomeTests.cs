@@ -66,7 +66,7 @@ public class HomeTests
 		}
 	}
 
-	// S21: the age bracket the shop's spending limits use
+	// S21: the age bracket the shop's spending limits use; the dialog opens on its first step alone
 	[Theory]
 	[InlineData(new[] { "ChooseOver20Button" }, 3)]
 	[InlineData(new[] { "ChooseOver13Button", "ParentalPermissionButton" }, 2)]
@@ -77,6 +77,7 @@ public class HomeTests
 		using (var game = AtHome(new TestGame(server: true), OtherMenu(4)))
 		{
 			Assert.Contains("ChooseAge/Text1: Under 13", EngineConsole.Screen());	// the brackets' texts
+			Assert.Equal(new[] { true, false, false, false }, new[] { "ChooseAge", "ParentalPermission", "Limit", "NoConfirm" }.Select(l => AS_AgeConfirmClass.instance.AgeConfirmLayer.transform.Find(l).gameObject.activeSelf));	// its other steps wait
 			game.Do(taps.Select(t => "tap AS_AgeConfirmClass " + t).ToArray());
 			Assert.Equal(bracket, AS_GlobalData.Instance.AgeConfirm);
 			Assert.Null(AS_AgeConfirmClass.instance);
