@@ -158,6 +158,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/LoginBonusLayer", typeof(AS_LoginBonusClass));	// daily login bonus
 		Resources.RegisterPrefab("UIPrefabs/WelcomeBackBonusLayer", typeof(AS_WelcomeBackBonusClass));	// welcome-back bonus
 		Resources.RegisterPrefab("UIPrefabs/VIPServiceLayer", Types("AS_VIPServiceClass"));	// VIP service
+		Resources.Load<GameObject>("UIPrefabs/VIPServiceLayer").transform.Find("BonusList").gameObject.SetActive(false);	// its login bonus list, hidden until its button swaps it for the status
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
 		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
 		foreach (string step in new[] { "ChooseAge", "ParentalPermission", "Limit", "NoConfirm" }) Resources.Load<GameObject>("UIPrefabs/AgeConfirmLayer").transform.Find(step).gameObject.SetActive(false);	// its steps, hidden until each is shown

@@ -177,6 +177,25 @@ public class HomeTests
 		}
 	}
 
+	// S20: the VIP service screen shows the VIP status; its login info button swaps it for the bonus list, the back bar swaps back, then goes home
+	[Fact]
+	public void VipServiceSwapsTheStatusAndTheBonusList()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass VIPStatusClick", "wait 1"))
+		{
+			Transform vip = AS_VIPServiceClass.instance.transform;
+			string[] panels = { "BG", "BG2", "BonusList" };
+			Assert.Equal(new[] { true, true, false }, panels.Select(p => vip.Find(p).gameObject.activeSelf));
+			game.Do("tap AS_VIPServiceClass VIPLoginInfoButton", "wait 1");
+			Assert.Equal(new[] { false, false, true }, panels.Select(p => vip.Find(p).gameObject.activeSelf));
+			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1");
+			Assert.Equal(new[] { true, true, false }, panels.Select(p => vip.Find(p).gameObject.activeSelf));
+			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1");
+			Assert.True(AS_VIPServiceClass.instance == null && AS_MainInfoClass.instance.MainInfoLayer.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	/// <summary>A saved player at home, the notice the schedule opens first closed.</summary>
 	static TestGame AtHome(TestGame game, params string[] then)
 	{
