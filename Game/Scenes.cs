@@ -16,7 +16,7 @@ public static class Scenes
 		// title: tap to start (the "RescueCode" object holds the rescue-code dialog; "Message" the short message line)
 		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); Engine.Root("Message", typeof(AS_MessageClass)); Hidden("Title", "SystemLayer", "FileRestoreLayer", "BindingCodeLayer", "InheritanceOptionLayer", "LanguageLayer"); Hidden("RescueCode", "Dialog"); });
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
-		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
+		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); Hidden("DownLoadPatchTutorial", "StartLayer", "CompleteLayer", "MiniGame"); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		Resources.RegisterAssets("CharFull/", typeof(Texture2D));	// the characters' full art and cut-ins (untyped loads cast them to Texture)

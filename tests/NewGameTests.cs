@@ -37,7 +37,10 @@ public partial class NewGameTests
 	{
 		using (var game = NewPlayer())
 		{
-			Tutorial(game);
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "screen", "wait 5");	// the title's start, for a new player
+			Assert.Contains("scene: AS_DownPatchTutorialScene", game.Output);
+			Assert.DoesNotContain("Download it now?", game.Output);	// it downloads at once: no start question, and no end message while it runs
+			Assert.DoesNotContain("The download is complete.", game.Output);
 
 			Assert.True(File.Exists(game.Data + "/AS_PatchENAndroid.json"));
 			Assert.True(File.Exists(game.Data + "/ZoneMap/Zone00_00Prefab.unity3d"));
