@@ -156,6 +156,7 @@ public static class Scenes
 		GameObject notice = Resources.Load<GameObject>("UIPrefabs/NoticeLayer");
 		notice.transform.Find("NoticeMainClass").gameObject.AddComponent<AS_NoticeMainClass>().NoticeLayer = notice;
 		Resources.RegisterPrefab("UIPrefabs/LoginBonusLayer", typeof(AS_LoginBonusClass));	// daily login bonus
+		foreach (string template in new[] { "Stamp/Dummy", "Stamp/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/LoginBonusLayer").transform.Find(template).gameObject.SetActive(false);	// its day slot and gift icons, templates the days are copied from
 		Resources.RegisterPrefab("UIPrefabs/WelcomeBackBonusLayer", typeof(AS_WelcomeBackBonusClass));	// welcome-back bonus
 		Resources.RegisterPrefab("UIPrefabs/VIPServiceLayer", Types("AS_VIPServiceClass"));	// VIP service
 		Resources.Load<GameObject>("UIPrefabs/VIPServiceLayer").transform.Find("BonusList").gameObject.SetActive(false);	// its login bonus list, hidden until its button swaps it for the status

@@ -24,7 +24,7 @@ public class HomeTests
 
 	static GameObject Day(int day) { return TestGame.Find<AS_LoginBonusClass>().LoginBonusLayer.transform.Find("Stamp").Cast<Transform>().Where(t => t.gameObject.activeSelf && t.Find("Number") != null && t.Find("Number").GetComponent<tk2dTextMesh>().text == day.ToString()).Select(t => t.gameObject).First(); }
 
-	// S18: the day's gift stamped; the NPC names today's gift
+	// S18: the day's gift stamped; the NPC names today's gift; the card holds the month's days alone
 	[Fact]
 	public void LoginBonusStampsTheNewDayAndNamesItsGift()
 	{
@@ -36,6 +36,7 @@ public class HomeTests
 			AS_LoginBonusClass.CreateUI();
 			AS_LoginBonusClass.instance.Show();
 			Assert.False(Day(3).transform.Find("Stamp").gameObject.activeSelf);	// stamped by the effect that follows
+			Assert.Equal(4, AS_LoginBonusClass.instance.LoginBonusLayer.transform.Find("Stamp").Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the month's 4 days alone
 			Assert.True(Day(2).transform.Find("Stamp").gameObject.activeSelf);
 			game.Do("wait 6");
 			Assert.Equal(3, AS_GlobalData.Instance.monthLoginCount);
