@@ -158,6 +158,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/LoginBonusLayer", typeof(AS_LoginBonusClass));	// daily login bonus
 		foreach (string template in new[] { "Stamp/Dummy", "Stamp/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/LoginBonusLayer").transform.Find(template).gameObject.SetActive(false);	// its day slot and gift icons, templates the days are copied from
 		Resources.RegisterPrefab("UIPrefabs/WelcomeBackBonusLayer", typeof(AS_WelcomeBackBonusClass));	// welcome-back bonus
+		foreach (string template in new[] { "Stamp/Dummy", "Stamp/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/WelcomeBackBonusLayer").transform.Find(template).gameObject.SetActive(false);	// its day slot and gift icons, templates as the login bonus's
 		Resources.RegisterPrefab("UIPrefabs/VIPServiceLayer", Types("AS_VIPServiceClass"));	// VIP service
 		Resources.Load<GameObject>("UIPrefabs/VIPServiceLayer").transform.Find("BonusList").gameObject.SetActive(false);	// its login bonus list, hidden until its button swaps it for the status
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list

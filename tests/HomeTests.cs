@@ -103,7 +103,7 @@ public class HomeTests
 		}
 	}
 
-	// S19: the welcome-back day stamped, as the login bonus's
+	// S19: the welcome-back day stamped, as the login bonus's; the card holds its days alone
 	[Fact]
 	public void WelcomeBackBonusStampsTheNewDay()
 	{
@@ -122,6 +122,7 @@ public class HomeTests
 			Transform[] days = AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>()
 				.Where(t => t.name.StartsWith("Dummy(")).ToArray();
 			Assert.Equal(3, days.Length);
+			Assert.Equal(3, AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the days alone
 			Assert.Equal(new[] { true, true, false }, days.Select(d => d.Find("Stamp").gameObject.activeSelf).ToArray());
 			Assert.Equal("1", days[2].Find("Count").GetComponent<tk2dTextMesh>().text);
 			Assert.Empty(Engine.Exceptions);
