@@ -162,6 +162,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/VIPServiceLayer", Types("AS_VIPServiceClass"));	// VIP service
 		Resources.Load<GameObject>("UIPrefabs/VIPServiceLayer").transform.Find("BonusList").gameObject.SetActive(false);	// its login bonus list, hidden until its button swaps it for the status
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
+		foreach (string template in new[] { "BonusList/Dummy", "BonusList/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/VIPBonusLayer").transform.Find(template).gameObject.SetActive(false);	// its day slot and gift icons, templates as the login bonus's
 		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
 		foreach (string step in new[] { "ChooseAge", "ParentalPermission", "Limit", "NoConfirm" }) Resources.Load<GameObject>("UIPrefabs/AgeConfirmLayer").transform.Find(step).gameObject.SetActive(false);	// its steps, hidden until each is shown
 		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes, a slider each that sends its change to the layer

@@ -158,7 +158,7 @@ public class HomeTests
 		}
 	}
 
-	// S20: the VIP login bonus lists the month's gifts, each day with its icon and amount
+	// S20: the VIP login bonus lists the month's gifts, each day with its icon and amount, and nothing else
 	[Fact]
 	public void VipLoginBonusListsTheMonthsGifts()
 	{
@@ -171,6 +171,7 @@ public class HomeTests
 			Transform[] days = AS_VIPLoginBonusClass.instance.transform.Find("BonusList").Cast<Transform>()
 				.Where(t => t.name.StartsWith("Dummy(")).ToArray();
 			Assert.Equal(new[] { "1", "2", "3", "4" }, days.Select(d => d.Find("Number").GetComponent<tk2dTextMesh>().text).ToArray());
+			Assert.Equal(4, AS_VIPLoginBonusClass.instance.transform.Find("BonusList").Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the days alone
 			Assert.Equal(new[] { "Money", "FriendPoint", "MagicStone", "Item" }, days.Select(d => d.Cast<Transform>().Select(c => c.name).Single(n => n != "Number" && n != "Count")).ToArray());
 			Assert.Equal("5", days[2].Find("Count").GetComponent<tk2dTextMesh>().text);
 			game.Do("tap AS_VIPLoginBonusClass BGButtonClick");
