@@ -103,14 +103,14 @@ public class HomeTests
 		}
 	}
 
-	// S19: the welcome-back day stamped, as the login bonus's; the card holds its days alone
+	// S19: the welcome-back day stamped, as the login bonus's; the card holds its days alone, an item's with its icon
 	[Fact]
 	public void WelcomeBackBonusStampsTheNewDay()
 	{
 		using (var game = Home(new TestGame(server: true)))
 		{
 			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_WelcomeBackGiftTable.json"),
-				"{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"m\":1000},{\"stamina\":1}]}");
+				"{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"i\":1,\"count\":2},{\"stamina\":1}]}");
 			AS_WelcomeBackGiftTable.Instance.LoadData();
 			game.Do("wait 1");
 			AS_GlobalData.Instance.welcomeBackDayCount = 1;
@@ -125,6 +125,8 @@ public class HomeTests
 			Assert.Equal(3, AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the days alone
 			Assert.Equal(new[] { true, true, false }, days.Select(d => d.Find("Stamp").gameObject.activeSelf).ToArray());
 			Assert.Equal("1", days[2].Find("Count").GetComponent<tk2dTextMesh>().text);
+			Assert.True(days[1].Find("Item/Icon/Icon").gameObject.activeInHierarchy);	// the item's icon, with its count
+			Assert.Equal("2", days[1].Find("Count").GetComponent<tk2dTextMesh>().text);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -148,7 +148,7 @@ public class AS_WelcomeBackBonusClass : MonoBehaviour {
 			case AS_WelcomeBackGiftType.Item : {
 				Item.transform.Find("Count").GetComponent<tk2dTextMesh>().text = AS_WelcomeBackGiftTable.Instance.welcomeBackGift.gift[i].count.ToString();
 				
-				IconObj.transform.Find ("Icon").gameObject.SetActive (false);
+				IconObj.transform.Find ("Icon").gameObject.SetActive (true);
 				
 				AS_ItemDefine def = AS_ItemDataDefine.GetInstance().Find(AS_WelcomeBackGiftTable.Instance.welcomeBackGift.gift[i].number);
 				if( def != null) {
