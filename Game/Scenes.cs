@@ -16,7 +16,7 @@ public static class Scenes
 		// title: tap to start (the "RescueCode" object holds the rescue-code dialog; "Message" the short message line)
 		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); Engine.Root("Message", typeof(AS_MessageClass)); Hidden("Title", "SystemLayer", "FileRestoreLayer", "BindingCodeLayer", "InheritanceOptionLayer", "LanguageLayer"); Hidden("RescueCode", "Dialog"); });
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
-		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); });
+		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); Hidden("DownLoadPatchTutorial", "StartLayer", "CompleteLayer", "MiniGame"); });
 		// loading / enter game, with the tips
 		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
 		Resources.RegisterAssets("CharFull/", typeof(Texture2D));	// the characters' full art and cut-ins (untyped loads cast them to Texture)
@@ -25,8 +25,8 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
 		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
 		Resources.RegisterPrefab("UIPrefabs/InheritanceLayer", Types("AS_InheritanceUIClass"));	// home menu: the binding code, an inheritance code (S5, S6)
-		// home: the top bar figures, the menu bar, the scrolling text, the icon loader, the back bar the screens show, the short message line
-		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Home", Types("AS_HomeMainClass")); SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
+		// home (on the main camera: its music is the one the sound options set): the top bar figures, the menu bar (its "new" hints hidden until the menu shows them), the scrolling text, the icon loader, the back bar the screens show, the short message line
+		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Main Camera", Types("AS_HomeMainClass")).tag = "MainCamera"; SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Hidden("MainButtonBar", "02 BasicButton/Himts", "04 BasicButton/Himts", "SecondButtonBar1/02 BasicButton/Himts", "SecondButtonBar1/04 BasicButton/Himts"); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
 		Resources.RegisterPrefab("UIPrefabs/Tutorial1Layer", Types("AS_TutorialClass"));	// home's tutorial: its lower layer holds the class (the middle and upper layers are plain)
 
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
@@ -151,15 +151,21 @@ public static class Scenes
 		// home's screens, each a layer prefab its class instantiates in CreateUI
 		Resources.RegisterPrefab("UIPrefabs/MainInfoLayer", Types("AS_MainInfoClass"));	// home panel: leader art, the pop-up schedule
 		Resources.RegisterPrefab("UIPrefabs/ShortCutLayer", Types("AS_ShortCutClass"));	// side icons with badges
+		Resources.Load<GameObject>("UIPrefabs/ShortCutLayer").transform.Find("Achievement").gameObject.SetActive(false);	// its achievements icon, hidden until Show finds them on
 		Resources.RegisterPrefab("UIPrefabs/BannerLayer", Types("AS_BannerClass"));	// banners
 		Resources.RegisterPrefab("UIPrefabs/NoticeLayer");	// notices: the layer, whose NoticeMainClass child holds the script (its rows look it up there)
 		GameObject notice = Resources.Load<GameObject>("UIPrefabs/NoticeLayer");
 		notice.transform.Find("NoticeMainClass").gameObject.AddComponent<AS_NoticeMainClass>().NoticeLayer = notice;
 		Resources.RegisterPrefab("UIPrefabs/LoginBonusLayer", typeof(AS_LoginBonusClass));	// daily login bonus
+		foreach (string template in new[] { "Stamp/Dummy", "Stamp/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/LoginBonusLayer").transform.Find(template).gameObject.SetActive(false);	// its day slot and gift icons, templates the days are copied from
 		Resources.RegisterPrefab("UIPrefabs/WelcomeBackBonusLayer", typeof(AS_WelcomeBackBonusClass));	// welcome-back bonus
+		foreach (string template in new[] { "Stamp/Dummy", "Stamp/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/WelcomeBackBonusLayer").transform.Find(template).gameObject.SetActive(false);	// its day slot and gift icons, templates as the login bonus's
 		Resources.RegisterPrefab("UIPrefabs/VIPServiceLayer", Types("AS_VIPServiceClass"));	// VIP service
+		Resources.Load<GameObject>("UIPrefabs/VIPServiceLayer").transform.Find("BonusList").gameObject.SetActive(false);	// its login bonus list, hidden until its button swaps it for the status
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
+		foreach (string template in new[] { "BonusList/Dummy", "BonusList/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/VIPBonusLayer").transform.Find(template).gameObject.SetActive(false);	// its day slot and gift icons, templates as the login bonus's
 		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
+		foreach (string step in new[] { "ChooseAge", "ParentalPermission", "Limit", "NoConfirm" }) Resources.Load<GameObject>("UIPrefabs/AgeConfirmLayer").transform.Find(step).gameObject.SetActive(false);	// its steps, hidden until each is shown
 		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes, a slider each that sends its change to the layer
 		foreach (string volume in new[] { "Main", "BGM", "SFX", "Voice" }) Slider(Resources.Load<GameObject>("UIPrefabs/AudioOptionLayer"), (volume == "Main" ? "MainVolume" : volume) + "Scroll", "change" + volume + "Volume");
 		Resources.RegisterPrefab("UIPrefabs/ItemCodeLayer", Types("AS_ItemCodeClass"));	// gift code
@@ -167,11 +173,13 @@ public static class Scenes
 		// its EntertainFriend panel enters a friend's invite code (AS_EntertainFriendClass: the panel is its layer), shown when the server enables it
 		GameObject entertain = Resources.Load<GameObject>("UIPrefabs/PlayerInfoLayer").transform.Find("EntertainFriend").gameObject;
 		entertain.AddComponent<AS_EntertainFriendClass>().EntertainLayer = entertain;
+		foreach (string share in new[] { "Share", "Share/FBButton", "Share/TwtButton" }) Resources.Load<GameObject>("UIPrefabs/PlayerInfoLayer").transform.Find(share).gameObject.SetActive(false);	// its share panel and buttons, hidden until ShareClick shows them
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
 		Resources.RegisterPrefab("UIPrefabs/CommunicationLayer", typeof(AS_CommunicationClass));	// web pages (official site, wiki, social)
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", "ReportLayer", typeof(AS_ReportDialogClass));	// report dialogs (their ReportLayer is the root)
+		foreach (string buttons in new[] { "ButtonJp", "ButtonTc" }) Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer").transform.Find(buttons).gameObject.SetActive(false);	// its buttons of each language, hidden until Show shows the player's
 		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", "ReportLayer", typeof(AS_ReportDialog2Class));
 	}
 

@@ -24,7 +24,7 @@ public class HomeTests
 
 	static GameObject Day(int day) { return TestGame.Find<AS_LoginBonusClass>().LoginBonusLayer.transform.Find("Stamp").Cast<Transform>().Where(t => t.gameObject.activeSelf && t.Find("Number") != null && t.Find("Number").GetComponent<tk2dTextMesh>().text == day.ToString()).Select(t => t.gameObject).First(); }
 
-	// S18: the day's gift stamped; the NPC names today's gift
+	// S18: the day's gift stamped; the NPC names today's gift; the card holds the month's days alone
 	[Fact]
 	public void LoginBonusStampsTheNewDayAndNamesItsGift()
 	{
@@ -36,6 +36,7 @@ public class HomeTests
 			AS_LoginBonusClass.CreateUI();
 			AS_LoginBonusClass.instance.Show();
 			Assert.False(Day(3).transform.Find("Stamp").gameObject.activeSelf);	// stamped by the effect that follows
+			Assert.Equal(4, AS_LoginBonusClass.instance.LoginBonusLayer.transform.Find("Stamp").Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the month's 4 days alone
 			Assert.True(Day(2).transform.Find("Stamp").gameObject.activeSelf);
 			game.Do("wait 6");
 			Assert.Equal(3, AS_GlobalData.Instance.monthLoginCount);
@@ -66,7 +67,7 @@ public class HomeTests
 		}
 	}
 
-	// S21: the age bracket the shop's spending limits use
+	// S21: the age bracket the shop's spending limits use; the dialog opens on its first step alone
 	[Theory]
 	[InlineData(new[] { "ChooseOver20Button" }, 3)]
 	[InlineData(new[] { "ChooseOver13Button", "ParentalPermissionButton" }, 2)]
@@ -77,6 +78,7 @@ public class HomeTests
 		using (var game = AtHome(new TestGame(server: true), OtherMenu(4)))
 		{
 			Assert.Contains("ChooseAge/Text1: Under 13", EngineConsole.Screen());	// the brackets' texts
+			Assert.Equal(new[] { true, false, false, false }, new[] { "ChooseAge", "ParentalPermission", "Limit", "NoConfirm" }.Select(l => AS_AgeConfirmClass.instance.AgeConfirmLayer.transform.Find(l).gameObject.activeSelf));	// its other steps wait
 			game.Do(taps.Select(t => "tap AS_AgeConfirmClass " + t).ToArray());
 			Assert.Equal(bracket, AS_GlobalData.Instance.AgeConfirm);
 			Assert.Null(AS_AgeConfirmClass.instance);
@@ -101,14 +103,14 @@ public class HomeTests
 		}
 	}
 
-	// S19: the welcome-back day stamped, as the login bonus's
+	// S19: the welcome-back day stamped, as the login bonus's; the card holds its days alone, an item's with its icon
 	[Fact]
 	public void WelcomeBackBonusStampsTheNewDay()
 	{
 		using (var game = Home(new TestGame(server: true)))
 		{
 			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_WelcomeBackGiftTable.json"),
-				"{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"m\":1000},{\"stamina\":1}]}");
+				"{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"i\":1,\"count\":2},{\"stamina\":1}]}");
 			AS_WelcomeBackGiftTable.Instance.LoadData();
 			game.Do("wait 1");
 			AS_GlobalData.Instance.welcomeBackDayCount = 1;
@@ -120,8 +122,11 @@ public class HomeTests
 			Transform[] days = AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>()
 				.Where(t => t.name.StartsWith("Dummy(")).ToArray();
 			Assert.Equal(3, days.Length);
+			Assert.Equal(3, AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the days alone
 			Assert.Equal(new[] { true, true, false }, days.Select(d => d.Find("Stamp").gameObject.activeSelf).ToArray());
 			Assert.Equal("1", days[2].Find("Count").GetComponent<tk2dTextMesh>().text);
+			Assert.True(days[1].Find("Item/Icon/Icon").gameObject.activeInHierarchy);	// the item's icon, with its count
+			Assert.Equal("2", days[1].Find("Count").GetComponent<tk2dTextMesh>().text);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -155,7 +160,7 @@ public class HomeTests
 		}
 	}
 
-	// S20: the VIP login bonus lists the month's gifts, each day with its icon and amount
+	// S20: the VIP login bonus lists the month's gifts, each day with its icon and amount, and nothing else
 	[Fact]
 	public void VipLoginBonusListsTheMonthsGifts()
 	{
@@ -168,10 +173,30 @@ public class HomeTests
 			Transform[] days = AS_VIPLoginBonusClass.instance.transform.Find("BonusList").Cast<Transform>()
 				.Where(t => t.name.StartsWith("Dummy(")).ToArray();
 			Assert.Equal(new[] { "1", "2", "3", "4" }, days.Select(d => d.Find("Number").GetComponent<tk2dTextMesh>().text).ToArray());
+			Assert.Equal(4, AS_VIPLoginBonusClass.instance.transform.Find("BonusList").Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the days alone
 			Assert.Equal(new[] { "Money", "FriendPoint", "MagicStone", "Item" }, days.Select(d => d.Cast<Transform>().Select(c => c.name).Single(n => n != "Number" && n != "Count")).ToArray());
 			Assert.Equal("5", days[2].Find("Count").GetComponent<tk2dTextMesh>().text);
 			game.Do("tap AS_VIPLoginBonusClass BGButtonClick");
 			Assert.Null(AS_VIPLoginBonusClass.instance);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S20: the VIP service screen shows the VIP status; its login info button swaps it for the bonus list, the back bar swaps back, then goes home
+	[Fact]
+	public void VipServiceSwapsTheStatusAndTheBonusList()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass VIPStatusClick", "wait 1"))
+		{
+			Transform vip = AS_VIPServiceClass.instance.transform;
+			string[] panels = { "BG", "BG2", "BonusList" };
+			Assert.Equal(new[] { true, true, false }, panels.Select(p => vip.Find(p).gameObject.activeSelf));
+			game.Do("tap AS_VIPServiceClass VIPLoginInfoButton", "wait 1");
+			Assert.Equal(new[] { false, false, true }, panels.Select(p => vip.Find(p).gameObject.activeSelf));
+			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1");
+			Assert.Equal(new[] { true, true, false }, panels.Select(p => vip.Find(p).gameObject.activeSelf));
+			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1");
+			Assert.True(AS_VIPServiceClass.instance == null && AS_MainInfoClass.instance.MainInfoLayer.activeSelf);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -315,6 +340,33 @@ public class HomeTests
 		}
 	}
 
+	// S14: the menu's "new" hints (team, character list; the upgrade's stays off) show a character received, across a quit, until the list is seen
+	[Fact]
+	public void MenuHintsShowANewCharacterUntilTheListIsSeen()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_get_gift_after_id", "{\"gift\":[{\"giftUID\":33,\"subject\":\"Welcome\",\"charID\":7,\"charCount\":1}]}");
+			string[] start = { "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton", "wait 1" };
+			game.SavedPlayer().Start(Scenes.First, start);
+			Assert.Equal(new[] { false, false, false }, Hints());	// nothing new
+			game.Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2", "tap AS_PresentButtonClass ReceiveButtonClick", "wait 2", "tap AS_PresentDialogClass OKButtonClick", "wait 1");
+			Assert.Equal(new[] { true, true, false }, Hints());
+			game.Restart(start);
+			Assert.Equal(new[] { true, true, false }, Hints());
+			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2");
+			Assert.Equal(new[] { false, false, false }, Hints());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	static bool[] Hints()
+	{
+		return new[] { "02 BasicButton/Himts", "SecondButtonBar1/04 BasicButton/Himts", "SecondButtonBar1/02 BasicButton/Himts" }
+			.Select(p => AS_MainButtonBarClass.instance.transform.Find(p).gameObject.activeSelf).ToArray();
+	}
+
 	// S15: the shortcut panel's badges show the server's counts of presents and friend requests
 	[Fact]
 	public void ShortcutBadgesShowTheServersCounts()
@@ -429,7 +481,7 @@ public class HomeTests
 			+ "\", \"startTime\": \"1-1-2000 0:0:0\", \"endTime\": \"1-1-2100 0:0:0\"}";
 	}
 
-	// S22: a volume slider dragged sets its volume and shows it; the volume is kept after a restart
+	// S22: a volume slider dragged sets its volume, shows it and sets home's music; the volume is kept after a restart
 	[Fact]
 	public void VolumeSliderSetsTheVolume()
 	{
@@ -437,6 +489,7 @@ public class HomeTests
 		{
 			Assert.Equal(0.4f, AS_GlobalData.Instance.bgmVolume);
 			Assert.Contains("BGM Text: 40", game.Output);
+			Assert.Equal(0.4f, TestGame.Find<AS_HomeMainClass>().GetComponent<AudioSource>().volume);	// home's music
 			Assert.Empty(Engine.Exceptions);
 			Engine.Reset(game.Data);	// the game started again
 			Scenes.Register(game.Settings);
@@ -475,7 +528,23 @@ public class HomeTests
 		}
 	}
 
-	// S28: the other menu's report dialog shows the contact text and the regulation's lines, opens the contact page with the player's ID, and closes
+	// S25: the profile's share panel opens only on its button, with the Facebook button (English), and closes
+	[Fact]
+	public void ProfileSharePanelOpensOnItsButton()
+	{
+		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 1"))
+		{
+			Transform share = AS_PlayerInfoClass.instance.PlayerInfoLayer.transform.Find("Share");
+			Assert.False(share.gameObject.activeSelf);
+			game.Do("tap AS_PlayerInfoClass ShareClick", "wait 1");
+			Assert.Equal(new[] { true, true, false }, new[] { share, share.Find("FBButton"), share.Find("TwtButton") }.Select(t => t.gameObject.activeSelf));
+			game.Do("tap AS_PlayerInfoClass ShareCloseClick", "wait 1");
+			Assert.False(share.gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	// S28: the other menu's report dialog shows the contact text, the regulation's lines and its buttons of the language, opens the contact page with the player's ID, and closes
 	[Fact]
 	public void ReportDialogShowsTheContactTextAndOpensTheContactPage()
 	{
@@ -484,6 +553,7 @@ public class HomeTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("ReportDialogLayer(Clone)/Text: Report an abusive player or a problem with\\nthe game.", screen);	// whole words
 			Assert.Contains("Tell us the player ID", screen);
+			Assert.Equal(new[] { false, true }, new[] { "ButtonJp", "ButtonTc" }.Select(b => AS_ReportDialogClass.instance.ReportLayer.transform.Find(b).gameObject.activeSelf));	// the buttons of the language (not Japanese)
 			game.Do("tap AS_ReportDialogClass ReportButton");
 			Assert.StartsWith("https://", Application.OpenedURLs.Last());	// the contact page, with the player's ID
 			Assert.EndsWith("?id=1001", Application.OpenedURLs.Last());
@@ -618,7 +688,7 @@ public class HomeTests
 		}
 	}
 
-	// rule (S15): no presents and no friend requests show no badges
+	// rule (S15): no presents and no friend requests show no badges; achievements off show no achievements icon
 	[Fact]
 	public void NoCountsShowNoBadges()
 	{
@@ -627,6 +697,7 @@ public class HomeTests
 			AS_ShortCutClass shortcut = TestGame.Find<AS_ShortCutClass>();
 			Assert.False(shortcut.PresentCountBG.gameObject.activeSelf);
 			Assert.False(shortcut.transform.Find("Friend/CountBG").gameObject.activeSelf);
+			Assert.False(shortcut.transform.Find("Achievement").gameObject.activeSelf);	// achievements off: no icon
 		}
 	}
 
