@@ -165,8 +165,12 @@ public class BattleTests
 			game.Do("tap AS_BattleMainClass UseReviveItemButtonClick");	// no continue ticket: said, nothing sent
 			Assert.Contains("Message/Text: You have no", EngineConsole.Screen());
 			Assert.Equal(0, Received(game, "as_continue_quest"));
+			game.Reply("as_continue_quest", "{\"result\": 0}");	// refused: the retry dialog, then accepted
 			game.Do("tap AS_BattleMainClass UseMagicStoneButtonClick");
-			var revive = game.Server.Received.Single(r => r.Name == "as_continue_quest");
+			Assert.Contains("FailLayer2/Text: The connection failed.", EngineConsole.Screen());
+			game.Reply("as_continue_quest", "{}");
+			game.Do("tap AS_ConnectingMsgClass TryAgainButtonClick");
+			var revive = game.Server.Received.Last(r => r.Name == "as_continue_quest");
 			Assert.Equal("1101", revive.Fields["questID"]);
 			Assert.Equal(AS_BattleState.BATTLE_FIGHTING, main.battleState);
 			Assert.Equal(1, AS_GlobalData.Instance.continueCount);
