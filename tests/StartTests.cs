@@ -60,6 +60,14 @@ public class StartTests
 			Assert.DoesNotContain("scene: AS_LoadingScene", game.Output);
 			Assert.Empty(Engine.Exceptions);
 		}
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_check_server", "{\"result\": 0, \"promptMsg\": \"Server closed\"}");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.True(TestGame.Find<AS_TitleClass>().TitleLayer.transform.Find("StartButton").gameObject.activeSelf);	// the title again
+			Assert.Empty(Engine.Exceptions);
+		}
 	}
 
 	[Fact]
@@ -90,7 +98,7 @@ public class StartTests
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5", "screen");
 			Assert.Contains("Maintenance now", game.Output);
 			Assert.Equal("AS_LoadingScene", Engine.CurrentScene);
-			game.Do("tap AS_MessageDialogClass CancelButtonClick", "wait 1");
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 1");	// as its Cancel button
 			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
 		}
 	}

@@ -2,7 +2,7 @@ using System;
 using UnityEngine;
 
 // The common message dialog: a message with an OK and a Cancel button, or only the OK button when single and it has one
-// action at most. A button closes the dialog, then runs the caller's action for it (the single button runs the cancel
+// action at most. A button closes the dialog, then runs the caller's action for it (the OK button runs the cancel
 // action when there is no OK action). Made on first use and kept, hidden, until its scene goes.
 public class AS_MessageDialogClass : MonoBehaviour
 {
@@ -14,7 +14,6 @@ public class AS_MessageDialogClass : MonoBehaviour
 	GameObject BuyButton;
 	Action OkAction;
 	Action CancelAction;
-	bool Single;
 
 	void Awake()
 	{
@@ -57,7 +56,6 @@ public class AS_MessageDialogClass : MonoBehaviour
 		CreateUI();
 		instance.OkAction = ok;
 		instance.CancelAction = cancel;
-		instance.Single = single;
 		instance.TextMsg.text = StringCommand.LimitMultiLine(msg, 16);
 		instance.OkButton.SetActive(true);
 		instance.CancelButton.SetActive(!single || (ok != null && cancel != null));
@@ -102,7 +100,7 @@ public class AS_MessageDialogClass : MonoBehaviour
 
 	public void OKButtonClick()
 	{
-		Close(Single && OkAction == null ? CancelAction : OkAction);
+		Close(OkAction == null ? CancelAction : OkAction);
 	}
 
 	public void CancelButtonClick()
