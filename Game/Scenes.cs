@@ -17,8 +17,8 @@ public static class Scenes
 		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); Engine.Root("Message", typeof(AS_MessageClass)); Hidden("Title", "SystemLayer", "FileRestoreLayer", "BindingCodeLayer", "InheritanceOptionLayer", "LanguageLayer"); Hidden("RescueCode", "Dialog"); });
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); Hidden("DownLoadPatchTutorial", "StartLayer", "CompleteLayer", "MiniGame"); });
-		// loading / enter game, with the tips
-		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); });
+		// loading / enter game, with the tips and the camera whose anchor holds the dialogs and a refusal's notice
+		Engine.RegisterScene("AS_LoadingScene", () => { Data(settings); Engine.Root("Loading", Types("AS_LoadingClass")); Engine.Root("TipsLayer", typeof(AS_TipsClass)); Engine.Root("tk2dCamera").transform.Find("Anchor (MiddleCenter)"); });
 		Resources.RegisterAssets("CharFull/", typeof(Texture2D));	// the characters' full art and cut-ins (untyped loads cast them to Texture)
 		Resources.RegisterAssets("CutInNew/", typeof(Texture2D));
 		// the full download with its tap mini-game (S10); a battle's or the characters' files, then the battle or home (S11)

@@ -101,5 +101,13 @@ public class StartTests
 			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 1");	// as its Cancel button
 			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
 		}
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_game", "{\"result\": 0, \"showNotice\": 1, \"promptMsg\": \"Closed till noon\"}");	// the refusal as a system notice
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5", "screen", "tap AS_NoticeMainClass CloseButton", "wait 1");
+			Assert.Contains("NoticeLayer(Clone)/ScrollableAreaDetail/contentContainer/Detial/Content(Clone): Closed till noon", game.Output);
+			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
+		}
 	}
 }
