@@ -60,6 +60,14 @@ public class StartTests
 			Assert.DoesNotContain("scene: AS_LoadingScene", game.Output);
 			Assert.Empty(Engine.Exceptions);
 		}
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_check_server", "{\"result\": 0, \"promptMsg\": \"Server closed\"}");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.True(TestGame.Find<AS_TitleClass>().TitleLayer.transform.Find("StartButton").gameObject.activeSelf);	// the title again
+			Assert.Empty(Engine.Exceptions);
+		}
 	}
 
 	[Fact]
@@ -90,8 +98,16 @@ public class StartTests
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5", "screen");
 			Assert.Contains("Maintenance now", game.Output);
 			Assert.Equal("AS_LoadingScene", Engine.CurrentScene);
-			game.Do("tap AS_MessageDialogClass CancelButtonClick", "wait 1");
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 1");	// as its Cancel button
 			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+		}
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_game", "{\"result\": 0, \"showNotice\": 1, \"promptMsg\": \"Closed till noon\"}");	// the refusal as a system notice
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5", "screen", "tap AS_NoticeMainClass CloseButton", "wait 1");
+			Assert.Contains("NoticeLayer(Clone)/ScrollableAreaDetail/contentContainer/Detial/Content(Clone): Closed till noon", game.Output);
+			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 }
