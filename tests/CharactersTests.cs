@@ -77,6 +77,27 @@ public class CharactersTests
 	}
 
 	[Fact]
+	public void C1_ANewlyDrawnCharacterComesFirstInTheList_AlsoAfterASale()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gacha_list", "{\"list\":{\"1\":{\"type\":1,\"id\":11,\"name\":\"Rare gacha\",\"banner\":[\"b11.png\"],\"startTime\":\"1-1-2020 0:0:0\",\"endTime\":\"1-1-2099 0:0:0\"}}}");
+			game.Reply("as_char_sell", "{\"deletedCharUID\": [701], \"newMoney\": 25100}");
+			string[] drawThenList = { "tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaMainExClass OneGachaClick", "tap AS_GachaMainExClass ConfirmClick", "wait 5",
+				"tap AS_GachaEffectClass GachaStartClick", "wait 20", "tap AS_GachaEffectClass GachaExitClick", "wait 3", "tap AS_MainButtonBarClass CharListButtonClick", "wait 2" };
+			foreach (int uid in new[] { 701, 702 })	// a draw, the list; the drawn one sold; a draw again: as many characters as the list had
+			{
+				game.Reply("as_rare_gacha", "{\"newCharacter\":[{\"UID\":" + uid + ",\"ID\":3,\"level\":1}],\"newMagicStone\":50}");
+				(uid == 701 ? Home(game, null) : game.Do("tap AS_MainButtonBarClass HomeButtonClick", "wait 3", "tap AS_MainButtonBarClass CharSellButtonClick", "wait 2",
+					"tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharacterListSellClass SellChar", "tap AS_MessageDialogClass OKButtonClick", "wait 2", "tap AS_MainButtonBarClass HomeButtonClick", "wait 3")).Do(drawThenList);
+				Assert.Equal(new[] { uid, 503, 502, 501 }, AS_GlobalData.Instance.charData.Select(c => c.UID));	// newest first
+			}
+			Assert.StartsWith("[701,", Sent(game, "as_char_sell").Fields["charUIDList"]);	// the drawn one sold
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void C2_TheStatusPageShowsAnOwnCharacterWithItsLock_AndAFriendsLeaderWithout()
 	{
 		using (var game = Home())

@@ -29,6 +29,7 @@ public partial class AS_GlobalData
 	public void StoreNewCharacter(AS_CharData data)
 	{
 		charData.Add(data);
+		charSortedCount = -1;	// a character came: sorted again
 	}
 
 	/// <summary>The owned character with the same UID takes the new values.</summary>
