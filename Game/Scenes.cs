@@ -105,6 +105,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
 		Resources.RegisterPrefab("UIPrefabs/FriendsLayer", Types("AS_FriendsClass"));	// friends, favourites, delete
+		Resources.Load<GameObject>("UIPrefabs/FriendsLayer").transform.Find("ScrollableArea/contentContainer/Dummy").gameObject.SetActive(false);	// its row, a template the friends' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
 		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails

@@ -18,6 +18,12 @@ public class FriendsMailTests
 		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");
 	}
 
+	/// <summary>The rows a list layer shows (its scroll area's content).</summary>
+	static int Rows(string layer)
+	{
+		return GameObject.Find(layer + "/ScrollableArea/contentContainer").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf);
+	}
+
 	static GameServer.Request Last(TestGame game, string name)
 	{
 		return game.Server.Received.LastOrDefault(r => r.Name == name);
@@ -33,6 +39,7 @@ public class FriendsMailTests
 			Home(game).Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2");
 			Assert.NotNull(Last(game, "as_get_all_friend"));
 			Assert.Equal(new[] { "Bea", "Cid" }, AS_GlobalData.Instance.friendData.Select(f => f.playerName));
+			Assert.Equal(2, Rows("FriendsLayer(Clone)"));	// the friends' rows alone, not their template
 
 			game.Do("tap AS_FriendButtonClass#2 ButtonClick", "tap AS_FriendsClass DeleteButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("2002", Last(game, "as_delete_friend").Fields["friendUID"]);
