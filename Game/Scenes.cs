@@ -108,6 +108,7 @@ public static class Scenes
 		Resources.Load<GameObject>("UIPrefabs/FriendsLayer").transform.Find("ScrollableArea/contentContainer/Dummy").gameObject.SetActive(false);	// its row, a template the friends' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
 		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
+		Resources.Load<GameObject>("UIPrefabs/FriendsInviteLayer").transform.Find("ScrollableArea/contentContainer/DummyFriend").gameObject.SetActive(false);	// its row, a template the requests' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail
 		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box

@@ -71,7 +71,9 @@ public class FriendsMailTests
 			game.Reply("as_get_all_friend_request", "{\"request\":[{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}},"
 				+ "{\"UID\":2005,\"playerName\":\"Fay\",\"playerRank\":15,\"leaderChar\":{\"ID\":7,\"level\":6}},{\"UID\":2006,\"playerName\":\"Gus\",\"playerRank\":20,\"leaderChar\":{\"ID\":11,\"level\":5}}]}");
 			game.Reply("as_confirm_friend", "{\"newFriend\":{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}}}");
-			Home(game).Do("tap AS_MainButtonBarClass FriendInviteButtonClick", "wait 2", "tap AS_FriendConfirmButtonClass OKButtonClick", "wait 2");
+			Home(game).Do("tap AS_MainButtonBarClass FriendInviteButtonClick", "wait 2");
+			Assert.Equal(3, Rows("FriendsInviteLayer(Clone)"));	// the requests' rows alone, not their template
+			game.Do("tap AS_FriendConfirmButtonClass OKButtonClick", "wait 2");
 			Assert.Equal(new[] { "2004", "1" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
 			Assert.Contains(AS_GlobalData.Instance.friendData, f => f.UID == 2004);
 			game.Reply("as_confirm_friend", "{}");
