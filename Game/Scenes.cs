@@ -110,6 +110,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
 		Resources.Load<GameObject>("UIPrefabs/FriendsInviteLayer").transform.Find("ScrollableArea/contentContainer/DummyFriend").gameObject.SetActive(false);	// its row, a template the requests' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
+		Resources.Load<GameObject>("UIPrefabs/MailLayer").transform.Find("ScrollableArea/contentContainer/DummyMail").gameObject.SetActive(false);	// its row, a template the mails' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail
 		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box
 		Resources.Load<GameObject>("UIPrefabs/PresentLayer").transform.Find("FilterMenu").gameObject.SetActive(false);	// its filter menu, hidden until the Filter button opens it

@@ -133,6 +133,7 @@ public class FriendsMailTests
 				+ "{\"mailUID\":42,\"fromPlayerUID\":2002,\"fromPlayerName\":\"Cid\",\"subject\":\"Raid\",\"content\":\"Tonight at nine\"}]}");
 			Home(game).Do("tap AS_MainButtonBarClass MailButtonClick", "wait 2");
 			Assert.Equal(new[] { 41, 42 }, AS_GlobalData.Instance.mailList.Select(m => m.mailUID));
+			Assert.Equal(2, Rows("MailLayer(Clone)"));	// the mails' rows alone, not their template
 			game.Do("tap AS_MailButtonClass#2 OpenButtonClick", "wait 1");
 			Assert.Contains("Tonight at nine", EngineConsole.Screen());
 			game.Do("tap AS_MailDialogClass DeleteButtonClick", "wait 2");
