@@ -114,7 +114,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail
 		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box
 		Resources.Load<GameObject>("UIPrefabs/PresentLayer").transform.Find("FilterMenu").gameObject.SetActive(false);	// its filter menu, hidden until the Filter button opens it
+		Resources.Load<GameObject>("UIPrefabs/PresentLayer").transform.Find("ScrollableArea/contentContainer/DummyPresent").gameObject.SetActive(false);	// its row, a template the gifts' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
+		foreach (string template in new[] { "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/PresentDialog").transform.Find(template).gameObject.SetActive(false);	// Receive all's gift slot and icons, templates the gifts are copied from
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
 		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000);	// A2 a device's crew

@@ -153,6 +153,7 @@ public class FriendsMailTests
 			Home(game).Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2");
 			Assert.Equal(new[] { 31, 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
 			Assert.DoesNotContain("FilterMenu/", EngineConsole.Screen());	// until the Filter button opens it
+			Assert.Equal(3, Rows("PresentLayer(Clone)"));	// the gifts' rows alone, not their template
 			game.Do("tap AS_PresentButtonClass ReceiveButtonClick", "wait 2");
 			Assert.Equal("31", Last(game, "as_receive_gift").Fields["giftUID"]);
 			Assert.Equal(26000, AS_GlobalData.Instance.playerData.playerMoney);
@@ -221,6 +222,7 @@ public class FriendsMailTests
 			Assert.True(AS_GlobalData.Instance.FindCharGain(7));
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxAll", "tap AS_PresentClass ReceiveAllPresent", "wait 3");
 			Assert.Equal(new[] { "33", "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
+			Assert.Equal(2, GameObject.Find("PresentDialog(Clone)/Multi/ScrollableArea/Content").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 2 gifts alone
 			Assert.Empty(AS_GlobalData.Instance.giftList);
 			Assert.Empty(Engine.Exceptions);
 		}
