@@ -63,6 +63,7 @@ public static class Scenes
 		Resources.RegisterAssets("Airship/", typeof(Material));	// the airship devices' art (untyped loads cast it to Material)
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
+		foreach (string template in new[] { "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/AchievementsLayer").transform.Find(template).gameObject.SetActive(false);	// its row and reward icons, templates the achievements' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", "ResultLayer", Types("AS_AchievementResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));

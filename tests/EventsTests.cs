@@ -104,6 +104,7 @@ public class EventsTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("Reach rank 5", screen);
 			Assert.Contains("12 /20", screen);
+			Assert.Equal(4, GameObject.Find("AchievementsLayer(Clone)/ScrollableArea/contentContainer").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 4 achievements' rows alone (bingo off)
 
 			game.Do("tap AS_AchievementButtonClass ButtonClick", "wait 2");
 			var claim = game.Server.Received.Last(r => r.Name == "as_receive_achievement_gift");
