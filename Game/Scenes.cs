@@ -66,6 +66,7 @@ public static class Scenes
 		foreach (string template in new[] { "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/AchievementsLayer").transform.Find(template).gameObject.SetActive(false);	// its row and reward icons, templates the achievements' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", "ResultLayer", Types("AS_AchievementResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
+		foreach (string template in new[] { "Dummy3x3", "Dummy4x4", "Dummy5x5" }) Resources.Load<GameObject>("UIPrefabs/TicTacToaLayer").transform.Find(template).gameObject.SetActive(false);	// its cells of each card size, templates the card's cells are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));

@@ -128,6 +128,7 @@ public class EventsTests
 			Assert.Contains("/Index: 9", screen);
 			Assert.Contains("Count: 5/5", screen);
 			Assert.Contains("Count: 12/20", screen);
+			Assert.Equal(9, TestGame.Find<AS_TicTacToaClass>().Dummy3x3.transform.parent.Cast<Transform>().Count(t => t.name.StartsWith("Dummy") && t.gameObject.activeSelf));	// the 9 cells alone, not the templates
 			game.Do("tap AS_TicTacToaButtonClass#2 ButtonClick");
 			Assert.Contains("Dec: Reach rank 20", EngineConsole.Screen());
 			game.Do("tap AS_TicTacToaClass NextPageClick", "wait 3");		// the event card
