@@ -68,7 +68,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
 		foreach (string template in new[] { "Dummy3x3", "Dummy4x4", "Dummy5x5" }) Resources.Load<GameObject>("UIPrefabs/TicTacToaLayer").transform.Find(template).gameObject.SetActive(false);	// its cells of each card size, templates the card's cells are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
+		foreach (string template in new[] { "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/GiftExchangeListLayer").transform.Find(template).gameObject.SetActive(false);	// its row and gift icons, templates the gifts' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
+		Resources.Load<GameObject>("UIPrefabs/GiftExchange2Layer").transform.Find("ExchangeLayer/DummyButton").gameObject.SetActive(false);	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
 		foreach (string dialog in new[] { "RecoverEnergy", "CharList" }) Resources.Load<GameObject>("UIPrefabs/RaidBossMainLayer").transform.Find(dialog).gameObject.SetActive(false);	// hidden until their buttons open them

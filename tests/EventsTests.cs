@@ -145,7 +145,9 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_exchange_gift", "{\"newExchangePoint\": 20}");
-			Achiever(game).Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6", "tap AS_GiftExchangeButtonClass BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
+			Achiever(game).Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6");
+			Assert.Equal(2, GameObject.Find("GiftExchangeListLayer(Clone)/ScrollableArea/Content").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 2 gifts' rows alone
+			game.Do("tap AS_GiftExchangeButtonClass BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
 			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_exchange_gift").Fields["giftID"]);
 			Assert.Equal(20, AS_GlobalData.Instance.systemItem.exchangePoint);
 			Assert.Empty(Engine.Exceptions);
@@ -164,6 +166,7 @@ public class EventsTests
 			AS_GlobalData.Instance.giftExchangeEnabled2 = true;
 			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
 			Assert.Contains("ExchangeLayer/1/GiftName: Potion", EngineConsole.Screen());
+			Assert.False(TestGame.Find<MS_GiftExchangeClass>().DummyButton.activeSelf);	// the goods' rows alone, not their template
 			game.Do("tap MS_GiftExchangeButtonClass ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			var exchange = game.Server.Received.Last(r => r.Name == "as_exchange_gift_2");
 			Assert.Equal("1", exchange.Fields["shopID"]);
