@@ -101,6 +101,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
+		Resources.Load<GameObject>("UIPrefabs/GachaExchangeLayer").transform.Find("ScrollableArea/contentContainer/Dummy").gameObject.SetActive(false);	// its row, a template the characters' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MessageDialog2", Types("AS_MessageDialog2Class"));	// a draw, a present or a quest with the character list full: sell, power up, evolve, shop
 		Resources.RegisterAssets("Gacha/menu_bu_gacha", typeof(Texture2D));	// the gacha buttons' and banners' shipped art, shown when the server's is missing (untyped loads cast it to Texture2D)
 		Resources.RegisterAssets("Gacha/bannerC_", typeof(Texture2D));
