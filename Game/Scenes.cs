@@ -99,6 +99,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
+		foreach (string template in new[] { "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy" }) Resources.Load<GameObject>("UIPrefabs/GachaExLayer").transform.Find(template).gameObject.SetActive(false);	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
 		Resources.Load<GameObject>("UIPrefabs/GachaExchangeLayer").transform.Find("ScrollableArea/contentContainer/Dummy").gameObject.SetActive(false);	// its row, a template the characters' rows are copied from

@@ -44,6 +44,8 @@ public class GachaShopTests
 			Home(game, 50).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2");
 			Assert.Equal(1, Posted(game, "as_get_gacha_list"));
 			Assert.Equal(new[] { "Rare gacha", "Friend gacha" }, AS_GachaList.Instance.infoList.Select(g => g.name));
+			Transform tabs = GameObject.Find("GachaExLayer(Clone)/TitleBar").transform;	// the 2 gachas' tabs and icons alone, and the banner's one dot, not their templates
+			Assert.Equal(new[] { 2, 2, 1 }, new[] { tabs.Cast<Transform>(), tabs.Find("TitleAnchor").Cast<Transform>(), GameObject.Find("GachaExLayer(Clone)/InfoLayer/Dot").transform.Cast<Transform>() }.Select(l => l.Count(t => t.name != "TitleAnchor" && t.gameObject.activeSelf)));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
