@@ -63,10 +63,14 @@ public static class Scenes
 		Resources.RegisterAssets("Airship/", typeof(Material));	// the airship devices' art (untyped loads cast it to Material)
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
+		foreach (string template in new[] { "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/AchievementsLayer").transform.Find(template).gameObject.SetActive(false);	// its row and reward icons, templates the achievements' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", "ResultLayer", Types("AS_AchievementResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
+		foreach (string template in new[] { "Dummy3x3", "Dummy4x4", "Dummy5x5" }) Resources.Load<GameObject>("UIPrefabs/TicTacToaLayer").transform.Find(template).gameObject.SetActive(false);	// its cells of each card size, templates the card's cells are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
+		foreach (string template in new[] { "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/GiftExchangeListLayer").transform.Find(template).gameObject.SetActive(false);	// its row and gift icons, templates the gifts' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
+		Resources.Load<GameObject>("UIPrefabs/GiftExchange2Layer").transform.Find("ExchangeLayer/DummyButton").gameObject.SetActive(false);	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
 		foreach (string dialog in new[] { "RecoverEnergy", "CharList" }) Resources.Load<GameObject>("UIPrefabs/RaidBossMainLayer").transform.Find(dialog).gameObject.SetActive(false);	// hidden until their buttons open them
@@ -95,8 +99,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
+		foreach (string template in new[] { "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy" }) Resources.Load<GameObject>("UIPrefabs/GachaExLayer").transform.Find(template).gameObject.SetActive(false);	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
+		Resources.Load<GameObject>("UIPrefabs/GachaExchangeLayer").transform.Find("ScrollableArea/contentContainer/Dummy").gameObject.SetActive(false);	// its row, a template the characters' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MessageDialog2", Types("AS_MessageDialog2Class"));	// a draw, a present or a quest with the character list full: sell, power up, evolve, shop
 		Resources.RegisterAssets("Gacha/menu_bu_gacha", typeof(Texture2D));	// the gacha buttons' and banners' shipped art, shown when the server's is missing (untyped loads cast it to Texture2D)
 		Resources.RegisterAssets("Gacha/bannerC_", typeof(Texture2D));
@@ -105,13 +111,18 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
 		Resources.RegisterPrefab("UIPrefabs/FriendsLayer", Types("AS_FriendsClass"));	// friends, favourites, delete
+		Resources.Load<GameObject>("UIPrefabs/FriendsLayer").transform.Find("ScrollableArea/contentContainer/Dummy").gameObject.SetActive(false);	// its row, a template the friends' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
 		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
+		Resources.Load<GameObject>("UIPrefabs/FriendsInviteLayer").transform.Find("ScrollableArea/contentContainer/DummyFriend").gameObject.SetActive(false);	// its row, a template the requests' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
+		Resources.Load<GameObject>("UIPrefabs/MailLayer").transform.Find("ScrollableArea/contentContainer/DummyMail").gameObject.SetActive(false);	// its row, a template the mails' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail
 		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box
 		Resources.Load<GameObject>("UIPrefabs/PresentLayer").transform.Find("FilterMenu").gameObject.SetActive(false);	// its filter menu, hidden until the Filter button opens it
+		Resources.Load<GameObject>("UIPrefabs/PresentLayer").transform.Find("ScrollableArea/contentContainer/DummyPresent").gameObject.SetActive(false);	// its row, a template the gifts' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
+		foreach (string template in new[] { "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/PresentDialog").transform.Find(template).gameObject.SetActive(false);	// Receive all's gift slot and icons, templates the gifts are copied from
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
 		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000);	// A2 a device's crew

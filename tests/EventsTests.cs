@@ -104,6 +104,7 @@ public class EventsTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("Reach rank 5", screen);
 			Assert.Contains("12 /20", screen);
+			Assert.Equal(4, GameObject.Find("AchievementsLayer(Clone)/ScrollableArea/contentContainer").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 4 achievements' rows alone (bingo off)
 
 			game.Do("tap AS_AchievementButtonClass ButtonClick", "wait 2");
 			var claim = game.Server.Received.Last(r => r.Name == "as_receive_achievement_gift");
@@ -127,6 +128,7 @@ public class EventsTests
 			Assert.Contains("/Index: 9", screen);
 			Assert.Contains("Count: 5/5", screen);
 			Assert.Contains("Count: 12/20", screen);
+			Assert.Equal(9, TestGame.Find<AS_TicTacToaClass>().Dummy3x3.transform.parent.Cast<Transform>().Count(t => t.name.StartsWith("Dummy") && t.gameObject.activeSelf));	// the 9 cells alone, not the templates
 			game.Do("tap AS_TicTacToaButtonClass#2 ButtonClick");
 			Assert.Contains("Dec: Reach rank 20", EngineConsole.Screen());
 			game.Do("tap AS_TicTacToaClass NextPageClick", "wait 3");		// the event card
@@ -143,7 +145,9 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_exchange_gift", "{\"newExchangePoint\": 20}");
-			Achiever(game).Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6", "tap AS_GiftExchangeButtonClass BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
+			Achiever(game).Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6");
+			Assert.Equal(2, GameObject.Find("GiftExchangeListLayer(Clone)/ScrollableArea/Content").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 2 gifts' rows alone
+			game.Do("tap AS_GiftExchangeButtonClass BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
 			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_exchange_gift").Fields["giftID"]);
 			Assert.Equal(20, AS_GlobalData.Instance.systemItem.exchangePoint);
 			Assert.Empty(Engine.Exceptions);
@@ -162,6 +166,7 @@ public class EventsTests
 			AS_GlobalData.Instance.giftExchangeEnabled2 = true;
 			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
 			Assert.Contains("ExchangeLayer/1/GiftName: Potion", EngineConsole.Screen());
+			Assert.False(TestGame.Find<MS_GiftExchangeClass>().DummyButton.activeSelf);	// the goods' rows alone, not their template
 			game.Do("tap MS_GiftExchangeButtonClass ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			var exchange = game.Server.Received.Last(r => r.Name == "as_exchange_gift_2");
 			Assert.Equal("1", exchange.Fields["shopID"]);

@@ -18,6 +18,12 @@ public class FriendsMailTests
 		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");
 	}
 
+	/// <summary>The rows a list layer shows (its scroll area's content).</summary>
+	static int Rows(string layer)
+	{
+		return GameObject.Find(layer + "/ScrollableArea/contentContainer").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf);
+	}
+
 	static GameServer.Request Last(TestGame game, string name)
 	{
 		return game.Server.Received.LastOrDefault(r => r.Name == name);
@@ -33,6 +39,7 @@ public class FriendsMailTests
 			Home(game).Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2");
 			Assert.NotNull(Last(game, "as_get_all_friend"));
 			Assert.Equal(new[] { "Bea", "Cid" }, AS_GlobalData.Instance.friendData.Select(f => f.playerName));
+			Assert.Equal(2, Rows("FriendsLayer(Clone)"));	// the friends' rows alone, not their template
 
 			game.Do("tap AS_FriendButtonClass#2 ButtonClick", "tap AS_FriendsClass DeleteButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("2002", Last(game, "as_delete_friend").Fields["friendUID"]);
@@ -64,7 +71,9 @@ public class FriendsMailTests
 			game.Reply("as_get_all_friend_request", "{\"request\":[{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}},"
 				+ "{\"UID\":2005,\"playerName\":\"Fay\",\"playerRank\":15,\"leaderChar\":{\"ID\":7,\"level\":6}},{\"UID\":2006,\"playerName\":\"Gus\",\"playerRank\":20,\"leaderChar\":{\"ID\":11,\"level\":5}}]}");
 			game.Reply("as_confirm_friend", "{\"newFriend\":{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}}}");
-			Home(game).Do("tap AS_MainButtonBarClass FriendInviteButtonClick", "wait 2", "tap AS_FriendConfirmButtonClass OKButtonClick", "wait 2");
+			Home(game).Do("tap AS_MainButtonBarClass FriendInviteButtonClick", "wait 2");
+			Assert.Equal(3, Rows("FriendsInviteLayer(Clone)"));	// the requests' rows alone, not their template
+			game.Do("tap AS_FriendConfirmButtonClass OKButtonClick", "wait 2");
 			Assert.Equal(new[] { "2004", "1" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
 			Assert.Contains(AS_GlobalData.Instance.friendData, f => f.UID == 2004);
 			game.Reply("as_confirm_friend", "{}");
@@ -124,6 +133,7 @@ public class FriendsMailTests
 				+ "{\"mailUID\":42,\"fromPlayerUID\":2002,\"fromPlayerName\":\"Cid\",\"subject\":\"Raid\",\"content\":\"Tonight at nine\"}]}");
 			Home(game).Do("tap AS_MainButtonBarClass MailButtonClick", "wait 2");
 			Assert.Equal(new[] { 41, 42 }, AS_GlobalData.Instance.mailList.Select(m => m.mailUID));
+			Assert.Equal(2, Rows("MailLayer(Clone)"));	// the mails' rows alone, not their template
 			game.Do("tap AS_MailButtonClass#2 OpenButtonClick", "wait 1");
 			Assert.Contains("Tonight at nine", EngineConsole.Screen());
 			game.Do("tap AS_MailDialogClass DeleteButtonClick", "wait 2");
@@ -143,6 +153,7 @@ public class FriendsMailTests
 			Home(game).Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2");
 			Assert.Equal(new[] { 31, 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
 			Assert.DoesNotContain("FilterMenu/", EngineConsole.Screen());	// until the Filter button opens it
+			Assert.Equal(3, Rows("PresentLayer(Clone)"));	// the gifts' rows alone, not their template
 			game.Do("tap AS_PresentButtonClass ReceiveButtonClick", "wait 2");
 			Assert.Equal("31", Last(game, "as_receive_gift").Fields["giftUID"]);
 			Assert.Equal(26000, AS_GlobalData.Instance.playerData.playerMoney);
@@ -211,6 +222,7 @@ public class FriendsMailTests
 			Assert.True(AS_GlobalData.Instance.FindCharGain(7));
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxAll", "tap AS_PresentClass ReceiveAllPresent", "wait 3");
 			Assert.Equal(new[] { "33", "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
+			Assert.Equal(2, GameObject.Find("PresentDialog(Clone)/Multi/ScrollableArea/Content").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 2 gifts alone
 			Assert.Empty(AS_GlobalData.Instance.giftList);
 			Assert.Empty(Engine.Exceptions);
 		}

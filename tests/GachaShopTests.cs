@@ -44,6 +44,8 @@ public class GachaShopTests
 			Home(game, 50).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2");
 			Assert.Equal(1, Posted(game, "as_get_gacha_list"));
 			Assert.Equal(new[] { "Rare gacha", "Friend gacha" }, AS_GachaList.Instance.infoList.Select(g => g.name));
+			Transform tabs = GameObject.Find("GachaExLayer(Clone)/TitleBar").transform;	// the 2 gachas' tabs and icons alone, and the banner's one dot, not their templates
+			Assert.Equal(new[] { 2, 2, 1 }, new[] { tabs.Cast<Transform>(), tabs.Find("TitleAnchor").Cast<Transform>(), GameObject.Find("GachaExLayer(Clone)/InfoLayer/Dot").transform.Cast<Transform>() }.Select(l => l.Count(t => t.name != "TitleAnchor" && t.gameObject.activeSelf)));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -99,8 +101,9 @@ public class GachaShopTests
 		{
 			game.Reply("as_get_gacha_list", Gachas);
 			game.Reply("as_selectable_gacha_gift", "{\"selectableGiftGet\":1,\"selectableGiftReceived\":1}");
-			Home(game, 0).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaMainExClass GachaExchangeButtonClick", "wait 1",
-				"tap AS_GachaExchangeButtonClass#2 ExchangebuttonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Home(game, 0).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaMainExClass GachaExchangeButtonClick", "wait 1");
+			Assert.Equal(2, GameObject.Find("GachaExchangeLayer(Clone)/ScrollableArea/contentContainer").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 2 characters' rows alone
+			game.Do("tap AS_GachaExchangeButtonClass#2 ExchangebuttonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			GameServer.Request gift = game.Server.Received.Single(r => r.Name == "as_selectable_gacha_gift");
 			Assert.Equal(new[] { "1", "7" }, new[] { gift.Fields["type"], gift.Fields["charID"] });
 			Assert.Equal(1, AS_GachaList.Instance.Find(1).selectableGiftReceived);
