@@ -44,7 +44,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass")); StartID("UIPrefabs/CharStatusLayer", 5003000, "CharStatusEquipLayer");
-		foreach (string popup in new[] { "Status/DesType", "Header/DesTerrain", "Header/DesAbility" }) Resources.Load<GameObject>("UIPrefabs/CharStatusLayer").transform.Find(popup).gameObject.SetActive(false);	// its info popups, hidden until their buttons show them
+		PrefabHidden("UIPrefabs/CharStatusLayer", "Status/DesType", "Header/DesTerrain", "Header/DesAbility");	// its info popups, hidden until their buttons show them
 		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
@@ -63,17 +63,17 @@ public static class Scenes
 		Resources.RegisterAssets("Airship/", typeof(Material));	// the airship devices' art (untyped loads cast it to Material)
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
-		foreach (string template in new[] { "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/AchievementsLayer").transform.Find(template).gameObject.SetActive(false);	// its row and reward icons, templates the achievements' rows are copied from
+		PrefabHidden("UIPrefabs/AchievementsLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource");	// its row and reward icons, templates the achievements' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", "ResultLayer", Types("AS_AchievementResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
-		foreach (string template in new[] { "Dummy3x3", "Dummy4x4", "Dummy5x5" }) Resources.Load<GameObject>("UIPrefabs/TicTacToaLayer").transform.Find(template).gameObject.SetActive(false);	// its cells of each card size, templates the card's cells are copied from
+		PrefabHidden("UIPrefabs/TicTacToaLayer", "Dummy3x3", "Dummy4x4", "Dummy5x5");	// its cells of each card size, templates the card's cells are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
-		foreach (string template in new[] { "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/GiftExchangeListLayer").transform.Find(template).gameObject.SetActive(false);	// its row and gift icons, templates the gifts' rows are copied from
+		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and gift icons, templates the gifts' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
-		Resources.Load<GameObject>("UIPrefabs/GiftExchange2Layer").transform.Find("ExchangeLayer/DummyButton").gameObject.SetActive(false);	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
+		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer/DummyButton");	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
-		foreach (string dialog in new[] { "RecoverEnergy", "CharList" }) Resources.Load<GameObject>("UIPrefabs/RaidBossMainLayer").transform.Find(dialog).gameObject.SetActive(false);	// hidden until their buttons open them
+		PrefabHidden("UIPrefabs/RaidBossMainLayer", "RecoverEnergy", "CharList");	// hidden until their buttons open them
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		// after a battle: point event result, raid boss result, raid found, share with friends
@@ -99,10 +99,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
-		foreach (string template in new[] { "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy" }) Resources.Load<GameObject>("UIPrefabs/GachaExLayer").transform.Find(template).gameObject.SetActive(false);	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
+		PrefabHidden("UIPrefabs/GachaExLayer", "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy");	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
-		Resources.Load<GameObject>("UIPrefabs/GachaExchangeLayer").transform.Find("ScrollableArea/contentContainer/Dummy").gameObject.SetActive(false);	// its row, a template the characters' rows are copied from
+		PrefabHidden("UIPrefabs/GachaExchangeLayer", "ScrollableArea/contentContainer/Dummy");	// its row, a template the characters' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MessageDialog2", Types("AS_MessageDialog2Class"));	// a draw, a present or a quest with the character list full: sell, power up, evolve, shop
 		Resources.RegisterAssets("Gacha/menu_bu_gacha", typeof(Texture2D));	// the gacha buttons' and banners' shipped art, shown when the server's is missing (untyped loads cast it to Texture2D)
 		Resources.RegisterAssets("Gacha/bannerC_", typeof(Texture2D));
@@ -111,18 +111,18 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
 		Resources.RegisterPrefab("UIPrefabs/FriendsLayer", Types("AS_FriendsClass"));	// friends, favourites, delete
-		Resources.Load<GameObject>("UIPrefabs/FriendsLayer").transform.Find("ScrollableArea/contentContainer/Dummy").gameObject.SetActive(false);	// its row, a template the friends' rows are copied from
+		PrefabHidden("UIPrefabs/FriendsLayer", "ScrollableArea/contentContainer/Dummy");	// its row, a template the friends' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
 		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
-		Resources.Load<GameObject>("UIPrefabs/FriendsInviteLayer").transform.Find("ScrollableArea/contentContainer/DummyFriend").gameObject.SetActive(false);	// its row, a template the requests' rows are copied from
+		PrefabHidden("UIPrefabs/FriendsInviteLayer", "ScrollableArea/contentContainer/DummyFriend");	// its row, a template the requests' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
-		Resources.Load<GameObject>("UIPrefabs/MailLayer").transform.Find("ScrollableArea/contentContainer/DummyMail").gameObject.SetActive(false);	// its row, a template the mails' rows are copied from
+		PrefabHidden("UIPrefabs/MailLayer", "ScrollableArea/contentContainer/DummyMail");	// its row, a template the mails' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail
 		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box
-		Resources.Load<GameObject>("UIPrefabs/PresentLayer").transform.Find("FilterMenu").gameObject.SetActive(false);	// its filter menu, hidden until the Filter button opens it
-		Resources.Load<GameObject>("UIPrefabs/PresentLayer").transform.Find("ScrollableArea/contentContainer/DummyPresent").gameObject.SetActive(false);	// its row, a template the gifts' rows are copied from
+		PrefabHidden("UIPrefabs/PresentLayer", "FilterMenu");	// its filter menu, hidden until the Filter button opens it
+		PrefabHidden("UIPrefabs/PresentLayer", "ScrollableArea/contentContainer/DummyPresent");	// its row, a template the gifts' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
-		foreach (string template in new[] { "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/PresentDialog").transform.Find(template).gameObject.SetActive(false);	// Receive all's gift slot and icons, templates the gifts are copied from
+		PrefabHidden("UIPrefabs/PresentDialog", "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource");	// Receive all's gift slot and icons, templates the gifts are copied from
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
 		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000);	// A2 a device's crew
@@ -162,21 +162,21 @@ public static class Scenes
 		// home's screens, each a layer prefab its class instantiates in CreateUI
 		Resources.RegisterPrefab("UIPrefabs/MainInfoLayer", Types("AS_MainInfoClass"));	// home panel: leader art, the pop-up schedule
 		Resources.RegisterPrefab("UIPrefabs/ShortCutLayer", Types("AS_ShortCutClass"));	// side icons with badges
-		Resources.Load<GameObject>("UIPrefabs/ShortCutLayer").transform.Find("Achievement").gameObject.SetActive(false);	// its achievements icon, hidden until Show finds them on
+		PrefabHidden("UIPrefabs/ShortCutLayer", "Achievement");	// its achievements icon, hidden until Show finds them on
 		Resources.RegisterPrefab("UIPrefabs/BannerLayer", Types("AS_BannerClass"));	// banners
 		Resources.RegisterPrefab("UIPrefabs/NoticeLayer");	// notices: the layer, whose NoticeMainClass child holds the script (its rows look it up there)
 		GameObject notice = Resources.Load<GameObject>("UIPrefabs/NoticeLayer");
 		notice.transform.Find("NoticeMainClass").gameObject.AddComponent<AS_NoticeMainClass>().NoticeLayer = notice;
 		Resources.RegisterPrefab("UIPrefabs/LoginBonusLayer", typeof(AS_LoginBonusClass));	// daily login bonus
-		foreach (string template in new[] { "Stamp/Dummy", "Stamp/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/LoginBonusLayer").transform.Find(template).gameObject.SetActive(false);	// its day slot and gift icons, templates the days are copied from
+		PrefabHidden("UIPrefabs/LoginBonusLayer", "Stamp/Dummy", "Stamp/DummyResource");	// its day slot and gift icons, templates the days are copied from
 		Resources.RegisterPrefab("UIPrefabs/WelcomeBackBonusLayer", typeof(AS_WelcomeBackBonusClass));	// welcome-back bonus
-		foreach (string template in new[] { "Stamp/Dummy", "Stamp/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/WelcomeBackBonusLayer").transform.Find(template).gameObject.SetActive(false);	// its day slot and gift icons, templates as the login bonus's
+		PrefabHidden("UIPrefabs/WelcomeBackBonusLayer", "Stamp/Dummy", "Stamp/DummyResource");	// its day slot and gift icons, templates as the login bonus's
 		Resources.RegisterPrefab("UIPrefabs/VIPServiceLayer", Types("AS_VIPServiceClass"));	// VIP service
-		Resources.Load<GameObject>("UIPrefabs/VIPServiceLayer").transform.Find("BonusList").gameObject.SetActive(false);	// its login bonus list, hidden until its button swaps it for the status
+		PrefabHidden("UIPrefabs/VIPServiceLayer", "BonusList");	// its login bonus list, hidden until its button swaps it for the status
 		Resources.RegisterPrefab("UIPrefabs/VIPBonusLayer", typeof(AS_VIPLoginBonusClass));	// VIP login bonus list
-		foreach (string template in new[] { "BonusList/Dummy", "BonusList/DummyResource" }) Resources.Load<GameObject>("UIPrefabs/VIPBonusLayer").transform.Find(template).gameObject.SetActive(false);	// its day slot and gift icons, templates as the login bonus's
+		PrefabHidden("UIPrefabs/VIPBonusLayer", "BonusList/Dummy", "BonusList/DummyResource");	// its day slot and gift icons, templates as the login bonus's
 		Resources.RegisterPrefab("UIPrefabs/AgeConfirmLayer", typeof(AS_AgeConfirmClass));	// age bracket before purchases
-		foreach (string step in new[] { "ChooseAge", "ParentalPermission", "Limit", "NoConfirm" }) Resources.Load<GameObject>("UIPrefabs/AgeConfirmLayer").transform.Find(step).gameObject.SetActive(false);	// its steps, hidden until each is shown
+		PrefabHidden("UIPrefabs/AgeConfirmLayer", "ChooseAge", "ParentalPermission", "Limit", "NoConfirm");	// its steps, hidden until each is shown
 		Resources.RegisterPrefab("UIPrefabs/AudioOptionLayer", Types("AS_AudioOptionLayer"));	// sound volumes, a slider each that sends its change to the layer
 		foreach (string volume in new[] { "Main", "BGM", "SFX", "Voice" }) Slider(Resources.Load<GameObject>("UIPrefabs/AudioOptionLayer"), (volume == "Main" ? "MainVolume" : volume) + "Scroll", "change" + volume + "Volume");
 		Resources.RegisterPrefab("UIPrefabs/ItemCodeLayer", Types("AS_ItemCodeClass"));	// gift code
@@ -184,13 +184,13 @@ public static class Scenes
 		// its EntertainFriend panel enters a friend's invite code (AS_EntertainFriendClass: the panel is its layer), shown when the server enables it
 		GameObject entertain = Resources.Load<GameObject>("UIPrefabs/PlayerInfoLayer").transform.Find("EntertainFriend").gameObject;
 		entertain.AddComponent<AS_EntertainFriendClass>().EntertainLayer = entertain;
-		foreach (string share in new[] { "Share", "Share/FBButton", "Share/TwtButton" }) Resources.Load<GameObject>("UIPrefabs/PlayerInfoLayer").transform.Find(share).gameObject.SetActive(false);	// its share panel and buttons, hidden until ShareClick shows them
+		PrefabHidden("UIPrefabs/PlayerInfoLayer", "Share", "Share/FBButton", "Share/TwtButton");	// its share panel and buttons, hidden until ShareClick shows them
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
 		Resources.RegisterPrefab("UIPrefabs/CommunicationLayer", typeof(AS_CommunicationClass));	// web pages (official site, wiki, social)
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", "ReportLayer", typeof(AS_ReportDialogClass));	// report dialogs (their ReportLayer is the root)
-		foreach (string buttons in new[] { "ButtonJp", "ButtonTc" }) Resources.Load<GameObject>("UIPrefabs/ReportDialogLayer").transform.Find(buttons).gameObject.SetActive(false);	// its buttons of each language, hidden until Show shows the player's
+		PrefabHidden("UIPrefabs/ReportDialogLayer", "ButtonJp", "ButtonTc");	// its buttons of each language, hidden until Show shows the player's
 		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", "ReportLayer", typeof(AS_ReportDialog2Class));
 	}
 
@@ -268,6 +268,12 @@ public static class Scenes
 	static void Hidden(string root, params string[] layers)
 	{
 		foreach (string layer in layers) GameObject.Find(root).transform.Find(layer).gameObject.SetActive(false);
+	}
+
+	/// <summary>What a prefab holds hidden until its script shows it (a dialog, a template its rows are copied from).</summary>
+	static void PrefabHidden(string prefab, params string[] children)
+	{
+		foreach (string child in children) Resources.Load<GameObject>(prefab).transform.Find(child).gameObject.SetActive(false);
 	}
 
 	/// <summary>The menu bar's three sub-bars and the numbered buttons each holds (the team and other menus look their buttons up by

@@ -473,11 +473,12 @@ namespace UnityEngine
 		public Object Load(string n) { return Load(n, typeof(Object)); }
 		public Object Load(string n, Type type)
 		{
-			if (type == typeof(Object) && data.Length == 0) type = typeof(GameObject);	// a bundle of art only (nothing after its header): a blank placeholder
-			if (type == typeof(Object) && data.AsSpan().StartsWith(Png)) type = typeof(Texture2D);	// a bundle of an image: its texture
-			if (type == typeof(TextAsset) || type == typeof(Object)) return new TextAsset(data) { name = n };
+			byte[] content = data;	// what follows the header, copied once
+			if (type == typeof(Object) && content.Length == 0) type = typeof(GameObject);	// a bundle of art only (nothing after its header): a blank placeholder
+			if (type == typeof(Object) && content.AsSpan().StartsWith(Png)) type = typeof(Texture2D);	// a bundle of an image: its texture
+			if (type == typeof(TextAsset) || type == typeof(Object)) return new TextAsset(content) { name = n };
 			if (type == typeof(GameObject)) return new GameObject(n) { placeholder = true, isAsset = true };
-			if (type == typeof(Texture2D) || type == typeof(Texture)) { var t = new Texture2D { name = n }; t.LoadImage(data); return t; }
+			if (type == typeof(Texture2D) || type == typeof(Texture)) { var t = new Texture2D { name = n }; t.LoadImage(content); return t; }
 			if (typeof(Component).IsAssignableFrom(type)) return new GameObject(n) { placeholder = true, isAsset = true }.GetComponent(type);
 			return type.IsAbstract || type.GetConstructor(Type.EmptyTypes) == null ? null : (Object)Activator.CreateInstance(type);
 		}
