@@ -104,7 +104,7 @@ public class EventsTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("Reach rank 5", screen);
 			Assert.Contains("12 /20", screen);
-			Assert.Equal(4, GameObject.Find("AchievementsLayer(Clone)/ScrollableArea/contentContainer").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 4 achievements' rows alone (bingo off)
+			Assert.Equal(4, TestGame.Shown(GameObject.Find("AchievementsLayer(Clone)/ScrollableArea/contentContainer").transform));	// the 4 achievements' rows alone (bingo off)
 
 			game.Do("tap AS_AchievementButtonClass ButtonClick", "wait 2");
 			var claim = game.Server.Received.Last(r => r.Name == "as_receive_achievement_gift");
@@ -146,7 +146,7 @@ public class EventsTests
 		{
 			game.Reply("as_exchange_gift", "{\"newExchangePoint\": 20}");
 			Achiever(game).Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6");
-			Assert.Equal(2, GameObject.Find("GiftExchangeListLayer(Clone)/ScrollableArea/Content").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 2 gifts' rows alone
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("GiftExchangeListLayer(Clone)/ScrollableArea/Content").transform));	// the 2 gifts' rows alone
 			game.Do("tap AS_GiftExchangeButtonClass BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
 			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_exchange_gift").Fields["giftID"]);
 			Assert.Equal(20, AS_GlobalData.Instance.systemItem.exchangePoint);

@@ -21,7 +21,7 @@ public class FriendsMailTests
 	/// <summary>The rows a list layer shows (its scroll area's content).</summary>
 	static int Rows(string layer)
 	{
-		return GameObject.Find(layer + "/ScrollableArea/contentContainer").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf);
+		return TestGame.Shown(GameObject.Find(layer + "/ScrollableArea/contentContainer").transform);
 	}
 
 	static GameServer.Request Last(TestGame game, string name)
@@ -222,7 +222,7 @@ public class FriendsMailTests
 			Assert.True(AS_GlobalData.Instance.FindCharGain(7));
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxAll", "tap AS_PresentClass ReceiveAllPresent", "wait 3");
 			Assert.Equal(new[] { "33", "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
-			Assert.Equal(2, GameObject.Find("PresentDialog(Clone)/Multi/ScrollableArea/Content").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 2 gifts alone
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("PresentDialog(Clone)/Multi/ScrollableArea/Content").transform));	// the 2 gifts alone
 			Assert.Empty(AS_GlobalData.Instance.giftList);
 			Assert.Empty(Engine.Exceptions);
 		}

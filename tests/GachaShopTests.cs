@@ -102,7 +102,7 @@ public class GachaShopTests
 			game.Reply("as_get_gacha_list", Gachas);
 			game.Reply("as_selectable_gacha_gift", "{\"selectableGiftGet\":1,\"selectableGiftReceived\":1}");
 			Home(game, 0).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaMainExClass GachaExchangeButtonClick", "wait 1");
-			Assert.Equal(2, GameObject.Find("GachaExchangeLayer(Clone)/ScrollableArea/contentContainer").transform.Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the 2 characters' rows alone
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("GachaExchangeLayer(Clone)/ScrollableArea/contentContainer").transform));	// the 2 characters' rows alone
 			game.Do("tap AS_GachaExchangeButtonClass#2 ExchangebuttonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			GameServer.Request gift = game.Server.Received.Single(r => r.Name == "as_selectable_gacha_gift");
 			Assert.Equal(new[] { "1", "7" }, new[] { gift.Fields["type"], gift.Fields["charID"] });

@@ -36,7 +36,7 @@ public class HomeTests
 			AS_LoginBonusClass.CreateUI();
 			AS_LoginBonusClass.instance.Show();
 			Assert.False(Day(3).transform.Find("Stamp").gameObject.activeSelf);	// stamped by the effect that follows
-			Assert.Equal(4, AS_LoginBonusClass.instance.LoginBonusLayer.transform.Find("Stamp").Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the month's 4 days alone
+			Assert.Equal(4, TestGame.Shown(AS_LoginBonusClass.instance.LoginBonusLayer.transform.Find("Stamp")));	// the month's 4 days alone
 			Assert.True(Day(2).transform.Find("Stamp").gameObject.activeSelf);
 			game.Do("wait 6");
 			Assert.Equal(3, AS_GlobalData.Instance.monthLoginCount);
@@ -122,7 +122,7 @@ public class HomeTests
 			Transform[] days = AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>()
 				.Where(t => t.name.StartsWith("Dummy(")).ToArray();
 			Assert.Equal(3, days.Length);
-			Assert.Equal(3, AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the days alone
+			Assert.Equal(3, TestGame.Shown(AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp")));	// the days alone
 			Assert.Equal(new[] { true, true, false }, days.Select(d => d.Find("Stamp").gameObject.activeSelf).ToArray());
 			Assert.Equal("1", days[2].Find("Count").GetComponent<tk2dTextMesh>().text);
 			Assert.True(days[1].Find("Item/Icon/Icon").gameObject.activeInHierarchy);	// the item's icon, with its count
@@ -173,7 +173,7 @@ public class HomeTests
 			Transform[] days = AS_VIPLoginBonusClass.instance.transform.Find("BonusList").Cast<Transform>()
 				.Where(t => t.name.StartsWith("Dummy(")).ToArray();
 			Assert.Equal(new[] { "1", "2", "3", "4" }, days.Select(d => d.Find("Number").GetComponent<tk2dTextMesh>().text).ToArray());
-			Assert.Equal(4, AS_VIPLoginBonusClass.instance.transform.Find("BonusList").Cast<Transform>().Count(t => t.gameObject.activeSelf));	// the days alone
+			Assert.Equal(4, TestGame.Shown(AS_VIPLoginBonusClass.instance.transform.Find("BonusList")));	// the days alone
 			Assert.Equal(new[] { "Money", "FriendPoint", "MagicStone", "Item" }, days.Select(d => d.Cast<Transform>().Select(c => c.name).Single(n => n != "Number" && n != "Count")).ToArray());
 			Assert.Equal("5", days[2].Find("Count").GetComponent<tk2dTextMesh>().text);
 			game.Do("tap AS_VIPLoginBonusClass BGButtonClick");

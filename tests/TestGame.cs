@@ -3,6 +3,7 @@
 // files folders; what the console prints is kept in Output.
 using System;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -106,6 +107,9 @@ public sealed class TestGame : IDisposable
 		foreach (string c in commands) EngineConsole.Execute(c);
 		return this;
 	}
+
+	/// <summary>How many of its children show (a list's rows, not the hidden template they are copied from).</summary>
+	public static int Shown(Transform parent) { return parent.Cast<Transform>().Count(t => t.gameObject.activeSelf); }
 
 	public static T Find<T>(string objectName = null) where T : Component
 	{
