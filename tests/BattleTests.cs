@@ -115,6 +115,23 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void Q5_AnEnemyPickedByTouchIsTheOneTheNextAttackHits()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			AS_BattleMainClass main = Enter(game);
+			game.Do("touch AS_BattleCharacterClass#5");	// the party's three, then the slimes of slots 0 and 6: the second
+			Assert.True(main.targetMark.activeSelf);
+			game.Do("tap AS_BattleButtonClass#1 NormalActtack", "wait 2");
+			Assert.True(Char(main, 1, 6).HP < 300);
+			Assert.Equal(300, Char(main, 1, 0).HP);
+			game.Do("touch AS_BattleCharacterClass#5");	// touched again: no target
+			Assert.False(main.targetMark.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void Q6_ThePauseMenuShowsTheQuestThenResumesOrLeavesForHome()
 	{
 		using (var game = new TestGame(server: true))

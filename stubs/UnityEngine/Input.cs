@@ -1,5 +1,6 @@
-// Stand-in for Unity's input: the on-screen keyboard (filled by the console's `type`), Input (no touches, no keys:
-// the console's `tap` stands in for the touchscreen), Screen and SystemInfo.
+// Stand-in for Unity's input: the on-screen keyboard (filled by the console's `type`), Input (no keys; the mouse
+// button 0 and its position only while the console's `touch` holds a finger on an object; the console's `tap` stands
+// in for the touchscreen's buttons), Screen and SystemInfo.
 using System.Collections.Generic;
 
 namespace UnityEngine
@@ -67,13 +68,16 @@ namespace UnityEngine
 
 	public static class Input
 	{
-		public static Vector3 mousePosition { get { return Vector3.zero; } }
+		// the console's `touch`: the finger's state in this frame
+		internal static bool fingerDown, fingerHeld, fingerUp;
+		internal static Vector3 fingerPosition;
+		public static Vector3 mousePosition { get { return fingerPosition; } }
 		public static int touchCount { get { return 0; } }
 		public static Touch[] touches { get { return new Touch[0]; } }
 		public static Touch GetTouch(int i) { return new Touch(); }
-		public static bool GetMouseButton(int b) { return false; }
-		public static bool GetMouseButtonDown(int b) { return false; }
-		public static bool GetMouseButtonUp(int b) { return false; }
+		public static bool GetMouseButton(int b) { return b == 0 && fingerHeld; }
+		public static bool GetMouseButtonDown(int b) { return b == 0 && fingerDown; }
+		public static bool GetMouseButtonUp(int b) { return b == 0 && fingerUp; }
 		public static bool GetKey(KeyCode k) { return false; }
 		public static bool GetKeyDown(KeyCode k) { return false; }
 		public static bool GetKeyUp(KeyCode k) { return false; }

@@ -245,13 +245,15 @@ namespace UnityEngine
 	public class Rigidbody : Component { public Vector3 velocity { get; set; } public bool isKinematic { get; set; } public bool useGravity { get; set; } }
 	public static class Physics
 	{
-		/// <summary>Nothing is hit: there is no touchscreen, the console taps methods directly.</summary>
-		public static bool Raycast(Ray ray, out RaycastHit hit) { hit = new RaycastHit(); return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { hit = new RaycastHit(); return false; }
-		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int mask) { hit = new RaycastHit(); return false; }
-		public static RaycastHit[] RaycastAll(Ray ray) { return new RaycastHit[0]; }
-		public static RaycastHit[] RaycastAll(Ray ray, float distance) { return new RaycastHit[0]; }
-		public static RaycastHit[] RaycastAll(Ray ray, float distance, int mask) { return new RaycastHit[0]; }
+		/// <summary>The collider of the object the console's `touch` holds a finger on, while it is down: any ray (any distance
+		/// or mask) hits it; at other times nothing is hit (the console taps methods directly).</summary>
+		internal static Collider touched;
+		public static bool Raycast(Ray ray, out RaycastHit hit) { hit = new RaycastHit { collider = touched }; return touched != null; }
+		public static bool Raycast(Ray ray, out RaycastHit hit, float distance) { return Raycast(ray, out hit); }
+		public static bool Raycast(Ray ray, out RaycastHit hit, float distance, int mask) { return Raycast(ray, out hit); }
+		public static RaycastHit[] RaycastAll(Ray ray) { RaycastHit hit; return Raycast(ray, out hit) ? new[] { hit } : new RaycastHit[0]; }
+		public static RaycastHit[] RaycastAll(Ray ray, float distance) { return RaycastAll(ray); }
+		public static RaycastHit[] RaycastAll(Ray ray, float distance, int mask) { return RaycastAll(ray); }
 	}
 
 	public enum AudioDataLoadState { Unloaded, Loading, Loaded, Failed }
