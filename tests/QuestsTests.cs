@@ -101,11 +101,11 @@ public class QuestsTests
 	}
 
 	[Fact]
-	public void Q4_TheItemEditFromThePartyPutsHeldItemsInCarrySlotsAndTheBattleBarShowsThem()
+	public void Q4_TheItemEditFromThePartyPutsHeldItemsInCarrySlotsTheBattleBarShowsThemAndAPotionTouchedOntoAMemberHealsHimAndIsCounted()
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_enter_quest", "{\"id\": 1101, \"maxSection\": 1, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}]}");
+			game.Reply("as_enter_quest", "{\"id\": 1101, \"maxSection\": 1, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}], \"drop\": {\"money\": 50}}");
 			Stages(game);
 			TapRow(game, 1101);
 			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass EditButton", "wait 2");
@@ -125,6 +125,17 @@ public class QuestsTests
 			Assert.Equal(new[] { "Potion", "Hi-Potion" }, bar.Select(b => b.textName.text).ToArray());
 			foreach (AS_BattleItemClass button in bar)	// each icon loaded
 				Assert.NotNull(button.icon.transform.Find("Icon").GetComponent<MS_SlotIconClass>().IconRenderer.material.mainTexture);
+
+			// a Potion drunk by touch: the bar opened, the Potion chosen, then the hurt first member
+			AS_BattleCharacterClass hurt = TestGame.Find<AS_BattleMainClass>().GetCharObject(0, 0).GetComponent<AS_BattleCharacterClass>();
+			hurt.HP = 100;
+			game.Do("tap AS_BattleMainClass ItemButton", "touch AS_BattleItemClass#2", "touch AS_BattleButtonClass#1");
+			Assert.Equal("2", bar[0].textCount.text);
+			Assert.Equal(100 + hurt.MaxHP * 30 / 100, hurt.HP);	// the Potion restores 30% (AS_ItemDefine.json: HealPercent 30)
+			Assert.Contains("CharButton_0/textHP: " + hurt.HP + "/" + hurt.MaxHP, EngineConsole.Screen());
+			// the won quest counts the Potion in its slot
+			BattleTests.FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
+			Assert.Equal("[0,1,0,0,0]", game.Server.Received.Single(r => r.Name == "as_complete_quest").Fields["itemUsed"]);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
