@@ -133,7 +133,9 @@ public class QuestsTests
 			Assert.Equal("2", bar[0].textCount.text);
 			Assert.Equal(100 + hurt.MaxHP * 30 / 100, hurt.HP);	// the Potion restores 30% (AS_ItemDefine.json: HealPercent 30)
 			Assert.Contains("CharButton_0/textHP: " + hurt.HP + "/" + hurt.MaxHP, EngineConsole.Screen());
-			// the won quest counts the Potion in its slot
+			// the bar closed, a member touched attacks; the won quest counts the Potion in its slot
+			game.Do("tap AS_BattleMainClass ItemButton", "touch AS_BattleButtonClass#2");
+			Assert.True(TestGame.Find<AS_BattleMainClass>().GetCharObject(1, 0).GetComponent<AS_BattleCharacterClass>().HP < 300);
 			BattleTests.FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
 			Assert.Equal("[0,1,0,0,0]", game.Server.Received.Single(r => r.Name == "as_complete_quest").Fields["itemUsed"]);
 			Assert.Empty(Engine.Exceptions);

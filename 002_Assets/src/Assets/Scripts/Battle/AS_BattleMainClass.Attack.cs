@@ -304,6 +304,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		ClearSelectedItemButton();
 		itemBG.SetActive(false);
 		UnsetItemOverlay();
+		RestorePlayerInput();
 	}
 
 	// the info mode: a tap on a character button shows its details instead of acting
