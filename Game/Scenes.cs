@@ -245,6 +245,11 @@ public static class Scenes
 			for (int slot = 0; slot < 9; slot++)
 				Engine.Root("BattleCharBase" + (side * 10 + slot + 1).ToString("D2")).transform.position =
 					new Vector3((side == 0 ? -1 : 1) * (3f + 2.5f * (slot / 3)), 1.5f - 1.5f * (slot % 3), 0f);
+		// the UI camera, whose tk2dCamera makes a world unit a screen pixel (the buttons' swipes are read in pixels), and
+		// the party buttons' places on it, a grid as the characters' (a button dragged onto another place moves there)
+		Engine.Root("tk2dCamera", typeof(Camera)).GetComponent<Camera>().orthographicSize = Screen.height / 2f;
+		for (int slot = 0; slot < 9; slot++)
+			Engine.Root("CharButtonBase" + (slot + 1)).transform.position = new Vector3(300f - 300f * (slot / 3), -100f - 110f * (slot % 3), 0f);
 	}
 
 	/// <summary>The top bar (its quest button) and its figures as the home scene holds them (the screen reads the shown money back as a number).</summary>
