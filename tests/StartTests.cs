@@ -54,7 +54,10 @@ public class StartTests
 		}
 		using (var game = new TestGame(server: true))
 		{
-			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 3");
+			game.StartReplies();
+			game.Start(Scenes.First, "wait 3", "screen", "tap AS_TitleClass StarButtonClick", "wait 3");
+			Assert.Contains("ASPlayerID: ID: 0", game.Output);	// the new player's title, once its UI files came: no download log on it
+			Assert.DoesNotContain("DebugText", game.Output);
 			Assert.Contains(game.Server.Received, r => r.Name == "as_check_server");
 			Assert.Contains("scene: AS_DownPatchTutorialScene", game.Output);
 			Assert.DoesNotContain("scene: AS_LoadingScene", game.Output);

@@ -80,6 +80,7 @@ namespace UnityEngine
 		public static GameObject Root(string name, params Type[] components)
 		{
 			GameObject go = GameObject.NewPlaceholder(name, null);
+			go.named = components.Length > 0;
 			buildDepth++;
 			try { foreach (Type t in components) go.AddComponent(t); }
 			finally { buildDepth--; }
@@ -208,7 +209,13 @@ namespace UnityEngine
 
 		internal static bool CanAdd(Type t) { return typeof(Component).IsAssignableFrom(t) && !t.IsAbstract && t != typeof(Transform); }
 
-		internal static Component AddComponent(GameObject go, Type type)
+		/// <summary>Adds a script. Where the registry attaches it, its empty fields are filled as the scene or prefab set them:
+		/// on a prefab (an asset), in a scene's build (Activate fills them), or gained by a blank placeholder asked for it.
+		/// A script the game's code adds at run time keeps them empty, as in Unity: AddComponent on a live object, and a
+		/// script asked of an object whose scripts the registry names (a scene root, a prefab's root: it holds those alone,
+		/// so another is the game's own, e.g. the title's MS_DownLoadPatchClass, which AS_GachaDownloadClass asks for and
+		/// else adds).</summary>
+		internal static Component AddComponent(GameObject go, Type type, bool gained = false)
 		{
 			if (type == typeof(Transform)) return go.transform;
 			var c = (Component)Activator.CreateInstance(type, true);
@@ -217,7 +224,7 @@ namespace UnityEngine
 			InitSerialized(c);
 			if (c is MonoBehaviour) behaviours.Add((MonoBehaviour)c);
 			if (buildDepth > 0) return c;
-			if (go.placeholder) FillPlaceholderFields(c);
+			if (go.placeholder && (go.isAsset || (gained && !go.named))) FillPlaceholderFields(c);
 			if (go.activeInHierarchy) Awaken(c);
 			return c;
 		}
@@ -476,7 +483,7 @@ namespace UnityEngine
 
 		static GameObject CloneObject(GameObject src, Transform parent, Dictionary<Object, Object> map)
 		{
-			var go = new GameObject(src.name) { placeholder = src.placeholder, tag = src.tag, layer = src.layer };
+			var go = new GameObject(src.name) { placeholder = src.placeholder, named = src.named, tag = src.tag, layer = src.layer };
 			go.lacks.AddRange(src.lacks);
 			go.activeSelfValue = src.activeSelfValue;
 			map[src] = go;

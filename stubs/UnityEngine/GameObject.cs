@@ -13,6 +13,7 @@ namespace UnityEngine
 		internal readonly List<Component> components = new List<Component>();
 		internal bool activeSelfValue = true;
 		internal bool placeholder;
+		internal bool named;	// the registry names its scripts (a scene root, a prefab's root): it holds those
 		internal bool dontDestroy;
 		internal bool isAsset;
 		internal readonly List<Type> lacks = new List<Type>();	// scripts the scene says this placeholder does not hold
@@ -81,14 +82,14 @@ namespace UnityEngine
 		public Component GetComponent(Type type)
 		{
 			foreach (Component c in components) if (type.IsInstanceOfType(c)) return c;
-			if (placeholder && Engine.CanAdd(type) && !lacks.Any(t => t.IsAssignableFrom(type))) return AddComponent(type);
+			if (placeholder && Engine.CanAdd(type) && !lacks.Any(t => t.IsAssignableFrom(type))) return Engine.AddComponent(this, type, true);
 			return null;
 		}
 		public Component GetComponent(string type)
 		{
 			foreach (Component c in components) if (c.GetType().Name == type) return c;
 			Type t = Engine.FindType(type);
-			return placeholder && t != null && Engine.CanAdd(t) ? AddComponent(t) : null;
+			return placeholder && t != null && Engine.CanAdd(t) ? Engine.AddComponent(this, t, true) : null;
 		}
 		public T[] GetComponents<T>() { return components.OfType<T>().ToArray(); }
 		public Component[] GetComponents(Type type) { return components.Where(type.IsInstanceOfType).ToArray(); }

@@ -62,7 +62,7 @@ namespace UnityEngine
 			var go = new GameObject(Path.GetFileName(path)) { placeholder = true, isAsset = true };
 			cache["prefab:" + path] = go;
 			Type[] types;
-			if (prefabs.TryGetValue(path, out types)) foreach (Type t in types) go.AddComponent(t);
+			if (prefabs.TryGetValue(path, out types)) { go.named = types.Length > 0; foreach (Type t in types) go.AddComponent(t); }
 			Action<GameObject> set;
 			if (values.TryGetValue(path, out set)) set(go);
 			return go;
