@@ -22,7 +22,7 @@ public static class Scenes
 		Resources.RegisterAssets("CharFull/", typeof(Texture2D));	// the characters' full art and cut-ins (untyped loads cast them to Texture)
 		Resources.RegisterAssets("CutInNew/", typeof(Texture2D));
 		// the full download with its tap mini-game (S10); a battle's or the characters' files, then the battle or home (S11)
-		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
+		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); Hidden("DownLoadPatch", "MiniGame/ObjectList/Damage"); });
 		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
 		Resources.RegisterPrefab("UIPrefabs/InheritanceLayer", Types("AS_InheritanceUIClass"));	// home menu: the binding code, an inheritance code (S5, S6)
 		// home (on the main camera: its music is the one the sound options set): the top bar figures, the menu bar (its "new" hints hidden until the menu shows them), the scrolling text, the icon loader, the back bar the screens show, the short message line
@@ -41,20 +41,25 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects
 		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/CharListBaseLayer").transform.Find("CharListMain").gameObject, typeof(AS_CharacterListBaseClass), typeof(AS_AirshipCharListClass));	// every list (main, sell, upgrade, evolve, party, weapon, album...) adds its own class to this object; its boxes and the sort menu ask which one
+		PrefabHidden("UIPrefabs/CharListBaseLayer", "CharListScrollableArea/contentContainer/TitleType");	// a character type's heading, the template the list's type headings are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
+		PrefabHidden("UIPrefabs/SortLayer", "DummyRace");	// a race's filter button, the template the race buttons are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass")); StartID("UIPrefabs/CharStatusLayer", 5003000, "CharStatusEquipLayer");
 		PrefabHidden("UIPrefabs/CharStatusLayer", "Status/DesType", "Header/DesTerrain", "Header/DesAbility");	// its info popups, hidden until their buttons show them
+		PrefabHidden("UIPrefabs/CharStatusLayer", "CharBG", "Story1/ScrollableArea/contentContainer/Dummy");	// the character's background and a story line, templates its shown copies are made from
 		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectEvolveLayer", Types("AS_CharEffectEvolveClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharSellDialog", Types("AS_CharSellDialogClass"));
+		PrefabHidden("UIPrefabs/CharSellDialog", "DummyButton");	// a character's box, the template the rare characters' boxes are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharTerrainSkillLayer", Types("AS_CharTerrainSkillClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectTnSkillLayer", Types("AS_CharEffectTnSkillClass"));
 		Resources.RegisterPrefab("UIPrefabs/PartyEditLayer", Types("AS_PartyEditClass"));
 		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass")); StartID("UIPrefabs/HeartItemLayer", 5010000);
+		PrefabHidden("UIPrefabs/HeartItemLayer", "DummyButton");	// an item's button, the template the items' buttons are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass")); StartID("UIPrefabs/CharEquipLayer", 5003000);
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
@@ -65,35 +70,46 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
 		PrefabHidden("UIPrefabs/AchievementsLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource");	// its row and reward icons, templates the achievements' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", "ResultLayer", Types("AS_AchievementResultClass"));
+		PrefabHidden("UIPrefabs/AchievementResultLayer", "AchievementList/ScrollableArea/contentContainer/Dummy");	// an achievement's line, the template the lines are copied from
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
 		PrefabHidden("UIPrefabs/TicTacToaLayer", "Dummy3x3", "Dummy4x4", "Dummy5x5");	// its cells of each card size, templates the card's cells are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
 		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and gift icons, templates the gifts' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer/DummyButton");	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
+		PrefabHidden("UIPrefabs/GiftExchange2Layer", "DummyButton", "ExchangeLayer/DummyButton/DummyFrame", "ExchangeLayer/DummyButton/DummyFrame2", "ExchangeLayer/DummyButton/DummyFrame3", "ExchangeLayer/DummyButton/DummyFrame4");	// a shop's tab and a goods' gift box of each kind, templates the tabs and boxes are copied from
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
+		PrefabHidden("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea/contentContainer/Dummy", "RewardLayer/ScrollableArea/contentContainer/Dummy2", "RewardLayer/ScrollableArea/contentContainer/DummyResource");	// its reward rows and icons, templates the rewards are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
 		PrefabHidden("UIPrefabs/RaidBossMainLayer", "RecoverEnergy", "CharList");	// hidden until their buttons open them
+		PrefabHidden("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea/contentContainer/Dummy");	// a boss's row, the template the bosses' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
+		PrefabHidden("UIPrefabs/RaidBossInfoLayer", "ScrollableArea/contentContainer/Dummy");	// a player's damage row, the template the rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
+		PrefabHidden("UIPrefabs/RaidBossRewardLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource");	// its reward row and icons, templates the rewards are copied from
 		// after a battle: point event result, raid boss result, raid found, share with friends
 		Resources.RegisterPrefab("UIPrefabs/PointEventResult", "ResultLayer", Types("AS_PointEventResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossResult", "ResultLayer", Types("AS_RaidBossResultClass"));
+		PrefabHidden("UIPrefabs/RaidBossResult", "ScrollableArea/contentContainer/Dummy");	// a player's damage row, the template the rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", "RaidLayer", Types("AS_RaidBossRaidClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", "HelperLayer", Types("AS_RaidBossShareListClass"));
+		PrefabHidden("UIPrefabs/RaidBossShareListLayer", "FriendList/ScrollableArea/contentContainer/Dummy");	// a friend's row, the template the friends' rows are copied from
 		// item list and item edit, weapons, smelting, explore, alchemy hub
 		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
 		Slider(Resources.Load<GameObject>("UIPrefabs/ItemListLayer"), "ItemInfo/SellFrame/SellScroll", "ScrollButton");	// the sell count's slider
 		Resources.RegisterPrefab("UIPrefabs/ItemEditLayer", Types("AS_ItemEditClass"));
 		Resources.RegisterPrefab("UIPrefabs/EventItemEditorLayer", Types("AS_EventItemEditor"));
 		Resources.RegisterPrefab("UIPrefabs/WeaponMenuLayer", Types("AS_WeaponMenuClass"));
+		PrefabHidden("UIPrefabs/WeaponMenuLayer", "DummyButton");	// an item's row, the template the rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/WeaponListLayer", Types("MS_WeaponListClass"));
 		Resources.RegisterPrefab("UIPrefabs/WeaponInfoLayer", Types("MS_WeaponInfoClass")); StartID("UIPrefabs/WeaponInfoLayer", 5000000);
 		Resources.RegisterPrefab("UIPrefabs/SmeltingLayer", Types("MS_SmeltingClass")); StartID("UIPrefabs/SmeltingLayer", 5001000);
 		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass")); StartID("UIPrefabs/SmeltingItemListLayer", 5002000);
+		PrefabHidden("UIPrefabs/SmeltingItemListLayer", "DummyButton");	// an item's box, the template the items' boxes are copied from
 		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class")); StartID("UIPrefabs/Explore2Layer", 5004000);
 		MS_Explore2Class explore = Resources.Load<GameObject>("UIPrefabs/Explore2Layer").GetComponent<MS_Explore2Class>(); explore.DummyZone.transform.parent = explore.ZoneLayer.transform;	// its zone row is inside the zones' layer
 		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass")); StartID("UIPrefabs/Explore2DetailLayer", 5004000);
+		PrefabHidden("UIPrefabs/Explore2DetailLayer", "DummyFrame", "DummyFrame2");	// a reward's item and character boxes, templates the rewards are copied from
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
 		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/Explore2CharListLayer"), typeof(AS_CharacterListBaseClass), typeof(MS_Explore2DetailClass), typeof(MS_GiftExchangeButtonClass));	// its boxes ask which screen holds them
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
@@ -109,6 +125,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
+		PrefabHidden("UIPrefabs/ShopSpecialGoods", "ScrollableArea/Content/Dummy");	// a line of its text, the template the lines are copied from
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
 		Resources.RegisterPrefab("UIPrefabs/FriendsLayer", Types("AS_FriendsClass"));	// friends, favourites, delete
 		PrefabHidden("UIPrefabs/FriendsLayer", "ScrollableArea/contentContainer/Dummy");	// its row, a template the friends' rows are copied from
@@ -121,40 +138,56 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/PresentLayer", Types("AS_PresentClass"));	// the present box
 		PrefabHidden("UIPrefabs/PresentLayer", "FilterMenu");	// its filter menu, hidden until the Filter button opens it
 		PrefabHidden("UIPrefabs/PresentLayer", "ScrollableArea/contentContainer/DummyPresent");	// its row, a template the gifts' rows are copied from
+		PrefabHidden("UIPrefabs/PresentLayer", "ScrollableArea/contentContainer/DummyPresent/ResourceMulti");	// a row's gift icons, templates each row copies its gift's icon from
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
 		PrefabHidden("UIPrefabs/PresentDialog", "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource");	// Receive all's gift slot and icons, templates the gifts are copied from
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
 		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000);	// A2 a device's crew
 		Resources.RegisterPrefab("UIPrefabs/AirshipCharListLayer", Types("AS_AirshipCharListClass"));	// A2 choosing the crew
+		PrefabHidden("UIPrefabs/AirshipCharListLayer", "DummyButton", "ScrollAreaClass/contentContainer/TitleType");	// a character's box and a type's heading, templates the list is copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipDeviceUpgradeDlgLayer", Types("AS_AirshipDeviceUpgradeDlgClass")); StartID("UIPrefabs/AirshipDeviceUpgradeDlgLayer", 5008000);	// A3 device upgrade
 		Resources.RegisterPrefab("UIPrefabs/AirshipUpgradeEffectLayer", Types("AS_AirshipDeviceUpgradeEffectClass"));	// A3 the upgrade effect
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleTeamLayer", Types("AS_AirshipBattleTeamClass")); StartID("UIPrefabs/AirshipBattleTeamLayer", 5009000);	// A4/A6 total power, the team before a quest
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillLayer", Types("AS_AirshipSkillListClass"));	// A5 the ship skills
+		PrefabHidden("UIPrefabs/AirshipSkillLayer", "DummyButton");	// a skill's row, the template the skills' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillUpgradeDlgLayer", Types("AS_AirshipSkillUpgradeDlgClass")); StartID("UIPrefabs/AirshipSkillUpgradeDlgLayer", 5007000);	// A5 skill upgrade
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillInfoLayer", Types("AS_AirshipSkillInfoClass"));	// A5 skill info
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillCaptainListLayer", Types("AS_AirshipSkillCaptainListClass"));	// A5 a skill's captains
+		PrefabHidden("UIPrefabs/AirshipSkillCaptainListLayer", "DummyObject");	// a captain's box, the template the captains' boxes are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipQuestMenuLayer", Types("AS_AirshipQuestMenuClass"));	// A6 quest worlds
 		Resources.RegisterPrefab("UIPrefabs/AirshipQuestLayer", Types("AS_AirshipQuestListClass"));	// A6 the quests of a world
 		Resources.RegisterPrefab("UIPrefabs/AirshipMapLayer", Types("AS_AirshipMapClass"));	// A7 the route
+		PrefabHidden("UIPrefabs/AirshipMapLayer", "DummyPoint", "DropObject");	// a station and a drop, templates the route's stations and drops are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleLayer", Types("AS_AirshipBattleClass"));	// A7 a battle
+		PrefabHidden("UIPrefabs/AirshipBattleLayer", "DummyNumber0", "DummyNumber1", "DummyNumber2", "DummyNumber3", "AirshipBuffIcon", "EnemyBuffIcon");	// the numbers of each kind and the buff icons, templates the shown ones are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleResultLayer", Types("AS_AirshipBattleResultClass"));	// A7 the result
+		PrefabHidden("UIPrefabs/AirshipBattleResultLayer", "DummyFrame", "DummyBox", "DummyEgg", "ResourceMulti");	// a reward's frame, box and egg and their icons, templates the rewards are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLayer", Types("AS_AirshipWorldBossClass")); StartID("UIPrefabs/AirshipWorldBossLayer", 5006000, "DummyButton");	// A8 the world bosses
+		PrefabHidden("UIPrefabs/AirshipWorldBossLayer", "DummyButton");	// a boss's row, the template the bosses' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
+		PrefabHidden("UIPrefabs/AirshipWorldBossAttackLayer", "DummyDamage");	// a hit's damage, the template the hits' numbers are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
+		PrefabHidden("UIPrefabs/AirshipWorldBossRewardLayer", "DummyButton", "ResourceMulti");	// a reward's box and its icons, templates the rewards are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
+		PrefabHidden("UIPrefabs/AirshipWorldBossLogLayer", "DummyButton");	// a player's row, the template the log's rows are copied from
 		// quests (home menu, jobs Q1-Q3, Q10): worlds, chapters, zone maps, stages, helpers, the party before a quest, the quest shop
 		Resources.RegisterPrefab("UIPrefabs/BattleListLayer", Types("AS_BattleListClass"));	// Q1 worlds
 		Resources.RegisterPrefab("UIPrefabs/BattleListChapter", "BattleChapterLayer", Types("AS_BattleListChapterClass"));	// Q1 a world's chapters
+		PrefabHidden("UIPrefabs/BattleListChapter", "Chapter/Dummy", "Chapter/Dot/Dummy");	// a chapter's page and its dot, templates the chapters' pages and dots are copied from
 		Resources.RegisterPrefab("UIPrefabs/BattleListMap", "BattleMapLayer", Types("AS_BattleListMapClass"));	// Q1 a chapter's zones
+		PrefabHidden("UIPrefabs/BattleListMap", "Resource");	// the zone button, icons and time that each zone copies
 		Resources.RegisterPrefab("UIPrefabs/BattleListMap2", "BattleMapLayer", Types("AS_BattleListMap2Class"));	// Q1 the event zones (new list)
+		PrefabHidden("UIPrefabs/BattleListMap2", "BattleScrollableArea/contentContainer/Dummy");	// a zone's row, the template the zones' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/BattleListStage", "BattleStageLayer", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
+		PrefabHidden("UIPrefabs/BattleListStage", "BattleScrollableArea/contentContainer/Dummy", "IconPlaque");	// a stage's row and its drop-rate plaque, templates the stages' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
 		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start
 		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
+		PrefabHidden("UIPrefabs/ShopQuestListLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/Dummy2");	// a quest's and a series' rows, templates the quests' rows are copied from
 		// battle: the battle main (it finds its cameras, panels and buttons by name), the icon loader (its item bar), the short message line; result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list; the story player and the cameras the ending story uses), the short message line
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("Message", typeof(AS_MessageClass)); BattleCharBases(); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Hidden("BattleResult", "CharIcon"); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
@@ -164,6 +197,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ShortCutLayer", Types("AS_ShortCutClass"));	// side icons with badges
 		PrefabHidden("UIPrefabs/ShortCutLayer", "Achievement");	// its achievements icon, hidden until Show finds them on
 		Resources.RegisterPrefab("UIPrefabs/BannerLayer", Types("AS_BannerClass"));	// banners
+		PrefabHidden("UIPrefabs/BannerLayer", "ScrollAreaPage/Dummy", "ScrollAreaPage/Dot/Dummy");	// a banner's page and its dot, templates the banners' pages and dots are copied from
 		Resources.RegisterPrefab("UIPrefabs/NoticeLayer");	// notices: the layer, whose NoticeMainClass child holds the script (its rows look it up there)
 		GameObject notice = Resources.Load<GameObject>("UIPrefabs/NoticeLayer");
 		notice.transform.Find("NoticeMainClass").gameObject.AddComponent<AS_NoticeMainClass>().NoticeLayer = notice;
@@ -185,13 +219,18 @@ public static class Scenes
 		GameObject entertain = Resources.Load<GameObject>("UIPrefabs/PlayerInfoLayer").transform.Find("EntertainFriend").gameObject;
 		entertain.AddComponent<AS_EntertainFriendClass>().EntertainLayer = entertain;
 		PrefabHidden("UIPrefabs/PlayerInfoLayer", "Share", "Share/FBButton", "Share/TwtButton");	// its share panel and buttons, hidden until ShareClick shows them
+		PrefabHidden("UIPrefabs/PlayerInfoLayer", "DummyButton");	// a title's row, the template the titles' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
 		Resources.RegisterPrefab("UIPrefabs/CommunicationLayer", typeof(AS_CommunicationClass));	// web pages (official site, wiki, social)
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits
+		PrefabHidden("UIPrefabs/StaffLayer", "TextList/TextT", "TextList/Text");	// a heading and a name, templates the credits' lines are copied from
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
+		PrefabHidden("UIPrefabs/RegulationLayer", "ScrollableArea/contentContainer/Dummy");	// a line, the template the text's lines are copied from
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", "ReportLayer", typeof(AS_ReportDialogClass));	// report dialogs (their ReportLayer is the root)
 		PrefabHidden("UIPrefabs/ReportDialogLayer", "ButtonJp", "ButtonTc");	// its buttons of each language, hidden until Show shows the player's
+		PrefabHidden("UIPrefabs/ReportDialogLayer", "ScrollableArea/contentContainer/Dummy");	// a line, the template the text's lines are copied from
 		Resources.RegisterPrefab("UIPrefabs/ReportDialog2Layer", "ReportLayer", typeof(AS_ReportDialog2Class));
+		PrefabHidden("UIPrefabs/ReportDialog2Layer", "ConfirmLayer/ScrollableArea/contentContainer/Dummy");	// a line, the template the text's lines are copied from
 	}
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only

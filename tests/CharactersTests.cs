@@ -108,6 +108,7 @@ public class CharactersTests
 			Assert.Contains("Status/Level: 8/30", game.Output);
 			Func<bool> lockShown = () => AS_CharStatusClass.instance.CharStatusLayer.transform.Find("Status/LockButton").gameObject.activeSelf;
 			Assert.True(lockShown());
+			Assert.Equal(2, TestGame.Shown(AS_CharStatusClass.instance.CharStatusLayer.transform.Find("Story1/ScrollableArea/contentContainer")));	// the story's lines alone, not their template
 			// its Back returns to the list
 			game.Do("tap AS_CharStatusClass BackButton", "wait 1");
 			Assert.Null(AS_CharStatusClass.instance);

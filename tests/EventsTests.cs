@@ -200,6 +200,7 @@ public class EventsTests
 			Assert.Contains("Icon/Count: 1000 G", screen);
 			Assert.Contains("Icon/Count:  x5", screen);
 			Assert.Contains("Condition: 300 points", screen);		// the event's condition text
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("PointEventMainLayer(Clone)/RewardLayer/ScrollableArea/contentContainer").transform));	// the rewards' rows alone, not their templates
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -231,15 +232,18 @@ public class EventsTests
 			Assert.Contains("Dummy(Clone)/Name: Tester", screen);
 			Assert.Contains("Dummy(Clone)/Hp: 700/1000", screen);
 			Assert.Contains("Dummy(Clone)/Name: Bea", screen);
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossMainLayer(Clone)/MonsterList/ScrollableArea/contentContainer").transform));	// the 2 bosses' rows alone
 			game.Do("tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_RaidBossListButtonClass#2 ButtonClick", "wait 2");
 			screen = EngineConsole.Screen();
 			Assert.Contains("RaidBossInfoLayer(Clone)/Info/Name: Bea", screen);
 			Assert.Contains("Info/Hp: 0/2000", screen);
+			Assert.Equal(0, TestGame.Shown(GameObject.Find("RaidBossInfoLayer(Clone)/ScrollableArea/contentContainer").transform));	// no damage row: not its template
 			game.Do("tap AS_RaidBossUIInfoClass CancelButton", "wait 2", "tap AS_RaidBossMainClass RewardButtonClick", "wait 3");
 			screen = EngineConsole.Screen();				// the rewards by kills
 			Assert.Contains("RaidBossRewardLayer(Clone)/RaidPoint: 4", screen);
 			Assert.Contains("Icon/Count: 500 G", screen);
 			Assert.Contains("Condition: Bosses defeated: 5", screen);	// the event's condition text
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossRewardLayer(Clone)/ScrollableArea/contentContainer").transform));	// the rewards' rows alone, not their templates
 			Assert.Contains(game.Server.Received, r => r.Path.EndsWith("/Image/RaidEvent3Banner.png"));	// the event's banner
 			game.Do("tap AS_RaidBossMainClass BackButtonClick", "wait 2", "tap AS_RaidBossMainClass BackButtonClick", "wait 3");	// the rewards, then home
 			Assert.Null(AS_RaidBossMainClass.instance);
@@ -288,6 +292,7 @@ public class EventsTests
 				"tap AS_PointEventMainClass Button03Click", "wait 4", "tap AS_BattleListButtonClass ButtonClick", "wait 2");	// the event's quest
 			Battle(game);
 			Assert.Contains("AchievementResultLayer(Clone)/AchievementList/ScrollableArea/contentContainer/Dummy(Clone)/Name: Reach rank 5", EngineConsole.Screen());
+			Assert.Equal(1, TestGame.Shown(GameObject.Find("AchievementResultLayer(Clone)/AchievementList/ScrollableArea/contentContainer").transform));	// its line alone, not its template
 			game.Do("tap AS_AchievementResultClass CloseButton", "wait 6");
 			string screen = EngineConsole.Screen();
 			Assert.Contains("PointEventResult(Clone)/Get: 200", screen);
@@ -331,9 +336,11 @@ public class EventsTests
 			Assert.Contains("RaidBossResult(Clone)/Info/Point2: 50", screen);
 			Assert.Contains("RaidBossResult(Clone)/Info/Hp: 400/1000", screen);
 			Assert.Contains("Dummy(Clone)/Dmg: 600", screen);
+			Assert.Equal(1, TestGame.Shown(GameObject.Find("RaidBossResult(Clone)/ScrollableArea/contentContainer").transform));	// Aki's damage row alone, not its template
 
 			game.Do("tap AS_RaidBossResultClass CloseButton", "wait 2");	// the boss lives: share it
 			Assert.Contains("Dummy(Clone)/Name: Cid", EngineConsole.Screen());
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossShareListLayer(Clone)/FriendList/ScrollableArea/contentContainer").transform));	// the 2 friends' rows alone
 			game.Do("tap AS_RaidBossShareListClass CallFriendOkButton", "screen", "wait 2");
 			Assert.Contains("Message/Text: Shared", game.Output);	// ST.sys(827), in lines
 			var share = game.Server.Received.Last(r => r.Name == "as_share_raid_quest");

@@ -141,6 +141,7 @@ public class HomeTests
 			Assert.Contains("Programming", screen);
 			Assert.Contains("Server team", screen);
 			Assert.DoesNotContain("@", screen);
+			Assert.Equal(6, TestGame.Shown(GameObject.Find("StaffLayer(Clone)/TextList").transform));	// the credits' lines alone, not their heading and name templates
 			game.Do("tap AS_StaffClass SkipButtonDown", "wait 10");
 			Assert.Null(AS_StaffClass.instance);
 			Assert.Empty(Engine.Exceptions);
@@ -154,6 +155,7 @@ public class HomeTests
 		using (var game = AtHome(new TestGame(server: true), OtherMenu(1)))
 		{
 			Assert.Contains("Terms of use", EngineConsole.Screen());
+			Assert.Equal(4, TestGame.Shown(GameObject.Find("RegulationLayer(Clone)/ScrollableArea/contentContainer").transform));	// the text's lines alone, not their template
 			game.Do("tap AS_RegulationClass CloseButton");
 			Assert.Null(AS_RegulationClass.instance);
 			Assert.Empty(Engine.Exceptions);
@@ -413,7 +415,9 @@ public class HomeTests
 		using (var game = Banners(new TestGame(server: true), "1-1-2100 0:0:0"))
 		{
 			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_NoticeTable.json"), "{\"notice\": [" + Notice(3, 1, "Campaign", "Double drops all week.") + "]}");
-			AtHome(game, "tap AS_BannerClass BannerClick", "wait 1");
+			AtHome(game);
+			Assert.Equal(1, TestGame.Shown(GameObject.Find("BannerLayer(Clone)/ScrollAreaPage/Dot").transform));	// the banner's dot alone, not its template
+			game.Do("tap AS_BannerClass BannerClick", "wait 1");
 			Assert.Contains("Double drops all week.", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
@@ -553,6 +557,7 @@ public class HomeTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("ReportDialogLayer(Clone)/Text: Report an abusive player or a problem with\\nthe game.", screen);	// whole words
 			Assert.Contains("Tell us the player ID", screen);
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("ReportDialogLayer(Clone)/ScrollableArea/contentContainer").transform));	// the text's lines alone, not their template
 			Assert.Equal(new[] { false, true }, new[] { "ButtonJp", "ButtonTc" }.Select(b => AS_ReportDialogClass.instance.ReportLayer.transform.Find(b).gameObject.activeSelf));	// the buttons of the language (not Japanese)
 			game.Do("tap AS_ReportDialogClass ReportButton");
 			Assert.StartsWith("https://", Application.OpenedURLs.Last());	// the contact page, with the player's ID

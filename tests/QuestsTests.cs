@@ -50,6 +50,7 @@ public class QuestsTests
 			Assert.Contains("1101/ButtonGraphic/Name: Border Town", screen);
 			Assert.Contains("1101/ButtonGraphic/Point: 3", screen);
 			Assert.Contains("PlayerStatus/TextStamina: 40 / 60", screen);
+			Assert.Equal(1, TestGame.Shown(GameObject.Find("BattleListStage(Clone)/BattleScrollableArea/contentContainer").transform));	// the stage's row alone, not its template
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -142,6 +143,7 @@ public class QuestsTests
 			AS_GlobalData.Instance.systemItem.questTicket = 2;
 			game.Do("tap AS_BattleListClass KeyButton", "wait 2");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_shop_quest_2");
+			Assert.Equal(1, TestGame.Shown(GameObject.Find("ShopQuestListLayer(Clone)/ScrollableArea/contentContainer").transform));	// the quest's row alone, not its templates
 
 			game.Do("tap AS_ShopQuestButtonClass ButtonClick", "screen", "tap AS_ShopQuestListClass ConfirmTicketBuyButton", "wait 2");
 			Assert.Contains("Confirm/Name: River Ford", game.Output);
@@ -268,6 +270,7 @@ public class QuestsTests
 				"tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");
 			var zones = Object.FindObjectsOfType<AS_BattleListMapButtonClass>();
 			Assert.Equal(new[] { "9001", "9002" }, zones.Select(z => z.name).OrderBy(n => n).ToArray());
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("BattleListMap2(Clone)/BattleScrollableArea/contentContainer").transform));	// the 2 zones' rows alone
 
 			zones.Single(z => z.name == "9002").ButtonClick();
 			Assert.True(AS_BattleListMap2Class.instance.BattleMapLayer.transform.Find("NoConDialog").gameObject.activeSelf);
