@@ -124,6 +124,7 @@ public static class Scenes
 		Resources.RegisterAssets("Gacha/bannerC_", typeof(Texture2D));
 		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
+		Content("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea"); PrefabHidden("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea/Content/DummyButton");	// a goods' row, the template the goods are copied from
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
 		PrefabHidden("UIPrefabs/ShopSpecialGoods", "ScrollableArea/Content/Dummy");	// a line of its text, the template the lines are copied from
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
@@ -157,6 +158,8 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/AirshipSkillCaptainListLayer", "DummyObject");	// a captain's box, the template the captains' boxes are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipQuestMenuLayer", Types("AS_AirshipQuestMenuClass"));	// A6 quest worlds
 		Resources.RegisterPrefab("UIPrefabs/AirshipQuestLayer", Types("AS_AirshipQuestListClass"));	// A6 the quests of a world
+		AS_AirshipQuestListClass airshipQuests = Resources.Load<GameObject>("UIPrefabs/AirshipQuestLayer").GetComponent<AS_AirshipQuestListClass>(); Content("UIPrefabs/AirshipQuestLayer", "ScrollAreaClass");	// its quest and sub-quest rows, hidden templates in its scroll area's content, where the script also finds them by name
+		foreach (GameObject row in new[] { airshipQuests.DummyButton, airshipQuests.DummyButtonSub }) { row.name = row == airshipQuests.DummyButton ? "Dummy" : "DummySub"; row.transform.parent = airshipQuests.ScrollAreaClass.contentContainer.transform; row.SetActive(false); }
 		Resources.RegisterPrefab("UIPrefabs/AirshipMapLayer", Types("AS_AirshipMapClass"));	// A7 the route
 		PrefabHidden("UIPrefabs/AirshipMapLayer", "DummyPoint", "DropObject");	// a station and a drop, templates the route's stations and drops are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleLayer", Types("AS_AirshipBattleClass"));	// A7 a battle
@@ -182,6 +185,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/BattleListStage", "BattleStageLayer", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
 		PrefabHidden("UIPrefabs/BattleListStage", "BattleScrollableArea/contentContainer/Dummy", "IconPlaque");	// a stage's row and its drop-rate plaque, templates the stages' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
+		Content("UIPrefabs/AssistLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/AssistLayer", "ScrollableArea/Content/Dummy");	// a helper's row, the template the helpers' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start
 		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
 		PrefabHidden("UIPrefabs/ShopQuestListLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/Dummy2");	// a quest's and a series' rows, templates the quests' rows are copied from
@@ -201,6 +205,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/NoticeLayer");	// notices: the layer, whose NoticeMainClass child holds the script (its rows look it up there)
 		GameObject notice = Resources.Load<GameObject>("UIPrefabs/NoticeLayer");
 		notice.transform.Find("NoticeMainClass").gameObject.AddComponent<AS_NoticeMainClass>().NoticeLayer = notice;
+		Content("UIPrefabs/NoticeLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/NoticeLayer", "ScrollableArea/Content/Dummy", "ScrollableAreaDetail/contentContainer/Detial/Content");	// a notice's row and a line of its detail, templates the rows and lines are copied from
 		Resources.RegisterPrefab("UIPrefabs/LoginBonusLayer", typeof(AS_LoginBonusClass));	// daily login bonus
 		PrefabHidden("UIPrefabs/LoginBonusLayer", "Stamp/Dummy", "Stamp/DummyResource");	// its day slot and gift icons, templates the days are copied from
 		Resources.RegisterPrefab("UIPrefabs/WelcomeBackBonusLayer", typeof(AS_WelcomeBackBonusClass));	// welcome-back bonus
@@ -313,6 +318,13 @@ public static class Scenes
 	static void PrefabHidden(string prefab, params string[] children)
 	{
 		foreach (string child in children) Resources.Load<GameObject>(prefab).transform.Find(child).gameObject.SetActive(false);
+	}
+
+	/// <summary>A prefab's scroll area whose content object (its contentContainer) the prefab names "Content", as its scripts
+	/// also reach the rows there by path: one object, not a second placeholder.</summary>
+	static void Content(string prefab, string area)
+	{
+		Resources.Load<GameObject>(prefab).transform.Find(area).GetComponent<tk2dUIScrollableArea>().contentContainer.name = "Content";
 	}
 
 	/// <summary>The menu bar's three sub-bars and the numbered buttons each holds (the team and other menus look their buttons up by

@@ -215,9 +215,10 @@ public class AirshipTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
-			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass DailyButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "screen",
-				"tap AS_AirshipQuestListClass OnBackButtonClick");
-			Assert.Contains("AirshipQuestLayer(Clone)/DummyButtonSub(Clone)/QuestName: Sky Ruins", game.Output);	// the daily quest, open all day
+			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass DailyButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "screen");
+			Assert.Contains("AirshipQuestLayer(Clone)/ScrollAreaClass/Content/DummySub(Clone)/QuestName: Sky Ruins", game.Output);	// the daily quest, open all day
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("AirshipQuestLayer(Clone)/ScrollAreaClass/Content").transform));	// the day's row and its quest alone, in the one content the script reaches by both paths
+			game.Do("tap AS_AirshipQuestListClass OnBackButtonClick");
 			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3",
 				"tap AS_AirshipMapClass StartButtonClick", "wait 60", "tap AS_AirshipMapPointClass#4 SelectButtonClick", "wait 120");
 			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);

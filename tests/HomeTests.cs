@@ -463,6 +463,8 @@ public class HomeTests
 			game.Do("tap AS_MainButtonBarClass NoticeButtonClick", "wait 2");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_notice");
 			Assert.Equal(new[] { "Maintenance" }, NoticeRows());	// a rank-1 player's group: the normal notices
+			Assert.Equal("Content", AS_NoticeButtonClass.FindObjectOfType<AS_NoticeButtonClass>().transform.parent.name);	// its row, in the one content the script reaches by both paths,
+			Assert.Equal(1, TestGame.Shown(GameObject.Find("NoticeLayer(Clone)/ScrollableArea/Content").transform));	// alone, not its template
 			game.Do("tap AS_NoticeButtonClass NoticeButtonClick", "wait 1");
 			Assert.Contains("The servers stop at 3.", EngineConsole.Screen());
 			game.Do("tap AS_NoticeMainClass BackButtonClick", "wait 1");

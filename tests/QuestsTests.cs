@@ -66,6 +66,8 @@ public class QuestsTests
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_quest_assist");
 			Assert.Equal(1101, AS_GlobalData.Instance.SelectQuest);
 			Assert.Contains("Mio", EngineConsole.Screen());
+			Assert.Contains("AssistLayer(Clone)/ScrollableArea/Content/Dummy(Clone)/", EngineConsole.Screen());	// Mio's row, in the one content the script reaches by both paths
+			Assert.Equal(1, TestGame.Shown(GameObject.Find("AssistLayer(Clone)/ScrollableArea/Content").transform));	// the helper's row alone, not its template
 
 			game.Do("tap AS_FriendButtonClass ButtonClick", "wait 2");
 			Assert.NotNull(AS_BattleListPartyClass.instance);
