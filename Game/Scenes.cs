@@ -292,6 +292,7 @@ public static class Scenes
 		{
 			GameObject sub = new GameObject("SecondButtonBar" + (bar + 1), typeof(UIFadeInOut));
 			sub.transform.parent = menuBar.transform;
+			sub.SetActive(false);	// hidden until its button opens it
 			for (int button = 1; button <= buttons[bar]; button++)
 				Engine.Root(button.ToString("D2") + " BasicButton").transform.parent = sub.transform;
 		}

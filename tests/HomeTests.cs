@@ -322,12 +322,15 @@ public class HomeTests
 		}
 	}
 
-	// S14: the team and other buttons open their sub-bars (the team bar without its hidden menus), one at a time; the background closes them
+	// S14: after a start through the title and loading, the team and other buttons open their sub-bars (the team bar without its hidden
+	// menus), one at a time, which stay open; the background closes them
 	[Fact]
 	public void MenuSubBarsOpenAndClose()
 	{
-		using (var game = AtHome(new TestGame(server: true), "tap AS_MainButtonBarClass TeamButtonClick", "wait 1"))
+		using (var game = new TestGame(server: true))
 		{
+			game.StartReplies();
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton", "wait 1", "tap AS_MainButtonBarClass TeamButtonClick", "wait 1");
 			Transform bar = AS_MainButtonBarClass.instance.transform;
 			Assert.True(bar.Find("SecondButtonBar1").gameObject.activeSelf);
 			Assert.Equal(6, bar.Find("SecondButtonBar1").Cast<Transform>().Count(b => b.gameObject.activeSelf));	// terrain skills, weapons off
