@@ -13,8 +13,8 @@ public static class Scenes
 	{
 		// the splash logo, with the persistent "Data" root
 		Engine.RegisterScene(First, () => { Data(settings); Engine.Root("Logo", typeof(AS_LogoClass)); });
-		// title: tap to start (the "RescueCode" object holds the rescue-code dialog; "Message" the short message line)
-		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); Engine.Root("Message", typeof(AS_MessageClass)); Hidden("Title", "SystemLayer", "FileRestoreLayer", "BindingCodeLayer", "InheritanceOptionLayer", "LanguageLayer"); Hidden("RescueCode", "Dialog"); });
+		// title: tap to start (the "RescueCode" object holds the rescue-code dialog, its code's text inside; "Message" the short message line)
+		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); Engine.Root("Message", typeof(AS_MessageClass)); Hidden("Title", "SystemLayer", "FileRestoreLayer", "BindingCodeLayer", "InheritanceOptionLayer", "LanguageLayer"); Hidden("RescueCode", "Dialog"); GameObject.Find("RescueCode").GetComponent<AS_RescueCodeClass>().InputCode = GameObject.Find("RescueCode").transform.Find("Dialog/InputCode").GetComponent<TextMesh>(); });
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); Hidden("DownLoadPatchTutorial", "StartLayer", "CompleteLayer", "MiniGame"); });
 		// loading / enter game, with the tips and the camera whose anchor holds the dialogs and a refusal's notice

@@ -195,6 +195,8 @@ public class TitleTests
 			game.Do("tap AS_RescueCodeClass CodeKeyboardClick", "type ZZZZ", "tap AS_RescueCodeClass OKButtonClick", "screen");
 			Assert.Contains("MessageDialog(Clone)/Text: Unknown code", game.Output);
 			Assert.Equal(0, AS_GlobalData.Instance.playerData.UID);
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "tap AS_RescueCodeClass CloseButtonClick");
+			Assert.DoesNotContain("ZZZZ", EngineConsole.Screen());	// the code typed goes with its dialog
 		}
 	}
 
