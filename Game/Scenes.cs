@@ -59,7 +59,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharSellDialog", Types("AS_CharSellDialogClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharTerrainSkillLayer", Types("AS_CharTerrainSkillClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectTnSkillLayer", Types("AS_CharEffectTnSkillClass"));
-		Resources.RegisterPrefab("UIPrefabs/PartyEditLayer", Types("AS_PartyEditClass"));
+		Resources.RegisterPrefab("UIPrefabs/PartyEditLayer", Types("AS_PartyEditClass", "AS_PartyEditInfoClass"));	// the party and its member card
 		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass")); StartID("UIPrefabs/HeartItemLayer", 5010000);
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass")); StartID("UIPrefabs/CharEquipLayer", 5003000);

@@ -224,7 +224,9 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3))
 		{
-			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2", "tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "wait 1",
+			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2");
+			Assert.Contains("PartyEditLayer(Clone)/PartyCardInfo/TextName: Ryle", EngineConsole.Screen());	// the leader's card, drawn once
+			game.Do("tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "wait 1",
 				"tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.Equal(601, AS_GlobalData.Instance.partyData[0].charUID[2]);
 			Assert.Contains("601", Sent(game, "as_set_party").Fields.Values.First(v => v.Contains("601")));
