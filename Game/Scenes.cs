@@ -23,7 +23,7 @@ public static class Scenes
 		Resources.RegisterAssets("CutInNew/", typeof(Texture2D));
 		// the full download with its tap mini-game (S10); a battle's or the characters' files, then the battle or home (S11)
 		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
-		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
+		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); Hidden("DownLoadPatch2", "FailLayer"); });
 		Resources.RegisterPrefab("UIPrefabs/InheritanceLayer", Types("AS_InheritanceUIClass"));	// home menu: the binding code, an inheritance code (S5, S6)
 		// home (on the main camera: its music is the one the sound options set): the top bar figures, the menu bar (its "new" hints hidden until the menu shows them), the scrolling text, the icon loader, the back bar the screens show, the short message line
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Main Camera", Types("AS_HomeMainClass")).tag = "MainCamera"; SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Hidden("MainButtonBar", "02 BasicButton/Himts", "04 BasicButton/Himts", "SecondButtonBar1/02 BasicButton/Himts", "SecondButtonBar1/04 BasicButton/Himts"); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
@@ -51,6 +51,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass")); StartID("UIPrefabs/CharStatusLayer", 5003000, "CharStatusEquipLayer");
+		PrefabHidden("UIPrefabs/CharStatusLayer", "FBCaption");	// its share caption dialog, hidden until sharing shows it
 		PrefabHidden("UIPrefabs/CharStatusLayer", "Status/DesType", "Header/DesTerrain", "Header/DesAbility");	// its info popups, hidden until their buttons show them
 		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
@@ -70,21 +71,25 @@ public static class Scenes
 		Resources.RegisterAssets("Airship/", typeof(Material));	// the airship devices' art (untyped loads cast it to Material)
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
+		PrefabHidden("UIPrefabs/AchievementsLayer", "TimeLimit");	// its time-limited tab, hidden until Show finds such achievements
 		PrefabHidden("UIPrefabs/AchievementsLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource");	// its row and reward icons, templates the achievements' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", "ResultLayer", Types("AS_AchievementResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
 		PrefabHidden("UIPrefabs/TicTacToaLayer", "Dummy3x3", "Dummy4x4", "Dummy5x5");	// its cells of each card size, templates the card's cells are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
+		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "Confirm");	// its exchange dialog, hidden until a gift is tapped
 		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and gift icons, templates the gifts' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer/DummyButton");	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
+		PrefabHidden("UIPrefabs/PointEventMainLayer", "InfoLayer/Icon/Icon", "InfoLayer/Icon/Char", "InfoLayer/Icon/Item", "InfoLayer/Icon/TicketEx");	// the next reward's icon of each kind, hidden until the next reward's one is shown
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
 		PrefabHidden("UIPrefabs/RaidBossMainLayer", "RecoverEnergy", "CharList");	// hidden until their buttons open them
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		// after a battle: point event result, raid boss result, raid found, share with friends
 		Resources.RegisterPrefab("UIPrefabs/PointEventResult", "ResultLayer", Types("AS_PointEventResultClass"));
+		PrefabHidden("UIPrefabs/PointEventResult", "TextGet", "Get", "TextOverKill", "OverKill", "TextTotal", "Total", "TextNext", "Next", "BGIcon", "Complete");	// its figures, hidden until each counts up in turn (the overkill's only with one; Complete with every reward reached)
 		Resources.RegisterPrefab("UIPrefabs/RaidBossResult", "ResultLayer", Types("AS_RaidBossResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", "RaidLayer", Types("AS_RaidBossRaidClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", "HelperLayer", Types("AS_RaidBossShareListClass"));
@@ -106,6 +111,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
+		PrefabHidden("UIPrefabs/GachaExLayer", "GachaConfirm2");	// its draw dialog, hidden until a draw is tapped
 		PrefabHidden("UIPrefabs/GachaExLayer", "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy");	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
@@ -114,6 +120,7 @@ public static class Scenes
 		Resources.RegisterAssets("Gacha/menu_bu_gacha", typeof(Texture2D));	// the gacha buttons' and banners' shipped art, shown when the server's is missing (untyped loads cast it to Texture2D)
 		Resources.RegisterAssets("Gacha/bannerC_", typeof(Texture2D));
 		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
+		PrefabHidden("UIPrefabs/ShopLayer", "Confirm", "ExpandList/ScrollableArea/Content/BasicButton_5", "ExpandList/ScrollableArea/Content/BasicButton_6", "ExpandList/ScrollableArea/Content/BasicButton_7", "ExpandList/ScrollableArea/Content/BasicButton_8");	// its buy dialog, hidden until a buy is tapped; the buttons the server's switches show
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
@@ -144,10 +151,14 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipQuestMenuLayer", Types("AS_AirshipQuestMenuClass"));	// A6 quest worlds
 		Resources.RegisterPrefab("UIPrefabs/AirshipQuestLayer", Types("AS_AirshipQuestListClass"));	// A6 the quests of a world
 		Resources.RegisterPrefab("UIPrefabs/AirshipMapLayer", Types("AS_AirshipMapClass"));	// A7 the route
+		PrefabHidden("UIPrefabs/AirshipMapLayer", "FullScreenFadeInOutLayer");	// the fade between two points, hidden until the ship moves
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleLayer", Types("AS_AirshipBattleClass"));	// A7 a battle
+		PrefabHidden("UIPrefabs/AirshipBattleLayer", "PanelStart", "PanelClear", "PanelFail", "AirshipDeadEffect", "EnemyDeadEffect", "cutInObj", "cutInBGObj", "ButtonEffect0", "ButtonEffect1", "ButtonEffect2", "ButtonEffect3");	// the start, clear and fail panels, the dead effects, the cut-in, the charged buttons' effects: hidden until their moment
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleResultLayer", Types("AS_AirshipBattleResultClass"));	// A7 the result
+		PrefabHidden("UIPrefabs/AirshipBattleResultLayer", "UpEffect", "CloseButton");	// the level-up effect (a level-up only), the close button (after the figures)
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLayer", Types("AS_AirshipWorldBossClass")); StartID("UIPrefabs/AirshipWorldBossLayer", 5006000, "DummyButton");	// A8 the world bosses
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
+		PrefabHidden("UIPrefabs/AirshipWorldBossAttackLayer", "AirshipBeam", "AirshipBeam2", "FadeIOut", "TotalDamageNumber");	// the attack's beams, fade and total, hidden until each in turn
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
 		// quests (home menu, jobs Q1-Q3, Q10): worlds, chapters, zone maps, stages, helpers, the party before a quest, the quest shop
@@ -155,13 +166,15 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/BattleListChapter", "BattleChapterLayer", Types("AS_BattleListChapterClass"));	// Q1 a world's chapters
 		Resources.RegisterPrefab("UIPrefabs/BattleListMap", "BattleMapLayer", Types("AS_BattleListMapClass"));	// Q1 a chapter's zones
 		Resources.RegisterPrefab("UIPrefabs/BattleListMap2", "BattleMapLayer", Types("AS_BattleListMap2Class"));	// Q1 the event zones (new list)
+		PrefabHidden("UIPrefabs/BattleListMap2", "NoConDialog");	// its dialog for a zone without continues, hidden until such a zone is tapped
 		Resources.RegisterPrefab("UIPrefabs/BattleListStage", "BattleStageLayer", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
 		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
 		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start
 		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
+		PrefabHidden("UIPrefabs/ShopQuestListLayer", "Confirm");	// its buy dialog, hidden until a quest is tapped
 		// battle: the battle main (it finds its cameras, panels and buttons by name), the icon loader (its item bar), the short message line; result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list; the story player and the cameras the ending story uses), the short message line
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("Message", typeof(AS_MessageClass)); BattleCharBases(); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Hidden("BattleResult", "HeartBarLayer"); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle

@@ -108,6 +108,7 @@ public class CharactersTests
 			Assert.Contains("Status/Level: 8/30", game.Output);
 			Func<bool> lockShown = () => AS_CharStatusClass.instance.CharStatusLayer.transform.Find("Status/LockButton").gameObject.activeSelf;
 			Assert.True(lockShown());
+			Assert.False(AS_CharStatusClass.instance.CharStatusLayer.transform.Find("FBCaption").gameObject.activeSelf);	// until a share
 			// its Back returns to the list
 			game.Do("tap AS_CharStatusClass BackButton", "wait 1");
 			Assert.Null(AS_CharStatusClass.instance);
@@ -186,7 +187,9 @@ public class CharactersTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
-			Result(game, 601, 1, 602, 5).Do("tap AS_CharacterBoxButtonClass ButtonClick", "tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Result(game, 601, 1, 602, 5);
+			Assert.False(TestGame.Find<AS_BattleResultClass>().HeartBarLayer.activeSelf);	// hearts off
+			game.Do("tap AS_CharacterBoxButtonClass ButtonClick", "tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("[601]", Sent(game, "as_char_sell").Fields["charUIDList"]);
 			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
 			Assert.NotNull(AS_GlobalData.Instance.FindCharByUID(602));

@@ -105,6 +105,7 @@ public class EventsTests
 			Assert.Contains("Reach rank 5", screen);
 			Assert.Contains("12 /20", screen);
 			Assert.Equal(4, TestGame.Shown(GameObject.Find("AchievementsLayer(Clone)/ScrollableArea/contentContainer").transform));	// the 4 achievements' rows alone (bingo off)
+			Assert.False(GameObject.Find("AchievementsLayer(Clone)").transform.Find("TimeLimit").gameObject.activeSelf);	// no time-limited achievements
 
 			game.Do("tap AS_AchievementButtonClass ButtonClick", "wait 2");
 			var claim = game.Server.Received.Last(r => r.Name == "as_receive_achievement_gift");
@@ -147,6 +148,7 @@ public class EventsTests
 			game.Reply("as_exchange_gift", "{\"newExchangePoint\": 20}");
 			Achiever(game).Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6");
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("GiftExchangeListLayer(Clone)/ScrollableArea/Content").transform));	// the 2 gifts' rows alone
+			Assert.False(GameObject.Find("GiftExchangeListLayer(Clone)").transform.Find("Confirm").gameObject.activeSelf);	// until a gift is tapped
 			game.Do("tap AS_GiftExchangeButtonClass BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
 			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_exchange_gift").Fields["giftID"]);
 			Assert.Equal(20, AS_GlobalData.Instance.systemItem.exchangePoint);
@@ -193,6 +195,7 @@ public class EventsTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("InfoLayer/Total: 120", screen);
 			Assert.Contains("InfoLayer/Next: 180", screen);		// 300 points for the next reward
+			Assert.Equal(1, TestGame.Shown(AS_PointEventMainClass.instance.PointEventLayer.transform.Find("InfoLayer/Icon")));	// its icon alone, not the other kinds'
 			Assert.Contains("1 / 2", screen);				// its help opens first
 			game.Do("tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_PointEventMainClass Button01Click", "wait 3");
 			screen = EngineConsole.Screen();				// the rewards by points
@@ -292,6 +295,7 @@ public class EventsTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("PointEventResult(Clone)/Get: 200", screen);
 			Assert.Contains("PointEventResult(Clone)/Total: 320", screen);
+			Assert.DoesNotContain("PointEventResult(Clone)/OverKill", screen);	// no overkill
 			Assert.True(AS_PresentDialogClass.instance != null);	// 300 points reached: its 5 magic stones
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("PointEventResult(Clone)/Next: -", EngineConsole.Screen());	// every reward reached

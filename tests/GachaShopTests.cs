@@ -101,7 +101,9 @@ public class GachaShopTests
 		{
 			game.Reply("as_get_gacha_list", Gachas);
 			game.Reply("as_selectable_gacha_gift", "{\"selectableGiftGet\":1,\"selectableGiftReceived\":1}");
-			Home(game, 0).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaMainExClass GachaExchangeButtonClick", "wait 1");
+			Home(game, 0).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2");
+			Assert.False(GameObject.Find("GachaExLayer(Clone)").transform.Find("GachaConfirm2").gameObject.activeSelf);	// until a draw is tapped
+			game.Do("tap AS_GachaMainExClass GachaExchangeButtonClick", "wait 1");
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("GachaExchangeLayer(Clone)/ScrollableArea/contentContainer").transform));	// the 2 characters' rows alone
 			game.Do("tap AS_GachaExchangeButtonClass#2 ExchangebuttonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			GameServer.Request gift = game.Server.Received.Single(r => r.Name == "as_selectable_gacha_gift");
@@ -135,7 +137,11 @@ public class GachaShopTests
 		{
 			game.Reply("as_add_char_limit", "{\"magicStone\":9,\"charLimit\":35}");
 			game.Reply("as_add_friend_limit", "{\"magicStone\":8,\"shopFriendLimit\":5}");
-			Home(game, 10).Do("tap AS_MainButtonBarClass ShopClick", "wait 2", "tap AS_ShopClass CharButton", "tap AS_ShopClass ConfirmButton", "wait 2",
+			Home(game, 10).Do("tap AS_MainButtonBarClass ShopClick", "wait 2");
+			Transform shop = AS_ShopClass.instance.ShopLayer.transform;
+			Assert.Equal(new[] { "BuyButton", "BasicButton_1", "BasicButton_2", "BasicButton_4", "BasicButton_3" }, shop.Find("ExpandList/ScrollableArea/Content").Cast<Transform>().Where(b => b.gameObject.activeSelf).Select(b => b.name));	// the server's switches off
+			Assert.False(shop.Find("Confirm").gameObject.activeSelf);	// until a buy is tapped
+			game.Do("tap AS_ShopClass CharButton", "tap AS_ShopClass ConfirmButton", "wait 2",
 				"tap AS_ShopClass FriendButton", "tap AS_ShopClass ConfirmButton", "wait 2");
 			Assert.Equal(1, Posted(game, "as_add_char_limit"));
 			Assert.Equal(35, AS_GlobalData.Instance.playerData.characterListLimit);

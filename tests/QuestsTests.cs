@@ -142,6 +142,7 @@ public class QuestsTests
 			AS_GlobalData.Instance.systemItem.questTicket = 2;
 			game.Do("tap AS_BattleListClass KeyButton", "wait 2");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_shop_quest_2");
+			Assert.False(AS_ShopQuestListClass.instance.ShopQuestListLayer.transform.Find("Confirm").gameObject.activeSelf);	// until a quest is tapped
 
 			game.Do("tap AS_ShopQuestButtonClass ButtonClick", "screen", "tap AS_ShopQuestListClass ConfirmTicketBuyButton", "wait 2");
 			Assert.Contains("Confirm/Name: River Ford", game.Output);
@@ -269,6 +270,7 @@ public class QuestsTests
 			var zones = Object.FindObjectsOfType<AS_BattleListMapButtonClass>();
 			Assert.Equal(new[] { "9001", "9002" }, zones.Select(z => z.name).OrderBy(n => n).ToArray());
 
+			Assert.False(AS_BattleListMap2Class.instance.BattleMapLayer.transform.Find("NoConDialog").gameObject.activeSelf);	// until such a zone is tapped
 			zones.Single(z => z.name == "9002").ButtonClick();
 			Assert.True(AS_BattleListMap2Class.instance.BattleMapLayer.transform.Find("NoConDialog").gameObject.activeSelf);
 			Assert.Null(AS_BattleListStageClass.instance);

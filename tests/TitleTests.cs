@@ -306,6 +306,7 @@ public class TitleTests
 			game.Do("wait 8", "screen");
 			Assert.Contains("MessageDialog(Clone)/Text: Could not read the", game.Output);
 			Assert.Equal("AS_DownPatchScene2", Engine.CurrentScene);
+			Assert.False(GameObject.Find("DownLoadPatch2").transform.Find("FailLayer").gameObject.activeSelf);	// the message asks, not the fail layer
 
 			File.WriteAllText(Path.Combine(game.Files, "BattleEffect", "Effect01.unity3d"), "effect");
 			game.Do("tap AS_MessageDialogClass CancelButtonClick", "wait 3");	// its second button retries
