@@ -25,6 +25,7 @@ public static class Scenes
 		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); });
 		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); Hidden("DownLoadPatch2", "FailLayer"); });
 		Resources.RegisterPrefab("UIPrefabs/InheritanceLayer", Types("AS_InheritanceUIClass"));	// home menu: the binding code, an inheritance code (S5, S6)
+		PrefabHidden("UIPrefabs/InheritanceLayer", "LinkButton");	// the official site's link, hidden until its banner art has come
 		// home (on the main camera: its music is the one the sound options set): the top bar figures, the menu bar (its "new" hints hidden until the menu shows them), the scrolling text, the icon loader, the back bar the screens show, the short message line
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Main Camera", Types("AS_HomeMainClass")).tag = "MainCamera"; SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Hidden("MainButtonBar", "02 BasicButton/Himts", "04 BasicButton/Himts", "SecondButtonBar1/02 BasicButton/Himts", "SecondButtonBar1/04 BasicButton/Himts"); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
 		Resources.RegisterPrefab("UIPrefabs/Tutorial1Layer", Types("AS_TutorialClass"));	// home's tutorial: its lower layer holds the class (the middle and upper layers are plain)
@@ -57,9 +58,11 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectEvolveLayer", Types("AS_CharEffectEvolveClass"));
+		PrefabHidden("UIPrefabs/CharEffectEvolveLayer", "Icon5", "bg_firefly", "CharFull", "CharFullEff");	// the effect's materials, glow and the old and new art, hidden until each in turn
 		Resources.RegisterPrefab("UIPrefabs/CharSellDialog", Types("AS_CharSellDialogClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharTerrainSkillLayer", Types("AS_CharTerrainSkillClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectTnSkillLayer", Types("AS_CharEffectTnSkillClass"));
+		PrefabHidden("UIPrefabs/CharEffectTnSkillLayer", "rankingUp", "LevelUp");	// a skill's level-up effect and text, hidden until a level-up
 		Resources.RegisterPrefab("UIPrefabs/PartyEditLayer", Types("AS_PartyEditClass", "AS_PartyEditInfoClass"));	// the party and its member card
 		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass")); StartID("UIPrefabs/HeartItemLayer", 5010000);
@@ -87,12 +90,15 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/RaidBossMainLayer", "RecoverEnergy", "CharList");	// hidden until their buttons open them
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
+		PrefabHidden("UIPrefabs/RaidBossRewardLayer", "BannerButton");	// its banner, hidden until its art has come
 		// after a battle: point event result, raid boss result, raid found, share with friends
 		Resources.RegisterPrefab("UIPrefabs/PointEventResult", "ResultLayer", Types("AS_PointEventResultClass"));
 		PrefabHidden("UIPrefabs/PointEventResult", "TextGet", "Get", "TextOverKill", "OverKill", "TextTotal", "Total", "TextNext", "Next", "BGIcon", "Complete");	// its figures, hidden until each counts up in turn (the overkill's only with one; Complete with every reward reached)
 		Resources.RegisterPrefab("UIPrefabs/RaidBossResult", "ResultLayer", Types("AS_RaidBossResultClass"));
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", "RaidLayer", Types("AS_RaidBossRaidClass"));
+		PrefabHidden("UIPrefabs/RaidBossRaid", "OKButton", "CloseButton", "Boss/CutIn");	// its buttons and the cut-in, hidden until the raid's entrance has played
 		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", "HelperLayer", Types("AS_RaidBossShareListClass"));
+		PrefabHidden("UIPrefabs/RaidBossShareListLayer", "FriendList/TextEmpty");	// "no friends", hidden unless the friend list is empty
 		// item list and item edit, weapons, smelting, explore, alchemy hub
 		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
 		Slider(Resources.Load<GameObject>("UIPrefabs/ItemListLayer"), "ItemInfo/SellFrame/SellScroll", "ScrollButton");	// the sell count's slider
@@ -103,12 +109,14 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/WeaponInfoLayer", Types("MS_WeaponInfoClass")); StartID("UIPrefabs/WeaponInfoLayer", 5000000);
 		Resources.RegisterPrefab("UIPrefabs/SmeltingLayer", Types("MS_SmeltingClass")); StartID("UIPrefabs/SmeltingLayer", 5001000);
 		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass")); StartID("UIPrefabs/SmeltingItemListLayer", 5002000);
+		PrefabHidden("UIPrefabs/SmeltingItemListLayer", "ConfirmLayer");	// its confirm bar, hidden until an item is picked
 		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class")); StartID("UIPrefabs/Explore2Layer", 5004000);
 		MS_Explore2Class explore = Resources.Load<GameObject>("UIPrefabs/Explore2Layer").GetComponent<MS_Explore2Class>(); explore.DummyZone.transform.parent = explore.ZoneLayer.transform;	// its zone row is inside the zones' layer
 		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass")); StartID("UIPrefabs/Explore2DetailLayer", 5004000);
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
 		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/Explore2CharListLayer"), typeof(AS_CharacterListBaseClass), typeof(MS_Explore2DetailClass), typeof(MS_GiftExchangeButtonClass));	// its boxes ask which screen holds them
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
+		PrefabHidden("UIPrefabs/AlchemyLayer", "Banner");	// the gift exchange's banner, hidden until its art has come
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
 		PrefabHidden("UIPrefabs/GachaExLayer", "GachaConfirm2");	// its draw dialog, hidden until a draw is tapped
@@ -143,6 +151,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipCharListLayer", Types("AS_AirshipCharListClass"));	// A2 choosing the crew
 		Resources.RegisterPrefab("UIPrefabs/AirshipDeviceUpgradeDlgLayer", Types("AS_AirshipDeviceUpgradeDlgClass")); StartID("UIPrefabs/AirshipDeviceUpgradeDlgLayer", 5008000);	// A3 device upgrade
 		Resources.RegisterPrefab("UIPrefabs/AirshipUpgradeEffectLayer", Types("AS_AirshipDeviceUpgradeEffectClass"));	// A3 the upgrade effect
+		PrefabHidden("UIPrefabs/AirshipUpgradeEffectLayer", "EffectLayer", "UpEffect");	// the upgrade's effect and its rank-up label, hidden until each in turn
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleTeamLayer", Types("AS_AirshipBattleTeamClass")); StartID("UIPrefabs/AirshipBattleTeamLayer", 5009000);	// A4/A6 total power, the team before a quest
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillLayer", Types("AS_AirshipSkillListClass"));	// A5 the ship skills
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillUpgradeDlgLayer", Types("AS_AirshipSkillUpgradeDlgClass")); StartID("UIPrefabs/AirshipSkillUpgradeDlgLayer", 5007000);	// A5 skill upgrade

@@ -69,8 +69,9 @@ public class ItemsTests
 			AS_GlobalData.Instance.playerData.weaponLimitBase = 10;
 			AS_GlobalData.Instance.playerData.weaponLimitMax = 20;
 			AS_GlobalData.Instance.playerData.magicStone = 30;
-			game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass SmeltingButtonClick", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1",
-				"tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
+			game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass SmeltingButtonClick", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1");
+			Assert.False(MS_SmeltingItemListClass.instance.ConfirmLayer.activeSelf);	// until an ore is picked
+			game.Do("tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
 				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "screen", "tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
 			Assert.Contains("InputInfo: Smelting grade: 3\\n\\nSteel Blade: 20%\\nBronze Sword: 60%", game.Output);	// the three ores' grade and each weapon's chance: 80% in all
 			Assert.Equal("[5002,5001,5001]", Last(game, "as_smelt_weapon").Fields["input"].Replace(" ", ""));
