@@ -13,8 +13,8 @@ public static class Scenes
 	{
 		// the splash logo, with the persistent "Data" root
 		Engine.RegisterScene(First, () => { Data(settings); Engine.Root("Logo", typeof(AS_LogoClass)); });
-		// title: tap to start (the "RescueCode" object holds the rescue-code dialog; "Message" the short message line)
-		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); Engine.Root("Message", typeof(AS_MessageClass)); Hidden("Title", "SystemLayer", "FileRestoreLayer", "BindingCodeLayer", "InheritanceOptionLayer", "LanguageLayer"); Hidden("RescueCode", "Dialog"); });
+		// title: tap to start (the "RescueCode" object holds the rescue-code dialog, its code's text inside; "Message" the short message line)
+		Engine.RegisterScene("AS_TitleScene", () => { Data(settings); Engine.Root("Title", Types("AS_TitleClass", "AS_TitleBGClass")); Engine.Root("RescueCode", Types("AS_RescueCodeClass")); Engine.Root("Message", typeof(AS_MessageClass)); Hidden("Title", "SystemLayer", "FileRestoreLayer", "BindingCodeLayer", "InheritanceOptionLayer", "LanguageLayer"); Hidden("RescueCode", "Dialog"); GameObject.Find("RescueCode").GetComponent<AS_RescueCodeClass>().InputCode = GameObject.Find("RescueCode").transform.Find("Dialog/InputCode").GetComponent<TextMesh>(); });
 		// new player: the tutorial download (patch list and the tutorial's files), then the new game
 		Engine.RegisterScene("AS_DownPatchTutorialScene", () => { Data(settings); Engine.Root("DownLoadPatchTutorial", Types("AS_DownLoadPatchTutorialClass")); Hidden("DownLoadPatchTutorial", "StartLayer", "CompleteLayer", "MiniGame"); });
 		// loading / enter game, with the tips and the camera whose anchor holds the dialogs and a refusal's notice
@@ -22,9 +22,10 @@ public static class Scenes
 		Resources.RegisterAssets("CharFull/", typeof(Texture2D));	// the characters' full art and cut-ins (untyped loads cast them to Texture)
 		Resources.RegisterAssets("CutInNew/", typeof(Texture2D));
 		// the full download with its tap mini-game (S10); a battle's or the characters' files, then the battle or home (S11)
-		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame"); Hidden("DownLoadPatch", "MiniGame/ObjectList/Damage"); });
-		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); });
+		Engine.RegisterScene("AS_DownPatchScene", () => { Data(settings); Engine.Root("DownLoadPatch", Types("AS_DownLoadPatchClass")); Hidden("DownLoadPatch", "StartLayer", "CompleteLayer", "MiniGame", "MiniGame/ObjectList/Damage"); });
+		Engine.RegisterScene("AS_DownPatchScene2", () => { Data(settings); Engine.Root("DownLoadPatch2", Types("AS_DownLoadPatch2Class")); Hidden("DownLoadPatch2", "FailLayer"); });
 		Resources.RegisterPrefab("UIPrefabs/InheritanceLayer", Types("AS_InheritanceUIClass"));	// home menu: the binding code, an inheritance code (S5, S6)
+		PrefabHidden("UIPrefabs/InheritanceLayer", "LinkButton");	// the official site's link, hidden until its banner art has come
 		// home (on the main camera: its music is the one the sound options set): the top bar figures, the menu bar (its "new" hints hidden until the menu shows them), the scrolling text, the icon loader, the back bar the screens show, the short message line
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Main Camera", Types("AS_HomeMainClass")).tag = "MainCamera"; SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Hidden("MainButtonBar", "02 BasicButton/Himts", "04 BasicButton/Himts", "SecondButtonBar1/02 BasicButton/Himts", "SecondButtonBar1/04 BasicButton/Himts"); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
 		Resources.RegisterPrefab("UIPrefabs/Tutorial1Layer", Types("AS_TutorialClass"));	// home's tutorial: its lower layer holds the class (the middle and upper layers are plain)
@@ -37,6 +38,13 @@ public static class Scenes
 		dramaOptions.AddComponent<MS_OptionDramaClass>();
 		foreach (string option in new[] { "Speed", "AutoTime", "Alpha" }) Slider(dramaOptions, option + "Slider", "change" + option);
 		dramaOptions.SetActive(false);
+		// its logs (the Log button opens one), their rows copied beside a hidden template inside each log's scroll area; what the acts and taps show
+		// (the title, the mini and system layers, a choice, an area button, the shake, the next, auto and skip icons) hidden; its menu buttons out until the menu brings them in
+		MS_DramaClass drama = Resources.Load<GameObject>("UIPrefabs/DramaLayer").GetComponent<MS_DramaClass>();
+		foreach (var log in new[] { new { layer = drama.LogLayout, area = drama.ScrollAreaClass, row = drama.DummyButton }, new { layer = drama.LogLayoutP, area = drama.ScrollAreaClassP, row = drama.DummyButtonP } })
+		{ log.area.transform.parent = log.layer.transform; log.row.transform.parent = log.area.contentContainer.transform; log.row.SetActive(false); log.layer.SetActive(false); }
+		PrefabHidden("UIPrefabs/DramaLayer", "TitleLayer", "MiniDramaLayer", "SystemDramaLayer", "ChooseLayer", "AreaButton", "ShakeCamFrame", "IconNext", "IconNextP", "IconAuto", "IconAutoP", "IconSkip", "IconSkipP");
+		foreach (GameObject button in drama.ButtonList) button.transform.localPosition = new Vector3(500f, 0f, 0f);
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects
@@ -46,17 +54,20 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
 		PrefabHidden("UIPrefabs/SortLayer", "DummyRace");	// a race's filter button, the template the race buttons are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass")); StartID("UIPrefabs/CharStatusLayer", 5003000, "CharStatusEquipLayer");
+		PrefabHidden("UIPrefabs/CharStatusLayer", "FBCaption");	// its share caption dialog, hidden until sharing shows it
 		PrefabHidden("UIPrefabs/CharStatusLayer", "Status/DesType", "Header/DesTerrain", "Header/DesAbility");	// its info popups, hidden until their buttons show them
 		PrefabHidden("UIPrefabs/CharStatusLayer", "CharBG", "Story1/ScrollableArea/contentContainer/Dummy");	// the character's background and a story line, templates its shown copies are made from
 		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectEvolveLayer", Types("AS_CharEffectEvolveClass"));
+		PrefabHidden("UIPrefabs/CharEffectEvolveLayer", "Icon5", "bg_firefly", "CharFull", "CharFullEff");	// the effect's materials, glow and the old and new art, hidden until each in turn
 		Resources.RegisterPrefab("UIPrefabs/CharSellDialog", Types("AS_CharSellDialogClass"));
 		PrefabHidden("UIPrefabs/CharSellDialog", "DummyButton");	// a character's box, the template the rare characters' boxes are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharTerrainSkillLayer", Types("AS_CharTerrainSkillClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectTnSkillLayer", Types("AS_CharEffectTnSkillClass"));
-		Resources.RegisterPrefab("UIPrefabs/PartyEditLayer", Types("AS_PartyEditClass"));
+		PrefabHidden("UIPrefabs/CharEffectTnSkillLayer", "rankingUp", "LevelUp");	// a skill's level-up effect and text, hidden until a level-up
+		Resources.RegisterPrefab("UIPrefabs/PartyEditLayer", Types("AS_PartyEditClass", "AS_PartyEditInfoClass"));	// the party and its member card
 		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass")); StartID("UIPrefabs/HeartItemLayer", 5010000);
 		PrefabHidden("UIPrefabs/HeartItemLayer", "DummyButton");	// an item's button, the template the items' buttons are copied from
@@ -68,18 +79,21 @@ public static class Scenes
 		Resources.RegisterAssets("Airship/", typeof(Material));	// the airship devices' art (untyped loads cast it to Material)
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
+		PrefabHidden("UIPrefabs/AchievementsLayer", "TimeLimit");	// its time-limited tab, hidden until Show finds such achievements
 		PrefabHidden("UIPrefabs/AchievementsLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource");	// its row and reward icons, templates the achievements' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", "ResultLayer", Types("AS_AchievementResultClass"));
 		PrefabHidden("UIPrefabs/AchievementResultLayer", "AchievementList/ScrollableArea/contentContainer/Dummy");	// an achievement's line, the template the lines are copied from
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
 		PrefabHidden("UIPrefabs/TicTacToaLayer", "Dummy3x3", "Dummy4x4", "Dummy5x5");	// its cells of each card size, templates the card's cells are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
+		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "Confirm");	// its exchange dialog, hidden until a gift is tapped
 		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and gift icons, templates the gifts' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer/DummyButton");	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "DummyButton", "ExchangeLayer/DummyButton/DummyFrame", "ExchangeLayer/DummyButton/DummyFrame2", "ExchangeLayer/DummyButton/DummyFrame3", "ExchangeLayer/DummyButton/DummyFrame4");	// a shop's tab and a goods' gift box of each kind, templates the tabs and boxes are copied from
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
 		PrefabHidden("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea/contentContainer/Dummy", "RewardLayer/ScrollableArea/contentContainer/Dummy2", "RewardLayer/ScrollableArea/contentContainer/DummyResource");	// its reward rows and icons, templates the rewards are copied from
+		PrefabHidden("UIPrefabs/PointEventMainLayer", "InfoLayer/Icon/Icon", "InfoLayer/Icon/Char", "InfoLayer/Icon/Item", "InfoLayer/Icon/TicketEx");	// the next reward's icon of each kind, hidden until the next reward's one is shown
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
 		PrefabHidden("UIPrefabs/RaidBossMainLayer", "RecoverEnergy", "CharList");	// hidden until their buttons open them
 		PrefabHidden("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea/contentContainer/Dummy");	// a boss's row, the template the bosses' rows are copied from
@@ -87,13 +101,17 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/RaidBossInfoLayer", "ScrollableArea/contentContainer/Dummy");	// a player's damage row, the template the rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
 		PrefabHidden("UIPrefabs/RaidBossRewardLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource");	// its reward row and icons, templates the rewards are copied from
+		PrefabHidden("UIPrefabs/RaidBossRewardLayer", "BannerButton");	// its banner, hidden until its art has come
 		// after a battle: point event result, raid boss result, raid found, share with friends
 		Resources.RegisterPrefab("UIPrefabs/PointEventResult", "ResultLayer", Types("AS_PointEventResultClass"));
+		PrefabHidden("UIPrefabs/PointEventResult", "TextGet", "Get", "TextOverKill", "OverKill", "TextTotal", "Total", "TextNext", "Next", "BGIcon", "Complete");	// its figures, hidden until each counts up in turn (the overkill's only with one; Complete with every reward reached)
 		Resources.RegisterPrefab("UIPrefabs/RaidBossResult", "ResultLayer", Types("AS_RaidBossResultClass"));
 		PrefabHidden("UIPrefabs/RaidBossResult", "ScrollableArea/contentContainer/Dummy");	// a player's damage row, the template the rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", "RaidLayer", Types("AS_RaidBossRaidClass"));
+		PrefabHidden("UIPrefabs/RaidBossRaid", "OKButton", "CloseButton", "Boss/CutIn");	// its buttons and the cut-in, hidden until the raid's entrance has played
 		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", "HelperLayer", Types("AS_RaidBossShareListClass"));
 		PrefabHidden("UIPrefabs/RaidBossShareListLayer", "FriendList/ScrollableArea/contentContainer/Dummy");	// a friend's row, the template the friends' rows are copied from
+		PrefabHidden("UIPrefabs/RaidBossShareListLayer", "FriendList/TextEmpty");	// "no friends", hidden unless the friend list is empty
 		// item list and item edit, weapons, smelting, explore, alchemy hub
 		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
 		Slider(Resources.Load<GameObject>("UIPrefabs/ItemListLayer"), "ItemInfo/SellFrame/SellScroll", "ScrollButton");	// the sell count's slider
@@ -106,6 +124,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/SmeltingLayer", Types("MS_SmeltingClass")); StartID("UIPrefabs/SmeltingLayer", 5001000);
 		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass")); StartID("UIPrefabs/SmeltingItemListLayer", 5002000);
 		PrefabHidden("UIPrefabs/SmeltingItemListLayer", "DummyButton");	// an item's box, the template the items' boxes are copied from
+		PrefabHidden("UIPrefabs/SmeltingItemListLayer", "ConfirmLayer");	// its confirm bar, hidden until an item is picked
 		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class")); StartID("UIPrefabs/Explore2Layer", 5004000);
 		MS_Explore2Class explore = Resources.Load<GameObject>("UIPrefabs/Explore2Layer").GetComponent<MS_Explore2Class>(); explore.DummyZone.transform.parent = explore.ZoneLayer.transform;	// its zone row is inside the zones' layer
 		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass")); StartID("UIPrefabs/Explore2DetailLayer", 5004000);
@@ -113,8 +132,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
 		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/Explore2CharListLayer"), typeof(AS_CharacterListBaseClass), typeof(MS_Explore2DetailClass), typeof(MS_GiftExchangeButtonClass));	// its boxes ask which screen holds them
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
+		PrefabHidden("UIPrefabs/AlchemyLayer", "Banner");	// the gift exchange's banner, hidden until its art has come
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
+		PrefabHidden("UIPrefabs/GachaExLayer", "GachaConfirm2");	// its draw dialog, hidden until a draw is tapped
 		PrefabHidden("UIPrefabs/GachaExLayer", "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy");	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
@@ -123,6 +144,7 @@ public static class Scenes
 		Resources.RegisterAssets("Gacha/menu_bu_gacha", typeof(Texture2D));	// the gacha buttons' and banners' shipped art, shown when the server's is missing (untyped loads cast it to Texture2D)
 		Resources.RegisterAssets("Gacha/bannerC_", typeof(Texture2D));
 		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
+		PrefabHidden("UIPrefabs/ShopLayer", "Confirm", "ExpandList/ScrollableArea/Content/BasicButton_5", "ExpandList/ScrollableArea/Content/BasicButton_6", "ExpandList/ScrollableArea/Content/BasicButton_7", "ExpandList/ScrollableArea/Content/BasicButton_8");	// its buy dialog, hidden until a buy is tapped; the buttons the server's switches show
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Content("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea"); PrefabHidden("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea/Content/DummyButton");	// a goods' row, the template the goods are copied from
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
@@ -149,6 +171,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/AirshipCharListLayer", "DummyButton", "ScrollAreaClass/contentContainer/TitleType");	// a character's box and a type's heading, templates the list is copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipDeviceUpgradeDlgLayer", Types("AS_AirshipDeviceUpgradeDlgClass")); StartID("UIPrefabs/AirshipDeviceUpgradeDlgLayer", 5008000);	// A3 device upgrade
 		Resources.RegisterPrefab("UIPrefabs/AirshipUpgradeEffectLayer", Types("AS_AirshipDeviceUpgradeEffectClass"));	// A3 the upgrade effect
+		PrefabHidden("UIPrefabs/AirshipUpgradeEffectLayer", "EffectLayer", "UpEffect");	// the upgrade's effect and its rank-up label, hidden until each in turn
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleTeamLayer", Types("AS_AirshipBattleTeamClass")); StartID("UIPrefabs/AirshipBattleTeamLayer", 5009000);	// A4/A6 total power, the team before a quest
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillLayer", Types("AS_AirshipSkillListClass"));	// A5 the ship skills
 		PrefabHidden("UIPrefabs/AirshipSkillLayer", "DummyButton");	// a skill's row, the template the skills' rows are copied from
@@ -166,10 +189,16 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/AirshipBattleLayer", "DummyNumber0", "DummyNumber1", "DummyNumber2", "DummyNumber3", "AirshipBuffIcon", "EnemyBuffIcon");	// the numbers of each kind and the buff icons, templates the shown ones are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleResultLayer", Types("AS_AirshipBattleResultClass"));	// A7 the result
 		PrefabHidden("UIPrefabs/AirshipBattleResultLayer", "DummyFrame", "DummyBox", "DummyEgg", "ResourceMulti");	// a reward's frame, box and egg and their icons, templates the rewards are copied from
+		PrefabHidden("UIPrefabs/AirshipMapLayer", "FullScreenFadeInOutLayer");	// the fade between two points, hidden until the ship moves
+		Resources.RegisterPrefab("UIPrefabs/AirshipBattleLayer", Types("AS_AirshipBattleClass"));	// A7 a battle
+		PrefabHidden("UIPrefabs/AirshipBattleLayer", "PanelStart", "PanelClear", "PanelFail", "AirshipDeadEffect", "EnemyDeadEffect", "cutInObj", "cutInBGObj", "ButtonEffect0", "ButtonEffect1", "ButtonEffect2", "ButtonEffect3");	// the start, clear and fail panels, the dead effects, the cut-in, the charged buttons' effects: hidden until their moment
+		Resources.RegisterPrefab("UIPrefabs/AirshipBattleResultLayer", Types("AS_AirshipBattleResultClass"));	// A7 the result
+		PrefabHidden("UIPrefabs/AirshipBattleResultLayer", "UpEffect", "CloseButton");	// the level-up effect (a level-up only), the close button (after the figures)
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLayer", Types("AS_AirshipWorldBossClass")); StartID("UIPrefabs/AirshipWorldBossLayer", 5006000, "DummyButton");	// A8 the world bosses
 		PrefabHidden("UIPrefabs/AirshipWorldBossLayer", "DummyButton");	// a boss's row, the template the bosses' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
 		PrefabHidden("UIPrefabs/AirshipWorldBossAttackLayer", "DummyDamage");	// a hit's damage, the template the hits' numbers are copied from
+		PrefabHidden("UIPrefabs/AirshipWorldBossAttackLayer", "AirshipBeam", "AirshipBeam2", "FadeIOut", "TotalDamageNumber");	// the attack's beams, fade and total, hidden until each in turn
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossRewardLayer", Types("AS_AirshipWorldBossRewardClass"));	// A8 the rewards
 		PrefabHidden("UIPrefabs/AirshipWorldBossRewardLayer", "DummyButton", "ResourceMulti");	// a reward's box and its icons, templates the rewards are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
@@ -182,6 +211,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/BattleListMap", "Resource");	// the zone button, icons and time that each zone copies
 		Resources.RegisterPrefab("UIPrefabs/BattleListMap2", "BattleMapLayer", Types("AS_BattleListMap2Class"));	// Q1 the event zones (new list)
 		PrefabHidden("UIPrefabs/BattleListMap2", "BattleScrollableArea/contentContainer/Dummy");	// a zone's row, the template the zones' rows are copied from
+		PrefabHidden("UIPrefabs/BattleListMap2", "NoConDialog");	// its dialog for a zone without continues, hidden until such a zone is tapped
 		Resources.RegisterPrefab("UIPrefabs/BattleListStage", "BattleStageLayer", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
 		PrefabHidden("UIPrefabs/BattleListStage", "BattleScrollableArea/contentContainer/Dummy", "IconPlaque");	// a stage's row and its drop-rate plaque, templates the stages' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
@@ -189,9 +219,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start
 		Resources.RegisterPrefab("UIPrefabs/ShopQuestListLayer", Types("AS_ShopQuestListClass"));	// Q10 the quest shop
 		PrefabHidden("UIPrefabs/ShopQuestListLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/Dummy2");	// a quest's and a series' rows, templates the quests' rows are copied from
+		PrefabHidden("UIPrefabs/ShopQuestListLayer", "Confirm");	// its buy dialog, hidden until a quest is tapped
 		// battle: the battle main (it finds its cameras, panels and buttons by name), the icon loader (its item bar), the short message line; result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list; the story player and the cameras the ending story uses), the short message line
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("Message", typeof(AS_MessageClass)); BattleCharBases(); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Hidden("BattleResult", "CharIcon"); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Hidden("BattleResult", "CharIcon", "HeartBarLayer"); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
@@ -341,6 +372,7 @@ public static class Scenes
 		{
 			GameObject sub = new GameObject("SecondButtonBar" + (bar + 1), typeof(UIFadeInOut));
 			sub.transform.parent = menuBar.transform;
+			sub.SetActive(false);	// hidden until its button opens it
 			for (int button = 1; button <= buttons[bar]; button++)
 				Engine.Root(button.ToString("D2") + " BasicButton").transform.parent = sub.transform;
 		}

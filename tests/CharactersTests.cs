@@ -109,6 +109,7 @@ public class CharactersTests
 			Func<bool> lockShown = () => AS_CharStatusClass.instance.CharStatusLayer.transform.Find("Status/LockButton").gameObject.activeSelf;
 			Assert.True(lockShown());
 			Assert.Equal(2, TestGame.Shown(AS_CharStatusClass.instance.CharStatusLayer.transform.Find("Story1/ScrollableArea/contentContainer")));	// the story's lines alone, not their template
+			Assert.False(AS_CharStatusClass.instance.CharStatusLayer.transform.Find("FBCaption").gameObject.activeSelf);	// until a share
 			// its Back returns to the list
 			game.Do("tap AS_CharStatusClass BackButton", "wait 1");
 			Assert.Null(AS_CharStatusClass.instance);
@@ -187,7 +188,9 @@ public class CharactersTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
-			Result(game, 601, 1, 602, 5).Do("tap AS_CharacterBoxButtonClass ButtonClick", "tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Result(game, 601, 1, 602, 5);
+			Assert.False(TestGame.Find<AS_BattleResultClass>().HeartBarLayer.activeSelf);	// hearts off
+			game.Do("tap AS_CharacterBoxButtonClass ButtonClick", "tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("[601]", Sent(game, "as_char_sell").Fields["charUIDList"]);
 			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
 			Assert.NotNull(AS_GlobalData.Instance.FindCharByUID(602));
@@ -225,7 +228,9 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3))
 		{
-			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2", "tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "wait 1",
+			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2");
+			Assert.Contains("PartyEditLayer(Clone)/PartyCardInfo/TextName: Ryle", EngineConsole.Screen());	// the leader's card, drawn once
+			game.Do("tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "wait 1",
 				"tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.Equal(601, AS_GlobalData.Instance.partyData[0].charUID[2]);
 			Assert.Contains("601", Sent(game, "as_set_party").Fields.Values.First(v => v.Contains("601")));
@@ -248,7 +253,7 @@ public class CharactersTests
 			// the character's drama (its script downloaded before)
 			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_CharDrama0003_1.unity3d"), Ryle);
 			game.Do("tap AS_CharStatusClass ShowDrama", "wait 5", "screen");
-			Assert.Contains("DramaLayer(Clone)/DummyButton(Clone)/Content: I swore to guard this town.", game.Output);
+			Assert.Contains("DramaLayer(Clone)/content: I swore to guard this town.", game.Output);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -270,7 +275,7 @@ public class CharactersTests
 			Assert.Contains("Status/Level: 1/30", game.Output);
 			// the stories: the kinds that have dramas, the first one's replayed
 			game.Do("tap AS_CharacterListOmakeClass DramaButton", "wait 2", "tap AS_CharacterBoxButtonClass ShowDrama", "wait 5", "screen");
-			Assert.Contains("DramaLayer(Clone)/DummyButton(Clone)/Content: I swore to guard this town.", game.Output);
+			Assert.Contains("DramaLayer(Clone)/content: I swore to guard this town.", game.Output);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -159,6 +159,7 @@ public class QuestsTests
 			game.Do("tap AS_BattleListClass KeyButton", "wait 2");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_shop_quest_2");
 			Assert.Equal(1, TestGame.Shown(GameObject.Find("ShopQuestListLayer(Clone)/ScrollableArea/contentContainer").transform));	// the quest's row alone, not its templates
+			Assert.False(AS_ShopQuestListClass.instance.ShopQuestListLayer.transform.Find("Confirm").gameObject.activeSelf);	// until a quest is tapped
 
 			game.Do("tap AS_ShopQuestButtonClass ButtonClick", "screen", "tap AS_ShopQuestListClass ConfirmTicketBuyButton", "wait 2");
 			Assert.Contains("Confirm/Name: River Ford", game.Output);
@@ -287,6 +288,7 @@ public class QuestsTests
 			Assert.Equal(new[] { "9001", "9002" }, zones.Select(z => z.name).OrderBy(n => n).ToArray());
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("BattleListMap2(Clone)/BattleScrollableArea/contentContainer").transform));	// the 2 zones' rows alone
 
+			Assert.False(AS_BattleListMap2Class.instance.BattleMapLayer.transform.Find("NoConDialog").gameObject.activeSelf);	// until such a zone is tapped
 			zones.Single(z => z.name == "9002").ButtonClick();
 			Assert.True(AS_BattleListMap2Class.instance.BattleMapLayer.transform.Find("NoConDialog").gameObject.activeSelf);
 			Assert.Null(AS_BattleListStageClass.instance);
