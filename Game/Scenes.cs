@@ -185,14 +185,12 @@ public static class Scenes
 		foreach (GameObject row in new[] { airshipQuests.DummyButton, airshipQuests.DummyButtonSub }) { row.name = row == airshipQuests.DummyButton ? "Dummy" : "DummySub"; row.transform.parent = airshipQuests.ScrollAreaClass.contentContainer.transform; row.SetActive(false); }
 		Resources.RegisterPrefab("UIPrefabs/AirshipMapLayer", Types("AS_AirshipMapClass"));	// A7 the route
 		PrefabHidden("UIPrefabs/AirshipMapLayer", "DummyPoint", "DropObject");	// a station and a drop, templates the route's stations and drops are copied from
-		Resources.RegisterPrefab("UIPrefabs/AirshipBattleLayer", Types("AS_AirshipBattleClass"));	// A7 a battle
-		PrefabHidden("UIPrefabs/AirshipBattleLayer", "DummyNumber0", "DummyNumber1", "DummyNumber2", "DummyNumber3", "AirshipBuffIcon", "EnemyBuffIcon");	// the numbers of each kind and the buff icons, templates the shown ones are copied from
-		Resources.RegisterPrefab("UIPrefabs/AirshipBattleResultLayer", Types("AS_AirshipBattleResultClass"));	// A7 the result
-		PrefabHidden("UIPrefabs/AirshipBattleResultLayer", "DummyFrame", "DummyBox", "DummyEgg", "ResourceMulti");	// a reward's frame, box and egg and their icons, templates the rewards are copied from
 		PrefabHidden("UIPrefabs/AirshipMapLayer", "FullScreenFadeInOutLayer");	// the fade between two points, hidden until the ship moves
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleLayer", Types("AS_AirshipBattleClass"));	// A7 a battle
+		PrefabHidden("UIPrefabs/AirshipBattleLayer", "DummyNumber0", "DummyNumber1", "DummyNumber2", "DummyNumber3", "AirshipBuffIcon", "EnemyBuffIcon");	// the numbers of each kind and the buff icons, templates the shown ones are copied from
 		PrefabHidden("UIPrefabs/AirshipBattleLayer", "PanelStart", "PanelClear", "PanelFail", "AirshipDeadEffect", "EnemyDeadEffect", "cutInObj", "cutInBGObj", "ButtonEffect0", "ButtonEffect1", "ButtonEffect2", "ButtonEffect3");	// the start, clear and fail panels, the dead effects, the cut-in, the charged buttons' effects: hidden until their moment
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleResultLayer", Types("AS_AirshipBattleResultClass"));	// A7 the result
+		PrefabHidden("UIPrefabs/AirshipBattleResultLayer", "DummyFrame", "DummyBox", "DummyEgg", "ResourceMulti");	// a reward's frame, box and egg and their icons, templates the rewards are copied from
 		PrefabHidden("UIPrefabs/AirshipBattleResultLayer", "UpEffect", "CloseButton");	// the level-up effect (a level-up only), the close button (after the figures)
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLayer", Types("AS_AirshipWorldBossClass")); StartID("UIPrefabs/AirshipWorldBossLayer", 5006000, "DummyButton");	// A8 the world bosses
 		PrefabHidden("UIPrefabs/AirshipWorldBossLayer", "DummyButton");	// a boss's row, the template the bosses' rows are copied from
