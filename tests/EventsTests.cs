@@ -319,12 +319,18 @@ public class EventsTests
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Hp: 1000/1000", screen);
 
 			game.Reply("as_get_raid_boss_list", "{\"killCount\": 0, \"list\": [{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Aki\", \"level\": 3, \"questID\": 9001, \"bossHP\": 1000, \"bossMaxHP\": 1000, \"timeLeft\": 3600}]}");
-			game.Reply("as_enter_quest", Quest(9001));
+			game.Reply("as_enter_quest", Quest(9001).Replace("\"bg\"", "\"raidQuestLevel\": 4, \"bossCharID\": 102, \"raidBossHP\": 1650, \"raidBossMaxHP\": 2200, \"bg\""));
 			game.Reply("as_complete_quest", "{\"raidQuestComplete\": 1, \"raidJoinBP\": 20, \"raidOwnerBP\": 50, \"raidQuest\": {\"raidUID\": 51, \"ownerUID\": 1001,"
 				+ " \"ownerName\": \"Aki\", \"level\": 3, \"questID\": 9001, \"bossHP\": 400, \"bossMaxHP\": 1000, \"damageList\": {\"1\": {\"name\": \"Aki\", \"damage\": 600, \"battleCount\": 1}}}}");
 			game.Do("tap AS_RaidBossRaidClass ToEventUIButtonClick", "wait 8", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4", "tap AS_PointEventHelpClass CloseButton", "wait 2",
 				"tap AS_RaidBossListButtonClass ButtonClick", "wait 2", "tap AS_RaidBossUIInfoClass Use30Button", "wait 2");
-			Battle(game);
+			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 8");
+			BattleTests.FightWhile(game, () => TestGame.Find<AS_BattleMainClass>().curBattleSectionIndex == 0);
+			AS_BattleCharacterClass boss = TestGame.Find<AS_BattleMainClass>().GetCharObject(1, 3).GetComponent<AS_BattleCharacterClass>();
+			Assert.Equal("1650/2200", boss.HP + "/" + boss.MaxHP);		// the raid reply's boss HP, not refilled
+			BattleTests.FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
+			game.Do("wait 15");
+			Assert.Equal("1650", game.Server.Received.Last(r => r.Name == "as_complete_quest").Fields["bossDamage"]);
 			Assert.Equal("51", game.Server.Received.Last(r => r.Name == "as_complete_quest").Fields["raidUID"]);
 			screen = EngineConsole.Screen();
 			Assert.Contains("RaidBossResult(Clone)/Info/Point1: 20", screen);

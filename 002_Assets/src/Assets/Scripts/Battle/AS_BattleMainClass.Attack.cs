@@ -367,6 +367,14 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		InitAllAbility(AS_Side.ENEMY_SIDE);
 		RecalculateAttribute(AS_Side.ENEMY_SIDE);
 		ResetEnemyHPSP();
+		for (int iSlot = 0; iSlot < AS_BattleDefine.MAX_BATTLE_SLOT; iSlot++)	// a raid boss keeps the reply's HP, as NewEnemyCharacter set it
+		{
+			GameObject enemy = charObject[(int)AS_Side.ENEMY_SIDE, iSlot];
+			if (enemy != null && AS_QuestPrediction.Instance.raidQuestLevel > 0 && AS_QuestPrediction.Instance.bossCharID == enemy.GetComponent<AS_BattleCharacterClass>().charID)
+			{
+				enemy.GetComponent<AS_BattleCharacterClass>().ResetRaidBossHPSP(AS_QuestPrediction.Instance.raidBossHP, AS_QuestPrediction.Instance.raidBossMaxHP);
+			}
+		}
 
 		enemyInitOk = true;
 	}
