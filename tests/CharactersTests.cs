@@ -72,6 +72,9 @@ public class CharactersTests
 				"tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "tap AS_SortMenuClass CloseButtonClick", "wait 1");
 			Assert.Equal(new[] { 501, 502, 503 }, AS_GlobalData.Instance.charData.Select(c => c.UID));
 			Assert.False(AS_GlobalData.Instance.charFilterElement[(int)AS_Element.ELE_FIRE]);
+			game.Do("tap AS_MainButtonBarClass HomeButtonClick", "wait 3", "tap AS_MainButtonBarClass CharListButtonClick", "wait 2");
+			Assert.Equal(new[] { 503, 502, 501 }, AS_GlobalData.Instance.charData.Select(c => c.UID));	// opened again: the default sort, newest first
+			Assert.Equal(503, TestGame.Find<AS_CharacterBoxButtonClass>().charUID);		// its first tile
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -165,10 +165,11 @@ public partial class AS_GlobalData
 		return 0;
 	}
 
-	/// <summary>Sort by default, every element, type and race shown.</summary>
+	/// <summary>Sort by default (the list sorted so), every element, type and race shown.</summary>
 	public void ResetCharSortNFiter()
 	{
 		charSortType = AS_Define.SORT_DEFAULT;
+		CharSorting(charSortType);
 		charFilterElement = NewFilter(charFilterElement.Length);
 		charFilterType = NewFilter(charFilterType.Length);
 		charFilterRace = NewFilter(charFilterRace.Length);
