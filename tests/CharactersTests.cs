@@ -247,6 +247,10 @@ public class CharactersTests
 			Assert.Equal(10, AS_GlobalData.Instance.charHeartList[3]);
 			Assert.Equal(1, MS_CharHeartSettingTable.Instance.GetHeartLevel(AS_GlobalData.Instance.charHeartList[3]));
 			Assert.Equal(1, AS_GlobalData.Instance.GetExGachaTicketData(3001).count);
+			game.Reply("as_add_char_heart", "{\"newHeart\": 20, \"exGachaTicketID\": 3001, \"newExGachaTicketCount\": 0}");
+			game.Do("tap AS_CharHeartItemButtonClass ButtonClick");
+			Assert.DoesNotContain("Message/Text: The heart", EngineConsole.Screen());	// a second gift, still in level 1
+			game.Do("wait 2");
 			// the character's drama (its script downloaded before)
 			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_CharDrama0003_1.unity3d"), Ryle);
 			game.Do("tap AS_CharStatusClass ShowDrama", "wait 5", "screen");

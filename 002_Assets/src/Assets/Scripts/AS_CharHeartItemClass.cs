@@ -395,6 +395,7 @@ public class AS_CharHeartItemClass : MonoBehaviour {
 			
 			int oldLevel = MS_CharHeartSettingTable.Instance.GetHeartLevel(oldHeart);			
 			int newLevel = MS_CharHeartSettingTable.Instance.GetHeartLevel(Heart);
+			oldHeart = Heart;
 			if (oldLevel < newLevel) {
 				int startID = this.gameObject.GetComponent<UITextMeshClass>().GetStartID();
 				string Msg = ST.s(startID + 89);
