@@ -34,7 +34,7 @@ public class FriendsMailTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_get_all_friend", Friends);
+			game.Reply("as_get_all_friend", Friends.Replace("]}", "],\"favList\":[2001,2002],\"favLimit\":3}"));	// both favourites
 			game.Reply("as_delete_friend", "{\"deletedUID\":2002}");
 			Home(game).Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2");
 			Assert.NotNull(Last(game, "as_get_all_friend"));
@@ -44,6 +44,8 @@ public class FriendsMailTests
 			game.Do("tap AS_FriendButtonClass#2 ButtonClick", "tap AS_FriendsClass DeleteButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("2002", Last(game, "as_delete_friend").Fields["friendUID"]);
 			Assert.Equal(new[] { "Bea" }, AS_GlobalData.Instance.friendData.Select(f => f.playerName));
+			game.Do("tap AS_FriendsClass FavSelectModeButtonClick");
+			Assert.Contains("InfoText: Favourites: 1/3", EngineConsole.Screen());	// the deleted favourite no longer counted
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

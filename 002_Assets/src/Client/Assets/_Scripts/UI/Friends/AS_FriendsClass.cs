@@ -677,6 +677,7 @@ public class AS_FriendsClass : MonoBehaviour
 
 			// お気に入りからも削除
 			AS_GlobalData.Instance.favFriendIdList.Remove(SelectData.UID);
+			RefreshFavInfoText();
 		}
 		else
 		{
