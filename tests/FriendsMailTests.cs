@@ -82,7 +82,12 @@ public class FriendsMailTests
 			game.Do("tap AS_FriendConfirmButtonClass CancelButtonClick", "wait 2");
 			Assert.Equal(new[] { "2005", "0" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
 			Assert.DoesNotContain(AS_GlobalData.Instance.friendData, f => f.UID == 2005);
-			game.Do("tap AS_FriendRequestClass RejectAllButtonClick", "wait 2");
+			game.Reply("as_confirm_friend", "{\"result\": 0, \"promptMsg\": \"Try later\"}");
+			game.Do("tap AS_FriendRequestClass RejectAllButtonClick");
+			Assert.Contains("Message/Text: Try later", EngineConsole.Screen());		// refused: its message, the connecting overlay gone
+			Assert.False(AS_ConnectingMsgClass.instance.gameObject.activeSelf);
+			game.Reply("as_confirm_friend", "{}");
+			game.Do("wait 2", "tap AS_FriendRequestClass RejectAllButtonClick", "wait 2");
 			Assert.Equal(new[] { "2006", "0" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
 			Assert.Contains("CountBox/TextCount: 0", EngineConsole.Screen());
 			Assert.Equal(0, AS_GlobalData.Instance.friendRequest);		// the pending requests home's shortcut shows

@@ -404,6 +404,7 @@ public class AS_FriendRequestClass : MonoBehaviour
             }
             else
             {
+                AS_ConnectingMsgClass.hide();
                 AS_MessageClass.Show(command.promptMsg);
                 yield break;
             }
