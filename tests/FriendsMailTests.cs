@@ -171,6 +171,10 @@ public class FriendsMailTests
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 1", "tap AS_PresentClass ReceiveAllPresent", "wait 2");
 			Assert.Equal(new[] { "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
 			Assert.Null(AS_PresentDialogClass.instance);		// nothing received: nothing shown as received
+
+			AS_GlobalData.Instance.playerData.itemListLimit = AS_GlobalData.Instance.GetTotalItemCount() + 1;	// room for one item: the two potions do not fit
+			game.Do("wait 2", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxItem", "tap AS_PresentClass ReceiveAllPresent");
+			Assert.Contains("Message/Text: Your item bag is full.", EngineConsole.Screen());	// ST.sys(977): nothing received, the gifts kept
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
