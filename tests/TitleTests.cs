@@ -217,11 +217,12 @@ public class TitleTests
 		{
 			game.StartReplies();
 			game.Reply("as_use_inheritance_code", "{\"inheritanceUID\": 1001, \"checksum\": 77}");
-			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass ProcUseInheritanceCode", "tap AS_MessageDialogClass OKButtonClick", "wait 2", "screen");
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass ProcUseInheritanceCode", "screen", "tap AS_MessageDialogClass OKButtonClick", "wait 2", "screen");
 
 			Assert.Contains(game.Server.Received, r => r.Name == "as_use_inheritance_code");
 			Assert.Contains("\"UID\":1001", File.ReadAllText(game.Data + "/AS_BaseData.json").Replace(" ", ""));
 			Assert.Contains("ASPlayerID: ID: 1001", game.Output);
+			Assert.Contains("MessageDialog(Clone)/Text: The data was transferred.", game.Output);	// ST.s(1302000)
 		}
 	}
 
