@@ -72,6 +72,9 @@ public class CharactersTests
 				"tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "tap AS_SortMenuClass CloseButtonClick", "wait 1");
 			Assert.Equal(new[] { 501, 502, 503 }, AS_GlobalData.Instance.charData.Select(c => c.UID));
 			Assert.False(AS_GlobalData.Instance.charFilterElement[(int)AS_Element.ELE_FIRE]);
+			game.Do("tap AS_MainButtonBarClass HomeButtonClick", "wait 3", "tap AS_MainButtonBarClass CharListButtonClick", "wait 2");
+			Assert.Equal(new[] { 503, 502, 501 }, AS_GlobalData.Instance.charData.Select(c => c.UID));	// opened again: the default sort, newest first
+			Assert.Equal(503, TestGame.Find<AS_CharacterBoxButtonClass>().charUID);		// its first tile
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -250,6 +253,10 @@ public class CharactersTests
 			Assert.Equal(10, AS_GlobalData.Instance.charHeartList[3]);
 			Assert.Equal(1, MS_CharHeartSettingTable.Instance.GetHeartLevel(AS_GlobalData.Instance.charHeartList[3]));
 			Assert.Equal(1, AS_GlobalData.Instance.GetExGachaTicketData(3001).count);
+			game.Reply("as_add_char_heart", "{\"newHeart\": 20, \"exGachaTicketID\": 3001, \"newExGachaTicketCount\": 0}");
+			game.Do("tap AS_CharHeartItemButtonClass ButtonClick");
+			Assert.DoesNotContain("Message/Text: The heart", EngineConsole.Screen());	// a second gift, still in level 1
+			game.Do("wait 2");
 			// the character's drama (its script downloaded before)
 			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_CharDrama0003_1.unity3d"), Ryle);
 			game.Do("tap AS_CharStatusClass ShowDrama", "wait 5", "screen");

@@ -34,7 +34,7 @@ public class FriendsMailTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_get_all_friend", Friends);
+			game.Reply("as_get_all_friend", Friends.Replace("]}", "],\"favList\":[2001,2002],\"favLimit\":3}"));	// both favourites
 			game.Reply("as_delete_friend", "{\"deletedUID\":2002}");
 			Home(game).Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2");
 			Assert.NotNull(Last(game, "as_get_all_friend"));
@@ -44,6 +44,8 @@ public class FriendsMailTests
 			game.Do("tap AS_FriendButtonClass#2 ButtonClick", "tap AS_FriendsClass DeleteButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("2002", Last(game, "as_delete_friend").Fields["friendUID"]);
 			Assert.Equal(new[] { "Bea" }, AS_GlobalData.Instance.friendData.Select(f => f.playerName));
+			game.Do("tap AS_FriendsClass FavSelectModeButtonClick");
+			Assert.Contains("InfoText: Favourites: 1/3", EngineConsole.Screen());	// the deleted favourite no longer counted
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -80,7 +82,12 @@ public class FriendsMailTests
 			game.Do("tap AS_FriendConfirmButtonClass CancelButtonClick", "wait 2");
 			Assert.Equal(new[] { "2005", "0" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
 			Assert.DoesNotContain(AS_GlobalData.Instance.friendData, f => f.UID == 2005);
-			game.Do("tap AS_FriendRequestClass RejectAllButtonClick", "wait 2");
+			game.Reply("as_confirm_friend", "{\"result\": 0, \"promptMsg\": \"Try later\"}");
+			game.Do("tap AS_FriendRequestClass RejectAllButtonClick");
+			Assert.Contains("Message/Text: Try later", EngineConsole.Screen());		// refused: its message, the connecting overlay gone
+			Assert.False(AS_ConnectingMsgClass.instance.gameObject.activeSelf);
+			game.Reply("as_confirm_friend", "{}");
+			game.Do("wait 2", "tap AS_FriendRequestClass RejectAllButtonClick", "wait 2");
 			Assert.Equal(new[] { "2006", "0" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
 			Assert.Contains("CountBox/TextCount: 0", EngineConsole.Screen());
 			Assert.Equal(0, AS_GlobalData.Instance.friendRequest);		// the pending requests home's shortcut shows
@@ -164,6 +171,10 @@ public class FriendsMailTests
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 1", "tap AS_PresentClass ReceiveAllPresent", "wait 2");
 			Assert.Equal(new[] { "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
 			Assert.Null(AS_PresentDialogClass.instance);		// nothing received: nothing shown as received
+
+			AS_GlobalData.Instance.playerData.itemListLimit = AS_GlobalData.Instance.GetTotalItemCount() + 1;	// room for one item: the two potions do not fit
+			game.Do("wait 2", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxItem", "tap AS_PresentClass ReceiveAllPresent");
+			Assert.Contains("Message/Text: Your item bag is full.", EngineConsole.Screen());	// ST.sys(977): nothing received, the gifts kept
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
