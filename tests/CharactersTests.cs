@@ -154,12 +154,15 @@ public class CharactersTests
 	[Fact]
 	public void C5_EvolvePostsThePathAndTheMaterialsTheTableAsks()
 	{
-		using (var game = Home("\"achievementEnabled\": 1, \"questClear\": [1000]", 601, 1, 3, 602, 1, 4))	// still in the evolve tutorial (1001)
+		using (var game = Home("\"achievementEnabled\": 1, \"questClear\": [1000]", 601, 1, 3, 602, 1, 4, 603, 1, 5))	// still in the evolve tutorial (1001)
 		{
 			AS_GlobalData.Instance.FindCharByUID(501).level = 30;	// the tutorial offers only a character at its top level
+			AS_GlobalData.Instance.partyData[0].charUID[2] = 603;	// a material in the party
 			game.Reply("as_char_evo", "{\"UID\": 501, \"newChar\": {\"UID\": 501, \"ID\": 4, \"level\": 1}, \"deletedCharUID\": [601, 602]}");
 			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
-				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
+				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#4 ButtonClick");
+			Assert.Equal(0, AS_GlobalData.Instance.CharUIDsSelect[0]);	// 603, in the party, is not taken
+			game.Do("tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
 				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 10", "tap AS_CharEffectEvolveClass CloseButtonClick", "wait 2");
 			Assert.Equal("1001", Sent(game, "as_set_tutorial_flag").Fields["questID"]);	// the tutorial ends with the evolve its materials were picked for
 			var sent = Sent(game, "as_char_evo");

@@ -148,7 +148,7 @@ public class AS_CharacterListEvolveClass : AS_CharacterListBaseClass {
 			{
 				if( defevo != null)
 				{
-					this.charButtonList[i].CanSelectEnable( defevo.stuff[target] == this.charButtonList[i].charID );
+					this.charButtonList[i].CanSelectEnable( defevo.stuff[target] == this.charButtonList[i].charID && !MarkParty.ContainsKey(UID) );
 				}
 
 				for( int j = 0; j < AS_Define.MAX_SELECT; j++)
