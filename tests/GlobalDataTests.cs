@@ -222,9 +222,10 @@ public class GlobalDataTests
 			AS_GlobalData gd = StartGlobalData();
 			gd.charData.AddRange(new[] { Char(1, 3, 1), Char(2, 7, 1), Char(3, 11, 1) });
 			gd.SetDefaultParty();
-			Assert.Equal(new[] { 1, 2, 3, 0 }, gd.partyData[0].charUID.Take(4));
-			Assert.Equal(3, gd.partyData[0].charSize);
+			Assert.Equal(new[] { 1, 0, 0, 0 }, gd.partyData[0].charUID.Take(4));
+			Assert.Equal(1, gd.partyData[0].charSize);
 			Assert.Equal(0, gd.PartySize(1));
+			gd.partyData[0].charUID[1] = 2; gd.partyData[0].charUID[2] = 3;
 
 			gd.partyData[1].charUID[4] = 2;
 			Assert.Equal(1, gd.PartySize(1));

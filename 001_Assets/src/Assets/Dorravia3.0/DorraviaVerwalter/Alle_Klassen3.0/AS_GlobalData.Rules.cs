@@ -292,18 +292,13 @@ public partial class AS_GlobalData
 			if (PartySize(i) > 0) { curParty = i; return; }
 	}
 
-	/// <summary>The parties of a new player: the first holds the player's characters, led by the first.</summary>
+	/// <summary>The parties of a new player: the first holds his first character (the starter), its leader; the others
+	/// are free to be the home tutorial's evolve materials, which a party member can't be.</summary>
 	public void SetDefaultParty()
 	{
 		foreach (AS_PartyData party in partyData) party.Reset();
 		AS_PartyData first = partyData[0];
-		int slot = 0;
-		foreach (AS_CharData c in charData)
-		{
-			if (slot == first.friendSlot) slot++;
-			if (slot >= first.charUID.Length || slot >= AS_Define.MAX_PARTY_MEMBER) break;
-			first.charUID[slot++] = c.UID;
-		}
+		if (charData.Count > 0) first.charUID[0] = charData[0].UID;
 		first.charLeader = 0;
 		PartySize(0);
 		curParty = 0;
