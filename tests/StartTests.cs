@@ -112,5 +112,13 @@ public class StartTests
 			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
 			Assert.Empty(Engine.Exceptions);
 		}
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_game", "{\"backendInheritance\": {\"processed\": 1, \"inheritanceUID\": 2002}}");	// the player's data was moved by the server
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5", "screen", "tap AS_MessageDialogClass OKButtonClick", "wait 1");
+			Assert.Contains("MessageDialog(Clone)/Text: The data was transferred.", game.Output);	// ST.s(1302000)
+			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
+		}
 	}
 }

@@ -64,6 +64,7 @@ public class AS_ClientEnterGame : AS_Client
 			}
 			
 			else if(string.Compare(e.Key, "backTitle", true) == 0) backTitle = (int)e.Value.Number != 0;
+			else if(string.Compare(e.Key, "backendInheritance", true) == 0) isBackendInheritance = e.Value.Type == JSONValueType.Object;	// the player's data was moved by the server, as the code-use replies say
 			else if(string.Compare(e.Key, "staminaRecoverTime", true) == 0) AS_GlobalData.Instance.staminaRecoverTime = (int)e.Value.Number;
 			else if(string.Compare(e.Key, "energyRecoverTime", true) == 0) AS_GlobalData.Instance.energyRecoverTime = (int)e.Value.Number;
 			else if (string.Compare(e.Key, "UID", true) == 0)
