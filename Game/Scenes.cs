@@ -321,6 +321,7 @@ public static class Scenes
 		// the UI camera, whose tk2dCamera makes a world unit a screen pixel (the buttons' swipes are read in pixels), and
 		// the party buttons' places on it, a grid as the characters' (a button dragged onto another place moves there)
 		Engine.Root("tk2dCamera", typeof(Camera)).GetComponent<Camera>().orthographicSize = Screen.height / 2f;
+		Hidden("tk2dCamera", "Anchor (MiddleCenter)/Warning");	// the boss warning, shown only as the boss's section comes
 		for (int slot = 0; slot < 9; slot++)
 			Engine.Root("CharButtonBase" + (slot + 1)).transform.position = new Vector3(300f - 300f * (slot / 3), -100f - 110f * (slot % 3), 0f);
 	}

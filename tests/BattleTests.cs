@@ -78,7 +78,7 @@ public class BattleTests
 			Assert.Equal(AS_BattleState.BATTLE_FIGHTING, main.battleState);
 			Assert.Equal(101, Char(main, 1, 0).charID);
 			Assert.Equal(300, Char(main, 1, 6).HP);
-			Assert.All(new[] { main.ReviveDialog, main.ConfirmLayer, main.clearPanel, main.failPanel, main.timeoutPanel, main.itemOverlay, main.blackCover }, panel => Assert.False(panel.activeSelf));	// each only at its moment
+			Assert.All(new[] { main.ReviveDialog, main.ConfirmLayer, main.clearPanel, main.failPanel, main.timeoutPanel, main.itemOverlay, main.blackCover, main.warningUI }, panel => Assert.False(panel.activeSelf));	// each only at its moment
 
 			Turn(game);
 			Assert.True(Char(main, 1, 0).HP < 300);
