@@ -271,6 +271,11 @@ public class AirshipTests
 				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "screen");
 			Assert.Contains("BossName: Sky Leviathan", game.Output);
 			Assert.Contains("BossHP: 150,000/200,000", game.Output);
+			Transform rows = GameObject.Find("tk2dCamera MainUI/Anchor (MiddleCenter)/AirshipWorldBossLayer(Clone)/ScrollableArea/Content").transform;
+			Assert.False(rows.Find("Dummy").gameObject.activeSelf);	// the row template, whose state icons the list sets by path, shows no blank row
+			Assert.Equal(1, TestGame.Shown(rows));	// the boss's row
+			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State").gameObject.activeSelf);	// nor its defeated and time-over icons: the boss lives
+			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State1").gameObject.activeSelf);
 			Assert.Equal("7", Posted(game, "as_get_airship_world_boss_log").Fields["eventID"]);
 			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
 			Assert.Null(Posted(game, "as_attack_airship_world_boss"));
