@@ -290,6 +290,11 @@ public class AirshipTests
 			Assert.Equal("7", Posted(game, "as_attack_airship_world_boss").Fields["eventID"]);
 			Assert.Contains("AirshipWorldBossAttackLayer(Clone)/EnemyHPText: 140000/200000", game.Output);	// the attack's 10,000 damage played out
 			Assert.Empty(Engine.Exceptions);
+			game.Do("tap AS_AirshipWorldBossAttackClass SkipButtonClick", "wait 2", "tap AS_MainButtonBarClass ItemCodeButtonClick", "wait 2", "tap AS_ItemCodeClass BackTitleButtonClick", "wait 3",
+				"tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "tap AS_TitleClass LanguageChineseButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 3");
+			game.Restart("wait 3", "tap AS_TitleClass StarButtonClick", "wait 15", "tap AS_NoticeMainClass CloseButton", "tap AS_ShortCutClass AirshipButtonClick", "wait 2", "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1");
+			Assert.Contains("BossName: 天空利維坦", EngineConsole.Screen());	// in Chinese (chosen at the title, then a new start), its Chinese name
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 }
