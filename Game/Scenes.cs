@@ -164,6 +164,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/PresentLayer", "ScrollableArea/contentContainer/DummyPresent/ResourceMulti");	// a row's gift icons, templates each row copies its gift's icon from
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
 		PrefabHidden("UIPrefabs/PresentDialog", "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource");	// Receive all's gift slot and icons, templates the gifts are copied from
+		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/Icon", "Single/DummyResource/Item", "Single/DummyResource/MagicStone", "Single/DummyResource/Ticket", "Single/DummyResource/Point", "Single/DummyResource/TicketEx", "Single/DummyResource/Quest", "Single/DummyResource/Energy");	// one gift's icon of each kind, hidden until the gift's kind shows its own
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
 		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000);	// A2 a device's crew
@@ -194,6 +195,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/AirshipBattleResultLayer", "UpEffect", "CloseButton");	// the level-up effect (a level-up only), the close button (after the figures)
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLayer", Types("AS_AirshipWorldBossClass")); StartID("UIPrefabs/AirshipWorldBossLayer", 5006000, "DummyButton");	// A8 the world bosses
 		PrefabHidden("UIPrefabs/AirshipWorldBossLayer", "DummyButton");	// a boss's row, the template the bosses' rows are copied from
+		AS_AirshipWorldBossClass worldBosses = Resources.Load<GameObject>("UIPrefabs/AirshipWorldBossLayer").GetComponent<AS_AirshipWorldBossClass>(); worldBosses.ScrollAreaClass.name = "ScrollableArea"; Content("UIPrefabs/AirshipWorldBossLayer", "ScrollableArea"); worldBosses.DummyButton.name = "Dummy"; worldBosses.DummyButton.transform.parent = worldBosses.ScrollAreaClass.contentContainer.transform; AS_AirshipWorldBossButtonClass bossRow = worldBosses.DummyButton.GetComponent<AS_AirshipWorldBossButtonClass>(); foreach (GameObject icon in new[] { bossRow.State, bossRow.State1, bossRow.StaminaIcon }) icon.transform.parent = bossRow.transform.Find("ButtonGraphic");	// that row sits in its scroll area's content, where the script also reaches it by path (ScrollableArea/Content/Dummy) to set its state icons (ButtonGraphic/State, State1, StaminaIcon: the row's own)
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossAttackLayer", Types("AS_AirshipWorldBossAttackClass"));	// A8 an attack
 		PrefabHidden("UIPrefabs/AirshipWorldBossAttackLayer", "DummyDamage");	// a hit's damage, the template the hits' numbers are copied from
 		PrefabHidden("UIPrefabs/AirshipWorldBossAttackLayer", "AirshipBeam", "AirshipBeam2", "FadeIOut", "TotalDamageNumber");	// the attack's beams, fade and total, hidden until each in turn

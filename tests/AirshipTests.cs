@@ -1,6 +1,7 @@
 // Airship mode (jobs A1-A8): the shipped airship tables, the device level rule, the airship battle's damage rule.
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using UnityEngine;
 using Xunit;
 
@@ -215,6 +216,7 @@ public class AirshipTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
+			game.Reply("as_complete_airship_quest", "{\"firstReward\": {\"magicStone\": 5}}");
 			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass DailyButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "screen");
 			Assert.Contains("AirshipQuestLayer(Clone)/ScrollAreaClass/Content/DummySub(Clone)/QuestName: Sky Ruins", game.Output);	// the daily quest, open all day
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("AirshipQuestLayer(Clone)/ScrollAreaClass/Content").transform));	// the day's row and its quest alone, in the one content the script reaches by both paths
@@ -224,6 +226,9 @@ public class AirshipTests
 			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
 			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen after point 2 (the stations: 0, 2, 3, 4, 5)
+			game.Do("tap AS_AirshipBattleResultClass CloseButtonClick", "wait 1");
+			Transform gift = AS_PresentDialogClass.instance.transform.Find("Single/DummyResource");
+			Assert.Equal(new[] { "MagicStone" }, gift.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// the first clear's 5 magic stones: their icon alone
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -271,6 +276,11 @@ public class AirshipTests
 				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "screen");
 			Assert.Contains("BossName: Sky Leviathan", game.Output);
 			Assert.Contains("BossHP: 150,000/200,000", game.Output);
+			Transform rows = GameObject.Find("tk2dCamera MainUI/Anchor (MiddleCenter)/AirshipWorldBossLayer(Clone)/ScrollableArea/Content").transform;
+			Assert.False(rows.Find("Dummy").gameObject.activeSelf);	// the row template, whose state icons the list sets by path, shows no blank row
+			Assert.Equal(1, TestGame.Shown(rows));	// the boss's row
+			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State").gameObject.activeSelf);	// nor its defeated and time-over icons: the boss lives
+			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State1").gameObject.activeSelf);
 			Assert.Equal("7", Posted(game, "as_get_airship_world_boss_log").Fields["eventID"]);
 			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
 			Assert.Null(Posted(game, "as_attack_airship_world_boss"));
@@ -279,6 +289,11 @@ public class AirshipTests
 			Assert.Contains("MessageDialog(Clone)/Text: Attack this boss?", game.Output);	// the button's texts
 			Assert.Equal("7", Posted(game, "as_attack_airship_world_boss").Fields["eventID"]);
 			Assert.Contains("AirshipWorldBossAttackLayer(Clone)/EnemyHPText: 140000/200000", game.Output);	// the attack's 10,000 damage played out
+			Assert.Empty(Engine.Exceptions);
+			game.Do("tap AS_AirshipWorldBossAttackClass SkipButtonClick", "wait 2", "tap AS_MainButtonBarClass ItemCodeButtonClick", "wait 2", "tap AS_ItemCodeClass BackTitleButtonClick", "wait 3",
+				"tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "tap AS_TitleClass LanguageChineseButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 3");
+			game.Restart("wait 3", "tap AS_TitleClass StarButtonClick", "wait 15", "tap AS_NoticeMainClass CloseButton", "tap AS_ShortCutClass AirshipButtonClick", "wait 2", "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1");
+			Assert.Contains("BossName: 天空利維坦", EngineConsole.Screen());	// in Chinese (chosen at the title, then a new start), its Chinese name
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
