@@ -139,7 +139,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/GachaExLayer", "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy");	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
-		PrefabHidden("UIPrefabs/GachaExchangeLayer", "ScrollableArea/contentContainer/Dummy");	// its row, a template the characters' rows are copied from
+		Content("UIPrefabs/GachaExchangeLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/GachaExchangeLayer", "ScrollableArea/Content/Dummy");	// its row, a template the characters' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MessageDialog2", Types("AS_MessageDialog2Class"));	// a draw, a present or a quest with the character list full: sell, power up, evolve, shop
 		Resources.RegisterAssets("Gacha/menu_bu_gacha", typeof(Texture2D));	// the gacha buttons' and banners' shipped art, shown when the server's is missing (untyped loads cast it to Texture2D)
 		Resources.RegisterAssets("Gacha/bannerC_", typeof(Texture2D));

@@ -104,7 +104,7 @@ public class GachaShopTests
 			Home(game, 0).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2");
 			Assert.False(GameObject.Find("GachaExLayer(Clone)").transform.Find("GachaConfirm2").gameObject.activeSelf);	// until a draw is tapped
 			game.Do("tap AS_GachaMainExClass GachaExchangeButtonClick", "wait 1");
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("GachaExchangeLayer(Clone)/ScrollableArea/contentContainer").transform));	// the 2 characters' rows alone
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("GachaExchangeLayer(Clone)/ScrollableArea/Content").transform));	// the 2 characters' rows alone, in the one content the script reaches by both paths
 			game.Do("tap AS_GachaExchangeButtonClass#2 ExchangebuttonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			GameServer.Request gift = game.Server.Received.Single(r => r.Name == "as_selectable_gacha_gift");
 			Assert.Equal(new[] { "1", "7" }, new[] { gift.Fields["type"], gift.Fields["charID"] });
