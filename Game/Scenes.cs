@@ -154,7 +154,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/FriendsLayer", "ScrollableArea/contentContainer/Dummy");	// its row, a template the friends' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
 		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
-		PrefabHidden("UIPrefabs/FriendsInviteLayer", "ScrollableArea/contentContainer/DummyFriend");	// its row, a template the requests' rows are copied from
+		Content("UIPrefabs/FriendsInviteLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/FriendsInviteLayer", "ScrollableArea/Content/DummyFriend");	// its row, a template the requests' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
 		PrefabHidden("UIPrefabs/MailLayer", "ScrollableArea/contentContainer/DummyMail");	// its row, a template the mails' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail

@@ -74,7 +74,7 @@ public class FriendsMailTests
 				+ "{\"UID\":2005,\"playerName\":\"Fay\",\"playerRank\":15,\"leaderChar\":{\"ID\":7,\"level\":6}},{\"UID\":2006,\"playerName\":\"Gus\",\"playerRank\":20,\"leaderChar\":{\"ID\":11,\"level\":5}}]}");
 			game.Reply("as_confirm_friend", "{\"newFriend\":{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}}}");
 			Home(game).Do("tap AS_MainButtonBarClass FriendInviteButtonClick", "wait 2");
-			Assert.Equal(3, Rows("FriendsInviteLayer(Clone)"));	// the requests' rows alone, not their template
+			Assert.Equal(3, TestGame.Shown(GameObject.Find("FriendsInviteLayer(Clone)/ScrollableArea/Content").transform));	// the requests' rows alone, not their template, in the one content the script reaches by both paths
 			game.Do("tap AS_FriendConfirmButtonClass OKButtonClick", "wait 2");
 			Assert.Equal(new[] { "2004", "1" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
 			Assert.Contains(AS_GlobalData.Instance.friendData, f => f.UID == 2004);
