@@ -80,7 +80,7 @@ public static class Scenes
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
 		PrefabHidden("UIPrefabs/AchievementsLayer", "TimeLimit");	// its time-limited tab, hidden until Show finds such achievements
-		PrefabHidden("UIPrefabs/AchievementsLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource");	// its row and reward icons, templates the achievements' rows are copied from
+		Content("UIPrefabs/AchievementsLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/AchievementsLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and reward icons, templates the achievements' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", "ResultLayer", Types("AS_AchievementResultClass"));
 		PrefabHidden("UIPrefabs/AchievementResultLayer", "AchievementList/ScrollableArea/contentContainer/Dummy");	// an achievement's line, the template the lines are copied from
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));

@@ -104,7 +104,7 @@ public class EventsTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("Reach rank 5", screen);
 			Assert.Contains("12 /20", screen);
-			Assert.Equal(4, TestGame.Shown(GameObject.Find("AchievementsLayer(Clone)/ScrollableArea/contentContainer").transform));	// the 4 achievements' rows alone (bingo off)
+			Assert.Equal(4, TestGame.Shown(GameObject.Find("AchievementsLayer(Clone)/ScrollableArea/Content").transform));	// the 4 achievements' rows alone (bingo off), in the one content the script reaches by both paths
 			Assert.False(GameObject.Find("AchievementsLayer(Clone)").transform.Find("TimeLimit").gameObject.activeSelf);	// no time-limited achievements
 
 			game.Do("tap AS_AchievementButtonClass ButtonClick", "wait 2");
