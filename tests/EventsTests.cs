@@ -203,7 +203,7 @@ public class EventsTests
 			Assert.Contains("Icon/Count: 1000 G", screen);
 			Assert.Contains("Icon/Count:  x5", screen);
 			Assert.Contains("Condition: 300 points", screen);		// the event's condition text
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("PointEventMainLayer(Clone)/RewardLayer/ScrollableArea/contentContainer").transform));	// the rewards' rows alone, not their templates
+			Assert.Equal(new[] { "Dummy(Clone)", "Dummy(Clone)" }, GameObject.Find("PointEventMainLayer(Clone)/RewardLayer/ScrollableArea/Content").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// the rewards' rows alone, not their templates, in the one content the script reaches by both paths
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
