@@ -96,11 +96,11 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/PointEventMainLayer", "InfoLayer/Icon/Icon", "InfoLayer/Icon/Char", "InfoLayer/Icon/Item", "InfoLayer/Icon/TicketEx");	// the next reward's icon of each kind, hidden until the next reward's one is shown
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
 		PrefabHidden("UIPrefabs/RaidBossMainLayer", "RecoverEnergy", "CharList");	// hidden until their buttons open them
-		PrefabHidden("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea/contentContainer/Dummy");	// a boss's row, the template the bosses' rows are copied from
+		Content("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea"); PrefabHidden("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea/Content/Dummy");	// a boss's row, the template the bosses' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		PrefabHidden("UIPrefabs/RaidBossInfoLayer", "ScrollableArea/contentContainer/Dummy");	// a player's damage row, the template the rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
-		PrefabHidden("UIPrefabs/RaidBossRewardLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource");	// its reward row and icons, templates the rewards are copied from
+		Content("UIPrefabs/RaidBossRewardLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/RaidBossRewardLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its reward row and icons, templates the rewards are copied from
 		PrefabHidden("UIPrefabs/RaidBossRewardLayer", "BannerButton");	// its banner, hidden until its art has come
 		// after a battle: point event result, raid boss result, raid found, share with friends
 		Resources.RegisterPrefab("UIPrefabs/PointEventResult", "ResultLayer", Types("AS_PointEventResultClass"));

@@ -235,7 +235,7 @@ public class EventsTests
 			Assert.Contains("Dummy(Clone)/Name: Tester", screen);
 			Assert.Contains("Dummy(Clone)/Hp: 700/1000", screen);
 			Assert.Contains("Dummy(Clone)/Name: Bea", screen);
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossMainLayer(Clone)/MonsterList/ScrollableArea/contentContainer").transform));	// the 2 bosses' rows alone
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossMainLayer(Clone)/MonsterList/ScrollableArea/Content").transform));	// the 2 bosses' rows alone, in the one content the script reaches by both paths
 			game.Do("tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_RaidBossListButtonClass#2 ButtonClick", "wait 2");
 			screen = EngineConsole.Screen();
 			Assert.Contains("RaidBossInfoLayer(Clone)/Info/Name: Bea", screen);
@@ -246,7 +246,7 @@ public class EventsTests
 			Assert.Contains("RaidBossRewardLayer(Clone)/RaidPoint: 4", screen);
 			Assert.Contains("Icon/Count: 500 G", screen);
 			Assert.Contains("Condition: Bosses defeated: 5", screen);	// the event's condition text
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossRewardLayer(Clone)/ScrollableArea/contentContainer").transform));	// the rewards' rows alone, not their templates
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossRewardLayer(Clone)/ScrollableArea/Content").transform));	// the rewards' rows alone, not their templates, in the same one
 			Assert.Contains(game.Server.Received, r => r.Path.EndsWith("/Image/RaidEvent3Banner.png"));	// the event's banner
 			game.Do("tap AS_RaidBossMainClass BackButtonClick", "wait 2", "tap AS_RaidBossMainClass BackButtonClick", "wait 3");	// the rewards, then home
 			Assert.Null(AS_RaidBossMainClass.instance);
