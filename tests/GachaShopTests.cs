@@ -46,6 +46,8 @@ public class GachaShopTests
 			Assert.Equal(new[] { "Rare gacha", "Friend gacha" }, AS_GachaList.Instance.infoList.Select(g => g.name));
 			Transform tabs = GameObject.Find("GachaExLayer(Clone)/TitleBar").transform;	// the 2 gachas' tabs and icons alone, and the banner's one dot, not their templates
 			Assert.Equal(new[] { 2, 2, 1 }, new[] { tabs.Cast<Transform>(), tabs.Find("TitleAnchor").Cast<Transform>(), GameObject.Find("GachaExLayer(Clone)/InfoLayer/Dot").transform.Cast<Transform>() }.Select(l => l.Count(t => t.name != "TitleAnchor" && t.gameObject.activeSelf)));
+			Transform time = tabs.Find("TitleAnchor").Cast<Transform>().First(t => t.gameObject.activeSelf).Find("Icon/Time");	// a gacha's time left, in days: the day sign alone of its units
+			Assert.Equal(new[] { "TimeD" }, new[] { "TimeD", "TimeH", "TimeM" }.Where(unit => time.Find(unit).gameObject.activeSelf));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
