@@ -80,7 +80,7 @@ public static class Scenes
 		// events and items (home menu and shortcut screens): achievements, bingo card, gift exchange old and new, point event, raid boss
 		Resources.RegisterPrefab("UIPrefabs/AchievementsLayer", "AchievementLayer", Types("AS_AchievementsClass"));
 		PrefabHidden("UIPrefabs/AchievementsLayer", "TimeLimit");	// its time-limited tab, hidden until Show finds such achievements
-		PrefabHidden("UIPrefabs/AchievementsLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource");	// its row and reward icons, templates the achievements' rows are copied from
+		Content("UIPrefabs/AchievementsLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/AchievementsLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and reward icons, templates the achievements' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AchievementResultLayer", "ResultLayer", Types("AS_AchievementResultClass"));
 		PrefabHidden("UIPrefabs/AchievementResultLayer", "AchievementList/ScrollableArea/contentContainer/Dummy");	// an achievement's line, the template the lines are copied from
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
@@ -92,15 +92,15 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer/DummyButton");	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "DummyButton", "ExchangeLayer/DummyButton/DummyFrame", "ExchangeLayer/DummyButton/DummyFrame2", "ExchangeLayer/DummyButton/DummyFrame3", "ExchangeLayer/DummyButton/DummyFrame4");	// a shop's tab and a goods' gift box of each kind, templates the tabs and boxes are copied from
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
-		PrefabHidden("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea/contentContainer/Dummy", "RewardLayer/ScrollableArea/contentContainer/Dummy2", "RewardLayer/ScrollableArea/contentContainer/DummyResource");	// its reward rows and icons, templates the rewards are copied from
+		Content("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea"); PrefabHidden("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea/Content/Dummy", "RewardLayer/ScrollableArea/Content/Dummy2", "RewardLayer/ScrollableArea/Content/DummyResource");	// its reward rows and icons, templates the rewards are copied from
 		PrefabHidden("UIPrefabs/PointEventMainLayer", "InfoLayer/Icon/Icon", "InfoLayer/Icon/Char", "InfoLayer/Icon/Item", "InfoLayer/Icon/TicketEx");	// the next reward's icon of each kind, hidden until the next reward's one is shown
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
 		PrefabHidden("UIPrefabs/RaidBossMainLayer", "RecoverEnergy", "CharList");	// hidden until their buttons open them
-		PrefabHidden("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea/contentContainer/Dummy");	// a boss's row, the template the bosses' rows are copied from
+		Content("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea"); PrefabHidden("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea/Content/Dummy");	// a boss's row, the template the bosses' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		PrefabHidden("UIPrefabs/RaidBossInfoLayer", "ScrollableArea/contentContainer/Dummy");	// a player's damage row, the template the rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRewardLayer", Types("AS_RaidBossRewardClass"));
-		PrefabHidden("UIPrefabs/RaidBossRewardLayer", "ScrollableArea/contentContainer/Dummy", "ScrollableArea/contentContainer/DummyResource");	// its reward row and icons, templates the rewards are copied from
+		Content("UIPrefabs/RaidBossRewardLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/RaidBossRewardLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its reward row and icons, templates the rewards are copied from
 		PrefabHidden("UIPrefabs/RaidBossRewardLayer", "BannerButton");	// its banner, hidden until its art has come
 		// after a battle: point event result, raid boss result, raid found, share with friends
 		Resources.RegisterPrefab("UIPrefabs/PointEventResult", "ResultLayer", Types("AS_PointEventResultClass"));
@@ -137,9 +137,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
 		PrefabHidden("UIPrefabs/GachaExLayer", "GachaConfirm2");	// its draw dialog, hidden until a draw is tapped
 		PrefabHidden("UIPrefabs/GachaExLayer", "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy");	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
+		AS_GachaTitleButton gachaIcon = Resources.Load<GameObject>("UIPrefabs/GachaExLayer").transform.Find("TitleBar/GachaIcon").GetComponent<AS_GachaTitleButton>(); UnityEngine.Object.DestroyImmediate(gachaIcon.TimeObject); gachaIcon.TimeObject = gachaIcon.transform.Find("Icon/Time").gameObject;	// an icon's time left is its Icon/Time (the number, and the day, hour and minute signs the gacha screen gives their sprites), of which the button shows the one unit
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
-		PrefabHidden("UIPrefabs/GachaExchangeLayer", "ScrollableArea/contentContainer/Dummy");	// its row, a template the characters' rows are copied from
+		Content("UIPrefabs/GachaExchangeLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/GachaExchangeLayer", "ScrollableArea/Content/Dummy");	// its row, a template the characters' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MessageDialog2", Types("AS_MessageDialog2Class"));	// a draw, a present or a quest with the character list full: sell, power up, evolve, shop
 		Resources.RegisterAssets("Gacha/menu_bu_gacha", typeof(Texture2D));	// the gacha buttons' and banners' shipped art, shown when the server's is missing (untyped loads cast it to Texture2D)
 		Resources.RegisterAssets("Gacha/bannerC_", typeof(Texture2D));
@@ -154,7 +155,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/FriendsLayer", "ScrollableArea/contentContainer/Dummy");	// its row, a template the friends' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
 		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
-		PrefabHidden("UIPrefabs/FriendsInviteLayer", "ScrollableArea/contentContainer/DummyFriend");	// its row, a template the requests' rows are copied from
+		Content("UIPrefabs/FriendsInviteLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/FriendsInviteLayer", "ScrollableArea/Content/DummyFriend");	// its row, a template the requests' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
 		PrefabHidden("UIPrefabs/MailLayer", "ScrollableArea/contentContainer/DummyMail");	// its row, a template the mails' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail

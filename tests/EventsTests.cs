@@ -104,7 +104,7 @@ public class EventsTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("Reach rank 5", screen);
 			Assert.Contains("12 /20", screen);
-			Assert.Equal(4, TestGame.Shown(GameObject.Find("AchievementsLayer(Clone)/ScrollableArea/contentContainer").transform));	// the 4 achievements' rows alone (bingo off)
+			Assert.Equal(4, TestGame.Shown(GameObject.Find("AchievementsLayer(Clone)/ScrollableArea/Content").transform));	// the 4 achievements' rows alone (bingo off), in the one content the script reaches by both paths
 			Assert.False(GameObject.Find("AchievementsLayer(Clone)").transform.Find("TimeLimit").gameObject.activeSelf);	// no time-limited achievements
 
 			game.Do("tap AS_AchievementButtonClass ButtonClick", "wait 2");
@@ -203,7 +203,7 @@ public class EventsTests
 			Assert.Contains("Icon/Count: 1000 G", screen);
 			Assert.Contains("Icon/Count:  x5", screen);
 			Assert.Contains("Condition: 300 points", screen);		// the event's condition text
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("PointEventMainLayer(Clone)/RewardLayer/ScrollableArea/contentContainer").transform));	// the rewards' rows alone, not their templates
+			Assert.Equal(new[] { "Dummy(Clone)", "Dummy(Clone)" }, GameObject.Find("PointEventMainLayer(Clone)/RewardLayer/ScrollableArea/Content").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// the rewards' rows alone, not their templates, in the one content the script reaches by both paths
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -235,7 +235,7 @@ public class EventsTests
 			Assert.Contains("Dummy(Clone)/Name: Tester", screen);
 			Assert.Contains("Dummy(Clone)/Hp: 700/1000", screen);
 			Assert.Contains("Dummy(Clone)/Name: Bea", screen);
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossMainLayer(Clone)/MonsterList/ScrollableArea/contentContainer").transform));	// the 2 bosses' rows alone
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossMainLayer(Clone)/MonsterList/ScrollableArea/Content").transform));	// the 2 bosses' rows alone, in the one content the script reaches by both paths
 			game.Do("tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_RaidBossListButtonClass#2 ButtonClick", "wait 2");
 			screen = EngineConsole.Screen();
 			Assert.Contains("RaidBossInfoLayer(Clone)/Info/Name: Bea", screen);
@@ -246,7 +246,7 @@ public class EventsTests
 			Assert.Contains("RaidBossRewardLayer(Clone)/RaidPoint: 4", screen);
 			Assert.Contains("Icon/Count: 500 G", screen);
 			Assert.Contains("Condition: Bosses defeated: 5", screen);	// the event's condition text
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossRewardLayer(Clone)/ScrollableArea/contentContainer").transform));	// the rewards' rows alone, not their templates
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossRewardLayer(Clone)/ScrollableArea/Content").transform));	// the rewards' rows alone, not their templates, in the same one
 			Assert.Contains(game.Server.Received, r => r.Path.EndsWith("/Image/RaidEvent3Banner.png"));	// the event's banner
 			game.Do("tap AS_RaidBossMainClass BackButtonClick", "wait 2", "tap AS_RaidBossMainClass BackButtonClick", "wait 3");	// the rewards, then home
 			Assert.Null(AS_RaidBossMainClass.instance);

@@ -46,6 +46,8 @@ public class GachaShopTests
 			Assert.Equal(new[] { "Rare gacha", "Friend gacha" }, AS_GachaList.Instance.infoList.Select(g => g.name));
 			Transform tabs = GameObject.Find("GachaExLayer(Clone)/TitleBar").transform;	// the 2 gachas' tabs and icons alone, and the banner's one dot, not their templates
 			Assert.Equal(new[] { 2, 2, 1 }, new[] { tabs.Cast<Transform>(), tabs.Find("TitleAnchor").Cast<Transform>(), GameObject.Find("GachaExLayer(Clone)/InfoLayer/Dot").transform.Cast<Transform>() }.Select(l => l.Count(t => t.name != "TitleAnchor" && t.gameObject.activeSelf)));
+			Transform time = tabs.Find("TitleAnchor").Cast<Transform>().First(t => t.gameObject.activeSelf).Find("Icon/Time");	// a gacha's time left, in days: the day sign alone of its units
+			Assert.Equal(new[] { "TimeD" }, new[] { "TimeD", "TimeH", "TimeM" }.Where(unit => time.Find(unit).gameObject.activeSelf));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -104,7 +106,7 @@ public class GachaShopTests
 			Home(game, 0).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2");
 			Assert.False(GameObject.Find("GachaExLayer(Clone)").transform.Find("GachaConfirm2").gameObject.activeSelf);	// until a draw is tapped
 			game.Do("tap AS_GachaMainExClass GachaExchangeButtonClick", "wait 1");
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("GachaExchangeLayer(Clone)/ScrollableArea/contentContainer").transform));	// the 2 characters' rows alone
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("GachaExchangeLayer(Clone)/ScrollableArea/Content").transform));	// the 2 characters' rows alone, in the one content the script reaches by both paths
 			game.Do("tap AS_GachaExchangeButtonClass#2 ExchangebuttonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			GameServer.Request gift = game.Server.Received.Single(r => r.Name == "as_selectable_gacha_gift");
 			Assert.Equal(new[] { "1", "7" }, new[] { gift.Fields["type"], gift.Fields["charID"] });
