@@ -260,6 +260,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/StaffLayer", "TextList/TextT", "TextList/Text");	// a heading and a name, templates the credits' lines are copied from
 		Resources.RegisterPrefab("UIPrefabs/RegulationLayer", typeof(AS_RegulationClass));	// regulation dialog
 		PrefabHidden("UIPrefabs/RegulationLayer", "ScrollableArea/contentContainer/Dummy");	// a line, the template the text's lines are copied from
+		PrefabHidden("UIPrefabs/RegulationLayer", "BG/Title0", "BG/Title1", "BG/Title5", "BG/Title6");	// its titles, hidden until ShowEffect shows the text's one
 		Resources.RegisterPrefab("UIPrefabs/ReportDialogLayer", "ReportLayer", typeof(AS_ReportDialogClass));	// report dialogs (their ReportLayer is the root)
 		PrefabHidden("UIPrefabs/ReportDialogLayer", "ButtonJp", "ButtonTc");	// its buttons of each language, hidden until Show shows the player's
 		PrefabHidden("UIPrefabs/ReportDialogLayer", "ScrollableArea/contentContainer/Dummy");	// a line, the template the text's lines are copied from

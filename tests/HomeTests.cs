@@ -156,6 +156,7 @@ public class HomeTests
 		{
 			Assert.Contains("Terms of use", EngineConsole.Screen());
 			Assert.Equal(4, TestGame.Shown(GameObject.Find("RegulationLayer(Clone)/ScrollableArea/contentContainer").transform));	// the text's lines alone, not their template
+			Assert.Equal(new[] { true, false, false, false }, new[] { 0, 1, 5, 6 }.Select(i => AS_RegulationClass.instance.RegulationLayer.transform.Find("BG/Title" + i).gameObject.activeSelf));	// the terms' title alone
 			game.Do("tap AS_RegulationClass CloseButton");
 			Assert.Null(AS_RegulationClass.instance);
 			Assert.Empty(Engine.Exceptions);
