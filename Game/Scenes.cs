@@ -164,6 +164,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/PresentLayer", "ScrollableArea/contentContainer/DummyPresent/ResourceMulti");	// a row's gift icons, templates each row copies its gift's icon from
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
 		PrefabHidden("UIPrefabs/PresentDialog", "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource");	// Receive all's gift slot and icons, templates the gifts are copied from
+		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/MagicStone", "Single/DummyResource/Ticket", "Single/DummyResource/TicketEx", "Single/DummyResource/Point", "Single/DummyResource/Icon", "Single/DummyResource/Item");	// one gift's icons, each hidden until SetDeital shows the gift's
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
 		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000);	// A2 a device's crew

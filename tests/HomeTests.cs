@@ -656,6 +656,7 @@ public class HomeTests
 			game.Do("wait 2");
 			Assert.True(AS_PresentDialogClass.instance != null && AS_PresentDialogClass.instance.gameObject.activeSelf);
 			Assert.True(AS_NoticeMainClass.instance == null);
+			Assert.Equal(new[] { "Point" }, AS_PresentDialogClass.instance.transform.Find("Single/DummyResource").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// the friend points' icon alone
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 2");
 			Assert.Equal(0, AS_GlobalData.Instance.friendPointAdd);
 			Assert.True(AS_NoticeMainClass.instance != null);
