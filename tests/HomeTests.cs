@@ -156,6 +156,7 @@ public class HomeTests
 		{
 			Assert.Contains("Terms of use", EngineConsole.Screen());
 			Assert.Equal(4, TestGame.Shown(GameObject.Find("RegulationLayer(Clone)/ScrollableArea/contentContainer").transform));	// the text's lines alone, not their template
+			Assert.Equal(new[] { true, false, false, false }, new[] { 0, 1, 5, 6 }.Select(i => AS_RegulationClass.instance.RegulationLayer.transform.Find("BG/Title" + i).gameObject.activeSelf));	// the terms' title alone
 			game.Do("tap AS_RegulationClass CloseButton");
 			Assert.Null(AS_RegulationClass.instance);
 			Assert.Empty(Engine.Exceptions);
@@ -655,6 +656,7 @@ public class HomeTests
 			game.Do("wait 2");
 			Assert.True(AS_PresentDialogClass.instance != null && AS_PresentDialogClass.instance.gameObject.activeSelf);
 			Assert.True(AS_NoticeMainClass.instance == null);
+			Assert.Equal(new[] { "Point" }, AS_PresentDialogClass.instance.transform.Find("Single/DummyResource").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// the friend points' icon alone
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 2");
 			Assert.Equal(0, AS_GlobalData.Instance.friendPointAdd);
 			Assert.True(AS_NoticeMainClass.instance != null);
