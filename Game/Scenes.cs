@@ -45,6 +45,7 @@ public static class Scenes
 		{ log.area.transform.parent = log.layer.transform; log.row.transform.parent = log.area.contentContainer.transform; log.row.SetActive(false); log.layer.SetActive(false); }
 		PrefabHidden("UIPrefabs/DramaLayer", "TitleLayer", "MiniDramaLayer", "SystemDramaLayer", "ChooseLayer", "AreaButton", "ShakeCamFrame", "IconNext", "IconNextP", "IconAuto", "IconAutoP", "IconSkip", "IconSkipP");
 		foreach (GameObject button in drama.ButtonList) button.transform.localPosition = new Vector3(500f, 0f, 0f);
+		drama.talkName.transform.parent = drama.content.transform.parent = drama.dramaDialog; drama.talkNameP.transform.parent = drama.contentP.transform.parent = drama.dramaDialogP.transform;	// each orientation's name and line in its own dialog box
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects

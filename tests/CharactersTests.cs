@@ -263,7 +263,7 @@ public class CharactersTests
 			// the character's drama (its script downloaded before)
 			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_CharDrama0003_1.unity3d"), Ryle);
 			game.Do("tap AS_CharStatusClass ShowDrama", "wait 5", "screen");
-			Assert.Contains("DramaLayer(Clone)/content: I swore to guard this town.", game.Output);
+			Assert.Contains("DramaLayer(Clone)/dramaDialogP/contentP: I swore to guard this town.", game.Output);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -285,7 +285,7 @@ public class CharactersTests
 			Assert.Contains("Status/Level: 1/30", game.Output);
 			// the stories: the kinds that have dramas, the first one's replayed
 			game.Do("tap AS_CharacterListOmakeClass DramaButton", "wait 2", "tap AS_CharacterBoxButtonClass ShowDrama", "wait 5", "screen");
-			Assert.Contains("DramaLayer(Clone)/content: I swore to guard this town.", game.Output);
+			Assert.Contains("DramaLayer(Clone)/dramaDialogP/contentP: I swore to guard this town.", game.Output);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

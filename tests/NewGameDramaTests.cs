@@ -105,9 +105,10 @@ public partial class NewGameTests
 			game.Do("wait 5", "screen", "tap MS_DramaClass OnBGButtonClick", "wait 5", "screen", "tap MS_DramaClass OnBGButtonClick", "wait 5", "screen");
 
 			Assert.True(File.Exists(game.Data + "/Drama/AS_Drama5001.unity3d"));	// downloaded as the patch list says
-			int first = game.Output.IndexOf("The skies are at war."), second = game.Output.IndexOf("Then I will fight."), third = game.Output.IndexOf("Your first battle begins now.");
+			int first = game.Output.IndexOf("The skies are at"), second = game.Output.IndexOf("Then I will fight."), third = game.Output.IndexOf("Your first battle begins now.");
 			Assert.True(first >= 0 && first < second && second < third);
 			Assert.DoesNotContain("Then I will fight.", EngineConsole.Screen());	// only the current line, until Log opens the lines
+			Assert.Single(EngineConsole.Screen().Split('\n'), l => l.Contains("Your first battle begins now."));	// once, in the portrait dialog (the landscape one is hidden)
 			game.Do("tap MS_DramaClass MenuButtonClick", "tap MS_DramaClass LogButtonClick");
 			Assert.Equal(3, TestGame.Shown(MS_DramaClass.instance.DummyButtonP.transform.parent));
 			Assert.Contains("LogLayoutP/ScrollAreaClassP/contentContainer/DummyButtonP(Clone)/Content: Then I will fight.", EngineConsole.Screen());
