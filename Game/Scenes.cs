@@ -316,7 +316,8 @@ public static class Scenes
 	}
 
 	/// <summary>The battle field's 3x3 slots a side (BattleCharBase01-09 the player's, 11-19 the enemy's: front row 1-3,
-	/// middle 4-6, back 7-9; the columns across), where the battle places the characters.</summary>
+	/// middle 4-6, back 7-9; the columns across), where the battle places the characters; the UI camera with its boss warning
+	/// (held hidden) and the party buttons' places.</summary>
 	static void BattleCharBases()
 	{
 		for (int side = 0; side < 2; side++)
