@@ -145,7 +145,7 @@ public class BattleTests
 
 			game.Do("tap AS_BattleMenuClass BackButton");
 			Assert.Null(AS_BattleMenuClass.instance);
-			Turn(game);
+			game.Do("touch AS_BattleButtonClass#1", "wait 2");	// the battle takes touches again: the member attacks
 			Assert.True(Char(main, 1, 0).HP < 300);
 
 			game.Do("wait 2", "tap AS_BattleMainClass MenuButton");

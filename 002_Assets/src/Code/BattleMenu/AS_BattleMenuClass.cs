@@ -83,6 +83,7 @@ public class AS_BattleMenuClass : MonoBehaviour
 	public void BackButton()
 	{
 		BattleMain.BackToGame();
+		BattleMain.EnableBattleUI(true);
 		Destroy(gameObject);
 	}
 
