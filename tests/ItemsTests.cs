@@ -70,9 +70,14 @@ public class ItemsTests
 			AS_GlobalData.Instance.playerData.weaponLimitMax = 20;
 			AS_GlobalData.Instance.playerData.magicStone = 30;
 			game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass SmeltingButtonClick", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1");
+			MS_SmeltingClass smelting = MS_SmeltingClass.instance;
 			Assert.False(MS_SmeltingItemListClass.instance.ConfirmLayer.activeSelf);	// until an ore is picked
+			Assert.All(new[] { smelting.SlotItem[0], smelting.ItemInfo[0], smelting.IconEffectLayer, smelting.InputInfoLayer }, part => Assert.False(part.activeSelf));	// an empty slot, the effect, the info: each at its moment
 			game.Do("tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
-				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "screen", "tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
+				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "screen");
+			Assert.True(smelting.SlotItem[2].activeSelf && smelting.ItemInfo[2].activeSelf);	// three ores in: three boxes, not the other two
+			Assert.False(smelting.SlotItem[3].activeSelf || smelting.ItemInfo[4].activeSelf);
+			game.Do("tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
 			Assert.Contains("InputInfo: Smelting grade: 3\\n\\nSteel Blade: 20%\\nBronze Sword: 60%", game.Output);	// the three ores' grade and each weapon's chance: 80% in all
 			Assert.Equal("[5002,5001,5001]", Last(game, "as_smelt_weapon").Fields["input"].Replace(" ", ""));
 			Assert.Equal(101, AS_GlobalData.Instance.GetWeaponData(900).ID);		// the new weapon, shown in its info
