@@ -221,8 +221,19 @@ public class AirshipTests
 			Assert.Contains("AirshipQuestLayer(Clone)/ScrollAreaClass/Content/DummySub(Clone)/QuestName: Sky Ruins", game.Output);	// the daily quest, open all day
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("AirshipQuestLayer(Clone)/ScrollAreaClass/Content").transform));	// the day's row and its quest alone, in the one content the script reaches by both paths
 			game.Do("tap AS_AirshipQuestListClass OnBackButtonClick");
-			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3",
-				"tap AS_AirshipMapClass StartButtonClick", "wait 60", "tap AS_AirshipMapPointClass#4 SelectButtonClick", "wait 120");
+			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick");
+			bool fought = false;
+			for (int second = 0; second < 60; second++)
+			{
+				game.Do("wait 1");
+				AS_AirshipBattleClass battle = AS_AirshipBattleClass.instance;	// in a battle: its cut-in's colours and effects only with its background, one effect at a time
+				if (battle == null) continue;
+				Assert.All(battle.cutInBGColor.Concat(new[] { battle.cutInEff, battle.cutInEffElement }), part => Assert.True(!part.activeInHierarchy || battle.cutInBGObj.activeInHierarchy));
+				Assert.False(battle.cutInEff.activeInHierarchy && battle.cutInEffElement.activeInHierarchy);
+				fought = true;
+			}
+			Assert.True(fought);
+			game.Do("tap AS_AirshipMapPointClass#4 SelectButtonClick", "wait 120");
 			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
 			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen after point 2 (the stations: 0, 2, 3, 4, 5)
