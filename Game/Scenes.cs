@@ -92,6 +92,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer/DummyButton");	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "DummyButton", "ExchangeLayer/DummyButton/DummyFrame", "ExchangeLayer/DummyButton/DummyFrame2", "ExchangeLayer/DummyButton/DummyFrame3", "ExchangeLayer/DummyButton/DummyFrame4");	// a shop's tab and a goods' gift box of each kind, templates the tabs and boxes are copied from
+		PrefabHidden("UIPrefabs/GiftExchange2Layer", "GoodsListLayer");	// a goods list whose art the script sets and whose masks it moves, but which no line shows: the goods are ExchangeLayer's rows
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
 		Content("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea"); PrefabHidden("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea/Content/Dummy", "RewardLayer/ScrollableArea/Content/Dummy2", "RewardLayer/ScrollableArea/Content/DummyResource");	// its reward rows and icons, templates the rewards are copied from
 		PrefabHidden("UIPrefabs/PointEventMainLayer", "InfoLayer/Icon/Icon", "InfoLayer/Icon/Char", "InfoLayer/Icon/Item", "InfoLayer/Icon/TicketEx");	// the next reward's icon of each kind, hidden until the next reward's one is shown

@@ -169,6 +169,7 @@ public class EventsTests
 			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
 			Assert.Contains("ExchangeLayer/1/GiftName: Potion", EngineConsole.Screen());
 			Assert.False(TestGame.Find<MS_GiftExchangeClass>().DummyButton.activeSelf);	// the goods' rows alone, not their template
+			Assert.False(GameObject.Find("GiftExchange2Layer(Clone)").transform.Find("GoodsListLayer").gameObject.activeSelf);	// nor a second, empty goods list
 			game.Do("tap MS_GiftExchangeButtonClass ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			var exchange = game.Server.Received.Last(r => r.Name == "as_exchange_gift_2");
 			Assert.Equal("1", exchange.Fields["shopID"]);
