@@ -38,7 +38,7 @@ public static class StringCommand
 		foreach (char c in str ?? string.Empty)
 		{
 			tag |= c == '<';
-			if (c == '\n' || (!tag && width + Width(c) > limit * 2 && line.Length > 0))
+			if (c == '\n' || (!tag && width + Width(c) > limit * 2 && line.Length > 0 && "。，、！？".IndexOf(c) < 0))	// no line starts with a closing mark: it stays on the line before
 			{
 				bool word = space > 0 && c != '\n' && c != ' ';	// a line of words breaks at its last space, one with none (Chinese) at the limit
 				lines.Add(line.ToString(0, word ? space : line.Length));
