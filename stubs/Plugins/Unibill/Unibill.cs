@@ -1,7 +1,7 @@
 // Stand-in for Unibill (Unibiller, PurchasableItem, PurchaseEvent), the in-app billing plug-in: a plain stand-in with
 // the members the scripts call, that answers unpaid. The store has no catalogue (AllPurchasableItems is empty) and
 // initiatePurchase fails at once: it raises onPurchaseFailed. Only a test's own call of CompletePurchaseForTest makes
-// a purchase succeed (raises onPurchaseCompleteEvent). (No script subscribes to either event.)
+// a purchase succeed (raises onPurchaseCompleteEvent). (AS_ShopPurchase subscribes to both.)
 using System;
 using System.Collections.Generic;
 
