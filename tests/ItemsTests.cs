@@ -74,7 +74,7 @@ public class ItemsTests
 			Assert.False(MS_SmeltingItemListClass.instance.ConfirmLayer.activeSelf);	// until an ore is picked
 			Assert.All(new[] { smelting.SlotItem[0], smelting.ItemInfo[0], smelting.IconEffectLayer, smelting.InputInfoLayer }, part => Assert.False(part.activeSelf));	// an empty slot, the effect, the info: each at its moment
 			game.Do("tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
-				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "screen");
+				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass InputInfoButtonClick", "screen", "tap MS_SmeltingClass InputInfoCloseButtonClick");
 			Assert.True(smelting.SlotItem[2].activeSelf && smelting.ItemInfo[2].activeSelf);	// three ores in: three boxes, not the other two
 			Assert.False(smelting.SlotItem[3].activeSelf || smelting.ItemInfo[4].activeSelf);
 			game.Do("tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
