@@ -86,6 +86,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/AchievementResultLayer", "AchievementList/ScrollableArea/contentContainer/Dummy");	// an achievement's line, the template the lines are copied from
 		Resources.RegisterPrefab("UIPrefabs/TicTacToaLayer", Types("AS_TicTacToaClass"));
 		PrefabHidden("UIPrefabs/TicTacToaLayer", "Dummy3x3", "Dummy4x4", "Dummy5x5");	// its cells of each card size, templates the card's cells are copied from
+		AS_TicTacToaClass bingo = Resources.Load<GameObject>("UIPrefabs/TicTacToaLayer").GetComponent<AS_TicTacToaClass>(); bingo.Dec.transform.parent = bingo.Info.transform; bingo.Info.SetActive(false);	// a cell's text sits in its info box, shown only while a cell is held (SetDec, DisableDec)
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
 		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "Confirm");	// its exchange dialog, hidden until a gift is tapped
 		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and gift icons, templates the gifts' rows are copied from

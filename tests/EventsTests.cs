@@ -130,8 +130,11 @@ public class EventsTests
 			Assert.Contains("Count: 5/5", screen);
 			Assert.Contains("Count: 12/20", screen);
 			Assert.Equal(9, TestGame.Find<AS_TicTacToaClass>().Dummy3x3.transform.parent.Cast<Transform>().Count(t => t.name.StartsWith("Dummy") && t.gameObject.activeSelf));	// the 9 cells alone, not the templates
+			Assert.False(TestGame.Find<AS_TicTacToaClass>().Info.activeSelf);	// no cell's info box until a cell is held
 			game.Do("tap AS_TicTacToaButtonClass#2 ButtonClick");
-			Assert.Contains("Dec: Reach rank 20", EngineConsole.Screen());
+			Assert.Contains("TicTacToaLayer(Clone)/Info/Dec: Reach rank 20", EngineConsole.Screen());
+			game.Do("tap AS_TicTacToaButtonClass#2 ButtonUpClick");
+			Assert.DoesNotContain("Dec: Reach rank 20", EngineConsole.Screen());	// let go: its box and text hide
 			game.Do("tap AS_TicTacToaClass NextPageClick", "wait 3");		// the event card
 			screen = EngineConsole.Screen();
 			Assert.DoesNotContain("Count: 12/20", screen);
