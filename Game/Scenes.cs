@@ -93,6 +93,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer/DummyButton");	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "DummyButton", "ExchangeLayer/DummyButton/DummyFrame", "ExchangeLayer/DummyButton/DummyFrame2", "ExchangeLayer/DummyButton/DummyFrame3", "ExchangeLayer/DummyButton/DummyFrame4");	// a shop's tab and a goods' gift box of each kind, templates the tabs and boxes are copied from
+		MS_GiftExchangeMainClass exchange2 = Resources.Load<GameObject>("UIPrefabs/GiftExchange2Layer").GetComponent<MS_GiftExchangeMainClass>(); exchange2.DummyButton.transform.parent = exchange2.ScrollableArea.contentContainer.transform;	// the shops' tabs are in the tab list the script slides away and hides when a shop opens
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "GoodsListLayer");	// a goods list whose art the script sets and whose masks it moves, but which no line shows: the goods are ExchangeLayer's rows
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
 		Content("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea"); PrefabHidden("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea/Content/Dummy", "RewardLayer/ScrollableArea/Content/Dummy2", "RewardLayer/ScrollableArea/Content/DummyResource");	// its reward rows and icons, templates the rewards are copied from

@@ -171,6 +171,7 @@ public class EventsTests
 			AS_GlobalData.Instance.giftExchangeEnabled2 = true;
 			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
 			Assert.Contains("ExchangeLayer/1/GiftName: Potion", EngineConsole.Screen());
+			Assert.Contains("GiftExchange2Layer(Clone)/ScrollableArea/contentContainer/DummyButton(Clone)/ShopName: Soul Exchange", EngineConsole.Screen());	// the shop's tab in the tab list moved off while the shop shows
 			Assert.False(TestGame.Find<MS_GiftExchangeClass>().DummyButton.activeSelf);	// the goods' rows alone, not their template
 			Assert.False(GameObject.Find("GiftExchange2Layer(Clone)").transform.Find("GoodsListLayer").gameObject.activeSelf);	// nor a second, empty goods list
 			game.Do("tap MS_GiftExchangeButtonClass ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
