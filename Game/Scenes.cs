@@ -181,6 +181,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipUpgradeEffectLayer", Types("AS_AirshipDeviceUpgradeEffectClass"));	// A3 the upgrade effect
 		PrefabHidden("UIPrefabs/AirshipUpgradeEffectLayer", "EffectLayer", "UpEffect");	// the upgrade's effect and its rank-up label, hidden until each in turn
 		Resources.RegisterPrefab("UIPrefabs/AirshipBattleTeamLayer", Types("AS_AirshipBattleTeamClass")); StartID("UIPrefabs/AirshipBattleTeamLayer", 5009000);	// A4/A6 total power, the team before a quest
+		Resources.Load<GameObject>("UIPrefabs/AirshipBattleTeamLayer").GetComponent<AS_AirshipBattleTeamClass>().CloseButton.name = "CancelButton";	// its No button: the CloseButton it shows with Yes before a quest and hides for the power alone, and whose "NO" text it sets by that name
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillLayer", Types("AS_AirshipSkillListClass"));	// A5 the ship skills
 		PrefabHidden("UIPrefabs/AirshipSkillLayer", "DummyButton");	// a skill's row, the template the skills' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillUpgradeDlgLayer", Types("AS_AirshipSkillUpgradeDlgClass")); StartID("UIPrefabs/AirshipSkillUpgradeDlgLayer", 5007000);	// A5 skill upgrade

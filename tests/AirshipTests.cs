@@ -144,6 +144,7 @@ public class AirshipTests
 			Home(game, "screen", "tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/DeviceLayer/Text2: 2", game.Output);	// device 2 with 150 exp is at level 2
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/PowerTotal: 3,565", game.Output);	// the devices' stats and 501's crewing device 1
+			Assert.False(AS_AirshipBattleTeamClass.instance.transform.Find("CancelButton").gameObject.activeSelf);	// the power alone: no Yes or No
 			game.Do("tap AS_AirshipBattleTeamClass CloseButtonClick", "tap AS_MainButtonBarClass ItemCodeButtonClick", "wait 2", "tap AS_ItemCodeClass BackTitleButtonClick", "wait 3",
 				"tap AS_TitleClass StarButtonClick", "wait 15", "tap AS_ShortCutClass AirshipButtonClick", "wait 2", "tap AS_AirshipClass StaticButtonClick", "wait 1");
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/PowerTotal: 3,565", EngineConsole.Screen());	// back to the title and in again: the same ship
