@@ -416,7 +416,9 @@ public class EventsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
+			PlayerPrefs.SetInt("Localization", (int)AS_Localization.TraditionalChinese);	// in 中文
 			Achiever(game).Do("tap AS_MainButtonBarClass ToAchievementLocal", "wait 6");
+			Assert.Contains("10000002/Button/ButtonGraphic/Condition: 達到等級 20", EngineConsole.Screen());	// its Chinese text
 			Func<string, bool> claimable = id => Engine.LiveObjects().First(o => o.name == id).transform.Find("Button").GetComponent<BoxCollider>().enabled;
 			Assert.True(claimable("10000001"));
 			Assert.False(claimable("10000002"));	// 12 of 20
