@@ -432,9 +432,12 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}}}");
+			PlayerPrefs.SetInt("Localization", (int)AS_Localization.TraditionalChinese);	// in 中文
 			Achiever(game);
 			AS_GlobalData.Instance.giftExchangeEnabled2 = true;
-			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4", "tap MS_GiftExchangeButtonClass#2 ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
+			Assert.Contains("ExchangeLayer/2/GiftName: 5 魔法石", EngineConsole.Screen());	// the goods' Chinese name
+			game.Do("tap MS_GiftExchangeButtonClass#2 ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_exchange_gift_2");	// 50 points, he holds 30
 			AS_GlobalData.Instance.giftExchangeEnabled2 = false;
 			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6",
