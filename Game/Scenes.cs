@@ -60,6 +60,8 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/CharStatusLayer", "CharBG", "Story1/ScrollableArea/contentContainer/Dummy");	// the character's background and a story line, templates its shown copies are made from
 		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
+		PrefabHidden("UIPrefabs/CharEffectUpgradeLayer", "Icon5", "Ball5/Compose_Ani_main01", "Ball5/BallObj0", "Ball5/BallObj1", "Ball5/BallObj2", "Ball5/BallObj3", "Ball5/BallObj4", "CharFull/Compose_Ani_main02", "bg_firefly", "Compose_eff01_starBG");	// the effect's materials, balls, art and glows, hidden until each in turn
+		PrefabHidden("UIPrefabs/CharEffectUpgradeLayer", "Success", "Success/TextSuccess", "Success/TextLevelUp", "Success/TextSkillUp", "Success/TextSync", "Success/TextAdd", "Success/TextAdd/AddHp", "Success/TextAdd/AddAtk", "Success/TextAdd/AddDef", "Success/TextAdd/AddHel");	// its result and signs (success, level up, skill up, sync, the stats added), hidden until each shows
 		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectEvolveLayer", Types("AS_CharEffectEvolveClass"));
 		PrefabHidden("UIPrefabs/CharEffectEvolveLayer", "Icon5", "bg_firefly", "CharFull", "CharFullEff");	// the effect's materials, glow and the old and new art, hidden until each in turn

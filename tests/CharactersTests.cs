@@ -147,6 +147,11 @@ public class CharactersTests
 			var sent = Sent(game, "as_char_composite");
 			Assert.Equal("501", sent.Fields["charUID"]);
 			Assert.Contains(sent.Fields, f => f.Value == "601");
+			// the effect: its result and signs show at their moment, a skill up and a sync only when there is one
+			Transform effect = TestGame.Find<AS_CharEffectUpgradeClass>().CharEffectUpgradeLayer.transform;
+			Assert.False(effect.Find("Success").gameObject.activeSelf);
+			game.Do("tap AS_CharEffectUpgradeClass SkipButtonDown", "wait 5");	// a tap skips its balls' flight
+			Assert.Equal(new[] { true, false, false }, new[] { "TextSuccess", "TextSkillUp", "TextSync" }.Select(t => effect.Find("Success/" + t).gameObject.activeSelf));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
