@@ -65,6 +65,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectEvolveLayer", Types("AS_CharEffectEvolveClass"));
 		PrefabHidden("UIPrefabs/CharEffectEvolveLayer", "Icon5", "bg_firefly", "CharFull", "CharFullEff");	// the effect's materials, glow and the old and new art, hidden until each in turn
+		PrefabHidden("UIPrefabs/CharEffectEvolveLayer", "Ball5", "Ball5/BallObj0", "Ball5/BallObj1", "Ball5/BallObj2", "Ball5/BallObj3", "Ball5/BallObj4");	// the materials' balls, hidden until they fly (one a material)
 		Resources.RegisterPrefab("UIPrefabs/CharSellDialog", Types("AS_CharSellDialogClass"));
 		PrefabHidden("UIPrefabs/CharSellDialog", "DummyButton");	// a character's box, the template the rare characters' boxes are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharTerrainSkillLayer", Types("AS_CharTerrainSkillClass"));

@@ -168,7 +168,9 @@ public class CharactersTests
 				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#4 ButtonClick");
 			Assert.Equal(0, AS_GlobalData.Instance.CharUIDsSelect[0]);	// 603, in the party, is not taken
 			game.Do("tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
-				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 10", "tap AS_CharEffectEvolveClass CloseButtonClick", "wait 2");
+				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 10");
+			Assert.Equal(2, TestGame.Shown(TestGame.Find<AS_CharEffectEvolveClass>().CharEffectEvolveLayer.transform.Find("Ball5")));	// a ball for each material
+			game.Do("tap AS_CharEffectEvolveClass CloseButtonClick", "wait 2");
 			Assert.Equal("1001", Sent(game, "as_set_tutorial_flag").Fields["questID"]);	// the tutorial ends with the evolve its materials were picked for
 			var sent = Sent(game, "as_char_evo");
 			Assert.Equal(new[] { "501", "1", "601", "602", "0" }, new[] { "charUID", "path", "food0", "food1", "food2" }.Select(k => sent.Fields[k]));
