@@ -231,7 +231,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/ShopQuestListLayer", "Confirm");	// its buy dialog, hidden until a quest is tapped
 		// battle: the battle main (it finds its cameras, panels and buttons by name), the icon loader (its item bar), the short message line; result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list; the story player and the cameras the ending story uses), the short message line
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); Hidden("BattleMain", "sectionPanel", "bossPanel", "clearPanel", "failPanel", "timeoutPanel", "ReviveDialog", "ConfirmLayer", "itemOverlay", "fullOverlay", "cutInBG", "quickCharInfo", "blackCover"); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("Message", typeof(AS_MessageClass)); BattleCharBases(); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Hidden("BattleResult", "CharIcon", "HeartBarLayer"); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Hidden("BattleResult", "CharIcon", "HeartBarLayer"); ResultSellButtons(); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
@@ -360,6 +360,16 @@ public static class Scenes
 	static void Hidden(string root, params string[] layers)
 	{
 		foreach (string layer in layers) GameObject.Find(root).transform.Find(layer).gameObject.SetActive(false);
+	}
+
+	/// <summary>The result's sell layer hides the result's Done and Sell buttons while characters are chosen to sell, and shows them after
+	/// (AS_BattleResultCharSell.homeButton, sellModeButton): the result's own HomeButton and SellModeButton, not placeholders of its own.</summary>
+	static void ResultSellButtons()
+	{
+		AS_BattleResultClass result = GameObject.Find("BattleResult").GetComponent<AS_BattleResultClass>();
+		AS_BattleResultCharSell seller = result.transform.Find("CharSellLayer").GetComponent<AS_BattleResultCharSell>();
+		seller.homeButton = result.HomeButton = result.transform.Find("HomeButton").gameObject;
+		seller.sellModeButton = result.SellModeButton = result.transform.Find("SellModeButton").gameObject;
 	}
 
 	/// <summary>What a prefab holds hidden until its script shows it (a dialog, a template its rows are copied from).</summary>

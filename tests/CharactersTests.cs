@@ -203,7 +203,11 @@ public class CharactersTests
 			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
 			Result(game, 601, 1, 602, 5);
 			Assert.False(TestGame.Find<AS_BattleResultClass>().HeartBarLayer.activeSelf);	// hearts off
-			game.Do("tap AS_CharacterBoxButtonClass ButtonClick", "tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			AS_BattleResultClass result = TestGame.Find<AS_BattleResultClass>();
+			game.Do("tap AS_CharacterBoxButtonClass ButtonClick");
+			Assert.False(result.HomeButton.activeSelf || result.SellModeButton.activeSelf);	// choosing: the sell bar in place of Done and Sell
+			game.Do("tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.True(result.HomeButton.activeSelf && result.SellModeButton.activeSelf);
 			Assert.Equal("[601]", Sent(game, "as_char_sell").Fields["charUIDList"]);
 			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
 			Assert.NotNull(AS_GlobalData.Instance.FindCharByUID(602));
