@@ -76,6 +76,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass")); StartID("UIPrefabs/HeartItemLayer", 5010000);
 		PrefabHidden("UIPrefabs/HeartItemLayer", "DummyButton");	// an item's button, the template the items' buttons are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass")); StartID("UIPrefabs/CharEquipLayer", 5003000);
+		MS_CharEquipClass equip = Resources.Load<GameObject>("UIPrefabs/CharEquipLayer").GetComponent<MS_CharEquipClass>(); UnityEngine.Object.DestroyImmediate(equip.CharInfoLayer); equip.CharInfoLayer = equip.transform.Find("CharInfo").gameObject;
+		foreach (Component part in new Component[] { equip.TextMeshName, equip.TextMeshNameShd, equip.CharCutin, equip.CharType, equip.CharElement, equip.TextMeshLevel, equip.TextMeshHp, equip.TextMeshAtk, equip.TextMeshDef, equip.TextMeshRej, equip.Star.transform, equip.HeartHeartLayer.transform, equip.HeartCover.transform, equip.TextMeshHeart }) part.transform.parent = equip.CharInfoLayer.transform;
+		foreach (GameObject slot in equip.SlotButton) slot.transform.parent = equip.WeaponSlotLayer.transform;	// the character's info is its CharInfo (with the stats' names), the weapon slots are inside WeaponSlotLayer: MS_CharEquipClass hides both ("hide char info slot") while the character list or the weapon list shows
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
 		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the icon textures

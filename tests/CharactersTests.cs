@@ -310,7 +310,10 @@ public class CharactersTests
 			game.Reply("as_char_set_weapon", "{\"weaponSlot\": [801, 0, 0, 0], \"weaponState\": {\"801\": 501}}");
 			game.Reply("as_enter_quest", "{\"id\": 1101, \"maxSection\": 1, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}]}");
 			Home(game, "\"charWeaponEnabled\": 1").Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 2",
-				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2", "tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
+				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2");
+			MS_CharEquipClass equip = MS_CharEquipClass.Instance;
+			Assert.False(equip.TextMeshName.gameObject.activeInHierarchy || equip.SlotButton[0].activeInHierarchy);	// the weapon list in place of his info and slots
+			game.Do("tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
 			var sent = Sent(game, "as_char_set_weapon");
 			Assert.Equal(new[] { "501", "0", "801" }, new[] { "charUID", "slot", "weapon" }.Select(k => sent.Fields[k]));
 			Assert.Equal(801, AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0]);
