@@ -60,9 +60,12 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/CharStatusLayer", "CharBG", "Story1/ScrollableArea/contentContainer/Dummy");	// the character's background and a story line, templates its shown copies are made from
 		Resources.RegisterPrefab("UIPrefabs/CharUpgradeLayer", Types("AS_CharUpgradeMainClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectUpgradeLayer", Types("AS_CharEffectUpgradeClass"));
+		PrefabHidden("UIPrefabs/CharEffectUpgradeLayer", "Icon5", "Ball5/Compose_Ani_main01", "Ball5/BallObj0", "Ball5/BallObj1", "Ball5/BallObj2", "Ball5/BallObj3", "Ball5/BallObj4", "CharFull/Compose_Ani_main02", "bg_firefly", "Compose_eff01_starBG");	// the effect's materials, balls, art and glows, hidden until each in turn
+		PrefabHidden("UIPrefabs/CharEffectUpgradeLayer", "Success", "Success/TextSuccess", "Success/TextLevelUp", "Success/TextSkillUp", "Success/TextSync", "Success/TextAdd", "Success/TextAdd/AddHp", "Success/TextAdd/AddAtk", "Success/TextAdd/AddDef", "Success/TextAdd/AddHel");	// its result and signs (success, level up, skill up, sync, the stats added), hidden until each shows
 		Resources.RegisterPrefab("UIPrefabs/CharEvolveLayer", Types("AS_CharEvolveClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectEvolveLayer", Types("AS_CharEffectEvolveClass"));
 		PrefabHidden("UIPrefabs/CharEffectEvolveLayer", "Icon5", "bg_firefly", "CharFull", "CharFullEff");	// the effect's materials, glow and the old and new art, hidden until each in turn
+		PrefabHidden("UIPrefabs/CharEffectEvolveLayer", "Ball5", "Ball5/BallObj0", "Ball5/BallObj1", "Ball5/BallObj2", "Ball5/BallObj3", "Ball5/BallObj4");	// the materials' balls, hidden until they fly (one a material)
 		Resources.RegisterPrefab("UIPrefabs/CharSellDialog", Types("AS_CharSellDialogClass"));
 		PrefabHidden("UIPrefabs/CharSellDialog", "DummyButton");	// a character's box, the template the rare characters' boxes are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharTerrainSkillLayer", Types("AS_CharTerrainSkillClass"));
@@ -73,6 +76,9 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass")); StartID("UIPrefabs/HeartItemLayer", 5010000);
 		PrefabHidden("UIPrefabs/HeartItemLayer", "DummyButton");	// an item's button, the template the items' buttons are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass")); StartID("UIPrefabs/CharEquipLayer", 5003000);
+		MS_CharEquipClass equip = Resources.Load<GameObject>("UIPrefabs/CharEquipLayer").GetComponent<MS_CharEquipClass>(); UnityEngine.Object.DestroyImmediate(equip.CharInfoLayer); equip.CharInfoLayer = equip.transform.Find("CharInfo").gameObject;
+		foreach (Component part in new Component[] { equip.TextMeshName, equip.TextMeshNameShd, equip.CharCutin, equip.CharType, equip.CharElement, equip.TextMeshLevel, equip.TextMeshHp, equip.TextMeshAtk, equip.TextMeshDef, equip.TextMeshRej, equip.Star.transform, equip.HeartHeartLayer.transform, equip.HeartCover.transform, equip.TextMeshHeart }) part.transform.parent = equip.CharInfoLayer.transform;
+		foreach (GameObject slot in equip.SlotButton) slot.transform.parent = equip.WeaponSlotLayer.transform;	// the character's info is its CharInfo (with the stats' names), the weapon slots are inside WeaponSlotLayer: MS_CharEquipClass hides both ("hide char info slot") while the character list or the weapon list shows
 		Resources.RegisterAssets("CharBox/Box_", typeof(Texture2D));	// the characters' box icons (untyped loads cast them to Texture)
 		Resources.RegisterAssets("Sound/", typeof(AudioClip));	// sound effects and voices
 		Resources.RegisterAssets("Other/", typeof(Texture2D));	// the icon textures
@@ -231,7 +237,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/ShopQuestListLayer", "Confirm");	// its buy dialog, hidden until a quest is tapped
 		// battle: the battle main (it finds its cameras, panels and buttons by name), the icon loader (its item bar), the short message line; result: exp, rank, drops, new characters (the icon loader; its boxes ask whether it is a character list; the story player and the cameras the ending story uses), the short message line
 		Engine.RegisterScene("AS_BattleScene", () => { Data(settings); Engine.Root("BattleMain", Types("AS_BattleMainClass")); Hidden("BattleMain", "sectionPanel", "bossPanel", "clearPanel", "failPanel", "timeoutPanel", "ReviveDialog", "ConfirmLayer", "itemOverlay", "fullOverlay", "cutInBG", "quickCharInfo", "blackCover"); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("Message", typeof(AS_MessageClass)); BattleCharBases(); });
-		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Hidden("BattleResult", "CharIcon", "HeartBarLayer"); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
+		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Hidden("BattleResult", "CharIcon", "HeartBarLayer"); ResultSellButtons(); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
@@ -360,6 +366,16 @@ public static class Scenes
 	static void Hidden(string root, params string[] layers)
 	{
 		foreach (string layer in layers) GameObject.Find(root).transform.Find(layer).gameObject.SetActive(false);
+	}
+
+	/// <summary>The result's sell layer hides the result's Done and Sell buttons while characters are chosen to sell, and shows them after
+	/// (AS_BattleResultCharSell.homeButton, sellModeButton): the result's own HomeButton and SellModeButton, not placeholders of its own.</summary>
+	static void ResultSellButtons()
+	{
+		AS_BattleResultClass result = GameObject.Find("BattleResult").GetComponent<AS_BattleResultClass>();
+		AS_BattleResultCharSell seller = result.transform.Find("CharSellLayer").GetComponent<AS_BattleResultCharSell>();
+		seller.homeButton = result.HomeButton = result.transform.Find("HomeButton").gameObject;
+		seller.sellModeButton = result.SellModeButton = result.transform.Find("SellModeButton").gameObject;
 	}
 
 	/// <summary>What a prefab holds hidden until its script shows it (a dialog, a template its rows are copied from).</summary>

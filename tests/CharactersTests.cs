@@ -147,6 +147,11 @@ public class CharactersTests
 			var sent = Sent(game, "as_char_composite");
 			Assert.Equal("501", sent.Fields["charUID"]);
 			Assert.Contains(sent.Fields, f => f.Value == "601");
+			// the effect: its result and signs show at their moment, a skill up and a sync only when there is one
+			Transform effect = TestGame.Find<AS_CharEffectUpgradeClass>().CharEffectUpgradeLayer.transform;
+			Assert.False(effect.Find("Success").gameObject.activeSelf);
+			game.Do("tap AS_CharEffectUpgradeClass SkipButtonDown", "wait 5");	// a tap skips its balls' flight
+			Assert.Equal(new[] { true, false, false }, new[] { "TextSuccess", "TextSkillUp", "TextSync" }.Select(t => effect.Find("Success/" + t).gameObject.activeSelf));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -163,7 +168,9 @@ public class CharactersTests
 				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#4 ButtonClick");
 			Assert.Equal(0, AS_GlobalData.Instance.CharUIDsSelect[0]);	// 603, in the party, is not taken
 			game.Do("tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
-				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 10", "tap AS_CharEffectEvolveClass CloseButtonClick", "wait 2");
+				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 10");
+			Assert.Equal(2, TestGame.Shown(TestGame.Find<AS_CharEffectEvolveClass>().CharEffectEvolveLayer.transform.Find("Ball5")));	// a ball for each material
+			game.Do("tap AS_CharEffectEvolveClass CloseButtonClick", "wait 2");
 			Assert.Equal("1001", Sent(game, "as_set_tutorial_flag").Fields["questID"]);	// the tutorial ends with the evolve its materials were picked for
 			var sent = Sent(game, "as_char_evo");
 			Assert.Equal(new[] { "501", "1", "601", "602", "0" }, new[] { "charUID", "path", "food0", "food1", "food2" }.Select(k => sent.Fields[k]));
@@ -196,7 +203,11 @@ public class CharactersTests
 			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
 			Result(game, 601, 1, 602, 5);
 			Assert.False(TestGame.Find<AS_BattleResultClass>().HeartBarLayer.activeSelf);	// hearts off
-			game.Do("tap AS_CharacterBoxButtonClass ButtonClick", "tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			AS_BattleResultClass result = TestGame.Find<AS_BattleResultClass>();
+			game.Do("tap AS_CharacterBoxButtonClass ButtonClick");
+			Assert.False(result.HomeButton.activeSelf || result.SellModeButton.activeSelf);	// choosing: the sell bar in place of Done and Sell
+			game.Do("tap AS_BattleResultCharSell OnSellButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Assert.True(result.HomeButton.activeSelf && result.SellModeButton.activeSelf);
 			Assert.Equal("[601]", Sent(game, "as_char_sell").Fields["charUIDList"]);
 			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
 			Assert.NotNull(AS_GlobalData.Instance.FindCharByUID(602));
@@ -299,7 +310,10 @@ public class CharactersTests
 			game.Reply("as_char_set_weapon", "{\"weaponSlot\": [801, 0, 0, 0], \"weaponState\": {\"801\": 501}}");
 			game.Reply("as_enter_quest", "{\"id\": 1101, \"maxSection\": 1, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}]}");
 			Home(game, "\"charWeaponEnabled\": 1").Do("tap AS_MainButtonBarClass EquipWeaponButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 2",
-				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2", "tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
+				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2");
+			MS_CharEquipClass equip = MS_CharEquipClass.Instance;
+			Assert.False(equip.TextMeshName.gameObject.activeInHierarchy || equip.SlotButton[0].activeInHierarchy);	// the weapon list in place of his info and slots
+			game.Do("tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
 			var sent = Sent(game, "as_char_set_weapon");
 			Assert.Equal(new[] { "501", "0", "801" }, new[] { "charUID", "slot", "weapon" }.Select(k => sent.Fields[k]));
 			Assert.Equal(801, AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0]);
