@@ -143,6 +143,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/GachaExLayer", "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy");	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
 		AS_GachaTitleButton gachaIcon = Resources.Load<GameObject>("UIPrefabs/GachaExLayer").transform.Find("TitleBar/GachaIcon").GetComponent<AS_GachaTitleButton>(); UnityEngine.Object.DestroyImmediate(gachaIcon.TimeObject); gachaIcon.TimeObject = gachaIcon.transform.Find("Icon/Time").gameObject;	// an icon's time left is its Icon/Time (the number, and the day, hour and minute signs the gacha screen gives their sprites), of which the button shows the one unit
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
+		PrefabHidden("UIPrefabs/GachaEffectLayer", "GachaEffectChar");	// a drawn character's full art and its lights, hidden until his reveal
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
 		Content("UIPrefabs/GachaExchangeLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/GachaExchangeLayer", "ScrollableArea/Content/Dummy");	// its row, a template the characters' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MessageDialog2", Types("AS_MessageDialog2Class"));	// a draw, a present or a quest with the character list full: sell, power up, evolve, shop

@@ -66,6 +66,7 @@ public class GachaShopTests
 			Assert.Equal(45, AS_GlobalData.Instance.playerData.totalMagicStone);
 			Assert.NotNull(AS_GachaEffectClass.instance);
 			Transform effect = AS_GachaEffectClass.instance.GachaLayer.transform.Find("GachaEffect");
+			Assert.False(AS_GachaEffectClass.instance.GachaLayer.transform.Find("GachaEffectChar").gameObject.activeSelf);	// until a character's reveal
 
 			game.Do("tap AS_GachaEffectClass GachaStartClick", "wait 20");
 			Assert.True(effect.Find("ExitButton").gameObject.activeSelf && effect.Find("ContinueButton").gameObject.activeSelf);
