@@ -40,6 +40,7 @@ public class FriendsMailTests
 			Assert.NotNull(Last(game, "as_get_all_friend"));
 			Assert.Equal(new[] { "Bea", "Cid" }, AS_GlobalData.Instance.friendData.Select(f => f.playerName));
 			Assert.Equal(2, Rows("FriendsLayer(Clone)"));	// the friends' rows alone, not their template
+			Assert.Equal(2, GameObject.Find("FriendsLayer(Clone)/ScrollableArea/contentContainer").transform.Cast<Transform>().Count(r => r.gameObject.activeSelf && r.Find("ButtonGraphic/Fav").gameObject.activeSelf));	// both favourites starred
 
 			game.Do("tap AS_FriendButtonClass#2 ButtonClick", "tap AS_FriendsClass DeleteButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("2002", Last(game, "as_delete_friend").Fields["friendUID"]);

@@ -390,6 +390,7 @@ public class AS_FriendsClass : MonoBehaviour
 			}
 
 			// ボタンに情報を設定する
+			data.isFavourite = AS_GlobalData.Instance.favFriendIdList.Contains(data.UID);
 			targetButton.SetInfo(data, true, false, 0, this.gameObject);
 			targetButton.transform.parent = Dummy.transform.parent;
 			targetButton.transform.localScale = Dummy.transform.localScale;
