@@ -171,6 +171,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
 		PrefabHidden("UIPrefabs/PresentDialog", "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource");	// Receive all's gift slot and icons, templates the gifts are copied from
 		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/Icon", "Single/DummyResource/Item", "Single/DummyResource/MagicStone", "Single/DummyResource/Ticket", "Single/DummyResource/Point", "Single/DummyResource/TicketEx", "Single/DummyResource/Quest", "Single/DummyResource/Energy");	// one gift's icon of each kind, hidden until the gift's kind shows its own
+		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/Point/Name", "Multi/ScrollableArea/Content/DummyResource/Point/Name");	// the point icon's friend-points name, shown for friend points alone (money shares the icon)
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
 		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000);	// A2 a device's crew

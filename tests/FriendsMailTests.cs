@@ -167,6 +167,7 @@ public class FriendsMailTests
 			Assert.Equal(26000, AS_GlobalData.Instance.playerData.playerMoney);
 			Assert.Equal(new[] { 32, 33 }, AS_GlobalData.Instance.giftList.Select(g => g.giftUID));
 			Assert.NotNull(AS_PresentDialogClass.instance);
+			Assert.False(AS_PresentDialogClass.instance.transform.Find("Single/DummyResource/Point/Name").gameObject.activeSelf);	// money: the coin, not the friend points' name
 
 			game.Reply("as_receive_gift", "{\"result\":0,\"promptMsg\":\"Gift expired\"}");	// Receive all: the first refused, the rest not sent
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 1", "tap AS_PresentClass ReceiveAllPresent", "wait 2");
@@ -242,6 +243,7 @@ public class FriendsMailTests
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxAll", "tap AS_PresentClass ReceiveAllPresent", "wait 3");
 			Assert.Equal(new[] { "33", "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("PresentDialog(Clone)/Multi/ScrollableArea/Content").transform));	// the 2 gifts alone
+			Assert.False(GameObject.Find("PresentDialog(Clone)/Multi/ScrollableArea/Content/Dummy(Clone)/Point(Clone)").transform.Find("Name").gameObject.activeSelf);	// the money's coin without the friend points' name
 			Assert.Empty(AS_GlobalData.Instance.giftList);
 			Assert.Empty(Engine.Exceptions);
 		}
