@@ -166,6 +166,10 @@ public class GachaShopTests
 			Assert.Empty(AS_GlobalData.Instance.purchaseLogList);
 			Assert.Equal(0, Posted(game, "as_add_magic_stone"));
 			Assert.Contains(ST.sys(6), EngineConsole.Screen().Replace("\\n", " "));	// the dialog's text in lines, broken at spaces
+			AS_ProjectSetting.Instance.localization = AS_Localization.TraditionalChinese;	// a player who chose 中文: the goods' names in Chinese
+			AS_ShopDefine.instance.LoadData();
+			game.Do("tap AS_MainButtonBarClass ToHome", "wait 2", "tap AS_MainButtonBarClass ShopGoogleClick", "wait 2");
+			Assert.Contains("Goods_3/ButtonGraphic/GoodsName: 新手禮包", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
