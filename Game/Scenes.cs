@@ -151,6 +151,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/GachaExLayer", "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy");	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
 		AS_GachaTitleButton gachaIcon = Resources.Load<GameObject>("UIPrefabs/GachaExLayer").transform.Find("TitleBar/GachaIcon").GetComponent<AS_GachaTitleButton>(); UnityEngine.Object.DestroyImmediate(gachaIcon.TimeObject); gachaIcon.TimeObject = gachaIcon.transform.Find("Icon/Time").gameObject;	// an icon's time left is its Icon/Time (the number, and the day, hour and minute signs the gacha screen gives their sprites), of which the button shows the one unit
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
+		PrefabHidden("UIPrefabs/GachaEffectLayer", "GachaEffectChar");	// a drawn character's full art and its lights, hidden until his reveal
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
 		Content("UIPrefabs/GachaExchangeLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/GachaExchangeLayer", "ScrollableArea/Content/Dummy");	// its row, a template the characters' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MessageDialog2", Types("AS_MessageDialog2Class"));	// a draw, a present or a quest with the character list full: sell, power up, evolve, shop
@@ -178,6 +179,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
 		PrefabHidden("UIPrefabs/PresentDialog", "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource");	// Receive all's gift slot and icons, templates the gifts are copied from
 		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/Icon", "Single/DummyResource/Item", "Single/DummyResource/MagicStone", "Single/DummyResource/Ticket", "Single/DummyResource/Point", "Single/DummyResource/TicketEx", "Single/DummyResource/Quest", "Single/DummyResource/Energy");	// one gift's icon of each kind, hidden until the gift's kind shows its own
+		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/Point/Name", "Multi/ScrollableArea/Content/DummyResource/Point/Name");	// the point icon's friend-points name, shown for friend points alone (money shares the icon)
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
 		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000);	// A2 a device's crew
