@@ -262,6 +262,7 @@ public static class Scenes
 		entertain.AddComponent<AS_EntertainFriendClass>().EntertainLayer = entertain;
 		PrefabHidden("UIPrefabs/PlayerInfoLayer", "Share", "Share/FBButton", "Share/TwtButton");	// its share panel and buttons, hidden until ShareClick shows them
 		PrefabHidden("UIPrefabs/PlayerInfoLayer", "DummyButton");	// a title's row, the template the titles' rows are copied from
+		AS_PlayerInfoClass playerInfo = Resources.Load<GameObject>("UIPrefabs/PlayerInfoLayer").GetComponent<AS_PlayerInfoClass>(); playerInfo.ScrollAreaClass.transform.parent = playerInfo.TextMeshTitleName.transform.parent = playerInfo.PlayerTitleLayer.transform; playerInfo.DummyButton.transform.parent = playerInfo.SelectIcon.transform.parent = playerInfo.ScrollAreaClass.contentContainer.transform;	// the titles' list, its mark of the title in use and that title's name are inside the titles' panel (shown only with titles on), the rows and the mark in the list's content
 		Resources.RegisterPrefab("UIPrefabs/OtherInfoLayer", Types("AS_OtherInfoClas"));	// "other" menu
 		Resources.RegisterPrefab("UIPrefabs/CommunicationLayer", typeof(AS_CommunicationClass));	// web pages (official site, wiki, social)
 		Resources.RegisterPrefab("UIPrefabs/StaffLayer", typeof(AS_StaffClass));	// staff credits

@@ -546,6 +546,7 @@ public class HomeTests
 		{
 			Transform share = AS_PlayerInfoClass.instance.PlayerInfoLayer.transform.Find("Share");
 			Assert.False(share.gameObject.activeSelf);
+			Assert.False(AS_PlayerInfoClass.instance.ScrollAreaClass.gameObject.activeInHierarchy || AS_PlayerInfoClass.instance.SelectIcon.activeInHierarchy);	// titles off: no titles' list, no mark of the title in use
 			game.Do("tap AS_PlayerInfoClass ShareClick", "wait 1");
 			Assert.Equal(new[] { true, true, false }, new[] { share, share.Find("FBButton"), share.Find("TwtButton") }.Select(t => t.gameObject.activeSelf));
 			game.Do("tap AS_PlayerInfoClass ShareCloseClick", "wait 1");
@@ -592,6 +593,7 @@ public class HomeTests
 			Assert.Equal("2", game.Server.Received.Single(r => r.Name == "as_set_player_title").Fields["id"]);
 			Assert.Equal(2, AS_GlobalData.Instance.playerData.playerTitle);
 			Assert.Contains("Dragon Slayer", EngineConsole.Screen());
+			Assert.Equal(2, AS_PlayerInfoClass.instance.ScrollAreaClass.contentContainer.transform.Cast<Transform>().Count(t => t.name == "DummyButton(Clone)"));	// the titles' rows in their list
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
