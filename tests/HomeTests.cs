@@ -727,6 +727,13 @@ public class HomeTests
 		}
 	}
 
+	// rule (S21 in 中文): a Chinese text breaks at its width, but never inside a number (the parental permission's 9005, 20 wide)
+	[Fact]
+	public void AChineseTextKeepsItsNumbersWhole()
+	{
+		Assert.Equal("是否已取得父母或監護人的購買許可？未滿13\n歲每月上限為5,000；13至19歲每月上限為\n30,000。", StringCommand.LimitMultiLine("是否已取得父母或監護人的購買許可？未滿13歲每月上限為5,000；13至19歲每月上限為30,000。", 20));
+	}
+
 	// rules (S24): an empty code is refused before sending; the server's refusal is shown
 	[Fact]
 	public void GiftCodeRefusals()

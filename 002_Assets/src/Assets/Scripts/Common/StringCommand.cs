@@ -34,6 +34,7 @@ public static class StringCommand
 		var line = new StringBuilder();
 		int width = 0;
 		int space = 0, spaceWidth = 0;	// the line's last space (0: none) and the width up to it
+		int run = 0, runWidth = 0;	// where the line's last half-width run after a full-width character starts (a number in Chinese; 0: none) and the width before it
 		bool tag = false;	// inside a rich-text tag (<color=...>, </color>): no width, no break
 		foreach (char c in str ?? string.Empty)
 		{
@@ -41,15 +42,17 @@ public static class StringCommand
 			if (c == '\n' || (!tag && width + Width(c) > limit * 2 && line.Length > 0 && "。，、！？".IndexOf(c) < 0))	// no line starts with a closing mark: it stays on the line before
 			{
 				bool word = space > 0 && c != '\n' && c != ' ';	// a line of words breaks at its last space, one with none (Chinese) at the limit
-				lines.Add(line.ToString(0, word ? space : line.Length));
-				line.Remove(0, word ? space + 1 : line.Length);
-				width = word ? width - spaceWidth : 0;
-				space = 0;
+				bool whole = !word && run > 0 && c != '\n' && c != ' ' && Width(c) == 1;	// but not inside a number: it goes whole to the next line
+				lines.Add(line.ToString(0, word ? space : whole ? run : line.Length));
+				line.Remove(0, word ? space + 1 : whole ? run : line.Length);
+				width = word ? width - spaceWidth : whole ? width - runWidth : 0;
+				space = run = 0;
 				if (c == '\n' || c == ' ') continue;
 			}
 			line.Append(c);
 			if (!tag) width += Width(c);
 			if (!tag && c == ' ') { space = line.Length - 1; spaceWidth = width; }
+			if (!tag && Width(c) == 2) run = 0; else if (!tag && run == 0 && line.Length > 1 && Width(line[line.Length - 2]) == 2) { run = line.Length - 1; runWidth = width - 1; }
 			tag &= c != '>';
 		}
 		lines.Add(line.ToString());
