@@ -184,13 +184,6 @@ public class FriendsMailTests
 	// ---- rules ----
 
 	[Fact]
-	public void AChineseMessageBreaksAtItsWidthButKeepsAClosingMarkOnItsLine()
-	{
-		Assert.Equal("道具背包已滿，禮物仍保留在禮物箱中。", StringCommand.LimitMultiLine("道具背包已滿，禮物仍保留在禮物箱中。", 17));	// ST.sys(977) in 中文, 18 wide, as AS_MessageClass wraps it
-		Assert.Equal("道具背包已滿，禮物仍保留在禮物\n箱中。", StringCommand.LimitMultiLine("道具背包已滿，禮物仍保留在禮物箱中。", 15));
-	}
-
-	[Fact]
 	public void FavouritesPastTheLimitAreNotMarkedAndTheChoiceIsSent()
 	{
 		using (var game = new TestGame(server: true))

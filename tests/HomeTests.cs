@@ -727,10 +727,13 @@ public class HomeTests
 		}
 	}
 
-	// rule (S21 in 中文): a Chinese text breaks at its width, but never inside a number (the parental permission's 9005, 20 wide)
+	// rule (S21, F6 in 中文): a Chinese text breaks at its width, but never inside a number (the parental permission's 9005, 20 wide)
+	// nor before a closing mark (the present box's 977, 18 wide, as AS_MessageClass wraps it at 17)
 	[Fact]
-	public void AChineseTextKeepsItsNumbersWhole()
+	public void AChineseTextKeepsItsNumbersWholeAndItsClosingMarksOnTheirLine()
 	{
+		Assert.Equal("道具背包已滿，禮物仍保留在禮物箱中。", StringCommand.LimitMultiLine("道具背包已滿，禮物仍保留在禮物箱中。", 17));
+		Assert.Equal("道具背包已滿，禮物仍保留在禮物\n箱中。", StringCommand.LimitMultiLine("道具背包已滿，禮物仍保留在禮物箱中。", 15));
 		Assert.Equal("是否已取得父母或監護人的購買許可？未滿13\n歲每月上限為5,000；13至19歲每月上限為\n30,000。", StringCommand.LimitMultiLine("是否已取得父母或監護人的購買許可？未滿13歲每月上限為5,000；13至19歲每月上限為30,000。", 20));
 	}
 
