@@ -79,6 +79,12 @@ public partial class NewGameTests
 			Assert.Contains("NPC/Text: You received:\\n5 magic stones", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
+		using (var game = NewPlayer())	// in 中文 (the title's System, Language): the opening drama's lines in Chinese
+		{
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "tap AS_TitleClass LanguageChineseButtonClick",
+				"tap AS_MessageDialogClass OKButtonClick", "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5").Do(NameAndStarter).Do("wait 5");
+			Assert.Contains("dramaDialogP/contentP: 歡迎登艦，Aria。", EngineConsole.Screen());
+		}
 	}
 
 	[Fact]
