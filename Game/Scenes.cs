@@ -46,6 +46,8 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/DramaLayer", "TitleLayer", "MiniDramaLayer", "SystemDramaLayer", "ChooseLayer", "AreaButton", "ShakeCamFrame", "IconNext", "IconNextP", "IconAuto", "IconAutoP", "IconSkip", "IconSkipP");
 		foreach (GameObject button in drama.ButtonList) button.transform.localPosition = new Vector3(500f, 0f, 0f);
 		drama.talkName.transform.parent = drama.content.transform.parent = drama.dramaDialog; drama.talkNameP.transform.parent = drama.contentP.transform.parent = drama.dramaDialogP.transform;	// each orientation's name and line in its own dialog box
+		drama.TitleBar1.transform.parent = drama.tmTitle.transform.parent = drama.TitleLayer.transform; drama.ChooseButton.transform.parent = drama.ChooseText.transform.parent = drama.ChooseLayer.transform; drama.SystemContent.transform.parent = drama.SystemDramaLayer.transform;	// each act's parts inside the layer it shows and hides:
+		drama.MiniIcon.transform.parent = drama.MiniTalkName.transform.parent = drama.MiniContent.transform.parent = drama.MiniDramaLayer.transform; drama.AreaButtonBG.transform.parent = drama.AreaButton.transform; foreach (GameObject arrow in drama.ArrowObject) arrow.transform.parent = drama.AreaButton.transform;	// the title's bar, the choice, the system and mini lines, the area button's arrows
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects
