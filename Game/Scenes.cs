@@ -39,11 +39,11 @@ public static class Scenes
 		foreach (string option in new[] { "Speed", "AutoTime", "Alpha" }) Slider(dramaOptions, option + "Slider", "change" + option);
 		dramaOptions.SetActive(false);
 		// its logs (the Log button opens one), their rows copied beside a hidden template inside each log's scroll area; what the acts and taps show
-		// (the title, the mini and system layers, a choice, an area button, the shake, the next, auto and skip icons) hidden; its menu buttons out until the menu brings them in
+		// (the title, the mini and system layers, a choice, an area button, the shake, the scrolling SRW text, the next, auto and skip icons) hidden; its menu buttons out until the menu brings them in
 		MS_DramaClass drama = Resources.Load<GameObject>("UIPrefabs/DramaLayer").GetComponent<MS_DramaClass>();
 		foreach (var log in new[] { new { layer = drama.LogLayout, area = drama.ScrollAreaClass, row = drama.DummyButton }, new { layer = drama.LogLayoutP, area = drama.ScrollAreaClassP, row = drama.DummyButtonP } })
 		{ log.area.transform.parent = log.layer.transform; log.row.transform.parent = log.area.contentContainer.transform; log.row.SetActive(false); log.layer.SetActive(false); }
-		PrefabHidden("UIPrefabs/DramaLayer", "TitleLayer", "MiniDramaLayer", "SystemDramaLayer", "ChooseLayer", "AreaButton", "ShakeCamFrame", "IconNext", "IconNextP", "IconAuto", "IconAutoP", "IconSkip", "IconSkipP");
+		PrefabHidden("UIPrefabs/DramaLayer", "TitleLayer", "MiniDramaLayer", "SystemDramaLayer", "ChooseLayer", "AreaButton", "ShakeCamFrame", "contentSRW", "IconNext", "IconNextP", "IconAuto", "IconAutoP", "IconSkip", "IconSkipP");
 		foreach (GameObject button in drama.ButtonList) button.transform.localPosition = new Vector3(500f, 0f, 0f);
 		drama.talkName.transform.parent = drama.content.transform.parent = drama.dramaDialog; drama.talkNameP.transform.parent = drama.contentP.transform.parent = drama.dramaDialogP.transform;	// each orientation's name and line in its own dialog box
 		drama.TitleBar1.transform.parent = drama.tmTitle.transform.parent = drama.TitleLayer.transform; drama.ChooseButton.transform.parent = drama.ChooseText.transform.parent = drama.ChooseLayer.transform; drama.SystemContent.transform.parent = drama.SystemDramaLayer.transform;	// each act's parts inside the layer it shows and hides:

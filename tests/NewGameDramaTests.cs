@@ -24,7 +24,7 @@ public partial class NewGameTests
 			Assert.Equal(new[] { 3, 1, 1 }, AS_GlobalData.Instance.charData.Select(c => c.ID));
 			Assert.NotNull(MS_DramaClass.instance);	// the opening drama plays
 			MS_DramaClass drama = MS_DramaClass.instance;	// its acts show no title bar, choice or area button's arrow, each inside its hidden layer
-			Assert.DoesNotContain(new[] { drama.TitleBar1, drama.ChooseButton, drama.AreaButtonBG, drama.ArrowObject[0], drama.MiniTalkName.gameObject }, o => o.activeInHierarchy);
+			Assert.DoesNotContain(new[] { drama.TitleBar1, drama.ChooseButton, drama.AreaButtonBG, drama.ArrowObject[0], drama.MiniTalkName.gameObject, drama.contentSRW.gameObject }, o => o.activeInHierarchy);
 
 			game.Do("wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 1");
 			// then loading (it reads the first battle's prediction), the battle's files (S11), the tutorial battle
