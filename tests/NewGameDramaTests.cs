@@ -62,6 +62,8 @@ public partial class NewGameTests
 			// the home tutorial's evolve: the team bar, evolve, the starter at its top level, his two materials (ID 1), evolve
 			game.Do("tap AS_MainButtonBarClass TeamButtonClick", "tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2");
 			Assert.Contains("Tutorial3Layer(Clone)/Drama/Text: Choose the character to\\nevolve.", EngineConsole.Screen());
+			Transform lesson = GameObject.Find("Tutorial3Layer(Clone)").transform;	// the evolve step's parts alone: not the hearts' later lesson nor the shop's top bar
+			Assert.DoesNotContain(new[] { lesson.Find("TopBar"), lesson.Find("Heart2Des0"), GameObject.Find("Tutorial1Layer(Clone)").transform.Find("Heart2Des3") }, t => t.gameObject.activeSelf);
 			game.Do("tap AS_CharacterBoxButtonClass#1 ButtonClick", "wait 1",
 				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
 				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 5");
