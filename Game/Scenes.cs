@@ -29,6 +29,7 @@ public static class Scenes
 		// home (on the main camera: its music is the one the sound options set): the top bar figures, the menu bar (its "new" hints hidden until the menu shows them), the scrolling text, the icon loader, the back bar the screens show, the short message line
 		Engine.RegisterScene("AS_HomeScene", () => { Data(settings); Engine.Root("Main Camera", Types("AS_HomeMainClass")).tag = "MainCamera"; SubBars(Engine.Root("MainButtonBar", Types("AS_MainButtonBarClass"))); Hidden("MainButtonBar", "02 BasicButton/Himts", "04 BasicButton/Himts", "SecondButtonBar1/02 BasicButton/Himts", "SecondButtonBar1/04 BasicButton/Himts"); Engine.Root("Marquee", typeof(AS_Marquee)); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); TopBarFigures(); Engine.Root("BackBarLayer", typeof(AS_BackBarClass)); Engine.Root("Message", typeof(AS_MessageClass)); });
 		Resources.RegisterPrefab("UIPrefabs/Tutorial1Layer", Types("AS_TutorialClass"));	// home's tutorial: its lower layer holds the class (the middle and upper layers are plain)
+		PrefabHidden("UIPrefabs/Tutorial1Layer", "Heart2Des3"); PrefabHidden("UIPrefabs/Tutorial3Layer", "Heart2Des0", "Heart2Des1", "Heart2Des2", "TopBar");	// the hearts' second lesson and the shop's top bar, hidden until their steps show them (CloseAllLayer hides neither)
 
 		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
 		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
@@ -39,13 +40,15 @@ public static class Scenes
 		foreach (string option in new[] { "Speed", "AutoTime", "Alpha" }) Slider(dramaOptions, option + "Slider", "change" + option);
 		dramaOptions.SetActive(false);
 		// its logs (the Log button opens one), their rows copied beside a hidden template inside each log's scroll area; what the acts and taps show
-		// (the title, the mini and system layers, a choice, an area button, the shake, the next, auto and skip icons) hidden; its menu buttons out until the menu brings them in
+		// (the title, the mini and system layers, a choice, an area button, the shake, the scrolling SRW text, the next, auto and skip icons) hidden; its menu buttons out until the menu brings them in
 		MS_DramaClass drama = Resources.Load<GameObject>("UIPrefabs/DramaLayer").GetComponent<MS_DramaClass>();
 		foreach (var log in new[] { new { layer = drama.LogLayout, area = drama.ScrollAreaClass, row = drama.DummyButton }, new { layer = drama.LogLayoutP, area = drama.ScrollAreaClassP, row = drama.DummyButtonP } })
 		{ log.area.transform.parent = log.layer.transform; log.row.transform.parent = log.area.contentContainer.transform; log.row.SetActive(false); log.layer.SetActive(false); }
-		PrefabHidden("UIPrefabs/DramaLayer", "TitleLayer", "MiniDramaLayer", "SystemDramaLayer", "ChooseLayer", "AreaButton", "ShakeCamFrame", "IconNext", "IconNextP", "IconAuto", "IconAutoP", "IconSkip", "IconSkipP");
+		PrefabHidden("UIPrefabs/DramaLayer", "TitleLayer", "MiniDramaLayer", "SystemDramaLayer", "ChooseLayer", "AreaButton", "ShakeCamFrame", "contentSRW", "IconNext", "IconNextP", "IconAuto", "IconAutoP", "IconSkip", "IconSkipP");
 		foreach (GameObject button in drama.ButtonList) button.transform.localPosition = new Vector3(500f, 0f, 0f);
 		drama.talkName.transform.parent = drama.content.transform.parent = drama.dramaDialog; drama.talkNameP.transform.parent = drama.contentP.transform.parent = drama.dramaDialogP.transform;	// each orientation's name and line in its own dialog box
+		drama.TitleBar1.transform.parent = drama.tmTitle.transform.parent = drama.TitleLayer.transform; drama.ChooseButton.transform.parent = drama.ChooseText.transform.parent = drama.ChooseLayer.transform; drama.SystemContent.transform.parent = drama.SystemDramaLayer.transform;	// each act's parts inside the layer it shows and hides:
+		drama.MiniIcon.transform.parent = drama.MiniTalkName.transform.parent = drama.MiniContent.transform.parent = drama.MiniDramaLayer.transform; drama.AreaButtonBG.transform.parent = drama.AreaButton.transform; foreach (GameObject arrow in drama.ArrowObject) arrow.transform.parent = drama.AreaButton.transform;	// the title's bar, the choice, the system and mini lines, the area button's arrows
 
 		Resources.RegisterPrefab("UIPrefabs/MessageConnect", typeof(AS_ConnectingMsgClass));	// "connecting..." and the retry dialog
 		// characters (home menu): the lists' bottom bar and sort menu, the screens and their effects

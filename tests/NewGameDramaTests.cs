@@ -23,6 +23,8 @@ public partial class NewGameTests
 			Assert.Contains("\"UID\":10001", File.ReadAllText(game.Data + "/AS_BaseData.json").Replace(" ", ""));
 			Assert.Equal(new[] { 3, 1, 1 }, AS_GlobalData.Instance.charData.Select(c => c.ID));
 			Assert.NotNull(MS_DramaClass.instance);	// the opening drama plays
+			MS_DramaClass drama = MS_DramaClass.instance;	// its acts show no title bar, choice or area button's arrow, each inside its hidden layer
+			Assert.DoesNotContain(new[] { drama.TitleBar1, drama.ChooseButton, drama.AreaButtonBG, drama.ArrowObject[0], drama.MiniTalkName.gameObject, drama.contentSRW.gameObject }, o => o.activeInHierarchy);
 
 			game.Do("wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 5", "tap MS_DramaClass OnBGButtonClick", "wait 1");
 			// then loading (it reads the first battle's prediction), the battle's files (S11), the tutorial battle
@@ -60,6 +62,8 @@ public partial class NewGameTests
 			// the home tutorial's evolve: the team bar, evolve, the starter at its top level, his two materials (ID 1), evolve
 			game.Do("tap AS_MainButtonBarClass TeamButtonClick", "tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2");
 			Assert.Contains("Tutorial3Layer(Clone)/Drama/Text: Choose the character to\\nevolve.", EngineConsole.Screen());
+			Transform lesson = GameObject.Find("Tutorial3Layer(Clone)").transform;	// the evolve step's parts alone: not the hearts' later lesson nor the shop's top bar
+			Assert.DoesNotContain(new[] { lesson.Find("TopBar"), lesson.Find("Heart2Des0"), GameObject.Find("Tutorial1Layer(Clone)").transform.Find("Heart2Des3") }, t => t.gameObject.activeSelf);
 			game.Do("tap AS_CharacterBoxButtonClass#1 ButtonClick", "wait 1",
 				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
 				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 5");
@@ -78,6 +82,12 @@ public partial class NewGameTests
 			Assert.Contains("\"md5\": \"a\"", File.ReadAllText(game.Data + "/Data/AS_LoginGiftTable.json"));
 			Assert.Contains("NPC/Text: You received:\\n5 magic stones", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
+		}
+		using (var game = NewPlayer())	// in 中文 (the title's System, Language): the opening drama's lines in Chinese
+		{
+			game.Start(Scenes.First, "wait 3", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass LanguageButtonClick", "tap AS_TitleClass LanguageChineseButtonClick",
+				"tap AS_MessageDialogClass OKButtonClick", "wait 3", "tap AS_TitleClass StarButtonClick", "wait 5").Do(NameAndStarter).Do("wait 5");
+			Assert.Contains("dramaDialogP/contentP: 歡迎登艦，Aria。", EngineConsole.Screen());
 		}
 	}
 
