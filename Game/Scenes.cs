@@ -220,6 +220,9 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/BattleListMap2", "NoConDialog");	// its dialog for a zone without continues, hidden until such a zone is tapped
 		Resources.RegisterPrefab("UIPrefabs/BattleListStage", "BattleStageLayer", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
 		PrefabHidden("UIPrefabs/BattleListStage", "BattleScrollableArea/contentContainer/Dummy", "IconPlaque");	// a stage's row and its drop-rate plaque, templates the stages' rows are copied from
+		Resources.RegisterPrefab("UIPrefabs/EvolveInfoLayer", "InfoLayer", Types("AS_EvolveInfoClass", "AS_BackButtonClass"));	// Q1 a quest's info (a stage's or zone's info button)
+		PrefabHidden("UIPrefabs/EvolveInfoLayer", "DummyCondition", "DummyCondition2", "DummyCondition3", "DummyCondition4", "DummyCondition4/Icon", "EvolveIcon", "BannerButton");	// the condition lines, a character's icon and the evolution row, templates its copies are made from; the banner's button, shown once the banner has come
+		PrefabHidden("UIPrefabs/EvolveInfoLayer", Enumerable.Range(0, 6).SelectMany(i => new[] { "RecommendIcon" + i, "DropIcon" + i % 5, "DummyCondition2/Element" + (i % 5 + 1), "DummyCondition3/Type" + (i + 1), "EvolveIcon/StuffIcon" + i % 5 }).Distinct().ToArray());	// the recommended and dropped characters' icons, a condition's elements and types, an evolution's materials: each shown for its character, element or type
 		Resources.RegisterPrefab("UIPrefabs/AssistLayer", "AssistsLayer", Types("AS_AssistsClass"));	// Q2 helpers
 		Content("UIPrefabs/AssistLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/AssistLayer", "ScrollableArea/Content/Dummy");	// a helper's row, the template the helpers' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/BattleListParty", "BattlePartyLayer", Types("AS_BattleListPartyClass"));	// Q3 the party, start

@@ -51,6 +51,11 @@ public class QuestsTests
 			Assert.Contains("1101/ButtonGraphic/Point: 3", screen);
 			Assert.Contains("PlayerStatus/TextStamina: 40 / 60", screen);
 			Assert.Equal(1, TestGame.Shown(GameObject.Find("BattleListStage(Clone)/BattleScrollableArea/contentContainer").transform));	// the stage's row alone, not its template
+
+			game.Do("tap AS_BattleListButtonClass InfoButtonClick", "wait 3");	// its info: the recommended (3) and dropped (101) characters' icons alone
+			Assert.Equal(new[] { "RecommendIcon0", "DropIcon0" }, AS_EvolveInfoClass.Instance.InfoLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.name.Contains("Icon") || t.name.StartsWith("Dummy"))).Select(t => t.name).ToArray());
+			game.Do("tap AS_EvolveInfoClass CloseButton");
+			Assert.Null(AS_EvolveInfoClass.Instance);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
