@@ -234,6 +234,10 @@ public static class Scenes
 		Engine.RegisterScene("AS_BattleResultScene", () => { Data(settings); Engine.Lacks(Engine.Root("BattleResult", Types("AS_BattleResultClass")), typeof(AS_CharacterListBaseClass)); Hidden("BattleResult", "CharIcon", "HeartBarLayer"); Engine.Root("AssetsBundleManage", typeof(AS_AssetsBundleManageClass)); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("Message", typeof(AS_MessageClass)); foreach (string camera in new[] { "tk2dCamera", "tk2dCamera MainUI" }) Engine.Root(camera).transform.Find("Anchor (MiddleCenter)"); });
 
 		Resources.RegisterPrefab("BattleButton/BattleBasicButton", Types("AS_BattleButtonClass"));	// a party member's button in battle
+		// its face, HP bar and figures where the info mode's detail (AS_DetailCharInfo) copies them from: CharFace, GameObject/HP color, HP color barrier, TextHP, TextSP
+		AS_BattleButtonClass member = Resources.Load<GameObject>("BattleButton/BattleBasicButton").GetComponent<AS_BattleButtonClass>();
+		member.charFace.name = "CharFace"; member.hpBarColor.name = "HP color"; member.hpBarColorBarrier.name = "HP color barrier"; member.textHP.name = "TextHP"; member.textSP.name = "TextSP";
+		foreach (GameObject part in new[] { member.hpBarColor, member.hpBarColorBarrier, member.textHP.gameObject, member.textSP.gameObject }) part.transform.parent = member.transform.Find("GameObject");
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
 		Resources.RegisterPrefab("UIPrefabs/BattleMenuLayer", Types("AS_BattleMenuClass"));	// the pause menu in battle
 		// home's screens, each a layer prefab its class instantiates in CreateUI

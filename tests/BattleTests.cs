@@ -128,6 +128,10 @@ public class BattleTests
 			Assert.Equal(300, Char(main, 1, 0).HP);
 			game.Do("touch AS_BattleCharacterClass#5");	// touched again: no target
 			Assert.False(main.targetMark.activeSelf);
+
+			game.Do("tap AS_BattleMainClass InfoModeButton", "touch AS_BattleButtonClass#2");	// in info mode a member touched shows his details, HP and SP as his button's
+			Assert.Contains("detailCharInfo/CharBasicInfo/BasicParams/HPZone/TextHP: 800/800", EngineConsole.Screen());
+			Assert.Contains("detailCharInfo/CharBasicInfo/BasicParams/SPZone/TextSP: 0/3", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -140,7 +140,7 @@ public class QuestsTests
 			game.Do("tap AS_BattleMainClass ItemButton", "touch AS_BattleItemClass#2", "touch AS_BattleButtonClass#1");
 			Assert.Equal("2", bar[0].textCount.text);
 			Assert.Equal(100 + hurt.MaxHP * 30 / 100, hurt.HP);	// the Potion restores 30% (AS_ItemDefine.json: HealPercent 30)
-			Assert.Contains("CharButton_0/textHP: " + hurt.HP + "/" + hurt.MaxHP, EngineConsole.Screen());
+			Assert.Contains("CharButton_0/GameObject/TextHP: " + hurt.HP + "/" + hurt.MaxHP, EngineConsole.Screen());
 			// the bar closed, a member touched attacks; the won quest counts the Potion in its slot
 			game.Do("tap AS_BattleMainClass ItemButton", "touch AS_BattleButtonClass#2");
 			Assert.True(TestGame.Find<AS_BattleMainClass>().GetCharObject(1, 0).GetComponent<AS_BattleCharacterClass>().HP < 300);
