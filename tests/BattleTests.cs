@@ -132,6 +132,8 @@ public class BattleTests
 			game.Do("tap AS_BattleMainClass InfoModeButton", "touch AS_BattleButtonClass#2");	// in info mode a member touched shows his details, HP and SP as his button's
 			Assert.Contains("detailCharInfo/CharBasicInfo/BasicParams/HPZone/TextHP: 800/800", EngineConsole.Screen());
 			Assert.Contains("detailCharInfo/CharBasicInfo/BasicParams/SPZone/TextSP: 0/3", EngineConsole.Screen());
+			game.Do("tap AS_DetailCharInfo OnClickShowStatusDetails");	// his status icons' page: the icons' zone, not the icon template its icons are copied from
+			Assert.Equal(new[] { "StatusIconZone" }, main.detailCharInfo.transform.Find("CharBasicInfo/StatusDetails").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
