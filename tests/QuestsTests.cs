@@ -51,6 +51,11 @@ public class QuestsTests
 			Assert.Contains("1101/ButtonGraphic/Point: 3", screen);
 			Assert.Contains("PlayerStatus/TextStamina: 40 / 60", screen);
 			Assert.Equal(1, TestGame.Shown(GameObject.Find("BattleListStage(Clone)/BattleScrollableArea/contentContainer").transform));	// the stage's row alone, not its template
+
+			game.Do("tap AS_BattleListButtonClass InfoButtonClick", "wait 3");	// its info: the recommended (3) and dropped (101) characters' icons alone
+			Assert.Equal(new[] { "RecommendIcon0", "DropIcon0" }, AS_EvolveInfoClass.Instance.InfoLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.name.Contains("Icon") || t.name.StartsWith("Dummy"))).Select(t => t.name).ToArray());
+			game.Do("tap AS_EvolveInfoClass CloseButton");
+			Assert.Null(AS_EvolveInfoClass.Instance);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -135,7 +140,7 @@ public class QuestsTests
 			game.Do("tap AS_BattleMainClass ItemButton", "touch AS_BattleItemClass#2", "touch AS_BattleButtonClass#1");
 			Assert.Equal("2", bar[0].textCount.text);
 			Assert.Equal(100 + hurt.MaxHP * 30 / 100, hurt.HP);	// the Potion restores 30% (AS_ItemDefine.json: HealPercent 30)
-			Assert.Contains("CharButton_0/textHP: " + hurt.HP + "/" + hurt.MaxHP, EngineConsole.Screen());
+			Assert.Contains("CharButton_0/GameObject/TextHP: " + hurt.HP + "/" + hurt.MaxHP, EngineConsole.Screen());
 			// the bar closed, a member touched attacks; the won quest counts the Potion in its slot
 			game.Do("tap AS_BattleMainClass ItemButton", "touch AS_BattleButtonClass#2");
 			Assert.True(TestGame.Find<AS_BattleMainClass>().GetCharObject(1, 0).GetComponent<AS_BattleCharacterClass>().HP < 300);
