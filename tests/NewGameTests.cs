@@ -45,6 +45,7 @@ public partial class NewGameTests
 			Assert.True(File.Exists(game.Data + "/AS_PatchENAndroid.json"));
 			Assert.True(File.Exists(game.Data + "/ZoneMap/Zone00_00Prefab.unity3d"));
 			Assert.True(File.Exists(game.Data + "/CutInEN/Cut-in_Monster0003-skill.unity3d"));
+			Assert.True(File.Exists(game.Data + "/EN/UI/BattleTutorial11.unity3d"));	// the tutorial battle's first help page
 			Assert.False(File.Exists(game.Data + "/Drama/AS_Drama5001.unity3d"));	// not a tutorial file
 			Assert.Equal("AS_NewGameScene", Engine.CurrentScene);
 			Assert.Empty(Engine.Exceptions);
