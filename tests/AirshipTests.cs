@@ -158,8 +158,9 @@ public class AirshipTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_set_airship_party", "{\"party\": [502]}");	// the slot's new crew
-			Home(game, "tap AS_AirshipClass ShipDevice3ButtonClick", "screen", "tap AS_AirshipTeamClass EditButton",
-				"tap AS_AirshipCharListClass SelectChar 503", "tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass SelectChar 503",	// a second tap takes 503 off
+			Home(game, "tap AS_AirshipClass ShipDevice3ButtonClick", "screen", "tap AS_AirshipTeamClass EditButton");
+			Assert.Equal(3, TestGame.Shown(AS_AirshipCharListClass.instance.ScrollAreaClass.contentContainer.transform));	// the 3 characters' boxes, in the list's content (its scroll moves and checks them there)
+			game.Do("tap AS_AirshipCharListClass SelectChar 503", "tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass SelectChar 503",	// a second tap takes 503 off
 				"tap AS_AirshipCharListClass OkButtonClick", "wait 1");
 			Assert.Contains("AirshipTeamLayer(Clone)/TitleText: Hull", game.Output);	// device 3, in the screen's texts
 			Assert.Equal("3", Posted(game, "as_set_airship_party").Fields["slot"]);
