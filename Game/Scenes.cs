@@ -148,7 +148,7 @@ public static class Scenes
 		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/Explore2CharListLayer"), typeof(AS_CharacterListBaseClass), typeof(MS_Explore2DetailClass), typeof(MS_GiftExchangeButtonClass));	// its boxes ask which screen holds them
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		PrefabHidden("UIPrefabs/AlchemyLayer", "Banner");	// the gift exchange's banner, hidden until its art has come
-		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick, RaidBossClick)
+		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick)
 		Resources.RegisterPrefab("UIPrefabs/GachaExLayer", "GachMainLayer", Types("AS_GachaMainExClass", "AS_GachaTitleClass", "AS_GachaBannerClass"));	// gachas: tabs, banners, draw
 		PrefabHidden("UIPrefabs/GachaExLayer", "GachaConfirm2");	// its draw dialog, hidden until a draw is tapped
 		PrefabHidden("UIPrefabs/GachaExLayer", "TitleBar/DraggableButton", "TitleBar/GachaIcon", "InfoLayer/Dot/Dummy");	// a gacha's tab and its icon, a banner's dot: templates the gachas' tabs and the banners' dots are copied from
@@ -300,7 +300,7 @@ public static class Scenes
 
 	/// <summary>The persistent "Data" root that the first scenes hold (a later copy destroys itself; built here only
 	/// when none is alive, as a start from any scene finds it): the global data with the server addresses of the
-	/// settings, the project setting (English: only English data ships) and the tables read through their Awake-set
+	/// settings, the project setting (built in English) and the tables read through their Awake-set
 	/// instance.</summary>
 	static void Data(Settings settings)
 	{
