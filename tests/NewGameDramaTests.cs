@@ -33,7 +33,7 @@ public partial class NewGameTests
 			Assert.True(loading > 0 && loading < game.Output.IndexOf("scene: AS_DownPatchScene2"));
 			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
 
-			// the tutorial battle (quest 1000): each section opens with its tutorial pages, paged through and closed, then all three attack
+			// the tutorial battle (quest 1000): each section opens with its tutorial pages, paged through and closed, then the party attacks
 			Assert.Equal(1000, AS_QuestPrediction.Instance.ID);
 			game.Reply("as_complete_quest", "{\"addMoney\": 100, \"addExp\": 30, \"player\": {\"playerRank\": 1, \"playerExp\": 30, \"playerMoney\": 5100}}");
 			int tutorials = 0;
