@@ -125,6 +125,7 @@ public class ItemsTests
 			GameServer.Request up = Last(game, "as_weapon_level_up");
 			Assert.Equal(new[] { "71", "2" }, new[] { up.Fields["weapon"], up.Fields["level"] });
 			Assert.Equal(2, AS_GlobalData.Instance.GetWeaponData(71).level);
+			Assert.False(MS_WeaponInfoClass.instance.UpgradePrice.gameObject.activeInHierarchy || MS_WeaponInfoClass.instance.UpgradeItemName.gameObject.activeInHierarchy);	// the level reached: no price or item until a next is chosen
 			Assert.Equal(1, AS_GlobalData.Instance.GetExGachaTicketData(1).count);
 			game.Do("tap MS_WeaponInfoClass SellButtonClick", "screen", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("MessageDialog(Clone)/Text: Sell this weapon?", game.Output);
