@@ -17,20 +17,24 @@ public class BattleTests
 		return quest.Substring(0, quest.Length - 1) + ", \"timestamp\": 1796860900" + extra + "}";
 	}
 
-	static AS_BattleMainClass Enter(TestGame game, string quest = null, bool snapshots = false)
+	// from home (the enter-game reply with these keys too) by the quest list to the quest's stage, the helper of the
+	// test's as_get_quest_assist reply if it gave one (else none), then Battle: the battle that loading loads
+	static AS_BattleMainClass Enter(TestGame game, string quest = null, bool snapshots = false, string enterGame = "")
 	{
 		game.StartReplies();
-		game.Reply("as_enter_quest", quest ?? Quest());
-		game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
-		AS_GlobalData.Instance.battleSnapshotEnabled = snapshots;
-		var enter = new AS_ClientEnterQuest();
-		enter.Execute(1101, 0, 0, 0, 0, 0);
-		game.Do("wait 0.1");
-		Assert.True(enter.CheckReply() && enter.result);
-		AS_GlobalData.Instance.LastQuest = 1101;
+		quest = quest ?? Quest();
+		game.Reply("as_enter_quest", quest);
+		string reply = Path.Combine(game.Replies, "as_enter_game.json");
+		var keys = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(reply)).AsObject();
+		foreach (var key in System.Text.Json.Nodes.JsonNode.Parse("{\"battleSnapshotEnabled\": " + (snapshots ? 1 : 0) + enterGame + "}").AsObject()) keys[key.Key] = key.Value.DeepClone();
+		File.WriteAllText(reply, keys.ToJsonString());
+		game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_MainButtonBarClass QuestButtonClick", "wait 2",
+			"tap AS_BattleListChapterClass ChapterButtonClick", "wait 2", "tap AS_BattleListMapClass ZoneButton00", "wait 2");
+		int id = int.Parse(System.Text.RegularExpressions.Regex.Match(quest, "\"id\":(\\d+)").Groups[1].Value);
+		UnityEngine.Object.FindObjectsOfType<AS_BattleListButtonClass>().Single(r => r.BattleID == id).ButtonClick();
+		game.Do("wait 2", File.Exists(Path.Combine(game.Replies, "as_get_quest_assist.json")) ? "tap AS_FriendButtonClass ButtonClick" : "tap AS_AssistsClass NoAssistClick", "wait 2");
 		Assert.NotNull(AS_QuestInfoTable.Instance);	// the quest list's table (the list loaded it)
-		Engine.LoadScene("AS_BattleScene");
-		game.Do("wait 3");
+		game.Do("tap AS_BattleListPartyClass BattleButtonClick", "wait 8");
 		return TestGame.Find<AS_BattleMainClass>();
 	}
 
@@ -143,7 +147,7 @@ public class BattleTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			AS_BattleMainClass main = Enter(game);
+			AS_BattleMainClass main = Enter(game, enterGame: ", \"newQuestListEnabled\": 1");
 			game.Do("tap AS_BattleMainClass MenuButton");
 			Assert.True(AS_BattleMenuClass.instance.gameObject.activeSelf);
 			Assert.Equal("Border Town", AS_BattleMenuClass.instance.NameText.text);
@@ -165,7 +169,6 @@ public class BattleTests
 			// an event quest (the server's, not in the quest table), from the event world: the menu names it too
 			game.Reply("as_get_event_info", "{\"event\": [{\"id\": 9001, \"chapter\": 1, \"zone\": 1, \"stage\": 1, \"stamina\": 5, \"group\": 1}]}");
 			game.Reply("as_enter_quest", Quest().Replace("\"id\":1101", "\"id\":9001"));
-			AS_GlobalData.Instance.newQuestListEnabled = true;
 			game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListClass EventButton", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2",
 				"tap AS_BattleListMapButtonClass ButtonClick", "wait 2", "tap AS_BattleListButtonClass ButtonClick", "wait 2", "tap AS_AssistsClass NoAssistClick", "wait 2",
 				"tap AS_BattleListPartyClass BattleButtonClick", "wait 8", "tap AS_BattleMainClass MenuButton");
@@ -212,11 +215,8 @@ public class BattleTests
 		{
 			game.Reply("as_complete_quest", "{\"addMoney\": 150, \"addExp\": 1400, \"player\": {\"playerRank\": 13, \"playerExp\": 7900, \"playerMoney\": 25150},"
 				+ " \"newCharacter\": [{\"UID\": 601, \"ID\": 5, \"level\": 1}]}");
+			game.Reply("as_get_quest_assist", "{\"assist\": [{\"UID\": 2002, \"playerName\": \"Mio\", \"playerRank\": 20, \"leaderChar\": {\"UID\": 9001, \"ID\": 7, \"level\": 30}}]}");
 			AS_BattleMainClass main = Enter(game);
-			var helper = new AS_AssistData();
-			helper.data.UID = 2002;
-			helper.data.playerName = "Mio";
-			AS_GlobalData.Instance.curAssist = helper;
 			FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
 			Assert.Equal("2002", game.Server.Received.Single(r => r.Name == "as_complete_quest").Fields["assistPlayerUID"]);
 
@@ -248,7 +248,7 @@ public class BattleTests
 			Directory.CreateDirectory(Path.Combine(game.Data, "Drama"));
 			File.WriteAllText(Path.Combine(game.Data, "Drama", "AS_Drama2001104.unity3d"),
 				"{\"id\": 2001104, \"drama\": [{\"name\": \"Guide\", \"content\": \"The old fort is ours.\"}]}");
-			Enter(game, Quest().Replace("\"id\":1101", "\"id\":1104"));	// Old Fort, not cleared yet
+			Enter(game, Quest().Replace("\"id\":1101", "\"id\":1104"), enterGame: ", \"questClear\": [1000, 1001, 1002, 1003, 1101, 1102, 1103]");	// Old Fort, not cleared yet
 			FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
 			Assert.True(AS_GlobalData.Instance.isFirstClear);
 
@@ -260,7 +260,6 @@ public class BattleTests
 			Assert.Empty(Engine.Exceptions);
 
 			// Old Fort again from the quest list, lost: its result goes home without the story
-			for (int quest = 1101; quest <= 1103; quest++) AS_GlobalData.Instance.AddClearQuest(quest);
 			game.Reply("as_enter_quest", Quest(", \"noCont\": 1").Replace("\"id\":1101", "\"id\":1104"));
 			game.Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2", "tap AS_BattleListMapClass ZoneButton00", "wait 2");
 			UnityEngine.Object.FindObjectsOfType<AS_BattleListButtonClass>().Single(r => r.BattleID == 1104).ButtonClick();
@@ -285,8 +284,7 @@ public class BattleTests
 			Assert.True(File.Exists(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME));
 			Assert.DoesNotContain("questID", File.ReadAllText(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME));	// encrypted
 
-			Engine.LoadScene("AS_TitleScene");	// the app closed midway and started again
-			game.Do("wait 3");
+			game.Restart("wait 3");	// the app closed midway and started again
 			Assert.Contains("A battle was interrupted", EngineConsole.Screen());
 			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 8");
 			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
