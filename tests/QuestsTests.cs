@@ -7,10 +7,14 @@ using Xunit;
 
 public class QuestsTests
 {
-	/// <summary>A saved player at home.</summary>
-	static TestGame Home(TestGame game)
+	/// <summary>A saved player at home (the enter-game reply with these keys too).</summary>
+	static TestGame Home(TestGame game, string enterGame = null)
 	{
 		game.StartReplies();
+		string reply = Path.Combine(game.Replies, "as_enter_game.json");
+		var keys = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(reply)).AsObject();
+		foreach (var key in System.Text.Json.Nodes.JsonNode.Parse("{" + enterGame + "}").AsObject()) keys[key.Key] = key.Value.DeepClone();
+		File.WriteAllText(reply, keys.ToJsonString());
 		game.SavedPlayer();
 		return game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 	}
@@ -102,9 +106,9 @@ public class QuestsTests
 			Assert.Equal("9001", enter["friendCharUID"]);
 			Assert.Equal(new[] { 101, 102 }, AS_QuestPrediction.Instance.sectionList.Select(section => section.enemyList[0].ID).ToArray());
 			Assert.False(AS_GlobalData.Instance.CheckQuestNew(1101));	// entered: no longer new
-			Assert.Empty(Engine.Exceptions);
 			game.Do("wait 5");
 			Assert.Contains("scene: AS_BattleScene", game.Output);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -159,9 +163,8 @@ public class QuestsTests
 		{
 			game.Reply("as_get_shop_quest_2", ShopQuests);
 			game.Reply("as_buy_quest_2", "{\"questTicket\": 1}");
-			Home(game).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2");
-			AS_GlobalData.Instance.systemItem.questTicket = 2;
-			game.Do("tap AS_BattleListClass KeyButton", "wait 2");
+			Home(game, "\"systemItem\": {\"gachaTicket\": 2, \"staminaTicket\": 1, \"questTicket\": 2}").Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2",
+				"tap AS_BattleListClass KeyButton", "wait 2");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_shop_quest_2");
 			Assert.Equal(1, TestGame.Shown(GameObject.Find("ShopQuestListLayer(Clone)/ScrollableArea/contentContainer").transform));	// the quest's row alone, not its templates
 			Assert.False(AS_ShopQuestListClass.instance.ShopQuestListLayer.transform.Find("Confirm").gameObject.activeSelf);	// until a quest is tapped
