@@ -1,6 +1,6 @@
 // Characters (jobs C1-C11, C13): each job from home with the saved player of tests/replies (Aki: 501 = ID 3 fire
 // Lv10, 502 = ID 7 water Lv8, 503 = ID 11 wood Lv5, all three in party 1), then the rules the jobs rest on. A list shows
-// its tiles by kind, highest first (AS_CharacterBoxButtonClass#1 = 503, #2 = 502, #3 = 501, then the materials added).
+// its tiles newest first, by uid (the materials the test adds, then AS_CharacterBoxButtonClass#1 = 503, 502, 501).
 using System;
 using System.IO;
 using System.Linq;
@@ -12,32 +12,36 @@ public class CharactersTests
 	// home with the saved player and his characters (the notices it opens on closed), plus the materials the test adds (uid, id, level)
 	static TestGame Home(params int[] extra) { return Home(new TestGame(server: true), null, extra); }
 
-	// the same, with more keys in the enter-game reply (feature switches, tickets...), on a game whose server may have more replies
+	// the same, with more keys in the enter-game reply (feature switches, tickets...; its "character" key, characters by
+	// uid, goes to as_get_all_char's), on a game whose server may have more replies
 	static TestGame Home(string enterGame, params int[] extra) { return Home(new TestGame(server: true), enterGame, extra); }
 
 	static TestGame Home(TestGame game, string enterGame, params int[] extra)
 	{
 		game.StartReplies();
-		string reply = Path.Combine(game.Replies, "as_enter_game.json");
+		string reply = Path.Combine(game.Replies, "as_enter_game.json"), charReply = Path.Combine(game.Replies, "as_get_all_char.json");
 		var keys = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(reply)).AsObject();
-		foreach (var key in System.Text.Json.Nodes.JsonNode.Parse("{" + enterGame + "}").AsObject()) keys[key.Key] = key.Value.DeepClone();
-		File.WriteAllText(reply, keys.ToJsonString());
-		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
+		var chars = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(charReply)).AsObject();
 		for (int i = 0; i + 2 < extra.Length; i += 3)
-			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = extra[i], ID = extra[i + 1], level = extra[i + 2] });
+			chars["character"][extra[i].ToString()] = System.Text.Json.Nodes.JsonNode.Parse("{\"UID\": " + extra[i] + ", \"ID\": " + extra[i + 1] + ", \"level\": " + extra[i + 2] + "}");
+		foreach (var key in System.Text.Json.Nodes.JsonNode.Parse("{" + enterGame + "}").AsObject())
+			if (key.Key == "character") foreach (var c in key.Value.AsObject()) chars["character"][c.Key] = c.Value.DeepClone();
+			else keys[key.Key] = key.Value.DeepClone();
+		File.WriteAllText(reply, keys.ToJsonString());
+		File.WriteAllText(charReply, chars.ToJsonString());
+		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 		return game;
 	}
 
-	// the battle result, started with the saved player, after a battle that won these characters (uid, id), its display run
+	// the battle result, after a battle from home (the quest list's first stage, no helper) that won these characters (uid, id), its display run
 	static TestGame Result(TestGame game, params int[] won)
 	{
-		game.SavedPlayer(1001, "Aki").Start("AS_BattleResultScene", "wait 0.1");
+		game.Reply("as_enter_quest", "{\"id\": 1101, \"maxSection\": 1, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}], \"drop\": {\"money\": 50}}");
+		game.Reply("as_complete_quest", "{\"newCharacter\": [" + string.Join(", ", Enumerable.Range(0, won.Length / 2).Select(i => "{\"UID\": " + won[2 * i] + ", \"ID\": " + won[2 * i + 1] + ", \"level\": 1}")) + "]}");
+		Home(game, null).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2", "tap AS_BattleListMapClass ZoneButton00", "wait 2",
+			"tap AS_BattleListButtonClass ButtonClick", "wait 2", "tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 8");
 		Assert.NotNull(AS_CharacterTable.Instance);	// the tables, loaded before the battle
-		for (int i = 0; i + 1 < won.Length; i += 2)
-		{
-			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = won[i], ID = won[i + 1], level = 1 });
-			AS_GlobalData.Instance.newCharList.Add(new AS_EggDrop { UID = won[i], eggID = won[i + 1], eggLevel = 1 });
-		}
+		BattleTests.FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
 		return game.Do("wait 15");
 	}
 
@@ -134,6 +138,7 @@ public class CharactersTests
 			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#2 ButtonClick", "wait 2", "tap AS_CharStatusClass LockButton", "tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.True(AS_GlobalData.Instance.GetLockChar(502));
 			Assert.Contains("502", Sent(game, "as_update_char_lock_list").Fields.Values.First(v => v.Contains("502")));
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -142,8 +147,8 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3))
 		{
-			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
-				"tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "wait 2");
+			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "wait 1",
+				"tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "wait 2");
 			var sent = Sent(game, "as_char_composite");
 			Assert.Equal("501", sent.Fields["charUID"]);
 			Assert.Contains(sent.Fields, f => f.Value == "601");
@@ -159,15 +164,15 @@ public class CharactersTests
 	[Fact]
 	public void C5_EvolvePostsThePathAndTheMaterialsTheTableAsks()
 	{
-		using (var game = Home("\"achievementEnabled\": 1, \"questClear\": [1000]", 601, 1, 3, 602, 1, 4, 603, 1, 5))	// still in the evolve tutorial (1001)
+		// still in the evolve tutorial (1001); the tutorial offers only a character at its top level (501 at 30); a material in the party (603)
+		using (var game = Home("\"achievementEnabled\": 1, \"questClear\": [1000], \"party\": [{\"charLeader\": 0, \"charSize\": 3, \"charUID\": [501, 502, 603, 0, 0, 0], \"friendSlot\": 8}]",
+			501, 3, 30, 601, 1, 3, 602, 1, 4, 603, 1, 5))
 		{
-			AS_GlobalData.Instance.FindCharByUID(501).level = 30;	// the tutorial offers only a character at its top level
-			AS_GlobalData.Instance.partyData[0].charUID[2] = 603;	// a material in the party
 			game.Reply("as_char_evo", "{\"UID\": 501, \"newChar\": {\"UID\": 501, \"ID\": 4, \"level\": 1}, \"deletedCharUID\": [601, 602]}");
 			game.Do("tap AS_MainButtonBarClass CharEvolveButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1",
-				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#4 ButtonClick");
+				"tap AS_CharEvolveClass SlotButton 0", "tap AS_CharacterBoxButtonClass#1 ButtonClick");
 			Assert.Equal(0, AS_GlobalData.Instance.CharUIDsSelect[0]);	// 603, in the party, is not taken
-			game.Do("tap AS_CharacterBoxButtonClass#2 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#3 ButtonClick",
+			game.Do("tap AS_CharacterBoxButtonClass#3 ButtonClick", "tap AS_CharEvolveClass SlotButton 1", "tap AS_CharacterBoxButtonClass#2 ButtonClick",
 				"tap AS_CharEvolveClass ExecuteCharEvolve", "wait 10");
 			Assert.Equal(2, TestGame.Shown(TestGame.Find<AS_CharEffectEvolveClass>().CharEffectEvolveLayer.transform.Find("Ball5")));	// a ball for each material
 			game.Do("tap AS_CharEffectEvolveClass CloseButtonClick", "wait 2");
@@ -187,11 +192,12 @@ public class CharactersTests
 		using (var game = Home(601, 1, 3))
 		{
 			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
-			game.Do("tap AS_MainButtonBarClass CharSellButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "screen");
+			game.Do("tap AS_MainButtonBarClass CharSellButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "screen");
 			Assert.Contains("100", game.Output);
 			game.Do("tap AS_CharacterListSellClass SellChar", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("601", Sent(game, "as_char_sell").Fields["charUIDList"]);
 			Assert.Null(AS_GlobalData.Instance.FindCharByUID(601));
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -218,13 +224,11 @@ public class CharactersTests
 	[Fact]
 	public void C8_TerrainSkillExchangeThenConfirm()
 	{
-		using (var game = Home(601, 1, 3, 602, 4, 10))
+		// 602's old skill, at level 2 (shipped: Campfire, heals by 5 and its level)
+		using (var game = Home("\"character\": {\"602\": {\"UID\": 602, \"ID\": 4, \"level\": 10, \"terrainSkillID\": 201, \"terrainSkillLevel\": 2}}", 601, 1, 3))
 		{
-			AS_CharData base_ = AS_GlobalData.Instance.FindCharByUID(602);
-			base_.terrainSkillID = 201;	// its old skill, at level 2 (shipped: Campfire, heals by 5 and its level)
-			base_.terrainSkillLevel = 2;
 			game.Reply("as_char_exchange_terrain_skill", "{\"newTerrainSkillID\": 202, \"timestamp\": 77}");
-			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#5 ButtonClick", "wait 1", "screen",
+			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "wait 1", "screen",
 				"tap AS_CharTerrainSkillClass SlotButtonClick", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "wait 3",
 				"tap AS_CharEffectTnSkillClass UseNewSkillButton", "screen", "tap AS_CharEffectTnSkillClass ConfirmButton", "screen", "wait 2");
 			Assert.Contains("Confirm2/Text: Use the new terrain skill?", game.Output);
@@ -247,10 +251,11 @@ public class CharactersTests
 		{
 			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2");
 			Assert.Contains("PartyEditLayer(Clone)/PartyCardInfo/TextName: Ryle", EngineConsole.Screen());	// the leader's card, drawn once
-			game.Do("tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "wait 1",
+			game.Do("tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "wait 1",
 				"tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.Equal(601, AS_GlobalData.Instance.partyData[0].charUID[2]);
 			Assert.Contains("601", Sent(game, "as_set_party").Fields.Values.First(v => v.Contains("601")));
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -367,7 +372,7 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3))
 		{
-			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "screen");
+			game.Do("tap AS_MainButtonBarClass CharTerrainSkillButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "wait 1", "tap AS_CharTerrainSkillClass ExecuteTerrainSkill", "screen");
 			Assert.Contains("Choose the materials first.", game.Output);
 			Assert.Null(Sent(game, "as_char_exchange_terrain_skill"));
 		}
@@ -378,10 +383,10 @@ public class CharactersTests
 	{
 		using (var game = Home(601, 1, 3))
 		{
-			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 1", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
+			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "wait 1", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
 			Assert.Contains("Choose the materials first.", game.Output);
 			AS_GlobalData.Instance.playerData.playerMoney = 10;
-			game.Do("tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
+			game.Do("tap AS_CharUpgradeMainClass SlotButton", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "tap AS_CharacterListUpgradeClass ConfirmCallBack", "tap AS_CharUpgradeMainClass ExecuteCharUpgrade", "screen");
 			Assert.Contains("Not enough money.", game.Output);
 			Assert.Null(Sent(game, "as_char_composite"));
 		}
