@@ -6,14 +6,14 @@ using Xunit;
 
 public class ItemsTests
 {
-	static TestGame Home(TestGame game)
+	/// <summary>Home from the title through loading, whose enter-game reply (tests/replies: three and one items, 25,000 money)
+	/// also has the first chapter's quests cleared (explore waits for them), the player's keys and the other keys given.</summary>
+	static TestGame Home(TestGame game, string player = "", string keys = "")
 	{
-		game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 2");
-		for (int quest = 1101; quest <= 1103; quest++) AS_GlobalData.Instance.AddClearQuest(quest);	// explore waits for the first chapter's quests
-		AS_GlobalData.Instance.itemData.Add(new AS_ItemData(1, 3));
-		AS_GlobalData.Instance.itemData.Add(new AS_ItemData(2, 1));
-		AS_GlobalData.Instance.playerData.playerMoney = 25000;
-		return game;
+		game.StartReplies();
+		string enterGame = System.IO.Path.Combine(game.Replies, "as_enter_game.json");
+		System.IO.File.WriteAllText(enterGame, System.IO.File.ReadAllText(enterGame).Replace("1003,", "1003, 1101, 1102, 1103,").Replace("\"player\": {", keys + "\"player\": { " + player));
+		return game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 	}
 
 	static GameServer.Request Last(TestGame game, string name)
@@ -63,12 +63,7 @@ public class ItemsTests
 		{
 			game.Reply("as_smelt_weapon", "{\"weapon\": {\"uid\": 900, \"id\": 101, \"level\": 1}, \"updatedTicketArray\": {\"5001\": 0, \"5002\": 0}}");
 			game.Reply("as_add_weapon_limit", "{\"magicStone\": 20, \"weaponLimitAdd\": 5}");
-			Home(game);
-			AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(5001, 2));
-			AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(5002, 1));
-			AS_GlobalData.Instance.playerData.weaponLimitBase = 10;
-			AS_GlobalData.Instance.playerData.weaponLimitMax = 20;
-			AS_GlobalData.Instance.playerData.magicStone = 30;
+			Home(game, "\"weaponLimitBase\": 10, \"weaponLimitMax\": 20,", "\"exGachaTicket\": {\"5001\": 2, \"5002\": 1}, ");	// and his 30 magic stones
 			game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass SmeltingButtonClick", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1");
 			MS_SmeltingClass smelting = MS_SmeltingClass.instance;
 			Assert.False(MS_SmeltingItemListClass.instance.ConfirmLayer.activeSelf);	// until an ore is picked
@@ -93,17 +88,12 @@ public class ItemsTests
 		}
 	}
 
-	/// <summary>Home from the title through loading, whose enter-game reply turns weapons on with a weapon limit of 12 and
-	/// whose as_get_all_weapon gives two weapons; smelting level 5 and two upgrade items; the weapon list open on the first.</summary>
+	/// <summary>Home, whose enter-game reply turns weapons on with a weapon limit of 12, smelting level 5 and two upgrade items,
+	/// and whose as_get_all_weapon gives two weapons; the weapon list open on the first.</summary>
 	static TestGame Armed(TestGame game)
 	{
-		game.StartReplies();
-		string enterGame = System.IO.Path.Combine(game.Replies, "as_enter_game.json");
-		System.IO.File.WriteAllText(enterGame, System.IO.File.ReadAllText(enterGame).Replace("\"player\": {", "\"charWeaponEnabled\": 1, \"player\": { \"weaponLimitBase\": 12,"));
 		game.Reply("as_get_all_weapon", "{\"weapon\": {\"71\": {\"id\": 101, \"uid\": 71, \"level\": 1, \"stat\": [{\"id\": 1, \"rate\": 50}]}, \"72\": {\"id\": 102, \"uid\": 72, \"level\": 1}}}");
-		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
-		AS_GlobalData.Instance.playerData.smeltingLevel = 5;
-		AS_GlobalData.Instance.exGachaTicket.Add(new AS_ItemData(1, 2));
+		Home(game, "\"weaponLimitBase\": 12, \"smeltingLevel\": 5,", "\"charWeaponEnabled\": 1, \"exGachaTicket\": {\"1\": 2}, ");
 		return game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2",
 			"tap MS_WeaponButtonClass SelectButtonClick", "wait 1", "tap MS_WeaponInfoClass NextLevelButtonClick");
 	}
@@ -177,12 +167,10 @@ public class ItemsTests
 		{
 			game.Reply("as_explore2_list_get", OpenMap2);
 			game.Reply("as_explore2_set_zone_char", "{\"exploreData\": {\"map\": 2, \"zone\": {\"leader\": {\"UID\": 501, \"ID\": 1}}}, \"exploreCharUIDList\": [501]}");
-			Home(game);
-			AS_GlobalData.Instance.charData.Add(new AS_CharData { UID = 501, ID = 1, level = 5 });
-			game.Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3", "tap MS_Explore2Class MapButtonClick 2", "tap MS_Explore2Class ZoneButtonClick 1", "wait 1",
+			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3", "tap MS_Explore2Class MapButtonClick 2", "tap MS_Explore2Class ZoneButtonClick 1", "wait 1",
 				"tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1");
 			Assert.Contains("Explore2CharListLayer(Clone)/501/", EngineConsole.Screen());
-			game.Do("tap AS_CharacterBoxButtonClass#5 ButtonClick", "wait 2");	// his box in the list (after the map and zone slots)
+			game.Do("tap AS_CharacterBoxButtonClass#7 ButtonClick", "wait 2");	// his box in the list (after the map and zone slots, 503 and 502)
 			var set = Last(game, "as_explore2_set_zone_char");
 			Assert.Equal(new[] { "2", "1", "2", "501" }, new[] { "map", "zone", "type", "charUID" }.Select(f => set.Fields[f]));
 			Assert.Equal(501, AS_GlobalData.Instance.exploreMap[2].leaderChar.UID);
