@@ -120,13 +120,14 @@ public class AirshipTests
 
 	// ---------- the jobs, from the start with a saved player, through loading to home ----------
 
-	// home with the airship on: the start's replies plus the player's airship (device 1 crewed by 501, device 2 at level 2)
-	static TestGame Home(TestGame game, params string[] commands)
+	// home with the airship on: the start's replies plus the player's airship (device 1 crewed by 501, device 2 at level 2, skill 1
+	// at level 2) and his tickets (502: exp tickets, 501: flight miles)
+	static TestGame Home(TestGame game, string tickets, params string[] commands)
 	{
 		game.StartReplies();
 		string enter = Path.Combine(game.Replies, "as_enter_game.json");
-		File.WriteAllText(enter, File.ReadAllText(enter).TrimEnd().TrimEnd('}') + @", ""airshipEnabled"": 1,
-			""airship"": { ""party"": { ""1"": [501, 0, 0, 0, 0] }, ""device"": { ""2"": { ""exp"": 150 } }, ""skill"": { ""2"": { ""exp"": 0 } } } }");
+		File.WriteAllText(enter, File.ReadAllText(enter).TrimEnd().TrimEnd('}') + @", ""airshipEnabled"": 1, ""exGachaTicket"": { " + tickets + @" },
+			""airship"": { ""party"": { ""1"": [501, 0, 0, 0, 0] }, ""device"": { ""2"": { ""exp"": 150 } }, ""skill"": { ""1"": { ""exp"": 100 }, ""2"": { ""exp"": 0 } } } }");
 		game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_ShortCutClass AirshipButtonClick", "wait 2");
 		return game.Do(commands);
 	}
@@ -141,7 +142,7 @@ public class AirshipTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game, "screen", "tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
+			Home(game, "", "screen", "tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/DeviceLayer/Text2: 2", game.Output);	// device 2 with 150 exp is at level 2
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/PowerTotal: 3,565", game.Output);	// the devices' stats and 501's crewing device 1
 			Assert.False(AS_AirshipBattleTeamClass.instance.transform.Find("CancelButton").gameObject.activeSelf);	// the power alone: no Yes or No
@@ -158,7 +159,7 @@ public class AirshipTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_set_airship_party", "{\"party\": [502]}");	// the slot's new crew
-			Home(game, "tap AS_AirshipClass ShipDevice3ButtonClick", "screen", "tap AS_AirshipTeamClass EditButton");
+			Home(game, "", "tap AS_AirshipClass ShipDevice3ButtonClick", "screen", "tap AS_AirshipTeamClass EditButton");
 			Assert.Equal(3, TestGame.Shown(AS_AirshipCharListClass.instance.ScrollAreaClass.contentContainer.transform));	// the 3 characters' boxes, in the list's content (its scroll moves and checks them there)
 			game.Do("tap AS_AirshipCharListClass SelectChar 503", "tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass SelectChar 503",	// a second tap takes 503 off
 				"tap AS_AirshipCharListClass OkButtonClick", "wait 1");
@@ -178,8 +179,7 @@ public class AirshipTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game);
-			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
+			Home(game, "\"502\": 1000");
 			AS_GlobalData.Instance.playerData.playerMoney = 1000;	// level 3 costs 2,000 and 150 exp tickets
 			game.Do("tap AS_AirshipClass ShipDevice2ButtonClick", "tap AS_AirshipTeamClass LevelUpButtonClick", "screen");
 			Assert.Contains("DecText: Not enough money.", game.Output);
@@ -199,10 +199,7 @@ public class AirshipTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game);
-			AS_GlobalData.Instance.UpdateExGachaTicketCount(502, 1000);
-			AS_GlobalData.Instance.airshipData.shipSkillExp[1] = 100;	// skill 1 (the first row) at level 2
-			game.Do("tap AS_AirshipClass SkillButtonClick", "screen", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "screen", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
+			Home(game, "\"502\": 1000", "tap AS_AirshipClass SkillButtonClick", "screen", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "screen", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
 			Assert.Contains("DecText: Level up this skill?", game.Output);
 			Assert.Contains("SkillName: Fire Cannon", game.Output);
 			Assert.Contains("AirshipSkillLayer(Clone)/DummyButton(Clone)/TextLevel: LV 2", game.Output);
@@ -219,7 +216,7 @@ public class AirshipTests
 		{
 			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
 			game.Reply("as_complete_airship_quest", "{\"firstReward\": {\"magicStone\": 5}}");
-			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass DailyButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "screen");
+			Home(game, "", "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass DailyButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "screen");
 			Assert.Contains("AirshipQuestLayer(Clone)/ScrollAreaClass/Content/DummySub(Clone)/QuestName: Sky Ruins", game.Output);	// the daily quest, open all day
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("AirshipQuestLayer(Clone)/ScrollAreaClass/Content").transform));	// the day's row and its quest alone, in the one content the script reaches by both paths
 			game.Do("tap AS_AirshipQuestListClass OnBackButtonClick");
@@ -251,7 +248,7 @@ public class AirshipTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game);
+			Home(game, "");
 			AS_GlobalData.Instance.playerData.stamina = 1;
 			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
 			Assert.NotNull(AS_AirshipBattleTeamClass.instance);	// quest 1 asks 5 stamina: the team screen stays
@@ -259,6 +256,7 @@ public class AirshipTests
 			game.Do("tap AS_AirshipBattleTeamClass CloseButtonClick").Do(Quests).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 2");
 			Assert.NotNull(AS_AirshipBattleTeamClass.instance);	// quest 2 asks 10 flight miles
 			Assert.Null(Posted(game, "as_enter_airship_quest"));
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -268,13 +266,12 @@ public class AirshipTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 2}}");
-			Home(game);
-			AS_GlobalData.Instance.UpdateExGachaTicketCount(AS_AirShipDefine.Instance().flightMiles, 10);
-			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3",
+			Home(game, "\"501\": 10").Do(Quests).Do("tap AS_AirshipQuestButtonClass#3 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3",
 				"tap AS_AirshipMapClass StartButtonClick", "wait 60");
 			Assert.Equal("2", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("0", Posted(game, "as_complete_airship_quest").Fields["win"]);	// enemy 4 downs the ship at point 2
 			Assert.Equal(0, AS_GlobalData.Instance.airshipData.AirshipHP);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -285,7 +282,7 @@ public class AirshipTests
 		{
 			game.Reply("as_get_airship_world_boss", "{\"worldBoss\": [{\"eventID\": 7, \"bossID\": 1, \"hp\": 150000, \"damage\": 0, \"lifeTime\": 86400}]}");
 			game.Reply("as_attack_airship_world_boss", "{\"hp\": 140000, \"damage\": 10000}");
-			Home(game, "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1", "screen",
+			Home(game, "", "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1", "screen",
 				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "screen");
 			Assert.Contains("BossName: Sky Leviathan", game.Output);
 			Assert.Contains("BossHP: 150,000/200,000", game.Output);
