@@ -28,13 +28,12 @@ public class HomeTests
 	[Fact]
 	public void LoginBonusStampsTheNewDayAndNamesItsGift()
 	{
-		using (var game = Home(new TestGame(server: true)))
+		using (var game = new TestGame(server: true))
 		{
-			LoginGifts(game, Month);
-			AS_GlobalData.Instance.monthLoginCount = 2;
-			AS_GlobalData.Instance.newMonthLoginCount = 3;
-			AS_LoginBonusClass.CreateUI();
-			AS_LoginBonusClass.instance.Show();
+			game.StartReplies();	// enter game's login count: 3
+			game.Reply("as_get_login_gift_table", Month);
+			AS_GlobalData.Instance.monthLoginCount = 2;	// his save: yesterday's stamp
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 1.5");
 			Assert.False(Day(3).transform.Find("Stamp").gameObject.activeSelf);	// stamped by the effect that follows
 			Assert.Equal(4, TestGame.Shown(AS_LoginBonusClass.instance.LoginBonusLayer.transform.Find("Stamp")));	// the month's 4 days alone
 			Assert.True(Day(2).transform.Find("Stamp").gameObject.activeSelf);
@@ -107,17 +106,14 @@ public class HomeTests
 	[Fact]
 	public void WelcomeBackBonusStampsTheNewDay()
 	{
-		using (var game = Home(new TestGame(server: true)))
+		using (var game = new TestGame(server: true))
 		{
-			File.WriteAllText(Path.Combine(game.Data, "Data", "AS_WelcomeBackGiftTable.json"),
-				"{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"i\":1,\"count\":2},{\"stamina\":1}]}");
-			AS_WelcomeBackGiftTable.Instance.LoadData();
-			game.Do("wait 1");
+			game.StartReplies();
+			game.Reply("as_enter_game", File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).Replace("\"monthLoginCount\": 3", "\"monthLoginCount\": 3, \"welcomeBackFlag\": 1, \"welcomeBackDayCount\": 2, \"md5WelcomeBackGift\": \"b\""));
+			game.Reply("as_get_welcomeback_gift_table", "{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"i\":1,\"count\":2},{\"stamina\":1}]}");
+			AS_GlobalData.Instance.monthLoginCount = 3;	// his save: today's login bonus stamped, yesterday's welcome-back day
 			AS_GlobalData.Instance.welcomeBackDayCount = 1;
-			AS_GlobalData.Instance.welcomeBackDayCountNew = 2;
-			AS_WelcomeBackBonusClass.CreateUI();
-			AS_WelcomeBackBonusClass.instance.Show();
-			game.Do("wait 6");
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 16");
 			Assert.Equal(2, AS_GlobalData.Instance.welcomeBackDayCount);
 			Transform[] days = AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>()
 				.Where(t => t.name.StartsWith("Dummy(")).ToArray();
