@@ -53,6 +53,7 @@ public class TitleTests
 		{
 			game.Do("tap AS_TitleClass StarButtonClick", "wait 8");
 			Assert.Equal("AS_HomeScene", Engine.CurrentScene);	// the usual check leaves CharFull out
+			Assert.Empty(Engine.Exceptions);
 		}
 		using (var game = Title("CharFull", "Mon_0099_n"))
 		{
@@ -60,6 +61,7 @@ public class TitleTests
 				"tap AS_TitleClass StarButtonClick", "wait 8", "tap AS_DownLoadPatchClass StartButton", "wait 5");
 			Assert.Contains(game.Server.Received, r => r.Path == "/CharFull/Mon_0099_n.unity3d");
 			Assert.False(AS_DownLoadPatchClass.downLoadAll);	// once
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -102,6 +104,7 @@ public class TitleTests
 			Assert.Contains("Message/Text: English", game.Output);
 			Assert.DoesNotContain("MessageDialog", game.Output);	// no question
 			Assert.Equal((int)AS_Define.LanguageType.EN, PlayerPrefs.GetInt("Localization"));
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -149,6 +152,7 @@ public class TitleTests
 			Assert.False(File.Exists(game.Data + AS_QuestPrediction.PREDICTION_SAVE));
 			Assert.False(File.Exists(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME));
 			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -162,6 +166,7 @@ public class TitleTests
 				"tap AS_TitleClass BindingCodeLayerClose", "tap AS_TitleClass SystemButtonClick", "tap AS_TitleClass GetBindingCodeClick");
 			Assert.Contains("BindingCodeLayer/Text: Your transfer code:\\n\\nAB12CD", game.Output);
 			Assert.Single(game.Server.Received, r => r.Name == "as_new_binding_code");	// then kept
+			Assert.Empty(Engine.Exceptions);
 		}
 		using (var game = new TestGame(server: true))
 		{
@@ -197,6 +202,7 @@ public class TitleTests
 			Assert.Equal(0, AS_GlobalData.Instance.playerData.UID);
 			game.Do("tap AS_MessageDialogClass OKButtonClick", "tap AS_RescueCodeClass CloseButtonClick");
 			Assert.DoesNotContain("ZZZZ", EngineConsole.Screen());	// the code typed goes with its dialog
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -225,6 +231,7 @@ public class TitleTests
 			Assert.Contains("\"UID\":1001", File.ReadAllText(game.Data + "/AS_BaseData.json").Replace(" ", ""));
 			Assert.Contains("ASPlayerID: ID: 1001", game.Output);
 			Assert.Contains("MessageDialog(Clone)/Text: The data was transferred.", game.Output);	// ST.s(1302000)
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -237,6 +244,7 @@ public class TitleTests
 			game.Do("tap AS_TitleClass ProcUseInheritanceCode", "screen");
 			Assert.Contains("MessageDialog(Clone)/Text: Wrong password", game.Output);
 			Assert.Equal(1001, AS_GlobalData.Instance.playerData.UID);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -278,6 +286,7 @@ public class TitleTests
 			Assert.Contains(game.Server.Received, r => r.Path == "/Sound/AS_se_Count_digit.unity3d");	// a battle takes every sound
 			Assert.True(File.Exists(game.Data + "/Sound/AS_se_Count_digit.unity3d"));
 			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -291,6 +300,7 @@ public class TitleTests
 			Assert.Contains(game.Server.Received, r => r.Path == "/EN/UI/TitleTextSpriteCollection.unity3d");
 			Assert.True(File.Exists(game.Data + "/EN/UI/CommonTextSpriteCollection.unity3d"));
 			Assert.True(TestGame.Find<AS_TitleClass>().TitleLayer.transform.Find("StartButton").gameObject.activeSelf);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
@@ -313,6 +323,7 @@ public class TitleTests
 			game.Do("tap AS_MessageDialogClass CancelButtonClick", "wait 3");	// its second button retries
 			Assert.True(File.Exists(game.Data + "/BattleEffect/Effect01.unity3d"));
 			Assert.Equal("AS_BattleScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
 		}
 	}
 }
