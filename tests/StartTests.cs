@@ -51,6 +51,7 @@ public class StartTests
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 3");
 			Assert.Contains("scene: AS_LoadingScene", game.Output);
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_check_server");
+			Assert.Empty(Engine.Exceptions);
 		}
 		using (var game = new TestGame(server: true))
 		{
