@@ -163,10 +163,13 @@ public class HomeTests
 	[Fact]
 	public void VipLoginBonusListsTheMonthsGifts()
 	{
-		using (var game = Home(new TestGame(server: true)))
+		using (var game = new TestGame(server: true))
 		{
-			LoginGifts(game, Month);
-			AS_VIPLoginBonusClass.CreateUI();
+			game.StartReplies();
+			game.Reply("as_get_login_gift_table", Month);	// loading's gift table
+			AS_GlobalData.Instance.monthLoginCount = 3;	// his save: today's login bonus stamped
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
+			AS_VIPLoginBonusClass.CreateUI();	// as nothing in the game opens it (home's VIP step is empty)
 			AS_VIPLoginBonusClass.instance.Show();
 			game.Do("wait 1");
 			Transform[] days = AS_VIPLoginBonusClass.instance.transform.Find("BonusList").Cast<Transform>()
