@@ -14,17 +14,19 @@ public class GachaShopTests
 	const string Drawn = "{\"newCharacter\":[{\"UID\":701,\"ID\":3,\"level\":1},{\"UID\":702,\"ID\":7,\"level\":1}],\"newMagicStone\":0,\"newFreeMagicStone\":45,\"newFriendPoint\":0}";
 
 	/// <summary>Home from the title through loading (which loads the patch list a draw's downloads read), with the notices
-	/// closed and these stones; the gachas' icons and banners on the event-data server, and the screens' text sprites his
-	/// patch download left (art-only bundles) in his data.</summary>
-	static TestGame Home(TestGame game, int stones)
+	/// closed and these stones (and the player's other values and the reply's keys the test gives) in his enter-game reply;
+	/// the gachas' icons and banners on the event-data server, and the screens' text sprites his patch download left
+	/// (art-only bundles) in his data.</summary>
+	static TestGame Home(TestGame game, int stones, string player = "", string keys = "")
 	{
 		Directory.CreateDirectory(Path.Combine(game.Files, "Image"));
 		foreach (string image in new[] { "g11.png", "b11.png", "g12.png", "b12.png" })	// a PNG's header: 64 x 64
 			File.WriteAllBytes(Path.Combine(game.Files, "Image", image), new byte[] { 137, 80, 78, 71, 13, 10, 26, 10, 0, 0, 0, 13, 73, 72, 68, 82, 0, 0, 0, 64, 0, 0, 0, 64 });
 		game.StartReplies();
+		string enter = Path.Combine(game.Replies, "as_enter_game.json");	// a key given twice: its last value counts
+		File.WriteAllText(enter, File.ReadAllText(enter).Replace("\"serverTS\"", keys + "\"serverTS\"")
+			.Replace("\"characterListLimit\": 100 }", "\"characterListLimit\": 100, \"magicStone\": " + stones + player + " }"));
 		game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
-		AS_GlobalData.Instance.playerData.magicStone = stones;
-		AS_GlobalData.Instance.playerData.freeMagicStone = 0;
 		return game;
 	}
 
@@ -84,8 +86,7 @@ public class GachaShopTests
 		{
 			game.Reply("as_get_gacha_list", Gachas);
 			game.Reply("as_friend_gacha", Drawn);
-			Home(game, 0);
-			AS_GlobalData.Instance.playerData.friendPoint = 450;
+			Home(game, 0, ", \"friendPoint\": 450");
 			// the friend gacha's tab, pressed and released (the pressed tab hides the others: it is then the second title button)
 			game.Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2", "tap AS_GachaTitleButton#3 DraggableButtonDown", "tap AS_GachaTitleButton#2 DraggableButtonRelease", "wait 1",
 				"tap AS_GachaMainExClass NineFrinedGachaClick", "tap AS_GachaMainExClass ConfirmClick", "wait 5");
@@ -123,9 +124,7 @@ public class GachaShopTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_recover_stamina", "{\"stamina\":60,\"magicStone\":9,\"freeMagicStone\":0}");
-			Home(game, 10);
-			AS_GlobalData.Instance.playerData.stamina = 5;
-			game.Do("tap AS_MainButtonBarClass ShopClick", "wait 2", "tap AS_ShopClass HPButton", "tap AS_ShopClass StaminaUseMagicStone", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			Home(game, 10, ", \"stamina\": 5").Do("tap AS_MainButtonBarClass ShopClick", "wait 2", "tap AS_ShopClass HPButton", "tap AS_ShopClass StaminaUseMagicStone", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_recover_stamina").Fields["useTicket"]);
 			Assert.Equal(60f, AS_GlobalData.Instance.playerData.stamina);
 			Assert.Equal(9, AS_GlobalData.Instance.playerData.totalMagicStone);
@@ -181,11 +180,7 @@ public class GachaShopTests
 		{
 			game.Reply("as_get_raid_boss_list", "{\"killCount\": 0, \"list\": []}");
 			game.Reply("as_recover_energy", "{\"energy\":100,\"magicStone\":9,\"freeMagicStone\":0}");
-			Home(game, 10);
-			AS_GlobalData.Instance.raidEventID = 3;		// the raid event the enter-game reply named, its table loaded
-			AS_RaidEventTableClass.instance.LoadData();
-			AS_GlobalData.Instance.playerData.energy = 10;
-			game.Do("wait 1", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4", "tap AS_PointEventHelpClass CloseButton", "wait 2",
+			Home(game, 10, ", \"energy\": 10", "\"raidEventID\": 3, ").Do("wait 1", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4", "tap AS_PointEventHelpClass CloseButton", "wait 2",	// the raid event his enter-game reply names
 				"tap AS_RaidBossMainClass ItemButtonClick", "tap AS_RaidBossMainClass RecoverEnergyButton", "wait 2");
 			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_recover_energy").Fields["useTicket"]);
 			Assert.Equal(100f, AS_GlobalData.Instance.playerData.energy);
