@@ -12,10 +12,15 @@ public class FriendsMailTests
 	const string Gifts = "{\"gift\":[{\"giftUID\":31,\"subject\":\"Login bonus\",\"money\":1000},{\"giftUID\":32,\"subject\":\"Event reward\",\"itemID\":1,\"itemCount\":2},"
 		+ "{\"giftUID\":33,\"subject\":\"Welcome\",\"charID\":7,\"charCount\":1}]}";
 
-	/// <summary>Home with the saved player, the notices it opens on closed.</summary>
-	static TestGame Home(TestGame game)
+	/// <summary>Home with the saved player, the notices it opens on closed; given keys, from the title through loading,
+	/// with the server's replies and files (tests/replies, tests/files) and these keys in his enter-game reply.</summary>
+	static TestGame Home(TestGame game, string keys = null)
 	{
-		return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");
+		if (keys == null) return game.SavedPlayer(1001, "Aki").Start("AS_HomeScene", "wait 3", "tap AS_NoticeMainClass CloseButton");
+		game.StartReplies();
+		string enter = Path.Combine(game.Replies, "as_enter_game.json");
+		File.WriteAllText(enter, File.ReadAllText(enter).Replace("\"serverTS\"", keys + "\"serverTS\""));
+		return game.SavedPlayer(1001, "Aki").Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton");
 	}
 
 	/// <summary>The rows a list layer shows (its scroll area's content).</summary>
@@ -102,10 +107,8 @@ public class FriendsMailTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.StartReplies();	// its banner on the event-data server (tests/files/Image), fetched into his images
-			Home(game);
-			AS_GlobalData.Instance.inviteCodeEnabled = true;
-			game.Do("tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 2", "tap AS_EntertainFriendClass OKButtonClick");
+			Home(game, "\"inviteCodeEnabled\": 1, ").Do(	// its banner on the event-data server (tests/files/Image), fetched into his images
+				"tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 2", "tap AS_EntertainFriendClass OKButtonClick");
 			Assert.Single(game.Server.Received, r => r.Path.EndsWith("/Image/banner-o_friendscode.png"));	// fetched once, kept in his images
 			Assert.Contains(ST.s(1300701), EngineConsole.Screen());		// no code typed: nothing sent
 			game.Do("tap AS_EntertainFriendClass CodeKeyboardClick", "type 2001", "tap AS_EntertainFriendClass OKButtonClick");
