@@ -23,33 +23,29 @@ public class EventsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			double ts = Math.Floor(Now()) - 60;
-			game.Reply("as_get_daily_achievements_ids", "{\"timestamp\": " + ts + ", \"achievements\": [[5, 6], [7]]}");
+			double ts = 1796860800d - 60;		// a minute before the server's time (tests/replies' serverTS)
+			game.Reply("as_get_daily_achievements_ids", "{\"timestamp\": " + (ts - 604800d) + ", \"achievements\": [[5]]}");	// the loading's: last week's list, over
 			game.Reply("as_reset_daily_achievements", "{\"achievements\": [5]}");
-			Home(game);
-			AS_AchievementsTable.instance.DailyEndTime = ts;		// last week's list is over
+			FromTitle(game, "\"achievementEnabled\": 1, \"dailyAchievementEnabled\": 1").Do("wait 1");
+			game.Reply("as_get_daily_achievements_ids", "{\"timestamp\": " + ts + ", \"achievements\": [[5, 6], [7]]}");
+			int loaded = game.Server.Received.Count;
 
-			AS_AchievementDailyStateClass daily = AS_AchievementDailyStateClass.CheckNResetDaily();
-			Assert.NotNull(daily);
-			game.Do("wait 1");
+			game.Do("tap AS_MainButtonBarClass ToAchievementLocal", "wait 2");	// the achievements screen checks the list first
 
-			Assert.True(daily.resetComplete);
+			Assert.Null(AS_AchievementDailyStateClass.instance);	// the reset complete, its check gone: the screen went on to report the progress
+			Assert.Equal("as_set_achievements", game.Server.Received.Last().Name);
 			Assert.Equal(new[] { "as_get_daily_achievements_ids", "as_reset_daily_achievements" },
-				game.Server.Received.Select(r => r.Name).Where(n => n.Contains("daily")).ToArray());
+				game.Server.Received.Skip(loaded).Select(r => r.Name).Where(n => n.Contains("daily")).ToArray());
 			Assert.Equal(new[] { 5, 6, 7 }, AS_AchievementsTable.instance.DailyList);
 			Assert.Equal(ts + 604800d, AS_AchievementsTable.instance.DailyEndTime);
-			AS_AchievementDailyStateClass.DestroyUI();
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
 
-	/// <summary>The point event screen (event 7, its table loaded), its help closed, then its ranking tab (help, rewards, ranking).</summary>
+	/// <summary>The point event screen (event 7, as the enter-game reply names it), its help closed, then its ranking tab (help, rewards, ranking).</summary>
 	static TestGame Ranking(TestGame game)
 	{
-		Home(game);
-		AS_GlobalData.Instance.pointEventID = 7;
-		AS_PointEventTableClass.instance.LoadData();
-		return game.Do("wait 1", "tap AS_MainButtonBarClass ToEvent", "wait 4", "tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_PointEventMainClass Button02Click");
+		return FromTitle(game, "\"pointEventID\": 7").Do("tap AS_MainButtonBarClass ToEvent", "wait 4", "tap AS_PointEventHelpClass CloseButton", "wait 2", "tap AS_PointEventMainClass Button02Click");
 	}
 
 	[Fact]
@@ -79,16 +75,12 @@ public class EventsTests
 		}
 	}
 
-	/// <summary>Home with the achievements the loading fetched (downloaded: their progress is reported from here on),
-	/// the player at rank 12, and 30 exchange points.</summary>
-	static TestGame Achiever(TestGame game)
+	/// <summary>Home from the title with the achievements the loading fetched (downloaded: their progress is reported from
+	/// here on), the player at rank 12 (tests/replies), 30 exchange points, and the enter-game reply's other keys given.</summary>
+	static TestGame Achiever(TestGame game, string keys = "")
 	{
 		game.Reply("as_set_achievements", "{\"achievements\": [{\"id\": 10000001, \"v\": 1, \"count\": 5, \"completedAt\": 1}, {\"id\": 10000002, \"v\": 1, \"count\": 12}]}");
-		Home(game).Do("wait 1");
-		AS_AchievementsTable.instance.downLoadState = true;
-		AS_GlobalData.Instance.playerData.playerRank = 12;
-		AS_GlobalData.Instance.systemItem.exchangePoint = 30;
-		return game;
+		return FromTitle(game, "\"achievementEnabled\": 1" + keys, "", "\"exchangePoint\": 30, ").Do("wait 1");
 	}
 
 	[Fact]
@@ -122,9 +114,7 @@ public class EventsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Achiever(game);
-			AS_GlobalData.Instance.TicTacToeEnabled = true;
-			game.Do("tap AS_ShortCutClass TicTacToaClick", "wait 3");
+			Achiever(game, ", \"TicTacToeEnabled\": 1").Do("tap AS_ShortCutClass TicTacToaClick", "wait 3");
 			string screen = EngineConsole.Screen();
 			Assert.Contains("/Index: 9", screen);
 			Assert.Contains("Count: 5/5", screen);
@@ -167,9 +157,7 @@ public class EventsTests
 			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}}}");
 			game.Reply("as_exchange_gift_2", "{\"newExchangePoint\": 20}");
 			game.Reply("as_gift_exchange_refresh_2", "{\"newExchangePoint\": 15, \"giftData\": {\"resetCount\": 1, \"gift\": [2]}}");
-			Achiever(game);
-			AS_GlobalData.Instance.giftExchangeEnabled2 = true;
-			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
+			Achiever(game, ", \"giftExchangeEnabled2\": 1").Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
 			Assert.Contains("ExchangeLayer/1/GiftName: Potion", EngineConsole.Screen());
 			Assert.Contains("GiftExchange2Layer(Clone)/ScrollableArea/contentContainer/DummyButton(Clone)/ShopName: Soul Exchange", EngineConsole.Screen());	// the shop's tab in the tab list moved off while the shop shows
 			Assert.False(TestGame.Find<MS_GiftExchangeClass>().DummyButton.activeSelf);	// the goods' rows alone, not their template
@@ -192,10 +180,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
-			Home(game);
-			AS_GlobalData.Instance.pointEventID = 7;		// the event the enter-game reply named, its table loaded
-			AS_PointEventTableClass.instance.LoadData();
-			game.Do("wait 1", "tap AS_MainButtonBarClass ToEvent", "wait 4");
+			FromTitle(game, "\"pointEventID\": 7").Do("tap AS_MainButtonBarClass ToEvent", "wait 4");	// the event the enter-game reply names
 			Assert.Equal("7", game.Server.Received.Last(r => r.Name == "as_get_point_event").Fields["eventid"]);
 			string screen = EngineConsole.Screen();
 			Assert.Contains("InfoLayer/Total: 120", screen);
@@ -213,17 +198,14 @@ public class EventsTests
 		}
 	}
 
-	/// <summary>Home with the raid event the enter-game reply named (its table loaded) and its art, then the raid boss screen with
+	/// <summary>Home from the title with the raid event the enter-game reply names and its art, then the raid boss screen with
 	/// two bosses found: his own (700 of 1000 HP left, an hour to go) and Bea's (defeated).</summary>
 	static TestGame Raid(TestGame game)
 	{
 		game.Reply("as_get_raid_boss_list", "{\"killCount\": 4, \"list\": ["
 			+ "{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Tester\", \"level\": 3, \"questID\": 9001, \"bossHP\": 700, \"bossMaxHP\": 1000, \"timeLeft\": 3600},"
 			+ "{\"raidUID\": 52, \"ownerUID\": 2001, \"ownerName\": \"Bea\", \"level\": 5, \"questID\": 9001, \"bossHP\": 0, \"bossMaxHP\": 2000, \"timeLeft\": 0}]}");
-		Home(game);
-		AS_GlobalData.Instance.raidEventID = 3;
-		AS_RaidEventTableClass.instance.LoadData();
-		return game.Do("wait 1", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4");
+		return FromTitle(game, "\"raidEventID\": 3").Do("tap AS_MainButtonBarClass ToRaidBoss", "wait 4");
 	}
 
 	[Fact]
@@ -260,13 +242,13 @@ public class EventsTests
 	}
 
 	/// <summary>The player Aki from the title to home (tests/replies), his enter-game reply naming the event (eventKeys) and
-	/// adding to his player data (playerKeys), with the quest screens' art his download left.</summary>
-	static TestGame FromTitle(TestGame game, string eventKeys, string playerKeys = "")
+	/// adding to his player data (playerKeys) and tickets (systemKeys), with the quest screens' art his download left.</summary>
+	static TestGame FromTitle(TestGame game, string eventKeys, string playerKeys = "", string systemKeys = "")
 	{
 		game.StartReplies();
 		string reply = Path.Combine(game.Replies, "as_enter_game.json");
 		File.WriteAllText(reply, File.ReadAllText(reply).Replace("\"UID\": 1001,", "\"UID\": 1001, " + eventKeys + ",")
-			.Replace("\"stamina\": 40", playerKeys + "\"stamina\": 40"));
+			.Replace("\"stamina\": 40", playerKeys + "\"stamina\": 40").Replace("\"systemItem\": { ", "\"systemItem\": { " + systemKeys));
 		return game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 	}
 
