@@ -114,7 +114,9 @@ public class EventsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Achiever(game, ", \"TicTacToeEnabled\": 1").Do("tap AS_ShortCutClass TicTacToaClick", "wait 3");
+			Achiever(game, ", \"TicTacToeEnabled\": 1");
+			Assert.True(TestGame.Find<AS_ShortCutClass>().transform.Find("TicTacToa").gameObject.activeSelf);	// the card's button among home's shortcuts
+			game.Do("tap AS_ShortCutClass TicTacToaClick", "wait 3");
 			string screen = EngineConsole.Screen();
 			Assert.Contains("/Index: 9", screen);
 			Assert.Contains("Count: 5/5", screen);
