@@ -158,7 +158,11 @@ public class BattleTests
 			game.Do("touch AS_BattleButtonClass#1", "wait 2");	// the battle takes touches again: the member attacks
 			Assert.True(Char(main, 1, 0).HP < 300);
 
-			game.Do("wait 2", "tap AS_BattleMainClass MenuButton");
+			game.Do("wait 2", "tap AS_BattleMainClass MenuButton", "tap AS_BattleMainClass ShowHelp", "tap AS_BattleMainClass MenuCloseHelp");	// the menu's help, closed by its OK: back in the battle
+			Assert.False(Engine.LiveObjects().Single(o => o.name == "BattleTutorialUI(Clone)").activeSelf);
+			Assert.Null(AS_BattleMenuClass.instance);
+
+			game.Do("tap AS_BattleMainClass MenuButton");
 			Assert.Equal(AS_BattleState.BATTLE_FIGHTING, main.battleState);
 			Assert.NotNull(AS_BattleMenuClass.instance);
 			game.Do("tap AS_BattleMenuClass BackHomeButton", "tap AS_BattleMainClass ConfirmButton", "wait 5");

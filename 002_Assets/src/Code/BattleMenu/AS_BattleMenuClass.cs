@@ -79,11 +79,12 @@ public class AS_BattleMenuClass : MonoBehaviour
 		titleLayer.SetActive(true);
 	}
 
-	// back to the battle
+	// back to the battle (also the OK of the help opened from it, MenuCloseHelp: the help closes)
 	public void BackButton()
 	{
 		BattleMain.BackToGame();
 		BattleMain.EnableBattleUI(true);
+		BattleMain.HideHelp();
 		Destroy(gameObject);
 	}
 
