@@ -79,11 +79,10 @@ public class AS_BattleMenuClass : MonoBehaviour
 		titleLayer.SetActive(true);
 	}
 
-	// back to the battle (also the OK of the help opened from it, MenuCloseHelp: the help closes)
+	// back to the battle (also the OK of the help opened from it, MenuCloseHelp): the help closes, the battle takes touches again
 	public void BackButton()
 	{
 		BattleMain.BackToGame();
-		BattleMain.EnableBattleUI(true);
 		BattleMain.HideHelp();
 		Destroy(gameObject);
 	}
