@@ -55,6 +55,7 @@ public static class Scenes
 		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/CharListBaseLayer").transform.Find("CharListMain").gameObject, typeof(AS_CharacterListBaseClass), typeof(AS_AirshipCharListClass));	// every list (main, sell, upgrade, evolve, party, weapon, album...) adds its own class to this object; its boxes and the sort menu ask which one
 		PrefabHidden("UIPrefabs/CharListBaseLayer", "CharListScrollableArea/contentContainer/TitleType");	// a character type's heading, the template the list's type headings are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
+		Resources.Load<GameObject>("UIPrefabs/CharListBottomBar").SetActive(false);	// a list's bottom bar, hidden until its list pops up (PopUp shows it, Hide hides it)
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
 		PrefabHidden("UIPrefabs/SortLayer", "DummyRace");	// a race's filter button, the template the race buttons are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass")); StartID("UIPrefabs/CharStatusLayer", 5003000, "CharStatusEquipLayer");

@@ -296,7 +296,8 @@ public class HomeTests
 		}
 	}
 
-	// S14: a menu button (the communication bar's web pages) hides home and shows its screen; the back bar goes home again
+	// S14: a menu button (the communication bar's web pages) hides home and shows its screen; the back bar goes home again;
+	// the gift exchange left for home leaves no character list's bottom bar up (its list, made with it, never popped up)
 	[Fact]
 	public void MenuButtonOpensItsScreenAndBackReturnsHome()
 	{
@@ -307,6 +308,9 @@ public class HomeTests
 			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1");
 			Assert.Null(AS_CommunicationClass.instance);
 			Assert.True(AS_MainInfoClass.instance.MainInfoLayer.activeSelf);
+			game.Do("tap AS_MainButtonBarClass GiftExchangeClick", "wait 2", "tap AS_MainButtonBarClass HomeButtonClick", "wait 2");
+			Assert.True(AS_MainInfoClass.instance.MainInfoLayer.activeSelf);
+			Assert.DoesNotContain(Engine.LiveObjects(), g => g.name == "CharListBottomBar(Clone)" && g.activeInHierarchy);
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
