@@ -1,6 +1,5 @@
 // Airship mode (jobs A1-A8): the shipped airship tables, the device level rule, the airship battle's damage rule.
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
 using UnityEngine;
 using Xunit;
@@ -125,9 +124,8 @@ public class AirshipTests
 	static TestGame Home(TestGame game, string tickets, params string[] commands)
 	{
 		game.StartReplies();
-		string enter = Path.Combine(game.Replies, "as_enter_game.json");
-		File.WriteAllText(enter, File.ReadAllText(enter).TrimEnd().TrimEnd('}') + @", ""airshipEnabled"": 1, ""exGachaTicket"": { " + tickets + @" },
-			""airship"": { ""party"": { ""1"": [501, 0, 0, 0, 0] }, ""device"": { ""2"": { ""exp"": 150 } }, ""skill"": { ""1"": { ""exp"": 100 }, ""2"": { ""exp"": 0 } } } }");
+		game.ReplyKeys("as_enter_game", @"""airshipEnabled"": 1, ""exGachaTicket"": { " + tickets + @" },
+			""airship"": { ""party"": { ""1"": [501, 0, 0, 0, 0] }, ""device"": { ""2"": { ""exp"": 150 } }, ""skill"": { ""1"": { ""exp"": 100 }, ""2"": { ""exp"": 0 } } }");
 		game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_ShortCutClass AirshipButtonClick", "wait 2");
 		return game.Do(commands);
 	}

@@ -24,10 +24,7 @@ public class BattleTests
 		game.StartReplies();
 		quest = quest ?? Quest();
 		game.Reply("as_enter_quest", quest);
-		string reply = Path.Combine(game.Replies, "as_enter_game.json");
-		var keys = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(reply)).AsObject();
-		foreach (var key in System.Text.Json.Nodes.JsonNode.Parse("{\"battleSnapshotEnabled\": " + (snapshots ? 1 : 0) + enterGame + "}").AsObject()) keys[key.Key] = key.Value.DeepClone();
-		File.WriteAllText(reply, keys.ToJsonString());
+		game.ReplyKeys("as_enter_game", "\"battleSnapshotEnabled\": " + (snapshots ? 1 : 0) + enterGame);
 		game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_MainButtonBarClass QuestButtonClick", "wait 2",
 			"tap AS_BattleListChapterClass ChapterButtonClick", "wait 2", "tap AS_BattleListMapClass ZoneButton00", "wait 2");
 		int id = int.Parse(System.Text.RegularExpressions.Regex.Match(quest, "\"id\":(\\d+)").Groups[1].Value);

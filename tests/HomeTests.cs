@@ -401,8 +401,7 @@ public class HomeTests
 		using (var game = new TestGame(server: true))
 		{
 			game.StartReplies();
-			string enter = File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).TrimEnd().TrimEnd('}');
-			game.Reply("as_enter_game", enter + ", \"raidEventID\": 3}");
+			game.ReplyKeys("as_enter_game", "\"raidEventID\": 3");
 			game.Reply("as_get_raid_boss_count", "{\"raidBossCount\": 2}");
 			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));
 			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_RaidEvent3.unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0{\"event\": {\"eventID\": 3, \"startTime\": \"1-1-2020 0:0:0\", \"endTime\": \"1-1-2099 0:0:0\", \"button\": \"RaidEvent3Button\"}}");
@@ -586,8 +585,7 @@ public class HomeTests
 		using (var game = new TestGame(server: true))
 		{
 			game.StartReplies();
-			string enter = File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).TrimEnd().TrimEnd('}');
-			game.Reply("as_enter_game", enter + ", \"PlayerTitleEnabled\": 1}");
+			game.ReplyKeys("as_enter_game", "\"PlayerTitleEnabled\": 1");
 			game.Reply("as_get_player_all_title", "{\"playerTitle\": [1, 2]}");
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "tap AS_NoticeMainClass CloseButton", "wait 1",
 				"tap AS_MainButtonBarClass PlayerInfoButtonClick", "wait 1", "tap AS_PlayerTitleButtonClass#2 InfoButtonClick", "screen", "tap AS_MessageDialogClass OKButtonClick",

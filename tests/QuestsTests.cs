@@ -11,10 +11,7 @@ public class QuestsTests
 	static TestGame Home(TestGame game, string enterGame = null)
 	{
 		game.StartReplies();
-		string reply = Path.Combine(game.Replies, "as_enter_game.json");
-		var keys = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(reply)).AsObject();
-		foreach (var key in System.Text.Json.Nodes.JsonNode.Parse("{" + enterGame + "}").AsObject()) keys[key.Key] = key.Value.DeepClone();
-		File.WriteAllText(reply, keys.ToJsonString());
+		game.ReplyKeys("as_enter_game", enterGame);
 		game.SavedPlayer();
 		return game.Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 	}

@@ -41,6 +41,15 @@ public sealed class TestGame : IDisposable
 	/// <summary>What the server stand-in adds to its reply to /name.php.</summary>
 	public void Reply(string name, string json) { File.WriteAllText(Path.Combine(Replies, name + ".json"), json); }
 
+	/// <summary>Sets these top-level keys ("\"key\": value, ...") in that reply, the others kept.</summary>
+	public void ReplyKeys(string name, string keys)
+	{
+		string file = Path.Combine(Replies, name + ".json");
+		var reply = System.Text.Json.Nodes.JsonNode.Parse(File.ReadAllText(file)).AsObject();
+		foreach (var key in System.Text.Json.Nodes.JsonNode.Parse("{" + keys + "}").AsObject()) reply[key.Key] = key.Value.DeepClone();
+		File.WriteAllText(file, reply.ToJsonString());
+	}
+
 	/// <summary>Loads a scene as the start does, then runs the console commands.</summary>
 	public TestGame Start(string scene = Scenes.First, params string[] commands)
 	{

@@ -254,7 +254,7 @@ public class TitleTests
 		using (var game = new TestGame(server: true))
 		{
 			game.StartReplies();
-			game.Reply("as_enter_game", File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).Replace("\"UID\": 1001,", "\"UID\": 1001, \"haveMiniGameReward\": 1,"));
+			game.ReplyKeys("as_enter_game", "\"haveMiniGameReward\": 1");
 			NewPatchFile(game, "BattleBG", "BG01");
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 8", "screen");
 			Assert.Equal("AS_DownPatchScene", Engine.CurrentScene);
