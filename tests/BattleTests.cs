@@ -42,11 +42,11 @@ public class BattleTests
 	}
 
 	// a turn: each member (and the helper) attacks, then the enemies act
-	internal static void Turn(TestGame game)
+	internal static void Turn(TestGame game, int wait = 3)
 	{
 		int members = Engine.LiveObjects().Count(o => o.GetComponents<AS_BattleButtonClass>().Length > 0);
 		for (int i = 1; i <= members; i++) game.Do("tap AS_BattleButtonClass#" + i + " NormalActtack");
-		game.Do("wait 3");
+		if (wait > 0) game.Do("wait " + wait);
 	}
 
 	internal static void FightWhile(TestGame game, Func<bool> going, int turns = 10)

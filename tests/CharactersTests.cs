@@ -41,8 +41,14 @@ public class CharactersTests
 		Home(game, null).Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2", "tap AS_BattleListMapClass ZoneButton00", "wait 2",
 			"tap AS_BattleListButtonClass ButtonClick", "wait 2", "tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 8");
 		Assert.NotNull(AS_CharacterTable.Instance);	// the tables, loaded before the battle
-		BattleTests.FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
-		return game.Do("wait 15");
+		for (int t = 0; t < 10 && Engine.CurrentScene == "AS_BattleScene"; t++)	// a turn, then the scene watched each half second
+		{
+			BattleTests.Turn(game, 0);
+			for (int k = 0; k < 6 && Engine.CurrentScene == "AS_BattleScene"; k++) game.Do("wait 0.5");
+		}
+		for (int i = 0; i < 3; i++, game.Do("wait 1"))	// Done and Sell only at the display's end, with the sell hint
+			Assert.False(TestGame.Find<AS_BattleResultClass>().HomeButton.activeSelf || TestGame.Find<AS_BattleResultClass>().SellModeButton.activeSelf, "Done at " + i);
+		return game.Do("wait 12");
 	}
 
 	static GameServer.Request Sent(TestGame game, string name)
