@@ -93,7 +93,7 @@ public class ItemsTests
 	static TestGame Armed(TestGame game)
 	{
 		game.Reply("as_get_all_weapon", "{\"weapon\": {\"71\": {\"id\": 101, \"uid\": 71, \"level\": 1, \"stat\": [{\"id\": 1, \"rate\": 50}]}, \"72\": {\"id\": 102, \"uid\": 72, \"level\": 1}}}");
-		Home(game, "\"weaponLimitBase\": 12, \"smeltingLevel\": 5,", "\"charWeaponEnabled\": 1, \"exGachaTicket\": {\"1\": 2}, ");
+		Home(game, "\"weaponLimitBase\": 12, \"smeltingLevel\": 5,", "\"charWeaponEnabled\": 1, \"exGachaTicket\": {\"1\": 2, \"2\": 1}, ");
 		return game.Do("tap AS_MainButtonBarClass ToWeaponMenu", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2",
 			"tap MS_WeaponButtonClass SelectButtonClick", "wait 1", "tap MS_WeaponInfoClass NextLevelButtonClick");
 	}
@@ -117,6 +117,9 @@ public class ItemsTests
 			Assert.Equal(2, AS_GlobalData.Instance.GetWeaponData(71).level);
 			Assert.False(MS_WeaponInfoClass.instance.UpgradePrice.gameObject.activeInHierarchy || MS_WeaponInfoClass.instance.UpgradeItemName.gameObject.activeInHierarchy);	// the level reached: no price or item until a next is chosen
 			Assert.Equal(1, AS_GlobalData.Instance.GetExGachaTicketData(1).count);
+			game.Reply("as_weapon_level_up", "{\"weaponLevel\": 3, \"newMoney\": 24400, \"updatedTicketArray\": {\"2\": 0}}");
+			game.Do("tap MS_WeaponInfoClass NextLevelButtonClick", "tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
+			Assert.True(MS_WeaponInfoClass.instance.LevelFull.activeInHierarchy && !MS_WeaponInfoClass.instance.UpgradeButton.activeInHierarchy);	// the top level: full, no level-up button (nor its price and item)
 			game.Do("tap MS_WeaponInfoClass SellButtonClick", "screen", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("MessageDialog(Clone)/Text: Sell this weapon?", game.Output);
 			Assert.Equal("71", Last(game, "as_weapon_sell").Fields["weapon"]);
