@@ -138,12 +138,18 @@ public class QuestsTests
 			// a Potion drunk by touch: the bar opened, the Potion chosen, then the hurt first member
 			AS_BattleCharacterClass hurt = TestGame.Find<AS_BattleMainClass>().GetCharObject(0, 0).GetComponent<AS_BattleCharacterClass>();
 			hurt.HP = 100;
-			game.Do("tap AS_BattleMainClass ItemButton", "touch AS_BattleItemClass#2", "touch AS_BattleButtonClass#1");
+			Transform itemBar = TestGame.Find<AS_BattleMainClass>().itemBG.transform;
+			Assert.Equal(0, itemBar.localPosition.y);	// closed (PANEL_CLOSE_Y), then slid up open (PANEL_OPEN_Y)
+			game.Do("tap AS_BattleMainClass ItemButton");
+			Assert.Equal(210, itemBar.localPosition.y);
+			game.Do("touch AS_BattleItemClass#2", "touch AS_BattleButtonClass#1");
 			Assert.Equal("2", bar[0].textCount.text);
 			Assert.Equal(100 + hurt.MaxHP * 30 / 100, hurt.HP);	// the Potion restores 30% (AS_ItemDefine.json: HealPercent 30)
 			Assert.Contains("CharButton_0/GameObject/TextHP: " + hurt.HP + "/" + hurt.MaxHP, EngineConsole.Screen());
 			// the bar closed, a member touched attacks; the won quest counts the Potion in its slot
-			game.Do("tap AS_BattleMainClass ItemButton", "touch AS_BattleButtonClass#2");
+			game.Do("tap AS_BattleMainClass ItemButton");
+			Assert.True(itemBar.gameObject.activeSelf && itemBar.localPosition.y == 0);	// slid down, still there to open again
+			game.Do("touch AS_BattleButtonClass#2");
 			Assert.True(TestGame.Find<AS_BattleMainClass>().GetCharObject(1, 0).GetComponent<AS_BattleCharacterClass>().HP < 300);
 			BattleTests.FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
 			Assert.Equal("[0,1,0,0,0]", game.Server.Received.Single(r => r.Name == "as_complete_quest").Fields["itemUsed"]);

@@ -289,7 +289,7 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 			return;
 		}
 		isItemPanelOpened = true;
-		itemBG.SetActive(true);
+		StartCoroutine(SlideItemPanel(PANEL_OPEN_Y));
 		SetItemOverlay();
 		EnableItemTargetButton();
 	}
@@ -302,9 +302,21 @@ public partial class AS_BattleMainClass : AS_BattleMainBaseClass
 		}
 		isItemPanelOpened = false;
 		ClearSelectedItemButton();
-		itemBG.SetActive(false);
+		StartCoroutine(SlideItemPanel(PANEL_CLOSE_Y));
 		UnsetItemOverlay();
 		RestorePlayerInput();
+	}
+
+	// the item bar slides up open and down closed, until there or until it is turned the other way
+	IEnumerator SlideItemPanel(float y)
+	{
+		Vector3 position = itemBG.transform.localPosition;
+		while (position.y != y && isItemPanelOpened == (y == PANEL_OPEN_Y))
+		{
+			position.y = Mathf.MoveTowards(position.y, y, ITEM_PANEL_SPEED * Time.deltaTime);
+			itemBG.transform.localPosition = position;
+			yield return null;
+		}
 	}
 
 	// the info mode: a tap on a character button shows its details instead of acting
