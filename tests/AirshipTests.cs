@@ -201,6 +201,7 @@ public class AirshipTests
 			Assert.Contains("DecText: Level up this skill?", game.Output);
 			Assert.Contains("SkillName: Fire Cannon", game.Output);
 			Assert.Contains("AirshipSkillLayer(Clone)/DummyButton(Clone)/TextLevel: LV 2", game.Output);
+			TestGame.OwnParts<AS_AirshipSkillButtonClass>(row => row.SkillIcon);	// each skill's icon on its own row
 			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["skillID"]);
 			Assert.Equal("2", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
 			Assert.Empty(Engine.Exceptions);
@@ -217,6 +218,7 @@ public class AirshipTests
 			Home(game, "", "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass DailyButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "screen");
 			Assert.Contains("AirshipQuestLayer(Clone)/ScrollAreaClass/Content/DummySub(Clone)/QuestName: Sky Ruins", game.Output);	// the daily quest, open all day
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("AirshipQuestLayer(Clone)/ScrollAreaClass/Content").transform));	// the day's row and its quest alone, in the one content the script reaches by both paths
+			TestGame.OwnParts<AS_AirshipQuestButtonClass>(row => row.QuestIcon, row => row.TicketIcon);	// each row's quest and ticket icons its own
 			game.Do("tap AS_AirshipQuestListClass OnBackButtonClick");
 			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick");
 			bool fought = false;

@@ -156,12 +156,16 @@ public class EventsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}}}");
+			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}, \"2\": {\"gift\": [1]}}}");
+			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// a second shop, its table downloaded before
+			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_GiftExchangeTime.unity3d"), "{\"giftExchange\": {\"id\": 2, \"icon\": 2, \"name\": \"Time Exchange\", \"giftList\": {\"1\": {\"id\": 1, \"name\": \"Potion\", \"exchangePoint\": 5, \"gift\": {\"itemID\": 1, \"itemCount\": 1}}}}}");
 			game.Reply("as_exchange_gift_2", "{\"newExchangePoint\": 20}");
 			game.Reply("as_gift_exchange_refresh_2", "{\"newExchangePoint\": 15, \"giftData\": {\"resetCount\": 1, \"gift\": [2]}}");
 			Achiever(game, ", \"giftExchangeEnabled2\": 1").Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
 			Assert.Contains("ExchangeLayer/1/GiftName: Potion", EngineConsole.Screen());
 			Assert.Contains("GiftExchange2Layer(Clone)/ScrollableArea/contentContainer/DummyButton(Clone)/ShopName: Soul Exchange", EngineConsole.Screen());	// the shop's tab in the tab list moved off while the shop shows
+			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<MS_GiftExchangeMenuButtonClass>().Count(tab => tab.IconType.transform.parent == tab.transform));	// each shop's tab draws its own icon
+			TestGame.OwnParts<MS_GiftExchangeButtonClass>(row => row.PriceIcon);	// and each goods' row its price's
 			Assert.False(TestGame.Find<MS_GiftExchangeClass>().DummyButton.activeSelf);	// the goods' rows alone, not their template
 			Assert.False(GameObject.Find("GiftExchange2Layer(Clone)").transform.Find("GoodsListLayer").gameObject.activeSelf);	// nor a second, empty goods list
 			game.Do("tap MS_GiftExchangeButtonClass ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");

@@ -120,6 +120,14 @@ public sealed class TestGame : IDisposable
 	/// <summary>How many of its children show (a list's rows, not the hidden template they are copied from).</summary>
 	public static int Shown(Transform parent) { return parent.Cast<Transform>().Count(t => t.gameObject.activeSelf); }
 
+	/// <summary>Each shown row's parts (its icons) are its own, inside it, as Instantiate copies them from its template.</summary>
+	public static void OwnParts<T>(params Func<T, Component>[] parts) where T : Component
+	{
+		T[] rows = UnityEngine.Object.FindObjectsOfType<T>();
+		Assert.NotEmpty(rows);
+		foreach (T row in rows) Assert.All(parts, part => Assert.True(part(row).transform.IsChildOf(row.transform), row.name + "'s part is " + EngineConsole.PathOf(part(row).transform)));
+	}
+
 	public static T Find<T>(string objectName = null) where T : Component
 	{
 		foreach (GameObject go in Engine.LiveObjects())
