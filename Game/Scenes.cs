@@ -31,8 +31,8 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/Tutorial1Layer", Types("AS_TutorialClass"));	// home's tutorial: its lower layer holds the class (the middle and upper layers are plain)
 		PrefabHidden("UIPrefabs/Tutorial1Layer", "Heart2Des3"); PrefabHidden("UIPrefabs/Tutorial3Layer", "Heart2Des0", "Heart2Des1", "Heart2Des2", "TopBar");	// the hearts' second lesson and the shop's top bar, hidden until their steps show them (CloseAllLayer hides neither)
 
-		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor)
-		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
+		// the new game: name, starter, opening drama (the story player "DramaMain"; the layers go under the UI camera's anchor); its invite code's layer hidden (no line shows it)
+		Engine.RegisterScene("AS_NewGameScene", () => { Data(settings); Engine.Root("NewGameMain", Types("AS_NewGameMainClass")); Hidden("NewGameMain", "NewGameMainLayer/CodeEdit"); Engine.Root("DramaMain", Types("AS_Drama")); Engine.Root("tk2dCamera MainUI").transform.Find("Anchor (MiddleCenter)"); });
 		Resources.RegisterPrefab("UIPrefabs/DramaLayer", Types("MS_DramaClass"));	// the drama screen AS_Drama plays on
 		// its text options, hidden until the menu's option button opens them; their sliders send their changes to them
 		GameObject dramaOptions = Resources.Load<GameObject>("UIPrefabs/DramaLayer").GetComponent<MS_DramaClass>().OptionLayout;

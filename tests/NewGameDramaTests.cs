@@ -15,7 +15,11 @@ public partial class NewGameTests
 	{
 		using (var game = NewPlayer())
 		{
-			Tutorial(game).Do(NameAndStarter);
+			Tutorial(game);
+			Transform codeEdit = TestGame.Find<AS_NewGameMainClass>().NewGameMainLayer.transform.Find("CodeEdit");	// the invite code's layer, which no line shows, stays hidden
+			Assert.False(codeEdit.gameObject.activeInHierarchy);
+			game.Do(NameAndStarter);
+			Assert.False(codeEdit.gameObject.activeInHierarchy);
 
 			GameServer.Request post = game.Server.Received.Single(r => r.Name == "as_new_player");
 			Assert.Equal("Aria", post.Fields["playerName"]);
