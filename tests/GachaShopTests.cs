@@ -72,6 +72,8 @@ public class GachaShopTests
 
 			game.Do("tap AS_GachaEffectClass GachaStartClick", "wait 20");
 			Assert.True(effect.Find("ExitButton").gameObject.activeSelf && effect.Find("ContinueButton").gameObject.activeSelf);
+			Transform reveal = AS_GachaEffectClass.instance.GachaLayer.transform.Find("GachaEffectChar");	// the ultra character's reveal: each effect slot holds the one copy of its effect's prefab (the light's slot its glow too), found by the prefab's name
+			Assert.Equal(new[] { "Gacha_Effect01_Prefab,Gacha_effect01", "Gacha_Effect01_Prefab", "Gacha_Effect02_Prefab" }, new[] { "Effect", "Magic", "Rare" }.Select(slot => string.Join(",", reveal.Find(slot).Cast<Transform>().Select(t => t.name))));
 			game.Do("tap AS_GachaEffectClass GachaContinueClick", "wait 3", "tap AS_GachaEffectClass GachaStartClick", "wait 20");
 			Assert.Equal(2, Posted(game, "as_rare_gacha"));
 			Assert.True(effect.Find("ExitButton").gameObject.activeSelf && effect.Find("ContinueButton").gameObject.activeSelf);
