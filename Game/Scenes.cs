@@ -176,6 +176,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
 		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
 		Content("UIPrefabs/FriendsInviteLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/FriendsInviteLayer", "ScrollableArea/Content/DummyFriend");	// its row, a template the requests' rows are copied from
+		PrefabHidden("UIPrefabs/FriendsInviteLayer", "ScrollableArea/RejectAllButton");	// Reject All, hidden until a list with requests shows it
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
 		PrefabHidden("UIPrefabs/MailLayer", "ScrollableArea/contentContainer/DummyMail");	// its row, a template the mails' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail

@@ -79,7 +79,13 @@ public class FriendsMailTests
 			game.Reply("as_get_all_friend_request", "{\"request\":[{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}},"
 				+ "{\"UID\":2005,\"playerName\":\"Fay\",\"playerRank\":15,\"leaderChar\":{\"ID\":7,\"level\":6}},{\"UID\":2006,\"playerName\":\"Gus\",\"playerRank\":20,\"leaderChar\":{\"ID\":11,\"level\":5}}]}");
 			game.Reply("as_confirm_friend", "{\"newFriend\":{\"UID\":2004,\"playerName\":\"Eve\",\"playerRank\":9,\"leaderChar\":{\"ID\":3,\"level\":4}}}");
+			string requests = File.ReadAllText(Path.Combine(game.Replies, "as_get_all_friend_request.json"));
+			game.Reply("as_get_all_friend_request", "{\"request\":[],\"promptMsg\":\"No requests\"}");	// none yet: the message alone, no Reject All
 			Home(game).Do("tap AS_MainButtonBarClass FriendInviteButtonClick", "wait 2");
+			Assert.Contains("EmptyMsg: No requests", EngineConsole.Screen());
+			Assert.DoesNotContain("RejectAllButton", EngineConsole.Screen());
+			game.Reply("as_get_all_friend_request", requests);
+			game.Do("tap AS_MainButtonBarClass FriendButtonClick", "wait 2", "tap AS_MainButtonBarClass FriendInviteButtonClick", "wait 2");
 			Assert.Equal(3, TestGame.Shown(GameObject.Find("FriendsInviteLayer(Clone)/ScrollableArea/Content").transform));	// the requests' rows alone, not their template, in the one content the script reaches by both paths
 			game.Do("tap AS_FriendConfirmButtonClass OKButtonClick", "wait 2");
 			Assert.Equal(new[] { "2004", "1" }, new[] { Last(game, "as_confirm_friend").Fields["fromUID"], Last(game, "as_confirm_friend").Fields["accept"] });
