@@ -163,6 +163,7 @@ public class GachaShopTests
 			BuyStones(game);
 			Assert.Equal(new[] { "com.advancedsaga.stone60" }, Unibiller.Requests);
 			Assert.Equal(3, TestGame.Shown(GameObject.Find("ShopGoogleLayer(Clone)/GoodsList/ScrollableArea/Content").transform));	// the goods' rows alone, in the one content the script reaches by both paths
+			Assert.Equal(new[] { "GoodsList" }, GameObject.Find("ShopGoogleLayer(Clone)").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// at home: the goods, without the battle's dark cover and title bar (BG, BackBarTitle)
 			Assert.Equal(0, AS_GlobalData.Instance.playerData.magicStone);
 			Assert.Empty(AS_GlobalData.Instance.purchaseLogList);
 			Assert.Equal(0, Posted(game, "as_add_magic_stone"));
