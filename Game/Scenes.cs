@@ -157,6 +157,8 @@ public static class Scenes
 		AS_GachaTitleButton gachaIcon = Resources.Load<GameObject>("UIPrefabs/GachaExLayer").transform.Find("TitleBar/GachaIcon").GetComponent<AS_GachaTitleButton>(); UnityEngine.Object.DestroyImmediate(gachaIcon.TimeObject); gachaIcon.TimeObject = gachaIcon.transform.Find("Icon/Time").gameObject;	// an icon's time left is its Icon/Time (the number, and the day, hour and minute signs the gacha screen gives their sprites), of which the button shows the one unit
 		Resources.RegisterPrefab("UIPrefabs/GachaEffectLayer", "GachaLayer", Types("AS_GachaEffectClass"));	// what a draw gave, draw again
 		PrefabHidden("UIPrefabs/GachaEffectLayer", "GachaEffectChar");	// a drawn character's full art and its lights, hidden until his reveal
+		foreach (string[] slot in new[] { new[] { "Effect", "Gacha_Effect01_Prefab" }, new[] { "Magic", "Gacha_Effect01_Prefab" }, new[] { "Rare", "Gacha_Effect02_Prefab" } })
+		{ GachaEffect effect = Resources.Load<GameObject>("Gacha/" + slot[0]).GetComponent<GachaEffect>(); UnityEngine.Object.DestroyImmediate(effect.EffectPrefab); effect.EffectPrefab = Resources.Load<GameObject>("Gacha/" + slot[1]); }	// the reveal's light, magic circle and rarity slots hold their effect's prefab, an asset apart (not a child of theirs): the script copies it in under its name and finds it by that name
 		Resources.RegisterPrefab("UIPrefabs/GachaExchangeLayer", "ExchangeLayer", Types("AS_GachaExchangeClass"));	// the gacha's selectable gift
 		Content("UIPrefabs/GachaExchangeLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/GachaExchangeLayer", "ScrollableArea/Content/Dummy");	// its row, a template the characters' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MessageDialog2", Types("AS_MessageDialog2Class"));	// a draw, a present or a quest with the character list full: sell, power up, evolve, shop
@@ -166,6 +168,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/ShopLayer", "Confirm", "ExpandList/ScrollableArea/Content/BasicButton_5", "ExpandList/ScrollableArea/Content/BasicButton_6", "ExpandList/ScrollableArea/Content/BasicButton_7", "ExpandList/ScrollableArea/Content/BasicButton_8");	// its buy dialog, hidden until a buy is tapped; the buttons the server's switches show
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Content("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea"); PrefabHidden("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea/Content/DummyButton");	// a goods' row, the template the goods are copied from
+		PrefabHidden("UIPrefabs/ShopGoogleLayer", "BG", "BackBarTitle");	// the dark cover and the shop's own title bar, shown only over a battle (at home the back bar holds the title)
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
 		PrefabHidden("UIPrefabs/ShopSpecialGoods", "ScrollableArea/Content/Dummy");	// a line of its text, the template the lines are copied from
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
@@ -174,6 +177,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/FriendFindLayer", Types("AS_FriendFindClass"));	// find by ID, request
 		Resources.RegisterPrefab("UIPrefabs/FriendsInviteLayer", "FriendRequestLayer", Types("AS_FriendRequestClass"));	// requests: accept, reject
 		Content("UIPrefabs/FriendsInviteLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/FriendsInviteLayer", "ScrollableArea/Content/DummyFriend");	// its row, a template the requests' rows are copied from
+		PrefabHidden("UIPrefabs/FriendsInviteLayer", "ScrollableArea/RejectAllButton");	// Reject All, hidden until a list with requests shows it
 		Resources.RegisterPrefab("UIPrefabs/MailLayer", Types("AS_MailClass"));	// mails
 		PrefabHidden("UIPrefabs/MailLayer", "ScrollableArea/contentContainer/DummyMail");	// its row, a template the mails' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/MailDialogLayer", Types("AS_MailDialogClass"));	// read, write, delete a mail

@@ -72,6 +72,8 @@ public class GachaShopTests
 
 			game.Do("tap AS_GachaEffectClass GachaStartClick", "wait 20");
 			Assert.True(effect.Find("ExitButton").gameObject.activeSelf && effect.Find("ContinueButton").gameObject.activeSelf);
+			Transform reveal = AS_GachaEffectClass.instance.GachaLayer.transform.Find("GachaEffectChar");	// the ultra character's reveal: each effect slot holds the one copy of its effect's prefab (the light's slot its glow too), found by the prefab's name
+			Assert.Equal(new[] { "Gacha_Effect01_Prefab,Gacha_effect01", "Gacha_Effect01_Prefab", "Gacha_Effect02_Prefab" }, new[] { "Effect", "Magic", "Rare" }.Select(slot => string.Join(",", reveal.Find(slot).Cast<Transform>().Select(t => t.name))));
 			game.Do("tap AS_GachaEffectClass GachaContinueClick", "wait 3", "tap AS_GachaEffectClass GachaStartClick", "wait 20");
 			Assert.Equal(2, Posted(game, "as_rare_gacha"));
 			Assert.True(effect.Find("ExitButton").gameObject.activeSelf && effect.Find("ContinueButton").gameObject.activeSelf);
@@ -161,6 +163,7 @@ public class GachaShopTests
 			BuyStones(game);
 			Assert.Equal(new[] { "com.advancedsaga.stone60" }, Unibiller.Requests);
 			Assert.Equal(3, TestGame.Shown(GameObject.Find("ShopGoogleLayer(Clone)/GoodsList/ScrollableArea/Content").transform));	// the goods' rows alone, in the one content the script reaches by both paths
+			Assert.Equal(new[] { "GoodsList" }, GameObject.Find("ShopGoogleLayer(Clone)").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// at home: the goods, without the battle's dark cover and title bar (BG, BackBarTitle)
 			Assert.Equal(0, AS_GlobalData.Instance.playerData.magicStone);
 			Assert.Empty(AS_GlobalData.Instance.purchaseLogList);
 			Assert.Equal(0, Posted(game, "as_add_magic_stone"));
