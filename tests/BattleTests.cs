@@ -221,7 +221,9 @@ public class BattleTests
 			FightWhile(game, () => Engine.CurrentScene == "AS_BattleScene");
 			Assert.Equal("2002", game.Server.Received.Single(r => r.Name == "as_complete_quest").Fields["assistPlayerUID"]);
 
+			Assert.False(TestGame.Find<AS_BattleResultClass>().loadingUI.activeSelf);	// its loading sign, only once Done or Again leaves it
 			game.Do("wait 10");	// the result counts up money and exp, ranks up, shows the new character, then asks about the helper
+			Assert.False(TestGame.Find<AS_BattleResultClass>().loadingUI.activeSelf);
 			Assert.Equal(13, AS_GlobalData.Instance.playerData.playerRank);
 			Assert.Equal(25150, AS_GlobalData.Instance.playerData.playerMoney);
 			Assert.Equal(13, AS_GlobalData.Instance.lastPlayerRank);
