@@ -324,7 +324,10 @@ public class CharactersTests
 				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2");
 			MS_CharEquipClass equip = MS_CharEquipClass.Instance;
 			Assert.False(equip.TextMeshName.gameObject.activeInHierarchy || equip.SlotButton[0].activeInHierarchy);	// the weapon list in place of his info and slots
-			game.Do("tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
+			game.Do("tap MS_WeaponButtonClass SelectButtonClick", "wait 2");
+			TestGame.OwnParts<MS_WeaponButtonClass>(b => b.Icon, b => b.CharIcon);	// the list's boxes and the info's own box: each its weapon's icon and its holder's, two parts of its own
+			Assert.All(UnityEngine.Object.FindObjectsOfType<MS_WeaponButtonClass>(), b => Assert.NotSame(b.Icon, b.CharIcon));
+			game.Do("tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
 			var sent = Sent(game, "as_char_set_weapon");
 			Assert.Equal(new[] { "501", "0", "801" }, new[] { "charUID", "slot", "weapon" }.Select(k => sent.Fields[k]));
 			Assert.Equal(801, AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0]);
