@@ -130,6 +130,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
 		Slider(Resources.Load<GameObject>("UIPrefabs/ItemListLayer"), "ItemInfo/SellFrame/SellScroll", "ScrollButton");	// the sell count's slider
 		Resources.RegisterPrefab("UIPrefabs/ItemEditLayer", Types("AS_ItemEditClass"));
+		Content("UIPrefabs/ItemEditLayer", "ScrollableArea");	// its item rows, copied beside their template in the list it scrolls (Content/DummyButton)
 		Resources.RegisterPrefab("UIPrefabs/EventItemEditorLayer", Types("AS_EventItemEditor"));
 		Resources.RegisterPrefab("UIPrefabs/WeaponMenuLayer", Types("AS_WeaponMenuClass"));
 		PrefabHidden("UIPrefabs/WeaponMenuLayer", "DummyButton");	// an item's row, the template the rows are copied from

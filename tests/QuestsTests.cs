@@ -118,6 +118,7 @@ public class QuestsTests
 			Stages(game);
 			TapRow(game, 1101);
 			game.Do("tap AS_AssistsClass NoAssistClick", "wait 2", "tap AS_BattleListPartyClass EditButton", "wait 2");
+			Assert.All(Object.FindObjectsOfType<AS_ItemButtonClass>(), b => Assert.Same(AS_ItemEditClass.instance.ItemEditLayer.transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform, b.transform.parent));	// the items' rows in the list it scrolls
 			foreach (int item in new[] { 2, 1 })	// Hi-Potion in slot 0, Potion in slot 1
 			{
 				Object.FindObjectsOfType<AS_ItemButtonClass>().Single(b => b.GetItemID() == item).EditButtonClick();
