@@ -237,6 +237,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/BattleListMap", "Resource");	// the zone button, icons and time that each zone copies
 		Resources.RegisterPrefab("UIPrefabs/BattleListMap2", "BattleMapLayer", Types("AS_BattleListMap2Class"));	// Q1 the event zones (new list)
 		PrefabHidden("UIPrefabs/BattleListMap2", "BattleScrollableArea/contentContainer/Dummy");	// a zone's row, the template the zones' rows are copied from
+		PrefabHidden("UIPrefabs/BattleListMap2", "BattleScrollableArea/contentContainer/Dummy/ButtonGraphic/Time", "BattleScrollableArea/contentContainer/Dummy/IconPlaque");	// a zone's time left and its bonus plaque (drop rate up...), hidden until its event has a time limit or a bonus running
 		PrefabHidden("UIPrefabs/BattleListMap2", "NoConDialog");	// its dialog for a zone without continues, hidden until such a zone is tapped
 		Resources.RegisterPrefab("UIPrefabs/BattleListStage", "BattleStageLayer", Types("AS_BattleListStageClass"));	// Q1 a zone's stages, stamina
 		PrefabHidden("UIPrefabs/BattleListStage", "BattleScrollableArea/contentContainer/Dummy", "IconPlaque");	// a stage's row and its drop-rate plaque, templates the stages' rows are copied from

@@ -290,7 +290,7 @@ public class QuestsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Reply("as_get_event_info", "{\"event\": [{\"id\": 9001, \"chapter\": 1, \"zone\": 1, \"stage\": 1, \"stamina\": 5, \"group\": 1},"
+			game.Reply("as_get_event_info", "{\"event\": [{\"id\": 9001, \"chapter\": 1, \"zone\": 1, \"stage\": 1, \"stamina\": 5, \"group\": 1, \"timeLeft\": 7200},"
 				+ " {\"id\": 9002, \"chapter\": 1, \"zone\": 2, \"stage\": 1, \"stamina\": 5, \"group\": 1, \"noCont\": 1}]}");
 			Home(game);
 			AS_GlobalData.Instance.newQuestListEnabled = true;
@@ -299,6 +299,8 @@ public class QuestsTests
 			var zones = Object.FindObjectsOfType<AS_BattleListMapButtonClass>();
 			Assert.Equal(new[] { "9001", "9002" }, zones.Select(z => z.name).OrderBy(n => n).ToArray());
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("BattleListMap2(Clone)/BattleScrollableArea/contentContainer").transform));	// the 2 zones' rows alone
+			Assert.Equal(new[] { true, false }, zones.OrderBy(z => z.name).Select(z => z.transform.Find("ButtonGraphic/Time").gameObject.activeSelf));	// 9001's time left alone (2 hours), 9002 has no limit
+			Assert.All(zones, z => Assert.False(z.transform.Find("IconPlaque").gameObject.activeSelf));	// no bonus running
 
 			Assert.False(AS_BattleListMap2Class.instance.BattleMapLayer.transform.Find("NoConDialog").gameObject.activeSelf);	// until such a zone is tapped
 			zones.Single(z => z.name == "9002").ButtonClick();
