@@ -215,6 +215,7 @@ public class CharactersTests
 			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
 			Result(game, 601, 1, 602, 5);
 			Assert.False(TestGame.Find<AS_BattleResultClass>().HeartBarLayer.activeSelf);	// hearts off
+			Assert.False(TestGame.Find<AS_BattleResultClass>().rankUpObject.activeSelf);	// no rank-up: its sign never shown
 			AS_BattleResultClass result = TestGame.Find<AS_BattleResultClass>();
 			game.Do("tap AS_CharacterBoxButtonClass ButtonClick");
 			Assert.False(result.HomeButton.activeSelf || result.SellModeButton.activeSelf);	// choosing: the sell bar in place of Done and Sell
