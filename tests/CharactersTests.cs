@@ -215,6 +215,7 @@ public class CharactersTests
 			game.Reply("as_char_sell", "{\"deletedCharUID\": [601], \"newMoney\": 25100}");
 			Result(game, 601, 1, 602, 5);
 			Assert.False(TestGame.Find<AS_BattleResultClass>().HeartBarLayer.activeSelf);	// hearts off
+			Assert.False(TestGame.Find<AS_BattleResultClass>().rankUpObject.activeSelf);	// no rank-up: its sign never shown
 			AS_BattleResultClass result = TestGame.Find<AS_BattleResultClass>();
 			game.Do("tap AS_CharacterBoxButtonClass ButtonClick");
 			Assert.False(result.HomeButton.activeSelf || result.SellModeButton.activeSelf);	// choosing: the sell bar in place of Done and Sell
@@ -324,7 +325,10 @@ public class CharactersTests
 				"tap MS_CharEquipClass Slot1ButtonClick", "wait 2");
 			MS_CharEquipClass equip = MS_CharEquipClass.Instance;
 			Assert.False(equip.TextMeshName.gameObject.activeInHierarchy || equip.SlotButton[0].activeInHierarchy);	// the weapon list in place of his info and slots
-			game.Do("tap MS_WeaponButtonClass SelectButtonClick", "wait 2", "tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
+			game.Do("tap MS_WeaponButtonClass SelectButtonClick", "wait 2");
+			TestGame.OwnParts<MS_WeaponButtonClass>(b => b.Icon, b => b.CharIcon);	// the list's boxes and the info's own box: each its weapon's icon and its holder's, two parts of its own
+			Assert.All(UnityEngine.Object.FindObjectsOfType<MS_WeaponButtonClass>(), b => Assert.NotSame(b.Icon, b.CharIcon));
+			game.Do("tap MS_WeaponInfoClass EquipButtonClick", "wait 2");
 			var sent = Sent(game, "as_char_set_weapon");
 			Assert.Equal(new[] { "501", "0", "801" }, new[] { "charUID", "slot", "weapon" }.Select(k => sent.Fields[k]));
 			Assert.Equal(801, AS_GlobalData.Instance.FindCharByUID(501).weaponSlot[0]);
