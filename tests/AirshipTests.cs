@@ -140,7 +140,11 @@ public class AirshipTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game, "", "screen", "tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
+			Home(game, "", "screen");
+			AS_AirshipClass hangar = AS_AirshipClass.instance;	// the exp tickets' icon and the flight miles' are two icons, each its own ticket's
+			Assert.Equal("Ticket502", hangar.ExpItemIcon.IconRenderer.material.mainTexture.name);
+			Assert.Equal("Ticket501", hangar.FlightMilesIcon.IconRenderer.material.mainTexture.name);
+			game.Do("tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/DeviceLayer/Text2: 2", game.Output);	// device 2 with 150 exp is at level 2
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/PowerTotal: 3,565", game.Output);	// the devices' stats and 501's crewing device 1
 			Assert.False(AS_AirshipBattleTeamClass.instance.transform.Find("CancelButton").gameObject.activeSelf);	// the power alone: no Yes or No

@@ -445,9 +445,9 @@ namespace UnityEngine
 					if (ft == typeof(GameObject) && c.gameObject.isAsset && c.transform.parent == null && (f.Name == c.gameObject.name || Resources.IsRootField(c.gameObject.name, f.Name))) { f.SetValue(c, c.gameObject); continue; }
 					if (ft != typeof(GameObject) && !IsStandIn(ft))
 					{
-						// live, a part of another object (a row's icon) is not taken: a script the registry names, one on a scene's root or on an
-						// object this one sits in (its layer), or that object's child of the field's name (the layer's sound player)
-						Object found = objects.Where(g => !g.destroyed && g.isAsset == c.gameObject.isAsset && (g.isAsset ? g.transform.root == c.transform.root : g.named || g.transform.parent == null || c.transform.IsChildOf(g.transform) || g.name == f.Name && c.transform.IsChildOf(g.transform.parent))).SelectMany(g => g.components).FirstOrDefault(ft.IsInstanceOfType);
+						// a part of another object (a row's icon, a screen's other icon) is not taken: a script the registry names, one on a scene's root
+						// (live) or on an object this one sits in (its layer, its prefab's root), or that object's child of the field's name (the layer's sound player)
+						Object found = objects.Where(g => !g.destroyed && g.isAsset == c.gameObject.isAsset && (!g.isAsset && (g.named || g.transform.parent == null) || c.transform.IsChildOf(g.transform) || g.name == f.Name && c.transform.IsChildOf(g.transform.parent))).SelectMany(g => g.components).FirstOrDefault(ft.IsInstanceOfType);
 						if (found != null) { f.SetValue(c, found); continue; }
 					}
 					Transform child = c.transform.Find(f.Name) ?? GameObject.NewPlaceholder(f.Name, c.transform).transform;
