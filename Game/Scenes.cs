@@ -198,6 +198,7 @@ public static class Scenes
 		Resources.Load<GameObject>("UIPrefabs/AirshipBattleTeamLayer").GetComponent<AS_AirshipBattleTeamClass>().CloseButton.name = "CancelButton";	// its No button: the CloseButton it shows with Yes before a quest and hides for the power alone, and whose "NO" text it sets by that name
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillLayer", Types("AS_AirshipSkillListClass"));	// A5 the ship skills
 		PrefabHidden("UIPrefabs/AirshipSkillLayer", "DummyButton");	// a skill's row, the template the skills' rows are copied from
+		AS_AirshipSkillListClass skillList = Resources.Load<GameObject>("UIPrefabs/AirshipSkillLayer").GetComponent<AS_AirshipSkillListClass>(); skillList.DummyButton.transform.parent = skillList.ScrollAreaClass.contentContainer.transform;	// the rows sit in the list's content, whose length BuildList sets for them
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillUpgradeDlgLayer", Types("AS_AirshipSkillUpgradeDlgClass")); StartID("UIPrefabs/AirshipSkillUpgradeDlgLayer", 5007000);	// A5 skill upgrade
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillInfoLayer", Types("AS_AirshipSkillInfoClass"));	// A5 skill info
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillCaptainListLayer", Types("AS_AirshipSkillCaptainListClass"));	// A5 a skill's captains

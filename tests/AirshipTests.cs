@@ -204,7 +204,8 @@ public class AirshipTests
 			Home(game, "\"502\": 1000", "tap AS_AirshipClass SkillButtonClick", "screen", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "screen", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
 			Assert.Contains("DecText: Level up this skill?", game.Output);
 			Assert.Contains("SkillName: Fire Cannon", game.Output);
-			Assert.Contains("AirshipSkillLayer(Clone)/DummyButton(Clone)/TextLevel: LV 2", game.Output);
+			Assert.Contains("AirshipSkillLayer(Clone)/ScrollAreaClass/contentContainer/DummyButton(Clone)/TextLevel: LV 2", game.Output);
+			Assert.Equal(5, TestGame.Shown(AS_AirshipSkillListClass.instance.ScrollAreaClass.contentContainer.transform));	// the 5 skills' rows, in the list's content (its length is theirs)
 			TestGame.OwnParts<AS_AirshipSkillButtonClass>(row => row.SkillIcon);	// each skill's icon on its own row
 			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["skillID"]);
 			Assert.Equal("2", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
