@@ -141,6 +141,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/SmeltingLayer", "SlotItem0", "SlotItem1", "SlotItem2", "SlotItem3", "SlotItem4", "ItemInfo0", "ItemInfo1", "ItemInfo2", "ItemInfo3", "ItemInfo4", "IconEffectLayer", "InputInfoLayer");	// each slot's ore box and info, the smelt effect, the input info: hidden until an ore is in, the smelt, the info tap
 		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass")); StartID("UIPrefabs/SmeltingItemListLayer", 5002000);
 		PrefabHidden("UIPrefabs/SmeltingItemListLayer", "DummyButton");	// an item's box, the template the items' boxes are copied from
+		MS_SmeltingItemListClass oreList = Resources.Load<GameObject>("UIPrefabs/SmeltingItemListLayer").GetComponent<MS_SmeltingItemListClass>(); oreList.DummyButton.transform.parent = oreList.ScrollAreaClass.contentContainer.transform;	// the boxes sit in the list's content, whose length BuildList sets for them
 		PrefabHidden("UIPrefabs/SmeltingItemListLayer", "ConfirmLayer");	// its confirm bar, hidden until an item is picked
 		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class")); StartID("UIPrefabs/Explore2Layer", 5004000);
 		MS_Explore2Class explore = Resources.Load<GameObject>("UIPrefabs/Explore2Layer").GetComponent<MS_Explore2Class>(); explore.DummyZone.transform.parent = explore.ZoneLayer.transform;	// its zone row is inside the zones' layer

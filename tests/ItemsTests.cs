@@ -68,6 +68,7 @@ public class ItemsTests
 			MS_SmeltingClass smelting = MS_SmeltingClass.instance;
 			Assert.False(MS_SmeltingItemListClass.instance.ConfirmLayer.activeSelf);	// until an ore is picked
 			TestGame.OwnParts<MS_SmeltingItemButtonClass>(row => row.SlotIcon);	// each ore's icon on its own box
+			Assert.Equal(2, TestGame.Shown(MS_SmeltingItemListClass.instance.ScrollAreaClass.contentContainer.transform));	// the two ores' boxes, in the list's content (its length is theirs)
 			Assert.All(new[] { smelting.SlotItem[0], smelting.ItemInfo[0], smelting.IconEffectLayer, smelting.InputInfoLayer }, part => Assert.False(part.activeSelf));	// an empty slot, the effect, the info: each at its moment
 			game.Do("tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
 				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass InputInfoButtonClick", "screen", "tap MS_SmeltingClass InputInfoCloseButtonClick");
