@@ -134,6 +134,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/WeaponMenuLayer", Types("AS_WeaponMenuClass"));
 		PrefabHidden("UIPrefabs/WeaponMenuLayer", "DummyButton");	// an item's row, the template the rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/WeaponListLayer", Types("MS_WeaponListClass"));
+		MS_WeaponListClass weaponList = Resources.Load<GameObject>("UIPrefabs/WeaponListLayer").GetComponent<MS_WeaponListClass>(); weaponList.DummyButton.transform.parent = weaponList.ScrollableArea.contentContainer.transform;	// the weapons' boxes sit in the list's content, whose length Show sets for them
 		Resources.RegisterPrefab("UIPrefabs/WeaponInfoLayer", Types("MS_WeaponInfoClass")); StartID("UIPrefabs/WeaponInfoLayer", 5000000);
 		MS_WeaponInfoClass weaponInfo = Resources.Load<GameObject>("UIPrefabs/WeaponInfoLayer").GetComponent<MS_WeaponInfoClass>(); foreach (Component part in new Component[] { weaponInfo.UpgradePrice, weaponInfo.UpgradeItemName, weaponInfo.UpgradeItem }) part.transform.parent = weaponInfo.UpgradeButton.transform; weaponInfo.UpgradeButton.transform.parent = weaponInfo.UpgradeLayer.transform;	// a level up's price and item are on its button, shown only for a level it can reach; the button is in the level-up layer (hidden at the top level)
 		Resources.RegisterPrefab("UIPrefabs/SmeltingLayer", Types("MS_SmeltingClass")); StartID("UIPrefabs/SmeltingLayer", 5001000);

@@ -85,7 +85,7 @@ public class ItemsTests
 			Assert.NotNull(Last(game, "as_add_weapon_limit"));
 			Assert.Equal(15, AS_GlobalData.Instance.playerData.weaponLimit);
 			game.Do("tap AS_BackBarClass BackButtonClick", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2");	// back to the weapon menu, then its list
-			Assert.Contains("WeaponListLayer(Clone)/900/Level: 1", EngineConsole.Screen());
+			Assert.Contains("WeaponListLayer(Clone)/ScrollableArea/contentContainer/900/Level: 1", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -109,7 +109,8 @@ public class ItemsTests
 			game.Reply("as_weapon_sell", "{\"newMoney\": 24900}");
 			Armed(game);
 			string screen = EngineConsole.Screen();
-			Assert.Contains("WeaponListLayer(Clone)/72/Level: 1", screen);
+			Assert.Contains("WeaponListLayer(Clone)/ScrollableArea/contentContainer/72/Level: 1", screen);
+			Assert.Equal(2, TestGame.Shown(TestGame.Find<MS_WeaponListClass>().ScrollableArea.contentContainer.transform));	// the two weapons' boxes, in the list's content (its length is theirs)
 			Assert.Contains("WeaponInfoLayer(Clone)/DummyText: \\nLevel: 2\\n\\nATK +36\\n", screen);	// the next level's, in the screen's texts: its ATK (20-40, half way) raised by 10% a level
 			Assert.Contains("WeaponInfoLayer(Clone)/WeaponName: Bronze Sword", screen);
 			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
@@ -128,7 +129,7 @@ public class ItemsTests
 			Assert.Equal(new[] { 72 }, AS_GlobalData.Instance.weaponData.Select(w => w.UID));
 			Assert.Equal(24900, AS_GlobalData.Instance.playerData.playerMoney);
 			string list = EngineConsole.Screen();
-			Assert.DoesNotContain("WeaponListLayer(Clone)/71/", list);		// the sold weapon has left the open list
+			Assert.DoesNotContain("WeaponListLayer(Clone)/ScrollableArea/contentContainer/71/", list);		// the sold weapon has left the open list
 			Assert.Contains("WeaponListLayer(Clone)/TextCount: 1 / 12", list);	// the limit the smelting screen shows: 12 and none added
 			Assert.Empty(Engine.Exceptions);
 		}
