@@ -111,6 +111,7 @@ public class ItemsTests
 			string screen = EngineConsole.Screen();
 			Assert.Contains("WeaponListLayer(Clone)/ScrollableArea/contentContainer/72/Level: 1", screen);
 			Assert.Equal(2, TestGame.Shown(TestGame.Find<MS_WeaponListClass>().ScrollableArea.contentContainer.transform));	// the two weapons' boxes, in the list's content (its length is theirs)
+			Assert.All(Object.FindObjectsOfType<MS_WeaponButtonClass>(), box => Assert.False(box.CharIcon.gameObject.activeInHierarchy, EngineConsole.PathOf(box.transform)));	// neither is worn: no wearer's icon on the list's boxes nor the info's
 			Assert.Contains("WeaponInfoLayer(Clone)/DummyText: \\nLevel: 2\\n\\nATK +36\\n", screen);	// the next level's, in the screen's texts: its ATK (20-40, half way) raised by 10% a level
 			Assert.Contains("WeaponInfoLayer(Clone)/WeaponName: Bronze Sword", screen);
 			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
