@@ -162,7 +162,8 @@ public class EventsTests
 			game.Reply("as_exchange_gift_2", "{\"newExchangePoint\": 20}");
 			game.Reply("as_gift_exchange_refresh_2", "{\"newExchangePoint\": 15, \"giftData\": {\"resetCount\": 1, \"gift\": [2]}}");
 			Achiever(game, ", \"giftExchangeEnabled2\": 1").Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
-			Assert.Contains("ExchangeLayer/1/GiftName: Potion", EngineConsole.Screen());
+			Assert.Contains("ExchangeLayer/ScrollableArea/contentContainer/1/GiftName: Potion", EngineConsole.Screen());	// the goods' rows in the goods list's content (its length is theirs)
+			Assert.Equal(2, TestGame.Shown(TestGame.Find<MS_GiftExchangeClass>().ScrollableArea.contentContainer.transform));
 			Assert.Contains("GiftExchange2Layer(Clone)/ScrollableArea/contentContainer/DummyButton(Clone)/ShopName: Soul Exchange", EngineConsole.Screen());	// the shop's tab in the tab list moved off while the shop shows
 			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<MS_GiftExchangeMenuButtonClass>().Count(tab => tab.IconType.transform.parent == tab.transform));	// each shop's tab draws its own icon
 			TestGame.OwnParts<MS_GiftExchangeButtonClass>(row => row.PriceIcon);	// and each goods' row its price's
@@ -424,7 +425,7 @@ public class EventsTests
 			Achiever(game);
 			AS_GlobalData.Instance.giftExchangeEnabled2 = true;
 			game.Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
-			Assert.Contains("ExchangeLayer/2/GiftName: 5 魔法石", EngineConsole.Screen());	// the goods' Chinese name
+			Assert.Contains("ExchangeLayer/ScrollableArea/contentContainer/2/GiftName: 5 魔法石", EngineConsole.Screen());	// the goods' Chinese name
 			game.Do("tap MS_GiftExchangeButtonClass#2 ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.DoesNotContain(game.Server.Received, r => r.Name == "as_exchange_gift_2");	// 50 points, he holds 30
 			AS_GlobalData.Instance.giftExchangeEnabled2 = false;
