@@ -27,7 +27,9 @@ public class ItemsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_sell_item", "{\"newItemID\": 1, \"newItemCount\": 1, \"newMoney\": 25020}");
-			Home(game).Do("tap AS_MainButtonBarClass ToItemList", "wait 2", "tap AS_ItemButtonClass SellButtonClick", "wait 1",
+			Home(game).Do("tap AS_MainButtonBarClass ToItemList", "wait 2");
+			Assert.Equal(2, TestGame.Shown(AS_ItemListClass.instance.ItemListLayer.transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// the two items' boxes, in the list's content (its length is theirs)
+			game.Do("tap AS_ItemButtonClass SellButtonClick", "wait 1",
 				"drag AS_ItemListClass CountScrollbar 0.7", "screen", "tap AS_ItemListClass SellConfirm", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("SellFrame/Count: 2", game.Output);		// the count dragged to two of three, for 20
 			Assert.Contains("SellFrame/Expense: 20", game.Output);
