@@ -149,6 +149,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/SmeltingItemListLayer", "ConfirmLayer");	// its confirm bar, hidden until an item is picked
 		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class")); StartID("UIPrefabs/Explore2Layer", 5004000);
 		MS_Explore2Class explore = Resources.Load<GameObject>("UIPrefabs/Explore2Layer").GetComponent<MS_Explore2Class>(); explore.DummyZone.transform.parent = explore.ZoneLayer.transform;	// its zone row is inside the zones' layer
+		explore.DummyMap.transform.parent = explore.ScrollableArea.contentContainer.transform;	// its map rows sit in the map list's content, whose length BuildList sets for them
 		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass")); StartID("UIPrefabs/Explore2DetailLayer", 5004000);
 		PrefabHidden("UIPrefabs/Explore2DetailLayer", "DummyFrame", "DummyFrame2");	// a reward's item and character boxes, templates the rewards are copied from
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));

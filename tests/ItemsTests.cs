@@ -149,8 +149,8 @@ public class ItemsTests
 			game.Reply("as_explore2_close", "{\"mapDeleted\": 1, \"exploreCount\": 1}");
 			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3");
 			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.exploreMap.Keys);
-			Assert.Contains("Explore2Layer(Clone)/2/Name: Map 2", EngineConsole.Screen());	// the screen's texts
-			Assert.Contains("Explore2Layer(Clone)/2/State: Open", EngineConsole.Screen());
+			Assert.Contains("Explore2Layer(Clone)/ScrollableArea/contentContainer/2/Name: Map 2", EngineConsole.Screen());	// the screen's texts, the rows in the map list's content (its length is theirs)
+			Assert.Contains("Explore2Layer(Clone)/ScrollableArea/contentContainer/2/State: Open", EngineConsole.Screen());
 			game.Do("tap MS_Explore2Class MapButtonClick 1", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("1", Last(game, "as_explore2_open").Fields["map"]);
 			Assert.Equal(new[] { 1, 2 }, AS_GlobalData.Instance.exploreMap.Keys.OrderBy(k => k));
