@@ -179,6 +179,7 @@ public class ItemsTests
 			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3", "tap MS_Explore2Class MapButtonClick 2", "tap MS_Explore2Class ZoneButtonClick 1", "wait 1",
 				"tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1");
 			Assert.Contains("Explore2CharListLayer(Clone)/501/", EngineConsole.Screen());
+			Assert.True(MS_Explore2DetailClass.instance.DummyLeader.activeInHierarchy && MS_Explore2DetailClass.instance.DummyLeader.transform.parent == MS_Explore2DetailClass.instance.ScrollableArea.contentContainer.transform);	// the zone's leader section, in the detail's content (its length is its sections')
 			game.Do("tap AS_CharacterBoxButtonClass#7 ButtonClick", "wait 2");	// his box in the list (after the map and zone slots, 503 and 502)
 			var set = Last(game, "as_explore2_set_zone_char");
 			Assert.Equal(new[] { "2", "1", "2", "501" }, new[] { "map", "zone", "type", "charUID" }.Select(f => set.Fields[f]));
