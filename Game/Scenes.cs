@@ -210,6 +210,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillInfoLayer", Types("AS_AirshipSkillInfoClass"));	// A5 skill info
 		Resources.RegisterPrefab("UIPrefabs/AirshipSkillCaptainListLayer", Types("AS_AirshipSkillCaptainListClass"));	// A5 a skill's captains
 		PrefabHidden("UIPrefabs/AirshipSkillCaptainListLayer", "DummyObject");	// a captain's box, the template the captains' boxes are copied from
+		AS_AirshipSkillCaptainListClass captains = Resources.Load<GameObject>("UIPrefabs/AirshipSkillCaptainListLayer").GetComponent<AS_AirshipSkillCaptainListClass>(); captains.DummyObject.transform.parent = captains.ScrollableArea.contentContainer.transform;	// the boxes sit in the list's content, whose length the list sets for them
 		Resources.RegisterPrefab("UIPrefabs/AirshipQuestMenuLayer", Types("AS_AirshipQuestMenuClass"));	// A6 quest worlds
 		Resources.RegisterPrefab("UIPrefabs/AirshipQuestLayer", Types("AS_AirshipQuestListClass"));	// A6 the quests of a world
 		AS_AirshipQuestListClass airshipQuests = Resources.Load<GameObject>("UIPrefabs/AirshipQuestLayer").GetComponent<AS_AirshipQuestListClass>(); Content("UIPrefabs/AirshipQuestLayer", "ScrollAreaClass");	// its quest and sub-quest rows, hidden templates in its scroll area's content, where the script also finds them by name

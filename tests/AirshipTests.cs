@@ -209,6 +209,8 @@ public class AirshipTests
 			TestGame.OwnParts<AS_AirshipSkillButtonClass>(row => row.SkillIcon);	// each skill's icon on its own row
 			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["skillID"]);
 			Assert.Equal("2", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
+			game.Do("tap AS_AirshipSkillListClass ElementCaptainButtonClick", "tap AS_AirshipSkillButtonClass MemberButtonClick", "wait 1");	// the captains' skills: the first's captains (characters 1 and 3)
+			Assert.Equal(2, TestGame.Shown(AS_AirshipSkillCaptainListClass.instance.ScrollableArea.contentContainer.transform));	// their boxes, in the list's content (its length is theirs)
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
