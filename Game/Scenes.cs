@@ -236,6 +236,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/AirshipWorldBossRewardLayer", "DummyButton", "ResourceMulti");	// a reward's box and its icons, templates the rewards are copied from
 		Resources.RegisterPrefab("UIPrefabs/AirshipWorldBossLogLayer", Types("AS_AirshipWorldBossLogClass"));	// A8 the damage log
 		PrefabHidden("UIPrefabs/AirshipWorldBossLogLayer", "DummyButton");	// a player's row, the template the log's rows are copied from
+		AS_AirshipWorldBossLogClass bossLog = Resources.Load<GameObject>("UIPrefabs/AirshipWorldBossLogLayer").GetComponent<AS_AirshipWorldBossLogClass>(); bossLog.DummyButton.transform.parent = bossLog.ScrollAreaClass.contentContainer.transform;	// the rows sit in the log's content, whose length the log sets for them
 		// quests (home menu, jobs Q1-Q3, Q10): worlds, chapters, zone maps, stages, helpers, the party before a quest, the quest shop
 		Resources.RegisterPrefab("UIPrefabs/BattleListLayer", Types("AS_BattleListClass"));	// Q1 worlds
 		Resources.RegisterPrefab("UIPrefabs/BattleListChapter", "BattleChapterLayer", Types("AS_BattleListChapterClass"));	// Q1 a world's chapters

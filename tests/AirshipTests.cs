@@ -290,6 +290,7 @@ public class AirshipTests
 		{
 			game.Reply("as_get_airship_world_boss", "{\"worldBoss\": [{\"eventID\": 7, \"bossID\": 1, \"hp\": 150000, \"damage\": 0, \"lifeTime\": 86400}]}");
 			game.Reply("as_attack_airship_world_boss", "{\"hp\": 140000, \"damage\": 10000}");
+			game.Reply("as_get_airship_world_boss_log", "{\"friendDamageRank\": [{\"uid\": 2001, \"name\": \"Bea\", \"rank\": 20, \"damage\": 3000}]}");
 			Home(game, "", "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1", "screen",
 				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "screen");
 			Assert.Contains("BossName: Sky Leviathan", game.Output);
@@ -300,6 +301,7 @@ public class AirshipTests
 			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State").gameObject.activeSelf);	// nor its defeated and time-over icons: the boss lives
 			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State1").gameObject.activeSelf);
 			Assert.Equal("7", Posted(game, "as_get_airship_world_boss_log").Fields["eventID"]);
+			Assert.Equal(1, TestGame.Shown(AS_AirshipWorldBossLogClass.instance.ScrollAreaClass.contentContainer.transform));	// Bea's damage row, in the log's content (its length is its rows')
 			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
 			Assert.Null(Posted(game, "as_attack_airship_world_boss"));
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(503, 1);
