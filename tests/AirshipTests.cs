@@ -221,7 +221,7 @@ public class AirshipTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
-			game.Reply("as_complete_airship_quest", "{\"firstReward\": {\"magicStone\": 5}}");
+			game.Reply("as_complete_airship_quest", "{\"firstReward\": {\"magicStone\": 5}, \"reward\": [{\"magicStone\": 3}, {\"itemID\": 1, \"itemCount\": 1}]}");
 			Home(game, "", "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass DailyButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "screen");
 			Assert.Contains("AirshipQuestLayer(Clone)/ScrollAreaClass/Content/DummySub(Clone)/QuestName: Sky Ruins", game.Output);	// the daily quest, open all day
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("AirshipQuestLayer(Clone)/ScrollAreaClass/Content").transform));	// the day's row and its quest alone, in the one content the script reaches by both paths
@@ -244,6 +244,7 @@ public class AirshipTests
 			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
 			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen after point 2 (the stations: 0, 2, 3, 4, 5)
+			Assert.Equal(2, TestGame.Shown(AS_AirshipBattleResultClass.instance.ScrollAreaClass.contentContainer.transform));	// the route's two rewards, in the rewards' content (its length is theirs)
 			game.Do("tap AS_AirshipBattleResultClass CloseButtonClick", "wait 1");
 			Transform gift = AS_PresentDialogClass.instance.transform.Find("Single/DummyResource");
 			Assert.Equal(new[] { "MagicStone" }, gift.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// the first clear's 5 magic stones: their icon alone
