@@ -140,7 +140,11 @@ public class AirshipTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Home(game, "", "screen", "tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
+			Home(game, "", "screen");
+			AS_AirshipClass hangar = AS_AirshipClass.instance;	// the exp tickets' icon and the flight miles' are two icons, each its own ticket's
+			Assert.Equal("Ticket502", hangar.ExpItemIcon.IconRenderer.material.mainTexture.name);
+			Assert.Equal("Ticket501", hangar.FlightMilesIcon.IconRenderer.material.mainTexture.name);
+			game.Do("tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/DeviceLayer/Text2: 2", game.Output);	// device 2 with 150 exp is at level 2
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/PowerTotal: 3,565", game.Output);	// the devices' stats and 501's crewing device 1
 			Assert.False(AS_AirshipBattleTeamClass.instance.transform.Find("CancelButton").gameObject.activeSelf);	// the power alone: no Yes or No
@@ -200,10 +204,13 @@ public class AirshipTests
 			Home(game, "\"502\": 1000", "tap AS_AirshipClass SkillButtonClick", "screen", "tap AS_AirshipSkillButtonClass SkillLevelUpButtonClick", "screen", "tap AS_AirshipSkillUpgradeDlgClass OKButtonClick", "wait 1");
 			Assert.Contains("DecText: Level up this skill?", game.Output);
 			Assert.Contains("SkillName: Fire Cannon", game.Output);
-			Assert.Contains("AirshipSkillLayer(Clone)/DummyButton(Clone)/TextLevel: LV 2", game.Output);
+			Assert.Contains("AirshipSkillLayer(Clone)/ScrollAreaClass/contentContainer/DummyButton(Clone)/TextLevel: LV 2", game.Output);
+			Assert.Equal(5, TestGame.Shown(AS_AirshipSkillListClass.instance.ScrollAreaClass.contentContainer.transform));	// the 5 skills' rows, in the list's content (its length is theirs)
 			TestGame.OwnParts<AS_AirshipSkillButtonClass>(row => row.SkillIcon);	// each skill's icon on its own row
 			Assert.Equal("1", Posted(game, "as_airship_skill_levelup").Fields["skillID"]);
 			Assert.Equal("2", Posted(game, "as_airship_skill_levelup").Fields["targetLevelIndex"]);
+			game.Do("tap AS_AirshipSkillListClass ElementCaptainButtonClick", "tap AS_AirshipSkillButtonClass MemberButtonClick", "wait 1");	// the captains' skills: the first's captains (characters 1 and 3)
+			Assert.Equal(2, TestGame.Shown(AS_AirshipSkillCaptainListClass.instance.ScrollableArea.contentContainer.transform));	// their boxes, in the list's content (its length is theirs)
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -214,11 +221,12 @@ public class AirshipTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
-			game.Reply("as_complete_airship_quest", "{\"firstReward\": {\"magicStone\": 5}}");
+			game.Reply("as_complete_airship_quest", "{\"firstReward\": {\"magicStone\": 5}, \"reward\": [{\"magicStone\": 3}, {\"itemID\": 1, \"itemCount\": 1}]}");
 			Home(game, "", "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass DailyButtonClick", "tap AS_AirshipQuestButtonClass ButtonClick", "screen");
 			Assert.Contains("AirshipQuestLayer(Clone)/ScrollAreaClass/Content/DummySub(Clone)/QuestName: Sky Ruins", game.Output);	// the daily quest, open all day
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("AirshipQuestLayer(Clone)/ScrollAreaClass/Content").transform));	// the day's row and its quest alone, in the one content the script reaches by both paths
 			TestGame.OwnParts<AS_AirshipQuestButtonClass>(row => row.QuestIcon, row => row.TicketIcon);	// each row's quest and ticket icons its own
+			Assert.All(Object.FindObjectsOfType<AS_AirshipQuestButtonClass>(), row => Assert.True(!row.TicketIcon.gameObject.activeInHierarchy || row.TicketIcon.IconRenderer.material.mainTexture != null, EngineConsole.PathOf(row.transform)));	// a ticket icon shows only set, with its bar (a day's row has none)
 			game.Do("tap AS_AirshipQuestListClass OnBackButtonClick");
 			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick");
 			bool fought = false;
@@ -236,6 +244,7 @@ public class AirshipTests
 			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
 			Assert.Equal("[4]", Posted(game, "as_complete_airship_quest").Fields["selectPoint"]);	// the branch chosen after point 2 (the stations: 0, 2, 3, 4, 5)
+			Assert.Equal(2, TestGame.Shown(AS_AirshipBattleResultClass.instance.ScrollAreaClass.contentContainer.transform));	// the route's two rewards, in the rewards' content (its length is theirs)
 			game.Do("tap AS_AirshipBattleResultClass CloseButtonClick", "wait 1");
 			Transform gift = AS_PresentDialogClass.instance.transform.Find("Single/DummyResource");
 			Assert.Equal(new[] { "MagicStone" }, gift.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// the first clear's 5 magic stones: their icon alone
@@ -282,6 +291,7 @@ public class AirshipTests
 		{
 			game.Reply("as_get_airship_world_boss", "{\"worldBoss\": [{\"eventID\": 7, \"bossID\": 1, \"hp\": 150000, \"damage\": 0, \"lifeTime\": 86400}]}");
 			game.Reply("as_attack_airship_world_boss", "{\"hp\": 140000, \"damage\": 10000}");
+			game.Reply("as_get_airship_world_boss_log", "{\"friendDamageRank\": [{\"uid\": 2001, \"name\": \"Bea\", \"rank\": 20, \"damage\": 3000}]}");
 			Home(game, "", "tap AS_AirshipClass QuestButtonClick", "tap AS_AirshipQuestMenuClass RaidBossButtonClick", "wait 1", "screen",
 				"tap AS_AirshipWorldBossButtonClass LogButtonClick", "wait 1", "tap AS_AirshipWorldBossButtonClass AttackBossButtonClick", "screen");
 			Assert.Contains("BossName: Sky Leviathan", game.Output);
@@ -292,6 +302,7 @@ public class AirshipTests
 			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State").gameObject.activeSelf);	// nor its defeated and time-over icons: the boss lives
 			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State1").gameObject.activeSelf);
 			Assert.Equal("7", Posted(game, "as_get_airship_world_boss_log").Fields["eventID"]);
+			Assert.Equal(1, TestGame.Shown(AS_AirshipWorldBossLogClass.instance.ScrollAreaClass.contentContainer.transform));	// Bea's damage row, in the log's content (its length is its rows')
 			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
 			Assert.Null(Posted(game, "as_attack_airship_world_boss"));
 			AS_GlobalData.Instance.UpdateExGachaTicketCount(503, 1);

@@ -27,7 +27,9 @@ public class ItemsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_sell_item", "{\"newItemID\": 1, \"newItemCount\": 1, \"newMoney\": 25020}");
-			Home(game).Do("tap AS_MainButtonBarClass ToItemList", "wait 2", "tap AS_ItemButtonClass SellButtonClick", "wait 1",
+			Home(game).Do("tap AS_MainButtonBarClass ToItemList", "wait 2");
+			Assert.Equal(2, TestGame.Shown(AS_ItemListClass.instance.ItemListLayer.transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// the two items' boxes, in the list's content (its length is theirs)
+			game.Do("tap AS_ItemButtonClass SellButtonClick", "wait 1",
 				"drag AS_ItemListClass CountScrollbar 0.7", "screen", "tap AS_ItemListClass SellConfirm", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("SellFrame/Count: 2", game.Output);		// the count dragged to two of three, for 20
 			Assert.Contains("SellFrame/Expense: 20", game.Output);
@@ -68,6 +70,7 @@ public class ItemsTests
 			MS_SmeltingClass smelting = MS_SmeltingClass.instance;
 			Assert.False(MS_SmeltingItemListClass.instance.ConfirmLayer.activeSelf);	// until an ore is picked
 			TestGame.OwnParts<MS_SmeltingItemButtonClass>(row => row.SlotIcon);	// each ore's icon on its own box
+			Assert.Equal(2, TestGame.Shown(MS_SmeltingItemListClass.instance.ScrollAreaClass.contentContainer.transform));	// the two ores' boxes, in the list's content (its length is theirs)
 			Assert.All(new[] { smelting.SlotItem[0], smelting.ItemInfo[0], smelting.IconEffectLayer, smelting.InputInfoLayer }, part => Assert.False(part.activeSelf));	// an empty slot, the effect, the info: each at its moment
 			game.Do("tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
 				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass InputInfoButtonClick", "screen", "tap MS_SmeltingClass InputInfoCloseButtonClick");
@@ -84,7 +87,7 @@ public class ItemsTests
 			Assert.NotNull(Last(game, "as_add_weapon_limit"));
 			Assert.Equal(15, AS_GlobalData.Instance.playerData.weaponLimit);
 			game.Do("tap AS_BackBarClass BackButtonClick", "wait 2", "tap AS_WeaponMenuClass WeaponButtonClick", "wait 2");	// back to the weapon menu, then its list
-			Assert.Contains("WeaponListLayer(Clone)/900/Level: 1", EngineConsole.Screen());
+			Assert.Contains("WeaponListLayer(Clone)/ScrollableArea/contentContainer/900/Level: 1", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -108,7 +111,9 @@ public class ItemsTests
 			game.Reply("as_weapon_sell", "{\"newMoney\": 24900}");
 			Armed(game);
 			string screen = EngineConsole.Screen();
-			Assert.Contains("WeaponListLayer(Clone)/72/Level: 1", screen);
+			Assert.Contains("WeaponListLayer(Clone)/ScrollableArea/contentContainer/72/Level: 1", screen);
+			Assert.Equal(2, TestGame.Shown(TestGame.Find<MS_WeaponListClass>().ScrollableArea.contentContainer.transform));	// the two weapons' boxes, in the list's content (its length is theirs)
+			Assert.All(Object.FindObjectsOfType<MS_WeaponButtonClass>(), box => Assert.False(box.CharIcon.gameObject.activeInHierarchy, EngineConsole.PathOf(box.transform)));	// neither is worn: no wearer's icon on the list's boxes nor the info's
 			Assert.Contains("WeaponInfoLayer(Clone)/DummyText: \\nLevel: 2\\n\\nATK +36\\n", screen);	// the next level's, in the screen's texts: its ATK (20-40, half way) raised by 10% a level
 			Assert.Contains("WeaponInfoLayer(Clone)/WeaponName: Bronze Sword", screen);
 			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
@@ -127,7 +132,7 @@ public class ItemsTests
 			Assert.Equal(new[] { 72 }, AS_GlobalData.Instance.weaponData.Select(w => w.UID));
 			Assert.Equal(24900, AS_GlobalData.Instance.playerData.playerMoney);
 			string list = EngineConsole.Screen();
-			Assert.DoesNotContain("WeaponListLayer(Clone)/71/", list);		// the sold weapon has left the open list
+			Assert.DoesNotContain("WeaponListLayer(Clone)/ScrollableArea/contentContainer/71/", list);		// the sold weapon has left the open list
 			Assert.Contains("WeaponListLayer(Clone)/TextCount: 1 / 12", list);	// the limit the smelting screen shows: 12 and none added
 			Assert.Empty(Engine.Exceptions);
 		}
@@ -144,8 +149,8 @@ public class ItemsTests
 			game.Reply("as_explore2_close", "{\"mapDeleted\": 1, \"exploreCount\": 1}");
 			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3");
 			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.exploreMap.Keys);
-			Assert.Contains("Explore2Layer(Clone)/2/Name: Map 2", EngineConsole.Screen());	// the screen's texts
-			Assert.Contains("Explore2Layer(Clone)/2/State: Open", EngineConsole.Screen());
+			Assert.Contains("Explore2Layer(Clone)/ScrollableArea/contentContainer/2/Name: Map 2", EngineConsole.Screen());	// the screen's texts, the rows in the map list's content (its length is theirs)
+			Assert.Contains("Explore2Layer(Clone)/ScrollableArea/contentContainer/2/State: Open", EngineConsole.Screen());
 			game.Do("tap MS_Explore2Class MapButtonClick 1", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Equal("1", Last(game, "as_explore2_open").Fields["map"]);
 			Assert.Equal(new[] { 1, 2 }, AS_GlobalData.Instance.exploreMap.Keys.OrderBy(k => k));
@@ -174,6 +179,7 @@ public class ItemsTests
 			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3", "tap MS_Explore2Class MapButtonClick 2", "tap MS_Explore2Class ZoneButtonClick 1", "wait 1",
 				"tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1");
 			Assert.Contains("Explore2CharListLayer(Clone)/501/", EngineConsole.Screen());
+			Assert.True(MS_Explore2DetailClass.instance.DummyLeader.activeInHierarchy && MS_Explore2DetailClass.instance.DummyLeader.transform.parent == MS_Explore2DetailClass.instance.ScrollableArea.contentContainer.transform);	// the zone's leader section, in the detail's content (its length is its sections')
 			game.Do("tap AS_CharacterBoxButtonClass#7 ButtonClick", "wait 2");	// his box in the list (after the map and zone slots, 503 and 502)
 			var set = Last(game, "as_explore2_set_zone_char");
 			Assert.Equal(new[] { "2", "1", "2", "501" }, new[] { "map", "zone", "type", "charUID" }.Select(f => set.Fields[f]));
