@@ -165,7 +165,8 @@ public class EventsTests
 			Assert.Contains("ExchangeLayer/ScrollableArea/contentContainer/1/GiftName: Potion", EngineConsole.Screen());	// the goods' rows in the goods list's content (its length is theirs)
 			Assert.Equal(2, TestGame.Shown(TestGame.Find<MS_GiftExchangeClass>().ScrollableArea.contentContainer.transform));
 			Assert.Contains("GiftExchange2Layer(Clone)/ScrollableArea/contentContainer/DummyButton(Clone)/ShopName: Soul Exchange", EngineConsole.Screen());	// the shop's tab in the tab list moved off while the shop shows
-			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<MS_GiftExchangeMenuButtonClass>().Count(tab => tab.IconType.transform.parent == tab.transform));	// each shop's tab draws its own icon
+			Assert.Equal(2, UnityEngine.Object.FindObjectsOfType<MS_GiftExchangeMenuButtonClass>().Length);
+			TestGame.OwnParts<MS_GiftExchangeMenuButtonClass>(tab => tab.IconType);	// each shop's tab draws its own icon
 			TestGame.OwnParts<MS_GiftExchangeButtonClass>(row => row.PriceIcon);	// and each goods' row its price's
 			Assert.False(TestGame.Find<MS_GiftExchangeClass>().DummyButton.activeSelf);	// the goods' rows alone, not their template
 			Assert.False(GameObject.Find("GiftExchange2Layer(Clone)").transform.Find("GoodsListLayer").gameObject.activeSelf);	// nor a second, empty goods list
