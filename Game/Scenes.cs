@@ -104,7 +104,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer/DummyButton");	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "DummyButton", "ExchangeLayer/DummyButton/DummyFrame", "ExchangeLayer/DummyButton/DummyFrame2", "ExchangeLayer/DummyButton/DummyFrame3", "ExchangeLayer/DummyButton/DummyFrame4");	// a shop's tab and a goods' gift box of each kind, templates the tabs and boxes are copied from
 		MS_GiftExchangeMainClass exchange2 = Resources.Load<GameObject>("UIPrefabs/GiftExchange2Layer").GetComponent<MS_GiftExchangeMainClass>(); exchange2.DummyButton.transform.parent = exchange2.ScrollableArea.contentContainer.transform;	// the shops' tabs are in the tab list the script slides away and hides when a shop opens
-		MS_GiftExchangeClass exchangeGoods = exchange2.ExchangeLayer.GetComponent<MS_GiftExchangeClass>(); exchangeGoods.DummyButton.transform.parent = exchangeGoods.ScrollableArea.contentContainer.transform;	// a shop's goods rows sit in its goods list's content, whose length the shop sets for them
+		MS_GiftExchangeClass exchangeGoods = exchange2.ExchangeLayer.GetComponent<MS_GiftExchangeClass>(); exchangeGoods.DummyButton.transform.parent = exchangeGoods.ScrollableArea.contentContainer.transform; BoxesAsk(exchangeGoods.DummyButton, typeof(MS_GiftExchangeButtonClass));	// a shop's goods rows sit in its goods list's content, whose length the shop sets for them
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "GoodsListLayer");	// a goods list whose art the script sets and whose masks it moves, but which no line shows: the goods are ExchangeLayer's rows
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
 		Content("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea"); PrefabHidden("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea/Content/Dummy", "RewardLayer/ScrollableArea/Content/Dummy2", "RewardLayer/ScrollableArea/Content/DummyResource");	// its reward rows and icons, templates the rewards are copied from
@@ -131,8 +131,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ItemListLayer", Types("AS_ItemListClass"));
 		Slider(Resources.Load<GameObject>("UIPrefabs/ItemListLayer"), "ItemInfo/SellFrame/SellScroll", "ScrollButton");	// the sell count's slider
 		Content("UIPrefabs/ItemListLayer", "ScrollableArea");	// its item boxes, copied beside their template in the scroll area's content, which the script reaches by path
+		PrefabHidden("UIPrefabs/ItemListLayer", "ScrollableArea/Content/DummyButton/Select");	// a box's selection mark, shown and hidden by its taps
 		Resources.RegisterPrefab("UIPrefabs/ItemEditLayer", Types("AS_ItemEditClass"));
 		Content("UIPrefabs/ItemEditLayer", "ScrollableArea");	// its item rows, copied beside their template in the list it scrolls (Content/DummyButton)
+		PrefabHidden("UIPrefabs/ItemEditLayer", "ScrollableArea/Content/DummyButton/Select");	// a row's selection mark, shown and hidden by its taps
 		Resources.RegisterPrefab("UIPrefabs/EventItemEditorLayer", Types("AS_EventItemEditor"));
 		Resources.RegisterPrefab("UIPrefabs/WeaponMenuLayer", Types("AS_WeaponMenuClass"));
 		PrefabHidden("UIPrefabs/WeaponMenuLayer", "DummyButton");	// an item's row, the template the rows are copied from
@@ -146,16 +148,16 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/SmeltingLayer", "SlotItem0", "SlotItem1", "SlotItem2", "SlotItem3", "SlotItem4", "ItemInfo0", "ItemInfo1", "ItemInfo2", "ItemInfo3", "ItemInfo4", "IconEffectLayer", "InputInfoLayer");	// each slot's ore box and info, the smelt effect, the input info: hidden until an ore is in, the smelt, the info tap
 		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass")); StartID("UIPrefabs/SmeltingItemListLayer", 5002000);
 		PrefabHidden("UIPrefabs/SmeltingItemListLayer", "DummyButton");	// an item's box, the template the items' boxes are copied from
-		MS_SmeltingItemListClass oreList = Resources.Load<GameObject>("UIPrefabs/SmeltingItemListLayer").GetComponent<MS_SmeltingItemListClass>(); oreList.DummyButton.transform.parent = oreList.ScrollAreaClass.contentContainer.transform;	// the boxes sit in the list's content, whose length BuildList sets for them
+		MS_SmeltingItemListClass oreList = Resources.Load<GameObject>("UIPrefabs/SmeltingItemListLayer").GetComponent<MS_SmeltingItemListClass>(); oreList.DummyButton.transform.parent = oreList.ScrollAreaClass.contentContainer.transform; oreList.ConfirmButton.name = "OKButton"; oreList.ConfirmButton.transform.parent = oreList.ConfirmLayer.transform;	// the boxes sit in the list's content, whose length BuildList sets for them; the confirm bar's OK is the button that greys until three are in
 		PrefabHidden("UIPrefabs/SmeltingItemListLayer", "ConfirmLayer");	// its confirm bar, hidden until an item is picked
 		Resources.RegisterPrefab("UIPrefabs/Explore2Layer", Types("MS_Explore2Class")); StartID("UIPrefabs/Explore2Layer", 5004000);
-		MS_Explore2Class explore = Resources.Load<GameObject>("UIPrefabs/Explore2Layer").GetComponent<MS_Explore2Class>(); explore.DummyZone.transform.parent = explore.ZoneLayer.transform;	// its zone row is inside the zones' layer
+		MS_Explore2Class explore = BoxesAsk(Resources.Load<GameObject>("UIPrefabs/Explore2Layer")).GetComponent<MS_Explore2Class>(); explore.DummyZone.transform.parent = explore.ZoneLayer.transform;	// its zone row is inside the zones' layer
 		explore.DummyMap.transform.parent = explore.ScrollableArea.contentContainer.transform;	// its map rows sit in the map list's content, whose length BuildList sets for them
 		Resources.RegisterPrefab("UIPrefabs/Explore2DetailLayer", Types("MS_Explore2DetailClass")); StartID("UIPrefabs/Explore2DetailLayer", 5004000);
 		PrefabHidden("UIPrefabs/Explore2DetailLayer", "DummyFrame", "DummyFrame2");	// a reward's item and character boxes, templates the rewards are copied from
-		MS_Explore2DetailClass exploreDetail = Resources.Load<GameObject>("UIPrefabs/Explore2DetailLayer").GetComponent<MS_Explore2DetailClass>(); foreach (GameObject part in new[] { exploreDetail.DummyMember, exploreDetail.DummyWarehouse, exploreDetail.DummyLeader, exploreDetail.DummyNormal, exploreDetail.DummySpecially, exploreDetail.DummyRare, exploreDetail.DummyWarehouseCount, exploreDetail.DummyFrame, exploreDetail.DummyFrame2 }) part.transform.parent = exploreDetail.ScrollableArea.contentContainer.transform;	// its sections (the zone's characters, the warehouse's limits, the drops) and the rewards' boxes sit in its scroll content, down which Show places them and whose length it sets
+		MS_Explore2DetailClass exploreDetail = BoxesAsk(Resources.Load<GameObject>("UIPrefabs/Explore2DetailLayer"), typeof(MS_Explore2DetailClass)).GetComponent<MS_Explore2DetailClass>(); foreach (GameObject part in new[] { exploreDetail.DummyMember, exploreDetail.DummyWarehouse, exploreDetail.DummyLeader, exploreDetail.DummyNormal, exploreDetail.DummySpecially, exploreDetail.DummyRare, exploreDetail.DummyWarehouseCount, exploreDetail.DummyFrame, exploreDetail.DummyFrame2 }) part.transform.parent = exploreDetail.ScrollableArea.contentContainer.transform;	// its sections (the zone's characters, the warehouse's limits, the drops) and the rewards' boxes sit in its scroll content, down which Show places them and whose length it sets
 		Resources.RegisterPrefab("UIPrefabs/Explore2CharListLayer", Types("MS_Explore2CharListClass"));
-		Engine.Lacks(Resources.Load<GameObject>("UIPrefabs/Explore2CharListLayer"), typeof(AS_CharacterListBaseClass), typeof(MS_Explore2DetailClass), typeof(MS_GiftExchangeButtonClass));	// its boxes ask which screen holds them
+		MS_Explore2CharListClass exploreChars = BoxesAsk(Resources.Load<GameObject>("UIPrefabs/Explore2CharListLayer"), typeof(MS_Explore2CharListClass)).GetComponent<MS_Explore2CharListClass>(); exploreChars.DummyButton.transform.parent = exploreChars.ScrollAreaClass.contentContainer.transform;	// its boxes sit in the list's content, whose length Show sets for them
 		Resources.RegisterPrefab("UIPrefabs/AlchemyLayer", Types("AS_AlchemyClass"));
 		PrefabHidden("UIPrefabs/AlchemyLayer", "Banner");	// the gift exchange's banner, hidden until its art has come
 		// home's gacha and shop layers (AS_MainButtonBarClass: GachaButtonClick, ShopClick, ShopGoogleClick)
@@ -199,10 +201,10 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/Point/Name", "Multi/ScrollableArea/Content/DummyResource/Point/Name");	// the point icon's friend-points name, shown for friend points alone (money shares the icon)
 		// the airship's layers in AS_HomeScene (jobs A1-A8)
 		Resources.RegisterPrefab("UIPrefabs/AirshipMainLayer", Types("AS_AirshipClass"));	// A1 the hangar
-		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000);	// A2 a device's crew
+		Resources.RegisterPrefab("UIPrefabs/AirshipTeamLayer", Types("AS_AirshipTeamClass")); StartID("UIPrefabs/AirshipTeamLayer", 5005000); BoxesAsk(Resources.Load<GameObject>("UIPrefabs/AirshipTeamLayer"));	// A2 a device's crew
 		Resources.RegisterPrefab("UIPrefabs/AirshipCharListLayer", Types("AS_AirshipCharListClass"));	// A2 choosing the crew
 		PrefabHidden("UIPrefabs/AirshipCharListLayer", "DummyButton", "ScrollAreaClass/contentContainer/TitleType");	// a character's box and a type's heading, templates the list is copied from
-		AS_AirshipCharListClass crewList = Resources.Load<GameObject>("UIPrefabs/AirshipCharListLayer").GetComponent<AS_AirshipCharListClass>(); crewList.DummyButton.transform.parent = crewList.ScrollAreaClass.contentContainer.transform;	// the boxes sit in the list's content beside the type headings, where its scroll check places them (content's y + a box's)
+		AS_AirshipCharListClass crewList = BoxesAsk(Resources.Load<GameObject>("UIPrefabs/AirshipCharListLayer"), typeof(AS_AirshipCharListClass)).GetComponent<AS_AirshipCharListClass>(); crewList.DummyButton.transform.parent = crewList.ScrollAreaClass.contentContainer.transform;	// the boxes sit in the list's content beside the type headings, where its scroll check places them (content's y + a box's)
 		Resources.RegisterPrefab("UIPrefabs/AirshipDeviceUpgradeDlgLayer", Types("AS_AirshipDeviceUpgradeDlgClass")); StartID("UIPrefabs/AirshipDeviceUpgradeDlgLayer", 5008000);	// A3 device upgrade
 		Resources.RegisterPrefab("UIPrefabs/AirshipUpgradeEffectLayer", Types("AS_AirshipDeviceUpgradeEffectClass"));	// A3 the upgrade effect
 		PrefabHidden("UIPrefabs/AirshipUpgradeEffectLayer", "EffectLayer", "UpEffect");	// the upgrade's effect and its rank-up label, hidden until each in turn
@@ -413,6 +415,14 @@ public static class Scenes
 	}
 
 	/// <summary>What a prefab holds hidden until its script shows it (a dialog, a template its rows are copied from).</summary>
+	/// <summary>A screen whose character boxes ask which screen holds them (AS_CharacterBoxButtonClass.ButtonClick and its hold and lock:
+	/// a character list, the explore detail, a gift exchange goods row, the explore character list, the airship crew list): it holds
+	/// none of those but its own, so none is gained there in its place.</summary>
+	static GameObject BoxesAsk(GameObject screen, Type own = null)
+	{
+		return Engine.Lacks(screen, new[] { typeof(AS_CharacterListBaseClass), typeof(MS_Explore2DetailClass), typeof(MS_GiftExchangeButtonClass), typeof(MS_Explore2CharListClass), typeof(AS_AirshipCharListClass) }.Where(t => t != own).ToArray());
+	}
+
 	static void PrefabHidden(string prefab, params string[] children)
 	{
 		foreach (string child in children) Resources.Load<GameObject>(prefab).transform.Find(child).gameObject.SetActive(false);

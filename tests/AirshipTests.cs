@@ -163,8 +163,10 @@ public class AirshipTests
 			game.Reply("as_set_airship_party", "{\"party\": [502]}");	// the slot's new crew
 			Home(game, "", "tap AS_AirshipClass ShipDevice3ButtonClick", "screen", "tap AS_AirshipTeamClass EditButton");
 			Assert.Equal(3, TestGame.Shown(AS_AirshipCharListClass.instance.ScrollAreaClass.contentContainer.transform));	// the 3 characters' boxes, in the list's content (its scroll moves and checks them there)
-			game.Do("tap AS_AirshipCharListClass SelectChar 503", "tap AS_AirshipCharListClass SelectChar 502", "tap AS_AirshipCharListClass SelectChar 503",	// a second tap takes 503 off
-				"tap AS_AirshipCharListClass OkButtonClick", "wait 1");
+			foreach (int uid in new[] { 503, 502, 503 })	// each box as its button sends the tap; a second tap takes 503 off
+				AS_AirshipCharListClass.instance.GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charUID == uid).ButtonClick();
+			game.Do("tap AS_AirshipCharListClass OkButtonClick", "wait 1");
+			AS_AirshipTeamClass.instance.GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charUID == 502).ButtonClick();	// his crew slot's box: no list holds it there
 			Assert.Contains("AirshipTeamLayer(Clone)/TitleText: Hull", game.Output);	// device 3, in the screen's texts
 			Assert.Equal("3", Posted(game, "as_set_airship_party").Fields["slot"]);
 			Assert.Equal("502", Posted(game, "as_set_airship_party").Fields["charUID0"]);

@@ -158,7 +158,7 @@ public class EventsTests
 		{
 			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}, \"2\": {\"gift\": [1]}}}");
 			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// a second shop, its table downloaded before
-			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_GiftExchangeTime.unity3d"), "{\"giftExchange\": {\"id\": 2, \"icon\": 2, \"name\": \"Time Exchange\", \"giftList\": {\"1\": {\"id\": 1, \"name\": \"Potion\", \"exchangePoint\": 5, \"gift\": {\"itemID\": 1, \"itemCount\": 1}}}}}");
+			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_GiftExchangeTime.unity3d"), "{\"giftExchange\": {\"id\": 2, \"icon\": 2, \"name\": \"Time Exchange\", \"giftList\": {\"1\": {\"id\": 1, \"name\": \"Ryle\", \"exchangePoint\": 5, \"gift\": {\"charID\": 1, \"charCount\": 1}}}}}");
 			game.Reply("as_exchange_gift_2", "{\"newExchangePoint\": 20}");
 			game.Reply("as_gift_exchange_refresh_2", "{\"newExchangePoint\": 15, \"giftData\": {\"resetCount\": 1, \"gift\": [2]}}");
 			Achiever(game, ", \"giftExchangeEnabled2\": 1").Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
@@ -178,6 +178,10 @@ public class EventsTests
 			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_gift_exchange_refresh_2").Fields["id"]);
 			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.giftExchangeDataList[1].giftList);
 			Assert.Equal(15, AS_GlobalData.Instance.systemItem.exchangePoint);
+			game.Do("tap AS_MainButtonBarClass HomeButtonClick", "wait 3", "tap AS_MainButtonBarClass ToItemShop", "wait 4", "tap MS_GiftExchangeMenuButtonClass#2 ButtonClick", "wait 2");	// the shops' tabs, the second: a character for 5 points
+			TestGame.Find<MS_GiftExchangeClass>().GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charID == 1).ButtonClick();	// his box shows his status page
+			game.Do("wait 2");
+			Assert.Contains("CharStatusLayer(Clone)/Header/Name: Ryle", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
 	}

@@ -29,8 +29,9 @@ public class ItemsTests
 			game.Reply("as_sell_item", "{\"newItemID\": 1, \"newItemCount\": 1, \"newMoney\": 25020}");
 			Home(game).Do("tap AS_MainButtonBarClass ToItemList", "wait 2");
 			Assert.Equal(2, TestGame.Shown(AS_ItemListClass.instance.ItemListLayer.transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// the two items' boxes, in the list's content (its length is theirs)
-			game.Do("tap AS_ItemButtonClass SellButtonClick", "wait 1",
-				"drag AS_ItemListClass CountScrollbar 0.7", "screen", "tap AS_ItemListClass SellConfirm", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			game.Do("tap AS_ItemButtonClass SellButtonClick", "wait 1");
+			Assert.True(Object.FindObjectsOfType<AS_ItemButtonClass>().Single(b => b.GetItemID() == 1).transform.Find("Select").gameObject.activeSelf);	// the chosen box's mark
+			game.Do("drag AS_ItemListClass CountScrollbar 0.7", "screen", "tap AS_ItemListClass SellConfirm", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("SellFrame/Count: 2", game.Output);		// the count dragged to two of three, for 20
 			Assert.Contains("SellFrame/Expense: 20", game.Output);
 			GameServer.Request sold = Last(game, "as_sell_item");
@@ -72,8 +73,12 @@ public class ItemsTests
 			TestGame.OwnParts<MS_SmeltingItemButtonClass>(row => row.SlotIcon);	// each ore's icon on its own box
 			Assert.Equal(2, TestGame.Shown(MS_SmeltingItemListClass.instance.ScrollAreaClass.contentContainer.transform));	// the two ores' boxes, in the list's content (its length is theirs)
 			Assert.All(new[] { smelting.SlotItem[0], smelting.ItemInfo[0], smelting.IconEffectLayer, smelting.InputInfoLayer }, part => Assert.False(part.activeSelf));	// an empty slot, the effect, the info: each at its moment
-			game.Do("tap MS_SmeltingItemButtonClass SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick",
-				"tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass InputInfoButtonClick", "screen", "tap MS_SmeltingClass InputInfoCloseButtonClick");
+			BoxCollider ok = MS_SmeltingItemListClass.instance.ConfirmLayer.transform.Find("OKButton").GetComponent<BoxCollider>();
+			game.Do("tap MS_SmeltingItemButtonClass SmeltingButtonClick");
+			Assert.False(ok.enabled);	// the confirm bar's OK, greyed until three ores are in
+			game.Do("tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick");
+			Assert.True(ok.enabled);
+			game.Do("tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass InputInfoButtonClick", "screen", "tap MS_SmeltingClass InputInfoCloseButtonClick");
 			Assert.True(smelting.SlotItem[2].activeSelf && smelting.ItemInfo[2].activeSelf);	// three ores in: three boxes, not the other two
 			Assert.False(smelting.SlotItem[3].activeSelf || smelting.ItemInfo[4].activeSelf);
 			game.Do("tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
@@ -178,14 +183,19 @@ public class ItemsTests
 			game.Reply("as_explore2_set_zone_char", "{\"exploreData\": {\"map\": 2, \"zone\": {\"leader\": {\"UID\": 501, \"ID\": 1}}}, \"exploreCharUIDList\": [501]}");
 			Home(game).Do("tap AS_MainButtonBarClass ExploreButtonClick", "wait 3", "tap MS_Explore2Class MapButtonClick 2", "tap MS_Explore2Class ZoneButtonClick 1", "wait 1",
 				"tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1");
-			Assert.Contains("Explore2CharListLayer(Clone)/501/", EngineConsole.Screen());
+			Assert.Contains("Explore2CharListLayer(Clone)/ScrollAreaClass/contentContainer/501/", EngineConsole.Screen());	// the boxes in the list's content (its length is theirs)
 			Assert.True(MS_Explore2DetailClass.instance.DummyLeader.activeInHierarchy && MS_Explore2DetailClass.instance.DummyLeader.transform.parent == MS_Explore2DetailClass.instance.ScrollableArea.contentContainer.transform);	// the zone's leader section, in the detail's content (its length is its sections')
 			game.Do("tap AS_CharacterBoxButtonClass#7 ButtonClick", "wait 2");	// his box in the list (after the map and zone slots, 503 and 502)
 			var set = Last(game, "as_explore2_set_zone_char");
 			Assert.Equal(new[] { "2", "1", "2", "501" }, new[] { "map", "zone", "type", "charUID" }.Select(f => set.Fields[f]));
 			Assert.Equal(501, AS_GlobalData.Instance.exploreMap[2].leaderChar.UID);
+			MS_Explore2DetailClass.instance.GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charUID == 501).ButtonClick();	// the zone's leader box shows his status page
+			Assert.NotNull(AS_CharStatusClass.instance);
+			game.Do("wait 2", "tap AS_CharStatusClass BackButton", "wait 1");
 			game.Do("tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1",	// the list opened again, left by the back bar
-				"tap AS_BackBarClass BackButtonClick", "wait 1", "tap AS_BackBarClass BackButtonClick", "wait 1", "tap AS_BackBarClass BackButtonClick", "wait 2");	// the zone, the map, the screen
+				"tap AS_BackBarClass BackButtonClick", "wait 1");	// the zone, back to the map's zones
+			MS_Explore2Class.instance.GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charUID == 501).ButtonClick();	// the leader zone row's box: no list holds it there
+			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1", "tap AS_BackBarClass BackButtonClick", "wait 2");	// the map, the screen
 			Assert.Null(MS_Explore2Class.instance);
 			Assert.DoesNotContain("Explore2CharListLayer", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);

@@ -121,7 +121,9 @@ public class QuestsTests
 			Assert.All(Object.FindObjectsOfType<AS_ItemButtonClass>(), b => Assert.Same(AS_ItemEditClass.instance.ItemEditLayer.transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform, b.transform.parent));	// the items' rows in the list it scrolls
 			foreach (int item in new[] { 2, 1 })	// Hi-Potion in slot 0, Potion in slot 1
 			{
-				Object.FindObjectsOfType<AS_ItemButtonClass>().Single(b => b.GetItemID() == item).EditButtonClick();
+				AS_ItemButtonClass row = Object.FindObjectsOfType<AS_ItemButtonClass>().Single(b => b.GetItemID() == item);
+				row.EditButtonClick();
+				Assert.True(row.transform.Find("Select").gameObject.activeSelf);	// the chosen row's mark
 				game.Do("tap AS_ItemEditClass SlotSelect" + (2 - item));
 			}
 			Assert.Equal(new[] { 2, 1 }, AS_GlobalData.Instance.itemCarryID.Take(2).ToArray());
