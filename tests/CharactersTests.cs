@@ -47,7 +47,12 @@ public class CharactersTests
 			for (int k = 0; k < 6 && Engine.CurrentScene == "AS_BattleScene"; k++) game.Do("wait 0.5");
 		}
 		for (int i = 0; i < 3; i++, game.Do("wait 1"))	// Done and Sell only at the display's end, with the sell hint
+		{
 			Assert.False(TestGame.Find<AS_BattleResultClass>().HomeButton.activeSelf || TestGame.Find<AS_BattleResultClass>().SellModeButton.activeSelf, "Done at " + i);
+			if (i != 2) continue;
+			game.Do("tap AS_CharacterBoxButtonClass ButtonClick");	// a won character's box: its tap does nothing until the sell mode takes it (its hold shows his status)
+			Assert.Null(TestGame.Find<AS_CharStatusClass>());
+		}
 		return game.Do("wait 12");
 	}
 
