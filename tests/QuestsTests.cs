@@ -174,6 +174,8 @@ public class QuestsTests
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_shop_quest_2");
 			Assert.Equal(1, TestGame.Shown(GameObject.Find("ShopQuestListLayer(Clone)/ScrollableArea/contentContainer").transform));	// the quest's row alone, not its templates
 			Assert.False(AS_ShopQuestListClass.instance.ShopQuestListLayer.transform.Find("Confirm").gameObject.activeSelf);	// until a quest is tapped
+			Transform row = Object.FindObjectOfType<AS_ShopQuestButtonClass>().transform;
+			Assert.All(new[] { "Quest1", "Quest2", "Quest3", "CloseButton" }, part => Assert.False(row.Find(part).gameObject.activeSelf));	// a row shows no series panel (the series layer's three quests and its NO)
 
 			game.Do("tap AS_ShopQuestButtonClass ButtonClick", "screen", "tap AS_ShopQuestListClass ConfirmTicketBuyButton", "wait 2");
 			Assert.Contains("Confirm/Name: River Ford", game.Output);
