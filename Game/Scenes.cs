@@ -278,6 +278,7 @@ public static class Scenes
 		foreach (GameObject part in new[] { member.hpBarColor, member.hpBarColorBarrier, member.textHP.gameObject, member.textSP.gameObject }) part.transform.parent = member.transform.Find("GameObject");
 		Resources.RegisterPrefab("BattleButton/BattleItemButton", Types("AS_BattleItemClass"));	// an item's button in battle
 		Resources.RegisterPrefab("UIPrefabs/BattleMenuLayer", Types("AS_BattleMenuClass"));	// the pause menu in battle
+		PrefabHidden("BattleTutorial/BattleTutorialUI", "TutorialPageBar/Dot/Dummy");	// the battle's help and tutorial: a page's dot, the template the pages' dots are copied from
 		// home's screens, each a layer prefab its class instantiates in CreateUI
 		Resources.RegisterPrefab("UIPrefabs/MainInfoLayer", Types("AS_MainInfoClass"));	// home panel: leader art, the pop-up schedule
 		Resources.RegisterPrefab("UIPrefabs/ShortCutLayer", Types("AS_ShortCutClass"));	// side icons with badges

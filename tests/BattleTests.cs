@@ -155,7 +155,11 @@ public class BattleTests
 			game.Do("touch AS_BattleButtonClass#1", "wait 2");	// the battle takes touches again: the member attacks
 			Assert.True(Char(main, 1, 0).HP < 300);
 
-			game.Do("wait 2", "tap AS_BattleMainClass MenuButton", "tap AS_BattleMainClass ShowHelp", "tap AS_BattleMainClass MenuCloseHelp");	// the menu's help, closed by its OK: back in the battle
+			game.Do("wait 2", "tap AS_BattleMainClass MenuButton", "tap AS_BattleMainClass ShowHelp");	// the menu's help: a dot for each of its 8 pages, not its template
+			Transform dots = Engine.LiveObjects().Single(o => o.name == "BattleTutorialUI(Clone)").transform.Find("TutorialPageBar/Dot");
+			Assert.False(dots.Find("Dummy").gameObject.activeSelf);
+			Assert.Equal(8, TestGame.Shown(dots));
+			game.Do("tap AS_BattleMainClass MenuCloseHelp");	// closed by its OK: back in the battle
 			Assert.False(Engine.LiveObjects().Single(o => o.name == "BattleTutorialUI(Clone)").activeSelf);
 			Assert.Null(AS_BattleMenuClass.instance);
 
