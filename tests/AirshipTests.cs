@@ -303,6 +303,10 @@ public class AirshipTests
 			Assert.Equal(1, TestGame.Shown(rows));	// the boss's row
 			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State").gameObject.activeSelf);	// nor its defeated and time-over icons: the boss lives
 			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State1").gameObject.activeSelf);
+			game.Do("tap AS_AirshipWorldBossButtonClass RewardButtonClick", "wait 1");	// the boss's three rewards (1,000 G to take part; 5 magic stones and 5,000 G for the kill), in the rewards' content with their headings
+			Assert.Equal(3, AS_AirshipWorldBossRewardClass.instance.ScrollAreaClass.contentContainer.transform.Cast<Transform>().Count(t => t.gameObject.activeSelf && t.name == "DummyButton(Clone)"));
+			Assert.Same(AS_AirshipWorldBossRewardClass.instance.ScrollAreaClass.contentContainer.transform, AS_AirshipWorldBossRewardClass.instance.CompleteText.transform.parent);
+			game.Do("tap AS_AirshipWorldBossRewardClass OnBackButtonClick");
 			Assert.Equal("7", Posted(game, "as_get_airship_world_boss_log").Fields["eventID"]);
 			Assert.Equal(1, TestGame.Shown(AS_AirshipWorldBossLogClass.instance.ScrollAreaClass.contentContainer.transform));	// Bea's damage row, in the log's content (its length is its rows')
 			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
