@@ -229,6 +229,7 @@ public class AirshipTests
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("AirshipQuestLayer(Clone)/ScrollAreaClass/Content").transform));	// the day's row and its quest alone, in the one content the script reaches by both paths
 			TestGame.OwnParts<AS_AirshipQuestButtonClass>(row => row.QuestIcon, row => row.TicketIcon);	// each row's quest and ticket icons its own
 			Assert.All(Object.FindObjectsOfType<AS_AirshipQuestButtonClass>(), row => Assert.True(!row.TicketIcon.gameObject.activeInHierarchy || row.TicketIcon.IconRenderer.material.mainTexture != null, EngineConsole.PathOf(row.transform)));	// a ticket icon shows only set, with its bar (a day's row has none)
+			Assert.All(Object.FindObjectsOfType<AS_AirshipQuestButtonClass>(), row => { Assert.Equal("titleBattle", row.transform.Find("ButtonGraphic/TitleBattle").GetComponent<tk2dSprite>().CurrentSprite.name); Assert.False(row.transform.Find("IconPlaque").gameObject.activeSelf); });	// each row with its titles' text sprites, which the list waits for before it copies the rows, and no drop-rate plaque
 			game.Do("tap AS_AirshipQuestListClass OnBackButtonClick");
 			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick");
 			bool fought = false;
