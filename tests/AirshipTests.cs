@@ -229,6 +229,7 @@ public class AirshipTests
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("AirshipQuestLayer(Clone)/ScrollAreaClass/Content").transform));	// the day's row and its quest alone, in the one content the script reaches by both paths
 			TestGame.OwnParts<AS_AirshipQuestButtonClass>(row => row.QuestIcon, row => row.TicketIcon);	// each row's quest and ticket icons its own
 			Assert.All(Object.FindObjectsOfType<AS_AirshipQuestButtonClass>(), row => Assert.True(!row.TicketIcon.gameObject.activeInHierarchy || row.TicketIcon.IconRenderer.material.mainTexture != null, EngineConsole.PathOf(row.transform)));	// a ticket icon shows only set, with its bar (a day's row has none)
+			Assert.All(Object.FindObjectsOfType<AS_AirshipQuestButtonClass>(), row => { Assert.Equal("titleBattle", row.transform.Find("ButtonGraphic/TitleBattle").GetComponent<tk2dSprite>().CurrentSprite.name); Assert.False(row.transform.Find("IconPlaque").gameObject.activeSelf); });	// each row with its titles' text sprites, which the list waits for before it copies the rows, and no drop-rate plaque
 			game.Do("tap AS_AirshipQuestListClass OnBackButtonClick");
 			game.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick");
 			bool fought = false;
@@ -303,6 +304,10 @@ public class AirshipTests
 			Assert.Equal(1, TestGame.Shown(rows));	// the boss's row
 			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State").gameObject.activeSelf);	// nor its defeated and time-over icons: the boss lives
 			Assert.False(rows.Find("Dummy(Clone)/ButtonGraphic/State1").gameObject.activeSelf);
+			game.Do("tap AS_AirshipWorldBossButtonClass RewardButtonClick", "wait 1");	// the boss's three rewards (1,000 G to take part; 5 magic stones and 5,000 G for the kill), in the rewards' content with their headings
+			Assert.Equal(3, AS_AirshipWorldBossRewardClass.instance.ScrollAreaClass.contentContainer.transform.Cast<Transform>().Count(t => t.gameObject.activeSelf && t.name == "DummyButton(Clone)"));
+			Assert.Same(AS_AirshipWorldBossRewardClass.instance.ScrollAreaClass.contentContainer.transform, AS_AirshipWorldBossRewardClass.instance.CompleteText.transform.parent);
+			game.Do("tap AS_AirshipWorldBossRewardClass OnBackButtonClick");
 			Assert.Equal("7", Posted(game, "as_get_airship_world_boss_log").Fields["eventID"]);
 			Assert.Equal(1, TestGame.Shown(AS_AirshipWorldBossLogClass.instance.ScrollAreaClass.contentContainer.transform));	// Bea's damage row, in the log's content (its length is its rows')
 			Assert.Contains("Not enough tickets.", game.Output);	// an attack on boss 1 takes one ticket 503
