@@ -192,8 +192,9 @@ public class ItemsTests
 			MS_Explore2DetailClass.instance.GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charUID == 501).ButtonClick();	// the zone's leader box shows his status page
 			Assert.NotNull(AS_CharStatusClass.instance);
 			game.Do("wait 2", "tap AS_CharStatusClass BackButton", "wait 1");
-			game.Do("tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1",	// the list opened again, left by the back bar
-				"tap AS_BackBarClass BackButtonClick", "wait 1");	// the zone, back to the map's zones
+			game.Do("tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1");	// the list opened again: the zone's leader marked as the one chosen
+			Assert.Contains("Explore2CharListLayer(Clone)/ScrollAreaClass/contentContainer/501/ButtonGraphic/Info_Select(Clone)/Count: 1", EngineConsole.Screen());
+			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1");	// left by the back bar: the zone, back to the map's zones
 			MS_Explore2Class.instance.GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charUID == 501).ButtonClick();	// the leader zone row's box: no list holds it there
 			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1", "tap AS_BackBarClass BackButtonClick", "wait 2");	// the map, the screen
 			Assert.Null(MS_Explore2Class.instance);

@@ -69,7 +69,7 @@ public class MS_Explore2CharListClass : MonoBehaviour
 			AS_CharacterBoxButtonClass box = obj.GetComponent<AS_CharacterBoxButtonClass>();
 			box.SetInfo(data, gameObject, null);
 			box.CanSelectEnable(data.UID == charUID || !AS_GlobalData.Instance.exploreCharUID.ContainsKey(data.UID));
-			box.SelectMarkEnable(data.UID == charUID);
+			box.SelectMarkEnable(data.UID == charUID, 1);
 			charButtonList.Add(box);
 			++count;
 		}
