@@ -119,7 +119,7 @@ public class ItemsTests
 			Assert.Contains("WeaponListLayer(Clone)/ScrollableArea/contentContainer/72/Level: 1", screen);
 			Assert.Equal(2, TestGame.Shown(TestGame.Find<MS_WeaponListClass>().ScrollableArea.contentContainer.transform));	// the two weapons' boxes, in the list's content (its length is theirs)
 			Assert.All(Object.FindObjectsOfType<MS_WeaponButtonClass>(), box => Assert.False(box.CharIcon.gameObject.activeInHierarchy, EngineConsole.PathOf(box.transform)));	// neither is worn: no wearer's icon on the list's boxes nor the info's
-			Assert.Contains("WeaponInfoLayer(Clone)/DummyText: \\nLevel: 2\\n\\nATK +36\\n", screen);	// the next level's, in the screen's texts: its ATK (20-40, half way) raised by 10% a level
+			Assert.Contains("WeaponInfoLayer(Clone)/scrollArea/contentContainer/DummyText: \\nLevel: 2\\n\\nATK +36\\n", screen);	// the next level's, in the screen's texts: its ATK (20-40, half way) raised by 10% a level; in the info's scroll content (its length is the text's)
 			Assert.Contains("WeaponInfoLayer(Clone)/WeaponName: Bronze Sword", screen);
 			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
 			game.Do("tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
