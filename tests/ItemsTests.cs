@@ -119,7 +119,7 @@ public class ItemsTests
 			Assert.Contains("WeaponListLayer(Clone)/ScrollableArea/contentContainer/72/Level: 1", screen);
 			Assert.Equal(2, TestGame.Shown(TestGame.Find<MS_WeaponListClass>().ScrollableArea.contentContainer.transform));	// the two weapons' boxes, in the list's content (its length is theirs)
 			Assert.All(Object.FindObjectsOfType<MS_WeaponButtonClass>(), box => Assert.False(box.CharIcon.gameObject.activeInHierarchy, EngineConsole.PathOf(box.transform)));	// neither is worn: no wearer's icon on the list's boxes nor the info's
-			Assert.Contains("WeaponInfoLayer(Clone)/DummyText: \\nLevel: 2\\n\\nATK +36\\n", screen);	// the next level's, in the screen's texts: its ATK (20-40, half way) raised by 10% a level
+			Assert.Contains("WeaponInfoLayer(Clone)/scrollArea/contentContainer/DummyText: \\nLevel: 2\\n\\nATK +36\\n", screen);	// the next level's, in the screen's texts: its ATK (20-40, half way) raised by 10% a level; in the info's scroll content (its length is the text's)
 			Assert.Contains("WeaponInfoLayer(Clone)/WeaponName: Bronze Sword", screen);
 			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
 			game.Do("tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
@@ -192,8 +192,9 @@ public class ItemsTests
 			MS_Explore2DetailClass.instance.GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charUID == 501).ButtonClick();	// the zone's leader box shows his status page
 			Assert.NotNull(AS_CharStatusClass.instance);
 			game.Do("wait 2", "tap AS_CharStatusClass BackButton", "wait 1");
-			game.Do("tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1",	// the list opened again, left by the back bar
-				"tap AS_BackBarClass BackButtonClick", "wait 1");	// the zone, back to the map's zones
+			game.Do("tap MS_Explore2DetailClass SetLeaderButtonClick", "wait 1");	// the list opened again: the zone's leader marked as the one chosen
+			Assert.Contains("Explore2CharListLayer(Clone)/ScrollAreaClass/contentContainer/501/ButtonGraphic/Info_Select(Clone)/Count: 1", EngineConsole.Screen());
+			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1");	// left by the back bar: the zone, back to the map's zones
 			MS_Explore2Class.instance.GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charUID == 501).ButtonClick();	// the leader zone row's box: no list holds it there
 			game.Do("tap AS_BackBarClass BackButtonClick", "wait 1", "tap AS_BackBarClass BackButtonClick", "wait 2");	// the map, the screen
 			Assert.Null(MS_Explore2Class.instance);
