@@ -48,6 +48,14 @@ public class HomeTests
 			Assert.Null(AS_LoginBonusClass.instance);
 			Assert.Empty(Engine.Exceptions);
 		}
+		foreach (string[] gift in new[] { new[] { "quest", "You received:\\nQuest Ticket x2" }, new[] { "energy", "Here is today's login\\nbonus!" } })	// a quest ticket is named as such; an energy ticket, which the NPC has no line for, is not
+			using (var game = new TestGame(server: true))
+			{
+				game.StartReplies();
+				game.Reply("as_get_login_gift_table", Month.Replace("{\"s\":5}", "{\"" + gift[0] + "\":2}"));
+				game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 7.5");
+				Assert.Contains("NPC/Text: " + gift[1], EngineConsole.Screen());
+			}
 	}
 
 	// rule: a second showing on the same day stamps nothing new (the count did not change)

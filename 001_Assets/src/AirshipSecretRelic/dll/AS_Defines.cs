@@ -226,7 +226,7 @@ public enum AS_LoginGiftType {
 	ENERGY = ENERGY_TICKET, APEVENT_ITEM = ENERGY_TICKET,
 	QuestTicket = QUEST_TICKET, Quest = QUEST_TICKET, QUEST = QUEST_TICKET, EXPEVENT_ITEM = QUEST_TICKET, GAIN_TICKET_S = QUEST_TICKET,
 	// AS_LoginBonusClass's (by the texts each shows)
-	Character = CHARACTER, Friend = FRIEND_POINT, BasilCoin = MONEY, Glasstal = MAGIC_STONE, AddTime = STAMINA_TICKET, ContinueUse = CONTINUE_TICKET, ServantCoin = ENERGY_TICKET,
+	Character = CHARACTER, Friend = FRIEND_POINT, BasilCoin = MONEY, Glasstal = MAGIC_STONE, AddTime = STAMINA_TICKET, ContinueUse = CONTINUE_TICKET, ServantCoin = QUEST_TICKET,
 }
 
 public enum AS_WelcomeBackGiftType {
