@@ -133,6 +133,17 @@ public class HomeTests
 			Assert.Equal("2", days[1].Find("Count").GetComponent<tk2dTextMesh>().text);
 			Assert.Empty(Engine.Exceptions);
 		}
+		foreach (string[] gift in new[] { new[] { "gacha", "Gacha Ticket x2" }, new[] { "quest", "Quest Ticket x2" }, new[] { "energy", "Here is today's" } })	// each ticket named as such (an energy ticket has no line)
+			using (var game = new TestGame(server: true))
+			{
+				game.StartReplies();
+				game.Reply("as_enter_game", File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).Replace("\"monthLoginCount\": 3", "\"monthLoginCount\": 3, \"welcomeBackFlag\": 1, \"welcomeBackDayCount\": 2, \"md5WelcomeBackGift\": \"b\""));
+				game.Reply("as_get_welcomeback_gift_table", "{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"" + gift[0] + "\":2},{\"stamina\":1}]}");
+				AS_GlobalData.Instance.monthLoginCount = 3;
+				AS_GlobalData.Instance.welcomeBackDayCount = 1;
+				game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 16");
+				Assert.Contains("WelcomeBackBonusLayer(Clone)/NPC/Text: " + (gift[0] == "energy" ? "" : "You received:\\n") + gift[1], EngineConsole.Screen());
+			}
 	}
 
 	// S26: the staff table scrolls by, title lines marked with @, and closes at its end

@@ -244,7 +244,7 @@ public enum AS_WelcomeBackGiftType {
 	QUEST_TICKET,
 	// the other spellings the scripts use, one value each (as AS_LoginGiftType's)
 	Special = INVALID, Money = MONEY, FriendPoint = FRIEND_POINT, MagicStone = MAGIC_STONE, Char = CHARACTER, Item = ITEM,
-	Stamina = STAMINA_TICKET, Continue = CONTINUE_TICKET, Ticket = GACHA_TICKET_EX, Uses = ENERGY_TICKET, Quest = QUEST_TICKET,
+	Stamina = STAMINA_TICKET, Continue = CONTINUE_TICKET, Ticket = GACHA_TICKET_EX, Uses = QUEST_TICKET, Quest = GACHA_TICKET,
 }
 
 public enum AS_NextScene {
