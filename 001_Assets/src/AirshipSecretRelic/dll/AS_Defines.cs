@@ -226,7 +226,7 @@ public enum AS_LoginGiftType {
 	ENERGY = ENERGY_TICKET, APEVENT_ITEM = ENERGY_TICKET,
 	QuestTicket = QUEST_TICKET, Quest = QUEST_TICKET, QUEST = QUEST_TICKET, EXPEVENT_ITEM = QUEST_TICKET, GAIN_TICKET_S = QUEST_TICKET,
 	// AS_LoginBonusClass's (by the texts each shows)
-	Character = CHARACTER, Friend = FRIEND_POINT, BasilCoin = MONEY, Glasstal = MAGIC_STONE, AddTime = STAMINA_TICKET, ContinueUse = CONTINUE_TICKET, ServantCoin = ENERGY_TICKET,
+	Character = CHARACTER, Friend = FRIEND_POINT, BasilCoin = MONEY, Glasstal = MAGIC_STONE, AddTime = STAMINA_TICKET, ContinueUse = CONTINUE_TICKET, ServantCoin = QUEST_TICKET,
 }
 
 public enum AS_WelcomeBackGiftType {
@@ -244,7 +244,7 @@ public enum AS_WelcomeBackGiftType {
 	QUEST_TICKET,
 	// the other spellings the scripts use, one value each (as AS_LoginGiftType's)
 	Special = INVALID, Money = MONEY, FriendPoint = FRIEND_POINT, MagicStone = MAGIC_STONE, Char = CHARACTER, Item = ITEM,
-	Stamina = STAMINA_TICKET, Continue = CONTINUE_TICKET, Ticket = GACHA_TICKET_EX, Uses = ENERGY_TICKET, Quest = QUEST_TICKET,
+	Stamina = STAMINA_TICKET, Continue = CONTINUE_TICKET, Ticket = GACHA_TICKET_EX, Uses = QUEST_TICKET, Quest = GACHA_TICKET,
 }
 
 public enum AS_NextScene {
