@@ -175,7 +175,7 @@ public static class Scenes
 		Resources.RegisterAssets("Gacha/menu_bu_gacha", typeof(Texture2D));	// the gacha buttons' and banners' shipped art, shown when the server's is missing (untyped loads cast it to Texture2D)
 		Resources.RegisterAssets("Gacha/bannerC_", typeof(Texture2D));
 		Resources.RegisterPrefab("UIPrefabs/ShopLayer", Types("AS_ShopClass"));	// stamina, limits
-		PrefabHidden("UIPrefabs/ShopLayer", "Confirm", "ExpandList/ScrollableArea/Content/BasicButton_5", "ExpandList/ScrollableArea/Content/BasicButton_6", "ExpandList/ScrollableArea/Content/BasicButton_7", "ExpandList/ScrollableArea/Content/BasicButton_8");	// its buy dialog, hidden until a buy is tapped; the buttons the server's switches show
+		Content("UIPrefabs/ShopLayer", "ExpandList/ScrollableArea"); PrefabHidden("UIPrefabs/ShopLayer", "Confirm", "ExpandList/ScrollableArea/Content/BasicButton_5", "ExpandList/ScrollableArea/Content/BasicButton_6", "ExpandList/ScrollableArea/Content/BasicButton_7", "ExpandList/ScrollableArea/Content/BasicButton_8");	// its buy dialog, hidden until a buy is tapped; the buttons the server's switches show
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Content("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea"); PrefabHidden("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea/Content/DummyButton");	// a goods' row, the template the goods are copied from
 		PrefabHidden("UIPrefabs/ShopGoogleLayer", "BG", "BackBarTitle");	// the dark cover and the shop's own title bar, shown only over a battle (at home the back bar holds the title)

@@ -144,6 +144,7 @@ public class GachaShopTests
 			Home(game, 10).Do("tap AS_MainButtonBarClass ShopClick", "wait 2");
 			Transform shop = AS_ShopClass.instance.ShopLayer.transform;
 			Assert.Equal(new[] { "BuyButton", "BasicButton_1", "BasicButton_2", "BasicButton_4", "BasicButton_3" }, shop.Find("ExpandList/ScrollableArea/Content").Cast<Transform>().Where(b => b.gameObject.activeSelf).Select(b => b.name));	// the server's switches off
+			Assert.Same(shop.Find("ExpandList/ScrollableArea/Content"), shop.Find("ExpandList/ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform);	// the buttons in the list's scroll content
 			Assert.False(shop.Find("Confirm").gameObject.activeSelf);	// until a buy is tapped
 			game.Do("tap AS_ShopClass CharButton", "tap AS_ShopClass ConfirmButton", "wait 2",
 				"tap AS_ShopClass FriendButton", "tap AS_ShopClass ConfirmButton");
