@@ -180,7 +180,7 @@ public static class Scenes
 		Content("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea"); PrefabHidden("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea/Content/DummyButton");	// a goods' row, the template the goods are copied from
 		PrefabHidden("UIPrefabs/ShopGoogleLayer", "BG", "BackBarTitle");	// the dark cover and the shop's own title bar, shown only over a battle (at home the back bar holds the title)
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
-		PrefabHidden("UIPrefabs/ShopSpecialGoods", "ScrollableArea/Content/Dummy");	// a line of its text, the template the lines are copied from
+		Content("UIPrefabs/ShopSpecialGoods", "ScrollableArea"); PrefabHidden("UIPrefabs/ShopSpecialGoods", "ScrollableArea/Content/Dummy");	// a line of its text, the template the lines are copied from
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)
 		Resources.RegisterPrefab("UIPrefabs/FriendsLayer", Types("AS_FriendsClass"));	// friends, favourites, delete
 		PrefabHidden("UIPrefabs/FriendsLayer", "ScrollableArea/contentContainer/Dummy");	// its row, a template the friends' rows are copied from

@@ -163,9 +163,17 @@ public class GachaShopTests
 	{
 		using (var game = new TestGame(server: true))
 		{
+			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// his downloaded goods: the shipped ones and a goods with a banner
+			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_ShopDefine.unity3d"), "UnityFS\05.x.x\0" + File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_ShopDefine.json"))
+				.Replace("\n]}", ",\n{\"id\": \"com.advancedsaga.special\", \"name\": \"特別禮包\", \"nameEN\": \"Special pack\", \"count\": 100, \"price\": 1500, \"desEN\": \"A pack of stones and a ticket for the brave\", \"banner\": {\"name\": \"b11.png\"}}\n]}"));
 			BuyStones(game);
 			Assert.Equal(new[] { "com.advancedsaga.stone60" }, Unibiller.Requests);
-			Assert.Equal(3, TestGame.Shown(GameObject.Find("ShopGoogleLayer(Clone)/GoodsList/ScrollableArea/Content").transform));	// the goods' rows alone, in the one content the script reaches by both paths
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "tap AS_ShopGoodsButtonClass#4 ButtonClick", "wait 1");	// the goods with a banner: its own dialog, its text in lines
+			Transform special = AS_ShopSpecialGoodsClass.instance.transform;
+			Assert.Equal(2, TestGame.Shown(special.Find("ScrollableArea/Content")));
+			Assert.Same(special.Find("ScrollableArea/Content"), special.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform);	// in the text's scroll content
+			game.Do("tap AS_ShopSpecialGoodsClass CloseButton", "tap AS_ShopGoodsButtonClass#2 ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 1");
+			Assert.Equal(4, TestGame.Shown(GameObject.Find("ShopGoogleLayer(Clone)/GoodsList/ScrollableArea/Content").transform));	// the goods' rows alone, in the one content the script reaches by both paths
 			Assert.Equal(new[] { "GoodsList" }, GameObject.Find("ShopGoogleLayer(Clone)").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// at home: the goods, without the battle's dark cover and title bar (BG, BackBarTitle)
 			Assert.Equal(0, AS_GlobalData.Instance.playerData.magicStone);
 			Assert.Empty(AS_GlobalData.Instance.purchaseLogList);
