@@ -144,9 +144,12 @@ public class GachaShopTests
 			Home(game, 10).Do("tap AS_MainButtonBarClass ShopClick", "wait 2");
 			Transform shop = AS_ShopClass.instance.ShopLayer.transform;
 			Assert.Equal(new[] { "BuyButton", "BasicButton_1", "BasicButton_2", "BasicButton_4", "BasicButton_3" }, shop.Find("ExpandList/ScrollableArea/Content").Cast<Transform>().Where(b => b.gameObject.activeSelf).Select(b => b.name));	// the server's switches off
+			Assert.Same(shop.Find("ExpandList/ScrollableArea/Content"), shop.Find("ExpandList/ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform);	// the buttons in the list's scroll content
 			Assert.False(shop.Find("Confirm").gameObject.activeSelf);	// until a buy is tapped
 			game.Do("tap AS_ShopClass CharButton", "tap AS_ShopClass ConfirmButton", "wait 2",
-				"tap AS_ShopClass FriendButton", "tap AS_ShopClass ConfirmButton", "wait 2");
+				"tap AS_ShopClass FriendButton", "tap AS_ShopClass ConfirmButton");
+			Assert.Contains("Message/Text: The friend limit was raised.", EngineConsole.Screen());	// the friend limit's own message (ShowSys 1016), not the item limit's
+			game.Do("wait 2");
 			Assert.Equal(1, Posted(game, "as_add_char_limit"));
 			Assert.Equal(35, AS_GlobalData.Instance.playerData.characterListLimit);
 			Assert.Equal(5, AS_GlobalData.Instance.playerData.shopFriendLimit);
@@ -160,9 +163,17 @@ public class GachaShopTests
 	{
 		using (var game = new TestGame(server: true))
 		{
+			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// his downloaded goods: the shipped ones and a goods with a banner
+			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_ShopDefine.unity3d"), "UnityFS\05.x.x\0" + File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_ShopDefine.json"))
+				.Replace("\n]}", ",\n{\"id\": \"com.advancedsaga.special\", \"name\": \"特別禮包\", \"nameEN\": \"Special pack\", \"count\": 100, \"price\": 1500, \"desEN\": \"A pack of stones and a ticket for the brave\", \"banner\": {\"name\": \"b11.png\"}}\n]}"));
 			BuyStones(game);
 			Assert.Equal(new[] { "com.advancedsaga.stone60" }, Unibiller.Requests);
-			Assert.Equal(3, TestGame.Shown(GameObject.Find("ShopGoogleLayer(Clone)/GoodsList/ScrollableArea/Content").transform));	// the goods' rows alone, in the one content the script reaches by both paths
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "tap AS_ShopGoodsButtonClass#4 ButtonClick", "wait 1");	// the goods with a banner: its own dialog, its text in lines
+			Transform special = AS_ShopSpecialGoodsClass.instance.transform;
+			Assert.Equal(2, TestGame.Shown(special.Find("ScrollableArea/Content")));
+			Assert.Same(special.Find("ScrollableArea/Content"), special.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform);	// in the text's scroll content
+			game.Do("tap AS_ShopSpecialGoodsClass CloseButton", "tap AS_ShopGoodsButtonClass#2 ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 1");
+			Assert.Equal(4, TestGame.Shown(GameObject.Find("ShopGoogleLayer(Clone)/GoodsList/ScrollableArea/Content").transform));	// the goods' rows alone, in the one content the script reaches by both paths
 			Assert.Equal(new[] { "GoodsList" }, GameObject.Find("ShopGoogleLayer(Clone)").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// at home: the goods, without the battle's dark cover and title bar (BG, BackBarTitle)
 			Assert.Equal(0, AS_GlobalData.Instance.playerData.magicStone);
 			Assert.Empty(AS_GlobalData.Instance.purchaseLogList);
