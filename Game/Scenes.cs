@@ -196,7 +196,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/PresentLayer", "ScrollableArea/contentContainer/DummyPresent");	// its row, a template the gifts' rows are copied from
 		PrefabHidden("UIPrefabs/PresentLayer", "ScrollableArea/contentContainer/DummyPresent/ResourceMulti");	// a row's gift icons, templates each row copies its gift's icon from
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
-		PrefabHidden("UIPrefabs/PresentDialog", "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource");	// Receive all's gift slot and icons, templates the gifts are copied from
+		Content("UIPrefabs/PresentDialog", "Multi/ScrollableArea"); PrefabHidden("UIPrefabs/PresentDialog", "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource");	// Receive all's gift slot and icons, templates the gifts are copied from, in the list's scroll content (the script reaches it as Content)
 		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/Icon", "Single/DummyResource/Item", "Single/DummyResource/MagicStone", "Single/DummyResource/Ticket", "Single/DummyResource/Point", "Single/DummyResource/TicketEx", "Single/DummyResource/Quest", "Single/DummyResource/Energy");	// one gift's icon of each kind, hidden until the gift's kind shows its own
 		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/Point/Name", "Multi/ScrollableArea/Content/DummyResource/Point/Name");	// the point icon's friend-points name, shown for friend points alone (money shares the icon)
 		// the airship's layers in AS_HomeScene (jobs A1-A8)

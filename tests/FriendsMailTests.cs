@@ -244,7 +244,7 @@ public class FriendsMailTests
 			Assert.True(AS_GlobalData.Instance.FindCharGain(7));
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "tap AS_PresentClass FilterButton", "tap AS_PresentClass CheckBoxAll", "tap AS_PresentClass ReceiveAllPresent", "wait 3");
 			Assert.Equal(new[] { "33", "31", "32" }, game.Server.Received.Where(r => r.Name == "as_receive_gift").Select(r => r.Fields["giftUID"]));
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("PresentDialog(Clone)/Multi/ScrollableArea/Content").transform));	// the 2 gifts alone
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("PresentDialog(Clone)/Multi/ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// the 2 gifts alone, in the content the list scrolls
 			Assert.False(GameObject.Find("PresentDialog(Clone)/Multi/ScrollableArea/Content/Dummy(Clone)/Point(Clone)").transform.Find("Name").gameObject.activeSelf);	// the money's coin without the friend points' name
 			Assert.Empty(AS_GlobalData.Instance.giftList);
 			Assert.Empty(Engine.Exceptions);
