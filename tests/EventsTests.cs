@@ -66,6 +66,7 @@ public class EventsTests
 			Assert.Contains("Rank1/Name: Mio", screen);
 			Assert.Contains("Rank3/Point: 90", screen);
 			Assert.Contains("Self/Rank: 2", screen);
+			Assert.Equal(3, TestGame.Shown(TestGame.Find<AS_PointEventRankClass>().transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// the 3 players' rows in the content the ranking scrolls
 
 			game.Do("tap AS_PointEventRankClass CloseButton", "wait 2");
 			Transform main = TestGame.Find<AS_PointEventMainClass>().transform;
