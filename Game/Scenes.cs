@@ -99,7 +99,7 @@ public static class Scenes
 		AS_TicTacToaClass bingo = Resources.Load<GameObject>("UIPrefabs/TicTacToaLayer").GetComponent<AS_TicTacToaClass>(); bingo.Dec.transform.parent = bingo.Info.transform; bingo.Info.SetActive(false);	// a cell's text sits in its info box, shown only while a cell is held (SetDec, DisableDec)
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
 		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "Confirm");	// its exchange dialog, hidden until a gift is tapped
-		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and gift icons, templates the gifts' rows are copied from
+		Content("UIPrefabs/GiftExchangeListLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/GiftExchangeListLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and gift icons, templates the gifts' rows are copied from, in the list's scroll content (the script reaches it as Content)
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer/DummyButton");	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "DummyButton", "ExchangeLayer/DummyButton/DummyFrame", "ExchangeLayer/DummyButton/DummyFrame2", "ExchangeLayer/DummyButton/DummyFrame3", "ExchangeLayer/DummyButton/DummyFrame4");	// a shop's tab and a goods' gift box of each kind, templates the tabs and boxes are copied from

@@ -143,7 +143,7 @@ public class EventsTests
 		{
 			game.Reply("as_exchange_gift", "{\"newExchangePoint\": 20}");
 			Achiever(game).Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6");
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("GiftExchangeListLayer(Clone)/ScrollableArea/Content").transform));	// the 2 gifts' rows alone
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("GiftExchangeListLayer(Clone)/ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// the 2 gifts' rows alone, in the content the list scrolls
 			Assert.False(GameObject.Find("GiftExchangeListLayer(Clone)").transform.Find("Confirm").gameObject.activeSelf);	// until a gift is tapped
 			game.Do("tap AS_GiftExchangeButtonClass BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
 			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_exchange_gift").Fields["giftID"]);
