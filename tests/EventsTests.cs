@@ -179,7 +179,9 @@ public class EventsTests
 			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_gift_exchange_refresh_2").Fields["id"]);
 			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.giftExchangeDataList[1].giftList);
 			Assert.Equal(15, AS_GlobalData.Instance.systemItem.exchangePoint);
-			game.Do("tap AS_MainButtonBarClass HomeButtonClick", "wait 3", "tap AS_MainButtonBarClass ToItemShop", "wait 4", "tap MS_GiftExchangeMenuButtonClass#2 ButtonClick", "wait 2");	// the shops' tabs, the second: a character for 5 points
+			game.Do("tap AS_MainButtonBarClass HomeButtonClick", "wait 3", "tap AS_MainButtonBarClass ToItemShop", "wait 4");	// the shops' tabs, no shop's goods until one is chosen
+			Assert.False(TestGame.Find<MS_GiftExchangeMainClass>().ExchangeLayer.activeSelf);
+			game.Do("tap MS_GiftExchangeMenuButtonClass#2 ButtonClick", "wait 2");	// the second: a character for 5 points
 			TestGame.Find<MS_GiftExchangeClass>().GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charID == 1).ButtonClick();	// his box shows his status page
 			game.Do("wait 2");
 			Assert.Contains("CharStatusLayer(Clone)/Header/Name: Ryle", EngineConsole.Screen());
