@@ -326,6 +326,7 @@ public class EventsTests
 			Battle(game);
 			game.Do("tap AS_BattleResultClass BackHome", "wait 2");		// the boss the battle found
 			string screen = EngineConsole.Screen();
+			Assert.Contains("RaidBossRaid(Clone)/Boss/Name: Raid Boss Hunt", screen);	// the event's name (AS_RaidEvent3, English)
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Lv: Lv. 3", screen);
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Hp: 1000/1000", screen);
 
