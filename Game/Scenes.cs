@@ -109,6 +109,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "GoodsListLayer");	// a goods list whose art the script sets and whose masks it moves, but which no line shows: the goods are ExchangeLayer's rows
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
 		Content("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea"); PrefabHidden("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea/Content/Dummy", "RewardLayer/ScrollableArea/Content/Dummy2", "RewardLayer/ScrollableArea/Content/DummyResource");	// its reward rows and icons, templates the rewards are copied from
+		Content("UIPrefabs/PointEventMainLayer", "CharList/ScrollableArea"); PrefabHidden("UIPrefabs/PointEventMainLayer", "CharList/ScrollableArea/Content/Dummy");	// its bonus characters' box, the template AS_PointEventCharClass copies them from into the list's scroll content (reached as Content)
 		Content("UIPrefabs/PointEventMainLayer", "RankLayer/ScrollableArea");	// its ranking's rows, copied beside their template in the ranking's scroll content (AS_PointEventRankClass reaches it as Content)
 		PrefabHidden("UIPrefabs/PointEventMainLayer", "InfoLayer/Icon/Icon", "InfoLayer/Icon/Char", "InfoLayer/Icon/Item", "InfoLayer/Icon/TicketEx");	// the next reward's icon of each kind, hidden until the next reward's one is shown
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
