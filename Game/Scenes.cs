@@ -114,6 +114,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/PointEventMainLayer", "InfoLayer/Icon/Icon", "InfoLayer/Icon/Char", "InfoLayer/Icon/Item", "InfoLayer/Icon/TicketEx");	// the next reward's icon of each kind, hidden until the next reward's one is shown
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
 		PrefabHidden("UIPrefabs/RaidBossMainLayer", "RecoverEnergy", "CharList");	// hidden until their buttons open them
+		Content("UIPrefabs/RaidBossMainLayer", "CharList/ScrollableArea"); PrefabHidden("UIPrefabs/RaidBossMainLayer", "CharList/ScrollableArea/Content/Dummy");	// its bonus characters' box, the template AS_PointEventCharClass copies them from into the list's scroll content (reached as Content)
 		Content("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea"); PrefabHidden("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea/Content/Dummy");	// a boss's row, the template the bosses' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		PrefabHidden("UIPrefabs/RaidBossInfoLayer", "ScrollableArea/contentContainer/Dummy");	// a player's damage row, the template the rows are copied from

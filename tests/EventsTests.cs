@@ -232,6 +232,8 @@ public class EventsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
+			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// the event's table as downloaded, with two bonus characters
+			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_RaidEvent3.unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0" + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_RaidEvent3.json")).Replace("\"help\"", "\"char\": {\"3\": 20, \"7\": 10}, \"help\""));
 			Raid(game);
 			Assert.Equal("3", game.Server.Received.Last(r => r.Name == "as_get_raid_boss_list").Fields["eventID"]);
 			string screen = EngineConsole.Screen();
@@ -254,7 +256,9 @@ public class EventsTests
 			Assert.Contains("Condition: Bosses defeated: 5", screen);	// the event's condition text
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossRewardLayer(Clone)/ScrollableArea/Content").transform));	// the rewards' rows alone, not their templates, in the same one
 			Assert.Contains(game.Server.Received, r => r.Path.EndsWith("/Image/RaidEvent3Banner.png"));	// the event's banner
-			game.Do("tap AS_RaidBossMainClass BackButtonClick", "wait 2", "tap AS_RaidBossMainClass BackButtonClick", "wait 3");	// the rewards, then home
+			game.Do("tap AS_RaidBossMainClass BackButtonClick", "wait 2", "tap AS_RaidBossMainClass CharButtonClick", "wait 3");	// the rewards closed, the bonus characters
+			Assert.Equal(2, TestGame.Shown(TestGame.Find<AS_PointEventCharClass>().transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// their 2 boxes alone, in the content the list scrolls
+			game.Do("tap AS_RaidBossMainClass BackButtonClick", "wait 2", "tap AS_RaidBossMainClass BackButtonClick", "wait 3");	// their list, then home
 			Assert.Null(AS_RaidBossMainClass.instance);
 			Assert.Empty(Engine.Exceptions);
 		}
