@@ -99,18 +99,22 @@ public static class Scenes
 		AS_TicTacToaClass bingo = Resources.Load<GameObject>("UIPrefabs/TicTacToaLayer").GetComponent<AS_TicTacToaClass>(); bingo.Dec.transform.parent = bingo.Info.transform; bingo.Info.SetActive(false);	// a cell's text sits in its info box, shown only while a cell is held (SetDec, DisableDec)
 		Resources.RegisterPrefab("UIPrefabs/GiftExchangeListLayer", "ExchangeLayer", Types("AS_GiftExchangeClass"));
 		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "Confirm");	// its exchange dialog, hidden until a gift is tapped
-		PrefabHidden("UIPrefabs/GiftExchangeListLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and gift icons, templates the gifts' rows are copied from
+		Content("UIPrefabs/GiftExchangeListLayer", "ScrollableArea"); PrefabHidden("UIPrefabs/GiftExchangeListLayer", "ScrollableArea/Content/Dummy", "ScrollableArea/Content/DummyResource");	// its row and gift icons, templates the gifts' rows are copied from, in the list's scroll content (the script reaches it as Content)
 		Resources.RegisterPrefab("UIPrefabs/GiftExchange2Layer", Types("MS_GiftExchangeMainClass"));
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer/DummyButton");	// a shop's goods row, the template MS_GiftExchangeClass copies its goods from
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "DummyButton", "ExchangeLayer/DummyButton/DummyFrame", "ExchangeLayer/DummyButton/DummyFrame2", "ExchangeLayer/DummyButton/DummyFrame3", "ExchangeLayer/DummyButton/DummyFrame4");	// a shop's tab and a goods' gift box of each kind, templates the tabs and boxes are copied from
 		MS_GiftExchangeMainClass exchange2 = Resources.Load<GameObject>("UIPrefabs/GiftExchange2Layer").GetComponent<MS_GiftExchangeMainClass>(); exchange2.DummyButton.transform.parent = exchange2.ScrollableArea.contentContainer.transform;	// the shops' tabs are in the tab list the script slides away and hides when a shop opens
 		MS_GiftExchangeClass exchangeGoods = exchange2.ExchangeLayer.GetComponent<MS_GiftExchangeClass>(); exchangeGoods.DummyButton.transform.parent = exchangeGoods.ScrollableArea.contentContainer.transform; BoxesAsk(exchangeGoods.DummyButton, typeof(MS_GiftExchangeButtonClass));	// a shop's goods rows sit in its goods list's content, whose length the shop sets for them
+		PrefabHidden("UIPrefabs/GiftExchange2Layer", "ExchangeLayer");	// a shop's goods, hidden at the shops' tab list until a shop is chosen (MS_GiftExchangeClass.Show shows it, the back button hides it)
 		PrefabHidden("UIPrefabs/GiftExchange2Layer", "GoodsListLayer");	// a goods list whose art the script sets and whose masks it moves, but which no line shows: the goods are ExchangeLayer's rows
 		Resources.RegisterPrefab("UIPrefabs/PointEventMainLayer", "PointEventLayer", Types("AS_PointEventMainClass"));
 		Content("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea"); PrefabHidden("UIPrefabs/PointEventMainLayer", "RewardLayer/ScrollableArea/Content/Dummy", "RewardLayer/ScrollableArea/Content/Dummy2", "RewardLayer/ScrollableArea/Content/DummyResource");	// its reward rows and icons, templates the rewards are copied from
+		Content("UIPrefabs/PointEventMainLayer", "CharList/ScrollableArea"); PrefabHidden("UIPrefabs/PointEventMainLayer", "CharList/ScrollableArea/Content/Dummy");	// its bonus characters' box, the template AS_PointEventCharClass copies them from into the list's scroll content (reached as Content)
+		Content("UIPrefabs/PointEventMainLayer", "RankLayer/ScrollableArea");	// its ranking's rows, copied beside their template in the ranking's scroll content (AS_PointEventRankClass reaches it as Content)
 		PrefabHidden("UIPrefabs/PointEventMainLayer", "InfoLayer/Icon/Icon", "InfoLayer/Icon/Char", "InfoLayer/Icon/Item", "InfoLayer/Icon/TicketEx");	// the next reward's icon of each kind, hidden until the next reward's one is shown
 		Resources.RegisterPrefab("UIPrefabs/RaidBossMainLayer", "RaidBossLayer", Types("AS_RaidBossMainClass"));
 		PrefabHidden("UIPrefabs/RaidBossMainLayer", "RecoverEnergy", "CharList");	// hidden until their buttons open them
+		Content("UIPrefabs/RaidBossMainLayer", "CharList/ScrollableArea"); PrefabHidden("UIPrefabs/RaidBossMainLayer", "CharList/ScrollableArea/Content/Dummy");	// its bonus characters' box, the template AS_PointEventCharClass copies them from into the list's scroll content (reached as Content)
 		Content("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea"); PrefabHidden("UIPrefabs/RaidBossMainLayer", "MonsterList/ScrollableArea/Content/Dummy");	// a boss's row, the template the bosses' rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossInfoLayer", "InfoLayer", Types("AS_RaidBossUIInfoClass"));
 		PrefabHidden("UIPrefabs/RaidBossInfoLayer", "ScrollableArea/contentContainer/Dummy");	// a player's damage row, the template the rows are copied from
@@ -197,7 +201,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/PresentLayer", "ScrollableArea/contentContainer/DummyPresent");	// its row, a template the gifts' rows are copied from
 		PrefabHidden("UIPrefabs/PresentLayer", "ScrollableArea/contentContainer/DummyPresent/ResourceMulti");	// a row's gift icons, templates each row copies its gift's icon from
 		Resources.RegisterPrefab("UIPrefabs/PresentDialog", Types("AS_PresentDialogClass"));	// what was received
-		PrefabHidden("UIPrefabs/PresentDialog", "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource");	// Receive all's gift slot and icons, templates the gifts are copied from
+		Content("UIPrefabs/PresentDialog", "Multi/ScrollableArea"); PrefabHidden("UIPrefabs/PresentDialog", "Multi/ScrollableArea/Content/Dummy", "Multi/ScrollableArea/Content/DummyResource");	// Receive all's gift slot and icons, templates the gifts are copied from, in the list's scroll content (the script reaches it as Content)
 		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/Icon", "Single/DummyResource/Item", "Single/DummyResource/MagicStone", "Single/DummyResource/Ticket", "Single/DummyResource/Point", "Single/DummyResource/TicketEx", "Single/DummyResource/Quest", "Single/DummyResource/Energy");	// one gift's icon of each kind, hidden until the gift's kind shows its own
 		PrefabHidden("UIPrefabs/PresentDialog", "Single/DummyResource/Point/Name", "Multi/ScrollableArea/Content/DummyResource/Point/Name");	// the point icon's friend-points name, shown for friend points alone (money shares the icon)
 		// the airship's layers in AS_HomeScene (jobs A1-A8)

@@ -66,6 +66,7 @@ public class EventsTests
 			Assert.Contains("Rank1/Name: Mio", screen);
 			Assert.Contains("Rank3/Point: 90", screen);
 			Assert.Contains("Self/Rank: 2", screen);
+			Assert.Equal(3, TestGame.Shown(TestGame.Find<AS_PointEventRankClass>().transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// the 3 players' rows in the content the ranking scrolls
 
 			game.Do("tap AS_PointEventRankClass CloseButton", "wait 2");
 			Transform main = TestGame.Find<AS_PointEventMainClass>().transform;
@@ -142,7 +143,7 @@ public class EventsTests
 		{
 			game.Reply("as_exchange_gift", "{\"newExchangePoint\": 20}");
 			Achiever(game).Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 6");
-			Assert.Equal(2, TestGame.Shown(GameObject.Find("GiftExchangeListLayer(Clone)/ScrollableArea/Content").transform));	// the 2 gifts' rows alone
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("GiftExchangeListLayer(Clone)/ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// the 2 gifts' rows alone, in the content the list scrolls
 			Assert.False(GameObject.Find("GiftExchangeListLayer(Clone)").transform.Find("Confirm").gameObject.activeSelf);	// until a gift is tapped
 			game.Do("tap AS_GiftExchangeButtonClass BuyButton", "tap AS_GiftExchangeClass BuyButton", "wait 2");
 			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_exchange_gift").Fields["giftID"]);
@@ -178,7 +179,9 @@ public class EventsTests
 			Assert.Equal("1", game.Server.Received.Last(r => r.Name == "as_gift_exchange_refresh_2").Fields["id"]);
 			Assert.Equal(new[] { 2 }, AS_GlobalData.Instance.giftExchangeDataList[1].giftList);
 			Assert.Equal(15, AS_GlobalData.Instance.systemItem.exchangePoint);
-			game.Do("tap AS_MainButtonBarClass HomeButtonClick", "wait 3", "tap AS_MainButtonBarClass ToItemShop", "wait 4", "tap MS_GiftExchangeMenuButtonClass#2 ButtonClick", "wait 2");	// the shops' tabs, the second: a character for 5 points
+			game.Do("tap AS_MainButtonBarClass HomeButtonClick", "wait 3", "tap AS_MainButtonBarClass ToItemShop", "wait 4");	// the shops' tabs, no shop's goods until one is chosen
+			Assert.False(TestGame.Find<MS_GiftExchangeMainClass>().ExchangeLayer.activeSelf);
+			game.Do("tap MS_GiftExchangeMenuButtonClass#2 ButtonClick", "wait 2");	// the second: a character for 5 points
 			TestGame.Find<MS_GiftExchangeClass>().GetComponentsInChildren<AS_CharacterBoxButtonClass>().Single(b => b.charID == 1).ButtonClick();	// his box shows his status page
 			game.Do("wait 2");
 			Assert.Contains("CharStatusLayer(Clone)/Header/Name: Ryle", EngineConsole.Screen());
@@ -192,6 +195,8 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
+			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// the event's table as downloaded, with two bonus characters
+			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_PointEvent7.unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0" + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"help\"", "\"char\": {\"3\": 0.5, \"7\": 0.3}, \"help\""));
 			FromTitle(game, "\"pointEventID\": 7").Do("tap AS_MainButtonBarClass ToEvent", "wait 4");	// the event the enter-game reply names
 			Assert.Equal("7", game.Server.Received.Last(r => r.Name == "as_get_point_event").Fields["eventid"]);
 			string screen = EngineConsole.Screen();
@@ -206,6 +211,8 @@ public class EventsTests
 			Assert.Contains("Icon/Count:  x5", screen);
 			Assert.Contains("Condition: 300 points", screen);		// the event's condition text
 			Assert.Equal(new[] { "Dummy(Clone)", "Dummy(Clone)" }, GameObject.Find("PointEventMainLayer(Clone)/RewardLayer/ScrollableArea/Content").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// the rewards' rows alone, not their templates, in the one content the script reaches by both paths
+			game.Do("tap AS_PointEventMainClass BackButtonClick", "wait 2", "tap AS_PointEventMainClass Button03Click", "wait 3");	// the bonus characters
+			Assert.Equal(2, TestGame.Shown(TestGame.Find<AS_PointEventCharClass>().transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// their 2 boxes alone, in the content the list scrolls
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -225,6 +232,8 @@ public class EventsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
+			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// the event's table as downloaded, with two bonus characters
+			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_RaidEvent3.unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0" + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_RaidEvent3.json")).Replace("\"help\"", "\"char\": {\"3\": 20, \"7\": 10}, \"help\""));
 			Raid(game);
 			Assert.Equal("3", game.Server.Received.Last(r => r.Name == "as_get_raid_boss_list").Fields["eventID"]);
 			string screen = EngineConsole.Screen();
@@ -247,7 +256,9 @@ public class EventsTests
 			Assert.Contains("Condition: Bosses defeated: 5", screen);	// the event's condition text
 			Assert.Equal(2, TestGame.Shown(GameObject.Find("RaidBossRewardLayer(Clone)/ScrollableArea/Content").transform));	// the rewards' rows alone, not their templates, in the same one
 			Assert.Contains(game.Server.Received, r => r.Path.EndsWith("/Image/RaidEvent3Banner.png"));	// the event's banner
-			game.Do("tap AS_RaidBossMainClass BackButtonClick", "wait 2", "tap AS_RaidBossMainClass BackButtonClick", "wait 3");	// the rewards, then home
+			game.Do("tap AS_RaidBossMainClass BackButtonClick", "wait 2", "tap AS_RaidBossMainClass CharButtonClick", "wait 3");	// the rewards closed, the bonus characters
+			Assert.Equal(2, TestGame.Shown(TestGame.Find<AS_PointEventCharClass>().transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// their 2 boxes alone, in the content the list scrolls
+			game.Do("tap AS_RaidBossMainClass BackButtonClick", "wait 2", "tap AS_RaidBossMainClass BackButtonClick", "wait 3");	// their list, then home
 			Assert.Null(AS_RaidBossMainClass.instance);
 			Assert.Empty(Engine.Exceptions);
 		}
@@ -323,6 +334,7 @@ public class EventsTests
 			Battle(game);
 			game.Do("tap AS_BattleResultClass BackHome", "wait 2");		// the boss the battle found
 			string screen = EngineConsole.Screen();
+			Assert.Contains("RaidBossRaid(Clone)/Boss/Name: Raid Boss Hunt", screen);	// the event's name (AS_RaidEvent3, English)
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Lv: Lv. 3", screen);
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Hp: 1000/1000", screen);
 
