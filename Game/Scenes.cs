@@ -291,6 +291,8 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/MainInfoLayer", Types("AS_MainInfoClass"));	// home panel: leader art, the pop-up schedule
 		Resources.RegisterPrefab("UIPrefabs/ShortCutLayer", Types("AS_ShortCutClass"));	// side icons with badges
 		PrefabHidden("UIPrefabs/ShortCutLayer", "Achievement");	// its achievements icon, hidden until Show finds them on
+		AS_ShortCutClass shortCut = Resources.Load<GameObject>("UIPrefabs/ShortCutLayer").GetComponent<AS_ShortCutClass>();	// the present count's badge sits in its Present icon, as the friend one's (Friend/CountBG)
+		shortCut.PresentCountBG.name = "CountBG"; shortCut.PresentCountBG.transform.parent = shortCut.transform.Find("Present");
 		Resources.RegisterPrefab("UIPrefabs/BannerLayer", Types("AS_BannerClass"));	// banners
 		PrefabHidden("UIPrefabs/BannerLayer", "ScrollAreaPage/Dummy", "ScrollAreaPage/Dot/Dummy");	// a banner's page and its dot, templates the banners' pages and dots are copied from
 		Resources.RegisterPrefab("UIPrefabs/NoticeLayer");	// notices: the layer, whose NoticeMainClass child holds the script (its rows look it up there)

@@ -407,6 +407,7 @@ public class HomeTests
 			AS_ShortCutClass shortcut = TestGame.Find<AS_ShortCutClass>();
 			Assert.True(shortcut.PresentCountBG.gameObject.activeSelf);
 			Assert.Equal("4", shortcut.PresentCountBG.transform.Find("TextMesh").GetComponent<tk2dTextMesh>().text);
+			Assert.Contains("ShortCutLayer(Clone)/Present/CountBG/TextMesh: 4", EngineConsole.Screen());	// inside its Present icon, as the friend badge in Friend
 			Assert.Equal("2", shortcut.transform.Find("Friend/CountBG/TextMesh").GetComponent<tk2dTextMesh>().text);
 			Assert.True(shortcut.transform.Find("Friend/CountBG").gameObject.activeSelf);
 			Assert.Empty(Engine.Exceptions);
