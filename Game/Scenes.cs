@@ -79,6 +79,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/ClientSendPartyChange", Types("AS_PartyChangeClass"));
 		Resources.RegisterPrefab("UIPrefabs/HeartItemLayer", Types("AS_CharHeartItemClass")); StartID("UIPrefabs/HeartItemLayer", 5010000);
 		PrefabHidden("UIPrefabs/HeartItemLayer", "DummyButton");	// an item's button, the template the items' buttons are copied from
+		AS_CharHeartItemClass heartItems = Resources.Load<GameObject>("UIPrefabs/HeartItemLayer").GetComponent<AS_CharHeartItemClass>(); heartItems.DummyButton.transform.parent = heartItems.scrollAreaClass.contentContainer.transform;	// the items' buttons sit in the list's content, whose length BuildList sets for them
 		Resources.RegisterPrefab("UIPrefabs/CharEquipLayer", Types("MS_CharEquipClass")); StartID("UIPrefabs/CharEquipLayer", 5003000);
 		MS_CharEquipClass equip = Resources.Load<GameObject>("UIPrefabs/CharEquipLayer").GetComponent<MS_CharEquipClass>(); UnityEngine.Object.DestroyImmediate(equip.CharInfoLayer); equip.CharInfoLayer = equip.transform.Find("CharInfo").gameObject;
 		foreach (Component part in new Component[] { equip.TextMeshName, equip.TextMeshNameShd, equip.CharCutin, equip.CharType, equip.CharElement, equip.TextMeshLevel, equip.TextMeshHp, equip.TextMeshAtk, equip.TextMeshDef, equip.TextMeshRej, equip.Star.transform, equip.HeartHeartLayer.transform, equip.HeartCover.transform, equip.TextMeshHeart }) part.transform.parent = equip.CharInfoLayer.transform;

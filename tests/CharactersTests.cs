@@ -278,7 +278,9 @@ public class CharactersTests
 		{
 			game.Reply("as_add_char_heart", "{\"newHeart\": 10, \"exGachaTicketID\": 3001, \"newExGachaTicketCount\": 1}");
 			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#3 ButtonClick", "wait 2",
-				"tap AS_CharStatusClass HeartButton", "wait 2", "tap AS_CharHeartItemButtonClass ButtonClick", "wait 3");
+				"tap AS_CharStatusClass HeartButton", "wait 2");
+			Assert.Equal(1, TestGame.Shown(TestGame.Find<AS_CharHeartItemClass>().scrollAreaClass.contentContainer.transform));	// the one item held, its button in the list's scroll content
+			game.Do("tap AS_CharHeartItemButtonClass ButtonClick", "wait 3");
 			var sent = Sent(game, "as_add_char_heart");
 			Assert.Equal(new[] { "501", "3001", "1" }, new[] { "charUID", "itemID", "itemCount" }.Select(k => sent.Fields[k]));
 			Assert.Equal(10, AS_GlobalData.Instance.charHeartList[3]);
