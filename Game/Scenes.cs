@@ -72,6 +72,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/CharEffectEvolveLayer", "Ball5", "Ball5/BallObj0", "Ball5/BallObj1", "Ball5/BallObj2", "Ball5/BallObj3", "Ball5/BallObj4");	// the materials' balls, hidden until they fly (one a material)
 		Resources.RegisterPrefab("UIPrefabs/CharSellDialog", Types("AS_CharSellDialogClass"));
 		PrefabHidden("UIPrefabs/CharSellDialog", "DummyButton");	// a character's box, the template the rare characters' boxes are copied from
+		AS_CharSellDialogClass sellDialog = Resources.Load<GameObject>("UIPrefabs/CharSellDialog").GetComponent<AS_CharSellDialogClass>(); sellDialog.DummyButton.transform.parent = sellDialog.scrollAreaClass.contentContainer.transform;	// the rare characters' boxes sit in its list's content, whose length Show sets for them
 		Resources.RegisterPrefab("UIPrefabs/CharTerrainSkillLayer", Types("AS_CharTerrainSkillClass"));
 		Resources.RegisterPrefab("UIPrefabs/CharEffectTnSkillLayer", Types("AS_CharEffectTnSkillClass"));
 		PrefabHidden("UIPrefabs/CharEffectTnSkillLayer", "rankingUp", "LevelUp");	// a skill's level-up effect and text, hidden until a level-up

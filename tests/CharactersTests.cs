@@ -428,6 +428,7 @@ public class CharactersTests
 		{
 			Result(game, 601, 4, 602, 5).Do("tap AS_BattleResultCharSell ToggleSelectAll", "tap AS_BattleResultCharSell OnSellButtonClick");
 			Assert.Null(TestGame.Find<AS_MessageDialogClass>());	// 601 is three stars: the rare sale's own dialog
+			Assert.Equal(1, TestGame.Shown(TestGame.Find<AS_CharSellDialogClass>().scrollAreaClass.contentContainer.transform));	// 601's box, in the dialog's scroll content
 			game.Do("tap AS_CharSellDialogClass OkButton", "wait 2");
 			Assert.Equal("[601,602]", Sent(game, "as_char_sell").Fields["charUIDList"]);
 		}
