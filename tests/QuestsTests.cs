@@ -54,7 +54,10 @@ public class QuestsTests
 			Assert.Equal(1, TestGame.Shown(GameObject.Find("BattleListStage(Clone)/BattleScrollableArea/contentContainer").transform));	// the stage's row alone, not its template
 
 			game.Do("tap AS_BattleListButtonClass InfoButtonClick", "wait 3");	// its info: the recommended (3) and dropped (101) characters' icons alone
-			Assert.Equal(new[] { "RecommendIcon0", "DropIcon0" }, AS_EvolveInfoClass.Instance.InfoLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && (t.name.Contains("Icon") || t.name.StartsWith("Dummy"))).Select(t => t.name).ToArray());
+			AS_EvolveInfoClass info = AS_EvolveInfoClass.Instance;
+			Assert.Equal(new[] { "RecommendLayer", "DropLayer", "EvolveLayer" }, info.InfoLayer.transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray());	// its sections, in its scroll content (the evolutions' heading shows with a drop)
+			Assert.Equal(new[] { "RecommendIcon0" }, info.RecommendLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name.Contains("Icon")).Select(t => t.name).ToArray());
+			Assert.Equal(new[] { "DropIcon0" }, info.DropLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name.Contains("Icon")).Select(t => t.name).ToArray());
 			game.Do("tap AS_EvolveInfoClass CloseButton");
 			Assert.Null(AS_EvolveInfoClass.Instance);
 			Assert.Empty(Engine.Exceptions);
