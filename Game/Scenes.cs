@@ -429,7 +429,6 @@ public static class Scenes
 		seller.sellModeButton = result.SellModeButton = result.transform.Find("SellModeButton").gameObject;
 	}
 
-	/// <summary>What a prefab holds hidden until its script shows it (a dialog, a template its rows are copied from).</summary>
 	/// <summary>A screen whose character boxes ask which screen holds them (AS_CharacterBoxButtonClass.ButtonClick and its hold and lock:
 	/// a character list, the explore detail, a gift exchange goods row, the explore character list, the airship crew list): it holds
 	/// none of those but its own, so none is gained there in its place.</summary>
@@ -438,6 +437,7 @@ public static class Scenes
 		return Engine.Lacks(screen, new[] { typeof(AS_CharacterListBaseClass), typeof(MS_Explore2DetailClass), typeof(MS_GiftExchangeButtonClass), typeof(MS_Explore2CharListClass), typeof(AS_AirshipCharListClass) }.Where(t => t != own).ToArray());
 	}
 
+	/// <summary>What a prefab holds hidden until its script shows it (a dialog, a template its rows are copied from).</summary>
 	static void PrefabHidden(string prefab, params string[] children)
 	{
 		foreach (string child in children) Resources.Load<GameObject>(prefab).transform.Find(child).gameObject.SetActive(false);
