@@ -195,8 +195,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
-			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// the event's table as downloaded, with two bonus characters
-			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_PointEvent7.unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0" + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"help\"", "\"char\": {\"3\": 0.5, \"7\": 0.3}, \"help\""));
+			game.Downloaded("AS_PointEvent7", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"help\"", "\"char\": {\"3\": 0.5, \"7\": 0.3}, \"help\""));	// the event's table as downloaded, with two bonus characters
 			FromTitle(game, "\"pointEventID\": 7").Do("tap AS_MainButtonBarClass ToEvent", "wait 4");	// the event the enter-game reply names
 			Assert.Equal("7", game.Server.Received.Last(r => r.Name == "as_get_point_event").Fields["eventid"]);
 			string screen = EngineConsole.Screen();
@@ -232,8 +231,7 @@ public class EventsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// the event's table as downloaded, with two bonus characters
-			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_RaidEvent3.unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0" + File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_RaidEvent3.json")).Replace("\"help\"", "\"char\": {\"3\": 20, \"7\": 10}, \"help\""));
+			game.Downloaded("AS_RaidEvent3", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_RaidEvent3.json")).Replace("\"help\"", "\"char\": {\"3\": 20, \"7\": 10}, \"help\""));	// the event's table as downloaded, with two bonus characters
 			Raid(game);
 			Assert.Equal("3", game.Server.Received.Last(r => r.Name == "as_get_raid_boss_list").Fields["eventID"]);
 			string screen = EngineConsole.Screen();

@@ -163,9 +163,8 @@ public class GachaShopTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// his downloaded goods: the shipped ones and a goods with a banner
-			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_ShopDefine.unity3d"), "UnityFS\05.x.x\0" + File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_ShopDefine.json"))
-				.Replace("\n]}", ",\n{\"id\": \"com.advancedsaga.special\", \"name\": \"特別禮包\", \"nameEN\": \"Special pack\", \"count\": 100, \"price\": 1500, \"desEN\": \"A pack of stones and a ticket for the brave\", \"banner\": {\"name\": \"b11.png\"}}\n]}"));
+			game.Downloaded("AS_ShopDefine", File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_ShopDefine.json"))
+				.Replace("\n]}", ",\n{\"id\": \"com.advancedsaga.special\", \"name\": \"特別禮包\", \"nameEN\": \"Special pack\", \"count\": 100, \"price\": 1500, \"desEN\": \"A pack of stones and a ticket for the brave\", \"banner\": {\"name\": \"b11.png\"}}\n]}"));	// his downloaded goods: the shipped ones and a goods with a banner
 			BuyStones(game);
 			Assert.Equal(new[] { "com.advancedsaga.stone60" }, Unibiller.Requests);
 			game.Do("tap AS_MessageDialogClass OKButtonClick", "tap AS_ShopGoodsButtonClass#4 ButtonClick", "wait 1");	// the goods with a banner: its own dialog, its text in lines

@@ -423,8 +423,7 @@ public class HomeTests
 			game.StartReplies();
 			game.ReplyKeys("as_enter_game", "\"raidEventID\": 3");
 			game.Reply("as_get_raid_boss_count", "{\"raidBossCount\": 2}");
-			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));
-			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_RaidEvent3.unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0{\"event\": {\"eventID\": 3, \"startTime\": \"1-1-2020 0:0:0\", \"endTime\": \"1-1-2099 0:0:0\", \"button\": \"RaidEvent3Button\"}}");
+			game.Downloaded("AS_RaidEvent3", "{\"event\": {\"eventID\": 3, \"startTime\": \"1-1-2020 0:0:0\", \"endTime\": \"1-1-2099 0:0:0\", \"button\": \"RaidEvent3Button\"}}");
 			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_raid_boss_count");
 			Transform raid = TestGame.Find<AS_ShortCutClass>().transform.Find("RaidBoss");

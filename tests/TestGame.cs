@@ -50,6 +50,13 @@ public sealed class TestGame : IDisposable
 		File.WriteAllText(file, reply.ToJsonString());
 	}
 
+	/// <summary>A table as a past download left it on the device (Data/GameData/name.unity3d, the bundle's header before its text).</summary>
+	public void Downloaded(string name, string json)
+	{
+		Directory.CreateDirectory(Path.Combine(Data, "GameData"));
+		File.WriteAllText(Path.Combine(Data, "GameData", name + ".unity3d"), "UnityFS\0\0\0\0\u00065.x.x\0" + json);
+	}
+
 	/// <summary>Loads a scene as the start does, then runs the console commands.</summary>
 	public TestGame Start(string scene = Scenes.First, params string[] commands)
 	{
