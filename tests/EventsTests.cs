@@ -158,8 +158,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}, \"2\": {\"gift\": [1]}}}");
-			Directory.CreateDirectory(Path.Combine(game.Data, "GameData"));	// a second shop, its table downloaded before
-			File.WriteAllText(Path.Combine(game.Data, "GameData", "AS_GiftExchangeTime.unity3d"), "{\"giftExchange\": {\"id\": 2, \"icon\": 2, \"name\": \"Time Exchange\", \"giftList\": {\"1\": {\"id\": 1, \"name\": \"Ryle\", \"exchangePoint\": 5, \"gift\": {\"charID\": 1, \"charCount\": 1}}}}}");
+			game.Downloaded("AS_GiftExchangeTime", "{\"giftExchange\": {\"id\": 2, \"icon\": 2, \"name\": \"Time Exchange\", \"giftList\": {\"1\": {\"id\": 1, \"name\": \"Ryle\", \"exchangePoint\": 5, \"gift\": {\"charID\": 1, \"charCount\": 1}}}}}");	// a second shop, its table downloaded before
 			game.Reply("as_exchange_gift_2", "{\"newExchangePoint\": 20}");
 			game.Reply("as_gift_exchange_refresh_2", "{\"newExchangePoint\": 15, \"giftData\": {\"resetCount\": 1, \"gift\": [2]}}");
 			Achiever(game, ", \"giftExchangeEnabled2\": 1").Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4");
