@@ -43,6 +43,7 @@ public class QuestsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
+			game.Downloaded("AS_QuestInfo", File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_QuestInfo.json")).Replace("\"stone\":1},\"dropChar\":[101]", "\"stone\":1},\"dropChar\":[3]"));	// the quest table as downloaded, Border Town dropping Ryle (3), who evolves into 4
 			Stages(game);
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_event_info");
 			Assert.Equal(new[] { 1101 }, Object.FindObjectsOfType<AS_BattleListButtonClass>().Select(r => r.BattleID).ToArray());
@@ -58,6 +59,7 @@ public class QuestsTests
 			Assert.Equal(new[] { "RecommendLayer", "DropLayer", "EvolveLayer" }, info.InfoLayer.transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray());	// its sections, in its scroll content (the evolutions' heading shows with a drop)
 			Assert.Equal(new[] { "RecommendIcon0" }, info.RecommendLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name.Contains("Icon")).Select(t => t.name).ToArray());
 			Assert.Equal(new[] { "DropIcon0" }, info.DropLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name.Contains("Icon")).Select(t => t.name).ToArray());
+			Assert.Equal(new[] { 4 }, info.EvolveLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name == "EvolveIcon(Clone)").Select(t => t.Find("Icon").GetComponent<AS_EvolveInfoButtonClass>().charID).ToArray());	// her evolution's row, under its heading
 			game.Do("tap AS_EvolveInfoClass CloseButton");
 			Assert.Null(AS_EvolveInfoClass.Instance);
 			Assert.Empty(Engine.Exceptions);
