@@ -170,7 +170,8 @@ public class EventsTests
 			TestGame.OwnParts<MS_GiftExchangeButtonClass>(row => row.PriceIcon);	// and each goods' row its price's
 			Assert.False(TestGame.Find<MS_GiftExchangeClass>().DummyButton.activeSelf);	// the goods' rows alone, not their template
 			Assert.False(GameObject.Find("GiftExchange2Layer(Clone)").transform.Find("GoodsListLayer").gameObject.activeSelf);	// nor a second, empty goods list
-			game.Do("tap MS_GiftExchangeButtonClass ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 2");
+			game.Do("tap MS_GiftExchangeButtonClass ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "screen", "wait 2");
+			Assert.Contains("Message/Text: The exchange was made.", game.Output);	// ST.sys(9052), in lines
 			var exchange = game.Server.Received.Last(r => r.Name == "as_exchange_gift_2");
 			Assert.Equal("1", exchange.Fields["shopID"]);
 			Assert.Equal("1", exchange.Fields["giftID"]);
