@@ -121,6 +121,7 @@ public class ItemsTests
 			Assert.All(Object.FindObjectsOfType<MS_WeaponButtonClass>(), box => Assert.False(box.CharIcon.gameObject.activeInHierarchy, EngineConsole.PathOf(box.transform)));	// neither is worn: no wearer's icon on the list's boxes nor the info's
 			Assert.Contains("WeaponInfoLayer(Clone)/scrollArea/contentContainer/DummyText: \\nLevel: 2\\n\\nATK +36\\n", screen);	// the next level's, in the screen's texts: its ATK (20-40, half way) raised by 10% a level; in the info's scroll content (its length is the text's)
 			Assert.Contains("WeaponInfoLayer(Clone)/WeaponName: Bronze Sword", screen);
+			Assert.Equal(0.1f + 0.04f * StringCommand.GetLine(MS_WeaponInfoClass.instance.DummyText.text), MS_WeaponInfoClass.instance.scrollArea.ContentLength, 3);	// each of its lines lengthens its scroll content
 			Assert.Equal("200", MS_WeaponInfoClass.instance.UpgradePrice.text);		// level 1 to 2: 200 and an item
 			game.Do("tap MS_WeaponInfoClass UpgreadeButtonClick", "wait 2");
 			GameServer.Request up = Last(game, "as_weapon_level_up");
