@@ -165,7 +165,8 @@ public class QuestsTests
 		}
 	}
 
-	const string ShopQuests = "{\"groupList\": [{\"id\": 30, \"name\": 1105, \"icon\": 1, \"count\": 0, \"countMax\": 3, \"stonePrice\": 5, \"ticketPrice\": 1}]}";
+	const string ShopQuests = "{\"groupList\": [{\"id\": 30, \"name\": 1105, \"icon\": 1, \"count\": 0, \"countMax\": 3, \"stonePrice\": 5, \"ticketPrice\": 1}, "
+		+ "{\"id\": 31, \"name\": 1104, \"icon\": 1, \"countMax\": 1, \"group\": 40, \"groupName\": \"Old Ruins\"}, {\"id\": 32, \"name\": 1105, \"icon\": 1, \"countMax\": 1, \"group\": 40}]}";	// a quest, and a series of two
 
 	[Fact]
 	public void Q10_TheQuestShopListsTheQuestsForSaleAndBuysOneWithATicket()
@@ -177,7 +178,7 @@ public class QuestsTests
 			Home(game, "\"systemItem\": {\"gachaTicket\": 2, \"staminaTicket\": 1, \"questTicket\": 2}").Do("tap AS_MainButtonBarClass QuestButtonClick", "wait 2",
 				"tap AS_BattleListClass KeyButton", "wait 2");
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_shop_quest_2");
-			Assert.Equal(1, TestGame.Shown(GameObject.Find("ShopQuestListLayer(Clone)/ScrollableArea/contentContainer").transform));	// the quest's row alone, not its templates
+			Assert.Equal(2, TestGame.Shown(GameObject.Find("ShopQuestListLayer(Clone)/ScrollableArea/contentContainer").transform));	// the quest's row and the series', not their templates
 			Assert.False(AS_ShopQuestListClass.instance.ShopQuestListLayer.transform.Find("Confirm").gameObject.activeSelf);	// until a quest is tapped
 			Transform row = Object.FindObjectOfType<AS_ShopQuestButtonClass>().transform;
 			Assert.All(new[] { "Quest1", "Quest2", "Quest3", "CloseButton" }, part => Assert.False(row.Find(part).gameObject.activeSelf));	// a row shows no series panel (the series layer's three quests and its NO)
@@ -189,6 +190,14 @@ public class QuestsTests
 			Assert.Equal("1", buy["useTicket"]);
 			Assert.Equal(1, AS_GlobalData.Instance.systemItem.questTicket);
 			Assert.Equal(1, AS_ShopQuestListClass.instance.QuestInfoList[0].count);
+
+			game.Do("tap AS_ShopQuestButtonClass#2 Button2Click", "wait 1", "screen");	// the series' row: its page shows its two quests once
+			Transform page = GameObject.Find("ShopQuestSeriesLayer").transform;
+			Assert.Equal(new[] { "Quest2", "Quest3" }, page.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name.StartsWith("Quest")).Select(t => t.name).ToArray());
+			Assert.All(new[] { "Quest2", "Quest3" }, quest => Assert.DoesNotContain(page.Find(quest).Cast<Transform>(), t => t.gameObject.activeSelf && (t.name.StartsWith("Quest") || t.name == "CloseButton")));	// no quest holds a page of its own
+			Object.FindObjectsOfType<AS_ShopQuestButtonClass>().Single(b => b.transform == page).CloseClick();	// its NO
+			game.Do("wait 1");
+			Assert.True(page == null);	// closed
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
