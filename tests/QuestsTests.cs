@@ -59,7 +59,7 @@ public class QuestsTests
 			Assert.Equal(new[] { "RecommendLayer", "DropLayer", "EvolveLayer" }, info.InfoLayer.transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray());	// its sections, in its scroll content (the evolutions' heading shows with a drop)
 			Assert.Equal(new[] { "RecommendIcon0" }, info.RecommendLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name.Contains("Icon")).Select(t => t.name).ToArray());
 			Assert.Equal(new[] { "DropIcon0" }, info.DropLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name.Contains("Icon")).Select(t => t.name).ToArray());
-			Assert.Equal(new[] { 4 }, info.EvolveLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name == "EvolveIcon(Clone)").Select(t => t.Find("Icon").GetComponent<AS_EvolveInfoButtonClass>().charID).ToArray());	// her evolution's row, under its heading
+			Assert.Equal(new[] { 4 }, info.EvolveLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf && t.name == "EvolveIcon(Clone)").Select(t => t.Find("Icon").GetComponent<AS_EvolveInfoButtonClass>().charID).ToArray());	// his evolution's row, under its heading
 			game.Do("tap AS_EvolveInfoClass CloseButton");
 			Assert.Null(AS_EvolveInfoClass.Instance);
 			Assert.Empty(Engine.Exceptions);
