@@ -152,6 +152,7 @@ public static class Scenes
 		foreach (MS_WeaponButtonClass box in new[] { weaponList.DummyButton, weaponInfo.Dummy }) box.CharIcon.transform.parent = box.Equip.transform;	// a weapon's box shows its wearer's icon in its Equip mark, shown only for a worn weapon (SetInfo)
 		Resources.RegisterPrefab("UIPrefabs/SmeltingLayer", Types("MS_SmeltingClass")); StartID("UIPrefabs/SmeltingLayer", 5001000);
 		MS_SmeltingClass smelting = Resources.Load<GameObject>("UIPrefabs/SmeltingLayer").GetComponent<MS_SmeltingClass>(); foreach (GameObject icon in smelting.IconEffect) icon.transform.parent = smelting.IconEffectLayer.transform; smelting.InputInfo.transform.parent = smelting.InputInfoLayer.transform;	// the smelt effect's icons are inside its layer, the input info's text inside its panel
+		smelting.ClearButton.name = "ClearAllButton";	// the clear button, hidden until three ores are in (ClearButton), is the ClearAllButton whose label the script sets
 		PrefabHidden("UIPrefabs/SmeltingLayer", "SlotItem0", "SlotItem1", "SlotItem2", "SlotItem3", "SlotItem4", "ItemInfo0", "ItemInfo1", "ItemInfo2", "ItemInfo3", "ItemInfo4", "IconEffectLayer", "InputInfoLayer");	// each slot's ore box and info, the smelt effect, the input info: hidden until an ore is in, the smelt, the info tap
 		Resources.RegisterPrefab("UIPrefabs/SmeltingItemListLayer", Types("MS_SmeltingItemListClass")); StartID("UIPrefabs/SmeltingItemListLayer", 5002000);
 		PrefabHidden("UIPrefabs/SmeltingItemListLayer", "DummyButton");	// an item's box, the template the items' boxes are copied from

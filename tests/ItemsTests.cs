@@ -72,14 +72,14 @@ public class ItemsTests
 			Assert.False(MS_SmeltingItemListClass.instance.ConfirmLayer.activeSelf);	// until an ore is picked
 			TestGame.OwnParts<MS_SmeltingItemButtonClass>(row => row.SlotIcon);	// each ore's icon on its own box
 			Assert.Equal(2, TestGame.Shown(MS_SmeltingItemListClass.instance.ScrollAreaClass.contentContainer.transform));	// the two ores' boxes, in the list's content (its length is theirs)
-			Assert.All(new[] { smelting.SlotItem[0], smelting.ItemInfo[0], smelting.IconEffectLayer, smelting.InputInfoLayer }, part => Assert.False(part.activeSelf));	// an empty slot, the effect, the info: each at its moment
+			Assert.All(new[] { smelting.SlotItem[0], smelting.ItemInfo[0], smelting.IconEffectLayer, smelting.InputInfoLayer, smelting.transform.Find("ClearAllButton").gameObject }, part => Assert.False(part.activeSelf));	// an empty slot, the effect, the info, the clear button: each at its moment
 			BoxCollider ok = MS_SmeltingItemListClass.instance.ConfirmLayer.transform.Find("OKButton").GetComponent<BoxCollider>();
 			game.Do("tap MS_SmeltingItemButtonClass SmeltingButtonClick");
 			Assert.False(ok.enabled);	// the confirm bar's OK, greyed until three ores are in
 			game.Do("tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick");
 			Assert.True(ok.enabled);
 			game.Do("tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass InputInfoButtonClick", "screen", "tap MS_SmeltingClass InputInfoCloseButtonClick");
-			Assert.True(smelting.SlotItem[2].activeSelf && smelting.ItemInfo[2].activeSelf);	// three ores in: three boxes, not the other two
+			Assert.True(smelting.SlotItem[2].activeSelf && smelting.ItemInfo[2].activeSelf && smelting.transform.Find("ClearAllButton").gameObject.activeSelf);	// three ores in: three boxes, not the other two, and the clear button
 			Assert.False(smelting.SlotItem[3].activeSelf || smelting.ItemInfo[4].activeSelf);
 			game.Do("tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
 			Assert.Contains("InputInfo: Smelting grade: 3\\n\\nSteel Blade: 20%\\nBronze Sword: 60%", game.Output);	// the three ores' grade and each weapon's chance: 80% in all
