@@ -79,6 +79,7 @@ public class ItemsTests
 			game.Do("tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick");
 			Assert.True(ok.enabled);
 			game.Do("tap MS_SmeltingItemListClass OkButtonClick", "wait 1", "tap MS_SmeltingClass InputInfoButtonClick", "screen", "tap MS_SmeltingClass InputInfoCloseButtonClick");
+			Assert.Contains("SmeltingLayer(Clone)/InfoLayer/SmeltingInfo: Top grade: 3", game.Output);	// the info panel's texts, in the panel
 			Assert.True(smelting.SlotItem[2].activeSelf && smelting.ItemInfo[2].activeSelf && smelting.transform.Find("ClearAllButton").gameObject.activeSelf);	// three ores in: three boxes, not the other two, and the clear button
 			Assert.False(smelting.SlotItem[3].activeSelf || smelting.ItemInfo[4].activeSelf);
 			game.Do("tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 3");
