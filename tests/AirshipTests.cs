@@ -175,7 +175,7 @@ public class AirshipTests
 			game.Do("tap AS_AirshipTeamClass ClearButtonClick", "wait 1");
 			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID0"));	// five zeros: none sent
 			AS_AirshipTeamClass.instance.CharSlot[4].GetComponent<AS_CharacterBoxButtonClass>().ButtonClick();	// a slot never crewed: its box does nothing
-			Assert.Null(AS_CharStatusClass.instance);
+			Assert.True(AS_CharStatusClass.instance == null);	// (a page a past test left is destroyed)
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
