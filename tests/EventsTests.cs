@@ -421,8 +421,12 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			PlayerPrefs.SetInt("Localization", (int)AS_Localization.TraditionalChinese);	// in 中文
+			game.Downloaded("AS_AchievementsDefine", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "GameData", "AS_AchievementsDefine.json")).Replace("\"reward\": {\"f\": 50}", "\"reward\": {}, \"freeGacha\": 1"));	// 10000003 gives a free gacha draw
 			Achiever(game).Do("tap AS_MainButtonBarClass ToAchievementLocal", "wait 6");
 			Assert.Contains("10000002/Button/ButtonGraphic/Condition: 達到等級 20", EngineConsole.Screen());	// its Chinese text
+			game.Do("tap AS_AchievementButtonClass#3 CharButton");		// its reward's icon tapped
+			Assert.Contains("MessageDialog(Clone)/Text: 免費轉蛋一次。", EngineConsole.Screen());	// ST.sys(1256): the reward, not the achievement's state
+			game.Do("tap AS_MessageDialogClass OKButtonClick");
 			Func<string, bool> claimable = id => Engine.LiveObjects().First(o => o.name == id).transform.Find("Button").GetComponent<BoxCollider>().enabled;
 			Assert.True(claimable("10000001"));
 			Assert.False(claimable("10000002"));	// 12 of 20
