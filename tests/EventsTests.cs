@@ -195,7 +195,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
-			game.Downloaded("AS_PointEvent7", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"help\"", "\"char\": {\"3\": 0.5, \"7\": 0.3}, \"help\""));	// the event's table as downloaded, with two bonus characters
+			game.Downloaded("AS_PointEvent7", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"help\"", "\"char\": {\"3\": 0.5, \"7\": 0.3}, \"help\"").Replace("\"s\": 30}]", "\"energy\": 3}]"));	// the event's table as downloaded, with two bonus characters and 3 energy potions for the top ten
 			FromTitle(game, "\"pointEventID\": 7").Do("tap AS_MainButtonBarClass ToEvent", "wait 4");	// the event the enter-game reply names
 			Assert.Equal("7", game.Server.Received.Last(r => r.Name == "as_get_point_event").Fields["eventid"]);
 			string screen = EngineConsole.Screen();
@@ -210,6 +210,8 @@ public class EventsTests
 			Assert.Contains("Icon/Count:  x5", screen);
 			Assert.Contains("Condition: 300 points", screen);		// the event's condition text
 			Assert.Equal(new[] { "Dummy(Clone)", "Dummy(Clone)" }, GameObject.Find("PointEventMainLayer(Clone)/RewardLayer/ScrollableArea/Content").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// the rewards' rows alone, not their templates, in the one content the script reaches by both paths
+			game.Do("tap AS_PointEventRewardClass RewardRankButton", "wait 3");	// the rewards by rank
+			Assert.Contains("Dummy2(Clone)/Text/Name1: Energy Potion x3", EngineConsole.Screen());
 			game.Do("tap AS_PointEventMainClass BackButtonClick", "wait 2", "tap AS_PointEventMainClass Button03Click", "wait 3");	// the bonus characters
 			Assert.Equal(2, TestGame.Shown(TestGame.Find<AS_PointEventCharClass>().transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// their 2 boxes alone, in the content the list scrolls
 			Assert.Empty(Engine.Exceptions);

@@ -179,7 +179,7 @@ public class AS_PointEventRewardClass : MonoBehaviour {
                     array.Add(string.Format(ST.sys(1013),itemInfo.continueTicket));
 				}
                 if (itemInfo.energyTicket > 0) {
-                    array.Add(string.Format(ST.sys(1029),itemInfo.energyTicket));
+                    array.Add(string.Format(ST.sys(1033),itemInfo.energyTicket));
                 }
                 if (itemInfo.questTicket > 0) {
                     array.Add(string.Format(ST.sys(1030),itemInfo.questTicket));
