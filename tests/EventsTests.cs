@@ -297,6 +297,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
+			game.Downloaded("AS_PointEvent7", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"s\": 5}", "\"stamina\": 2}"));	// the event's table as downloaded, 2 stamina fruits at 300 points
 			game.Reply("as_get_event_info", "{\"event\": [{\"id\": 9001, \"chapter\": 1, \"zone\": 1, \"stage\": 1, \"stamina\": 5, \"group\": 1}]}");
 			game.Reply("as_enter_quest", Quest(9001));
 			game.Reply("as_complete_quest", "{\"addMoney\": 150, \"PointEventGet\": 200, \"PointEventPoint\": 320}");
@@ -311,7 +312,8 @@ public class EventsTests
 			Assert.Contains("PointEventResult(Clone)/Get: 200", screen);
 			Assert.Contains("PointEventResult(Clone)/Total: 320", screen);
 			Assert.DoesNotContain("PointEventResult(Clone)/OverKill", screen);	// no overkill
-			Assert.True(AS_PresentDialogClass.instance != null);	// 300 points reached: its 5 magic stones
+			Assert.True(AS_PresentDialogClass.instance != null);	// 300 points reached: its 2 stamina fruits
+			Assert.Contains("PointEventResult(Clone)/Name: Stamina Fruit", EngineConsole.Screen());	// the reward the result counted up to, by its name
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("PointEventResult(Clone)/Next: -", EngineConsole.Screen());	// every reward reached
 			game.Do("tap AS_PointEventResultClass BGButton", "wait 2", "tap AS_BattleResultClass BackHome", "wait 8");
