@@ -130,6 +130,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/RaidBossResult", "ScrollableArea/contentContainer/Dummy");	// a player's damage row, the template the rows are copied from
 		Resources.RegisterPrefab("UIPrefabs/RaidBossRaid", "RaidLayer", Types("AS_RaidBossRaidClass"));
 		PrefabHidden("UIPrefabs/RaidBossRaid", "OKButton", "CloseButton", "Boss/CutIn");	// its buttons and the cut-in, hidden until the raid's entrance has played
+		PrefabHidden("UIPrefabs/RaidBossRaid", "Boss/BossBar", "Boss/TitleBG");	// the alert bar and the "discovered" banner, hidden until the event's sprite collection has come (LoadCollection shows them)
 		Resources.RegisterPrefab("UIPrefabs/RaidBossShareListLayer", "HelperLayer", Types("AS_RaidBossShareListClass"));
 		PrefabHidden("UIPrefabs/RaidBossShareListLayer", "FriendList/ScrollableArea/contentContainer/Dummy");	// a friend's row, the template the friends' rows are copied from
 		PrefabHidden("UIPrefabs/RaidBossShareListLayer", "FriendList/TextEmpty");	// "no friends", hidden unless the friend list is empty

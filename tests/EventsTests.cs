@@ -339,6 +339,7 @@ public class EventsTests
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Name: Raid Boss Hunt", screen);	// the event's name (AS_RaidEvent3, English)
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Lv: Lv. 3", screen);
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Hp: 1000/1000", screen);
+			Assert.False(GameObject.Find("RaidBossRaid(Clone)").transform.Find("Boss/TitleBG").gameObject.activeSelf);	// no "discovered" banner: the event's sprite collection never came
 
 			game.Reply("as_get_raid_boss_list", "{\"killCount\": 0, \"list\": [{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Aki\", \"level\": 3, \"questID\": 9001, \"bossHP\": 1000, \"bossMaxHP\": 1000, \"timeLeft\": 3600}]}");
 			game.Reply("as_enter_quest", Quest(9001).Replace("\"bg\"", "\"raidQuestLevel\": 4, \"bossCharID\": 102, \"raidBossHP\": 1650, \"raidBossMaxHP\": 2200, \"bg\""));
