@@ -195,7 +195,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
-			game.Downloaded("AS_PointEvent7", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"help\"", "\"char\": {\"3\": 0.5, \"7\": 0.3}, \"help\""));	// the event's table as downloaded, with two bonus characters
+			game.Downloaded("AS_PointEvent7", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"help\"", "\"char\": {\"3\": 0.5, \"7\": 0.3}, \"help\"").Replace("\"s\": 30}]", "\"energy\": 3}]"));	// the event's table as downloaded, with two bonus characters and 3 energy potions for the top ten
 			FromTitle(game, "\"pointEventID\": 7").Do("tap AS_MainButtonBarClass ToEvent", "wait 4");	// the event the enter-game reply names
 			Assert.Equal("7", game.Server.Received.Last(r => r.Name == "as_get_point_event").Fields["eventid"]);
 			string screen = EngineConsole.Screen();
@@ -210,6 +210,8 @@ public class EventsTests
 			Assert.Contains("Icon/Count:  x5", screen);
 			Assert.Contains("Condition: 300 points", screen);		// the event's condition text
 			Assert.Equal(new[] { "Dummy(Clone)", "Dummy(Clone)" }, GameObject.Find("PointEventMainLayer(Clone)/RewardLayer/ScrollableArea/Content").transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));	// the rewards' rows alone, not their templates, in the one content the script reaches by both paths
+			game.Do("tap AS_PointEventRewardClass RewardRankButton", "wait 3");	// the rewards by rank
+			Assert.Contains("Dummy2(Clone)/Text/Name1: Energy Potion x3", EngineConsole.Screen());
 			game.Do("tap AS_PointEventMainClass BackButtonClick", "wait 2", "tap AS_PointEventMainClass Button03Click", "wait 3");	// the bonus characters
 			Assert.Equal(2, TestGame.Shown(TestGame.Find<AS_PointEventCharClass>().transform.Find("ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform));	// their 2 boxes alone, in the content the list scrolls
 			Assert.Empty(Engine.Exceptions);
@@ -295,6 +297,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
+			game.Downloaded("AS_PointEvent7", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"s\": 5}", "\"stamina\": 2}"));	// the event's table as downloaded, 2 stamina fruits at 300 points
 			game.Reply("as_get_event_info", "{\"event\": [{\"id\": 9001, \"chapter\": 1, \"zone\": 1, \"stage\": 1, \"stamina\": 5, \"group\": 1}]}");
 			game.Reply("as_enter_quest", Quest(9001));
 			game.Reply("as_complete_quest", "{\"addMoney\": 150, \"PointEventGet\": 200, \"PointEventPoint\": 320}");
@@ -309,7 +312,8 @@ public class EventsTests
 			Assert.Contains("PointEventResult(Clone)/Get: 200", screen);
 			Assert.Contains("PointEventResult(Clone)/Total: 320", screen);
 			Assert.DoesNotContain("PointEventResult(Clone)/OverKill", screen);	// no overkill
-			Assert.True(AS_PresentDialogClass.instance != null);	// 300 points reached: its 5 magic stones
+			Assert.True(AS_PresentDialogClass.instance != null);	// 300 points reached: its 2 stamina fruits
+			Assert.Contains("PointEventResult(Clone)/Name: Stamina Fruit", EngineConsole.Screen());	// the reward the result counted up to, by its name
 			game.Do("tap AS_PresentDialogClass OKButtonClick", "wait 2");
 			Assert.Contains("PointEventResult(Clone)/Next: -", EngineConsole.Screen());	// every reward reached
 			game.Do("tap AS_PointEventResultClass BGButton", "wait 2", "tap AS_BattleResultClass BackHome", "wait 8");
@@ -335,6 +339,7 @@ public class EventsTests
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Name: Raid Boss Hunt", screen);	// the event's name (AS_RaidEvent3, English)
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Lv: Lv. 3", screen);
 			Assert.Contains("RaidBossRaid(Clone)/Boss/Hp: 1000/1000", screen);
+			Assert.False(GameObject.Find("RaidBossRaid(Clone)").transform.Find("Boss/TitleBG").gameObject.activeSelf);	// no "discovered" banner: the event's sprite collection never came
 
 			game.Reply("as_get_raid_boss_list", "{\"killCount\": 0, \"list\": [{\"raidUID\": 51, \"ownerUID\": 1001, \"ownerName\": \"Aki\", \"level\": 3, \"questID\": 9001, \"bossHP\": 1000, \"bossMaxHP\": 1000, \"timeLeft\": 3600}]}");
 			game.Reply("as_enter_quest", Quest(9001).Replace("\"bg\"", "\"raidQuestLevel\": 4, \"bossCharID\": 102, \"raidBossHP\": 1650, \"raidBossMaxHP\": 2200, \"bg\""));
@@ -421,8 +426,12 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			PlayerPrefs.SetInt("Localization", (int)AS_Localization.TraditionalChinese);	// in 中文
+			game.Downloaded("AS_AchievementsDefine", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "GameData", "AS_AchievementsDefine.json")).Replace("\"reward\": {\"f\": 50}", "\"reward\": {}, \"freeGacha\": 1"));	// 10000003 gives a free gacha draw
 			Achiever(game).Do("tap AS_MainButtonBarClass ToAchievementLocal", "wait 6");
 			Assert.Contains("10000002/Button/ButtonGraphic/Condition: 達到等級 20", EngineConsole.Screen());	// its Chinese text
+			game.Do("tap AS_AchievementButtonClass#3 CharButton");		// its reward's icon tapped
+			Assert.Contains("MessageDialog(Clone)/Text: 免費轉蛋一次。", EngineConsole.Screen());	// ST.sys(1256): the reward, not the achievement's state
+			game.Do("tap AS_MessageDialogClass OKButtonClick");
 			Func<string, bool> claimable = id => Engine.LiveObjects().First(o => o.name == id).transform.Find("Button").GetComponent<BoxCollider>().enabled;
 			Assert.True(claimable("10000001"));
 			Assert.False(claimable("10000002"));	// 12 of 20
