@@ -185,7 +185,7 @@ public static class Scenes
 		Content("UIPrefabs/ShopLayer", "ExpandList/ScrollableArea"); PrefabHidden("UIPrefabs/ShopLayer", "Confirm", "ExpandList/ScrollableArea/Content/BasicButton_5", "ExpandList/ScrollableArea/Content/BasicButton_6", "ExpandList/ScrollableArea/Content/BasicButton_7", "ExpandList/ScrollableArea/Content/BasicButton_8");	// its buy dialog, hidden until a buy is tapped; the buttons the server's switches show
 		Resources.RegisterPrefab("UIPrefabs/ShopGoogleLayer", Types("AS_ShopGoogleClass"));	// magic stones (billing)
 		Content("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea"); PrefabHidden("UIPrefabs/ShopGoogleLayer", "GoodsList/ScrollableArea/Content/DummyButton");	// a goods' row, the template the goods are copied from
-		PrefabHidden("UIPrefabs/ShopGoogleLayer", "BG", "BackBarTitle");	// the dark cover and the shop's own title bar, shown only over a battle (at home the back bar holds the title)
+		PrefabHidden("UIPrefabs/ShopGoogleLayer", "BG", "BackBarTitle", "Title");	// the dark cover and the shop's own title bar, shown only over a battle, and the title home's back bar takes and shows (AS_BackBarClass.Set)
 		Resources.RegisterPrefab("UIPrefabs/ShopSpecialGoods", Types("AS_ShopSpecialGoodsClass"));	// a goods with a banner
 		Content("UIPrefabs/ShopSpecialGoods", "ScrollableArea"); PrefabHidden("UIPrefabs/ShopSpecialGoods", "ScrollableArea/Content/Dummy");	// a line of its text, the template the lines are copied from
 		// home's friends, mail and presents layers (FriendButtonClick, FriendFindButtonClick, FriendInviteButtonClick, MailButtonClick, PresentButtonClick)

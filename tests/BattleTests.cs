@@ -19,7 +19,7 @@ public class BattleTests
 
 	// from home (the enter-game reply with these keys too) by the quest list to the quest's stage, the helper of the
 	// test's as_get_quest_assist reply if it gave one (else none), then Battle: the battle that loading loads
-	static AS_BattleMainClass Enter(TestGame game, string quest = null, bool snapshots = false, string enterGame = "")
+	internal static AS_BattleMainClass Enter(TestGame game, string quest = null, bool snapshots = false, string enterGame = "")
 	{
 		game.StartReplies();
 		quest = quest ?? Quest();
@@ -55,7 +55,7 @@ public class BattleTests
 	}
 
 	// the party left at 1 HP: the enemies' next turn wipes it
-	static void Weaken(AS_BattleMainClass main)
+	internal static void Weaken(AS_BattleMainClass main)
 	{
 		for (int slot = 0; slot < 3; slot++) Char(main, 0, slot).HP = 1;
 	}

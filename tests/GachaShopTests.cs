@@ -184,6 +184,14 @@ public class GachaShopTests
 			Assert.Contains("Goods_3/ButtonGraphic/GoodsName: 新手禮包", EngineConsole.Screen());
 			Assert.Empty(Engine.Exceptions);
 		}
+		using (var game = new TestGame(server: true))	// over a battle (the revive's buy): the shop's own title bar holds its title, shown once
+		{
+			AS_BattleMainClass main = BattleTests.Enter(game);
+			BattleTests.Weaken(main);
+			BattleTests.FightWhile(game, () => main.battleState != AS_BattleState.BATTLE_WAIT_REVIVE);
+			game.Do("tap AS_BattleMainClass BuyMagicStoneButtonClick", "wait 2");
+			Assert.Equal(new[] { "GoodsList", "BG", "BackBarTitle" }, AS_ShopGoogleClass.instance.ShopGoogleLayer.transform.Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name));
+		}
 	}
 
 	[Fact]
