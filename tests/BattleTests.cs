@@ -121,7 +121,7 @@ public class BattleTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			AS_BattleMainClass main = Enter(game);
+			AS_BattleMainClass main = Enter(game, enterGame: ", \"abilityEnabled\": 1");
 			game.Do("touch AS_BattleCharacterClass#5");	// the party's three, then the slimes of slots 0 and 6: the second
 			Assert.True(main.targetMark.activeSelf);
 			game.Do("tap AS_BattleButtonClass#1 NormalActtack", "wait 2");
@@ -133,6 +133,7 @@ public class BattleTests
 			game.Do("tap AS_BattleMainClass InfoModeButton", "touch AS_BattleButtonClass#2");	// in info mode a member touched shows his details, HP and SP as his button's
 			Assert.Contains("detailCharInfo/CharBasicInfo/BasicParams/HPZone/TextHP: 800/800", EngineConsole.Screen());
 			Assert.Contains("detailCharInfo/CharBasicInfo/BasicParams/SPZone/TextSP: 0/3", EngineConsole.Screen());
+			Assert.Contains("detailCharInfo/DesAbility/Name0: Brave Heart", EngineConsole.Screen());	// his ability, in the ability panel ("DesAbility/") that SetAbilityHint shows
 			game.Do("tap AS_DetailCharInfo OnClickShowStatusDetails");	// his status icons' page: the icons' zone, not the icon template its icons are copied from
 			Assert.Equal(new[] { "StatusIconZone" }, main.detailCharInfo.transform.Find("CharBasicInfo/StatusDetails").Cast<Transform>().Where(t => t.gameObject.activeSelf).Select(t => t.name).ToArray());
 			Assert.Empty(Engine.Exceptions);

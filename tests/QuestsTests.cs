@@ -97,7 +97,9 @@ public class QuestsTests
 			game.Reply("as_enter_quest", "{\"id\": 1101, \"maxSection\": 2, \"section\": [{\"enemy\": [{\"id\": 101, \"level\": 1, \"pos\": 1}]}, {\"enemy\": [{\"id\": 102, \"level\": 2, \"pos\": 4}]}]}");
 			Stages(game);
 			TapRow(game, 1101);
-			game.Do("tap AS_FriendButtonClass ButtonClick", "wait 2", "tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
+			game.Do("tap AS_FriendButtonClass ButtonClick", "wait 2");
+			Assert.Contains("BattleListParty(Clone)/Assist/ButtonGraphic/BasicButton/ButtonGraphic/Level: 30", EngineConsole.Screen());	// the helper's level on his icon ("ButtonGraphic/BasicButton/ButtonGraphic/")
+			game.Do("tap AS_BattleListPartyClass BattleButtonClick", "wait 3");
 
 			var enter = game.Server.Received.Single(r => r.Name == "as_enter_quest").Fields;
 			Assert.Equal("1101", enter["questID"]);

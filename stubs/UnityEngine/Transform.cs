@@ -49,11 +49,11 @@ namespace UnityEngine
 		public bool IsChildOf(Transform p) { for (Transform t = this; t != null; t = t.parentValue) if (t == p) return true; return false; }
 		public IEnumerator GetEnumerator() { return children.ToList().GetEnumerator(); }
 
-		/// <summary>Finds a child by name or by path "a/b"; on a placeholder, a missing one is a new placeholder child.</summary>
+		/// <summary>Finds a child by name or by path "a/b" ("a/b/" is b, as in Unity); on a placeholder, a missing one is a new placeholder child.</summary>
 		public Transform Find(string path)
 		{
 			Transform t = this;
-			foreach (string part in path.Split('/'))
+			foreach (string part in path.TrimEnd('/').Split('/'))
 			{
 				Transform next = t.children.FirstOrDefault(c => c.name == part && !c.destroyed);
 				if (next == null && t.go.placeholder) next = GameObject.NewPlaceholder(part, t).transform;
