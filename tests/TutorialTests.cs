@@ -22,7 +22,9 @@ public class TutorialTests
 			Assert.NotNull(AS_BattleListClass.instance);
 			Assert.Contains("Tutorial2Layer(Clone)/Drama/Text: Pick the first chapter.", screen);
 			Assert.DoesNotContain("Tap Quest", screen);
-			game.Do("tap AS_TutorialClass QuestChapterButton", "tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");	// the first chapter's map (its art downloaded by the tutorial)
+			game.Do("tap AS_TutorialClass QuestChapterButton");
+			Assert.Contains("Tutorial2Layer(Clone)/Drama/Text: Tap the first chapter to\\nopen its map.", EngineConsole.Screen());	// still the chapter list: its chapter, not a zone, is tapped next
+			game.Do("tap AS_BattleListChapterClass ChapterButtonClick", "wait 2");	// the first chapter's map (its art downloaded by the tutorial)
 			Assert.Contains("Tutorial2Layer(Clone)/Drama/Text: Tap the zone to see its", EngineConsole.Screen());
 			game.Do("tap AS_BattleListMapClass ZoneButton00", "wait 2");	// its zone lists the first quest
 			Assert.Contains("contentContainer/1000/ButtonGraphic/Name: First Battle", EngineConsole.Screen());
