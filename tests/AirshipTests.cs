@@ -176,6 +176,11 @@ public class AirshipTests
 			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID0"));	// five zeros: none sent
 			AS_AirshipTeamClass.instance.CharSlot[4].GetComponent<AS_CharacterBoxButtonClass>().ButtonClick();	// a slot never crewed: its box does nothing
 			Assert.Null(AS_CharStatusClass.instance);
+			AS_GlobalData.Instance.charSortType = AS_Define.SORT_TYPE;	// sorted by type (as the character list left it): the list opens with a heading a type, each with the type sprites the list loads (TypeTextSpriteCollection, English or Chinese)
+			game.Do("tap AS_AirshipTeamClass EditButton", "wait 2");
+			tk2dSprite[] headings = AS_AirshipCharListClass.instance.ScrollAreaClass.contentContainer.GetComponentsInChildren<tk2dSprite>().Where(s => s.name == "TitleType(Clone)").ToArray();
+			Assert.Equal(3, headings.Length);	// the 3 characters' types
+			Assert.All(headings, s => Assert.Same(AS_AirshipCharListClass.instance.TypeCollectionData, s.Collection));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
