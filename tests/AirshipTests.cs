@@ -144,6 +144,9 @@ public class AirshipTests
 			AS_AirshipClass hangar = AS_AirshipClass.instance;	// the exp tickets' icon and the flight miles' are two icons, each its own ticket's
 			Assert.Equal("Ticket502", hangar.ExpItemIcon.IconRenderer.material.mainTexture.name);
 			Assert.Equal("Ticket501", hangar.FlightMilesIcon.IconRenderer.material.mainTexture.name);
+			Assert.DoesNotContain(hangar.transform.Cast<Transform>(), t => t.gameObject.activeSelf && t.name.StartsWith("CharIcon"));	// the crews' characters stand in their devices' slots (501 in device 1's), no blank one at the hangar's root
+			Assert.Equal("3", hangar.CharIcon[1].name);
+			Assert.Same(hangar.ShipDeviceSlot[1].transform, hangar.CharIcon[1].transform.parent);
 			game.Do("tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/DeviceLayer/Text2: 2", game.Output);	// device 2 with 150 exp is at level 2
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/PowerTotal: 3,565", game.Output);	// the devices' stats and 501's crewing device 1
