@@ -253,6 +253,9 @@ public class AirshipTests
 				fought = true;
 			}
 			Assert.True(fought);
+			AS_AirshipMapClass map = AS_AirshipMapClass.instance;	// at point 2 (100, 0), waiting for the branch: the route scrolled to keep the ship at the screen's middle
+			Assert.Equal(100f, map.AirshipIcon.transform.localPosition.x, 1);
+			Assert.InRange(map.transform.InverseTransformPoint(map.AirshipIcon.transform.position).x, -25f, 25f);
 			game.Do("tap AS_AirshipMapPointClass#4 SelectButtonClick", "wait 120");
 			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
