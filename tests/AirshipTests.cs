@@ -144,6 +144,9 @@ public class AirshipTests
 			AS_AirshipClass hangar = AS_AirshipClass.instance;	// the exp tickets' icon and the flight miles' are two icons, each its own ticket's
 			Assert.Equal("Ticket502", hangar.ExpItemIcon.IconRenderer.material.mainTexture.name);
 			Assert.Equal("Ticket501", hangar.FlightMilesIcon.IconRenderer.material.mainTexture.name);
+			Assert.DoesNotContain(hangar.transform.Cast<Transform>(), t => t.gameObject.activeSelf && t.name.StartsWith("CharIcon"));	// the crews' characters stand in their devices' slots (501 in device 1's), no blank one at the hangar's root
+			Assert.Equal("3", hangar.CharIcon[1].name);
+			Assert.Same(hangar.ShipDeviceSlot[1].transform, hangar.CharIcon[1].transform.parent);
 			game.Do("tap AS_AirshipClass StaticButtonClick", "wait 1", "screen");
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/DeviceLayer/Text2: 2", game.Output);	// device 2 with 150 exp is at level 2
 			Assert.Contains("AirshipBattleTeamLayer(Clone)/PowerTotal: 3,565", game.Output);	// the devices' stats and 501's crewing device 1
@@ -176,6 +179,11 @@ public class AirshipTests
 			Assert.False(Posted(game, "as_set_airship_party").Fields.ContainsKey("charUID0"));	// five zeros: none sent
 			AS_AirshipTeamClass.instance.CharSlot[4].GetComponent<AS_CharacterBoxButtonClass>().ButtonClick();	// a slot never crewed: its box does nothing
 			Assert.True(AS_CharStatusClass.instance == null);	// (a page a past test left is destroyed)
+			AS_GlobalData.Instance.charSortType = AS_Define.SORT_TYPE;	// sorted by type (as the character list left it): the list opens with a heading a type, each with the type sprites the list loads (TypeTextSpriteCollection, English or Chinese)
+			game.Do("tap AS_AirshipTeamClass EditButton", "wait 2");
+			tk2dSprite[] headings = AS_AirshipCharListClass.instance.ScrollAreaClass.contentContainer.GetComponentsInChildren<tk2dSprite>().Where(s => s.name == "TitleType(Clone)").ToArray();
+			Assert.Equal(3, headings.Length);	// the 3 characters' types
+			Assert.All(headings, s => Assert.Same(AS_AirshipCharListClass.instance.TypeCollectionData, s.Collection));
 			Assert.Empty(Engine.Exceptions);
 		}
 	}
@@ -245,6 +253,9 @@ public class AirshipTests
 				fought = true;
 			}
 			Assert.True(fought);
+			AS_AirshipMapClass map = AS_AirshipMapClass.instance;	// at point 2 (100, 0), waiting for the branch: the route scrolled to keep the ship at the screen's middle
+			Assert.Equal(100f, map.AirshipIcon.transform.localPosition.x, 1);
+			Assert.InRange(map.transform.InverseTransformPoint(map.AirshipIcon.transform.position).x, -25f, 25f);
 			game.Do("tap AS_AirshipMapPointClass#4 SelectButtonClick", "wait 120");
 			Assert.Equal("1", Posted(game, "as_enter_airship_quest").Fields["questID"]);
 			Assert.Equal("1", Posted(game, "as_complete_airship_quest").Fields["win"]);
