@@ -56,6 +56,7 @@ public static class Scenes
 		PrefabHidden("UIPrefabs/CharListBaseLayer", "CharListScrollableArea/contentContainer/TitleType");	// a character type's heading, the template the list's type headings are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharListBottomBar", Types("AS_CharSelectConfirm"));
 		Resources.Load<GameObject>("UIPrefabs/CharListBottomBar").SetActive(false);	// a list's bottom bar, hidden until its list pops up (PopUp shows it, Hide hides it)
+		Resources.RegisterPrefab("UIPrefabs/SortTitle", Types("AS_CharSortTitleClass"));	// a list's sort title: it loads its language's sort texts and sets its Text, and the sort menu takes them from it
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
 		PrefabHidden("UIPrefabs/SortLayer", "DummyRace");	// a race's filter button, the template the race buttons are copied from
 		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass")); StartID("UIPrefabs/CharStatusLayer", 5003000, "CharStatusEquipLayer");

@@ -83,6 +83,7 @@ public class CharactersTests
 		{
 			game.Do("tap AS_MainButtonBarClass CharListButtonClick", "wait 2", "screen");
 			Assert.Contains("CharButton_0/ButtonGraphic/Info_Heart(Clone): 0%", game.Output);	// no heart yet (the heart table loaded before the list)
+			Assert.NotNull(AS_CharacterListMainClass.instance.SortTitle.GetComponents<AS_CharSortTitleClass>().Single().CollectionData);	// the sort title's class, its language's sort texts loaded before the sort menu opens (which takes them from it)
 			game.Do("tap AS_CharacterListMainClass SortTitleButtonClick", "tap AS_SortMenuClass Sort01ButtonClick",
 				"tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "tap AS_SortMenuClass CloseButtonClick", "wait 1");
 			Assert.Equal(new[] { 501, 502, 503 }, AS_GlobalData.Instance.charData.Select(c => c.UID));
