@@ -59,6 +59,10 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/SortTitle", Types("AS_CharSortTitleClass"));	// a list's sort title: it loads its language's sort texts and sets its Text, and the sort menu takes them from it
 		Resources.RegisterPrefab("UIPrefabs/SortLayer", Types("AS_SortMenuClass", "AS_BackButtonClass"));
 		PrefabHidden("UIPrefabs/SortLayer", "DummyRace");	// a race's filter button, the template the race buttons are copied from
+		AS_SortMenuClass sortMenu = Resources.Load<GameObject>("UIPrefabs/SortLayer").GetComponent<AS_SortMenuClass>(); sortMenu.scrollAreaClass.name = "ScrollableArea"; UnityEngine.Object.DestroyImmediate(sortMenu.scrollAreaClass.contentContainer);	// its scroll area is ScrollableArea, whose Content holds its sort, type and element buttons by name and no race button:
+		sortMenu.scrollAreaClass.contentContainer = new GameObject("Content"); sortMenu.scrollAreaClass.contentContainer.transform.parent = sortMenu.scrollAreaClass.transform;	// its content, where a race button is found only once copied
+		foreach (string button in Enumerable.Range(0, 11).Select(i => "Button" + i.ToString("D2")).Concat(Enumerable.Range(1, 6).Select(i => "ButtonType" + i)).Concat(Enumerable.Range(1, 5).Select(i => "ButtonElement" + i))) Engine.Root(button).transform.parent = sortMenu.scrollAreaClass.contentContainer.transform;	// the buttons it holds (sorts 00-10, types 1-6, elements 1-5)
+		foreach (GameObject race in new[] { sortMenu.DummyRace, sortMenu.ButtonRaceAll, sortMenu.ButtonRaceClear }) race.transform.parent = sortMenu.scrollAreaClass.contentContainer.transform;	// the menu copies DummyRace there for each race, lays Race All and Clear below them and sets the area's length
 		Resources.RegisterPrefab("UIPrefabs/CharStatusLayer", Types("AS_CharStatusClass")); StartID("UIPrefabs/CharStatusLayer", 5003000, "CharStatusEquipLayer");
 		PrefabHidden("UIPrefabs/CharStatusLayer", "FBCaption");	// its share caption dialog, hidden until sharing shows it
 		PrefabHidden("UIPrefabs/CharStatusLayer", "Status/DesType", "Header/DesTerrain", "Header/DesAbility");	// its info popups, hidden until their buttons show them

@@ -85,7 +85,12 @@ public class CharactersTests
 			Assert.Contains("CharButton_0/ButtonGraphic/Info_Heart(Clone): 0%", game.Output);	// no heart yet (the heart table loaded before the list)
 			Assert.NotNull(AS_CharacterListMainClass.instance.SortTitle.GetComponents<AS_CharSortTitleClass>().Single().CollectionData);	// the sort title's class, its language's sort texts loaded before the sort menu opens (which takes them from it)
 			game.Do("tap AS_CharacterListMainClass SortTitleButtonClick", "tap AS_SortMenuClass Sort01ButtonClick",
-				"tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick", "tap AS_SortMenuClass CloseButtonClick", "wait 1");
+				"tap AS_SortMenuClass FilterElementClearButtonClick", "tap AS_SortMenuClass FilterElement2ButtonClick");
+			Transform races = TestGame.Find<AS_SortMenuClass>().scrollAreaClass.contentContainer.transform;	// the race buttons, copied from their template into the menu's scroll content, a row of three under another
+			Assert.Equal(new Vector3(0.3f, -0.1f, 0f), races.Find("ButtonRace5").localPosition);
+			races.Find("ButtonRace2").GetComponent<ButtonBaseClass>().SimulateClick();	// a finger on the Elf filter
+			game.Do("tap AS_SortMenuClass CloseButtonClick", "wait 1");
+			Assert.False(AS_GlobalData.Instance.charFilterRace[2]);
 			Assert.Equal(new[] { 501, 502, 503 }, AS_GlobalData.Instance.charData.Select(c => c.UID));
 			Assert.False(AS_GlobalData.Instance.charFilterElement[(int)AS_Element.ELE_FIRE]);
 			game.Do("tap AS_MainButtonBarClass HomeButtonClick", "wait 3", "tap AS_MainButtonBarClass CharListButtonClick", "wait 2");
