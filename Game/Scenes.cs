@@ -221,6 +221,7 @@ public static class Scenes
 		Resources.RegisterPrefab("UIPrefabs/AirshipCharListLayer", Types("AS_AirshipCharListClass"));	// A2 choosing the crew
 		PrefabHidden("UIPrefabs/AirshipCharListLayer", "DummyButton", "ScrollAreaClass/contentContainer/TitleType");	// a character's box and a type's heading, templates the list is copied from
 		AS_AirshipCharListClass crewList = BoxesAsk(Resources.Load<GameObject>("UIPrefabs/AirshipCharListLayer"), typeof(AS_AirshipCharListClass)).GetComponent<AS_AirshipCharListClass>(); crewList.DummyButton.transform.parent = crewList.ScrollAreaClass.contentContainer.transform;	// the boxes sit in the list's content beside the type headings, where its scroll check places them (content's y + a box's)
+		UnityEngine.Object.DestroyImmediate(crewList.SortTitle);	// the sort title: the list copies it in from UIPrefabs/SortTitle (CreateSort); the prefab holds none
 		crewList.TypeCollectionData = null;	// the type headings' text sprites (TypeTextSpriteCollection): the list loads them and a heading waits for them before it takes its sprite; the prefab holds none
 		Resources.RegisterPrefab("UIPrefabs/AirshipDeviceUpgradeDlgLayer", Types("AS_AirshipDeviceUpgradeDlgClass")); StartID("UIPrefabs/AirshipDeviceUpgradeDlgLayer", 5008000);	// A3 device upgrade
 		Resources.RegisterPrefab("UIPrefabs/AirshipUpgradeEffectLayer", Types("AS_AirshipDeviceUpgradeEffectClass"));	// A3 the upgrade effect

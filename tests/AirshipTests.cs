@@ -183,6 +183,7 @@ public class AirshipTests
 			game.Do("tap AS_AirshipTeamClass EditButton", "wait 2");
 			tk2dSprite[] headings = AS_AirshipCharListClass.instance.ScrollAreaClass.contentContainer.GetComponentsInChildren<tk2dSprite>().Where(s => s.name == "TitleType(Clone)").ToArray();
 			Assert.Equal(3, headings.Length);	// the 3 characters' types
+			Assert.Same(AS_AirshipCharListClass.instance.SortTitle, AS_AirshipCharListClass.instance.transform.Cast<Transform>().Single(t => t.name == "SortTitle").gameObject);	// its one sort title, the one it copied in
 			Assert.All(headings, s => Assert.Same(AS_AirshipCharListClass.instance.TypeCollectionData, s.Collection));
 			Assert.Empty(Engine.Exceptions);
 		}
