@@ -146,7 +146,9 @@ public class GachaShopTests
 			Assert.Equal(new[] { "BuyButton", "BasicButton_1", "BasicButton_2", "BasicButton_4", "BasicButton_3" }, shop.Find("ExpandList/ScrollableArea/Content").Cast<Transform>().Where(b => b.gameObject.activeSelf).Select(b => b.name));	// the server's switches off
 			Assert.Same(shop.Find("ExpandList/ScrollableArea/Content"), shop.Find("ExpandList/ScrollableArea").GetComponent<tk2dUIScrollableArea>().contentContainer.transform);	// the buttons in the list's scroll content
 			Assert.False(shop.Find("Confirm").gameObject.activeSelf);	// until a buy is tapped
-			game.Do("tap AS_ShopClass CharButton", "tap AS_ShopClass ConfirmButton", "wait 2",
+			game.Do("tap AS_ShopClass ExploreButton");
+			Assert.Contains("Confirm/Text_3: New limit: 1", EngineConsole.Screen());	// the explore limit after the raise (exploreLimit + 1), not the limit now
+			game.Do("tap AS_ShopClass ConfirmCloseButton", "tap AS_ShopClass CharButton", "tap AS_ShopClass ConfirmButton", "wait 2",
 				"tap AS_ShopClass FriendButton", "tap AS_ShopClass ConfirmButton");
 			Assert.Contains("Message/Text: The friend limit was raised.", EngineConsole.Screen());	// the friend limit's own message (ShowSys 1016), not the item limit's
 			game.Do("wait 2");
