@@ -241,7 +241,12 @@ public class BattleTests
 			game.Do("tap AS_MessageDialogClass OKButtonClick", "screen", "wait 2");
 			Assert.Equal("2002", game.Server.Received.Single(r => r.Name == "as_request_friend").Fields["targetUID"]);
 			Assert.Contains("Message/Text: The friend", game.Output);	// ST.s(1300503), in lines
-			game.Do("tap AS_BattleResultClass BackHome", "wait 5");
+			uint now = (uint)(DateTime.UtcNow - new DateTime(1970, 1, 1)).TotalSeconds;
+			AS_GlobalData.Instance.UpdateServerTime(now - 86400, true);	// he logged in yesterday: a new day has begun
+			AS_GlobalData.Instance.UpdateServerTime(now, false);
+			game.Do("tap AS_BattleResultClass BackHome");
+			Assert.Contains("A new day has begun. Loading the new day's data.", EngineConsole.Screen().Replace("\\n", " "));	// then the loading scene enters the game again, not the title
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 15");
 			Assert.Contains("scene: AS_LoadingScene", game.Output);
 			Assert.Equal("AS_HomeScene", Engine.CurrentScene);
 			Assert.Empty(Engine.Exceptions);
