@@ -204,7 +204,9 @@ public class GachaShopTests
 			game.Reply("as_get_raid_boss_list", "{\"killCount\": 0, \"list\": []}");
 			game.Reply("as_recover_energy", "{\"energy\":100,\"magicStone\":9,\"freeMagicStone\":0}");
 			Home(game, 10, ", \"energy\": 10", "\"raidEventID\": 3, ").Do("wait 1", "tap AS_MainButtonBarClass ToRaidBoss", "wait 4", "tap AS_PointEventHelpClass CloseButton", "wait 2",	// the raid event his enter-game reply names
-				"tap AS_RaidBossMainClass ItemButtonClick", "tap AS_RaidBossMainClass RecoverEnergyButton", "wait 2");
+				"tap AS_RaidBossMainClass ItemButtonClick");
+			Assert.Contains("Recover your energy with an energy potion or 1 magic stone?", EngineConsole.Screen().Replace("\\n", " "));	// the dialog's two ways: a potion (TicketButton) or stones
+			game.Do("tap AS_RaidBossMainClass RecoverEnergyButton", "wait 2");
 			Assert.Equal("0", game.Server.Received.Single(r => r.Name == "as_recover_energy").Fields["useTicket"]);
 			Assert.Equal(100f, AS_GlobalData.Instance.playerData.energy);
 			Assert.Equal(9, AS_GlobalData.Instance.playerData.totalMagicStone);
