@@ -178,6 +178,19 @@ public class CharactersTests
 		}
 	}
 
+	// the power-up tutorial (1002): the base just chosen, its line speaks of the base slot as filled, then asks for materials
+	[Fact]
+	public void C4_ThePowerUpTutorialGoesFromTheChosenBaseToItsMaterials()
+	{
+		using (var game = Home("\"questClear\": [1000, 1001]", 601, 1, 3))
+		{
+			game.Do("tap AS_MainButtonBarClass CharUpgradeButtonClick", "wait 2", "tap AS_CharacterBoxButtonClass#4 ButtonClick", "wait 1");
+			Assert.Contains("Tutorial2Layer(Clone)/Drama/Text: The base slot holds the", EngineConsole.Screen());
+			game.Do("tap AS_TutorialClass UpgradeButton0");
+			Assert.Contains("Tutorial2Layer(Clone)/Drama/Text: Now choose the material", EngineConsole.Screen());
+		}
+	}
+
 	[Fact]
 	public void C5_EvolvePostsThePathAndTheMaterialsTheTableAsks()
 	{
