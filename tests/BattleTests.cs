@@ -13,7 +13,7 @@ public class BattleTests
 	// the shipped prediction (the tutorial battle's) as quest 1101: two slimes (101, slots 1 and 7), then the boss (102)
 	static string Quest(string extra = "")
 	{
-		string quest = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_QuestPrediction.json")).Trim().Replace("\"id\":1000", "\"id\":1101");
+		string quest = TestGame.Shipped("StreamingAssets/Data/AS_QuestPrediction.json").Trim().Replace("\"id\":1000", "\"id\":1101");
 		return quest.Substring(0, quest.Length - 1) + ", \"timestamp\": 1796860900" + extra + "}";
 	}
 

@@ -195,7 +195,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
-			game.Downloaded("AS_PointEvent7", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"help\"", "\"char\": {\"3\": 0.5, \"7\": 0.3}, \"help\"").Replace("\"s\": 30}]", "\"energy\": 3}]"));	// the event's table as downloaded, with two bonus characters and 3 energy potions for the top ten
+			game.Downloaded("AS_PointEvent7", TestGame.Shipped("StreamingAssets/Data/AS_PointEvent7.json").Replace("\"help\"", "\"char\": {\"3\": 0.5, \"7\": 0.3}, \"help\"").Replace("\"s\": 30}]", "\"energy\": 3}]"));	// the event's table as downloaded, with two bonus characters and 3 energy potions for the top ten
 			FromTitle(game, "\"pointEventID\": 7").Do("tap AS_MainButtonBarClass ToEvent", "wait 4");	// the event the enter-game reply names
 			Assert.Equal("7", game.Server.Received.Last(r => r.Name == "as_get_point_event").Fields["eventid"]);
 			string screen = EngineConsole.Screen();
@@ -233,7 +233,7 @@ public class EventsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Downloaded("AS_RaidEvent3", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_RaidEvent3.json")).Replace("\"help\"", "\"char\": {\"3\": 20, \"7\": 10}, \"help\""));	// the event's table as downloaded, with two bonus characters
+			game.Downloaded("AS_RaidEvent3", TestGame.Shipped("StreamingAssets/Data/AS_RaidEvent3.json").Replace("\"help\"", "\"char\": {\"3\": 20, \"7\": 10}, \"help\""));	// the event's table as downloaded, with two bonus characters
 			Raid(game);
 			Assert.Equal("3", game.Server.Received.Last(r => r.Name == "as_get_raid_boss_list").Fields["eventID"]);
 			string screen = EngineConsole.Screen();
@@ -278,7 +278,7 @@ public class EventsTests
 	/// <summary>The shipped prediction (the tutorial battle's: two slimes, then the boss) as this quest's.</summary>
 	static string Quest(int id)
 	{
-		return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_QuestPrediction.json")).Replace("\"id\":1000", "\"id\":" + id);
+		return TestGame.Shipped("StreamingAssets/Data/AS_QuestPrediction.json").Replace("\"id\":1000", "\"id\":" + id);
 	}
 
 	/// <summary>From the helper list: no helper, the party's Battle, the battle fought to a win, its result counted up.</summary>
@@ -297,7 +297,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			game.Reply("as_get_point_event", "{\"pointEvent\": {\"Point\": 120, \"Rank\": 2}}");
-			game.Downloaded("AS_PointEvent7", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "StreamingAssets", "Data", "AS_PointEvent7.json")).Replace("\"s\": 5}", "\"stamina\": 2}"));	// the event's table as downloaded, 2 stamina fruits at 300 points
+			game.Downloaded("AS_PointEvent7", TestGame.Shipped("StreamingAssets/Data/AS_PointEvent7.json").Replace("\"s\": 5}", "\"stamina\": 2}"));	// the event's table as downloaded, 2 stamina fruits at 300 points
 			game.Reply("as_get_event_info", "{\"event\": [{\"id\": 9001, \"chapter\": 1, \"zone\": 1, \"stage\": 1, \"stamina\": 5, \"group\": 1}]}");
 			game.Reply("as_enter_quest", Quest(9001));
 			game.Reply("as_complete_quest", "{\"addMoney\": 150, \"PointEventGet\": 200, \"PointEventPoint\": 320}");
@@ -426,7 +426,7 @@ public class EventsTests
 		using (var game = new TestGame(server: true))
 		{
 			PlayerPrefs.SetInt("Localization", (int)AS_Localization.TraditionalChinese);	// in 中文
-			game.Downloaded("AS_AchievementsDefine", File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "Resources", "GameData", "AS_AchievementsDefine.json")).Replace("\"reward\": {\"f\": 50}", "\"reward\": {}, \"freeGacha\": 1"));	// 10000003 gives a free gacha draw
+			game.Downloaded("AS_AchievementsDefine", TestGame.Shipped("Resources/GameData/AS_AchievementsDefine.json").Replace("\"reward\": {\"f\": 50}", "\"reward\": {}, \"freeGacha\": 1"));	// 10000003 gives a free gacha draw
 			Achiever(game).Do("tap AS_MainButtonBarClass ToAchievementLocal", "wait 6");
 			Assert.Contains("10000002/Button/ButtonGraphic/Condition: 達到等級 20", EngineConsole.Screen());	// its Chinese text
 			game.Do("tap AS_AchievementButtonClass#3 CharButton");		// its reward's icon tapped

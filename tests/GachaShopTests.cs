@@ -165,7 +165,7 @@ public class GachaShopTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Downloaded("AS_ShopDefine", File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_ShopDefine.json"))
+			game.Downloaded("AS_ShopDefine", TestGame.Shipped("StreamingAssets/Data/AS_ShopDefine.json")
 				.Replace("\n]}", ",\n{\"id\": \"com.advancedsaga.special\", \"name\": \"特別禮包\", \"nameEN\": \"Special pack\", \"count\": 100, \"price\": 1500, \"desEN\": \"A pack of stones and a ticket for the brave\", \"banner\": {\"name\": \"b11.png\"}}\n]}"));	// his downloaded goods: the shipped ones and a goods with a banner
 			BuyStones(game);
 			Assert.Equal(new[] { "com.advancedsaga.stone60" }, Unibiller.Requests);

@@ -43,7 +43,7 @@ public class QuestsTests
 	{
 		using (var game = new TestGame(server: true))
 		{
-			game.Downloaded("AS_QuestInfo", File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_QuestInfo.json")).Replace("\"stone\":1},\"dropChar\":[101]", "\"stone\":1},\"dropChar\":[3]"));	// the quest table as downloaded, Border Town dropping Ryle (3), who evolves into 4
+			game.Downloaded("AS_QuestInfo", TestGame.Shipped("StreamingAssets/Data/AS_QuestInfo.json").Replace("\"stone\":1},\"dropChar\":[101]", "\"stone\":1},\"dropChar\":[3]"));	// the quest table as downloaded, Border Town dropping Ryle (3), who evolves into 4
 			Stages(game);
 			Assert.Contains(game.Server.Received, r => r.Name == "as_get_event_info");
 			Assert.Equal(new[] { 1101 }, Object.FindObjectsOfType<AS_BattleListButtonClass>().Select(r => r.BattleID).ToArray());

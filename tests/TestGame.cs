@@ -50,6 +50,9 @@ public sealed class TestGame : IDisposable
 		File.WriteAllText(file, reply.ToJsonString());
 	}
 
+	/// <summary>The text of a table the game ships (its path beside the binaries, e.g. StreamingAssets/Data/AS_QuestInfo.json).</summary>
+	public static string Shipped(string path) { return File.ReadAllText(Path.Combine(AppContext.BaseDirectory, path)); }
+
 	/// <summary>A table as a past download left it on the device (Data/GameData/name.unity3d, the bundle's header before its text).</summary>
 	public void Downloaded(string name, string json)
 	{

@@ -115,7 +115,7 @@ public class TitleTests
 		game.StartReplies();
 		AS_GlobalData.Instance.battleSnapshotEnabled = true;
 		game.SavedPlayer();
-		string prediction = File.ReadAllText(Path.Combine(System.AppContext.BaseDirectory, "StreamingAssets/Data/AS_QuestPrediction.json"));
+		string prediction = TestGame.Shipped("StreamingAssets/Data/AS_QuestPrediction.json");
 		File.WriteAllText(game.Data + AS_QuestPrediction.PREDICTION_SAVE, prediction.Replace("\"id\":1000", "\"id\":10175"));
 		File.WriteAllText(game.Data + AS_BattleMainClass.SNAPSHOT_FILENAME, "{}");
 		return game.Start(Scenes.First, "wait 3", "screen");
