@@ -267,7 +267,7 @@ public enum AS_ServerType
 	TestServer = 0,		//_beta(開発用)
 	AdHoc		,		//_adhoc(_betaの一般公開版)
 	ProductionServer,	//_live(本番用)
-	DEV = TestServer, LOCAL,	// the other spellings the scripts use; LOCAL: a server on the developer's machine
+	DEV = TestServer, LOCAL = ProductionServer + 1,	// the other spellings the scripts use; LOCAL: a server on the developer's machine
 }
 
 public enum AS_Localization {
