@@ -187,7 +187,7 @@ public partial class AS_GlobalData
 		foreach (FieldInfo f in value.GetType().GetFields(BindingFlags.Public | BindingFlags.Instance))
 			if (f.GetValue(value) != null) json.Add(f.Name, ToJSON(f.GetValue(value)));
 		foreach (PropertyInfo p in value.GetType().GetProperties(BindingFlags.Public | BindingFlags.Instance))
-			if (p.CanRead && p.CanWrite) json.Add(p.Name, ToJSON(p.GetValue(value, null)));
+			if (p.CanRead && p.CanWrite && p.GetValue(value, null) != null) json.Add(p.Name, ToJSON(p.GetValue(value, null)));
 		return json;
 	}
 	#endregion
