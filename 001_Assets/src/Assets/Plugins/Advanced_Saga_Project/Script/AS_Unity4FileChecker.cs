@@ -8,7 +8,7 @@ public class AS_Unity4FileCheckerClass {
 		if (File.Exists(url) == false)
 			return true;
 		try {
-			FileStream fileStream = File.OpenRead(url);
+			using (FileStream fileStream = File.OpenRead(url)) {
 			if ((fileStream != null) && (fileStream.CanRead == true)) {
 				byte[] bytes = new byte[41];
 				int count = fileStream.Read(bytes, 0, 40);
@@ -25,6 +25,7 @@ public class AS_Unity4FileCheckerClass {
 				}
 				else 
 					return false;
+			}
 			}
 		}
 		catch(Exception){
