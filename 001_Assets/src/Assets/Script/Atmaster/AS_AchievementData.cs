@@ -197,7 +197,7 @@ public class AS_AchievementsCheck {
                     data.version = table[i].version;
                     data.week = table[i].week;
                     data.bingo = table[i].bingo;
-                    data.curCount = data.curCount < curCount ? curCount : data.curCount; // curCount;
+                    data.curCount = table[i].curCount < curCount ? curCount : table[i].curCount; // curCount;
                     if(data.curCount >= table[i].cdCount)
                         data.curCount = table[i].cdCount;
                     update.Add(data);
@@ -261,7 +261,7 @@ public class AS_AchievementsCheck {
                     data.version = table[i].version;
                     data.week = table[i].week;
                     data.bingo = table[i].bingo;
-                    data.curCount = data.curCount < curCount ? curCount : data.curCount; // curCount;
+                    data.curCount = table[i].curCount < curCount ? curCount : table[i].curCount; // curCount;
                     if(data.curCount >= table[i].cdCount)
                         data.curCount = table[i].cdCount;
                     update.Add(data);
