@@ -110,7 +110,7 @@ public class AS_CharacterExpTable : MonoBehaviour {
           if (!www.isDone || (!string.IsNullOrEmpty(www.error)))
           {
             AS_Log.Log("Error or time out : " + www.error);
-            yield break;
+            continue;
           }
               
           jsonText = www.text;
