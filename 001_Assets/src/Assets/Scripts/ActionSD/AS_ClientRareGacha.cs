@@ -36,6 +36,10 @@ public class AS_ClientRareGacha : AS_Client
 		newCharList.Clear();
 		exGachaTicketID = 0;
 		newExGachaTicketCount = 0;
+		gachaGift = null;
+		selectableGiftGachaCount = 0;
+		selectableGiftGet = 0;
+		selectableGiftReceived = 0;
 		
 		BuildData();
 		AddField("count", count.ToString());
