@@ -1261,6 +1261,7 @@ public class AS_BattleCharacterClass : AS_BattleCharacterBaseClass
 		}
 
 		if (curAction.hit == null) {
+			CheckActionSkill();
 			// Wait for end animation
 			while (true) {
 				yield return null;
@@ -1447,7 +1448,7 @@ public class AS_BattleCharacterClass : AS_BattleCharacterBaseClass
 		fadeIn.a = 1.0f;
 		
 		HOTween.To(renderer.material, fadeTime, 
-			new TweenParms().Prop("color", fadeIn));
+			new TweenParms().Prop("color", fadeIn).OnComplete(FlashInBackComplete));
 	}
 	
 	public void FlashInBackComplete() {
