@@ -354,6 +354,7 @@ public class AS_NoticeTable : MonoBehaviour
 			else if(string.Compare(data.Key, "weeklyRepeat", true) == 0)
 			{
 				string repeatInfo = data.Value.Str;
+				notice.weeklyRepeatStr = repeatInfo;
 				if(!notice.weeklyRepeat.Assign(repeatInfo))
 					Debug.LogError("Failed to parse weekly repeat detail : Notice[" + notice.title + "]");
 			}
@@ -422,11 +423,26 @@ public class AS_NoticeTable : MonoBehaviour
 			lineJsonObject.Add ("id", notice.ID);
 
 			lineJsonObject.Add ("title", notice.title);
+			if (notice.textValid)
+				lineJsonObject.Add ("titleEN", notice.title);
 			lineJsonObject.Add ("summary", notice.summary);
 			lineJsonObject.Add ("image", notice.image);
+			if (notice.imageValid)
+				lineJsonObject.Add ("imageEN", notice.image);
 			lineJsonObject.Add ("content", notice.content);
 			lineJsonObject.Add ("startTime", notice.startTime);
 			lineJsonObject.Add ("endTime", notice.endTime);
+			lineJsonObject.Add ("group", notice.group);
+			lineJsonObject.Add ("new", notice.IsNew ? 1 : 0);
+			lineJsonObject.Add ("platform", notice.platform);
+			lineJsonObject.Add ("type", notice.Type);
+			if (!string.IsNullOrEmpty(notice.valueStr))
+				lineJsonObject.Add ("value", notice.valueStr);
+			else
+				lineJsonObject.Add ("value", notice.value);
+			lineJsonObject.Add ("week", notice.week);
+			if (notice.weeklyRepeatStr != null)
+				lineJsonObject.Add ("weeklyRepeat", notice.weeklyRepeatStr);
 
 			arrayList.Add(lineJsonObject);
 		}
@@ -458,6 +474,7 @@ public class AS_Notice
 	// weekly Repeat add
 	public int week = -1;
 	public AS_WeeklyRepeatInfo weeklyRepeat = new AS_WeeklyRepeatInfo();
+	public string weeklyRepeatStr = null;
 
 	public bool textValid = true;
 	public bool imageValid = true;
