@@ -78,6 +78,9 @@ public abstract class AS_Client
 	{
 		www = new WWW(url, form);
 		elapsedTime = 0.0f;
+		isError = false;
+		replyParseError = false;
+		serverParseError = false;
 	}
 
 	protected bool InternalCheckReply()
