@@ -33,6 +33,10 @@ public class AS_ClientCompleteQuest : AS_Client
 		
 		result = false;
 		UID = 0;
+		promptMsg = errorMsg = "";
+		addExp = addMoney = addSoul = 0;
+		firstRewardMagicStone = firstRewardExGachaTicketID = firstRewardExGachaTicketCount = firstRewardCharID = 0;
+		rewardItemID = rewardItemCount = rewardExGachaTicketID = rewardExGachaTicketCount = rewardCharID = 0;
 		charList.Clear();
 		charAddHeartList.Clear();
 		
