@@ -57,6 +57,7 @@ public class AS_ClientCompleteAirshipQuest : AS_Client
 
     protected override bool ParseReply(JSONObject jsonObject)
     {
+        charList.Clear();
         
         if (AS_GlobalData.Instance.airshipData.shipDeviceExp.ContainsKey(99)){
             newExp = oldExp = AS_GlobalData.Instance.airshipData.shipDeviceExp[99];
