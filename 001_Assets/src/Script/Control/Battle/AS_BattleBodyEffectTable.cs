@@ -516,7 +516,8 @@ public class AS_BattleBodyEffectTable : MonoBehaviour
 	}
 	// 讀單一角色的本體特效並轉存
 	private void UpgradeSingleBodyEffect(int charID){
-		AS_BattleBodyEffectList effectList = effectTable[charID];
+		AS_BattleBodyEffectList effectList;
+		if (!effectTable.TryGetValue(charID, out effectList)) return;
 		
 		string url = "AS_BodyEffect" + String.Format("{0:D4}", charID);
 		String outputFile = Application.dataPath + "/asdata/Effect/" + url + ".json";
