@@ -356,7 +356,7 @@ public class AS_BarrierModifier : AS_Modifier
 	                            AS_BattleCharacterBaseClass battleChar, 
 	                            float addPower)
 	{
-		float result = battleChar.Hel * (modifyValue+addPower)*0.01f;
+		float result = sourceChar.Hel * (modifyValue+addPower)*0.01f;
 		battleChar.SetBarrier((int)result);
 	}
 }
