@@ -113,6 +113,7 @@ public class MS_Explore2ItemPoolTable : MonoBehaviour {
     void ParseJson(JSONObject JObj) {
         JSONValue jvalue = JObj.GetValue("exploreItemPool"); //exploreItemPool
         if (jvalue.Type == JSONValueType.Object) {
+            table.Clear();
             foreach (KeyValuePair<string, JSONValue> kv in jvalue.Obj) {
                 int mapQuestID = 0;
 
