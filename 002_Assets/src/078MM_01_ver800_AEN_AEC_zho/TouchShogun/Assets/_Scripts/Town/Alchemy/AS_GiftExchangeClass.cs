@@ -585,7 +585,7 @@ public class AS_GiftExchangeClass : MonoBehaviour
 			else if(data.gift.itemID > 0)
 			{
 				AS_ItemDefine item = AS_ItemDataDefine.GetInstance().Find(data.gift.itemID);
-				giftString = ST.s(100000 + item.ID) + " x" + data.gift.itemCount;
+				giftString = item == null ? "item no exist" : ST.s(100000 + item.ID) + " x" + data.gift.itemCount;
 			}
 			else if(data.gift.gachaTicket > 0)
 			{
