@@ -257,7 +257,7 @@ public class AS_FriendButtonClass : MonoBehaviour {
 		}
 
 		bool isRaidEvent = false;
-		if (AS_RaidEventTableClass.instance.EventID > 0
+		if (!isPointEvent && AS_RaidEventTableClass.instance.EventID > 0
 		    && AS_GlobalData.Instance.raidEventID > 0
 		    && AS_RaidEventTableClass.instance.CharList.Count > 0
 		    && AS_RaidEventTableClass.instance.CharList.TryGetValue(id, out EventBonus))
