@@ -72,13 +72,17 @@ public class AS_FriendConfirmButtonClass : MonoBehaviour {
 			isPointEvent = true;
 		}
 		
+		float RaidBonus = 0f;
 		bool isRaidEvent = false;
 		if (AS_RaidEventTableClass.instance.EventID > 0
 		    && AS_GlobalData.Instance.raidEventID > 0
 		    && AS_RaidEventTableClass.instance.CharList.Count > 0
-		    && AS_RaidEventTableClass.instance.CharList.TryGetValue(fdData.leaderChar.ID, out EventBonus))
+		    && AS_RaidEventTableClass.instance.CharList.TryGetValue(fdData.leaderChar.ID, out RaidBonus))
 		{
 			isRaidEvent = true;
+			if (!isPointEvent) {
+				EventBonus = RaidBonus;
+			}
 		}
 
 		if (isPointEvent || isRaidEvent) {
