@@ -67,6 +67,7 @@ public class AS_BattleEffect : MonoBehaviour {
 		this.gameObject.GetComponent<Animation>().Play(effectName);
 		
 		AnimationClip clip = this.gameObject.GetComponent<Animation>().GetClip(effectName);
+		StopAllCoroutines();
 		if(!isLoop)
 		{
 			if(clip.wrapMode != WrapMode.Loop)
@@ -75,7 +76,7 @@ public class AS_BattleEffect : MonoBehaviour {
 			}
 			else
 			{
-				StartCoroutine(WaitLength(clip.length/30.0f));
+				StartCoroutine(WaitLength(clip.length));
 			}
 		}
 	}
