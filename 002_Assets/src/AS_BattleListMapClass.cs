@@ -362,19 +362,19 @@ public class AS_BattleListMapClass : MonoBehaviour {
 						ins.transform.localScale = new Vector3(1,1,1);
 						ins.SetActive(true);
 						ins = ins.transform.Find ("State").gameObject;
-						if(info.staminaHalf != 0)
+						if(infoUp.staminaHalf != 0)
 						{
 							ins.GetComponent<tk2dSprite>().SetSprite("text_half_stamina");
 						}
-						else if(info.moneyUp != 0)
+						else if(infoUp.moneyUp != 0)
 						{
 							ins.GetComponent<tk2dSprite>().SetSprite("text_up_coin");
 						}
-						else if(info.dropUp != 0)
+						else if(infoUp.dropUp != 0)
 						{
 							ins.GetComponent<tk2dSprite>().SetSprite("text_up_droprate");
 						}
-						else if(info.rexpUp != 0)
+						else if(infoUp.rexpUp != 0)
 						{
 							ins.GetComponent<tk2dSprite>().SetSprite("text_up_exp");
 						}
