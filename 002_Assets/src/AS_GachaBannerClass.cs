@@ -165,7 +165,9 @@ public class AS_GachaBannerClass : MonoBehaviour {
 		for (int i = 0; i < DotList.Count; ++i) {
 			DotList[i].SetState(false);
 		}
-		DotList[CurrInfo].SetState(true);
+		if (CurrInfo < AS_GachaList.Instance.infoList[GachaSelectIndex].bannerList.Count) {
+			DotList[CurrInfo].SetState(true);
+		}
 
 		if (AS_GachaList.Instance.infoList[GachaSelectIndex].bannerList.Count > 0) {
 			yield return StartCoroutine(LoadTexture(AS_GachaList.Instance.infoList[GachaSelectIndex].bannerList[CurrInfo], MeshInfo, "bannerC_01", true));
