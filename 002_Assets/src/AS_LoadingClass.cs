@@ -916,6 +916,7 @@ public class AS_LoadingClass : MonoBehaviour {
 			AS_Log.Log ("AS_ClientGetLoginGiftTable Success");
 		} else {
 			AS_Log.Error ("AS_ClientGetLoginGiftTable Fail");
+			AS_MessageDialogClass.Show(ST.sys(12), null, CancelButtonClick, true);
 		}
 	}
 
@@ -949,6 +950,7 @@ public class AS_LoadingClass : MonoBehaviour {
 			AS_Log.Log ("AS_ClientGetWelcomeBackGiftTable Success");
 		} else {
 			AS_Log.Error ("AS_ClientGetWelcomeBackGiftTable Fail");
+			AS_MessageDialogClass.Show(ST.sys(12), null, CancelButtonClick, true);
 		}
 		yield return null;
 	}
@@ -983,6 +985,7 @@ public class AS_LoadingClass : MonoBehaviour {
 			AS_Log.Log ("AS_ClientGetAllFriend Success");
 		} else {
 			AS_Log.Error ("AS_ClientGetAllFriend Fail");
+			AS_MessageDialogClass.Show(ST.sys(12), null, CancelButtonClick, true);
 		}
 	}
 	
@@ -1017,6 +1020,7 @@ public class AS_LoadingClass : MonoBehaviour {
 
 		} else {
 			AS_Log.Error ("SendClientGetAllChar Fail");
+			AS_MessageDialogClass.Show(ST.sys(12), null, CancelButtonClick, true);
 		}
 	}
 
@@ -1051,6 +1055,7 @@ public class AS_LoadingClass : MonoBehaviour {
 			AS_Log.Log ("AS_ClientGetPlayerAllTitle Success");
 		} else {
 			AS_Log.Error ("AS_ClientGetPlayerAllTitle Fail");
+			AS_MessageDialogClass.Show(ST.sys(12), null, CancelButtonClick, true);
 		}
 	}	
 
@@ -1123,6 +1128,7 @@ public class AS_LoadingClass : MonoBehaviour {
 			AS_Log.Log ("SendClientSetCharLockList Success");
 		} else {
 			AS_Log.Error ("SendClientSetCharLockList Fail");
+			AS_MessageDialogClass.Show(ST.sys(12), null, CancelButtonClick, true);
 		}
 	}
 
@@ -1156,6 +1162,7 @@ public class AS_LoadingClass : MonoBehaviour {
 			AS_Log.Log ("SendClientGetCharLockList Success");
 		} else {
 			AS_Log.Error ("SendClientGetCharLockList Fail");
+			AS_MessageDialogClass.Show(ST.sys(12), null, CancelButtonClick, true);
 		}
 	}
 
@@ -1190,6 +1197,7 @@ public class AS_LoadingClass : MonoBehaviour {
 			AS_Log.Log ("SendClientSetParty Success");
 		} else {
 			AS_Log.Error ("SendClientSetParty Fail");
+			AS_MessageDialogClass.Show(ST.sys(12), null, CancelButtonClick, true);
 		}
 	}
 
@@ -1291,6 +1299,7 @@ public class AS_LoadingClass : MonoBehaviour {
 			AS_Log.Log ("SendClientGetAllAchievement Success");
 		} else {
 			AS_Log.Error("SendClientGetAllAchievement Fail");
+			AS_MessageDialogClass.Show(ST.sys(12), null, CancelButtonClick, true);
 		}
 	}
 
@@ -1358,6 +1367,7 @@ public class AS_LoadingClass : MonoBehaviour {
 			
 		} else {
 			AS_Log.Error ("SendClientGetAchievementDaily Fail");
+			AS_MessageDialogClass.Show(ST.sys(12), null, CancelButtonClick, true);
 		}
 	}
 
