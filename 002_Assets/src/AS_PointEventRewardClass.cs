@@ -104,6 +104,10 @@ public class AS_PointEventRewardClass : MonoBehaviour {
 
 
 
+	private void OnDisable(){
+		WaitFade = false;
+	}
+
 	private void OnDestroy(){ 
 	}
 	#endregion
