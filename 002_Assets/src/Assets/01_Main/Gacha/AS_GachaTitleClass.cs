@@ -125,7 +125,8 @@ public class AS_GachaTitleClass : MonoBehaviour
 			TitleIconList[i].GetComponent<AS_GachaTitleButton>().StartTime();
 		}
 
-		SelectGacha(0, DragButtonList[0].GetComponent<AS_GachaTitleButton>().GachaID);
+		if(DragButtonList.Count > 0)
+			SelectGacha(0, DragButtonList[0].GetComponent<AS_GachaTitleButton>().GachaID);
 	}
 
 	private void LoadTitleButton(int index, AS_GachaInfo data)
