@@ -187,7 +187,8 @@ public class AS_AirshipDeviceUpgradeDlgClass : MonoBehaviour
 		AS_AirShipLevelDefine levelDefine = null;
 		AS_ItemData exGachaTicketData = AS_GlobalData.Instance.GetExGachaTicketData(AS_AirShipDefine.Instance().expItemID);
 		int level = this.LevelIndex + 1;
-		while (level <= target && AS_AirShipDefine.Instance().FindExpDefine(level) != null)
+		AS_AirShipDeviceDefine device = AS_AirShipDeviceTable.Instance().FindDevice(this.Slot);
+		while (level <= target && AS_AirShipDefine.Instance().FindExpDefine(level) != null && (device == null || level < device.statTable.Count))
 		{
 			this.TargetLevelIndex = level;
 			levelDefine = AS_AirShipDefine.Instance().FindExpDefine(level);
@@ -199,7 +200,6 @@ public class AS_AirshipDeviceUpgradeDlgClass : MonoBehaviour
 			}
 			level++;
 		}
-		AS_AirShipDeviceDefine device = AS_AirShipDeviceTable.Instance().FindDevice(this.Slot);
 		if (levelDefine != null)
 		{
 			this.MoneyCount.color = ((AS_GlobalData.Instance.playerData.playerMoney >= this.TotalPrice) ? Color.white : new Color(1f, 0.5f, 0.5f));
