@@ -101,6 +101,7 @@ public class AS_DetailCharInfo : MonoBehaviour
 				GameObject.Destroy(statusIconStore[i]);
 			statusIconStore[i] = null;
 		}
+		statusIconStore.Clear();
 	}
 
 	public void Show()
@@ -570,6 +571,10 @@ public class AS_DetailCharInfo : MonoBehaviour
 			}
 
 			abilityHint.SetActive(show);
+		}
+		else
+		{
+			abilityHint.SetActive(false);
 		}
 	}
 }
