@@ -191,6 +191,7 @@ public class AS_CharTerrainSkillClass : MonoBehaviour
 			yield return null;
 		}
 
+		WaitFade = false;
 		CharTerrainSkillLayer.SetActive(false);
 		AS_MainButtonBarClass.instance.HideComplete();
 	}
