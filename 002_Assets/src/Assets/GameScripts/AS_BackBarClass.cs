@@ -128,6 +128,7 @@ public class AS_BackBarClass : MonoBehaviour
     {
         if (instance != null)
         {
+            instance.Set(callBack);
             instance.gameObject.SetActive(true);
             instance.PopUp();
         }
