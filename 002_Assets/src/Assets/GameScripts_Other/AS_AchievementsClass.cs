@@ -252,7 +252,7 @@ public class AS_AchievementsClass : MonoBehaviour
         isShowComplete = !isShowComplete;
         AchievementLayer.transform.Find("Complete/ButtonGraphic/Text").GetComponent<tk2dSprite>().SetSprite(isShowComplete ? "uitext_processing" : "uitext_record");
         
-        IconLoading++;
+        if (curAchievement >= 0) IconLoading++;
         if (curAchievement == 0)
         {
             StartCoroutine(coNormalClick());
