@@ -125,6 +125,7 @@ public class AS_BattleListClass : MonoBehaviour {
 			AS_BattleListChapterClass.instance.LoadChapter (curWorld);
 			keyButton.transform.Find ("ButtonGraphic/keyText").GetComponent<tk2dTextMesh> ().text = AS_GlobalData.Instance.systemItem.questTicket.ToString ();
 		} else {
+			curWorld = 0;
 			WorldBarLayer.SetActive(false);
 			LoadWroldBG (1);
 			AS_BattleListChapterClass.instance.LoadChapter (0);
