@@ -317,14 +317,16 @@ public class AS_AirshipCharListClass : MonoBehaviour
         AS_GlobalData.Instance.CharSorting (AS_GlobalData.Instance.charSortType);
 
         AS_CharacterBoxButtonClass tempClass;
-        for (int k = 0; k < charButtonList.Count; ++k) {
-            for (int j = 0; j < charButtonList.Count; ++j) {
+        int pos = 0;
+        for (int k = 0; k < AS_GlobalData.Instance.charData.Count && pos < charButtonList.Count; ++k) {
+            for (int j = pos; j < charButtonList.Count; ++j) {
                 if (AS_GlobalData.Instance.charData [k].UID == charButtonList [j].charUID) {
-                    if (k != j) {
-                        tempClass = charButtonList [k];
-                        charButtonList [k] = charButtonList [j];
+                    if (pos != j) {
+                        tempClass = charButtonList [pos];
+                        charButtonList [pos] = charButtonList [j];
                         charButtonList [j] = tempClass;
                     }
+                    ++pos;
                     break;
                 }
             }
