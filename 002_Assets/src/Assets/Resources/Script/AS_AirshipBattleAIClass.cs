@@ -100,7 +100,7 @@ public class AS_AirshipBattleAIClass : MonoBehaviour {
 					SkillLevelList.TryGetValue(skillStat.define.id, out level);
 					MainObject.GetComponent<AS_AirshipBattleClass>().ShowCutinBG(skillStat.define.pauseTime, 0);
 					this.SoundPlayer.Play("Super1");
-					ProcessSkill(skillStat.define, level);
+					ProcessSkill(skillStat.define, skillStat.level);
 				} else {
 					skillStat.cooldown = 0;
 				}
@@ -597,7 +597,7 @@ public class AS_AirshipBattleAIClass : MonoBehaviour {
 					skillStat.cooldown = skillStat.define.coolDown + skillStat.cooldown;
 					int level = 0;
 					SkillLevelList.TryGetValue(skillStat.define.id, out level);
-					ProcessSkill(skillStat.define, level);
+					ProcessSkill(skillStat.define, skillStat.level);
 					return true;
 				} else {
 					break;
