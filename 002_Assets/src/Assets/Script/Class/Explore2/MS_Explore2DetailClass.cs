@@ -102,7 +102,7 @@ public class MS_Explore2DetailClass : MonoBehaviour
             AS_GlobalData.Instance.exploreMap.TryGetValue(Chapter, out data);
 
             MS_ExploreChar c = null;
-            data.memberCharList.TryGetValue(QuestID, out c);
+            if (data != null) data.memberCharList.TryGetValue(QuestID, out c);
             if (c != null && c.UID > 0)
             {
                 if (data.leaderChar != null && data.leaderChar.ID > 0 && data.leaderChar.UID > 0)
@@ -144,7 +144,7 @@ public class MS_Explore2DetailClass : MonoBehaviour
             MS_ExploreData data = null;
             AS_GlobalData.Instance.exploreMap.TryGetValue(Chapter, out data);
             int startID = GetComponent<UITextMeshClass>().GetStartID();
-            if (data.leaderChar != null && data.leaderChar.UID > 0)
+            if (data != null && data.leaderChar != null && data.leaderChar.UID > 0)
             {
                 var b = (float)LeaderPower / ((float)(LeaderPower + 12000));
                 DummyLeader.transform.Find("TextPower").GetComponent<TextMesh>().text += " " + string.Format(ST.s(startID + 93), (int)(b * 100));
