@@ -152,6 +152,12 @@ public class AS_RaidBossRewardClass : MonoBehaviour
 	{
 		ScrollableArea.gameObject.SetActive(true);
 
+		foreach(GameObject row in RewardList)
+		{
+			UnityEngine.Object.Destroy(row);
+		}
+		RewardList.Clear();
+
 		for(int i = 0; i < AS_RaidEventTableClass.instance.GiftList.Count; ++i)
 		{
 			AS_LoginGiftInfo info = AS_RaidEventTableClass.instance.GiftList[i].Gift;
@@ -166,6 +172,7 @@ public class AS_RaidBossRewardClass : MonoBehaviour
 			{
 				case AS_LoginGiftType.NONE:
 				AS_Log.Error("error load event reward : " + i);
+				CreateButton(DummyIcon);
 				break;
 				case AS_LoginGiftType.COIN:
 				Point("Coin_big", info.number, " G");
