@@ -167,7 +167,7 @@ public class AS_WelcomeBackBonusClass : MonoBehaviour {
 			   && AS_WelcomeBackGiftTable.Instance.welcomeBackGift.gift[i].type != AS_WelcomeBackGiftType.Item
 			   && AS_WelcomeBackGiftTable.Instance.welcomeBackGift.gift[i].type != AS_WelcomeBackGiftType.Money
 			   && AS_WelcomeBackGiftTable.Instance.welcomeBackGift.gift[i].type != AS_WelcomeBackGiftType.Char) {
-				Item.transform.Find("Count").GetComponent<tk2dTextMesh>().text = AS_WelcomeBackGiftTable.Instance.welcomeBackGift.gift[i].number.ToString();
+				Item.transform.Find("Count").GetComponent<tk2dTextMesh>().text = (AS_WelcomeBackGiftTable.Instance.welcomeBackGift.gift[i].type == AS_WelcomeBackGiftType.Ticket ? AS_WelcomeBackGiftTable.Instance.welcomeBackGift.gift[i].count : AS_WelcomeBackGiftTable.Instance.welcomeBackGift.gift[i].number).ToString();
 			}
 			
 			Stamp = Item.transform.Find("Stamp").gameObject;
