@@ -1233,7 +1233,7 @@ public class AS_BattleListPartyClass : MonoBehaviour
 
     public bool HaveTeam()
     {
-        for (int i = 0; i < 5; ++i)
+        for (int i = 0; i < TeamAcitve.Length; ++i)
         {
             if (TeamAcitve[i])
                 return true;
