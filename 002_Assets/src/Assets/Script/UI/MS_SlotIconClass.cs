@@ -9,12 +9,15 @@ public class MS_SlotIconClass : MonoBehaviour
 	public int AutoLoadID = -1;
 	public bool AutoResize = true;
 
+	int loadVersion = 0;
+
 	void Start()
 	{
 	}
 
 	public void SetIcon(int id, int type = 0)
 	{
+		loadVersion++;
 		maskType = type;
 
 		if(IconRenderer == null) IconRenderer = GetComponent<MeshRenderer>(); if(IconRenderer == null) return;
@@ -45,6 +48,7 @@ public class MS_SlotIconClass : MonoBehaviour
 	
 	public void SetQuestIcon(int id)
 	{
+		loadVersion++;
 		maskType = 0;
 
 		if(IconRenderer == null) IconRenderer = GetComponent<MeshRenderer>(); if(IconRenderer == null) return;
@@ -74,6 +78,7 @@ public class MS_SlotIconClass : MonoBehaviour
 
 	public void SetItemIcon(int id, int type = 0)
 	{
+		loadVersion++;
 		maskType = type;
 
 		if(IconRenderer == null) IconRenderer = GetComponent<MeshRenderer>(); if(IconRenderer == null) return;
@@ -108,6 +113,7 @@ public class MS_SlotIconClass : MonoBehaviour
 
 	public void SetTicketIcon(int id, int type = 0)
 	{
+		loadVersion++;
 		maskType = type;
 
 		if(IconRenderer == null) IconRenderer = GetComponent<MeshRenderer>(); if(IconRenderer == null) return;
@@ -142,7 +148,9 @@ public class MS_SlotIconClass : MonoBehaviour
 
 	IEnumerator LoadIcon(AssetsBundleObj ABObj, bool nativeSize = false)
 	{
+		int version = loadVersion;
 		while(ABObj.Loaded == false) yield return null;
+		if(version != loadVersion) yield break;
 		IconRenderer.gameObject.SetActive(true);
 		IconRenderer.enabled = true;
 		IconRenderer.material.mainTexture = ABObj.texture;
@@ -155,6 +163,7 @@ public class MS_SlotIconClass : MonoBehaviour
 
 	public void SetIcon(Texture texture, int type = 0)
 	{
+		loadVersion++;
 		maskType = type;
 
 		if(IconRenderer == null) IconRenderer = GetComponent<MeshRenderer>(); if(IconRenderer == null) return;
@@ -174,6 +183,7 @@ public class MS_SlotIconClass : MonoBehaviour
 
 	public void SetIcon(MS_SlotIconClass slot)
 	{
+		loadVersion++;
 		if(IconRenderer == null) IconRenderer = GetComponent<MeshRenderer>();
 
 		IconRenderer.gameObject.SetActive(true);
