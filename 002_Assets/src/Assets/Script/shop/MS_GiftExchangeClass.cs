@@ -275,7 +275,7 @@ public class MS_GiftExchangeClass : MonoBehaviour
 
             // 強法師成就檢查
             MS_GiftExchangeGoodsDefine goods = shopData.goodsList.Find(x => x.id == BuyItemID);
-            if (goods.magicStone > 0 && AS_GlobalData.Instance.achievementEnabled)
+            if (AS_GlobalData.Instance.achievementEnabled)
             {
                 // 抓成就 重置 日常成就
                 AS_AchievementDailyStateClass daily = AS_AchievementDailyStateClass.CheckNResetDaily();
