@@ -26,6 +26,7 @@ public class AS_RaidBossMainClass : MonoBehaviour {
 	private	bool raidBossListOk = false;
 	private bool UseTicket = false;
 	public tk2dSpriteCollectionData CollectionData = null;
+	private bool collectionDataLoaded = false;
 
 	void Awake(){
 		instance = this;
@@ -82,6 +83,7 @@ public class AS_RaidBossMainClass : MonoBehaviour {
 			yield return null;
 
 		CollectionData = loader.Data;
+		collectionDataLoaded = true;
 		loader.Reset();
 
 		if(CollectionData != null)
@@ -545,7 +547,7 @@ public class AS_RaidBossMainClass : MonoBehaviour {
 			AS_ItemData item = AS_GlobalData.Instance.GetExGachaTicketData(AS_RaidEventTableClass.instance.exTicketID);
 			RaidBossLayer.transform.Find("BossCount/Count2").GetComponent<tk2dTextMesh>().text = 
 				item.count.ToString();
-			while(CollectionData == null){
+			while(!collectionDataLoaded){
 				yield return null;
 			}
 			BuildBossList();
