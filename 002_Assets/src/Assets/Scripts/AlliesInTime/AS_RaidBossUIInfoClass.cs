@@ -109,7 +109,7 @@ public class AS_RaidBossUIInfoClass : MonoBehaviour
         tf.Find( "HpShd" ).GetComponent<tk2dTextMesh>().text = str;
         tmHp.text = str;
 
-        tf.Find("HpBar").localScale = new Vector3( (float)info.bossHP / (float)info.bossMaxHP, 1f, 1f );
+        tf.Find("HpBar").localScale = new Vector3( (float)displayHP / (float)info.bossMaxHP, 1f, 1f );
         
         tk2dTextMesh tmLv = tf.Find( "Lv" ).GetComponent<tk2dTextMesh>();
         str = "Lv. " + info.level;
