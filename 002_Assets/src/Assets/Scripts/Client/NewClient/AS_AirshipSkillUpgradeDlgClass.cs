@@ -123,7 +123,7 @@ public class AS_AirshipSkillUpgradeDlgClass : MonoBehaviour
 		this.SkillIcon.SetItemIcon(icon, 0);
 		this.ItemIcon.SetTicketIcon(AS_AirShipDefine.Instance().expItemID, 0);
 		this.BaseLevel();
-		this.SetTargetLevel(this.LevelIndex + 1);
+		this.SetTargetLevel(Math.Min(this.LevelIndex + 1, this.MaxLevel - 1));
 	}
 
 	private void BaseLevel()
