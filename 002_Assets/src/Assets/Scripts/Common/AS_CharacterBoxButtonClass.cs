@@ -708,7 +708,7 @@ public class AS_CharacterBoxButtonClass : MonoBehaviour
 		
 		bool buf2 = false;
 		if(AS_RaidEventTableClass.instance.EventID > 0 && AS_GlobalData.Instance.raidEventID > 0) {
-			if(AS_RaidEventTableClass.instance.CharList.Count > 0 &&
+			if(!buf && AS_RaidEventTableClass.instance.CharList.Count > 0 &&
 			   AS_RaidEventTableClass.instance.CharList.TryGetValue(charID, out ef) == true) {
 				buf2 = true;
 			}
