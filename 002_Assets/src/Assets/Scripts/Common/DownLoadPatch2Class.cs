@@ -37,6 +37,7 @@ public class AS_DownLoadPatch2Class : MonoBehaviour {
 		valiLayer.gameObject.SetActive(true);
 		
 		DebugText = transform.Find("DebugText").GetComponent<TextMesh>();
+		FailLayer = transform.Find("FailLayer").gameObject;
 	}
 	
 	// Use this for initialization
