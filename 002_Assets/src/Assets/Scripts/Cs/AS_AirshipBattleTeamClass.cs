@@ -286,7 +286,7 @@ public class AS_AirshipBattleTeamClass : MonoBehaviour
         ShipElementNone.SetActive(true);
         ShipElement.SetActive(false);
 
-        for (int i = 0; i < count.Length; i++)
+        for (int i = 1; i < count.Length; i++)
         {
             if (count[i] * 2 > 8)
             {
