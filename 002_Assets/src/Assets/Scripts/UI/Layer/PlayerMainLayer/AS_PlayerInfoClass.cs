@@ -513,7 +513,7 @@ public class AS_PlayerInfoClass : MonoBehaviour
             DummyTitle.SetActive(true);
             DummyTitle.transform.parent = DummyButton.transform.parent;
             DummyTitle.transform.localScale = DummyButton.transform.localScale;
-            DummyTitle.transform.localPosition = DummyButton.transform.localPosition + new Vector3(0, -titleButtonHeight * i, 0);
+            DummyTitle.transform.localPosition = DummyButton.transform.localPosition + new Vector3(0, -titleButtonHeight * buttonIndex, 0);
             TitleList.Add(DummyTitle);
             DummyTitle.GetComponent<AS_PlayerTitleButtonClass>().TitleID = define.id;
 
@@ -538,7 +538,7 @@ public class AS_PlayerInfoClass : MonoBehaviour
             if (define.id == AS_GlobalData.Instance.playerData.playerTitle)
             {
                 Vector3 pos = SelectIcon.transform.localPosition;
-                pos.y = DummyButton.transform.localPosition.y - titleButtonHeight * i + 0.005f;
+                pos.y = DummyButton.transform.localPosition.y - titleButtonHeight * buttonIndex + 0.005f;
                 SelectIcon.transform.localPosition = pos;
             }
             buttonIndex++;
@@ -550,6 +550,7 @@ public class AS_PlayerInfoClass : MonoBehaviour
     public void ReflechTitle()
     {
         TextMeshTitleName.text = ST.s(2500000 + AS_GlobalData.Instance.playerData.playerTitle);
+        int buttonIndex = 0;
         for (int i = 0; i < AS_PlayerTitleTable.instance.GetCount(); i++)
         {
             AS_PlayerTitleDefine define = AS_PlayerTitleTable.instance.GetData(i);
@@ -558,10 +559,11 @@ public class AS_PlayerInfoClass : MonoBehaviour
             if (define.id == AS_GlobalData.Instance.playerData.playerTitle)
             {
                 Vector3 pos = SelectIcon.transform.localPosition;
-                pos.y = DummyButton.transform.localPosition.y - titleButtonHeight * i + 0.005f;
+                pos.y = DummyButton.transform.localPosition.y - titleButtonHeight * buttonIndex + 0.005f;
                 SelectIcon.transform.localPosition = pos;
                 break;
             }
+            buttonIndex++;
         }// End For
     }
 
