@@ -173,5 +173,14 @@ public class AS_VoicePlayer : MonoBehaviour {
 		Loading = false;
 	}
 	
+	void OnDisable()
+	{
+		Loading = false;
+		// the voices whose load this cut off are loaded again when next asked
+		List<string> cut = new List<string>();
+		foreach( KeyValuePair<string, AS_AudioClipObject> item in this.audioClipMap ) if( item.Value.audioClip == null && !item.Value.isFail ) cut.Add(item.Key);
+		foreach( string name in cut ) audioClipMap.Remove(name);
+	}
+	
 	bool Loading = false;
 }
