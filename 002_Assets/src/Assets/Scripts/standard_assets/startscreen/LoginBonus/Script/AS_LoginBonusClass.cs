@@ -206,7 +206,7 @@ public class AS_LoginBonusClass : MonoBehaviour
 			    AS_LoginGiftTable.Instance.loginGift.gift[ i ].type != AS_LoginGiftType.Item &&
 			    AS_LoginGiftTable.Instance.loginGift.gift[ i ].type != AS_LoginGiftType.BasilCoin &&
 			    AS_LoginGiftTable.Instance.loginGift.gift[ i ].type != AS_LoginGiftType.Character ) {
-				go.transform.Find ("Count").GetComponent<tk2dTextMesh> ().text = AS_LoginGiftTable.Instance.loginGift.gift[ i ].number.ToString() ;
+				go.transform.Find ("Count").GetComponent<tk2dTextMesh> ().text = ( AS_LoginGiftTable.Instance.loginGift.gift[ i ].type == AS_LoginGiftType.TicketEx ? AS_LoginGiftTable.Instance.loginGift.gift[ i ].count : AS_LoginGiftTable.Instance.loginGift.gift[ i ].number ).ToString() ;
 			}
 			GameObject Stamp = go.transform.Find("Stamp").gameObject;
 			Stamp.SetActive(i <= StampCount);
