@@ -492,6 +492,8 @@ public class AS_PresentDialogClass : MonoBehaviour
 	
 	private void SetData(AS_LoginGiftInfo[] data)
 	{
+		SingleLayer.SetActive(false);
+		MultiLayer.SetActive(true);
 		for (int i = 0; i < PresentList.Count; i++) {
 			GameObject.Destroy(PresentList[i]);
 		}
@@ -507,6 +509,12 @@ public class AS_PresentDialogClass : MonoBehaviour
 		
 		for (int i = 0; i < data.Length; i++) {
 			AddDeital((int)data[i].type, data[i].number, data[i].count);
+		}
+		for (int i = 0; i < PresentList.Count; i++)
+		{
+			Vector3 _v = PresentList[i].transform.localPosition;
+			_v.y = i * -0.12f;
+			PresentList[i].transform.localPosition = _v;
 		}
 		ScrollAreaClass.ContentLength = Mathf.Abs(PresentList.Count * -0.12f) + 0.05f; 
 	}
