@@ -323,7 +323,7 @@ public class AS_CharEffectTnSkillClass : MonoBehaviour {
 		yield return new WaitForSeconds(1.0f);
 		
 		UIFadeInOut iconFade = SkillMediumIcon.GetComponent<UIFadeInOut>();
-		iconFade.MoveEffectV(BaseCharFull.transform.localPosition.y, BaseCharFull.transform.localPosition.y + MeshChar.material.mainTexture.height * 0.5f, 2000, false);
+		iconFade.MoveEffectV(BaseCharFull.transform.localPosition.y, BaseCharFull.transform.localPosition.y + (MeshChar.material.mainTexture != null ? MeshChar.material.mainTexture.height : 0) * 0.5f, 2000, false);
 		while(!iconFade.IsMoveEnd()) yield return null;
 		SkillMediumIcon.SetActive(false);
 		
@@ -349,7 +349,7 @@ public class AS_CharEffectTnSkillClass : MonoBehaviour {
 		
 		Vector3 vGacha = gacha02.localPosition;
 		vGacha.x = -MeshChar.transform.parent.localPosition.x;
-		vGacha.y = MeshChar.material.mainTexture.height * 0.4f;
+		vGacha.y = (MeshChar.material.mainTexture != null ? MeshChar.material.mainTexture.height : 0) * 0.4f;
 		gacha02.localPosition = vGacha;
 		
 		gacha02.gameObject.SetActive(false);
@@ -363,7 +363,7 @@ public class AS_CharEffectTnSkillClass : MonoBehaviour {
 		GameObject hitEffect = BaseCharFull.transform.Find("HitEffect").gameObject;
 		Vector3 vhit = hitEffect.transform.localPosition;
 		vhit.x = -MeshChar.transform.parent.localPosition.x;
-		vhit.y = MeshChar.material.mainTexture.height * 0.4f;
+		vhit.y = (MeshChar.material.mainTexture != null ? MeshChar.material.mainTexture.height : 0) * 0.4f;
 		hitEffect.transform.localPosition = vhit;
 		
 		hitEffect.SetActive(true);
