@@ -32,6 +32,7 @@ public class AS_BattleListStageClass : MonoBehaviour
 	private Action endD;
 	private bool Group = true;
 	private tk2dSpriteCollectionData CollectionData;
+	private bool CollectionDataLoaded;
 	public static AS_BattleListStageClass instance;
 
 	private void Awake()
@@ -70,6 +71,7 @@ public class AS_BattleListStageClass : MonoBehaviour
 			yield return null;
 		}
 		this.CollectionData = loader.Data;
+		this.CollectionDataLoaded = true;
 		loader.Reset();
 		if (this.CollectionData != null)
 		{
@@ -230,7 +232,7 @@ public class AS_BattleListStageClass : MonoBehaviour
 
 	private IEnumerator BuildList(int world, int charter, int zone)
 	{
-		while (this.CollectionData == null)
+		while (!this.CollectionDataLoaded)
 		{
 			yield return null;
 		}
