@@ -1069,6 +1069,7 @@ public class AS_GachaMainExClass : MonoBehaviour {
             GachMainLayer.SetActive(false);
             AS_GachaEffectClass.CreateUI();
             AS_GachaEffectClass.instance.DownloadPatch = DownloadPatch;
+            DownloadPatch = false;
             List<int> ultra = null;
             for (int i = 0; i < AS_GachaList.Instance.infoList.Count; ++i)
             {
