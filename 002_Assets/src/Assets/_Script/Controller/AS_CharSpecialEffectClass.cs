@@ -411,6 +411,7 @@ public class AS_CharSpecialEffectClass : MonoBehaviour
         StuffCenter.transform.localScale = _v;
 
         int stuffCount = 0;
+        int slot = 0;
         for (int i = 0; i < 5; i++)
         {
             if (i < stuffId.Length && stuffId[i] > 0)
@@ -424,7 +425,7 @@ public class AS_CharSpecialEffectClass : MonoBehaviour
             if (i < stuffId.Length && stuffId[i] > 0)
             {
                 Stuff[i].SetActive(true);
-                Stuff[i].transform.localPosition = RunePos[stuffCount - 1][i];
+                Stuff[i].transform.localPosition = RunePos[stuffCount - 1][slot++];
                 Icon[i].transform.localScale = _v;
                 Icon[i].transform.localRotation = new Quaternion(0, 0, 0, 0);
                 AS_CharacterDefine def = AS_CharacterTable.Instance.GetCharDefine(stuffId[i]);
@@ -997,7 +998,7 @@ public class AS_CharSpecialEffectClass : MonoBehaviour
         }
         MeshCharFull.GetComponent<Renderer>().material.color = new Color(1, 1, 1, 1);
 
-        if (MeshCharFull.material.mainTexture.height <= 256)
+        if (MeshCharFull.material.mainTexture == null || MeshCharFull.material.mainTexture.height <= 256)
         {
             CharFull_.transform.localPosition = new Vector3(0, -190, -1);
         }
@@ -1038,7 +1039,7 @@ public class AS_CharSpecialEffectClass : MonoBehaviour
         MeshCharFullEff.material.color = new Color(0, 0, 0, 0);
         CharFullEff_.transform.localScale = new Vector3(1, 1, 1);
 
-        if (MeshCharFullEff.material.mainTexture.height <= 256)
+        if (MeshCharFullEff.material.mainTexture == null || MeshCharFullEff.material.mainTexture.height <= 256)
         {
             CharFullEff_.transform.localPosition = new Vector3(0, -190, -1.5f);
         }
