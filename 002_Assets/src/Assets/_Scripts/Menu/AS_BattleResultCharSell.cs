@@ -281,7 +281,7 @@ public class AS_BattleResultCharSell : MonoBehaviour
 				it.CanSelectEnable(false);
 			}
 			ForceSellModeEnd();
-			StartCoroutine(SetAchievement(soldCnt));
+			StartCoroutine(SetAchievement(selectedUID.Length));
 
 			AS_Log.Log ("AS_ClientCharSell Success");
 		}
