@@ -63,6 +63,7 @@ public class mouseclick2banner : MonoBehaviour {
         l = e.GetComponent<load> ();
         fe = GameObject.Find ("idinput").GetComponent<InputField> ();
         fe.onEndEdit.AddListener (delegate {
+            no = !no;
             changeno ();
         });
     }
@@ -70,9 +71,11 @@ public class mouseclick2banner : MonoBehaviour {
     void OnMouseDown () {
         if (isen == true) {
             isen = false;
+            no = !no;
             changeno ();
         } else {
             isen = true;
+            no = !no;
             changeno ();
         }
     }
