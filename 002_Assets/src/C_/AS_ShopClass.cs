@@ -17,7 +17,7 @@ public class AS_ShopClass : MonoBehaviour
 	private UIFadeInOut ConfirmFadeInOut;
 	private UIFadeInOut InfoFadeInOut;
 	private UIFadeInOut BannerFadeInOut;
-	private UIFadeInOut[] ButtonFadeInOut = new UIFadeInOut[8];
+	private UIFadeInOut[] ButtonFadeInOut = new UIFadeInOut[9];
 	private tk2dTextMesh TextMeshMagicStone;
 	private tk2dTextMesh TextMeshGacha;
 	private tk2dTextMesh TextMeshRevive;
