@@ -341,6 +341,13 @@ public class AS_PresentClass : MonoBehaviour
 			PresentList[i].SetActive(false);
 		}
 
+		for (int i = 0; i < PresentList.Count; i++)
+		{
+			pos = DummyPresent.transform.localPosition;
+			pos.y = -0.12f - (0.2f * (PresentList.Count - i - 1));
+			PresentList[i].transform.localPosition = pos;
+		}
+
 		ScrollAreaClass.ContentLength = Mathf.Abs(-0.12f - (0.2f * PresentList.Count)) + 0.06f;
 
 		TextMeshCount.text= ""+AS_GlobalData.Instance.giftList.Count;
