@@ -147,7 +147,7 @@ public class AS_FriendsClass : MonoBehaviour
 	void Update()
 	{
 		if (WaitFadeOut) {
-			if (FriendsFadeInOut.IsMoveEnd()) {
+			if (FriendsFadeInOut.IsMoveEnd() && (AS_ConnectingMsgClass.instance == null || !AS_ConnectingMsgClass.instance.gameObject.activeSelf)) {	// the favourites' send, started as it closes, done
 				WaitFadeOut = false;
 
 				TitleLayer.transform.parent = FriendsLayer.transform;
@@ -291,6 +291,10 @@ public class AS_FriendsClass : MonoBehaviour
 		
 		//クリア
 		Command.SetActive(false);
+
+		//お気に入り選択中なら終了させる
+		if (listActionMode == ListActionModeEnum.FAVOURITE)
+			FavSelectModeEnd();
 
 		//フラグON
 		WaitFadeOut = true;
