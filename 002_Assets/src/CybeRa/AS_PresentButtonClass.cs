@@ -56,11 +56,11 @@ public class AS_PresentButtonClass : MonoBehaviour
       start = start.AddSeconds(GiftData.endTime);
       DateTime now = DateTime.Now - TimeSpan.FromSeconds(AS_GlobalData.Instance.serverTSOffset);
       TimeSpan span = start - now;
-      if (span.TotalDays > 0d) {
+      if (span.TotalDays >= 1d) {
         TextMeshTime.text = string.Format(ST.sys(31),start,span.TotalDays);
-      }else if (span.TotalHours > 0d) {
+      }else if (span.TotalHours >= 1d) {
         TextMeshTime.text = string.Format(ST.sys(32),start,span.TotalHours); 
-      }else if (span.TotalMinutes > 0d) {
+      }else if (span.TotalMinutes >= 1d) {
         TextMeshTime.text = string.Format(ST.sys(33),start,span.TotalMinutes);
       }else {
         TextMeshTime.text = string.Format(ST.sys(34),start,span.TotalSeconds);
