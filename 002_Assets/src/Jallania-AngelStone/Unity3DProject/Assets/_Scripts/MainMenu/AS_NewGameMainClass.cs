@@ -36,6 +36,7 @@ public class AS_NewGameMainClass : MonoBehaviour
 	
 	int SelectChar = 0;
 	bool isNewGame = false;
+	bool charLoaderBusy = false;
 	
 	tk2dSpriteCollectionData CollectionData;
 
@@ -487,6 +488,11 @@ public class AS_NewGameMainClass : MonoBehaviour
 		if (meshShd != null)
 			meshShd.GetComponent<Renderer>().material.shader = Shader.Find("Unlit Texture Alpha Blended");
 
+		while (charLoaderBusy) {
+			yield return null;
+		}
+		charLoaderBusy = true;
+
 	    AS_AssetsBundleLoaderClass loader = gameObject.GetComponent<AS_AssetsBundleLoaderClass>();
         if(loader == null)
             loader = gameObject.AddComponent<AS_AssetsBundleLoaderClass>();
@@ -496,6 +502,12 @@ public class AS_NewGameMainClass : MonoBehaviour
 	
 		while (!loader.Loaded) {
 			yield return null;
+		}
+
+		if (mesh == null) {
+			loader.Reset ();
+			charLoaderBusy = false;
+			yield break;
 		}
 
 		mesh.GetComponent<Renderer> ().material.color = new Color (1, 1, 1, 1);
@@ -516,6 +528,7 @@ public class AS_NewGameMainClass : MonoBehaviour
 			meshShd.material.mainTexture = loader.texture;
 			meshShd.GetComponent<Renderer> ().enabled = (meshShd.material.mainTexture != null);
 		}
+		charLoaderBusy = false;
         
         loader.Reset();
 	}
