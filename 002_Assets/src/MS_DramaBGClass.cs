@@ -16,6 +16,7 @@ public class MS_DramaBGClass : MonoBehaviour
 	public void SetBG(string bg, Texture texture, bool effect = true)
 	{
 		BGName = bg;
+		StopAllCoroutines();
 		meshBGNext.material.mainTexture = texture;
 		meshBGNext.gameObject.SetActive(true);
 		BlackBG.SetActive((meshBG.material.mainTexture == null) ? true : false);
