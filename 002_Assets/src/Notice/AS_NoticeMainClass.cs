@@ -436,8 +436,9 @@ public class AS_NoticeMainClass : MonoBehaviour
 				continue;
 			}
 
-			DateTime END_TIME;
-			DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s", null, System.Globalization.DateTimeStyles.None, out END_TIME);
+			DateTime END_TIME = DateTime.MaxValue;
+			if (!string.IsNullOrEmpty(data.endTime))
+				DateTime.TryParseExact(data.endTime, "d-M-yyyy H:m:s", null, System.Globalization.DateTimeStyles.None, out END_TIME);
 			if(TimeNow > END_TIME)
 			{
 				continue;
@@ -952,6 +953,7 @@ public class AS_NoticeMainClass : MonoBehaviour
 		else
 		{
 			AS_Log.Error("AS_ClientGetNotice Fail");
+			getNoticeSuccess = true;
 		}
 		tracer.Exit();
 	}
