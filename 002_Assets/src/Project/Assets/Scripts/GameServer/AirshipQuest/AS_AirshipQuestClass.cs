@@ -50,6 +50,7 @@ public class AS_AirshipQuestButtonClass : MonoBehaviour
 
 	public void SetInfo(AS_AirShipQuestDefine def, bool showGroup, GameObject mainObject) 
 	{
+		StopAllCoroutines();
 		MainObject = mainObject;
 		QuestDefine = def;
 		isGroup = showGroup;
