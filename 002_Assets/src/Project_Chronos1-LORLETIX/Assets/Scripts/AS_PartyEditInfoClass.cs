@@ -182,6 +182,10 @@ public class AS_PartyEditInfoClass : MonoBehaviour
 				} else {
 					for(int i=0;i<4;i++) TextMeshSync[i].gameObject.SetActive(false);
 					TextMeshBreak.gameObject.SetActive(false);
+					StopCoroutine("SyncRateEffect");
+					Color tmpC=textValue.color;
+					tmpC.a=1.0f;
+					textValue.color=tmpC;
 				}
 
 				textLevel.gameObject.SetActive(true);
