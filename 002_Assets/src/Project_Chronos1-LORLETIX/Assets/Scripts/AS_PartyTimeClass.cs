@@ -42,6 +42,7 @@ public class AS_PartyTimeClass : MonoBehaviour
 				
 				for(int i=0;i<AS_Define.MAX_PARTY_MEMBER-startIdx;i++)
 				{
+					if(!HasCandidate(PtyData))break;
 					bool IsFill=false;
 					while(!IsFill)
 					{
@@ -94,6 +95,22 @@ public class AS_PartyTimeClass : MonoBehaviour
 	void OnDestroy()
 	{
 		instance=null;
+	}
+	private bool HasCandidate(AS_PartyData PtyData)
+	{
+		for(int k=0;k<AS_GlobalData.Instance.validCharList.Count;k++)
+		{
+			AS_CharData c=AS_GlobalData.Instance.FindCharByID(AS_GlobalData.Instance.validCharList[k]);
+			if(c==null)continue;
+			bool IsAlready=false;
+			for(int j=0;j<AS_Define.MAX_PARTY_SLOT;j++)
+			{
+				if(PtyData.charUID[j]==0)continue;
+				if(PtyData.charUID[j]==c.UID)IsAlready=true;
+			}
+			if(!IsAlready)return true;
+		}
+		return false;
 	}
 	IEnumerator coStartCountDown()
 	{
