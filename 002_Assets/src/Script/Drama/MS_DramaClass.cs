@@ -1096,9 +1096,9 @@ public class MS_DramaClass : MonoBehaviour
         }
         else
         {
-            this.logC = string.IsNullOrEmpty(str) ? string.Empty : string.Format(str, AS_GlobalData.Instance.playerData.playerName);
-            curContent = StringCommand.LimitMultiLine(string.Format(this.logC, AS_GlobalData.Instance.playerData.playerName), MiniDramaLayer.activeSelf ? 13 : 26);
-            curContentP = StringCommand.LimitMultiLine(string.Format(this.logC, AS_GlobalData.Instance.playerData.playerName), 19);
+            this.logC = string.IsNullOrEmpty(str) ? string.Empty : str;
+            curContent = StringCommand.LimitMultiLine(this.logC, MiniDramaLayer.activeSelf ? 13 : 26);
+            curContentP = StringCommand.LimitMultiLine(this.logC, 19);
         }
         IconNext.SetActive(false);
         IconNextP.SetActive(false);
@@ -1850,6 +1850,10 @@ public class MS_DramaClass : MonoBehaviour
             yield return null;
         }
         loading--;
+        if (VoiceTimeCount <= 0 && VoicePlayer.voiceLength > 0)
+        {
+            actionCount++;
+        }
         VoiceTimeCount = VoicePlayer.voiceLength;
     }
 
