@@ -24,6 +24,9 @@ public class AS_AirshipTeamClass : MonoBehaviour {
 
     void Awake() {
         instance = this;
+    }
+
+    void Start() {
         StartCoroutine(LoadCollectionData());
     }
 
