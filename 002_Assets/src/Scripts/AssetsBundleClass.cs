@@ -100,6 +100,7 @@ public class AS_AssetsBundleManageClass : MonoBehaviour
 		if (IconList.TryGetValue(id,out res)) 
 		{
 			if (force && res.texture == null && !IconLoadList.ContainsKey(id)) {
+				IconWaitList.Remove( id );
 				IconLoadList.Add( id, res );
 				LoadIconRes(id,res);
 			}
@@ -234,6 +235,7 @@ public class AS_AssetsBundleManageClass : MonoBehaviour
 		if (QuestIconList.TryGetValue(id,out res)) 
 		{
 			if (force && res.texture == null && !QuestIconLoadList.ContainsKey(id)) {
+				QuestIconWaitList.Remove( id );
 				QuestIconLoadList.Add( id, res );
 				LoadQuestIcon(id,res);
 			}
@@ -368,6 +370,7 @@ public class AS_AssetsBundleManageClass : MonoBehaviour
 		if (ItemIconList.TryGetValue(id,out res)) 
 		{			
 			if (force && res.texture == null && !ItemIconLoadList.ContainsKey(id)) {
+				ItemIconWaitList.Remove( id );
 				ItemIconLoadList.Add( id, res );
 				LoadItemIcon(id,res);
 			}
@@ -503,6 +506,7 @@ public class AS_AssetsBundleManageClass : MonoBehaviour
 		if (TicketIconList.TryGetValue(id,out res)) 
 		{
 			if (force && res.texture == null && !TicketIconLoadList.ContainsKey(id)) {
+				TicketIconWaitList.Remove( id );
 				TicketIconLoadList.Add( id, res );
 				LoadTicketIcon(id,res);
 			}
