@@ -628,7 +628,7 @@ public class AS_PartyEditClass : MonoBehaviour
 	{
 		AS_PartyData ptyData = globalData.partyData[m_CurTeam];
 
-		if(ptyData.charUID[ptyData.charLeader] > 0 && ptyData.charLeader >= 0)
+		if(ptyData.charLeader >= 0 && ptyData.charUID[ptyData.charLeader] > 0)
 		{
 			Vector3 vec = Slot[ptyData.charLeader].transform.localPosition;
 			vec.z = LeaderSlotMark.transform.localPosition.z;
@@ -721,7 +721,7 @@ public class AS_PartyEditClass : MonoBehaviour
 
 		AS_PartyData ptyData = globalData.partyData[m_CurTeam];
 
-		if(ptyData.charUID[ptyData.charLeader] > 0 && ptyData.charLeader >= 0)
+		if(ptyData.charLeader >= 0 && ptyData.charUID[ptyData.charLeader] > 0)
 		{
 			m_CurSlot = ptyData.charLeader;
 			
