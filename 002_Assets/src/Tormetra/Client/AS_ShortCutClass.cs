@@ -18,6 +18,7 @@ public class AS_ShortCutClass : MonoBehaviour {
 	UIFadeInOut AirshipFadeInOut;
 
 	int RaidBossCount = -1;
+	float AchievementBaseY;
 
 	WWW wwwRaid;
 	WWW wwwButton;
@@ -32,6 +33,7 @@ public class AS_ShortCutClass : MonoBehaviour {
 		PointEventFadeInOut = transform.Find("Event").GetComponent<UIFadeInOut>();
 		LoginBonusFadeInOut = transform.Find("LoginBonus").GetComponent<UIFadeInOut>();
 		AchievementFadeInOut = transform.Find("Achievement").GetComponent<UIFadeInOut>();
+		AchievementBaseY = AchievementFadeInOut.transform.localPosition.y;
 		RaidBossFadeInOut = transform.Find("RaidBoss").GetComponent<UIFadeInOut>();
 		TicTacToaFadeInOut = transform.Find("TicTacToa").GetComponent<UIFadeInOut>();
 		AirshipFadeInOut = transform.Find("Airship").GetComponent<UIFadeInOut>();
@@ -84,6 +86,10 @@ public class AS_ShortCutClass : MonoBehaviour {
 		v.x = 1100f;
 		float _y = v.y;
 		NoticeFadeInOut.transform.localPosition = v;
+
+		v = AchievementFadeInOut.transform.localPosition;
+		v.y = AchievementBaseY;
+		AchievementFadeInOut.transform.localPosition = v;
 
 		if (AS_GlobalData.Instance.achievementEnabled && !AS_TutorialClass.Gacha()) {
 			AchievementFadeInOut.gameObject.SetActive(true);
