@@ -105,7 +105,7 @@ public class AS_AssetsBundleLoaderClass : MonoBehaviour
             }
         }
         www.Dispose();
-        www = null;
+        this.www = null;
         if (texture == null)
         {
             try
@@ -193,7 +193,7 @@ public class AS_AssetsBundleLoaderClass : MonoBehaviour
             }
         }
         www.Dispose();
-        www = null;
+        this.www = null;
         if (texture == null)
         {
             try
@@ -270,7 +270,7 @@ public class AS_AssetsBundleLoaderClass : MonoBehaviour
             }
         }
         www.Dispose();
-        www = null;
+        this.www = null;
         if (texture == null)
         {
             try
@@ -338,7 +338,7 @@ public class AS_AssetsBundleLoaderClass : MonoBehaviour
             }
         }
         www.Dispose();
-        www = null;
+        this.www = null;
         if (Collection == null)
         {
             string CollectionPath = "CutIN/CutIn" + string.Format("{0:D4}", cutInID) + "SpriteCollection";
@@ -508,7 +508,7 @@ public class AS_AssetsBundleLoaderClass : MonoBehaviour
             }
         }
         www.Dispose();
-        www = null;
+        this.www = null;
         if (texture == null)
         {
             try
