@@ -2064,6 +2064,8 @@ public class AS_MainButtonBarClass : MonoBehaviour {
 		int password = UnityEngine.Random.Range(10000000, 99999999);
 		string gpgsEmail = string.Empty;
 		string gpgsName = string.Empty;
+
+		command.Execute(password, gpgsEmail, gpgsName);
 		
 		do {
 			yield return null;
