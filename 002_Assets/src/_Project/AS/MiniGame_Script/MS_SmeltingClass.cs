@@ -395,13 +395,14 @@ public class MS_SmeltingClass : MonoBehaviour
 		while( ! command.CheckReply() );
 		
 		AS_ConnectingMsgClass.hide();
-		ClearSlotButtonClick();
+		if( ! command.ParseError() ) ClearSlotButtonClick();
 		
 		if( command.ParseError() )
 		{
 			AS_Log.Error("Parse Reply Fail");	
 			AS_ConnectingMsgClass.Show();
 			AS_ConnectingMsgClass.ReConnecting( ClientSmeltWeapon );
+			yield break;
 		}
 		
 		else if( command.result == true )
