@@ -333,6 +333,11 @@ public class AS_AirshipBattleClass : MonoBehaviour
 		
 		if (charID == 0)
 		{
+			PauseForSkillEnd();
+			if (slot == 1) Airship.Slot1SkillButtonClick();
+			else if (slot == 2) Airship.Slot2SkillButtonClick();
+			else if (slot == 3) Airship.Slot3SkillButtonClick();
+			else if (slot == 4) Airship.Slot4SkillButtonClick();
 			yield break;
 		}
 		if (enemy && EnemyCutInTexture == null || !enemy && ShipCutInTexture == null)
