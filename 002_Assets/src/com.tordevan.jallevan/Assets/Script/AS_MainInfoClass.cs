@@ -310,6 +310,7 @@ public class AS_MainInfoClass : MonoBehaviour {
 				MeshMonster.transform.localScale =new Vector3(MeshMonster.material.mainTexture.width ,MeshMonster.material.mainTexture.height ,1);
 				MeshShadow.transform.localScale =new Vector3(MeshMonster.material.mainTexture.width ,MeshMonster.material.mainTexture.height ,1);
 
+				Floor.transform.position = new Vector3( Floor.transform.position.x, orgHight, Floor.transform.position.z );
 				float PosY = Floor.transform.position.y;
 				float PosShadowY = PosY;
 
