@@ -458,7 +458,7 @@ public class AS_BattleListPartyClass : MonoBehaviour
 
                     // RAID이벤트
                     bool bRaidEvent = false;
-                    if (AS_RaidEventTableClass.instance.EventID > 0 && AS_GlobalData.Instance.raidEventID > 0
+                    if (!bStarEvent && AS_RaidEventTableClass.instance.EventID > 0 && AS_GlobalData.Instance.raidEventID > 0
                         && AS_RaidEventTableClass.instance.CharList.Count > 0
                         && AS_RaidEventTableClass.instance.CharList.TryGetValue(charData.ID, out Return))
                         bRaidEvent = true;
@@ -877,7 +877,7 @@ public class AS_BattleListPartyClass : MonoBehaviour
 
             // RAID이벤트
             bool bRaidEvent = false;
-            if (AS_RaidEventTableClass.instance.EventID > 0 && AS_GlobalData.Instance.raidEventID > 0
+            if (!bStarEvent && AS_RaidEventTableClass.instance.EventID > 0 && AS_GlobalData.Instance.raidEventID > 0
                 && AS_RaidEventTableClass.instance.CharList.Count > 0
                 && AS_RaidEventTableClass.instance.CharList.TryGetValue(leaderChar.ID, out Return))
                 bRaidEvent = true;
