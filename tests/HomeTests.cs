@@ -500,6 +500,26 @@ public class HomeTests
 		}
 	}
 
+	// S17: the fetched notices, kept on the device, are listed in their groups after a restart
+	[Fact]
+	public void FetchedNoticesAreListedAfterARestart()
+	{
+		using (var game = AtHome(new TestGame(server: true)))
+		{
+			game.Reply("as_get_content_timestamp", "{\"contentTS\": 5}");
+			game.Reply("as_get_notice", "{\"update\": 1, \"notice\": [" + Notice(3, 1, "Maintenance", "The servers stop at 3.") + ", " + Notice(4, 2, "Other group", "In the others tab.") + "]}");
+			game.Do("tap AS_MainButtonBarClass NoticeButtonClick", "wait 2");
+			game.Reply("as_get_notice", "{\"update\": 0}");
+			Engine.Reset(game.Data);	// the game started again
+			Scenes.Register(game.Settings);
+			game.Start("AS_HomeScene", "wait 2", "tap AS_NoticeMainClass CloseButton", "wait 1", "tap AS_MainButtonBarClass NoticeButtonClick", "wait 2");
+			Assert.Equal(new[] { "Maintenance" }, NoticeRows());
+			game.Do("tap AS_NoticeMainClass GroupButton03Click", "wait 1");
+			Assert.Equal(new[] { "Other group" }, NoticeRows());
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	static string[] NoticeRows()
 	{
 		return Engine.LiveObjects().SelectMany(o => o.GetComponents<AS_NoticeButtonClass>()).Where(b => b.gameObject.activeInHierarchy)
