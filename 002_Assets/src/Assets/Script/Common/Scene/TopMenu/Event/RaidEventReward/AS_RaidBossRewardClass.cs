@@ -99,6 +99,11 @@ public class AS_RaidBossRewardClass : MonoBehaviour
 		}
 	}
 
+	void OnDisable()
+	{
+		WaitFade = false;
+	}
+
 	void OnDestroy()
 	{
 		instance = null;
