@@ -94,6 +94,21 @@ public class StartTests
 	}
 
 	[Fact]
+	public void S9_AFailedLoadingRequestSaysSoAndReturnsToTheTitle()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_get_all_friend", "{\"result\": 0}");
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 10", "screen");
+			Assert.Contains("MessageDialog(Clone)/Text: Could not read the data list.", game.Output);	// ST.sys(12)
+			game.Do("tap AS_MessageDialogClass OKButtonClick", "wait 1");	// as its Cancel button
+			Assert.Equal("AS_TitleScene", Engine.CurrentScene);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void EnterGameRefusedShowsTheServersMessageAndReturnsToTheTitle()
 	{
 		using (var game = new TestGame(server: true))
