@@ -55,6 +55,19 @@ public class GachaShopTests
 	}
 
 	[Fact]
+	public void G1_AGachaWithoutBannersLeavesTheScreenToThePlayer()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gacha_list", Gachas.Replace("\"banner\":[\"b11.png\"]", "\"banner\":[]"));	// the first gacha has no banner
+			Home(game, 50).Do("tap AS_MainButtonBarClass GachaButtonClick", "wait 2");
+			Assert.DoesNotContain(GameObject.Find("GachaExLayer(Clone)/InfoLayer/Dot").transform.Cast<Transform>(), t => t.gameObject.activeSelf);	// no dot
+			Assert.True(tk2dUIManager.Instance.InputEnabled);	// its banner load done, the screen takes taps again
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void G2_ARareDrawAddsItsCharactersShowsThemAndDrawsAgain()
 	{
 		using (var game = new TestGame(server: true))
