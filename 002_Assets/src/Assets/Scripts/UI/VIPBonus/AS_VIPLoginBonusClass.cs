@@ -128,7 +128,7 @@ public class AS_VIPLoginBonusClass : MonoBehaviour
 			   AS_LoginGiftTable.Instance.loginGift.gift[i].type != AS_LoginGiftType.Money     &&
 			   AS_LoginGiftTable.Instance.loginGift.gift[i].type != AS_LoginGiftType.Char      )
 			{
-				go.transform.Find("Count").GetComponent<tk2dTextMesh>().text = AS_LoginGiftTable.Instance.loginGift.gift[i].number.ToString();
+				go.transform.Find("Count").GetComponent<tk2dTextMesh>().text = (AS_LoginGiftTable.Instance.loginGift.gift[i].type == AS_LoginGiftType.TicketEx ? AS_LoginGiftTable.Instance.loginGift.gift[i].count : AS_LoginGiftTable.Instance.loginGift.gift[i].number).ToString();
 			}
 			StampList.Add(go);
 		}
