@@ -49,7 +49,7 @@ public class AS_RaidBossListButtonClass : MonoBehaviour
 		string showText = hp.ToString () + "/" + info.bossMaxHP.ToString ();
 		transform.Find ("HpShd").GetComponent<tk2dTextMesh> ().text = showText;
 		hpTextMesh.text = showText;
-		transform.Find ("HpBar").localScale = new Vector3 ((float)info.bossHP / (float)info.bossMaxHP, 1, 1);
+		transform.Find ("HpBar").localScale = new Vector3 ((float)hp / (float)info.bossMaxHP, 1, 1);
 
 		tk2dTextMesh lvTextMesh = transform.Find ("Lv").GetComponent<tk2dTextMesh> ();
 		showText = "Lv. " + info.level.ToString ();
