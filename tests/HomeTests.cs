@@ -146,6 +146,25 @@ public class HomeTests
 			}
 	}
 
+	// S19: a day of ex gacha tickets shows how many, not the ticket's id
+	[Fact]
+	public void WelcomeBackBonusShowsAnExTicketDaysCount()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.StartReplies();
+			game.Reply("as_enter_game", File.ReadAllText(Path.Combine(game.Replies, "as_enter_game.json")).Replace("\"monthLoginCount\": 3", "\"monthLoginCount\": 3, \"welcomeBackFlag\": 1, \"welcomeBackDayCount\": 2, \"md5WelcomeBackGift\": \"b\""));
+			game.Reply("as_get_welcomeback_gift_table", "{\"md5\":\"b\",\"welcomeBackGift\":[{\"s\":10},{\"gachaEx\":7,\"count\":3},{\"stamina\":1}]}");
+			AS_GlobalData.Instance.monthLoginCount = 3;
+			AS_GlobalData.Instance.welcomeBackDayCount = 1;
+			game.SavedPlayer().Start(Scenes.First, "wait 3", "tap AS_TitleClass StarButtonClick", "wait 16");
+			Transform[] days = AS_WelcomeBackBonusClass.instance.WelcomeBackBonusLayer.transform.Find("Stamp").Cast<Transform>()
+				.Where(t => t.name.StartsWith("Dummy(")).ToArray();
+			Assert.Equal("3", days[1].Find("Count").GetComponent<tk2dTextMesh>().text);	// 3 of ticket 7
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// S26: the staff table scrolls by, title lines marked with @, and closes at its end
 	[Fact]
 	public void StaffCreditsScrollTheStaffTableAndClose()
