@@ -159,6 +159,18 @@ public class AirshipTests
 	}
 
 	[Fact]
+	public void A1_AShipWithMostDevicesUncrewedShowsNoElement()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game, "", "tap AS_AirshipClass StaticButtonClick", "wait 1");	// device 1 crewed, the other 7 without an element
+			Assert.True(AS_AirshipBattleTeamClass.instance.ShipElementNone.activeSelf);
+			Assert.False(AS_AirshipBattleTeamClass.instance.ShipElement.activeSelf);
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void A2_CrewIsAssignedAndCleared()
 	{
 		using (var game = new TestGame(server: true))
