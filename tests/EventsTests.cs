@@ -190,6 +190,20 @@ public class EventsTests
 	}
 
 	[Fact]
+	public void E4_AnExchangeForPointsCountsTowardTheExchangeAchievement()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Downloaded("AS_AchievementsDefine", TestGame.Shipped("Resources/GameData/AS_AchievementsDefine.json").Replace("\n]}", ",\n\t{\"id\": 10000008, \"type\": 26, \"cd\": {\"count\": 3}, \"reward\": {\"m\": 100}, \"txt\": \"兌換 3 次\", \"txtEN\": \"Make 3 exchanges\"}\n]}"));	// an exchange achievement
+			game.Reply("as_gift_exchange_list_get_2", "{\"giftData\": {\"1\": {\"gift\": [1, 2]}}}");
+			game.Reply("as_exchange_gift_2", "{\"newExchangePoint\": 20}");
+			Achiever(game, ", \"giftExchangeEnabled2\": 1").Do("tap AS_MainButtonBarClass ToGiftExchange", "wait 4", "tap MS_GiftExchangeButtonClass ButtonClick", "tap AS_MessageDialogClass OKButtonClick", "wait 4");
+			Assert.Contains(game.Server.Received, r => r.Name == "as_set_achievements" && r.Fields["achievementValues"].Contains("{\"id\":10000008,\"v\":1,\"count\":1}"));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void E5_ThePointEventShowsThePlayersPointsItsHelpAndItsRewards()
 	{
 		using (var game = new TestGame(server: true))
