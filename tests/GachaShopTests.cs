@@ -173,6 +173,19 @@ public class GachaShopTests
 		}
 	}
 
+	// P2: with every one of the server's shop switches on, the shop lists all nine buttons
+	[Fact]
+	public void P2_EveryShopSwitchOnListsAllNineButtons()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game, 10, keys: "\"VIPEnabled\": 1, \"buyQuestEnabled\": 1, \"shopPartyTeamLimitEnabled\": 1, \"newExploreEnabled\": 1, ").Do("tap AS_MainButtonBarClass ShopClick", "wait 2");
+			Transform shop = AS_ShopClass.instance.ShopLayer.transform;
+			Assert.Equal(9, TestGame.Shown(shop.Find("ExpandList/ScrollableArea/Content")));
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	[Fact]
 	public void P3_AnUnpaidPurchaseGrantsNothingAndSaysItFailed()
 	{
