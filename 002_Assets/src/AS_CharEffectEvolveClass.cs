@@ -188,9 +188,10 @@ public class AS_CharEffectEvolveClass : MonoBehaviour {
 			}
 		}
 		
+		int slot = 0;
 		for (int i=0; i<5; i++){
 			if(i < stuffId.Length && stuffId[i] > 0){
-				StuffIcon5.transform.Find("Stuff"+i).localPosition = RunePos[stuffCount-1][i];
+				StuffIcon5.transform.Find("Stuff"+i).localPosition = RunePos[stuffCount-1][slot++];
 			}
 		}
 
