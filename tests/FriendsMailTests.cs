@@ -190,6 +190,20 @@ public class FriendsMailTests
 		}
 	}
 
+	// F6: an expired gift is left out of the box, and the rows it leaves close up with no gap
+	[Fact]
+	public void F6_AnExpiredGiftLeavesNoGapInTheBox()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_get_gift_after_id", Gifts.Replace("\"subject\":\"Event reward\",", "\"subject\":\"Event reward\",\"endTime\":1000,"));
+			Home(game).Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2");
+			Transform content = GameObject.Find("PresentLayer(Clone)/ScrollableArea/contentContainer").transform;
+			Assert.Equal(new[] { -0.12f, -0.32f }, content.Cast<Transform>().Where(r => r.gameObject.activeSelf).Select(r => r.localPosition.y).OrderByDescending(y => y).ToArray());	// 0.2 apart, from the top
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
 	// ---- rules ----
 
 	[Fact]
