@@ -89,7 +89,7 @@ public class AS_AssetsBundleCollectionDataClass : MonoBehaviour
 		}
 		
 		www.Dispose();
-		www = null;
+		this.www = null;
 		
 		if(Data == null )
 		{
