@@ -539,6 +539,19 @@ public class HomeTests
 		}
 	}
 
+	// S17: a notice the server sends without an end time is listed
+	[Fact]
+	public void ANoticeWithoutAnEndTimeIsListed()
+	{
+		using (var game = AtHome(new TestGame(server: true)))
+		{
+			game.Reply("as_get_content_timestamp", "{\"contentTS\": 5}");
+			game.Reply("as_get_notice", "{\"update\": 1, \"notice\": [" + Notice(3, 1, "Maintenance", "The servers stop at 3.").Replace(", \"endTime\": \"1-1-2100 0:0:0\"", "") + "]}");
+			game.Do("tap AS_MainButtonBarClass NoticeButtonClick", "wait 2");
+			Assert.Equal(new[] { "Maintenance" }, NoticeRows());
+		}
+	}
+
 	static string[] NoticeRows()
 	{
 		return Engine.LiveObjects().SelectMany(o => o.GetComponents<AS_NoticeButtonClass>()).Where(b => b.gameObject.activeInHierarchy)
