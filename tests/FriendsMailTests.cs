@@ -204,6 +204,20 @@ public class FriendsMailTests
 		}
 	}
 
+	// F6: a present that ends within a day shows the hours left
+	[Fact]
+	public void F6_APresentEndingWithinADayShowsTheHoursLeft()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			Home(game);
+			long end = (long)(System.DateTime.Now.AddSeconds(-AS_GlobalData.Instance.serverTSOffset).AddHours(5) - new System.DateTime(1970, 1, 1)).TotalSeconds;
+			game.Reply("as_get_gift_after_id", "{\"gift\":[{\"giftUID\":31,\"subject\":\"Login bonus\",\"money\":1000,\"endTime\":" + end + "}]}");
+			game.Do("tap AS_MainButtonBarClass PresentButtonClick", "wait 2");
+			Assert.Contains("(5 hours left)", EngineConsole.Screen());
+		}
+	}
+
 	// ---- rules ----
 
 	[Fact]
