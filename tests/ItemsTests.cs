@@ -98,6 +98,23 @@ public class ItemsTests
 		}
 	}
 
+	[Fact]
+	public void W3_ASmeltTriedAgainSendsTheSameOres()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_smelt_weapon", "{\"serverParseError\": 1}");
+			Home(game, "\"weaponLimitBase\": 10, \"weaponLimitMax\": 20,", "\"exGachaTicket\": {\"5001\": 2, \"5002\": 1}, ");
+			game.Do("tap AS_MainButtonBarClass ToSmelting", "wait 2", "tap MS_SmeltingClass SlotButtonClick", "wait 1", "tap MS_SmeltingItemButtonClass SmeltingButtonClick",
+				"tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemButtonClass#2 SmeltingButtonClick", "tap MS_SmeltingItemListClass OkButtonClick", "wait 1",
+				"tap MS_SmeltingClass SmeltWeaponButtonClick", "wait 1");
+			game.Reply("as_smelt_weapon", "{\"weapon\": {\"uid\": 900, \"id\": 101, \"level\": 1}, \"updatedTicketArray\": {\"5001\": 0, \"5002\": 0}}");
+			game.Do("tap AS_ConnectingMsgClass TryAgainButtonClick", "wait 3");
+			Assert.Equal(new[] { "[5002,5001,5001]", "[5002,5001,5001]" }, game.Server.Received.Where(r => r.Name == "as_smelt_weapon").Select(r => r.Fields["input"].Replace(" ", "")));
+			Assert.Equal(101, AS_GlobalData.Instance.GetWeaponData(900).ID);
+		}
+	}
+
 	/// <summary>Home, whose enter-game reply turns weapons on with a weapon limit of 12, smelting level 5 and two upgrade items,
 	/// and whose as_get_all_weapon gives two weapons; the weapon list open on the first.</summary>
 	static TestGame Armed(TestGame game)
