@@ -602,19 +602,19 @@ public class AS_RegulationTable : MonoBehaviour
 			string path = "";
 			
 			// editor debug
-			bool usingBundle = false;
+			bool noBundle = false;
 			
 			if(AS_GlobalData.Instance.isDebugEditorDownloadAssetBundle == true){
 				path = "file:///"+ Application.persistentDataPath +"/GameData/" + string.Format(NAME, loop + 1) + ".unity3d";
-				usingBundle = AS_Unity4FileCheckerClass.CheckFile(Application.persistentDataPath + "/GameData/" + string.Format(NAME, loop + 1) + ".unity3d");
+				noBundle = AS_Unity4FileCheckerClass.CheckFile(Application.persistentDataPath + "/GameData/" + string.Format(NAME, loop + 1) + ".unity3d");
 			}else if(Application.platform == RuntimePlatform.OSXEditor || Application.platform == RuntimePlatform.WindowsEditor){
 				path = "file:///"+ Application.dataPath +"/Patch/GameData/" + string.Format(NAME, loop + 1) + ".json";
 			}else{
 				path = "file://"+ Application.persistentDataPath +"/GameData/" + string.Format(NAME, loop + 1) + ".unity3d";
-				usingBundle = AS_Unity4FileCheckerClass.CheckFile(Application.persistentDataPath + "/GameData/" + string.Format(NAME, loop + 1) + ".unity3d");
+				noBundle = AS_Unity4FileCheckerClass.CheckFile(Application.persistentDataPath + "/GameData/" + string.Format(NAME, loop + 1) + ".unity3d");
 			}
 			
-			if(!usingBundle) {
+			if(!noBundle) {
 				WWW www = new WWW(path);		
 				yield return www;
 				

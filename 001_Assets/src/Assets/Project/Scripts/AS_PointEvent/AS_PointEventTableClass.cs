@@ -128,13 +128,13 @@ public class AS_PointEventTableClass : MonoBehaviour
 		}
 
 		// check local file existence
-        bool fileDownloadedInCacheFolder = false;    // the data file is downloaded to cache folder or not                                                 
+        bool noFileInCacheFolder = false;    // no data file of this version (a Unity 5 bundle) is downloaded to the cache folder                                                 
 		if(AS_GlobalData.Instance.isDebugEditorDownloadAssetBundle
 			||	(Application.platform != RuntimePlatform.WindowsEditor 
 				&&Application.platform != RuntimePlatform.OSXEditor))
 		{
 			localResourcePath = Application.persistentDataPath + "/" + "GameData/" + FILENAME + AS_GlobalData.Instance.pointEventID + ".unity3d";
-            fileDownloadedInCacheFolder = AS_Unity4FileCheckerClass.CheckFile(localResourcePath);
+            noFileInCacheFolder = AS_Unity4FileCheckerClass.CheckFile(localResourcePath);
             localResourcePath = "file://" + localResourcePath;
         }
 		else
@@ -143,7 +143,7 @@ public class AS_PointEventTableClass : MonoBehaviour
 			localResourcePath = "file:///" + localResourcePath;
 		}
 
-        if (fileDownloadedInCacheFolder)
+        if (noFileInCacheFolder)
             localResourcePath = "file:///" + Application.streamingAssetsPath + "/" + "Data/" + "" + FILENAME + AS_GlobalData.Instance.pointEventID + ".json";
 
         WWW www = new WWW(localResourcePath);
