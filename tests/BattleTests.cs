@@ -141,6 +141,26 @@ public class BattleTests
 	}
 
 	[Fact]
+	public void Q5_AMemberWhoseAttackFlashesToTheEnemyComesBackAndTheEnemiesTakeTheirTurn()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			// the action table as downloaded, the leader Ryle's (3) attack a flash move (position 3): he fades out, hits, fades back
+			game.Downloaded("AS_AllActionDefine", TestGame.Shipped("Resources/GameData/AS_AllActionDefine.json")
+				.Replace("{\"charID\":3,\"actionID\":1,\"name\":\"Attack\",\"position\":1", "{\"charID\":3,\"actionID\":1,\"name\":\"Attack\",\"position\":3"));
+			AS_BattleMainClass main = Enter(game);
+			AS_BattleCharacterClass ryle = Char(main, 0, 0);
+			Vector3 place = ryle.transform.position;
+			Turn(game);
+			Assert.True(Char(main, 1, 0).HP < 300);
+			game.Do("wait 3");
+			Assert.Equal(place, ryle.transform.position);
+			Assert.True(Enumerable.Range(0, 3).Any(slot => Char(main, 0, slot).HP < Char(main, 0, slot).MaxHP), "the enemies took no turn");
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void Q6_ThePauseMenuShowsTheQuestThenResumesOrLeavesForHome()
 	{
 		using (var game = new TestGame(server: true))
