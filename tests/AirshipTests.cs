@@ -314,6 +314,26 @@ public class AirshipTests
 	}
 
 	[Fact]
+	public void A7_AShipSkillFiresWithNoCrewInTheFirstSlot()
+	{
+		using (var game = new TestGame(server: true))
+		{
+			game.Reply("as_enter_airship_quest", "{\"quest\": {\"id\": 1}}");
+			game.Reply("as_set_airship_party", "{\"party\": []}");	// device 1's crew cleared: no device has a crew in a first slot, so no cut-in face
+			Home(game, "", "tap AS_AirshipClass ShipDevice1ButtonClick", "tap AS_AirshipTeamClass ClearButtonClick", "wait 1", "tap AS_AirshipTeamClass OnBackButtonClick")
+				.Do(Quests).Do("tap AS_AirshipQuestButtonClass#2 ButtonClick", "tap AS_AirshipBattleTeamClass OKButtonClick", "wait 3", "tap AS_AirshipMapClass StartButtonClick", "wait 30",
+				"tap AS_AirshipMapPointClass#3 SelectButtonClick");	// past enemy 1 at point 2, on to enemy 2 at point 3 (1,500 HP: time for slot 1's skill to charge)
+			for (int second = 0; second < 30 && (AS_AirshipBattleClass.instance == null || AS_AirshipBattleClass.instance.CoolDownText[0].text != "100%"); second++)
+				game.Do("wait 1");
+			game.Do("tap AS_AirshipBattleClass Skill1ButtonClick", "screen");
+			Assert.Contains("AirshipBattleLayer(Clone)/CoolDownText0: 12%", game.Output);	// the skill fired: its charge starts over (1 of its 8 seconds)
+			game.Do("wait 30");
+			Assert.Equal(300f, AS_AirshipMapClass.instance.AirshipIcon.transform.localPosition.x, 1);	// and the battle went on: enemy 2 fell, the ship flew on to point 5 (300, 0)
+			Assert.Empty(Engine.Exceptions);
+		}
+	}
+
+	[Fact]
 	public void A8_WorldBossIsListedAttackedAndLogged()
 	{
 		using (var game = new TestGame(server: true))
