@@ -278,12 +278,13 @@ public class CharactersTests
 	[Fact]
 	public void C9_PartyEditSavesTheNewMemberWithSetParty()
 	{
-		using (var game = Home(601, 1, 3))
+		using (var game = Home(601, 1, 20))
 		{
 			game.Do("tap AS_MainButtonBarClass PartyEditButtonClick", "wait 2");
 			Assert.Contains("PartyEditLayer(Clone)/PartyCardInfo/TextName: Ryle", EngineConsole.Screen());	// the leader's card, drawn once
-			game.Do("tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "wait 1",
-				"tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
+			game.Do("tap AS_PartyEditClass SlotBtnDown3", "tap AS_PartyEditClass MemberChange", "tap AS_CharacterBoxButtonClass#1 ButtonClick", "wait 1");
+			Assert.Contains("PartyEditLayer(Clone)/PartyCardInfo/TextLevel: MAX", EngineConsole.Screen());	// 601 at its kind's max level, 20
+			game.Do("tap AS_MainButtonBarClass HomeButtonClick", "wait 3");
 			Assert.Equal(601, AS_GlobalData.Instance.partyData[0].charUID[2]);
 			Assert.Contains("601", Sent(game, "as_set_party").Fields.Values.First(v => v.Contains("601")));
 			Assert.Empty(Engine.Exceptions);

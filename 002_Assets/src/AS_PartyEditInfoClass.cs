@@ -190,7 +190,7 @@ public class AS_PartyEditInfoClass : MonoBehaviour
 
 				textLevel.gameObject.SetActive(true);
 				//LV MAX
-				if(Obj.level==objChar.leaderSkill)
+				if(Obj.level==objChar.maxLevel)
 				{
 					textLevel.text="MAX";
 					textLevel.color=new Color(1.0f,0.25f,0.25f,1.0f);
