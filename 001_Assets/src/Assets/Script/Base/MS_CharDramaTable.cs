@@ -94,6 +94,13 @@ public class MS_CharDramaCondition {
             if (gainCharLevel > 0 && gainCharData.level < gainCharLevel) {
                 return false;
             }
+            if (gainCharHeartLevel > 0) {
+                int heart = 0;
+                AS_GlobalData.Instance.charHeartList.TryGetValue(AS_CharacterTable.Instance.GetCharDefine(gainChar).syncGroup, out heart);
+                if (MS_CharHeartSettingTable.Instance.GetHeartLevel(heart) < gainCharHeartLevel) {
+                    return false;
+                }
+            }
         }
 
 
@@ -118,6 +125,13 @@ public class MS_CharDramaCondition {
             }
             if (gainCharLevel > 0 && gainCharData.level < gainCharLevel) {
                 return false;
+            }
+            if (gainCharHeartLevel > 0) {
+                int heart = 0;
+                AS_GlobalData.Instance.charHeartList.TryGetValue(AS_CharacterTable.Instance.GetCharDefine(gainChar).syncGroup, out heart);
+                if (MS_CharHeartSettingTable.Instance.GetHeartLevel(heart) < gainCharHeartLevel) {
+                    return false;
+                }
             }
         }
 
