@@ -101,13 +101,13 @@ public class AS_AssetsBundleSoundClass : MonoBehaviour
 	
 	IEnumerator ProcLoad(string Sound, string SoundName)
     {
+		if ( System.IO.Path.HasExtension(Sound) ) {
+			Sound = System.IO.Path.GetDirectoryName(Sound) + "/" + System.IO.Path.GetFileNameWithoutExtension(Sound);
+		}
+		
 		if( Application.platform==RuntimePlatform.OSXEditor || Application.platform==RuntimePlatform.WindowsEditor )
 		{
 		}else{
-			if ( System.IO.Path.HasExtension(Sound) ) {
-				Sound = System.IO.Path.GetDirectoryName(Sound) + "/" + System.IO.Path.GetFileNameWithoutExtension(Sound);
-			}
-			
 			string url = "file://" + Application.persistentDataPath + "/" + Sound + ".unity3d";
 			while (!Caching.ready)
 				yield return null; 

@@ -102,19 +102,19 @@ public class AS_AssetsBundleVoiceClass : MonoBehaviour
 	}
     private IEnumerator ProcLoad(string Voice, string VoiceName )
     {
+		// NOTE!!!
+		// getFileNameWithoutExtension 이걸 꼭 해줘야 파일에 . 을 포함하더라도 Extension 붙이지 않는다
+        // getDirectoryName 각각의 Platform 마다 구분자가 다르다. unity3d 에서는 "/"
+		
+        // 확장자 존재
+        if (System.IO.Path.HasExtension(Voice))
+		{
+            Voice = System.IO.Path.GetDirectoryName(Voice) + "/" + System.IO.Path.GetFileNameWithoutExtension(Voice);
+        }
+		
 		if( Application.platform != RuntimePlatform.WindowsEditor &&
 			Application.platform != RuntimePlatform.OSXEditor )
 		{
-			// NOTE!!!
-			// getFileNameWithoutExtension 이걸 꼭 해줘야 파일에 . 을 포함하더라도 Extension 붙이지 않는다
-	        // getDirectoryName 각각의 Platform 마다 구분자가 다르다. unity3d 에서는 "/"
-			
-	        // 확장자 존재
-	        if (System.IO.Path.HasExtension(Voice))
-			{
-	            Voice = System.IO.Path.GetDirectoryName(Voice) + "/" + System.IO.Path.GetFileNameWithoutExtension(Voice);
-	        }
-			
 	        string url = "file://" + Application.persistentDataPath + "/" + Voice + ".unity3d";
 	
 	        // Wait for the Caching system to be ready		
